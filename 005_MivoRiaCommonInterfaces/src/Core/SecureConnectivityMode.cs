@@ -1,0 +1,12 @@
+namespace MivoRia.Common.Interfaces.Core
+{
+    /// <summary>
+    /// NonSecure is 0, so the default is the non-secure mode.
+    /// </summary>
+    public enum SecureConnectivityMode
+    {
+        NonSecure = 0,
+        Secure = 1,
+        Both = 2
+    }
+}

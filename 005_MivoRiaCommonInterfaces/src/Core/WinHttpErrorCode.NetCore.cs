@@ -1,0 +1,254 @@
+namespace MivoRia.Common.Interfaces.Core
+{
+    /// <summary>
+    /// Win HTTP Error Code
+    /// http://msdn.microsoft.com/en-us/library/windows/desktop/aa383884%28v=vs.85%29.aspx
+    /// </summary>
+    public enum WinHttpErrorCode
+    {
+        /// <summary>
+        /// Zero means no code was set; it must not be read as success or as a real WinHTTP error.
+        /// </summary>
+        None, // Not A WinHttpErrorCode. Invalid and indeterminate value.
+
+        /// <summary>
+        /// Every WinHTTP member below is this base plus the native offset. For example,
+        /// WinHttpTimeout = 12000 + 2 = 12002.
+        /// </summary>
+        WinHttpBase = 12000, // Not a valid error condition
+
+        WinHttpOutOfHandles = WinHttpBase + 1,
+
+        WinHttpTimeout = WinHttpBase + 2,
+
+        WinHttpInternalError = WinHttpBase + 4,
+
+        WinHttpInvalidUrl = WinHttpBase + 5,
+
+        WinHttpUnrecognizedScheme = WinHttpBase + 6,
+
+        WinHttpNameNotResolved = WinHttpBase + 7,
+
+        WinHttpInvalidOption = WinHttpBase + 9,
+
+        WinHttpOptionNotSettable = WinHttpBase + 11,
+
+        WinHttpShutdown = WinHttpBase + 12,
+
+        WinHttpLogOnFailure = WinHttpBase + 15,
+
+        WinHttpOperationCanceled = WinHttpBase + 17,
+
+        WinHttpIncorrectHandleType = WinHttpBase + 18,
+
+        WinHttpIncorrectHandleState = WinHttpBase + 19,
+
+        WinHttpCannotConnect = WinHttpBase + 29,
+
+        WinHttpConnectionError = WinHttpBase + 30,
+
+        ErrorInternetConnectionReset = WinHttpBase + 31,
+
+        WinHttpResendRequest = WinHttpBase + 32,
+
+        WinHttpCannotCallBeforeOpen = WinHttpBase + 100,
+
+        WinHttpCannotCallBeforeSend = WinHttpBase + 101,
+
+        WinHttpCannotCallAfterSend = WinHttpBase + 102,
+
+        WinHttpCannotCallAfterOpen = WinHttpBase + 103,
+
+        WinHttpHeaderNotFound = WinHttpBase + 150,
+
+        ErrorHttpDownlevelServer = WinHttpBase + 151,
+
+        WinHttpInvalidServerResponse = WinHttpBase + 152,
+
+        WinHttpInvalidHeader = WinHttpBase + 153,
+
+        WinHttpInvalidQueryRequest = WinHttpBase + 154,
+
+        WinHttpHeaderAlreadyExists = WinHttpBase + 155,
+
+        WinHttpRedirectFailed = WinHttpBase + 156,
+
+        /// <summary>
+        /// Members are not in numeric order; the offset alone decides the value, so reordering the
+        /// lines does not change any code.
+        /// </summary>
+        WinHttpAutoProxyServiceError = WinHttpBase + 178,
+
+        WinHttpBadAutoProxyScript = WinHttpBase + 166,
+
+        WinHttpUnableToDownloadScript = WinHttpBase + 167,
+
+        WinHttpRedirectNeedsConfirmation = WinHttpBase + 168,
+
+        WinHttpNotInitialized = WinHttpBase + 172,
+
+        WinHttpSecureCertDateInvalid = WinHttpBase + 37,
+
+        WinHttpSecureCertCNInvalid = WinHttpBase + 38,
+
+        WinHttpClientAuthCertNeeded = WinHttpBase + 44,
+
+        WinHttpSecureInvalidCA = WinHttpBase + 45,
+
+        ErrorInternetSecCertErrors = WinHttpBase + 55,
+
+        ErrorInternetSecCertNoRev = WinHttpBase + 56,
+
+        WinHttpSecureCertRevFailed = WinHttpBase + 57,
+
+        WinHttpSecureChannelError = WinHttpBase + 157,
+
+        WinHttpSecureInvalidCert = WinHttpBase + 169,
+
+        WinHttpSecureCertRevoked = WinHttpBase + 170,
+
+        WinHttpSecureFailure = WinHttpBase + 175,
+
+        WinHttpSecureCertWrongUsage = WinHttpBase + 179,
+
+        WinHttpAutoDetectionFailed = WinHttpBase + 180,
+
+        WinHttpHeaderCountExceeded = WinHttpBase + 181,
+
+        WinHttpHeaderSizeOverflow = WinHttpBase + 182,
+
+        WinHttpChunkedEncodingHeaderSizeOverflow = WinHttpBase + 183,
+
+        WinHttpResponseDrainOverflow = WinHttpBase + 184,
+
+        WinHttpClientCertNoPrivateKey = WinHttpBase + 185,
+
+        WinHttpClientCertNoAccessPrivateKey = WinHttpBase + 186,
+
+        /// <summary>
+        /// 12190 and 12191 lie above WinHttpConst.WinHttpMaxError (12186), so a range check on that
+        /// constant does not include them.
+        /// </summary>
+        KerberosAuthenticationError = WinHttpBase + 190,
+
+        KerberosServerConnectionError = WinHttpBase + 191,
+
+        /// <summary>
+        /// Equals 50000. The members after it without an explicit value count up from here:
+        /// OtherInvalidUrl = 50001, OtherTooManyRedirects = 50002, and so on.
+        /// </summary>
+        OtherBase = WinHttpConst.OtherMinError - 1, //it is invalid number because this error must never be exposed.
+
+        OtherInvalidUrl,
+        OtherTooManyRedirects,
+        OtherDecompressionFailure,
+        OtherTooManyUrls,
+        OtherTooMuchTime,
+        OtherTooManyFrameRecursions,
+        OtherTooManyDomains,
+        OtherTooManyUrlsPerDomain,
+        OtherMissingReturnCode,
+        OtherDnsFailure,
+        OtherConnectionFailure,
+        OtherTooManyBytesUrl,
+        OtherTooManyBytesTest,
+        OtherResponseCodeFailure,
+        /// <summary>
+        /// Set explicitly, which leaves 50015 to 50018 unassigned; the implicit members after it
+        /// continue from 50020.
+        /// </summary>
+        OtherFileDownloadRejectionFailure = 50019,
+        OtherTooManyBytesTestFromObjectUrl,
+        OtherTooManyRedirectsTestFromObjectUrl,
+        OtherTooMuchTimeTest,
+        OtherSendFailure,
+        OtherReceiveFailure,
+        OtherResponseCodeFailureOK,
+        OtherInitializationFailure,
+        OtherBlockedByClient,
+        OtherFileUploadNotFound,
+        /// <summary>
+        /// The explicit value equals what implicit numbering would already give (50019 + 10);
+        /// inserting a member above it would now cause a compile-time clash check only against this
+        /// value, not a silent shift.
+        /// </summary>
+        OtherBlockedByResponse = 50029,
+
+        /// <summary>
+        /// A new numbered block; 50030 to 50050 are unassigned.
+        /// </summary>
+        OtherContentCompareFileFailure = 50051,
+        OtherContentComparePreviousFailure,
+        OtherContentCompareRegexFailure,
+        OtherContentSizeTestUrlFailure,
+        OtherContentSizePageFailure,
+        OtherContentCountRequestsFailure = 50056,
+        OtherContentCountHostsFailure,
+        OtherAddressFailure = 50058,
+        OtherAddressChildFailure,
+        OtherContentCompareHttpResponseCode = 50060,
+        OtherContentCompareHttpResponseHeaders = 50061,
+
+        /// <summary>
+        /// Transaction-step errors occupy 50101 to 50112.
+        /// </summary>
+        OtherNoTransactionSteps = 50101,
+        OtherInvalidTransactionNavigationLocation,
+        OtherNoTransactionNavigationOnFirstStep,
+        OtherNoTransactionNavigationOnLastStep,
+        OtherTooManyTransactionSteps,
+        OtherInvalidTransactionSubmitForm,
+        OtherTooMuchTimeTransactionTest,
+        OtherExpectedNextTransactionStep,
+        OtherNoEndToExecVerb,
+        OtherNoNavigateVerbForNavigatePostData,
+        OtherInvalidTransactionClickAndWait,
+        OtherTransactionStepItemFailure = 50112,
+
+        /// <summary>
+        /// 50113 is the last value inside WinHttpConst.OtherMaxError; the members from
+        /// OtherSslFailure (50114) upward lie above that bound.
+        /// </summary>
+        OtherSecureUnknownCertificateFailure = 50113,
+        OtherSslFailure = 50114,
+        OtherAuthorizationFailure,
+        OtherNetworkChangedFailure,
+        OtherSpdyProtocolError,
+        OtherInsufficientResources,
+        OtherFailed,
+        OtherTlsHandshakeTimeout,
+        OtherFileSizeMismatch,
+        OtherLocalWrite = 50122,
+
+        UnexpectedBrowserError = 50200,
+        UnexplainedInterstitialError = 50201,
+
+        /// <summary>
+        /// Base and Stop values mark the two ends of a reserved range rather than single errors.
+        /// For example, agent browser errors fall between 51000 and 53000.
+        /// </summary>
+        AgentBrowserErrorBase = 51000,
+        AgentBrowserErrorStop = 53000,
+
+        /// <summary>
+        /// Reserved range 55400 to 55600. Its width of 200 suggests a base plus an HTTP status
+        /// offset, but the shown code does not define the mapping.
+        /// </summary>
+        ResponseCodeFailureErrorBase = 55400,
+        ResponseCodeFailureErrorStop = 55600,
+
+        Authentication = 56000,
+        Http3ConnectionFailure = 56001,
+        Http3QuicConnect = 56002,
+        ProxyHandshake = 56003,
+        SslClientCertificate = 56004,
+        UnrecoverablePoll = 56005,
+
+        /// <summary>
+        /// 0xfffe = 65534 and 0xffff = 65535; they sit above every other range so they never
+        /// collide with a defined code.
+        /// </summary>
+        UnknownWindowsApiError = 0xfffe,
+        Unknown = 0xffff
+    }
+}

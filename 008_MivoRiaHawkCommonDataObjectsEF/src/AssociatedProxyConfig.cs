@@ -1,0 +1,65 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+
+// ReSharper disable once CheckNamespace
+namespace MivoRia.Hawk.Common.DataObjectsEF
+{
+    /// <summary>
+    /// associated_proxy_config type [Table(associated_proxy_config)]
+    /// </summary>
+    [Table("associated_proxy_config")]
+    public class AssociatedProxyConfig : IDataObject, ICreateDate
+    {
+        /// <summary>
+        /// ChangeLogId is a special ID that is the name of the PK on the table
+        /// </summary>
+        public Int64 ChangeLogId => Id;
+
+		/// <summary>
+		/// Id
+		/// </summary>
+		[DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        [Column("id")]
+        [Key]
+        public Int32 Id { get; set; }
+
+		/// <summary>
+		/// ObjectTypeId
+		/// </summary>
+		[Column("object_type_id")]
+        public Byte ObjectTypeId { get; set; }
+
+		/// <summary>
+		/// ObjectId
+		/// </summary>
+		[Column("object_id")]
+        public Int64 ObjectId { get; set; }
+
+		/// <summary>
+		/// ProxyConfigId
+		/// </summary>
+		[Column("proxy_config_id")]
+        public Int32 ProxyConfigId { get; set; }
+
+		/// <summary>
+		/// DivisionId
+		/// </summary>
+		[Column("division_id")]
+        public Int32 DivisionId { get; set; }
+
+		/// <summary>
+		/// CreateDate
+		/// </summary>
+		[Column("create_date")]
+        public DateTime CreateDate { get; set; }
+
+		/// <summary>
+		/// CreateContactId
+		/// </summary>
+		[Column("create_contact_id")]
+        public Int32? CreateContactId { get; set; }
+
+	}
+}

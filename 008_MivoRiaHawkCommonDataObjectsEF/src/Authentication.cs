@@ -1,0 +1,107 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+
+// ReSharper disable once CheckNamespace
+namespace MivoRia.Hawk.Common.DataObjectsEF
+{
+    /// <summary>
+    /// authentication type [Table(authentication)]
+    /// </summary>
+    [Table("authentication")]
+    public class Authentication : IDataObject, IChangeAndCreateDate
+    {
+        /// <summary>
+        /// ChangeLogId is a special ID that is the name of the PK on the table
+        /// </summary>
+        public Int64 ChangeLogId => Id;
+
+		/// <summary>
+		/// Id
+		/// </summary>
+		[DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        [Column("id")]
+        [Key]
+        public Int32 Id { get; set; }
+
+		/// <summary>
+		/// DivisionId
+		/// </summary>
+		[Column("division_id")]
+        public Int32 DivisionId { get; set; }
+
+		/// <summary>
+		/// ObjectTypeId
+		/// </summary>
+		[Column("object_type_id")]
+        public Byte ObjectTypeId { get; set; }
+
+		/// <summary>
+		/// ObjectId
+		/// </summary>
+		[Column("object_id")]
+        public Int64 ObjectId { get; set; }
+
+		/// <summary>
+		/// StatusTypeId
+		/// </summary>
+		[Column("status_type_id")]
+        public Byte StatusTypeId { get; set; }
+
+		/// <summary>
+		/// AuthenticationTypeId
+		/// </summary>
+		[Column("authentication_type_id")]
+        public Byte AuthenticationTypeId { get; set; }
+
+		/// <summary>
+		/// AuthenticationAlias
+		/// </summary>
+		[Column("authentication_alias")]
+        public String AuthenticationAlias { get; set; }
+
+		/// <summary>
+		/// AuthenticationUsername
+		/// </summary>
+		[Column("authentication_username")]
+        public Byte[] AuthenticationUsername { get; set; }
+
+		/// <summary>
+		/// AuthenticationPassword
+		/// </summary>
+		[Column("authentication_password")]
+        public Byte[] AuthenticationPassword { get; set; }
+
+		/// <summary>
+		/// AuthenticationKey
+		/// </summary>
+		[Column("authentication_key")]
+        public Byte[] AuthenticationKey { get; set; }
+
+		/// <summary>
+		/// ChangeDate
+		/// </summary>
+		[Column("change_date")]
+        public DateTime ChangeDate { get; set; }
+
+		/// <summary>
+		/// ChangeContactId
+		/// </summary>
+		[Column("change_contact_id")]
+        public Int32? ChangeContactId { get; set; }
+
+		/// <summary>
+		/// CreateDate
+		/// </summary>
+		[Column("create_date")]
+        public DateTime CreateDate { get; set; }
+
+		/// <summary>
+		/// CreateContactId
+		/// </summary>
+		[Column("create_contact_id")]
+        public Int32? CreateContactId { get; set; }
+
+	}
+}

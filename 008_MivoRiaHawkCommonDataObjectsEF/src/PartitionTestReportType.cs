@@ -1,0 +1,37 @@
+#pragma warning disable 108
+namespace MivoRia.Hawk.Common.DataObjectsEF
+{
+    using System;
+    using System.ComponentModel.DataAnnotations.Schema;
+    using System.ComponentModel.DataAnnotations;
+
+    using DataObjects;
+
+    /// <summary>
+    /// Lookup table keyed by a byte identity, following the same layout as the measurement and data
+    /// type tables.
+    /// </summary>
+    [Table("partition_test_report_type")]
+    public class PartitionTestReportType
+    {
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        [Column("id")]
+        [Key]
+        public byte Id { get; set; }
+
+        [Column("name")]
+        public string Name { get; set; }
+
+        [Column("name_string_key_id")]
+        public int? NameStringKeyId { get; set; }
+
+        [Column("description")]
+        public string Description { get; set; }
+
+        [Column("description_string_key_id")]
+        public int? DescriptionStringKeyId { get; set; }
+
+        [Column("create_date")]
+        public DateTime CreateDate { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MivoRia.Common.Server.HttpCompat
+{
+    public enum SameSiteMode
+    {
+        None,
+        Lax,
+        Strict
+    }
+}

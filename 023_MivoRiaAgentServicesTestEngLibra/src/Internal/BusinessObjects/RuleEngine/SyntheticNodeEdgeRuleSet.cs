@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
+using MivoRia.Agent.Services.TestEng.Library.Internal.Policies;
+
+namespace MivoRia.Agent.Services.TestEng.Library.Internal.BusinessObjects.RuleEngine;
+
+/// <summary>
+/// This class adds no rules of its own. Its rules come from the browser base and the policy for
+/// Edge.
+/// </summary>
+internal class SyntheticNodeEdgeRuleSet : AbstractWebBrowserRuleset
+{
+    public SyntheticNodeEdgeRuleSet(IDebugOnErrorRulesPolicy debugOnErrorRulesPolicy) : base(debugOnErrorRulesPolicy)
+    {
+        UpdateRulesFromPolicy(AvailableMonitorTypeFlags.Edge);
+    }
+
+    protected override ISet<Rule> Rules { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace MivoRia.Api.Insight.Core
+{
+	/// <summary>
+	/// Category of a configuration parameter error.
+	/// </summary>
+	public enum ConfigParameterExceptionErrorCode
+	{
+		NotSpecified,
+		InvalidRange,
+		InvalidType,
+		InvalidConditionFlag,
+	}
+}

@@ -1,0 +1,26 @@
+using Autofac;
+using MivoRia.Agent.Domain.Entities.Locator.Interfaces;
+using MivoRia.Agent.Foundation.Container;
+using MivoRia.Agent.Services.DeployEng.Library.Internal.Interfaces;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+
+namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Locator
+{
+    internal class LocatorIncludeSourceConverter :
+        CustomCreationConverter<ILocatorIncludeSource>, ILocatorConverter
+    {
+        private IContainerScopeProvider _ContainerProvider { get; set; }
+
+        public LocatorIncludeSourceConverter(IContainerScopeProvider containerProvider)
+        {
+            _ContainerProvider = containerProvider;
+        }
+
+        public override ILocatorIncludeSource Create(Type objectType)
+        {
+            return _ContainerProvider.GlobalScope.Resolve<ILocatorIncludeSource>();
+        }
+    }
+}

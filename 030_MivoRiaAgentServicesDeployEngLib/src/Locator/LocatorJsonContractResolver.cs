@@ -1,0 +1,12 @@
+using Newtonsoft.Json.Serialization;
+
+namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Locator
+{
+    internal class LocatorJsonContractResolver : DefaultContractResolver
+    {
+        public LocatorJsonContractResolver()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Autofac;
+using MivoRia.Agent.Domain.Entities.Locator.Interfaces;
+using MivoRia.Agent.Foundation.Container;
+using MivoRia.Agent.Services.DeployEng.Library.Internal.Interfaces;
+using Newtonsoft.Json.Converters;
+using System;
+
+namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Locator
+{
+    internal class PlatformTypeDirectivesConverter :
+        CustomCreationConverter<IPlatformTypeDirectives>, ILocatorConverter
+    {
+        private IContainerScopeProvider _ContainerProvider { get; set; }
+
+        public PlatformTypeDirectivesConverter(IContainerScopeProvider containerProvider)
+        {
+            _ContainerProvider = containerProvider;
+        }
+
+        public override IPlatformTypeDirectives Create(Type objectType)
+        {
+            return _ContainerProvider.GlobalScope.Resolve<IPlatformTypeDirectives>();
+        }
+    }
+}

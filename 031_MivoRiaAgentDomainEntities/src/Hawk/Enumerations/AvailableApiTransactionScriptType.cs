@@ -1,0 +1,13 @@
+namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
+	/// <summary>
+	/// Numbering starts at 1, so a default of 0 is not a valid script type.
+	/// </summary>
+	public enum AvailableApiTransactionScriptType {
+		Selenium = 1,
+		JavaScript = 2,
+		Playwright = 3,
+		Puppeteer = 4,
+		JSON = 5,
+		JavaScriptV2 = 6
+	}
+}

@@ -1,0 +1,76 @@
+namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
+{
+    /// <summary>
+    /// Values run without gaps from 0x00 to 0x3D (61), so the next device takes 0x3E (62). The
+    /// values are written in hex: for example, IPhone15 is 0x1A, which is 26. The order follows the
+    /// assigned numbers, not the device names, so sort by value.
+    /// </summary>
+    public enum AvailableUserAgentType : int
+    {
+        /// <summary>
+        /// None is 0, so an unset field reads as None.
+        /// </summary>
+        None            = 0x00000000,
+        IE              = 0x00000001,
+        Chrome          = 0x00000002,
+        Android         = 0x00000003,
+        IPhone          = 0x00000004,
+        IPad2           = 0x00000005,
+        KindleFire      = 0x00000006,
+        GalaxyTab       = 0x00000007,
+        IPhone5         = 0x00000008,
+        IPadMini        = 0x00000009,
+        GalaxyNote      = 0x0000000A,
+        Nexus7          = 0x0000000B,
+        Nexus4          = 0x0000000C,
+        NokiaLumia920   = 0x0000000D,
+        IPhone6         = 0x0000000E,
+        BlackBerryZ30   = 0x0000000F,
+        GalaxyS4        = 0x00000010,
+        HTCOneX         = 0x00000011,
+        LGOptimusG      = 0x00000012,
+        DroidRazrHD     = 0x00000013,
+        Nexus6          = 0x00000014,
+        IPhone6s        = 0x00000015,
+        GalaxyS6        = 0x00000016,
+        IPhone7         = 0x00000017,
+        GooglePixel     = 0x00000018,
+        GalaxyS8        = 0x00000019,
+        IPhone15        = 0x0000001A,
+        GalaxyS22       = 0x0000001B,
+        GalaxyS22Plus   = 0x0000001C,
+        GalaxyS22Ultra  = 0x0000001D,
+        GalaxyS21       = 0x0000001E,
+        GalaxyS21Plus   = 0x0000001F,
+        GalaxyS21Ultra  = 0x00000020,
+        GalaxyS20       = 0x00000021,
+        GalaxyS20Plus   = 0x00000022,
+        GalaxyS20Ultra  = 0x00000023,
+        GalaxyS9        = 0x00000024,
+        GalaxyS9Plus    = 0x00000025,
+        GooglePixel6    = 0x00000026,
+        GooglePixel6Pro = 0x00000027,
+        GooglePixel5    = 0x00000028,
+        GooglePixel4    = 0x00000029,
+        GooglePixel4XL  = 0x0000002A,
+        GooglePixel7    = 0x0000002B,
+        GooglePixel7Pro = 0x0000002C,
+        GalaxyS23       = 0x0000002D,
+        GalaxyS23Ultra  = 0x0000002E,
+        IPhone12        = 0x0000002F,
+        IPhone12Pro     = 0x00000030,
+        IPhone13        = 0x00000031,
+        IPhone13Pro     = 0x00000032,
+        IPhone16Pro     = 0x00000033,
+        IPhone16Plus    = 0x00000034,
+        SamsungGalaxyS25Ultra  = 0x00000035,
+        MotoGStylus     = 0x00000036,
+        HTCDesire20Plus = 0x00000037,
+        MotoGPower      = 0x00000038,
+        GooglePixel4a   = 0x00000039,
+        SamsungGalaxyTabA7Lite = 0x0000003A,
+        GooglePixelTablet = 0x0000003B,
+        GooglePixel5a     = 0x0000003C,
+        IPad8Gen          = 0x0000003D,
+    }
+}

@@ -1,0 +1,13 @@
+using MivoRia.Agent.Domain.Entities.Hawk.Agent.Models;
+using MivoRia.Agent.Domain.ValueTypes.Version;
+
+namespace MivoRia.Agent.Domain.Entities.Locator.Interfaces;
+
+/// <summary>
+/// Signature sits alongside the directives it covers.
+/// </summary>
+public interface ILocatorDirectives : ILocatorInterface
+{
+    string Signature { get; }
+    IDirectivesDirectives Directives { get; }
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using MivoRia.Agent.Domain.Entities.Locator.Interfaces;
+
+namespace MivoRia.Agent.Domain.Entities.Locator.Models
+{
+	/// <inheritdoc />
+	public class DirectivesDirectives : IDirectivesDirectives
+	{
+		#region IDirectivesDirectives Members
+
+		/// <summary>
+		/// Maps Aliases to the collection of replacements.
+		/// </summary>
+		/// <remarks>
+		/// {@.AliasName} will be replaced automatically with all of the list entries for that key.
+		/// </remarks>
+		public IDictionary<string, IList<string>> Aliases { get; set; }
+
+		/// <summary>
+		/// The as-cast gives null unless the assigned dictionary itself implements the read-only
+		/// type with IReadOnlyList values; a plain Dictionary&lt;string, IList&lt;string&gt;&gt;
+		/// does not.
+		/// </summary>
+		IReadOnlyDictionary<string, IReadOnlyList<string>> IDirectivesDirectives.Aliases =>
+			Aliases as IReadOnlyDictionary<string, IReadOnlyList<string>>;
+
+		/// <summary>
+		/// Determines if any include files are present.
+		/// </summary>
+		/// <remarks>
+		/// Each file inserted into the Directives object will have it's <see cref="LocatorIncludeSource"/> 
+		/// data merged into the <see cref="Nodes"/> and <see cref="Platforms"/>. 
+		/// When included files are inserted, any <see cref="Aliases"/> data will be merged. Conflicting entries will overwrite 
+		/// the earlier defined <see cref="Aliases"/>.
+		/// </remarks>
+		public IList<ILocatorIncludeSource> Includes { get; set; }
+
+		/// <summary>
+		/// Null unless the assigned list also implements IReadOnlyList; List&lt;T&gt; and arrays
+		/// do.
+		/// </summary>
+		IReadOnlyList<ILocatorIncludeSource> IDirectivesDirectives.Includes =>
+			Includes as IReadOnlyList<ILocatorIncludeSource>;
+
+		public ITargetNodesList Nodes { get; set; }
+		
+		ITargetNodesList IDirectivesDirectives.Nodes => Nodes;
+
+		/// <summary>
+		/// Contains the data for each platform and its associated
+		/// architectures and nodes.
+		/// </summary>
+		public IDictionary<string, IPlatformTypeDirectives> Platforms { get; set; }
+
+		/// <summary>
+		/// Null unless the assigned dictionary implements IReadOnlyDictionary with the same value
+		/// type; Dictionary&lt;TKey, TValue&gt; does.
+		/// </summary>
+		IReadOnlyDictionary<string, IPlatformTypeDirectives> IDirectivesDirectives.Platforms =>
+			Platforms as IReadOnlyDictionary<string, IPlatformTypeDirectives>;
+
+		#endregion
+	}
+}

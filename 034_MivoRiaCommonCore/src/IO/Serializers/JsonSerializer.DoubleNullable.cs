@@ -1,0 +1,31 @@
+using System;
+
+namespace MivoRia.Common.Core.IO.Serializers
+{
+	public class JsonSerializerDoubleNullable : JsonSerializerDoubleBase<Nullable<Double>>
+	{
+		public override string GetDeserializationCode(SerializationManager manager, string binaryReaderVariable)
+		{
+			if (manager.Type == typeof(Double))
+			{
+				// Same rule as the non-nullable serializer, with nullable reads so that nil passes
+				// through.
+				if (manager.MinDouble > Double.MinValue || manager.MaxDouble < Double.MaxValue)
+				{
+					return String.Format("SerializationUtility.ValidateNullabelDouble(JsonObject.ReadMessagePackNullableDouble({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
+				}
+			}
+			if (manager.Type == typeof(Single))
+			{
+				// The bounds are formatted into the generated code with the current culture's
+				// ToString.
+				if (manager.MinDouble > Single.MinValue || manager.MaxDouble < Single.MaxValue)
+				{
+					return String.Format("SerializationUtility.ValidateNullableFloat(JsonObject.ReadMessagePackNullableSingle({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
+				}
+			}
+
+			return base.GetDeserializationCode(manager, binaryReaderVariable);
+		}
+	}
+}

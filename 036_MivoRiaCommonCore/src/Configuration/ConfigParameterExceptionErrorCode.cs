@@ -1,0 +1,13 @@
+namespace MivoRia.Common.Core.Configuration
+{
+    /// <summary>
+    /// NotSpecified is 0, the value of an unset code.
+    /// </summary>
+    public enum ConfigParameterExceptionErrorCode
+    {
+        NotSpecified,
+        InvalidRange,
+        InvalidType,
+        InvalidConditionFlag
+    };
+}

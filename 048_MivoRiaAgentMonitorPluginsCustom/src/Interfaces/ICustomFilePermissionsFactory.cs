@@ -1,0 +1,7 @@
+namespace MivoRia.Agent.Monitor.Plugins.CustomTestMonitor.Interfaces
+{
+    internal interface ICustomFilePermissionsFactory
+    {
+        IFilePermissions Create();
+    }
+}

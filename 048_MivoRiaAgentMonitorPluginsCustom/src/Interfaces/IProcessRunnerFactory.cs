@@ -1,0 +1,8 @@
+using MivoRia.Agent.Monitor.Plugins.ProcessHandler.Interfaces;
+
+namespace MivoRia.Agent.Monitor.Plugins.CustomTestMonitor.Interfaces;
+
+interface IProcessRunnerFactory
+{
+    IProcessRunner Create();
+}

@@ -1,0 +1,18 @@
+namespace MivoRia.Agent.Foundation.IO.Enums
+{
+    public enum CacheStatus
+    {
+        /// <summary>
+        /// Nothing written yet, and no buffer is allocated.
+        /// </summary>
+        New,        //new cache stream   
+        /// <summary>
+        /// All data is held in memory.
+        /// </summary>
+        Resident,   //MemoryStream
+        /// <summary>
+        /// Data lives in the file, either as a spill or in read mode.
+        /// </summary>
+        External    //FileStream
+    }
+}

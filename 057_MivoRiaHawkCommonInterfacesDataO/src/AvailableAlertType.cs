@@ -1,0 +1,47 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Represents the available alert types.
+    /// </summary>
+    public enum AvailableAlertType : int
+    {
+        /// <summary>
+        /// These values follow a numbering separate from the AvailableAlertSubtype blocks. For
+        /// example, HttpHeaderMatch is 5 here while its subtypes use 30-35, so one cannot be
+        /// derived from the other by arithmetic.
+        /// </summary>
+        None = 0,
+        Exits = 1,
+        ByteLength = 2,
+        ContentMatch = 3,
+        HostFailure = 4,
+        HttpHeaderMatch = 5,
+        TagFailure = 6,
+        ResponseTime = 7,
+        Traffic = 8,
+        PageFailure = 9,
+        CustomTestData = 10,
+        ScriptFailure = 11,
+        Ping = 12,
+        Requests = 13,
+        ContentZone = 14,
+        Availability = 15,
+        Address = 16,
+        Dns = 17,
+        GlimpseCounter = 18,
+        GlimpseRate = 19,
+        Path = 20,
+        Score = 21,
+        Wifi = 22,
+        Asn = 23,
+        WebPageTest = 24,
+        Endpoint = 25,
+        SyntheticExperienceScore = 26,
+        InternetWeather = 27,
+        Ecn = 28,
+        Tracing = 29,
+        DivisionWide = 30,
+        Bgp = 31,
+        Slo = 32,
+    }
+}

@@ -1,0 +1,18 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Represents a list of authentication methods.
+    /// </summary>
+    public enum AvailableAuthenticationType : int
+    {
+        /// <summary>
+        /// Represents a username/password type of toke validation step.
+        /// </summary>
+        UsernamePassword = 0,
+
+        /// <summary>
+        /// Represents a token based type of token validation step.
+        /// </summary>
+        Token,
+    }
+}

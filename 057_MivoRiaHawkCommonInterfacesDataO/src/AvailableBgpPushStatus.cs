@@ -1,0 +1,14 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+/// <summary>
+/// Lists the bgp push status options that can be attributed to a bgp eventual push.
+/// </summary>
+public enum AvailableBgpPushStatus : byte
+{
+/// <summary>
+/// Stored as a byte; FullStateOnly must stay 1 wherever the value is persisted or exchanged.
+/// </summary>
+Default = 0,
+FullStateOnly = 1
+}
+}

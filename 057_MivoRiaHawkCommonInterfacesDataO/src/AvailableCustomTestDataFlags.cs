@@ -1,0 +1,18 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+public enum AvailableCustomTestDataFlags
+{
+/// <summary>
+/// These numbers are sequential, not powers of two, so values like ChildrenChecking 3 cannot be
+/// combined as bits despite the name.
+/// </summary>
+None = 0,
+FormatHttpHeaderKey = 1,
+MetricCounter = 2,
+ChildrenChecking = 3,
+MetricTimingSeconds = 4,
+MetricTimingMicroSeconds = 5,
+ForGlimpseFlex = 6,
+FormatJson = 7
+}
+}

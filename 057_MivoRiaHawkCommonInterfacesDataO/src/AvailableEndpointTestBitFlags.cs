@@ -1,0 +1,14 @@
+using System;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+	/// <summary>
+	/// Stored as a byte, so no more than eight flags fit.
+	/// </summary>
+	[Flags]
+	public enum AvailableEndpointTestBitFlags : byte
+	{
+		None = 0,
+		TcpTraceRouteFallbackToIcmp = 1
+	}
+}

@@ -1,0 +1,405 @@
+using System;
+using ProtoBuf;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Serialized with protobuf-net, so existing numbers must never change. Value n lines up with
+    /// bit 1 &lt;&lt; n in AvailableMonitorTypeFlags; for example, SyntheticNodeSsl=31 matches
+    /// 2_147_483_648.
+    /// </summary>
+    [ProtoContract]
+    public enum AvailableMonitorType
+    {
+        /// <summary>
+        /// Zero is the default protobuf value, so an unset field reads as SyntheticNode.
+        /// </summary>
+        [ProtoEnum]SyntheticNode=0,
+        [ProtoEnum]RealUser=1,
+        [ProtoEnum]SyntheticNodeSingleObject=2,
+        [ProtoEnum]SyntheticNodeEmulated=3,
+        [ProtoEnum]SyntheticNodeBrowserFeoDesktop=4,
+        [ProtoEnum]SyntheticNodeMqtt=5,
+        [ProtoEnum]SyntheticNodeImap=6,
+        [ProtoEnum]SyntheticNodeNtp=7,
+        [ProtoEnum]SyntheticNodePing=8,
+        [ProtoEnum]SyntheticNodeTraceRoute=9,
+        [ProtoEnum]SyntheticNodeDnsTrace=10,
+        [ProtoEnum]SyntheticNodePingTcp=11,
+        [ProtoEnum]SyntheticNodeDnsExperience=12,
+        [ProtoEnum]SyntheticNodeDnsDirect=13,
+        [ProtoEnum]SyntheticNodeTraceRouteUdp=14,
+        [ProtoEnum]SyntheticNodePortTcp=15,
+        [ProtoEnum]SyntheticNodeFtp=16,
+        [ProtoEnum]SyntheticNodeApiRealTimeSummary=17,
+        [ProtoEnum]SyntheticNodeBrowserChrome=18,
+        [ProtoEnum]SyntheticNodeEmulatedPlus=19,
+        [ProtoEnum]SyntheticNodeEmulatedPlusMobile=20,
+        [ProtoEnum]SyntheticNodeSmtp=21,
+        [ProtoEnum]SyntheticNodePortUdp=22,
+        [ProtoEnum]SyntheticNodePingUdp=23,
+        [ProtoEnum]SyntheticNodeStreaming=24,
+        [ProtoEnum]SyntheticNodeEmulatedApi=25,
+        [ProtoEnum]SyntheticNodeBrowserMobile=26,
+        [ProtoEnum]SyntheticNodeSftp=27,
+        [ProtoEnum]SyntheticNodeSsh=28,
+        [ProtoEnum]SyntheticNodeTraceRouteTcp=29,
+        [ProtoEnum]SyntheticNodeWebSocket=30,
+        [ProtoEnum]SyntheticNodeSsl=31,
+        [ProtoEnum]SyntheticNodeWifi=32,
+        [ProtoEnum]SyntheticNodeShellScript=33,
+        [ProtoEnum]SyntheticNodeBgp=34,
+        [ProtoEnum]SyntheticNodeTraceRouteSack=35,
+        [ProtoEnum]BandwidthTest=36,
+        [ProtoEnum]WebPageTest=37,
+        [ProtoEnum]UploadLogFile=38,
+        [ProtoEnum]SyntheticNodeEdge=39,
+        [ProtoEnum]Nprobe=40,
+        [ProtoEnum]SyntheticNodeBgpBasic=41,
+        [ProtoEnum]SyntheticNodeTraceRouteQuic=42,
+
+        /// <summary>
+        /// Value 43 matches NprobeRFactor = 1 &lt;&lt; 43 in the flags enum.
+        /// </summary>
+        [ProtoEnum]NprobeRFactor=43,
+        /// <summary>
+        /// No member of AvailableMonitorTypeFlags corresponds to this value.
+        /// </summary>
+        [ProtoEnum]BgpPeerStatus=44
+    }
+
+    /// <summary>
+    /// Declared as long because bits go up to 1 &lt;&lt; 43; int would overflow past
+    /// SyntheticNodeWebSocket at 1 &lt;&lt; 30. Combine flags with bitwise OR.
+    /// </summary>
+    [Flags]
+    public enum AvailableMonitorTypeFlags:long
+    {
+        /// <summary>
+        /// Synthetic monitor type.
+        /// </summary>
+        SyntheticNode = 1,
+        /// <summary>
+        /// Real usage monitoring type.
+        /// </summary>
+        RealUser = 2,
+        /// <summary>
+        /// Synthetic custom object - custom object are single transactions a customer runs as 'one off' or random requirements, they are not onboarded as full tests if possible.
+        /// </summary>
+        SyntheticNodeSingleObject = 4,
+        /// <summary>
+        /// Synthetic emulated monitor type.
+        /// </summary>
+        SyntheticNodeEmulated = 8,
+        /// <summary>
+        /// Synthetic feo headless monitor type.
+        /// </summary>
+        SyntheticNodeBrowserFeoDesktop = 16,
+        /// <summary>
+        /// Synthetic Mqtt monitor type.
+        /// </summary>
+        SyntheticNodeMqtt = 32,
+        /// <summary>
+        /// Synthetic Imap monitor type.
+        /// </summary>
+        SyntheticNodeImap = 64,
+        /// <summary>
+        /// Synthetic Ntp monitor type.
+        /// </summary>
+        SyntheticNodeNtp = 128,
+        /// <summary>
+        /// Synthetic Ping monitor type.
+        /// </summary>
+        SyntheticNodePing = 256,
+        /// <summary>
+        /// Synthetic TraceRoute monitor type.
+        /// </summary>
+        SyntheticNodeTraceRoute = 512,
+        /// <summary>
+        /// Synthetic DnsTrace monitor type.
+        /// </summary>
+        SyntheticNodeDnsTrace = 1024,
+        /// <summary>
+        /// Synthetic PingTcp monitor type.
+        /// </summary>
+        SyntheticNodePingTcp = 2048,
+        /// <summary>
+        /// Synthetic DnsExperience monitor type.
+        /// </summary>
+        SyntheticNodeDnsExperience = 4096,
+        /// <summary>
+        /// Synthetic DnsDirect monitor type.
+        /// </summary>
+        SyntheticNodeDnsDirect = 8192,
+        /// <summary>
+        /// Synthetic TraceRouteUdp monitor type.
+        /// </summary>
+        SyntheticNodeTraceRouteUdp = 16384,
+        /// <summary>
+        /// Synthetic PortTcp monitor type.
+        /// </summary>
+        SyntheticNodePortTcp = 32768,
+        /// <summary>
+        /// Synthetic Ftp monitor type.
+        /// </summary>
+        SyntheticNodeFtp = 65536,
+        /// <summary>
+        /// Synthetic ApiRealTimeSummary monitor type.
+        /// </summary>
+        SyntheticNodeApiRealTimeSummary = 131072,
+        /// <summary>
+        /// Synthetic Browser (Chrome) monitor type.
+        /// </summary>
+        SyntheticNodeBrowserChrome = 262144,
+        /// <summary>
+        /// Synthetic Emulated Plus monitor type.
+        /// </summary>
+        SyntheticNodeEmulatedPlus = 524288,
+        /// <summary>
+        /// Synthetic Emulated Plus Mobile monitor type.
+        /// </summary>
+        SyntheticNodeEmulatedPlusMobile = 1048576,
+        /// <summary>
+        /// Synthetic SMTP monitor type.
+        /// </summary>
+        SyntheticNodeSmtp = 2097152,
+        /// <summary>
+        /// Synthetic PortUdp monitor type.
+        /// </summary>
+        SyntheticNodePortUdp = 4194304,
+        /// <summary>
+        /// Synthetic Ping Udp monitor type.
+        /// </summary>
+        SyntheticNodePingUdp = 8388608,
+        /// <summary>
+        /// Synthetic streamin monitor type.
+        /// </summary>
+        SyntheticNodeStreaming = 16777216,
+        /// <summary>
+        /// Synthetic Emulated API monitor type.
+        /// </summary>
+        SyntheticNodeEmulatedApi = 33554432,
+        /// <summary>
+        /// Synthetic browser mobile monitor type.
+        /// </summary>
+        SyntheticNodeBrowserMobile = 67108864,
+        /// <summary>
+        /// Synthetic SFTP monitor type.
+        /// </summary>
+        SyntheticNodeSftp = 134217728,
+        /// <summary>
+        /// Synthetic SSH monitor type.
+        /// </summary>
+        SyntheticNodeSsh = 268435456,
+        /// <summary>
+        /// Synthetic Trace Route TCP monitor type.
+        /// </summary>
+        SyntheticNodeTraceRouteTcp = 536870912,
+        /// <summary>
+        /// Synthetic Web Socket monitor type.
+        /// </summary>
+        SyntheticNodeWebSocket = 1_073_741_824,
+        /// <summary>
+        /// Synthetic Ssl monitor type.
+        /// </summary>
+        SyntheticNodeSsl = 2_147_483_648,
+        /// <summary>
+        /// Synthetic Wifi monitor type.
+        /// </summary>
+        SyntheticNodeWifi = 4_294_967_296,
+        /// <summary>
+        /// Synthetic Shell script monitor type.
+        /// </summary>
+        SyntheticNodeShellScript = 8_589_934_592,
+        /// <summary>
+        /// Synthetic Bgp monitor type.
+        /// </summary>
+        SyntheticNodeBgp = 17_179_869_184,
+        /// <summary>
+        /// Synthetic TraceRouteSack monitor type.
+        /// </summary>
+        SyntheticNodeTraceRouteSack = 34_359_738_368,
+        /// <summary>
+        /// Bandwidth monitor type.
+        /// </summary>
+        BandwidthTest = 68_719_476_736,
+        /// <summary>
+        /// Web-Page-Test monitor type.
+        /// </summary>
+        WebPageTest = 137_438_953_472,
+        /// <summary>
+        /// UploadLogFile monitor type.
+        /// </summary>
+        UploadLogFile = 274_877_906_944,
+        /// <summary>
+        /// Synthetic Edge monitor type.
+        /// </summary>
+        SyntheticNodeEdge = 549_755_813_888,
+        /// <summary>
+        /// Synthetic Nprobe monitor type.
+        /// </summary>
+        Nprobe = 1_099_511_627_776,
+        /// <summary>
+        /// Synthetics Bgp basic monitor type.
+        /// </summary>
+        SyntheticNodeBgpBasic = 2_199_023_255_552,
+        /// <summary>
+        /// Synthetic - Quic Trace Route monitor type.
+        /// </summary>
+        SyntheticNodeTraceRouteQuic = 4_398_046_511_104,
+        /// <summary>
+        /// Nprobe R-Factor
+        /// </summary>
+        NprobeRFactor = 8_796_093_022_208,
+    }
+
+    /// <summary>
+    /// Monitor type groupings...
+    /// </summary>
+    public enum AvailableMonitorTypeGroup:long
+    {
+        /// <summary>
+        /// Web group.
+        /// </summary>
+        Web=549824757773,
+        /// <summary>
+        /// Transaction group.
+        /// </summary>
+        Transaction = 67371017,
+        /// <summary>
+        /// Transaction group.
+        /// </summary>
+        HtmlCode = 67371017,
+
+        /// <summary>
+        /// Api group.
+        /// </summary>
+        Api = 33554432,
+
+        /// <summary>
+        /// Streaming group.
+        /// </summary>
+        Streaming = 16777216,
+
+        /// <summary>
+        /// Ftp group.
+        /// </summary>
+        Ftp = 65536,
+
+        /// <summary>
+        /// Tcp group.
+        /// </summary>
+        Tcp = 4227072,
+
+        /// <summary>
+        /// Dns group.
+        /// </summary>
+        Dns = 12288,
+
+        /// <summary>
+        /// Smtp group.
+        /// </summary>
+        Smtp = 2097152,
+
+        /// <summary>
+        /// Ping group.
+        /// </summary>
+        Ping = 8390912,
+        /// <summary>
+        /// Debug-On-Error Ping group.
+        /// </summary>
+        DebugOnErrorPing = 256,
+        /// <summary>
+        /// Ssh group.
+        /// </summary>
+        Ssh = 8858370048,
+
+        /// <summary>
+        /// TraceRoute group.
+        /// </summary>
+        TraceRoute = 4432943137280,
+
+        /// <summary>
+        /// WebSocket group.
+        /// </summary>
+        WebSocket = 1073741824,
+
+        /// <summary>
+        /// Ntp group.
+        /// </summary>
+        Ntp = 128,
+        /// <summary>
+        /// Waterfall (isWaterfall = true) group.
+        /// </summary>
+        WaterfallSynthetic=2778164211949,
+
+        /// <summary>
+        /// Synthetic group.
+        /// </summary>
+        Synthetic = 7215410707437,
+
+        /// <summary>
+        /// Real user group.
+        /// </summary>
+        Real = 2,
+        /// <summary>
+        /// Imap group.
+        /// </summary>
+        Imap=64,
+        /// <summary>
+        /// Mqtt group.
+        /// </summary>
+        Mqtt=32,
+
+        /// <summary>
+        /// Being used to query data where all monitor types requested.
+        /// </summary>
+        Bulk=549824757773,
+
+        /// <summary>
+        /// Ssl group.
+        /// </summary>
+        Ssl=2147483648,
+
+        /// <summary>
+        /// Wifi group.
+        /// </summary>
+        Wifi=4294967296,
+
+        /// <summary>
+        /// Bgp group.
+        /// </summary>
+        Bgp=2216203124736,
+
+        /// <summary>
+        /// Node to node group.
+        /// </summary>
+        NodeToNode=4432951528192,
+        
+        /// <summary>
+        /// Bandwidth group.
+        /// </summary>
+        Bandwidth=68719476736,
+
+        /// <summary>
+        /// Web-Page-Test group.
+        /// </summary>
+        WebPageTest=137438953472,
+
+        /// <summary>
+        /// Playwright
+        /// </summary>
+        Playwright=549756076032,
+
+        /// <summary>
+        /// Puppeteer
+        /// </summary>
+        Puppeteer=262144,
+
+        // Note: This should stay in sync with .net monitor types set.
+        /// <summary>
+        /// All enums.
+        /// </summary>
+        All = 7215410707439
+    }
+}

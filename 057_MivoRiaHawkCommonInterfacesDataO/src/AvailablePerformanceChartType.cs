@@ -1,0 +1,16 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Implicit values from 0; append new members at the end.
+    /// </summary>
+    public enum AvailablePerformanceChartType
+    {
+        Default,
+        Scatterplot,
+        Statistical,
+        Histogram,
+        Cumulative,
+        HeatMap,
+        Visualization
+    }
+}

@@ -1,0 +1,14 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Implicit values from 0; append new members at the end.
+    /// </summary>
+    public enum AvailablePerformanceReportType
+    {
+        DivisionOverview,
+        TransactionOverview,
+        TransactionOverviewAvailability,
+        CustomPerformanceOverview,
+        DataviewPerformanceOverview
+    }
+}

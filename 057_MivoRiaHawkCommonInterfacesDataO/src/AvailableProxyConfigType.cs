@@ -1,0 +1,13 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Byte-backed with implicit values from 0.
+    /// </summary>
+    public enum AvailableProxyConfigType : byte
+    {
+        EnterpriseAgentProxy,
+        Direct,
+        Static,
+        ProxyAutoConfig
+    }
+}

@@ -1,0 +1,12 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Implicit values from 0; append new members at the end.
+    /// </summary>
+    public enum AvailableRecipientType
+    {
+        Contact,
+        ContactGroup,
+        Email
+    }
+}

@@ -1,0 +1,9 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    public enum AvailableSelfZoneMatchingOptions
+    {
+        TestUrl,
+        Wildcard,
+        Regex,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    public enum AvailableShutdownAction
+    {
+        None = 0,
+        Restart = 1,
+        Shutdown = 2,
+    }
+}

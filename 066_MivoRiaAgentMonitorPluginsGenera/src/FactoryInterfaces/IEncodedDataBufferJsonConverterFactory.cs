@@ -1,0 +1,19 @@
+#nullable enable
+using MivoRia.Agent.Monitor.Domain.DataTypes;
+using Newtonsoft.Json;
+
+namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces;
+
+/// <summary>
+/// An interface that encapsulates a factory object that creates <see cref="JsonConverter{EncodedDataBuffer}"/> objects.
+/// </summary>
+internal interface IEncodedDataBufferJsonConverterFactory
+{
+    /// <summary>
+    /// Creates an object that is suitable to convert objects to and from a JSON representation using the <see cref="EncodedDataBuffer"/> type.
+    /// </summary>
+    /// <returns>
+    /// An object that is used to convert a type hierarchy into a JSON representation.
+    /// </returns>
+    JsonConverter<EncodedDataBuffer> Create();
+}

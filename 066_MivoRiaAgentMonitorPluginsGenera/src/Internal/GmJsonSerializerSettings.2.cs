@@ -1,0 +1,100 @@
+using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces;
+using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+
+namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
+{
+    /// <summary>
+    /// Builds the serializer settings that read the tool's output into the result types.
+    /// </summary>
+    internal class GmJsonSerializerSettings : IGmJsonSerializerSettings
+    {
+        #region Fields
+
+        private readonly ICtmComponentJsonConverterFactory _ctmComponentJsonConverterFactory;
+        private readonly IEncodedDataBufferJsonConverterFactory _encodedDataBufferJsonConverter;
+        private readonly IHttpMethodJsonConverterFactory _httpMethodJsonConverterFactory;
+        private readonly IIPAddressJsonConverterFactory _ipAddressJsonConverterFactory;
+        private readonly IMetricItemJsonConverterFactory _metricItemJsonConverterFactory;
+        private readonly IMonitorTestResultsJsonConverterFactory _monitorTestResultsJsonConverterFactory;
+        private readonly IPageResultJsonConverterFactory _pageResultJsonConverterFactory;
+        private readonly IStepResultsJsonConverterFactory _stepResultsJsonConverterFactory;
+        private readonly IStringObjectDictionaryJsonConverterFactory _stringObjectDictionaryJsonConverterFactory;
+
+        #endregion Fields
+
+        public GmJsonSerializerSettings(
+            ICtmComponentJsonConverterFactory ctmComponentJsonConverterFactory,
+            IEncodedDataBufferJsonConverterFactory encodedDataBufferJsonConverterFactory,
+            IHttpMethodJsonConverterFactory httpMethodJsonConverterFactory,
+            IIPAddressJsonConverterFactory ipAddressJsonConverterFactory,
+            IMetricItemJsonConverterFactory metricItemJsonConverterFactory,
+            IMonitorTestResultsJsonConverterFactory monitorTestResultsJsonConverterFactory,
+            IPageResultJsonConverterFactory pageResultJsonConverterFactory,
+            IStepResultsJsonConverterFactory stepResultsJsonConverterFactory,
+            IStringObjectDictionaryJsonConverterFactory stringObjectDictionaryJsonConverterFactory)
+        {
+            _ctmComponentJsonConverterFactory = ctmComponentJsonConverterFactory ??
+                                                throw new ArgumentNullException(
+                                                    nameof(ctmComponentJsonConverterFactory));
+            _encodedDataBufferJsonConverter = encodedDataBufferJsonConverterFactory ??
+                                              throw new ArgumentNullException(
+                                                  nameof(encodedDataBufferJsonConverterFactory));
+            _httpMethodJsonConverterFactory = httpMethodJsonConverterFactory ??
+                                              throw new ArgumentNullException(nameof(httpMethodJsonConverterFactory));
+            _ipAddressJsonConverterFactory = ipAddressJsonConverterFactory ??
+                                             throw new ArgumentNullException(nameof(ipAddressJsonConverterFactory));
+            _metricItemJsonConverterFactory = metricItemJsonConverterFactory ??
+                                              throw new ArgumentNullException(nameof(metricItemJsonConverterFactory));
+            _monitorTestResultsJsonConverterFactory = monitorTestResultsJsonConverterFactory ??
+                                                      throw new ArgumentNullException(
+                                                          nameof(monitorTestResultsJsonConverterFactory));
+            _pageResultJsonConverterFactory = pageResultJsonConverterFactory ??
+                                              throw new ArgumentNullException(nameof(pageResultJsonConverterFactory));
+            _stepResultsJsonConverterFactory = stepResultsJsonConverterFactory ??
+                                               throw new ArgumentNullException(
+                                                   nameof(stepResultsJsonConverterFactory));
+            _stringObjectDictionaryJsonConverterFactory = stringObjectDictionaryJsonConverterFactory ??
+                                                          throw new ArgumentNullException(
+                                                              nameof(stringObjectDictionaryJsonConverterFactory));
+        }
+
+        #region IGmJsonSerializerSettings Members
+
+        /// <summary>
+        /// Each read builds new settings with new converter instances, so callers never share
+        /// converter objects.
+        /// </summary>
+        public JsonSerializerSettings Settings
+        {
+            get
+            {
+                // Newtonsoft uses the first converter in this list whose CanConvert accepts a
+                // type, so order matters when two converters could handle the same type.
+                var jsonSettings = new JsonSerializerSettings
+                {
+                    Converters = new List<JsonConverter>
+                    {
+                        _stringObjectDictionaryJsonConverterFactory.Create(),
+                        _stepResultsJsonConverterFactory.Create(),
+                        _monitorTestResultsJsonConverterFactory.Create(),
+                        _metricItemJsonConverterFactory.Create(),
+                        _ctmComponentJsonConverterFactory.Create(),
+                        _pageResultJsonConverterFactory.Create(),
+                        _httpMethodJsonConverterFactory.Create(),
+                        _ipAddressJsonConverterFactory.Create(),
+                        _encodedDataBufferJsonConverter.Create()
+                    },
+                    TypeNameHandling = TypeNameHandling.None,
+                    NullValueHandling = NullValueHandling.Ignore
+                };
+
+                return jsonSettings;
+            }
+        }
+
+        #endregion IGmJsonSerializerSettings Members
+    }
+}

@@ -1,0 +1,15 @@
+using System.Threading;
+
+namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces
+{
+    /// <summary>
+    /// Returns true only when a CRL lists the PEM certificate; callers read
+    /// IsCrlRevocationCheckEnabled first.
+    /// </summary>
+    public interface ICrlCertRevocationChecker : System.IDisposable
+    {
+        bool IsCertRevokedByCrl(string pemCertString, string uniqueLogId, CancellationToken cancellationToken);
+
+        bool IsCrlRevocationCheckEnabled { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipes
+{
+    internal interface INamedPipeClientFactory
+    {
+        INamedPipeClient Create();
+
+    }
+}

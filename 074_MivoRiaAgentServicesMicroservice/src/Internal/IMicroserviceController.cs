@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
+{
+  /// <summary>
+  /// Performs service-level business logic when start, stop or reset operations are requested via command line, etc.
+  /// </summary>
+  internal interface IMicroserviceController
+  {
+    /// <summary>
+    /// System status comprising start, stop or reset.
+    /// </summary>
+    MicroserviceStates State { get; set; }
+
+    /// <summary>
+    /// Perform start system status operation.
+    /// </summary>
+    void DoStart();
+
+    /// <summary>
+    /// Perform stop system status operation.
+    /// </summary>
+    void DoStop();
+
+    /// <summary>
+    /// Perform reset system status operation.
+    /// </summary>
+    void DoReset();
+
+    /// <summary>
+    /// Perform dynamic Policy update operation.
+    /// </summary>
+    /// <param name="policyEntries">Policy settings in key:value pair format.</param>
+    void DoUpdatePolicies( IReadOnlyDictionary<string, string> policyEntries );
+  }
+}

@@ -1,0 +1,7 @@
+namespace MivoRia.Agent.Services.Messages.Interfaces.TxEng
+{
+    public interface ITxiWebDriverCommandResponseMessageFactory
+    {
+        ITxiWebDriverCommandResponseMessage Create(ushort responseCode, string responseData, UniqueMessageId senderId);
+    }
+}

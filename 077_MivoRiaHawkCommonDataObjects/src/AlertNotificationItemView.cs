@@ -1,0 +1,118 @@
+#region
+
+using System;
+using System.Data.Linq.Mapping;
+
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+
+
+#endregion
+
+namespace MivoRia.Hawk.Common.DataObjects {
+    /// <summary>
+    /// Read-only view. Private setters mean only the mapper fills these properties when rows are
+    /// materialized.
+    /// </summary>
+    [Table(Name = "alert_notification_item_view")]
+    public class AlertNotificationItemView : IDataObject {
+        #region IDataObject Members
+
+        /// <summary>
+        /// The change-log id reuses the row id.
+        /// </summary>
+        public long ChangeLogId { get { return this.Id; } }
+
+        #endregion
+
+        /// <summary>
+        /// Database-generated. Nothing here assigns it.
+        /// </summary>
+        [Column(Name = "id",
+            DbType = "BIGINT",
+            IsPrimaryKey = true,
+            IsDbGenerated = true)]
+        public long Id { get; private set; }
+
+        [Column(Name = "report_test_alert_notification_id",
+            DbType = "BIGINT",
+			CanBeNull = false)]
+		public long ReportTestAlertNotificationId { get; private set; }
+
+        [Column(Name = "synthetic_location_id",
+            DbType = "INT",
+            CanBeNull = true)]
+        public int? SyntheticLocationId { get; private set; }
+
+        [Column(Name = "client_address",
+            DbType = "VARCHAR(64)")]
+        public string ClientAddress { get; private set; }
+
+        [Column(Name = "server_address",
+            DbType = "VARCHAR(64)")]
+        public string ServerAddress { get; private set; }
+
+        /// <summary>
+        /// Columns without CanBeNull = false map to nullable types, so null means "not reported"
+        /// rather than zero.
+        /// </summary>
+        [Column(Name = "page_failure_error_code",
+            DbType = "INT")]
+        public int? PageFailureErrorCode { get; private set; }
+        
+        [Column(Name = "page_failure_error_explanation_type_id",
+            DbType = "TINYINT")]
+        public byte? PageFailureErrorExplanationTypeId { get; private set; }
+
+        [Column(Name = "error_key",
+            DbType = "NVARCHAR(128)")]
+        public string ErrorKey { get; private set; }
+
+        [Column(Name = "error_value" ,
+            DbType = "NVARCHAR(64)")]
+        public string ErrorValue { get; private set; }
+
+        [Column(Name = "trigger_value",
+            DbType = "INT")]
+        public int? TriggerValue { get; private set; }
+
+
+        [Column(Name = "counter", DbType = "INT")]
+        public int? Counter { get; private set; }
+
+        [Column(Name = "counter_triggered", DbType = "INT")]
+        public int? CounterTriggered { get; private set; }
+
+        [Column(Name = "mean", DbType = "REAL")]
+        public float? Mean { get; private set; }
+
+        [Column(Name = "mean_triggered", DbType = "REAL")]
+        public float? MeanTriggered { get; private set; }
+
+        [Column(Name = "median_triggered", DbType = "REAL")]
+        public float? MedianTriggered { get; private set; }
+
+        [Column(Name = "min_triggered", DbType = "INT")]
+        public int? MinTriggered { get; private set; }
+
+        [Column(Name = "max_triggered", DbType = "INT")]
+        public int? MaxTriggered { get; private set; }
+
+        [Column(Name = "worst_host", DbType = "NVARCHAR(128)")]
+        public string WorstHost { get; private set; }
+        [Column(Name = "worst_host_details", DbType = "NVARCHAR(128)")]
+        public string WorstHostDetails { get; private set; }
+
+        /// <summary>
+        /// TINYINT maps to byte, so the count is limited to 0 to 255.
+        /// </summary>
+        [Column(Name = "total_hosts_with_failures", DbType = "TINYINT")]
+        public byte? TotalHostsWithFailures { get; private set; }
+
+        /// <summary>
+        /// Nullable even though it is a DATETIME column; a null interval must be handled by
+        /// readers.
+        /// </summary>
+        [Column(Name = "report_interval", DbType = "DATETIME", CanBeNull = true)]
+        public DateTime? ReportInterval { get; private set; }
+    }
+}

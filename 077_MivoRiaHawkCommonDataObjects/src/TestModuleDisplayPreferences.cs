@@ -1,0 +1,84 @@
+using System;
+using System.Data.Linq;
+using System.Data.Linq.Mapping;
+
+
+using Mindbox.Data.Linq;
+using Mindbox.Data.Linq.Mapping;
+
+
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+using MivoRia.Hawk.Common.DataObjects.Schema;
+using MivoRia.Hawk.Common.Enums;
+
+namespace MivoRia.Hawk.Common.DataObjects
+{
+	/// <summary>
+	/// Maps to the Db Table "[dbo].[test_module_display_preferences]"
+	/// </summary> 
+	[Table( Name = "test_module_display_preferences" )]
+	public class TestModuleDisplayPreferences : IDataObject
+	{
+	#region properties
+		/// <summary>
+		/// Maps to column "id".
+		/// </summary>
+		[Column( Name = "id", DbType = "INT", IsPrimaryKey = true, AutoSync = AutoSync.OnInsert, IsDbGenerated = true )]
+		public Int32 Id { get; set; }
+
+		/// <summary>
+		/// The ChangeLogId is the part of the version which fits into an Int64 (i.e. the Id)
+		/// </summary>
+		public Int64 ChangeLogId { get { return this.Id; } }
+
+		/// <summary>
+		/// Maps to column "test_module_object_type_id".
+		/// </summary>
+		[Column( Name = "test_module_object_type_id", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false )]
+		public Byte TestModuleObjectTypeId { get; set; }
+
+		/// <summary>
+		/// Maps to column "test_module_object_id".
+		/// </summary>
+		[Column( Name = "test_module_object_id", DbType = "BIGINT", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false )]
+		public Int64 TestModuleObjectId { get; set; }
+
+		/// <summary>
+		/// Maps to column "object_type_id".
+		/// </summary>
+		[Column( Name = "object_type_id", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false )]
+		public Byte ObjectTypeId { get; set; }
+
+		/// <summary>
+		/// Maps to column "object_id".
+		/// </summary>
+		[Column( Name = "object_id", DbType = "BIGINT", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false )]
+		public Int64 ObjectId { get; set; }
+
+		/// <summary>
+		/// Maps to column "change_date".
+		/// </summary>
+		[Column( Name = "change_date", DbType = "DATETIME", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false )]
+		public DateTime ChangeDate { get; set; }
+
+		/// <summary>
+		/// Maps to column "change_contact_id".
+		/// </summary>
+		[Column( Name = "change_contact_id", DbType = "INT", UpdateCheck = UpdateCheck.Never, CanBeNull = true )]
+		public Int32? ChangeContactId { get; set; }
+
+		/// <summary>
+		/// Maps to column "create_date".
+		/// </summary>
+		[Column( Name = "create_date", DbType = "DATETIME", UpdateCheck = UpdateCheck.Never, AutoSync = AutoSync.OnInsert, IsDbGenerated = true, CanBeNull = false )]
+		public DateTime CreateDate { get; set; }
+
+		/// <summary>
+		/// Maps to column "create_contact_id".
+		/// </summary>
+		[Column( Name = "create_contact_id", DbType = "INT", UpdateCheck = UpdateCheck.Never, CanBeNull = true )]
+		public Int32? CreateContactId { get; set; }
+	#endregion
+	}
+
+}

@@ -1,0 +1,32 @@
+using AutoMapper;
+using AutoMapper.Configuration;
+using System.Collections.Generic;
+
+namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities
+{
+
+    public static class AutoMapperDictionaryExtensions
+    {
+        /// <summary>
+        /// Returns false with a default value when the dictionary is null or the key is missing. A
+        /// stored value of another type throws InvalidCastException.
+        /// </summary>
+        public static bool TryGetValue<T>(this IReadOnlyDictionary<string, object> dict, string key, out T value)
+        {
+            if (dict == null)
+            {
+                value = default(T);
+                return false;
+            }
+            object value1;
+            if (dict.TryGetValue(key, out value1) == false)
+            {
+                value = default(T);
+                return false;
+            }
+
+            value = (T)value1;
+            return true;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace MivoRia.Common.Server.HttpCompat
+{
+    /// <summary>
+    /// Read-only view of request cookies; enumerating yields each cookie as a name/value pair.
+    /// </summary>
+    public interface ICookieCollection : IEnumerable<KeyValuePair<string, string>>
+    {
+        string this[string key] { get; }
+
+        int Count { get; }
+        IEnumerable<string> Keys { get; }
+        bool ContainsKey(string key);
+        bool TryGetValue(string key, out string value);
+    }
+}

@@ -1,0 +1,40 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    public enum AvailableFtpErrorCode : byte
+    {
+        None = 0,
+        InvalidUrl = 1,
+        NoFilenameSpecified = 2,
+        UnresolvedHost = 3,
+        ConnectionFailure = 4,
+        NotLoggedIn = 5,
+        ServiceTemporarilyNotAvailable  = 6,
+        ServiceNotAvailable = 7,
+        UploadFileConnectionClosed = 10,
+        UploadFilePathNotFound = 11,
+        UploadFilenameNotAllowed = 12,
+        UploadFileUnavailableOrBusy = 14,
+        UploadFileInsufficientDiskSpace = 15,
+        UploadFileOther = 16,
+        GetFileSizeConnectionClosed = 20,
+        GetFileSizePathNotFound = 21,
+        GetFileSizeFileUnavailable = 22,
+        GetFileSizeOther = 23,
+        DownloadFileConnectionClosed = 30,
+        DownloadFilePathNotFound = 31,
+        DownloadFileUnavailable = 32,
+        DownloadFileUnavailableOrBusy = 33,
+        DownloadFileTooMuchData = 34,
+        DownloadFileOther = 35,
+        DeleteFileConnectionClosed = 40,
+        DeleteFileUnavailable = 41,
+        DeleteFileUnavailableOrBusy = 42,
+        DeleteFileOther = 43,
+        OtherContentCompareFileFailure = 51,
+        OtherContentComparePreviousFailure = 52,
+        OtherContentCompareRegexFailure = 53,
+        OtherContentSizeTestUrlFailure = 54,
+        OtherAddressFailure = 58,
+        Unknown = 255
+    }
+}

@@ -1,0 +1,50 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    public enum AvailableGlimpseBreakdown
+    {
+        None = 0,
+        Site = 1,
+        PageGroup = 2,
+        Variation = 3,
+        Page = 4,
+        Continent = 5,
+        Country = 6,
+        Region = 7,
+        City = 8,
+        Bandwidth = 9,
+        ISP = 10,
+        Company = 11,
+        ASN = 12,
+        Browser = 13,
+        BrowserAndVersion = 14,
+        OS = 15,
+        OSAndVersion = 16,
+        MobileBrand = 17,
+        MobileDevice = 18,
+        ScreenResolution = 19,
+        TracepointValue = 20,
+        MobileDeviceVersion = 21,
+        Domain = 22,
+        Screen = 23,
+        Request = 24,
+        ComparativeTime = 25,
+        Provider = 26,
+        ProviderProduct = 27,
+        ProviderType = 28,
+        Zones = 29,
+        Ajax = 30,
+        HasRecords = 31,
+        RecordsKey = 32,
+        ErrorSource = 33,
+        ErrorMessage = 34,
+        ViewUrl = 35,
+        GlimpseEvent = 74,
+        GlimpseEventTimestamp = 75,
+        GlimpseEventMessage = 76,
+        NetworkErrors = 77,
+        StatusCode = 78,
+        PageDomain = 79     
+    }
+}

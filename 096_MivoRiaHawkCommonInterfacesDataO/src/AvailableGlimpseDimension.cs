@@ -1,0 +1,52 @@
+using System;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    public enum AvailableGlimpseDimension
+    {
+        Time = 0,
+        Range = 1,
+        PageGroup = 2,
+        Variation = 3,
+        Page = 4,
+        Continent = 5,
+        Country = 6,
+        Region = 7,
+        City = 8,
+        Bandwidth = 9,
+        ISP = 10,
+        Company = 11,
+        ASN = 12,
+        Browser = 13,
+        BrowserAndVersion = 14,
+        OS = 15,
+        OSAndVersion = 16,
+        MobileBrand = 17,
+        MobileDevice = 18,
+        ScreenResolution = 19,
+        TracepointValue = 20,
+        MobileDeviceVersion = 21,
+        Domain = 22,
+        MinuteOfHour = 23,
+        FiveMinutesOfHour = 24,
+        Screen = 25,
+        Request = 26,        
+        ComparativeTime = 27,
+        Provider = 28,
+        ProviderProduct = 29,
+        ProviderType = 30,
+        Zones = 31,
+        Ajax = 32,
+        HasRecords = 33,
+        ErrorMessage = 34,
+        ErrorSource = 35,
+        ViewUrl = 36,
+        GlimpseEvent = 74,
+        GlimpseEventTimestamp = 75,
+        GlimpseEventMessage = 76,
+        NetworkErrors = 77,
+        StatusCode = 78,
+        Site = 79,
+        PageDomain = 80
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    [Flags]
+    public enum AvailableGlimpseSiteTypeBitFlags
+    {
+        Web = 1,
+        Mobile = 2
+    }
+}

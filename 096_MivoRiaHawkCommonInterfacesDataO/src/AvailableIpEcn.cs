@@ -1,0 +1,13 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// The two-bit ECN field, so values run 0 to 3.
+    /// </summary>
+    public enum AvailableIpEcn
+    {
+        NotEcn = 0,
+        Ect0 = 1,
+        Ect1 = 2,
+        Ce = 3
+    }
+}

@@ -1,0 +1,6 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects {
+    public enum AvailableLightCustomReportType {
+        Synthetic,
+        Glimpse
+    }
+}

@@ -1,0 +1,7 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects {
+    public enum AvailableNodeThresholdType {
+        NodeAgainstTotalAverage,
+        AverageAcrossNodes,
+        NodeAgainstNodeAverage
+    }
+}

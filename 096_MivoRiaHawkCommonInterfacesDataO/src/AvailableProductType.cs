@@ -1,0 +1,11 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Synthetic is 0 and so the default.
+    /// </summary>
+    public enum AvailableProductType
+    {
+        Synthetic,
+        Heartbeat,
+    }
+}

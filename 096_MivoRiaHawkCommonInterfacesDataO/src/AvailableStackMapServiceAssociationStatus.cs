@@ -1,0 +1,13 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Valid is 0. Each nonzero value names the rule that rejected the association.
+    /// </summary>
+    public enum AvailableStackMapServiceAssociationStatus : byte
+    {
+        Valid                           = 0,
+        InvalidSourceSameAsDestination  = 1,
+        InvalidCreatesCycle             = 2,
+        InvalidTooManyAssociations      = 3,
+    }
+}

@@ -1,0 +1,12 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Unknown is 255. Standard and Light start at 1, so 0 has no name.
+    /// </summary>
+    public enum AvailableSyntheticLocationEdition
+    {
+        Standard = 1,
+        Light = 2,
+        Unknown = 255
+    }
+}

@@ -1,0 +1,45 @@
+namespace MivoRia.Hawk.Common.DataObjects
+{
+	#region Using Directives
+
+	using System;
+	using System.Data.Linq.Mapping;
+
+	#endregion
+
+	#region PartitionTestReportMeasurementType
+
+	[Table(Name = "partition_test_report_measurement_type")]
+	public class PartitionTestReportMeasurementType
+	{
+		#region Auto-generated Properties
+
+		/// <summary>
+		/// Explicitly assigned TINYINT key, range 0 to 255.
+		/// </summary>
+		[Column(Name = "id", DbType = "TINYINT", IsPrimaryKey = true, UpdateCheck = UpdateCheck.WhenChanged)]
+		public byte Id { get; set; }
+
+		[Column(Name = "name", DbType = "VARCHAR(64)", CanBeNull = false, UpdateCheck = UpdateCheck.WhenChanged)]
+		public string Name { get; set; }
+
+		/// <summary>
+		/// Optional localisation key; Name serves when it is null.
+		/// </summary>
+		[Column(Name = "name_string_key_id", DbType = "INT", UpdateCheck = UpdateCheck.WhenChanged)]
+		public int? NameStringKeyId { get; set; }
+
+		[Column(Name = "description", DbType = "VARCHAR(255)", UpdateCheck = UpdateCheck.WhenChanged)]
+		public string Description { get; set; }
+
+		[Column(Name = "description_string_key_id", DbType = "INT", UpdateCheck = UpdateCheck.WhenChanged)]
+		public int? DescriptionStringKeyId { get; set; }
+
+		[Column(Name = "create_date", DbType = "DATETIME", CanBeNull = false, IsDbGenerated = true, AutoSync = AutoSync.OnInsert, UpdateCheck = UpdateCheck.Never)]
+		public DateTime CreateDate { get; set; }
+
+		#endregion
+	}
+
+	#endregion
+}

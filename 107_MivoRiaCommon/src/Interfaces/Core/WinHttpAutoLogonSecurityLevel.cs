@@ -1,0 +1,9 @@
+namespace MivoRia.Common.Interfaces.Core
+{
+   public enum WinHttpAutoLogonSecurityLevel
+   {
+      Low = 0x00000000,
+      Medium = 0x00000001,
+      High = 0x00000002,
+   }
+}
