@@ -3,6 +3,7 @@ namespace MivoRia.Agent.Foundation.Logging;
 public static class LogPropertyNames {
 
     public const string LogSource = nameof(LogSource);
+    public const string ClassName = nameof(ClassName);
     public const string Category = nameof(Category);
     public const string TestId = nameof(TestId);
     public const string ChildTestId = nameof(ChildTestId);

@@ -13,7 +13,16 @@ public class RegisterTypeModule : Module {
         PerDependency,
         PerLifetimeScope,
         PerRequest,
-        SingleInstance
+        SingleInstance,
+        // Names the services use for the same lifetimes, mapped in Load.
+        InstancePerDependency,
+        InvocationInstance,
+        LifetimeScope,
+        // One instance per lifetime scope, shared by the consumers of that scope.
+        SameKeyDependency,
+        SameInstance,
+        RegistrationInstance,
+        Singleton
     }
 
     public const char ServiceKeyDelimiter = ':';
@@ -80,14 +89,21 @@ public class RegisterTypeModule : Module {
 
         switch (Scope) {
             case InstanceScope.PerLifetimeScope:
+            case InstanceScope.LifetimeScope:
+            case InstanceScope.SameKeyDependency:
                 registration.InstancePerLifetimeScope();
                 break;
             case InstanceScope.PerRequest:
                 registration.InstancePerRequest();
                 break;
             case InstanceScope.SingleInstance:
+            case InstanceScope.RegistrationInstance:
+            case InstanceScope.Singleton:
                 registration.SingleInstance();
                 break;
+            // 074's SameInstance registrations (message channels, trigger actions, shared
+            // variables) are built with per-call parameters, so each resolve is a new instance.
+            case InstanceScope.SameInstance:
             case InstanceScope.PerDependency:
             // Unknown enum values fall back to a new instance per resolve.
             default:

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 using MivoRia.Hawk.Common.Interfaces;
 

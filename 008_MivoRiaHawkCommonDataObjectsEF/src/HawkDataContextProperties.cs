@@ -1,4 +1,5 @@
 namespace MivoRia.Hawk.Common.DataObjectsEF {
+	using Microsoft.EntityFrameworkCore;
 	using System;
 	using System.Data;
 

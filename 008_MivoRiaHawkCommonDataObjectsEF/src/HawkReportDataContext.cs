@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System.Data;
 using MivoRia.Hawk.Common.Interfaces;
 

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MivoRia.Hawk.Common.Interfaces;
 
 namespace MivoRia.Hawk.Common.DataObjectsEF

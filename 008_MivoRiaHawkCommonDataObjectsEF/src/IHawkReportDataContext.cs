@@ -1,14 +1,9 @@
 using System.Data.Common;
 using System.Linq.Expressions;
 using MivoRia.Common.Core;
-using MivoRia.Hawk.Common.Model;
-using MivoRia.Common.DataObjectsEF.Base;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
-using MivoRia.Hawk.Common.DataObjects;
-using MivoRia.Manager.DataObjects;
-using MivoRia.DataObjects;
 
 namespace MivoRia.Hawk.Common.DataObjectsEF
 {

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     
-    using DataObjects;
 
     /// <summary>
     /// Maps one row of partition_replica_set; the table and column names in the attributes must

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     
-    using DataObjects;
 
     /// <summary>
     /// Lookup table keyed by a byte identity, so it can hold at most 255 positive ids.

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     
-    using DataObjects;
 
     /// <summary>
     /// Lookup table with the same shape as the other partition report type tables, keyed by a byte

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
 
-    using DataObjects;
 
     /// <summary>
     /// Metric types are keyed by a short, so at most 32767 positive ids fit, far more than the

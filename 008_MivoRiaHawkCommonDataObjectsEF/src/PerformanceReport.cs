@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using DataObjects;
 
     /// <summary>
     /// Maps performance_report; it exposes its own Id as ChangeLogId for IDataObject.

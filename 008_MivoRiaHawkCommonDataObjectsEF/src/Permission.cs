@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using DataObjects;
 
     /// <summary>
     /// Maps permission. Here the int Id is widened to long to fill ChangeLogId.

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     
-    using DataObjects;
 
     /// <summary>
     /// Lookup table keyed by a byte identity, holding the names and descriptions of permission

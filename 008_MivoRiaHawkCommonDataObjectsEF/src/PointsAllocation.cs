@@ -6,7 +6,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations;
 
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using DataObjects;
 
     /// <summary>
     /// Maps points_allocation, with an int Id that is widened to long for ChangeLogId.

@@ -6,7 +6,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations;
     
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using DataObjects;
 
     /// <summary>
     /// Maps pricing_model, keyed by a short identity. Each test type has its own nullable

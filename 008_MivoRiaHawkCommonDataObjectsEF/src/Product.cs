@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System;
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
-    using DataObjects;
 
     /// <summary>
     /// Maps product. It has three id views: Id, ChangeLogId widened to long, and ObjectId for

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System.ComponentModel.DataAnnotations.Schema;
     using System.ComponentModel.DataAnnotations;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using DataObjects;
 
     /// <summary>
     /// Maps product_sub_domain, keyed by a long even though its ProductId is an int.

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
     using System;
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
-    using DataObjects;
 
     /// <summary>
     /// Maps proxy_config. The column name is the plural proxy_bypass_urls but the property name is

@@ -26,7 +26,7 @@ public class ReportSyntheticLocationMachineHealth
     [Column("synthetic_machine_id")]
     public int? SyntheticMachineId { get;set; }
     [Column("synthetic_machine_name")]
-    public string SyntheticMachineName { get => _syntheticMachineName; set => ConfigParameter.SetMember(ref _syntheticMachineName, value, 64, $"{nameof(ReportSyntheticLocationMachineHealth)}.{nameof(SyntheticMachineName)}"); }
+    public string SyntheticMachineName { get => _syntheticMachineName; set => ConfigParameter.SetMember(ref _syntheticMachineName, value, 64, $"{nameof(ReportSyntheticLocationMachineHealth)}.{nameof(SyntheticMachineName)}", ConfigParameter.SetMemberOptions.None); }
     
     [Column("usage_cpu")]
     public float UsageCpu { get;set; }

@@ -1,6 +1,4 @@
 using System;
-using MivoRia.Hawk.Common.DataObjectsEF.Base;
-using MivoRia.Hawk.Common.DataObjectsEF.Data;
 using Microsoft.EntityFrameworkCore;
 using MivoRia.Common.Core.Database;
 using MivoRia.Common.Core.Configuration;

@@ -1,10 +1,6 @@
 using System;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Database;
-using MivoRia.Hawk.Common.DataObjectsEF.Base;
-using MivoRia.Hawk.Common.DataObjectsEF.Data;
-using MivoRia.Hawk.Common.Interfaces.Log;
-using MivoRia.Hawk.Common.Interfaces.Log.Notification;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;

@@ -1,7 +1,4 @@
 using System;
-using MivoRia.Hawk.Common.DataObjectsEF.Base;
-using MivoRia.Hawk.Common.DataObjectsEF.Data;
-using MivoRia.Hawk.Common.Interfaces.Log.Billing;
 using Microsoft.EntityFrameworkCore;
 using MivoRia.Common.Core.Database;
 using System.ComponentModel.DataAnnotations;

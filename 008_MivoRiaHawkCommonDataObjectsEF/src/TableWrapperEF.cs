@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +22,11 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
 		public virtual IQueryProvider Provider => _list.AsQueryable().Provider;
 
 		IQueryProvider IQueryable.Provider => Provider;
+
+		/// <summary>
+		/// A list has no EF model behind it (DbSet declares this abstract since EF Core 5).
+		/// </summary>
+		public override Microsoft.EntityFrameworkCore.Metadata.IEntityType EntityType => null;
 
 		public TableWrapperEF()
 		{

@@ -85,9 +85,9 @@ namespace MivoRia.Common.Data
 				List<DataField> fields = value;
 				if ( fields != null )
 				{
-					foreach ( DataField field in fields )
+					foreach ( DataField @field in fields )
 					{
-						this.Add( field );
+						this.Add( @field );
 					}
 				}
 			}

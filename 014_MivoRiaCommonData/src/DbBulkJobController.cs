@@ -826,12 +826,12 @@ namespace MivoRia.Common.Data
 
                 // Cleanup items (will only remove files that are sufficiently old).
 
-                countNonArchived += DbBulk.DeleteOldNonArchivedFiles(directory);
+                countNonArchived += DbBulk.DeleteOldNonArchivedFiles(directory, Log);
 
                 // Cleanup the archived items (will only remove files that are sufficiently old).
-                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive");
-                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive_bad");
-                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive_ignore");
+                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive", Log);
+                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive_bad", Log);
+                t.Counter += DbBulk.DeleteOldArchivedFiles(directory + @"\archive_ignore", Log);
             }
 
             if (0L < countNonArchived)
@@ -908,7 +908,7 @@ namespace MivoRia.Common.Data
                 directory = _listDirectoriesToWatch[i];
                 directoryRetry = string.Format(CultureInfo.InvariantCulture, "{0}\\{1}", directory, "archive_retry");
 
-                t.Counter += DbBulk.RetryArchivedFiles(directoryRetry, directory);
+                t.Counter += DbBulk.RetryArchivedFiles(directoryRetry, directory, Log);
             }
 
             t.Stop();

@@ -830,43 +830,43 @@ namespace MivoRia.Common.Data
                     switch (typeCode)
                     {
                         case TypeCode.Boolean:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableBoolean : DataType.Boolean);
+                            typeConstant = Expression.Constant(isNullable ? DataType.BoolNullable : DataType.Bool);
                             break;
                         case TypeCode.Byte:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableByte : DataType.Byte);
+                            typeConstant = Expression.Constant(isNullable ? DataType.ByteNullable : DataType.Byte);
                             break;
                         case TypeCode.DateTime:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableDateTime : DataType.DateTime);
+                            typeConstant = Expression.Constant(isNullable ? DataType.DateTimeNullable : DataType.DateTime);
                             break;
                         case TypeCode.Decimal:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableDecimal : DataType.Decimal);
+                            typeConstant = Expression.Constant(isNullable ? DataType.DecimalNullable : DataType.Decimal);
                             break;
                         case TypeCode.Double:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableDouble : DataType.Double);
+                            typeConstant = Expression.Constant(isNullable ? DataType.DoubleNullable : DataType.Double);
                             break;
                         case TypeCode.Int16:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableInt16 : DataType.Int16);
+                            typeConstant = Expression.Constant(isNullable ? DataType.ShortNullable : DataType.Short);
                             break;
                         case TypeCode.Int32:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableInt32 : DataType.Int32);
+                            typeConstant = Expression.Constant(isNullable ? DataType.IntNullable : DataType.Int);
                             break;
                         case TypeCode.Int64:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableInt64 : DataType.Int64);
+                            typeConstant = Expression.Constant(isNullable ? DataType.LongNullable : DataType.Long);
                             break;
                         case TypeCode.Single:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableFloat : DataType.Float);
+                            typeConstant = Expression.Constant(isNullable ? DataType.FloatNullable : DataType.Float);
                             break;
                         case TypeCode.SByte:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableSByte : DataType.SByte);
+                            typeConstant = Expression.Constant(isNullable ? DataType.SByteNullable : DataType.SByte);
                             break;
                         case TypeCode.UInt16:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableUInt16 : DataType.UInt16);
+                            typeConstant = Expression.Constant(isNullable ? DataType.UShortNullable : DataType.UShort);
                             break;
                         case TypeCode.UInt32:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableUInt32 : DataType.UInt32);
+                            typeConstant = Expression.Constant(isNullable ? DataType.UIntNullable : DataType.UInt);
                             break;
                         case TypeCode.UInt64:
-                            typeConstant = Expression.Constant(isNullable ? DataType.NullableUInt64 : DataType.UInt64);
+                            typeConstant = Expression.Constant(isNullable ? DataType.ULongNullable : DataType.ULong);
                             break;
                     }
                     // Fixed-size types declare no length, so the five-argument constructor is

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
@@ -3208,7 +3207,7 @@ namespace MivoRia.Common.Data
                     break;
 
                 case BinaryOperatorType.RegexMatch:
-                    var regexValue = value2 as SafeRegex.Regex;
+                    var regexValue = value2 as MivoRia.Common.Shared.SafeRegex.Regex;
 
                     // The right side must be an already-built regex operand. Anything else, or a
                     // missing pattern object, gives false. A null left side is matched as the
@@ -3673,8 +3672,8 @@ namespace MivoRia.Common.Data
         /// Captures the pattern between the outer slashes (group 1) and the flag letters after the
         /// last slash (group 2).
         /// </summary>
-        private static readonly SafeRegex.Regex RegexPatternMatchWithSlashes = new SafeRegex.Regex(@"^\/(.+)\/(\S*)$", RegexOptions.Compiled);
-        private static readonly SafeRegex.Regex RegexPatternMatchWithQuotes = new SafeRegex.Regex("^['\"](.+)['\"]$", RegexOptions.Compiled);
+        private static readonly MivoRia.Common.Shared.SafeRegex.Regex RegexPatternMatchWithSlashes = new MivoRia.Common.Shared.SafeRegex.Regex(@"^\/(.+)\/(\S*)$", RegexOptions.Compiled);
+        private static readonly MivoRia.Common.Shared.SafeRegex.Regex RegexPatternMatchWithQuotes = new MivoRia.Common.Shared.SafeRegex.Regex("^['\"](.+)['\"]$", RegexOptions.Compiled);
         /// <summary>
         /// Built-in function names are stored in lowercase. Lookups lower-case the requested name,
         /// and these entries take priority over caller-supplied functions.

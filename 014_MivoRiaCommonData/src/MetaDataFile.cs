@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.Execution;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Utility;
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Xml;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Threading;
-using MivoRia.Common.Core.CommandLine;
 
 namespace MivoRia.Common.Data
 {

@@ -1,5 +1,4 @@
 using System;
-using MivoRia.Common.Core.Execution;
 using System.Runtime.Serialization;
 
 namespace MivoRia.Common.Data

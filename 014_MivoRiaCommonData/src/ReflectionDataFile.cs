@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Core.Threading;
-using MivoRia.Common.Core.Xml;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Utility;

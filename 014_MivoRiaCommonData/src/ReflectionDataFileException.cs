@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using MivoRia.Common.Core.Execution;
 
 namespace MivoRia.Common.Data
 {

@@ -110,13 +110,13 @@ namespace MivoRia.Common.Data
         switch (_varLenBytes)
         {
         case VariableLengthBytes.One:
-          BinaryFileUtility.ReadVarString1(reader, out valueRead);
+          BinaryFileUtility.ReadVarString1(reader, ref valueRead);
           break;
         case VariableLengthBytes.Two:
-          BinaryFileUtility.ReadVarString2(reader, out valueRead);
+          BinaryFileUtility.ReadVarString2(reader, ref valueRead);
           break;
         default: // VariableLengthBytes.Four
-          BinaryFileUtility.ReadVarString4(reader, out valueRead);
+          BinaryFileUtility.ReadVarString4(reader, ref valueRead);
           break;
         } // End switch
       }

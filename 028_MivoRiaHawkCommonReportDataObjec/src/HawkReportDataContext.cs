@@ -554,7 +554,7 @@ namespace MivoRia.Hawk.Common.ReportDataObjects
 			// must follow the class and property if they are renamed.
 			set
 			{
-				global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMember(ref this._syntheticMachineName, value, (int?)64, "ReportSyntheticLocationMachineHealth.SyntheticMachineName", global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMemberOptions.None);
+				global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMember(ref this._syntheticMachineName, value, 64, "ReportSyntheticLocationMachineHealth.SyntheticMachineName", global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMemberOptions.None);
 			}
 		}
 		/// <summary>
@@ -625,7 +625,7 @@ namespace MivoRia.Hawk.Common.ReportDataObjects
 			// name string must be updated along with the class or property name.
 			set
 			{
-				global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMember(ref this._syntheticMachineName, value, (int?)64, "ReportSyntheticLocationMachineStats.SyntheticMachineName", global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMemberOptions.None);
+				global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMember(ref this._syntheticMachineName, value, 64, "ReportSyntheticLocationMachineStats.SyntheticMachineName", global::MivoRia.Common.Core.Configuration.ConfigParameter.SetMemberOptions.None);
 			}
 		}
 		[global::System.Data.Linq.Mapping.ColumnAttribute(Name="monitor_type_id", DbType="TINYINT", CanBeNull=false, UpdateCheck=global::System.Data.Linq.Mapping.UpdateCheck.Never)]

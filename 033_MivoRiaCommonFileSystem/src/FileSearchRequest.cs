@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.IO.Compress;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
@@ -109,6 +108,10 @@ namespace MivoRia.Common.FileSystem
 
 		public FileSearchRequest( string path, string[] searchPatterns ) : this( path, searchPatterns, DateTime.MinValue, false, WcfFileSystemService.MaxFiles,
 				WcfFileSystemService.MaxDirectories, FileSystemConnectionState.None )
+			{ }
+
+		public FileSearchRequest( string path, string[] searchPatterns, DateTime searchSinceLastWriteTimeUtc, bool useRecursion ) : this( path, searchPatterns,
+				searchSinceLastWriteTimeUtc, useRecursion, WcfFileSystemService.MaxFiles, WcfFileSystemService.MaxDirectories, FileSystemConnectionState.None )
 			{ }
 
 		public FileSearchRequest( string path, string[] searchPatterns, DateTime searchSinceLastWriteTimeUtc, bool useRecursion, int maxFiles, int maxDirectories,

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.IO.Compress;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Shared.Net;
 
 #nullable disable
 

@@ -34,6 +34,13 @@ namespace MivoRia.Common.FileSystem
             Secure = 1,
             Both = 2,
         }
+        /// <summary>
+        /// Size limits of request/response members.
+        /// </summary>
+        public enum DataLimit : int
+        {
+            PathBytes = 4096,
+        }
         #endregion
 
         #region -- CONSTANTS -----------------------------------------------------------------------
@@ -695,6 +702,11 @@ namespace MivoRia.Common.FileSystem
 
         #region -- LOG -----------------------------------------------------------------------------
         /// <summary>
+        /// Optional application checks (secure-connection results per machine; 052 copy).
+        /// </summary>
+        public static IApplicationCheck ApplicationCheck { get; set; }
+
+        /// <summary>
         /// An optional log.
         /// </summary>
         public static ILogger Log
@@ -1179,6 +1191,14 @@ namespace MivoRia.Common.FileSystem
         public static string GetQueryFileUrl(string file, int bytesToRead, long filePositionToStart, bool overrideHtml = false)
         {
             return String.Format(CultureInfo.InvariantCulture, "./{0}?file={1}&bytes={2}&position={3}&plaintext={4}", UrlFileQuery, file, bytesToRead, filePositionToStart, overrideHtml);
+        }
+
+        /// <summary>
+        /// Return a URL to the 'GetFile' web-method, with a regex filter of the lines (052 copy).
+        /// </summary>
+        public static string GetQueryFileUrl(string file, int bytesToRead, long filePositionToStart, bool overrideHtml, string regexPattern)
+        {
+            return String.Format(CultureInfo.InvariantCulture, "./{0}?file={1}&bytes={2}&position={3}&plaintext={4}&regex={5}&sep=", UrlFileQuery, file, bytesToRead, filePositionToStart, overrideHtml, regexPattern);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ namespace MivoRia.Common.FileSystem {
 	using System.Runtime.Serialization;
 	using MivoRia.Common.Core.Monitor;
 	using MivoRia.Common.Core.Web;
-	using MivoRia.Common.Core.Xml;
 	using MivoRia.Common.Interfaces.Core;
 
 	/// <summary>

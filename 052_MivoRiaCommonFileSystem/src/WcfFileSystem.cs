@@ -6,7 +6,6 @@ namespace MivoRia.Common.FileSystem
 
 	using MivoRia.Common.Core.IO;
 	using MivoRia.Common.Core.Utility;
-	using FileSystem.AppSpecificValues;
 	using Interfaces = Common.Interfaces.Core;
 	using Log = Common.Core.Log;
 

@@ -19,5 +19,22 @@ namespace MivoRia.Agent.Foundation.String
                 value /= 10;
             }
         }
+
+        /// <summary>
+        /// Upper-case hex text of the bytes, two digits per byte ("0A1B"); null gives null.
+        /// </summary>
+        public static string ConvertByteArrayToHexString(byte[] data)
+        {
+            return data == null ? null : Convert.ToHexString(data);
+        }
+
+        /// <summary>
+        /// Bytes of a hex text (either case, two digits per byte); null gives null, and an odd
+        /// length or a non-hex digit throws FormatException.
+        /// </summary>
+        public static byte[] ConvertHexStringToByteArray(this string hex)
+        {
+            return hex == null ? null : Convert.FromHexString(hex);
+        }
     }
 }

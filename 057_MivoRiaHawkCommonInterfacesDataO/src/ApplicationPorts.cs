@@ -50,15 +50,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         public static IReadOnlyDictionary<AvailableApplicationType, Tuple<string, int?>> AppTuples = new Dictionary<AvailableApplicationType, Tuple<string, int?>>
         {
-            { AvailableApplicationType.Autoinstallpublishingserver, AutoInstallPublishingServer },
-            { AvailableApplicationType.Captureserver, CaptureServer },
-            { AvailableApplicationType.Dbbulkservice, DbBulkService },
-            { AvailableApplicationType.Feederservice, FeederService },
-            { AvailableApplicationType.Filesystemservice, FileSystemService },
-            { AvailableApplicationType.Logserver, LogServer },
-            { AvailableApplicationType.Logaccumulatorservice, LogAccumulatorService },
-            { AvailableApplicationType.Partitionupdaterservice, PartitionUpdaterService },
-            { AvailableApplicationType.Scheduleserver, ScheduleServer }
+            { AvailableApplicationType.AutoInstallPublishingServer, AutoInstallPublishingServer },
+            { AvailableApplicationType.CaptureServer, CaptureServer },
+            { AvailableApplicationType.DbBulkService, DbBulkService },
+            { AvailableApplicationType.FeederService, FeederService },
+            { AvailableApplicationType.FileSystemService, FileSystemService },
+            { AvailableApplicationType.LogServer, LogServer },
+            { AvailableApplicationType.LogAccumulatorService, LogAccumulatorService },
+            { AvailableApplicationType.PartitionUpdaterService, PartitionUpdaterService },
+            { AvailableApplicationType.ScheduleServer, ScheduleServer }
         };
     }
 }

@@ -149,6 +149,7 @@ DnsA,
 DnsAaaa, 
 DnsCname, 
 DnsNs, 
+Details, 
 
 // Added at the end to not have to recreate red signals on the signal infrastructure.
 AlertsCritical = 184,

@@ -32,6 +32,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		WebPageTestTransaction = 24,
 		Playwright = 25,
 		Puppeteer = 26,
-		TransactionRecorder = 27
+		TransactionRecorder = 27,
+		Latency = 28,
+		WptDetailedWebPage = 29,
+		WptDetailedCustomScript = 30
 	}
 }

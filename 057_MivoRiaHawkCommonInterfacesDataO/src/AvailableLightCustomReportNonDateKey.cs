@@ -913,5 +913,13 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Last member. New keys appended after it keep all existing values unchanged.
         /// </summary>
         WebPageTestDevice,
+        ErrorDescription,
+        HopsRequestLevel,
+        HopCity,
+        HopCountry,
+        DateAndGrouping,
+        ASNExternal,
+        HostName,
+        IPv6,
     }
 }

@@ -65,7 +65,24 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// No member of AvailableMonitorTypeFlags corresponds to this value.
         /// </summary>
-        [ProtoEnum]BgpPeerStatus=44
+        [ProtoEnum]BgpPeerStatus=44,
+
+        // Names of the retired monitor types that the transaction parser still tells apart. They
+        // take negative values so they never collide with a current type, its bit flag or
+        // MaxMonitorType.
+        None=-1,
+        Udp=-2,
+        Socket=-3,
+        Dns=-4,
+        WebTransactionBrowser=-5,
+        WebTransactionEmulated=-6,
+        WebSocket=-7,
+        GenericPlugIn=-8,
+        SyntheticTransaction=-9,
+        Streaming=-10,
+        DataTransaction=-11,
+        LegacyWebRecorderBrowserReplay=-12,
+        LegacyHtmlReplay319=-13
     }
 
     /// <summary>

@@ -117,5 +117,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         MobileRumRequest = 41,
         [DataTablePartitionKey("glmwerr")]
         MobileRumError = 42,
+        [DataTablePartitionKey("clraud")]
+        ColorAuditResults = 43,
+        [DataTablePartitionKey("accaud")]
+        AccessibilityAuditResults = 44,
     }
 }

@@ -695,7 +695,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		ChangeDetection = 29,
 		MostRecentValue = 30,
 		LeastRecentValue = 31,
-		ApdexAll = 32
+		ApdexAll = 32,
+		Apdex1Second = 33,
+		Apdex2Second = 34,
+		Apdex3Second = 35,
+		Apdex4Second = 36,
+		PingPacketLossPct = 37
 	}
 
 	/// <summary>

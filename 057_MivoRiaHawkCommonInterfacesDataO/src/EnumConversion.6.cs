@@ -91,18 +91,18 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             // Each bit is tested on its own, so any mix of set bits carries over. Bits not named
             // below are dropped. For example, FilterOnly | OrderByDesc becomes IsFilterOnly |
             // SortByDescending.
-            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlags.FilterOnly) != 0)
+            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlagsBitWise.FilterBy) != 0)
                 flag |= AvailableDataViewDimensionFlags.IsFilterOnly;
-            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlags.ShowTopDimensions) != 0)
+            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlagsBitWise.ApplyTopNonDateKeys) != 0)
                 flag |= AvailableDataViewDimensionFlags.ApplyTopDimensions;
             if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlags.SuppressSummary) != 0)
                 flag |= AvailableDataViewDimensionFlags.SuppressSummary;
             // OrderByAsc and OrderByDesc are not treated as exclusive. If both bits are set, both
             // SortByAscending and SortByDescending come out, and the consumer must decide which
             // wins.
-            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlags.OrderByAsc) != 0)
+            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlagsBitWise.SortByAscending) != 0)
                 flag |= AvailableDataViewDimensionFlags.SortByAscending;
-            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlags.OrderByDesc) != 0)
+            if ((nonDateKeyFlag.Value & (long)AvailableLightCustomReportNonDateKeyFlagsBitWise.SortByDescending) != 0)
                 flag |= AvailableDataViewDimensionFlags.SortByDescending;
             return flag;
 

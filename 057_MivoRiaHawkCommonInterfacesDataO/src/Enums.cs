@@ -1,7 +1,5 @@
 #region
 
-using MivoRia.Common.Extensions;
-using MivoRia.Hawk.Common.Interfaces.Extensions;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using MivoRia.Agent.Foundation.Container.Interfaces;
 using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.Tools.EngTool.Library.Formatter;
 using MivoRia.Agent.Services.Tools.EngTool.Library.Interfaces;

@@ -8,6 +8,11 @@ namespace MivoRia.Agent.Foundation.Platform
         Unknown = 0,
         Linux,
         MacOsx,
-        Windows
+        Windows,
+        Unix,
+        // Registration key of the Linux container build; never detected as the running platform.
+        Docker,
+        MacOS = MacOsx,
+        Mac = MacOsx
     }
 }

@@ -76,7 +76,7 @@ namespace MivoRia.Common.Data
         /// </summary>
         /// <returns>Search-name.</returns>
         public virtual string GetSearchName()
-            => DbBulk.MakeSearchName(TableName, Operation, Suffix, isCompressed: IsCompressed);
+            => DbBulk.MakeSearchName(TableName, Operation, Suffix, null, IsCompressed);
 
         /// <summary>
         /// Opens file for writing, file-name created from utcNow, compression, table-name and operation values.

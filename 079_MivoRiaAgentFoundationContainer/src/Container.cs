@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Autofac;
 using Autofac.Configuration;
+using Module = Autofac.Module;
 using Microsoft.Extensions.Configuration;
 using MivoRia.Agent.Foundation.Object;
 

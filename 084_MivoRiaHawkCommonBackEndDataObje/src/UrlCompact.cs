@@ -7,13 +7,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects
     using System.Runtime.Serialization;
     using System.Text;
     using MivoRia.Common.Core;
-    using MivoRia.Common.Core.Arguments;
     using MivoRia.Common.Core.Configuration;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Randomize;
     using MivoRia.Common.Core.Web;
     using MivoRia.Common.Interfaces.Core;
-    using MivoRia.Common.Interfaces.Core.Configuration;
 
     /// <summary>
     /// This class provides compact representation of a URL. The URL is

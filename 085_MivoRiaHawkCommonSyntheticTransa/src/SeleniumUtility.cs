@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Shared;
+using SafeRegex = MivoRia.Common.Shared.SafeRegex;
 
 namespace MivoRia.Hawk.Common.Synthetic.Transaction
 {

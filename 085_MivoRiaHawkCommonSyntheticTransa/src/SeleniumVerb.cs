@@ -138,6 +138,39 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         WaitForTextNotPresent,
         WaitForTitle,
         WaitForValue,
-        WaitForVisible
+        WaitForVisible,
+
+        // Selenium IDE commands for dialogs, editability and ordered selections, added after
+        // the others so the earlier values keep their numbers.
+        AssertAlert,
+        AssertNotAlert,
+        VerifyAlert,
+        VerifyNotAlert,
+        WaitForAlert,
+        WaitForNotAlert,
+        AssertConfirmation,
+        AssertNotConfirmation,
+        VerifyConfirmation,
+        VerifyNotConfirmation,
+        WaitForConfirmation,
+        WaitForNotConfirmation,
+        AssertEditable,
+        AssertNotEditable,
+        VerifyEditable,
+        VerifyNotEditable,
+        WaitForEditable,
+        WaitForNotEditable,
+        AssertOrderedSelection,
+        AssertNotOrderedSelection,
+        VerifyOrderedSelection,
+        VerifyNotOrderedSelection,
+        WaitForOrderedSelection,
+        WaitForNotOrderedSelection,
+        AssertPrompt,
+        AssertNotPrompt,
+        VerifyPrompt,
+        VerifyNotPrompt,
+        WaitForPrompt,
+        WaitForNotPrompt
     }
 }

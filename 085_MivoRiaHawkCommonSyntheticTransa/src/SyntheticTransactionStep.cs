@@ -1456,7 +1456,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                                     switch (dataFormatType.ToLowerInvariant())
                                     {
                                         case "text": tempParameter = item.FirstParameter; break;
-                                        case "hex": tempParameter = item.FirstParameter; _navigatePostDataFormatType = AvailableTextFormatType.Hexadecimal; break;
+                                        case "hex": tempParameter = item.FirstParameter; _navigatePostDataFormatType = AvailableTextFormatType.Hex; break;
                                         case "base64": tempParameter = item.FirstParameter; _navigatePostDataFormatType = AvailableTextFormatType.Base64; break;
                                         default: tempParameter = item.FirstParameterFull; break;
                                     }

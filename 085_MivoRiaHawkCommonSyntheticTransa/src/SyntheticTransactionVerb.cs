@@ -71,6 +71,12 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         VerifyNotHttpResponseCode,
         VerifyNotHttpResponseHeader,
         WaitForNoRequest,
-        WaitForUrl
+        WaitForUrl,
+        WaitForTitle,
+        WaitForNotTitle,
+        WaitForChange,
+        WaitForNotChange,
+        WaitForFormPostBackComplete,
+        WaitForFormPostBackCompleteFirstSeen
     }
 }

@@ -6,7 +6,6 @@ using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Interfaces.CaptureServer;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -9,6 +9,15 @@ namespace MivoRia.Agent.Foundation.Policy
         Off = 0,
 
         /// Policy crosses process boundaries and may be synchronized with all clients.
-        Global
+        Global,
+
+        /// Synchronized once at startup; a changed value takes effect after restart.
+        SyncOnStartup,
+
+        /// Never synchronized; each process keeps its local value.
+        StandaloneOnly,
+
+        /// Synchronized from the core server, whose values overwrite local ones.
+        FromCore
     }
 }

@@ -1,5 +1,4 @@
 using System.Data.Linq.Mapping;
-using MivoRia.Hawk.Common.DataObjects.Audit;
 
 namespace MivoRia.Hawk.Common.DataObjects
 {

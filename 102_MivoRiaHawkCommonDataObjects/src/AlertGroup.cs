@@ -2,7 +2,6 @@ using System;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.RelatedSitesPushApi;
 
 namespace MivoRia.Hawk.Common.DataObjects
 {

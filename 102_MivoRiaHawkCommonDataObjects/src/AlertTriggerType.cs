@@ -11,6 +11,11 @@ namespace MivoRia.Hawk.Common.DataObjects
 	[Table( Name = "alert_trigger_type" )]
 	public class AlertTriggerType
 	{
+		/// <summary>
+		/// Id of the default (detail level) trigger type, AvailableAlertTriggerType.Default.
+		/// </summary>
+		public const byte DETAIL_LEVEL = 1;
+
 
 		[Column( Name = "id", DbType = "TINYINT", IsPrimaryKey = true, UpdateCheck = UpdateCheck.WhenChanged )]
 		public byte Id

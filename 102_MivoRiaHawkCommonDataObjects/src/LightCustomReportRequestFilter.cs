@@ -1,10 +1,7 @@
 using System;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
-using MivoRia.Common.Interfaces.Services;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.LightCustomReporting.FeatureObjects;
-using MivoRia.Hawk.Common.Interfaces.LightCustomReporting.Templates;
 
 namespace MivoRia.Hawk.Common.DataObjects
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Data.Linq.Mapping;
-using MivoRia.Hawk.Common.DataObjects.Audit;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.DataObjects

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
-using MivoRia.Hawk.Common.DataObjects.Audit;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.DataObjects

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Data.Linq.Mapping;
-using MivoRia.Hawk.Common.DataObjects.Audit;
 
 namespace MivoRia.Hawk.Common.DataObjects
 {

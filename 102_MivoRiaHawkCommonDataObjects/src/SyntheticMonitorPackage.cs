@@ -5,8 +5,6 @@ using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
-using Column = System.Data.Linq.Mapping.ColumnAttribute;
-using Table = System.Data.Linq.Mapping.TableAttribute;
 
 #endregion
 

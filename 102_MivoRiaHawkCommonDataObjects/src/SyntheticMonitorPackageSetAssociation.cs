@@ -3,8 +3,6 @@ using System.Data.Linq.Mapping;
 
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
-using Column = System.Data.Linq.Mapping.ColumnAttribute;
-using Table = System.Data.Linq.Mapping.TableAttribute;
 
 namespace MivoRia.Hawk.Common.DataObjects
 {

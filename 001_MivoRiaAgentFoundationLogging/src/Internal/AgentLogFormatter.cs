@@ -10,9 +10,11 @@ namespace MivoRia.Agent.Foundation.Logging.Internal;
 /// </summary>
 internal sealed class AgentLogFormatter : ITextFormatter {
     private readonly bool _includeTimestamp;
+    private readonly bool _includeLogSource;
 
-    public AgentLogFormatter(bool includeTimestamp = true) {
+    public AgentLogFormatter(bool includeTimestamp = true, bool includeLogSource = false) {
         _includeTimestamp = includeTimestamp;
+        _includeLogSource = includeLogSource;
     }
 
     public void Format(LogEvent logEvent, TextWriter output) {
@@ -26,6 +28,10 @@ internal sealed class AgentLogFormatter : ITextFormatter {
         }
 
         output.Write($"[{ToShortLevel(logEvent.Level)}] ");
+
+        if (_includeLogSource && logEvent.Properties.TryGetValue(LogPropertyNames.LogSource, out var logSource)) {
+            output.Write($"[{LogPropertyNames.LogSource}: {RenderProperty(logSource)}] ");
+        }
 
         WriteDisplayProperties(logEvent, output);
 

@@ -7,6 +7,8 @@ namespace MivoRia.Common.Interfaces.Core
     {
         SqlServer = 0,
         Kafka = 1,
-        DynamoDB = 2
+        DynamoDB = 2,
+        Unknown = -1,
+        MSSQL = SqlServer, // spelling used by callers
     }
 }

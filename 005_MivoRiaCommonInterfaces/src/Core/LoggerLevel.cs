@@ -10,5 +10,8 @@ namespace MivoRia.Common.Interfaces.Core
         Warn = 2,
         Info = 3,
         Debug = 4,
+        // spellings used by callers
+        Warning = Warn,
+        Normal = Info,
     }
 }

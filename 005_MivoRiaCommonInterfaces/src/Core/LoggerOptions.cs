@@ -21,6 +21,19 @@ namespace MivoRia.Common.Interfaces.Core
         ConsoleSameLineFinal = (1 << 6), // In combination with ifConsole
         Trace = (1 << 7), // Trace every method automatically (Debug option)
         Level = (1 << 8), // Log INFO:, WARN:, DEBUG: automatically to output according to level
-        Thread = (1 << 9)  // Log with Thread Id or Name
+        Thread = (1 << 9),  // Log with Thread Id or Name
+        EventManager = (1 << 10), // Also write to System.Diagnostics.Trace
+        Debug = (1 << 11), // Debug output enabled
+        PrependFullyQualifiedModuleName = (1 << 12), // Prefix with the full module (type) name
+        FileSingleton = (1 << 13), // Write through the process-wide log file (LoggerSingleton)
+        // spellings used by callers
+        NONE = None,
+        TimestampPrefix = Timestamp,
+        PrependDateTime = Timestamp,
+        Prefix = Level,
+        ThreadId = Thread,
+        RawPrefix = ConsoleSameLine,
+        RawNewline = ConsoleSameLineFinal,
+        SendEmail = Email,
     }
 }

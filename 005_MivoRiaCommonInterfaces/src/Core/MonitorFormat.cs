@@ -11,5 +11,14 @@ namespace MivoRia.Common.Interfaces.Core
         Binary = 3,
         BinaryGzip = 4,
         ClickhouseSql = 5,
+        HtmlPre = 6, // HTML inside a <pre> block
+        Text = 7,
+        None = -1, // no format chosen
+        // spellings used by callers
+        Undefined = None,
+        Default = Html,
+        HTML = Html,
+        CSV = Csv,
+        JSON = Json,
     }
 }

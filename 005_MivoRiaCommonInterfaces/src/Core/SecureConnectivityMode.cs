@@ -7,6 +7,7 @@ namespace MivoRia.Common.Interfaces.Core
     {
         NonSecure = 0,
         Secure = 1,
-        Both = 2
+        Both = 2,
+        SecureWithFallback = 3 // secure first, non-secure when that fails
     }
 }

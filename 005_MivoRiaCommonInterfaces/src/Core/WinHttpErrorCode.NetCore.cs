@@ -249,6 +249,40 @@ namespace MivoRia.Common.Interfaces.Core
         /// collide with a defined code.
         /// </summary>
         UnknownWindowsApiError = 0xfffe,
-        Unknown = 0xffff
+        Unknown = 0xffff,
+
+        // Win32-style names (mapping of curl results, see Core Web/HttpUploader.cs)
+        ERROR_SUCCESS = None,
+        ERROR_INTERNAL_GENERIC_ERROR = WinHttpInternalError,
+        ERROR_INTERNAL_INVALID_URL = WinHttpInvalidUrl,
+        ERROR_INTERNAL_TOO_MANY_REDIRECTS = WinHttpRedirectFailed,
+        ERROR_INTERNAL_WRITE_ERROR = OtherLocalWrite,
+        ERROR_INTERNET_CANNOT_CONNECT = WinHttpCannotConnect,
+        ERROR_INTERNET_LOGIN_FAILURE = WinHttpLogOnFailure,
+        ERROR_INTERNET_OPERATION_CANCELLED = WinHttpOperationCanceled,
+        ERROR_INTERNET_CONNECTION_RESET = ErrorInternetConnectionReset,
+        ERROR_INTERNET_CLIENT_AUTH_NOT_SETUP = OtherFileDownloadRejectionFailure,
+        ERROR_INTERNET_SERVER_UNREACHABLE = Authentication,
+        ERROR_INTERNET_NOT_INITIALIZED = Http3ConnectionFailure,
+        ERROR_INTERNET_CONNECTION_ABORTED = Http3QuicConnect,
+        ERROR_INTERNET_PROXY_CLIENT_AUTH_CERT_NEEDED = ProxyHandshake,
+        ERROR_INTERNET_CLIENT_AUTH_CERT_NEEDED = SslClientCertificate,
+        ERROR_INTERNET_INVALID_OPERATION = UnrecoverablePoll,
+        ERROR_WINHTTP_TIMEOUT = WinHttpTimeout,
+        ERROR_WINHTTP_NAME_NOT_RESOLVED = WinHttpNameNotResolved,
+        ERROR_WINHTTP_CANNOT_CONNECT = WinHttpCannotConnect,
+        ERROR_WINHTTP_CONNECTION_ERROR = WinHttpConnectionError,
+        ERROR_WINHTTP_INVALID_SERVER_RESPONSE = WinHttpInvalidServerResponse,
+        ERROR_SECURESOCKET_ATTACK_FAILED = OtherSslFailure,
+
+        // short names of the secure-channel errors (certificate checks)
+        SecureFailure = WinHttpSecureFailure,
+        SecureCertDateInvalid = WinHttpSecureCertDateInvalid,
+        SecureCertCnInvalid = WinHttpSecureCertCNInvalid,
+        SecureInvalidCa = WinHttpSecureInvalidCA,
+        SecureCertWrongUsage = WinHttpSecureCertWrongUsage,
+        SecureCertRevoked = WinHttpSecureCertRevoked,
+        SecureInvalidCert = WinHttpSecureInvalidCert,
+        SecureCertRevFailed = WinHttpSecureCertRevFailed
     }
 }

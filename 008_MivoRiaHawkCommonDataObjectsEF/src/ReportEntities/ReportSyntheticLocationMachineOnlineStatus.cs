@@ -29,7 +29,7 @@ namespace MivoRia.Hawk.Common.DataObjectsEF.ReportEntities
         {
             get { return _syntheticMachineName; }
             // Length rule of 64 is enforced through ConfigParameter.SetMember.
-            set { ConfigParameter.SetMember(ref _syntheticMachineName, value, 64, "ReportSyntheticLocationMachineOnlineStatus.SyntheticMachineName"); }
+            set { ConfigParameter.SetMember(ref _syntheticMachineName, value, 64, "ReportSyntheticLocationMachineOnlineStatus.SyntheticMachineName", ConfigParameter.SetMemberOptions.None); }
         }
 
         [Column("is_indeterminant")] public bool IsIndeterminant { get; set; }

@@ -6,7 +6,6 @@ namespace MivoRia.Common.Server.Insight
     using System.Collections.Generic;
     using Core;
     using Core.IO;
-    using Core.Localization;
     using Core.Randomize;
     using Monitor;
 

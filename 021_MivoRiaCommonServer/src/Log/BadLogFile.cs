@@ -4,7 +4,6 @@ using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
-using MivoRia.Common.Server.Log.Singleton;
 
 namespace MivoRia.Common.Server.Log
 {

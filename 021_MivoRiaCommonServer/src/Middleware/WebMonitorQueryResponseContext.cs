@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.Logging;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using Microsoft.AspNetCore.Http;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using MivoRia.Common.Core.CodeDependency;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Interfaces.Core;
@@ -15,14 +14,7 @@ using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Data;
-using MivoRia.Common.Interfaces.File;
-using MivoRia.Common.Interfaces.XMLSerialize;
-using MivoRia.Common.Interfaces.Data;
-using MivoRia.Common.Interfaces.DataAccess;
-using MivoRia.Common.Interfaces.Time;
-using MivoRia.Common.Interfaces.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.License;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp {

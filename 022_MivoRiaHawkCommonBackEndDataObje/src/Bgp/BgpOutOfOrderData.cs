@@ -9,8 +9,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.GpsData;
-using MivoRia.Hawk.Common.BackEndDataObjects.Trace;
 
 #endregion
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp

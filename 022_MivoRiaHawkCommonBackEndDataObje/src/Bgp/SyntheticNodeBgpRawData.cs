@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using MivoRia.Common.Core.Http;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.CaptureServer.Library.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataStructures;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
@@ -19,7 +16,6 @@ using MivoRia.Common.Core.Monitor;
 using System.Diagnostics.CodeAnalysis;
 using MivoRia.Common.Core.Net;
 
-using MivoRia.Hawk.Common.CaptureServer.Library.Monitor;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 {

@@ -11,13 +11,11 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.FileSystem;
 using MivoRia.Common.Server.Monitor;
 using MivoRia.Common.Shared;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticTest;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 #endregion
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp

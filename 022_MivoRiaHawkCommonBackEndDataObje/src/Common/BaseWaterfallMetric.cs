@@ -10,7 +10,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.Reflection;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;

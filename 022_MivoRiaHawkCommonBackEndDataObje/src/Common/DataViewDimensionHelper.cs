@@ -10,7 +10,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.RealUser;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.CaptureServer.Library.Configurator;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
    public class DataViewDimensionHelper {

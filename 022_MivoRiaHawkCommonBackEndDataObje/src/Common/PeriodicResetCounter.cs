@@ -1,7 +1,6 @@
 using MivoRia.Common.Core.Randomize;
 using System;
 using System.Collections.Generic;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;

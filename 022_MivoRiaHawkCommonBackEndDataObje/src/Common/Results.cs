@@ -13,7 +13,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Bgp;
-using MivoRia.Hawk.Common.BackEndDataObjects.Common.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.RealUser;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;

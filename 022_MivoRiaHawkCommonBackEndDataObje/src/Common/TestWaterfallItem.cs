@@ -8,9 +8,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Data;
-using MivoRia.Hawk.Common.DataObjectsEF.Data;
-using MivoRia.Hawk.Common.DataObjectsEF.Enumeration;
 using ProtoBuf;
 
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;

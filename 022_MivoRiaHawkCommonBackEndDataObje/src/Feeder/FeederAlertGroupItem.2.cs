@@ -9,9 +9,7 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server;
-using MivoRia.Hawk.Common.BackEndDataObjects.DbAccess;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.Feeder;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

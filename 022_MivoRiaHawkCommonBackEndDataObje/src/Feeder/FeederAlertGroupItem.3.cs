@@ -7,23 +7,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     using System.Text;
     using System.Web;
     using MivoRia.Common.Core;
-    using MivoRia.Common.Core.Conversion;
-    using MivoRia.Common.Core.DateTimeTimeZone;
-    using MivoRia.Common.Core.DateTimeTimeZone.Quanta.Node;
-    using MivoRia.Common.Core.DateTimeTimeZone.TimeZone;
     using MivoRia.Common.Core.IO;
-    using MivoRia.Common.Core.Json;
     using MivoRia.Common.Core.Randomize;
-    using MivoRia.Common.Core.Regex;
     using MivoRia.Common.Core.Web;
-    using MivoRia.Common.FileSystem.IO.StreamReaderWriter;
     using MivoRia.Common.Interfaces.Core;
-    using MivoRia.Common.Shared.Data;
-    using MivoRia.Hawk.Common.BackEndDataObjects.Test;
-    using MivoRia.Hawk.Common.DataObject.Categorization;
     using MivoRia.Hawk.Common.DataObjectsEF;
-    using MivoRia.Hawk.Common.Enums;
-    using MivoRia.Hawk.Common.Interfaces.CaptureServer;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
     public partial class FeederAlertGroupItem : BaseVersionedData, ICloneable, IComparable<FeederAlertGroupItem>, IDataValidator, IEquatable<FeederAlertGroupItem>, IIsActive, IJsonReaderWriter, IFeederSyntheticNodeTestDictionaryReaderWriter, IFeederSyntheticNodeTestByteDictionaryReaderWriter, IKey, IMonitorHeaderContentFooterPivoted, IMonitorHeaderPivoted, IMonitorHeader, IMonitorContentPivoted, IMonitorContent, IMonitorFooter, IName, IRandomize

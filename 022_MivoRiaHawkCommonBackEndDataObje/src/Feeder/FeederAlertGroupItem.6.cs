@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Config.Core;
 using MivoRia.Hawk.Common.Interfaces;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Util;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

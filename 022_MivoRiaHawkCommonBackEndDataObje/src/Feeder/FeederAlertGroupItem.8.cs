@@ -1,7 +1,6 @@
 #region Using Directives
 
 using MivoRia.Common.Core;
-using MivoRia.Common.Core.Generic.Constrained;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
@@ -9,7 +8,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Runtime;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,18 +28,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Xml.Serialization;
-using MivoRia.Hawk.Common.CaptureServer.Library.Alert;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.DataObjectsEF.DbContexts.Central;
-using MivoRia.Hawk.Common.DataObjectsEF.DbContexts.Feeder;
-using MivoRia.Hawk.Common.DataObjectsEF.DbContexts.Runtime;
-using MivoRia.Hawk.Common.DataObjectsEF.Models.Central;
-using MivoRia.Hawk.Common.DataObjectsEF.Models.Feeder;
-using MivoRia.Hawk.Common.DataObjectsEF.Models.Runtime;
-using MivoRia.Hawk.Common.DataObjectsEF.Models.System;
-using MivoRia.Hawk.Common.Interfaces.Utility;
-using MivoRia.Common.Interfaces.DataAccess;
-using MivoRia.Common.Server.Embedded.Associated;
 using ProtoBuf;
 using static MivoRia.Common.Core.ConstShared;
 using static MivoRia.Common.Core.ConstShared.DataObjectProtobufUtility;

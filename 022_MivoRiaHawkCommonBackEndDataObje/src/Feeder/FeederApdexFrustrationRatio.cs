@@ -17,7 +17,6 @@ using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.DataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Common.Interfaces.FileSystem;
 using ProtoBuf;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

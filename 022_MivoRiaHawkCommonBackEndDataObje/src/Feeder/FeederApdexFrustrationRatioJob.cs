@@ -14,8 +14,6 @@ using MivoRia.Hawk.Common.DataObjects;
 using System.Data;
 using System.Data.Linq;
 using MivoRia.Hawk.Common.CaptureServer.Library;
-using MivoRia.Hawk.Common.DataObjects.Merge;
-using MivoRia.Hawk.Common.DataObjects.PrimaryKey;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Concurrent;
 using System.Globalization;

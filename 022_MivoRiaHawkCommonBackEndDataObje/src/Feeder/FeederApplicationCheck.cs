@@ -13,9 +13,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Shared;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Interfaces.CaptureServer.DataObjects;
-using MivoRia.Common.Interfaces.CaptureServer.DataObjects.PartitionTest;
-using MivoRia.Common.Shared.Values;
 using ProtoBuf;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

@@ -1,17 +1,12 @@
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 #pragma warning disable 0618
-using MivoRia.Common.Core.Obsolete;
 #pragma warning restore 0618
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.Specialized;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Interfaces.Configuration;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.GlobalObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;

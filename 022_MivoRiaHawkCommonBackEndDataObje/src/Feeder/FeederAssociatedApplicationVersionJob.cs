@@ -5,15 +5,12 @@ using System.IO.Compression;
 using System.Linq;
 
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.WebService.MetricsData;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.FileSystem;
-using MivoRia.Common.Interfaces.BackEnd;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Server.CommonWebService;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

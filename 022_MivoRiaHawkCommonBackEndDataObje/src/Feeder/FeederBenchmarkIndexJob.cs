@@ -6,7 +6,6 @@ using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Data.EF;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;

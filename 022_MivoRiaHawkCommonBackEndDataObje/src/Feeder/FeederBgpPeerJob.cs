@@ -14,7 +14,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Data;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.DataContracts;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces;

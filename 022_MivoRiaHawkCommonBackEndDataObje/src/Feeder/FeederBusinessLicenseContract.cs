@@ -3,10 +3,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     using MivoRia;
     using MivoRia.Common;
     using MivoRia.Common.Core;
-    using MivoRia.Common.Core.Composite;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Monitor;
-    using MivoRia.Common.Core.Primitive;
     using MivoRia.Common.Core.Randomize;
     using MivoRia.Common.Core.Utility;
     using MivoRia.Common.Core.Web;

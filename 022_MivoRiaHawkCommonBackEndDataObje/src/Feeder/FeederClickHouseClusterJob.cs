@@ -1,10 +1,8 @@
-using MivoRia.Common.Data.Server;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using Entities = MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Shared;
 
 using System;
 using System.Collections.Generic;

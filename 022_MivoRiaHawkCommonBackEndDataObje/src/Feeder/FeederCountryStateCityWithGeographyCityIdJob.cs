@@ -14,7 +14,6 @@ using MivoRia.Common.Core.IO;
 using System.Data.SqlClient;
 using MivoRia.Common.Server;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Common.Server.Feeder.Exceptions;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

@@ -14,28 +14,7 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.CaptureServer.Test.Partition;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsEF.CaptureServer.Test.Partition;
-using MivoRia.Common.Interfaces.Core.Concurrency.Classes;
-using MivoRia.Common.Interfaces.Core.Configuration;
-using MivoRia.Common.Interfaces.Core.Debug;
-using MivoRia.Common.Interfaces.Core.Net;
-using MivoRia.Common.Interfaces.XML;
-using MivoRia.Hawk.Common.BackEndDataObjects.Device;
-using MivoRia.Hawk.Common.BackEndDataObjects.Monitor;
-using MivoRia.Hawk.Common.Constants;
-using MivoRia.Hawk.Common.CustomException;
-using MivoRia.Hawk.Common.CustomValidationException;
-using MivoRia.Hawk.Common.DataObjectsEF.CaptureServer.Test.Partition;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsEF.CaptureServer;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsEF.CaptureServer.Test.Settings;
-using MivoRia.Common.Core.XML;
-using MivoRia.Common.Interfaces.Core.Authorize;
-using MivoRia.Common.Interfaces.Core.Concurrency;
-using MivoRia.Common.Interfaces.Core.Concurrency.Collections;
-using MivoRia.Common.Interfaces.Core.Resource;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

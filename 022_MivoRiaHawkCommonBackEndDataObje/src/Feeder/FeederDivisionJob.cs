@@ -12,7 +12,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

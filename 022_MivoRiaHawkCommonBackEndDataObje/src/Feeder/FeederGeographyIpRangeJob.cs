@@ -15,7 +15,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Common.Server.Restricted;
-using MivoRia.Hawk.Common.Interfaces.BackEnd.Restricted;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

@@ -8,11 +8,9 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Intermine.Monitor;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Intermine.CaptureScreen;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 
 
-using MivoRia.Common.Core.Collections;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;

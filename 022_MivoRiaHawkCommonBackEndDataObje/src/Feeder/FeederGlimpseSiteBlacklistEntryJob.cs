@@ -10,23 +10,14 @@ using System.Timers;
 using System.Web;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.List;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Reader;
-using MivoRia.Common.Core.Writer;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Display;
-using MivoRia.Common.Interfaces.Report;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Common.Shared;
-using MivoRia.Hawk.Common.CaptureServer.Library.Shared;
-using MivoRia.Hawk.Common.Interfaces.BackEndDataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.General;
-using MivoRia.Hawk.Common.Utility;
 
 using MivoRia.Hawk.Common.DataObjectsEF;
 

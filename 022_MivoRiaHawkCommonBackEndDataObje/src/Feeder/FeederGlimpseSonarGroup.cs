@@ -10,7 +10,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 

@@ -5,7 +5,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.ApplicationServer;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Common.Shared.Connection;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.Exception;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Common.Core.Monitor;

@@ -6,7 +6,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Hawk.Common.Core.Utility;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces;
 using System;

@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.Exception;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;

@@ -7,7 +7,6 @@ using MivoRia.Common.Core.Monitor;
 using System.Xml.Serialization;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Shared.Interfaces;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 

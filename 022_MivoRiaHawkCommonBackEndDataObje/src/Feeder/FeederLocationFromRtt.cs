@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.Cache;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;

@@ -3,24 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Collections.Concurrent;
-using MivoRia.Common.Core.Data;
-using MivoRia.Common.Core.Serialization;
-using MivoRia.Common.Shared.Serialization;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Common.Interfaces.Application;
-using MivoRia.Common.Core.Analytics;
-using MivoRia.Common.Core.Logging;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Common.Interfaces.Core.Data;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Web;
-using MivoRia.Hawk.Common.DataObjectsEF.Options;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

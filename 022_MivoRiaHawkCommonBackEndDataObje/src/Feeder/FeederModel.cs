@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using MivoRia.Common.Core.Collections;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;

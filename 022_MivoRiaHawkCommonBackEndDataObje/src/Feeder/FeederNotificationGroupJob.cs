@@ -1,5 +1,3 @@
-using MivoRia.CapturePoint.Common;
-using MivoRia.CapturePoint.Common.Interfaces;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MivoRia.Common.Core.FileSystem;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

@@ -6,7 +6,6 @@ using System.Linq;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.ThreadSafe;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;

@@ -1,13 +1,10 @@
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Data;
-using MivoRia.Common.Core.Data.EntityFramework;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Hawk.Common.CaptureServer.Feeder.Library;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;

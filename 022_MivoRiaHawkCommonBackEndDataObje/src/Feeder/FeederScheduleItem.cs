@@ -10,7 +10,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Server.System.Database;
 using MivoRia.Hawk.Common.DataObjectsEF;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

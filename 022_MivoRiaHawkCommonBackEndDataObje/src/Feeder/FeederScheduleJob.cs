@@ -5,7 +5,6 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using MivoRia.Common.Core.Ext;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;

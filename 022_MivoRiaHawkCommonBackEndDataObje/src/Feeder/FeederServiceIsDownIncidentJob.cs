@@ -7,7 +7,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Serializable;
 using System;
 using System.Collections.Generic;
 using System.Linq;

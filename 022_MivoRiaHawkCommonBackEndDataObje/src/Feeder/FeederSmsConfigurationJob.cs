@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using MivoRia.Hawk.Common.BackEndDataObjects.ModuleServices;
 using MivoRia.Hawk.Common.DataObjectsEF;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Json;
 
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Configuration.Interfaces;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;

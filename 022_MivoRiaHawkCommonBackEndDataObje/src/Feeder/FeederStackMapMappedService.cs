@@ -3,7 +3,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.ConfChange.JobQueue;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using ProtoBuf;

@@ -11,7 +11,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Scheduling;
 using MivoRia.Common;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

@@ -849,7 +849,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             set => _lastHopProbeCount = value;
         }
 
-        private IList<int> _listAuthenticationIds;
 
         /// <summary>
         /// [DataMember] List Authentication Ids
@@ -1010,12 +1009,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         #region OVERRIDE - EQUALS
 
-        public bool Equals(FeederTest other)
-        {
-            // Equality comes entirely from the base flyweight comparison, so fields declared in
-            // this class do not affect it.
-            return base.Equals(other);
-        }
+        // Equals(FeederTest) is defined in FeederTest.7.cs
 
 
         #endregion

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
-using MivoRia.Common.Core.Storage;
 using MivoRia.Common.Shared;
-using MivoRia.Hawk.Common.BackEndDataObjects.Flyweights;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.SyntheticNode;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

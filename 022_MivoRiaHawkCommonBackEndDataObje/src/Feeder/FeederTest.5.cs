@@ -5,14 +5,10 @@ using System.IO;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Security;
-using MivoRia.Common.Core.Types;
 using MivoRia.Common.Data;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Security;
 
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.Feeder;
-using MivoRia.Hawk.Common.Utility;
 
 using MivoRia.Common.Core.Web;
 

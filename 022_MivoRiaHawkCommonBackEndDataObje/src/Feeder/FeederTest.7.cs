@@ -6,9 +6,7 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Interfaces.BackEndDataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Common.Core.Security.X509;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Crypto;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Net;
-using MivoRia.Common.Core.Serialization;
-using MivoRia.Hawk.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Unity;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
@@ -218,54 +213,27 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         private const string JsonKeyWidth = "W";
 
         private AvailableDisplayTestType _displayTestType;
-        private AvailableRoundRobinType _roundRobinType;
-        private AvailableTextFormatType _requestPostDataFormatType;
         private short _emulatedPlusUserAgentType;
         private bool _hasEncryptedUserName;
         private bool _isSelfZonePatternInRegexFormat;
-        private byte _authenticationMethodTypeId;
         private byte _httpMethodTypeId;
-        private byte _roundRobinAmount;
-        private byte _testTypeId;
-        private byte _utilizeCustomTestDataSettingTypeId;
-        private byte _utilizeRequestSettingTypeId;
-        private byte _utilizeScheduleSettingTypeId;
         /// <summary>
         /// The password is held as bytes, together with a separate key array in
         /// _authenticationPasswordKey.
         /// </summary>
-        private byte[] _authenticationPassword;
-        private byte[] _authenticationPasswordKey;
         private byte[] _miniHarGzip;
-        private byte[] _certificateData;
-        private byte[] _certificateThumbprint;
         private DateTime _endTime;
-        private DateTime _startTime;
-        private int _crossLevelTestBitFlags;
-        private byte? _dscpValue;
-        private byte? _ecnValue;
-        private int? _fileReferenceId;
         private int _ftpTestBitFlags;
         private int _ftpTestUploadFileSize;
         private int _maintenanceScheduleId;
-        private int? _selfZoneRegexFlags;
-        private long _testBitFlags;
-        private int _testScheduleId;
         private List<int> _listAuthenticationIds;
         private List<FeederAssociatedRequestHeaderFlyweight> _listRequestHeaders;
-        private byte _lastHopProbeCount;
         private List<int> _listCustomTestDataElementIds;
         private List<int> _listSyntheticLocationGroupIds;
-        private List<short> _listTargetedPopulationIds;
         private List<int> _listProxyConfigIds;
-        private byte _pingsPerHop;
-        private long _runMinuteBitFlags;
         private short _captureSnapshotFilmStripFreq;
         private short _height;
         private short _maxStepRuntimeSecOverride;
-        private byte _thresholdForContinuousFailingHops;
-        private short _waitForNoRequestOverride;
-        private short _width;
         private short? _pingAttempts;
         private short? _pingBufferSize;
         /// <summary>
@@ -274,17 +242,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// </summary>
         private SortedDictionary<short, bool> _dictionarySyntheticLocationIds;
         private string _additionalConfigurationData;
-        private string _authenticationUserName;
         private string _pingOverride;
         private byte[] _publicKeyThumbprint;
-        private AvailableApiTransactionScriptType? _apiTransactionScriptType;
-        private string _publishMessage;
-        private string _publishTopic;
-        private string _url;
-        private string _realUserUrl;
-        private string _requestPostData;
-        private string _selfZonePattern;
-        private string _subscribeTopic;
         private ushort _dnsQueryTypeId;
         private string _apiPostUrlRealTime;
         private AvailableApiPostFormatType _apiPostUrlRealTimeFormatType;
@@ -292,7 +251,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         private int? _apiPushTemplateRealTimeId;
         private int? _applicationVersionId;
         private AvailableApplicationVersionType? _applicationVersionType;
-        private List<string> _listBulkUrls;
         private MiniHarLog _miniHarLog;
 
 

@@ -8,13 +8,10 @@ using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.FileSystem.Utility.Attributes;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.Constants;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Utility;
 using FeederUtilityEF = MivoRia.Hawk.Common.BackEndDataObjects.Feeder.FeederUtilityEF;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder

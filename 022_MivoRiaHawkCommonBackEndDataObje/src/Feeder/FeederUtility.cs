@@ -9,7 +9,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.IO;
 

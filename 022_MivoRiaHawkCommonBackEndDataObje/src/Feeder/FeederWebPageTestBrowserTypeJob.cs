@@ -1,7 +1,6 @@
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
     using MivoRia.Common.Core.Configuration;
-    using MivoRia.Common.Core.Containers;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Log;
     using MivoRia.Common.Core.Monitor;

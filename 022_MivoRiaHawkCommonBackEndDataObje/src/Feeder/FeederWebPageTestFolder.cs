@@ -13,7 +13,6 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core;
-using MivoRia.Common.Shared.Utility;
 using ProtoBuf;
 using System.Runtime.Serialization;
 

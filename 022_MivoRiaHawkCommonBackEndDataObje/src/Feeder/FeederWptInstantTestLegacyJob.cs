@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MivoRia.Common.Core.FileSystem;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Hawk.Common.DataObjectsEF;

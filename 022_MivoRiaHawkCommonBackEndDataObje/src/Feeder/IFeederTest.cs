@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.String;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

@@ -1,17 +1,9 @@
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Monitor.LightCsvSerialization;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Server.DataView;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.Ping;
-using MivoRia.Hawk.Common.BackEndDataObjects.Server;
-using MivoRia.Hawk.Common.Interfaces.Constants;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Enums;
-using MivoRia.Hawk.Common.Interfaces.Marshalers;
-using MivoRia.Hawk.Common.Interfaces.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,12 +11,8 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.DataObjects;
-using MivoRia.Common.Interfaces.Utility;
 using MivoRia.Hawk.Common.BackEndDataObjects.DbBulk;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Library;
-using MivoRia.Hawk.Common.Interfaces.WebService;
 using System.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 

@@ -7,7 +7,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.BackEndDataObjects.Managed;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

@@ -1,8 +1,6 @@
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Hawk.Common.BackEndDataObjects.Types;
-using MivoRia.Hawk.Common.BackEndDataObjects.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -10,9 +10,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Framework;
-using MivoRia.Hawk.Common.Interfaces.Measurements;
-using MivoRia.Hawk.Common.Measurements;
 using ProtoBuf;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements

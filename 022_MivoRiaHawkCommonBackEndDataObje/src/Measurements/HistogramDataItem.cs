@@ -9,7 +9,6 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Framework;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

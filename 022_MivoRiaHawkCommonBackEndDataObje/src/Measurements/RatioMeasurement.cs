@@ -8,7 +8,6 @@ using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Shared.Converter;
 
 #endregion
 

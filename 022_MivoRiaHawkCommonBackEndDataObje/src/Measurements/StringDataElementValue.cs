@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Primitives;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;

@@ -5,13 +5,9 @@ using System.IO;
 using System.Linq;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Primitives;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Measurements;
-using MivoRia.Common.Shared.Histogram;
-using MivoRia.Hawk.Common.BackEndDataObjects.Apdex;
 using DataObjectIdentity = MivoRia.Hawk.Common.Interfaces.Core.DataObjectIdentity;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements

@@ -10,7 +10,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.TimeRange;
 using MivoRia.Common.Core.Utility;
 
 #endregion

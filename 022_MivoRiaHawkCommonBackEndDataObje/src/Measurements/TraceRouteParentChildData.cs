@@ -2,7 +2,6 @@ using MivoRia.Common.Core;
 
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Math;
 using MivoRia.Common.Core.Net;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;

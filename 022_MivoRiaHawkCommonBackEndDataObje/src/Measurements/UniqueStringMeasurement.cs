@@ -4,10 +4,8 @@ using System.Data.Common;
 using System.IO;
 
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Data;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Shared.Data;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

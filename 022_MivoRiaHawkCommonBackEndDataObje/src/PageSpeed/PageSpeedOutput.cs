@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Text;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
@@ -12,8 +11,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.MonitorData;
-using MivoRia.Hawk.Common.Interfaces.Resource;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
 {

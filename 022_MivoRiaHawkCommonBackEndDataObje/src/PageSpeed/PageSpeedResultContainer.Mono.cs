@@ -5,7 +5,6 @@ using System.Globalization; // For CultureInfo
 using System.IO; // For BinaryReader, BinaryWriter
 using System.Runtime.Serialization; // For Serializable, DataContract, DataMember
 using System.Text; // For StringBuilder
-using MivoRia.Common.Core.Diagnostics; // For DiagnosticsUtility
 using MivoRia.Common.Core.IO; // For BaseBinaryData
 using MivoRia.Common.Core.Randomize; // For IRandomize, RandomizeParameter, RandomizeUtility
 using MivoRia.Common.Core.Utility; // For StringUtility

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;

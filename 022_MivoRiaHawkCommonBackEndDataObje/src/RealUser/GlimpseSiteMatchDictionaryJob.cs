@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Identifiers;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Threading;
@@ -16,17 +15,9 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Data;
 using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.FileSystem;
-using MivoRia.Common.Shared.Server;
-using MivoRia.Common.Shared.Server.Data;
-using MivoRia.Common.Shared.Server.Web;
-using MivoRia.Common.Shared.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.Interfaces.Agent;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Common.Shared.Constants;
-using MivoRia.Hawk.Common.BackEndDataObjects.Main;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 {

@@ -9,11 +9,8 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.FileSystem.Objects;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Helpers;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.CaptureServer.Library.CommonObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser

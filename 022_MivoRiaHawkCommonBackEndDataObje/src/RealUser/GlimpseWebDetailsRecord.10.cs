@@ -4,7 +4,6 @@ using MivoRia.Common.Core.Extensions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.DataObjectsEF.RealUser;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser

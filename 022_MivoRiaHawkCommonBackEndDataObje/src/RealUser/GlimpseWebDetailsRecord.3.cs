@@ -6,7 +6,6 @@ using protobuf = ProtoBuf;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Server;
-using MivoRia.Common.Server.Data;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;

@@ -1,10 +1,8 @@
 using MivoRia.Common.Core;
-using MivoRia.Common.Core.EntityFramework;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.DataObjectsEF.RealUser;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using MivoRia.Common.Core.CF;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
@@ -7,13 +6,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsCommon;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsCommon.Glimpse;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsCommon.GlimpseWeb;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsCommon.RealUser;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsCommon.Surrogates;
-using MivoRia.Hawk.Common.Interfaces.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.HawkUI.RealUser;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

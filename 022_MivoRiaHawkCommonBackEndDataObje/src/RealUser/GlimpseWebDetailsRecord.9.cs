@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Math;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.RealUser;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Shared.Analytics.Application;
-using MivoRia.Hawk.Common.Shared.RealUser;
-using MivoRia.Hawk.Common.Shared.RealUser.Spring;
-using MivoRia.Hawk.Common.Shared.Reporting.Spring.Extensions;
 using System.Globalization;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 

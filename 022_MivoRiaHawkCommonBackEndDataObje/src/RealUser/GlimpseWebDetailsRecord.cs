@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;

@@ -4,7 +4,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.Interfaces.CaptureServer;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Data;

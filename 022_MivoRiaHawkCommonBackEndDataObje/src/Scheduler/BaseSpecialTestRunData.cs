@@ -8,10 +8,8 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Server;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Protocol.Synthetic;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 {

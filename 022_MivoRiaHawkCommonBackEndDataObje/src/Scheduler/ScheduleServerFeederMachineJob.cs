@@ -1,10 +1,8 @@
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Timer;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.DataObjectsEF.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System.Collections.Generic;
 

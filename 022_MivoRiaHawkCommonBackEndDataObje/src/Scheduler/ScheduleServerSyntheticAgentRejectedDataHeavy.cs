@@ -5,7 +5,6 @@ using MivoRia.Common.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Core.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.DbBulk;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler

@@ -8,21 +8,16 @@ using System.Text;
 
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Data;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.Text;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.FileSystem.Data;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Main.Ui.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Reporting;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Common.DataObjectsEF;
-using MivoRia.Hawk.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 using ProtoBuf;

@@ -7,11 +7,9 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.DataObjectsServiceReference;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.ProtocolDataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 {

@@ -9,8 +9,6 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Shared.Scheduling;
-using MivoRia.Common.Server.HelperClasses;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Interfaces.Core;
 

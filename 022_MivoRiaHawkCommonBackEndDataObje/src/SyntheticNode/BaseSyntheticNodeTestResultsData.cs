@@ -15,7 +15,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.DataObjectsEF.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 #endregion

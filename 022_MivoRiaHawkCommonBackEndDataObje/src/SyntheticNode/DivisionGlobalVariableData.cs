@@ -5,7 +5,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.CaptureServer.Interfaces.SyntheticNode;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

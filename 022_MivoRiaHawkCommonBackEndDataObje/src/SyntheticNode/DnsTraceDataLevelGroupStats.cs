@@ -1,17 +1,13 @@
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Math;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.Util;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather;
-using MivoRia.Hawk.Common.Interfaces.BackEndDataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Util;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

@@ -18,8 +18,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Interfaces;
 using MivoRia.Common.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.DataObject;
-using MivoRia.Hawk.Common.DataObjectsEF.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces;
 using System.Text.RegularExpressions;
 using MivoRia.Common.FileSystem;

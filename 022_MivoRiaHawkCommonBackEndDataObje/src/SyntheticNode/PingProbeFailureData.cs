@@ -6,9 +6,7 @@ using System.Xml;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Shared.DataObjects;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Shared.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

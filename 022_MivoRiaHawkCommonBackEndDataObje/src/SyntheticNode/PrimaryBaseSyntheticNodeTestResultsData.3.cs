@@ -1,23 +1,12 @@
-using MivoRia.Common.Core.ArrayUtil;
-using MivoRia.Common.Core.DateTimeUtil;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.MathUtil;
-using MivoRia.Common.Core.StringUtil;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.DimensionAndMetric;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using MivoRia.Hawk.Common.Interfaces.ApplicationIntelligence;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.Test;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.Interfaces.SyntheticNode;
-using MivoRia.Hawk.Common.Interfaces.SyntheticNode.Results;
-using MivoRia.Common.Core.Json.GenericTypes;
-using MivoRia.Hawk.Common.Core.Helpers.Rum;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

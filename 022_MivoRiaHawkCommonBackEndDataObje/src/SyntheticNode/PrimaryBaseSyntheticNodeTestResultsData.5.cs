@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Runtime.Serialization;
-using MivoRia.Common.Core.Constants;
-using MivoRia.Common.Core.Global;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
@@ -13,12 +11,8 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Bgp;
-using MivoRia.Hawk.Common.BackEndDataObjects.DataCenter;
-using MivoRia.Hawk.Common.BackEndDataObjects.Dnstrace;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather;
-using MivoRia.Hawk.Common.BackEndDataObjects.Vpn;
-using MivoRia.Hawk.Common.BackEndDataObjects.Wifi;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

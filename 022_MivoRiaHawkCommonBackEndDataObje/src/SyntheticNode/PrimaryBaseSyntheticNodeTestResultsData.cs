@@ -7,12 +7,9 @@ using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.Utility.BinarySearch;
-using MivoRia.Common.Core.Utils;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Bgp;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Internet;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MiscUtility=MivoRia.Common.Core.Utility.MiscUtility;
 

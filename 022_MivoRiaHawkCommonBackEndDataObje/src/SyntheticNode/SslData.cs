@@ -14,8 +14,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.BackEndDataObjects.Enumeration;
-using MivoRia.Hawk.Common.BackEndDataObjects.SetValue;
 using MivoRia.Hawk.Common.Interfaces;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using ProtoBuf;

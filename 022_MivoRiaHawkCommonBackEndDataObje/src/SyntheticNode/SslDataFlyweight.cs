@@ -13,7 +13,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Interfaces.Core;
     using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-    using MivoRia.Hawk.Common.Interfaces.Core;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
     /// <summary>

@@ -8,7 +8,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
     using MivoRia.Hawk.Common.BackEndDataObjects.Scheduler;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using MivoRia.Hawk.Common.Utility;
     using ProtoBuf;
     using System;
     using System.Collections.Generic;

@@ -9,7 +9,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using System.Runtime.Serialization;
     using System.Text;
     using MivoRia.Common.Core.Configuration;
-    using MivoRia.Common.Core.Configuration.ConfigParameters;
     using MivoRia.Common.Core.Har;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Monitor;
@@ -17,7 +16,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using MivoRia.Common.Core.Utility;
     using MivoRia.Common.Core.Web;
     using MivoRia.Common.Interfaces.Core;
-    using MivoRia.Common.Interfaces.DataObjects;
     using MivoRia.Hawk.Common.BackEndDataObjects.Common;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
 using MivoRia.Common.Core;
-using MivoRia.Common.Core.Collections;
 using MivoRia.Common.Core.Extensions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
@@ -17,9 +16,7 @@ using MivoRia.Common.Server;
 using MivoRia.Common.Shared;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using MivoRia.Hawk.Common.BackEndDataObjects.SessionData;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Shared;
 using ProtoBuf;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

@@ -6,7 +6,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server;
-using MivoRia.Common.Server.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;

@@ -9,13 +9,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using System.Text;
     using System.Xml;
     using MivoRia.Common.Core;
-    using MivoRia.Common.Core.Globalization;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Randomize;
     using MivoRia.Common.Core.Utility;
     using MivoRia.Common.Core.Web;
     using MivoRia.Common.Interfaces.Core;
-    using MivoRia.Common.Server.Benchmark;
     using MivoRia.Hawk.Common.BackEndDataObjects.Common;
     using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
     using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;

@@ -1,15 +1,9 @@
 using MivoRia.Common.Core;
-using MivoRia.Common.Core.Collections;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Network;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.SelfTest;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Hawk.Common.BackEndDataObjects.BackboneNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.ClientDesktop;
-using MivoRia.Hawk.Common.CaptureServer.Library.Monitor.Memory;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces;
 using MivoRia.Common.Core.Har;

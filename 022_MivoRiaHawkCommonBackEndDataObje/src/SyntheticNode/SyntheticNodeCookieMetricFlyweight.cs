@@ -4,14 +4,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.Serialization;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Configuration.Expression;
-using MivoRia.Common.Core.CPFeatures;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Interfaces.Configuration;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Math;
 using MivoRia.Hawk.Common.Interfaces.Calculations;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

@@ -12,20 +12,10 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Data.EF.Process;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Agent.ThirtyTwoBit;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.DataObjectsEF.MySQL;
-using MivoRia.Hawk.Common.DataObjectsEF.Generic;
-using MivoRia.Hawk.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Interfaces.Data;
-using MivoRia.Hawk.Common.Interfaces.Processes;
-using MivoRia.Hawk.Common.Interfaces.TestNodes;
-using MivoRia.Hawk.Common.Interfaces.VersionedData;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using MivoRia.Hawk.Common.Resources;
 
 #endregion
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MivoRia.Common.Core.Collections;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;

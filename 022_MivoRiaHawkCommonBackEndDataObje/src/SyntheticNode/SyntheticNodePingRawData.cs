@@ -13,7 +13,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Enums;
 using ProtoBuf;
 using static MivoRia.Hawk.Common.Interfaces.Calculations.Formulas;
 using static MivoRia.Hawk.Common.Interfaces.DataObjects.AvailablePartitionTestReportMetricTypeUtility;

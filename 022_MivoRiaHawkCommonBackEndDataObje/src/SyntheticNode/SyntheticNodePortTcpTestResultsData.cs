@@ -11,7 +11,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.BackEndDataObjects.Collector;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

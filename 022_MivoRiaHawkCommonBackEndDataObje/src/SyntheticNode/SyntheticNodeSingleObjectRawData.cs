@@ -11,13 +11,9 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using MivoRia.Hawk.Common.BackEndDataObjects.Settings;
-using MivoRia.Hawk.Common.BackEndDataObjects.Structs;
-using MivoRia.Hawk.Common.BackEndDataObjects.TestResults;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Monitor;
 

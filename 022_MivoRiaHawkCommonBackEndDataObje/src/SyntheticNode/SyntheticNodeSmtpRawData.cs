@@ -5,19 +5,15 @@ using System.IO;
 using System.Xml;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.SystemExtension;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Configuration.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.DataAggregation;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 #if !CP_DO
 using MivoRia.Common.Core;
-using MivoRia.Common.Interfaces.BackEndDataObjects.Iris.Proto;
 #endif
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
     public class SyntheticNodeSmtpRawData : BaseSyntheticNodeCustomRawData, IEquatable<SyntheticNodeSmtpRawData> {

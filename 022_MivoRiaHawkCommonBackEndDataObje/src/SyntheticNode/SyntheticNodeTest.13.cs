@@ -1,6 +1,4 @@
 using MivoRia.Common.Core;
-using MivoRia.Common.Core.Collections.Generic;
-using MivoRia.Common.Core.Extensions.BCL;
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;

@@ -1,15 +1,9 @@
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.TimeZone;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Hawk.Common.ActiveTest;
-using MivoRia.Hawk.Common.BackEndDataObjects.Common.NamedPair;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.CaptureServer.Interfaces;
-using MivoRia.Hawk.Common.DataObjectsEF.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataProvider;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -9,14 +9,10 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.FileSystem.FileUtilities;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Server.SyntheticNodeManager.Configurations;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.Interfaces.CpExtendedApi;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Webhook;
 using ProtoBuf;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

@@ -5,7 +5,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using System.Linq;
     using System.Text;
     using MivoRia.Common.Core;
-    using MivoRia.Common.Core.ExceptionHandling;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Randomize;
     using MivoRia.Common.Core.Utility;

@@ -8,20 +8,13 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Cryptography;
 using MivoRia.Common.Core.Extensions;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Logger;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Core.Utilities;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Infrastructure;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.Grid;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNodeEnum;
 using MivoRia.Hawk.Common.Interfaces;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Resources;
 using ValidationHelper = MivoRia.Common.Core.Utilities.ValidationHelper;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

@@ -9,7 +9,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Shared.SafeRegex;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.FileSystem.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {

@@ -4,16 +4,12 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Configuration.AppSettings;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.Version;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.IO;
 using MivoRia.Common.Shared.SafeRegex;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.DataObjectsEF.Entities;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

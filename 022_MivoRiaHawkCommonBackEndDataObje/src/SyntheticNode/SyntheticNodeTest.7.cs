@@ -5,18 +5,14 @@ using System.IO;
 using System.Globalization;
 
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Core.Serialization;
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Randomize;
 
-using MivoRia.Hawk.Common.CaptureServer.Library.Har;
-using MivoRia.Hawk.Common.CaptureServer.Library.Util;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.SyntheticNode;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

@@ -8,13 +8,9 @@ using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.CaptureServer.Background;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.DisplayMap;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
-using MivoRia.Hawk.Common.BackEndDataObjects.HostSanityService;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Resource.BackEndDataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 

@@ -7,7 +7,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Restricted;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using MivoRia.Hawk.Common.Interfaces.AlertGroup;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 using System;

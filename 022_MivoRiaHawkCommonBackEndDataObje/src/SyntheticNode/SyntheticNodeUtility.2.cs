@@ -9,16 +9,10 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading;
 using System.Web;
-using MivoRia.Common.Core.BaseClasses;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Shared.SafeRegex;
-using MivoRia.Hawk.Common.BackEndDataObjects.Channel;
-using MivoRia.Hawk.Common.BackEndDataObjects.Monitor;
-using MivoRia.Hawk.Common.CaptureServer.Library.LogData;
-using MivoRia.Hawk.Common.DataObjectsEF.TestTiming;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Util;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

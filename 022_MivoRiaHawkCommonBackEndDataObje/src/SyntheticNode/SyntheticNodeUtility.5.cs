@@ -9,7 +9,6 @@ using BackEndDataObjectsEODSynthetic = MivoRia.Hawk.Common.BackEndDataObjects.Sy
 using BackEndDataObjectsEODRealUser = MivoRia.Hawk.Common.BackEndDataObjects.RealUser;
 using BackEndDataObjectsEODBgp = MivoRia.Hawk.Common.BackEndDataObjects.Bgp;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Shared.Enums;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Common.CaptureServer;

@@ -19,7 +19,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
   public partial class SyntheticNodeWaterfallMetric : BaseWaterfallMetric, IEquatable<SyntheticNodeWaterfallMetric>, IReportAggregationResultsData,
                                                       ISyntheticNodeInsightData
   {
-    private ushort _waterfallIndexParent;
 
     /// <summary>
     /// Each error code maps to exactly one category. The checks run in order and the first match

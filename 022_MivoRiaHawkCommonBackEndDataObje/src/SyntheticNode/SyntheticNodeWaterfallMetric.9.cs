@@ -15,8 +15,6 @@ using MivoRia.Common.Server.Insight;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.InternetServices;
-using MivoRia.Hawk.Common.Interfaces.StackMapServices;
 using MivoRia.Common.Shared.SafeRegex;
 
 #endregion

@@ -7,17 +7,9 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Cultures;
 using MivoRia.Common.Core.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.DashboardDataCube;
-using MivoRia.Hawk.Common.BackEndDataObjects.InternetServices;
-using MivoRia.Hawk.Common.Common.Extensions;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.Misc;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.SyntheticLab;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.User;
-using MivoRia.Hawk.Common.Interfaces.SharedQueryResults.Native;
 using MivoRia.Common.Interfaces.Core;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode

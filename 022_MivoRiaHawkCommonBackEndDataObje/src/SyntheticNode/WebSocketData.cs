@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Text;
-using MivoRia.Common.Core.Attributes;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;

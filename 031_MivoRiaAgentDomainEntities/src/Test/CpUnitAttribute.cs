@@ -1,3 +1,5 @@
+using MivoRia.Agent.Domain.ValueTypes.General;
+
 namespace MivoRia.Agent.Domain.Entities.Test;
 
 /// <summary>
@@ -7,4 +9,9 @@ public class CpUnitAttribute : Attribute
 {
     public CpUnitAttribute()
     { }
+
+    /// <summary>
+    /// Unit of the plain number the member holds in the CP export.
+    /// </summary>
+    public Unit Unit { get; set; }
 }

@@ -5,7 +5,6 @@ using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using MivoRia.Common.Core.Database;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
@@ -1503,6 +1502,7 @@ namespace MivoRia.Common.Core.Configuration
             Environment.Exit(1);
         }
 
+#if WINFORMS // System.Windows.Forms (WinFormsUtility) is not available on Linux/net10.0; nothing calls these
         public void RestoreWinFormDimensions(Control control)
         {
             // Dimensions are only known after GetValues has applied the registry value; before
@@ -1518,6 +1518,7 @@ namespace MivoRia.Common.Core.Configuration
             // happens when SetParameters has not run.
             if (_winFormDimensions is not null) this[ParameterWinFormDimensions].Value = _winFormDimensions;
         }
+#endif
 
         /// <summary>Gets or sets the parameter with the specified name.</summary>
         public ConfigParameter this[string name]

@@ -1455,6 +1455,8 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
     {
         /// <summary>Not a valid value</summary>
         Unknown = 0x00,
+        /// <summary>Size class not computed yet (see UpdateBinaryObjectType)</summary>
+        None = Unknown,
         Null = 0x01,
 
         /// <summary>Length 2</summary>

@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Shared.IO;
 
 namespace MivoRia.Common.Core.IO {
 	public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, MivoRia.Common.Core.Randomize.IRandomize {

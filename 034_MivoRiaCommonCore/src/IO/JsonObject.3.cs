@@ -1,9 +1,7 @@
-using MivoRia.Common.Core.Binary;
 using MivoRia.Common.Core.Extensions;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Interfaces.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;

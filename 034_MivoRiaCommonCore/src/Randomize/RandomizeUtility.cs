@@ -11,10 +11,7 @@ using MivoRia.Common.Core;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Shared.Log4Net;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.Serialization;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Shared.Resources;
-using MivoRia.Common.Interfaces.Core.Assemblies;
 
 namespace MivoRia.Common.Core.Randomize
 {
@@ -155,7 +152,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>A random <c>true</c> or <c>false</c>.</returns>
-      public static bool RandomBoolean(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static bool RandomBoolean(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomBoolean(TryGetValue(parameters, defaultParameter));
       }
@@ -217,7 +214,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Byte.</returns>
-      public static byte RandomByte(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static byte RandomByte(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomByte(TryGetValue(parameters, defaultParameter));
       }
@@ -504,7 +501,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Int32.</returns>
-      public static int RandomInt(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static int RandomInt(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomInt(TryGetValue(parameters, defaultParameter));
       }
@@ -892,7 +889,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Int64.</returns>
-      public static long RandomLong(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static long RandomLong(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomLong(TryGetValue(parameters, defaultParameter));
       }
@@ -1161,7 +1158,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.String.</returns>
-      public static string RandomString(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static string RandomString(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomString(TryGetValue(parameters, defaultParameter));
       }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Utility;
 
 namespace MivoRia.Common.Core.Utility
 {

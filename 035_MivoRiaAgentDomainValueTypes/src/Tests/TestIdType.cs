@@ -13,5 +13,15 @@ public enum TestIdType {
     Invalid = '\0',
     Scheduled = 'S', 
     Instant = 'I', 
-    Manual = 'M'
+    Manual = 'M',
+    // Other names callers use for the same kinds.
+    Empty = Invalid,
+    Test = Scheduled,
+    Instantaneous = Instant,
+    // Kinds that callers test for but that no TestId constructor gives yet.
+    Adhoc = 'A',
+    CagemonInstant = 'C',
+    GlobalTest = 'G',
+    MegaTest = 'T',
+    NetworkSensorInitiatedPing = 'N'
 }

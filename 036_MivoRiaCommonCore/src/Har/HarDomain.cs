@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using Mindbox.Data.Linq;
 
 namespace MivoRia.Common.Core.Har
 {

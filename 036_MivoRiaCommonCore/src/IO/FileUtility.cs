@@ -7,7 +7,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.IO.File;
 
 namespace MivoRia.Common.Core.IO
 {

@@ -3,8 +3,6 @@ using System.Net.Mail;
 using System.Text;
 using System.Threading;
 
-using MivoRia.Common.Core.Diagnostics;
-using MivoRia.Common.Core.ExceptionService;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Configuration;

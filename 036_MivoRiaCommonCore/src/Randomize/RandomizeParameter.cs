@@ -340,13 +340,13 @@ namespace MivoRia.Common.Core.Randomize {
 			SetNumericRange(stringLengthRangeStart, stringLengthRangeEnd);
 		}
 
-		public RandomizeParameter(string name, string[] stringArray) {
+		public RandomizeParameter(string name, params string[] stringArray) {
 			if(null == stringArray) throw new ArgumentNullException("stringArray");
 			Name = name;
 			_stringArray = stringArray;
 		}
 
-		public RandomizeParameter(string name, long[] numericArray) {
+		public RandomizeParameter(string name, params long[] numericArray) {
 			if(null == numericArray) throw new ArgumentNullException("numericArray");
 			Name = name;
 			_numericArray = numericArray;

@@ -12,6 +12,7 @@ namespace MivoRia.Common.Core.Randomize
         UpperWithSpaces,
         LowerWithSpaces,
         UpperHex,
-        LowerHex
+        LowerHex,
+        Mixed = Any // spelling used by callers
     }
 }

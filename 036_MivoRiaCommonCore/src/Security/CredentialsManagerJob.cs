@@ -1,6 +1,4 @@
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Exceptions;
-using MivoRia.Common.Core.LogExposers;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;

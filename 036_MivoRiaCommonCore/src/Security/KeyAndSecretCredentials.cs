@@ -1,5 +1,4 @@
 using System;
-using MivoRia.Common.Core.Exceptions;
 using MivoRia.Common.Core.Utility;
 
 namespace MivoRia.Common.Core.Security

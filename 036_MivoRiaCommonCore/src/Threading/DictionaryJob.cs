@@ -211,7 +211,7 @@ namespace MivoRia.Common.Core.Threading
                 var logger = Log;
 
 #if !UNSAFE_LOG_SUPPRESSION
-                if (AutoInstall.AppType == AutoInstall.eAppType.Client)
+                if (AutoInstall.AppType == AutoInstall.ApplicationType.Client)
                 {
                     if (logger != null)
                         logger.Error(MivoRia.Common.Core.Log.Logger.GetExceptionMessageWithAdditionalInfoClassName(ex, this, true, true));

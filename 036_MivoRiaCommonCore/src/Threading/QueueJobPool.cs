@@ -152,7 +152,7 @@ namespace MivoRia.Common.Core.Threading
 
                 switch (AutoInstall.AppType)
                 {
-                    case AutoInstall.Application.None: Log?.Error(s); break;
+                    case AutoInstall.ApplicationType.None: Log?.Error(s); break;
                     default: Log?.Warn(s); break;
                 }
             }

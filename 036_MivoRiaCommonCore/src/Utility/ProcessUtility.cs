@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Core.Concurrency;
 using MivoRia.Common.Core.IO;
 using System.Runtime.CompilerServices;
 

@@ -25,7 +25,7 @@ namespace MivoRia.Common.Core.Utility
 		}
 
 		[DebuggerStepThrough()]
-		public static string GetString(TimeSpan span, Format format)
+		public static string GetString(this TimeSpan span, Format format)
 		{
 			StringBuilder buffer = new StringBuilder(20);
 			// The sign is written once and every part is made absolute, so -1:30 gives "-00:01:30"

@@ -9,8 +9,6 @@ using MivoRia.Agent.Monitor.Sdk.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 
-using HttpHeader = MivoRia.Common.Shared.WebTypes.HttpHeader;
-using HttpOption = MivoRia.Common.Shared.WebTypes.HttpOption;
 using Regex = MivoRia.Common.Shared.SafeRegex.Regex;
 
 namespace MivoRia.Agent.Monitor.Sdk.Support

@@ -13,6 +13,13 @@ namespace MivoRia.Agent.Foundation.IO.Enums
         /// <summary>
         /// Data lives in the file, either as a spill or in read mode.
         /// </summary>
-        External    //FileStream
+        External,   //FileStream
+
+        /// <summary>
+        /// Names used by Hosting's cache entries: no stream yet, data held in memory, data in its file.
+        /// </summary>
+        Unknown = -1,
+        Created = Resident,
+        Saved = External
     }
 }

@@ -106,7 +106,8 @@ namespace MivoRia.Agent.Foundation.Platform.Internal
 			PlatformType.Unknown,
 			PlatformType.Windows,
 			PlatformType.Linux,
-			PlatformType.MacOsx
+			PlatformType.MacOsx,
+			PlatformType.Unix
 		};
 		/// <summary>
 		/// Computed once per process when the type is first used.

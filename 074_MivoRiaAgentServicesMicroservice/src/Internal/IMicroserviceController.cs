@@ -13,6 +13,16 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
     MicroserviceStates State { get; set; }
 
     /// <summary>
+    /// Token cancelled when the service stops or resets.
+    /// </summary>
+    System.Threading.CancellationToken Token { get; }
+
+    /// <summary>
+    /// Cancel the service token without changing the state.
+    /// </summary>
+    void Cancel();
+
+    /// <summary>
     /// Perform start system status operation.
     /// </summary>
     void DoStart();

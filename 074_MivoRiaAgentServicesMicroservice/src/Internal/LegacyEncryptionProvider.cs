@@ -1,4 +1,5 @@
 using MivoRia.Agent.Foundation.Security;
+using MivoRia.Common.Core.Utility;
 using System;
 
 namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
@@ -24,7 +25,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
             // nicer to drive this by configuration. I see no point in changing it, however, at this
             // time.
 
-            LegacyEncryptUtility = new EncryptUtility (EncryptUtility.Choice.AES_256, true);
+            LegacyEncryptUtility = new EncryptUtility (EncryptUtility.Choice.SymmetricRijndael, 256, true);
         }
 
         /// <summary>

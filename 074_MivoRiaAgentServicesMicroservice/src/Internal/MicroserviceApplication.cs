@@ -40,8 +40,8 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
 					UnhandledException( "FATAL: Unhandled exception caught! Terminating microservice.", ex );
 				}
 			} else {
-				// Controller was never resolved on this path, so Shutdown as written would
-				// dereference null.
+				// Controller is resolved on this path too, so Shutdown can stop the run.
+				Controller = globalScope.Resolve<IMicroserviceController>();
 				string className = ReflectionUtility.GetAssemblyDirectoryAndClassName().Item2;
 				Shutdown( "FATAL: No registered object exists for " + className + ". Check your microservice configuration file." );
 			}

@@ -95,8 +95,9 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
             builder_.RegisterModule(RegisterTypeModule.CreateInstance(typeof(TransportMessageChannel), new[] { typeof(IMessageChannel) }, RegisterTypeModule.InstanceScope.SameInstance, "Linux", false));
 			// The Linux channel comes from the module registration above with key "Linux"; Unix
 			// and Windows get plain keyed registrations, one new channel per dependency.
-			builder_.RegisterType<TransportMessageChannel>().Keyed<IMessageChannel>(PlatformType.Unix).InstancePerDependency();
-			builder_.RegisterType<TransportMessageChannel>().Keyed<IMessageChannel>(PlatformType.Windows).InstancePerDependency();
+			// Keyed by name: TransportMessagingProvider.OpenChannel resolves by osInfo.TypeId.ToString().
+			builder_.RegisterType<TransportMessageChannel>().Keyed<IMessageChannel>(PlatformType.Unix.ToString()).InstancePerDependency();
+			builder_.RegisterType<TransportMessageChannel>().Keyed<IMessageChannel>(PlatformType.Windows.ToString()).InstancePerDependency();
 			builder_.RegisterType<TransportObjectFactory>().AsImplementedInterfaces().InstancePerLifetimeScope();
 		}
 

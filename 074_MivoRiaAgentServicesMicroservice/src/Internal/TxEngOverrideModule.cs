@@ -4,7 +4,6 @@ using MivoRia.Agent.Foundation.Policy;
 using MivoRia.Agent.Services.Messages;
 using MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels;
 using MivoRia.Agent.Services.MicroserviceProcess.Internal.Messaging;
-using MivoRia.Agent.Services.MicroserviceProcess.Internal.Messaging.EventHandlers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
-using MivoRia.Agent.Domain.ValueTypes.Monitors;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 
 namespace MivoRia.Agent.Services.MicroserviceProcess.ValueTypes

@@ -2,7 +2,6 @@ using Autofac;
 using MivoRia.Agent.Foundation.Container;
 using MivoRia.Agent.Foundation.Object.ReflectionExtensions;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Domain.ValueTypes.Plugins;
 using MivoRia.Agent.Monitor.Dns;
 using MivoRia.Agent.Monitor.Hosting.DataTypes;
 using MivoRia.Agent.Monitor.Hosting.Interfaces;
@@ -206,7 +205,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Internal
             builder.RegisterType<Capabilities.ProxySettings>().As<IProxySettings>();
             builder.RegisterType<NetworkUtilityWrapper>().As<INetworkUtility>().InstancePerLifetimeScope();
             builder.RegisterType<Capabilities.TestMonitorCapabilities>().As<ITestMonitorCapabilities>();
-            builder.RegisterType<Serializers.WebDriverEntityJsonSerializer>().As<IWebDriverEntitySerializer>().InstancePerLifetimeScope();
+            builder.RegisterType<WebDriver.Serializers.WebDriverEntityJsonSerializer>().As<IWebDriverEntitySerializer>().InstancePerLifetimeScope();
 
             builder.RegisterType<WebDriverMivoriaMonitorOptions>().As<IWebDriverMivoriaMonitorOptions>();
         }
@@ -230,7 +229,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Internal
         /// scans pick up.
         /// </summary>
         private static readonly string WebDriverCommandNamespace = typeof(WebDriverCommand).Namespace!;
-        private static readonly string WebDriverConverterNamespace = typeof(Serializers.Converters.WebDriverEntityJsonConverter<,>).Namespace!;
+        private static readonly string WebDriverConverterNamespace = typeof(WebDriver.Serializers.Converters.WebDriverEntityJsonConverter<,>).Namespace!;
         private static readonly string WebDriverEntityNamespace = typeof(WebDriverCapabilities).Namespace!;
     }
 }

@@ -119,7 +119,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
                 if (_validIdBytes != null)
                     return _validIdBytes;
 
-                IFileInfo fileInfo = FileSystem.FileInfo.FromFileName(Filename);
+                IFileInfo fileInfo = FileSystem.FileInfo.New(Filename);
                 // TrimEnd removes trailing characters that occur in the extension, not just the
                 // exact suffix, so a base name ending in such a character would lose it too.
                 string baseCacheFilename = fileInfo.Name.TrimEnd(Policy.CacheFileExtension);

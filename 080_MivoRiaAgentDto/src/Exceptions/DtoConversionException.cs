@@ -32,19 +32,19 @@ namespace MivoRia.Agent.Dto.Exceptions
         /// The message uses Entity.Field, or the entity alone when the field is blank, for example
         /// "ISyntheticNodeTest.PingsPerHop" or "ISyntheticNodeTest".
         /// </summary>
-        public DtoConversionException(string srcEntityName, string srcFieldName, string srcType, object srcValue, string dstEntityName, string dstFieldName, Type dstType, Exception innerException) : base($@"DATA CONVERSION ERROR! Error while converting the data from source " +
-                                                                                                                                                                                                              $@"'{GetConcatenatedEntityField(srcEntityName, srcFieldName)}' " +
-                                                                                                                                                                                                              $@"to destination '{GetConcatenatedEntityField(dstEntityName, dstFieldName)}'.{Environment.NewLine}See the inner exception for more details.", innerException)
+        public DtoConversionException(string sourceEntityName, string sourcePropertyName, string sourcePropertyType, object sourceValue, string targetEntityName, string targetPropertyName, Type targetPropertyType, Exception innerException) : base($@"DATA CONVERSION ERROR! Error while converting the data from source " +
+                                                                                                                                                                                                              $@"'{GetConcatenatedEntityField(sourceEntityName, sourcePropertyName)}' " +
+                                                                                                                                                                                                              $@"to destination '{GetConcatenatedEntityField(targetEntityName, targetPropertyName)}'.{Environment.NewLine}See the inner exception for more details.", innerException)
         {
-            this.SourceEntityName = srcEntityName;
-            this.SourceFieldName = srcFieldName;
-            this.SourceType = srcType;
+            this.SourceEntityName = sourceEntityName;
+            this.SourceFieldName = sourcePropertyName;
+            this.SourceType = sourcePropertyType;
             // The raw source value is kept as given, which may be the whole source test for nested
             // maps.
-            this.SourceValue = srcValue;
-            this.DestinationEntityName = dstEntityName;
-            this.DestinationFieldName = dstFieldName;
-            this.DestinationType = dstType;
+            this.SourceValue = sourceValue;
+            this.DestinationEntityName = targetEntityName;
+            this.DestinationFieldName = targetPropertyName;
+            this.DestinationType = targetPropertyType;
         }
 
 

@@ -51,43 +51,43 @@ namespace MivoRia.Agent.Dto.Internal
         /// </summary>
         private readonly IReadOnlyDictionary<AvailableMonitorTypeFlags, (Type, string)> TypeSchemeIdTable = new Dictionary<AvailableMonitorTypeFlags, (Type, string)>()
         {
-            { AvailableMonitorTypeFlags.cp_three_tier_http, (default, default) },  // <=== Should not receive this value
-            { AvailableMonitorTypeFlags.cp_two_tier_http, (default, default) },  // <=== Should not receive this value
-            { AvailableMonitorTypeFlags.cp_two_tier_standalone_http, (default, default) },  // <=== Should not receive this value
-            { AvailableMonitorTypeFlags.cp_bs_html, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "puppeteer-") },
-            { AvailableMonitorTypeFlags.cp_bs_http, (typeof(IWebBrowserTest), null) },
-            { AvailableMonitorTypeFlags.cp_bs_webrum, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "mobile-") },
-            { AvailableMonitorTypeFlags.cp_dns_direct, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-direct") },
-            { AvailableMonitorTypeFlags.cp_dns_experimental, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-exp") },
-            { AvailableMonitorTypeFlags.cp_dns_tracelist, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-trace") },
-            { AvailableMonitorTypeFlags.cp_sne, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sne-") },
-            { AvailableMonitorTypeFlags.cp_sno_sw, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sno-") },
-            { AvailableMonitorTypeFlags.cp_sneso_https, (typeof(IEmulatedPlusTest), null) },
-            { AvailableMonitorTypeFlags.cp_sneso_sssl, (typeof(IEmulatedPlusTest), null) },
-            { AvailableMonitorTypeFlags.cp_ftp, (typeof(IFtpTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_imap, (typeof(IImapTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_mqtt, (typeof(IMqttTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_ntp_client, (typeof(INtpTest), TempMonitorSchemeIdPrefix + "ntp") },
-            { AvailableMonitorTypeFlags.cp_ping, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping") },
-            { AvailableMonitorTypeFlags.cp_ping_experimental_tcp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-tcp") },
-            { AvailableMonitorTypeFlags.cp_ping_experimental_udp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-udp") },
-            { AvailableMonitorTypeFlags.cp_transport_experimental_udp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },
-            { AvailableMonitorTypeFlags.cp_transport_quic, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },
-            { AvailableMonitorTypeFlags.cp_rest_api, ( typeof(IFtpTest), null) },
-            { AvailableMonitorTypeFlags.cp_sno_wa, (typeof(ISingleObjectTest), TempMonitorSchemeIdPrefix + "sno-") },
-            { AvailableMonitorTypeFlags.cp_smtp, (typeof(ISmtpTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_ssh, (typeof(ISshTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_ssh_shell, (typeof(ISshTest), TempMonitorSchemeIdPrefix + "shell") },
-            { AvailableMonitorTypeFlags.cp_ssl, (typeof(ISslTest), TempMonitorSchemeIdPrefix) },
-            { AvailableMonitorTypeFlags.cp_stream_http, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "stream-http") },
-            { AvailableMonitorTypeFlags.cp_experimental_traceroute, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute") },
-            { AvailableMonitorTypeFlags.cp_experimental_traceroute_tcp, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-tcp") },
-            { AvailableMonitorTypeFlags.cp_experimental_traceroute_udp, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-udp") },
-            { AvailableMonitorTypeFlags.cp_experimental_traceroute_sack, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-sack") },
-            { AvailableMonitorTypeFlags.cp_experimental_traceroute_quic, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-quic") },
-            { AvailableMonitorTypeFlags.cp_ws, (typeof(IWebSocketTest), TempMonitorSchemeIdPrefix + "ws-") },
-            { AvailableMonitorTypeFlags.cp_wifi, (typeof(IWifiTest), TempMonitorSchemeIdPrefix + "wifi") },
-            { AvailableMonitorTypeFlags.cp_playwright, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "playwright-") }
+            { AvailableMonitorTypeFlags.RealUser, (default, default) },  // <=== Should not receive this value  cp_three_tier_http
+            { AvailableMonitorTypeFlags.SyntheticNodeApiRealTimeSummary, (default, default) },  // <=== Should not receive this value  cp_two_tier_http
+            { AvailableMonitorTypeFlags.BandwidthTest, (default, default) },  // <=== Should not receive this value  cp_two_tier_standalone_http
+            { AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "puppeteer-") },  // core scheme cp_bs_html
+            { AvailableMonitorTypeFlags.SyntheticNode, (typeof(IWebBrowserTest), null) },  // core scheme cp_bs_http
+            { AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "mobile-") },  // core scheme cp_bs_webrum
+            { AvailableMonitorTypeFlags.SyntheticNodeDnsDirect, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-direct") },  // core scheme cp_dns_direct
+            { AvailableMonitorTypeFlags.SyntheticNodeDnsExperience, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-exp") },  // core scheme cp_dns_experimental
+            { AvailableMonitorTypeFlags.SyntheticNodeDnsTrace, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-trace") },  // core scheme cp_dns_tracelist
+            { AvailableMonitorTypeFlags.SyntheticNodeEmulated, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sne-") },  // core scheme cp_sne
+            { AvailableMonitorTypeFlags.SyntheticNodeEdge, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sno-") },  // core scheme cp_sno_sw
+            { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlus, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_https
+            { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlusMobile, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_sssl
+            { AvailableMonitorTypeFlags.SyntheticNodeFtp, (typeof(IFtpTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_ftp
+            { AvailableMonitorTypeFlags.SyntheticNodeImap, (typeof(IImapTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_imap
+            { AvailableMonitorTypeFlags.SyntheticNodeMqtt, (typeof(IMqttTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_mqtt
+            { AvailableMonitorTypeFlags.SyntheticNodeNtp, (typeof(INtpTest), TempMonitorSchemeIdPrefix + "ntp") },  // core scheme cp_ntp_client
+            { AvailableMonitorTypeFlags.SyntheticNodePing, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping") },  // core scheme cp_ping
+            { AvailableMonitorTypeFlags.SyntheticNodePingTcp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-tcp") },  // core scheme cp_ping_experimental_tcp
+            { AvailableMonitorTypeFlags.SyntheticNodePingUdp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-udp") },  // core scheme cp_ping_experimental_udp
+            { AvailableMonitorTypeFlags.SyntheticNodePortUdp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },  // core scheme cp_transport_experimental_udp
+            { AvailableMonitorTypeFlags.SyntheticNodePortTcp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },  // core scheme cp_transport_quic
+            { AvailableMonitorTypeFlags.SyntheticNodeEmulatedApi, ( typeof(IFtpTest), null) },  // core scheme cp_rest_api
+            { AvailableMonitorTypeFlags.SyntheticNodeSingleObject, (typeof(ISingleObjectTest), TempMonitorSchemeIdPrefix + "sno-") },  // core scheme cp_sno_wa
+            { AvailableMonitorTypeFlags.SyntheticNodeSmtp, (typeof(ISmtpTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_smtp
+            { AvailableMonitorTypeFlags.SyntheticNodeSsh, (typeof(ISshTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_ssh
+            { AvailableMonitorTypeFlags.SyntheticNodeShellScript, (typeof(ISshTest), TempMonitorSchemeIdPrefix + "shell") },  // core scheme cp_ssh_shell
+            { AvailableMonitorTypeFlags.SyntheticNodeSsl, (typeof(ISslTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_ssl
+            { AvailableMonitorTypeFlags.SyntheticNodeStreaming, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "stream-http") },  // core scheme cp_stream_http
+            { AvailableMonitorTypeFlags.SyntheticNodeTraceRoute, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute") },  // core scheme cp_experimental_traceroute
+            { AvailableMonitorTypeFlags.SyntheticNodeTraceRouteTcp, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-tcp") },  // core scheme cp_experimental_traceroute_tcp
+            { AvailableMonitorTypeFlags.SyntheticNodeTraceRouteUdp, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-udp") },  // core scheme cp_experimental_traceroute_udp
+            { AvailableMonitorTypeFlags.SyntheticNodeTraceRouteSack, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-sack") },  // core scheme cp_experimental_traceroute_sack
+            { AvailableMonitorTypeFlags.SyntheticNodeTraceRouteQuic, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-quic") },  // core scheme cp_experimental_traceroute_quic
+            { AvailableMonitorTypeFlags.SyntheticNodeWebSocket, (typeof(IWebSocketTest), TempMonitorSchemeIdPrefix + "ws-") },  // core scheme cp_ws
+            { AvailableMonitorTypeFlags.SyntheticNodeWifi, (typeof(IWifiTest), TempMonitorSchemeIdPrefix + "wifi") },  // core scheme cp_wifi
+            { AvailableMonitorTypeFlags.SyntheticNodeBrowserFeoDesktop, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "playwright-") }  // core scheme cp_playwright
         };
 
         #endregion Attributes

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using MivoRia.Common.CaptureServer;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;

@@ -5,7 +5,6 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.Interfaces.Log;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 {

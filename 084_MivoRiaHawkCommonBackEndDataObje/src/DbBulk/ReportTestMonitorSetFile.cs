@@ -1,6 +1,5 @@
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Scheduler;
-using MivoRia.Common.IO;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Data;

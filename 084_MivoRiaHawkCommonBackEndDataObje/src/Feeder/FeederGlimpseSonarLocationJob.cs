@@ -1,6 +1,5 @@
 #region Using Directives
 
-using MivoRia.Common.Core.CommandLineArgument;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
@@ -9,7 +8,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Monitor;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using MivoRia.Common.Client;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Log;
@@ -7,8 +6,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Feeder;
-using MivoRia.Hawk.Common.CaptureServer.Library.Core;
-using MivoRia.Hawk.Common.CaptureServer.Library.Core.Data;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Hawk.Common.BackEndDataObjects.Default;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

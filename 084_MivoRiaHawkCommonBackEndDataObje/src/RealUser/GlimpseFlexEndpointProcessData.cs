@@ -13,7 +13,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using MivoRia.Hawk.Common.BackEndDataObjects.Utility;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 #endregion

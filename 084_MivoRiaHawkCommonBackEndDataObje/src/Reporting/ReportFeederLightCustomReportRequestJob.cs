@@ -1,15 +1,11 @@
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.ExtensionMethods;
-using MivoRia.Common.Core.GlobalConstants;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Data.DatabaseExceptions;
 using MivoRia.Common.FileSystem;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Data;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.DataObjectsEF;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 
-using MivoRia.Common.Core.DataCollect;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;

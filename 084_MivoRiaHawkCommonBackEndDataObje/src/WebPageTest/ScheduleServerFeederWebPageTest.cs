@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MivoRia.Api.Insight.Library;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Scheduler;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

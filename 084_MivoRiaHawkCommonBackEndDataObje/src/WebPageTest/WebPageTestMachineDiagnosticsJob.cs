@@ -1,11 +1,9 @@
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Data;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.Utility.Extension;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.DataObjectsEF;

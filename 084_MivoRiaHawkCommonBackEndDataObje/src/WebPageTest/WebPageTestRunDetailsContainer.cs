@@ -4,8 +4,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.Log;
-using MivoRia.Hawk.Common.Interfaces.ProcessDataObjects;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Interfaces.DataObjects;
 using MivoRia.Common.Interfaces.Orchestra;
-using MivoRia.Common.Interfaces.Utility;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;
@@ -10,9 +8,7 @@ using System.Runtime.Serialization;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Filter;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Filter;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 

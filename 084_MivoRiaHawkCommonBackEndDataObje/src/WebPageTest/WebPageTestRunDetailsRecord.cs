@@ -1,4 +1,3 @@
-using MivoRia.Api.Insight.Common.Measurements.Contents;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
@@ -11,7 +10,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.BackEndDataObjects.RealUser;
-using MivoRia.Hawk.Common.BackEndDataObjects.Snapshots.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;

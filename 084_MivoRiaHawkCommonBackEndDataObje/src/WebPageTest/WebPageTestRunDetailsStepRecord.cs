@@ -4,13 +4,8 @@ using System.Runtime.Serialization;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Interfaces.CaptureServer;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Exceptions;
-using MivoRia.Hawk.Common.BackEndDataObjects.HarFile;
-using MivoRia.Hawk.Common.Interfaces.Exceptions;
 using ProtoBuf;
-using MivoRia.Common.Core.Core;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 {

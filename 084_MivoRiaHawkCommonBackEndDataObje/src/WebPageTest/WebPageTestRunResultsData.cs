@@ -3,27 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization;
-using MivoRia.Common.Core.Core;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Randomize;
-using MivoRia.Common.Interfaces.CaptureServer;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Errors;
-using MivoRia.Common.Interfaces.Exceptions;
-using MivoRia.Hawk.Common.BackEndDataObjects.HarFile;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.Interfaces.Exceptions;
 using ProtoBuf;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Data;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Monitors.ZMonitor;
-using MivoRia.Hawk.Common.BackEndDataObjects.Monitors.ZMonitor.WebPageTest;
-using MivoRia.Hawk.Common.DataObjectsEF.Models.EF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.ReportModel;
 namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 {
     /// <summary>

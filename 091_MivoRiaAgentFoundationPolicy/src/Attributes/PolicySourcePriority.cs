@@ -24,6 +24,10 @@ namespace MivoRia.Agent.Foundation.Policy.Attributes
         /// </summary>
         Priority85 = 85,
         Priority90 = 90,
+        /// <summary>
+        /// Command-line arguments (EngTool) override every file and environment source.
+        /// </summary>
+        CommandLine = 95,
         Last = 100
     }
 }

@@ -1,3 +1,4 @@
+using Autofac;
 using System.Collections.Generic;
 using MivoRia.Agent.Foundation.Container;
 

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Install;
 using MivoRia.Common.Core.Log;
-using MivoRia.Common.Core.Network;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.FileSystem;
 using MivoRia.Common.Server.Connectivity;
 using MivoRia.Common.Server.Feeder;
 using MivoRia.Common.Server.Insight;

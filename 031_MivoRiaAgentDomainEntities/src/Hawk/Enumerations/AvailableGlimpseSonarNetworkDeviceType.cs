@@ -4,6 +4,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
 	/// </summary>
 	public enum AvailableGlimpseSonarNetworkDeviceType : byte {
 		None,
+		NotSpecified = None,
 		Gateway,
 		Proxy,
 		VPN,

@@ -5,6 +5,10 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
 	/// value).
 	/// </summary>
 	public enum AvailableMonitorType {
+		/// <summary>
+		/// Marks an unset monitor type; outside the declaration-order values.
+		/// </summary>
+		NotDefined = -1,
 		SyntheticNode = 0,
 		RealUser,
 		SyntheticNodeSingleObject,

@@ -8,6 +8,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
 	/// </summary>
 	[Flags]
 	public enum AvailableMonitorTypeFlags : long {
+		None = 0,
 		SyntheticNode = 1,
 		RealUser = 2,
 		SyntheticNodeSingleObject = 4,

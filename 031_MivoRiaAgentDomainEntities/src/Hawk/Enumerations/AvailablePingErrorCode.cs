@@ -8,6 +8,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
     public enum AvailablePingErrorCode : int
     {
         Success = 0,
+        NoError = Success,
         ResolveFailure = 3,
         MissingHost = 6,
         WinsockFailure = 7,

@@ -5,6 +5,10 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
     /// </summary>
     public enum AvailableSyntheticNetworkType : int
     {
+        /// <summary>
+        /// A node that has no network type from the core yet and runs nothing.
+        /// </summary>
+        OffLine = -1,
         Backbone = 0,
         LastMile = 1,
         Wireless = 2,

@@ -2,7 +2,6 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Interfaces
 {
     using System.Collections.Generic;
 
-    using MivoRia.Agent.Domain.ValueTypes.Interfaces;
     using MivoRia.Agent.Foundation.Container.Attributes;
     using MivoRia.Agent.Foundation.Object.Interfaces;
 

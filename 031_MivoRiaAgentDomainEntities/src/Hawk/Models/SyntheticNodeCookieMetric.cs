@@ -1,5 +1,4 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using NotNullIL;
 using System;
 
 namespace MivoRia.Agent.Domain.Entities.Hawk.Models

@@ -917,14 +917,14 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
 
             // A nonzero MonitorTypeBitFlags must be at least 1. Zero, meaning no flags set, is
             // allowed.
-            if (value.MonitorTypeBitFlags != 0 && value.MonitorTypeBitFlags < 1)
+            if (value.MonitorTypeBitFlags != 0 && (long)value.MonitorTypeBitFlags < 1)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.MonitorTypeBitFlags) + " < " + 1);
             }
 
             // The flag mask is capped at 17592186044415, the same cap ISyntheticNodeTest uses. Any
             // change must be made in both places.
-            if (value.MonitorTypeBitFlags > 17592186044415)
+            if ((long)value.MonitorTypeBitFlags > 17592186044415)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.MonitorTypeBitFlags) + " > " + 17592186044415);
             }
@@ -1492,7 +1492,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
                 throw new ArgumentOutOfRangeException(nameof(value.RegexFlags) + " < " + 0);
             }
 
-            if (value.RegexFlags.HasValue && value.RegexFlags.Value > 31)
+            if (value.RegexFlags.HasValue && (ulong)value.RegexFlags.Value > 31)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.RegexFlags) + " > " + 31);
             }
@@ -1671,7 +1671,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
                 throw new ArgumentOutOfRangeException(nameof(value.RegexFlags) + " < " + 0);
             }
 
-            if (value.RegexFlags.HasValue && value.RegexFlags.Value > 31)
+            if (value.RegexFlags.HasValue && (ulong)value.RegexFlags.Value > 31)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.RegexFlags) + " > " + 31);
             }
@@ -3900,7 +3900,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
             }
 
             // FtpTestBitFlags above 6 throws.
-            if (value.FtpTestBitFlags > 6)
+            if ((ulong)value.FtpTestBitFlags > 6)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.FtpTestBitFlags) + " > " + 6);
             }
@@ -4073,12 +4073,12 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
 
             // Zero passes. Any other value must be in 1..17592186044415, the same cap as the alert
             // items.
-            if (value.MonitorTypeBitFlags != 0 && value.MonitorTypeBitFlags < 1)
+            if (value.MonitorTypeBitFlags != 0 && (long)value.MonitorTypeBitFlags < 1)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.MonitorTypeBitFlags) + " < " + 1);
             }
 
-            if (value.MonitorTypeBitFlags > 17592186044415)
+            if ((long)value.MonitorTypeBitFlags > 17592186044415)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.MonitorTypeBitFlags) + " > " + 17592186044415);
             }
@@ -4207,7 +4207,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
             }
 
             // SelfZoneRegexFlag must be in 0..31, the same range as the other regex flag fields.
-            if (value.SelfZoneRegexFlag > 31)
+            if ((ulong)value.SelfZoneRegexFlag > 31)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.SelfZoneRegexFlag) + " > " + 31);
             }
@@ -4234,7 +4234,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Validators
             }
 
             // TestBitFlags above 55 throws.
-            if (value.TestBitFlags > 55)
+            if ((ulong)value.TestBitFlags > 55)
             {
                 throw new ArgumentOutOfRangeException(nameof(value.TestBitFlags) + " > " + 55);
             }

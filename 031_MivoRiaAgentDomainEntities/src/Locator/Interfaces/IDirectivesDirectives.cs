@@ -1,9 +1,3 @@
-using MivoRia.Agent.Domain.Entities.Hawk.Agent.Models;
-using MivoRia.Agent.Domain.Entities.Locator.Serializers;
-using MivoRia.Agent.Domain.ValueTypes.Agent;
-using MivoRia.Agent.Domain.ValueTypes.Directives;
-using MivoRia.Agent.Domain.ValueTypes.Locator;
-using MivoRia.Agent.Domain.ValueTypes.Name;
 
 namespace MivoRia.Agent.Domain.Entities.Locator.Interfaces;
 

@@ -1,5 +1,3 @@
-using MivoRia.Agent.Domain.Entities.Hawk.Agent.Models;
-using MivoRia.Agent.Domain.ValueTypes.Version;
 
 namespace MivoRia.Agent.Domain.Entities.Locator.Interfaces;
 

@@ -1,4 +1,3 @@
-using MivoRia.Agent.Domain.ValueTypes.Locator;
 
 namespace MivoRia.Agent.Domain.Entities.Locator.Interfaces;
 

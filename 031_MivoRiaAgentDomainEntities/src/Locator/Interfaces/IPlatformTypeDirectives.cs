@@ -1,4 +1,3 @@
-using MivoRia.Agent.Domain.ValueTypes.Platform;
 
 namespace MivoRia.Agent.Domain.Entities.Locator.Interfaces;
 

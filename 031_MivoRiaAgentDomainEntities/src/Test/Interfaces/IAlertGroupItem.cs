@@ -1,7 +1,5 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Agent;
-using MivoRia.Agent.Domain.ValueTypes.Count;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;
 

@@ -1,11 +1,5 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Agent;
-using MivoRia.Agent.Domain.ValueTypes.Count;
-using MivoRia.Agent.Domain.ValueTypes.Name;
-using MivoRia.Agent.Domain.ValueTypes.Rate;
-using MivoRia.Agent.Domain.ValueTypes.Ratio;
-using MivoRia.Agent.Domain.ValueTypes.Size;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;
 

@@ -1,7 +1,4 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Count;
-using MivoRia.Agent.Domain.ValueTypes.Name;
-using MivoRia.Agent.Domain.ValueTypes.Rate;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;

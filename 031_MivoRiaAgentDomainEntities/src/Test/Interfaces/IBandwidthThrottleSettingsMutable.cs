@@ -1,6 +1,3 @@
-using MivoRia.Agent.Domain.ValueTypes.Count;
-using MivoRia.Agent.Domain.ValueTypes.Name;
-using MivoRia.Agent.Domain.ValueTypes.Rate;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;

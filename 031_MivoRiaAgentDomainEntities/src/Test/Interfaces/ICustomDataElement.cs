@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Count;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;
 

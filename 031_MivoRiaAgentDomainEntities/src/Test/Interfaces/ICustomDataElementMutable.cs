@@ -1,6 +1,4 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
-using MivoRia.Agent.Domain.ValueTypes.Count;
-using MivoRia.Agent.Domain.ValueTypes.File;
 using System.Text.RegularExpressions;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;

@@ -1,7 +1,6 @@
 using MivoRia.Agent.Domain.Entities.Hawk;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Foundation.Object.Enumerations;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;
 

@@ -1,5 +1,3 @@
-using MivoRia.Agent.Domain.Entities.Download;
-using MivoRia.Agent.Domain.Entities.Hawk.Entities;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;

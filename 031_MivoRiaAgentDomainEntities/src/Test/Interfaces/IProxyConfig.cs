@@ -18,13 +18,13 @@ public interface IProxyConfig
     /// <remarks>
     ///   Source: <see cref="ISyntheticNodeTest.ListAuthentications" />
     /// </remarks>
-    [SourceEntityMapping(typeof(ISyntheticNodeTest), PropertyName = nameof(ISyntheticNodeTest.ListAuthentications), ManualImplementation = true)]
+    [SourceEntityMapping(typeof(IFeederProxyConfig), PropertyName = nameof(IFeederProxyConfig.ListAuthentications), ManualImplementation = true)]
     IReadOnlyList<(TestUserName UserName, TestPassword Password)> AuthenticationCredentials { get; }
 
     /// <remarks>
     ///   Source: <see cref="ISyntheticNodeTest.ProxyBypassUrl" />
     /// </remarks>
-    [SourceEntityMapping(typeof(ISyntheticNodeTest), PropertyName = nameof(ISyntheticNodeTest.ProxyBypassUrl), ManualImplementation = true)]
+    [SourceEntityMapping(typeof(IFeederProxyConfig), PropertyName = nameof(IFeederProxyConfig.ProxyBypassUrl), ManualImplementation = true)]
     IReadOnlyList<String> BypassList { get; }
 
     /// <remarks>
@@ -37,7 +37,7 @@ public interface IProxyConfig
     /// Null when the feed supplies no proxy URL. This is flagged ManualImplementation, so the
     /// implementation parses the feed string into a Uri.
     /// </summary>
-    [SourceEntityMapping(typeof(ISyntheticNodeTest), PropertyName = nameof(ISyntheticNodeTest.ProxyUrl), ManualImplementation = true)]
+    [SourceEntityMapping(typeof(IFeederProxyConfig), PropertyName = nameof(IFeederProxyConfig.ProxyUrl), ManualImplementation = true)]
     // ReSharper disable once UnusedMemberInSuper.Global
     Uri? ProxyUrl { get; }
 

@@ -1,9 +1,9 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
-using MivoRia.Agent.Domain.Entities.Hawk.Entities;
 using MivoRia.Agent.Domain.Entities.Hawk;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
 using MivoRia.Agent.Domain.Entities.Test.ValueTypes;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Domain.Entities.Test.Interfaces;
 

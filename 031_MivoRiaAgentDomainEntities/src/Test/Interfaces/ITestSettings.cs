@@ -27,7 +27,7 @@ public interface ITestSettings
     /// Keyed by string; each value pairs a user name with its password.
     /// </summary>
     [SourceEntityMapping(typeof(ISyntheticNodeTest), PropertyName = "DictionaryAuthentication", ManualImplementation = true)]
-    IReadOnlyDictionary<string, (TestUserName, TestPassword)> AuthenticationCredentials { get; }
+    IReadOnlyDictionary<string, (TestUserName username, TestPassword password)> AuthenticationCredentials { get; }
 
     /// <summary>
     /// Mapped from an encrypted source field, hence a manual implementation.

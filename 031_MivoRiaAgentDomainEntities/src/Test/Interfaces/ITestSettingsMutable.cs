@@ -18,7 +18,7 @@ public interface ITestSettingsMutable
     /// <summary>
     /// Same key and value shape as the read-only form so values copy across directly.
     /// </summary>
-    IDictionary<string, (TestUserName, TestPassword)> AuthenticationCredentials { get; set; }
+    IDictionary<string, (TestUserName username, TestPassword password)> AuthenticationCredentials { get; set; }
     string? AuthenticationPassword { get; set; }
     IDictionary<string, TestToken> AuthenticationTokens { get; set; }
     string? AuthenticationUserName { get; set; }

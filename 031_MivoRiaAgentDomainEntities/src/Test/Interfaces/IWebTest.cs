@@ -25,7 +25,7 @@ public interface IWebTest : IBaseTest, IAuthenticationMethodTypeIdFeature
     IReadOnlyList<byte>? CertificateData { get; }
 
     [SourceEntityMapping(typeof(ISyntheticNodeTest), PropertyName = "CertificateData", ManualImplementation = true)]
-    TestPassword? CertificatePassphrase { get; }
+    TestPassword CertificatePassphrase { get; }
 
     /// <summary>
     /// Converted by hand from a settings id.

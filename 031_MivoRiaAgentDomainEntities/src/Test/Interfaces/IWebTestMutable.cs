@@ -18,7 +18,7 @@ public interface IWebTestMutable : IBaseTestMutable, IAuthenticationMethodTypeId
     /// editing bytes.
     /// </summary>
     IReadOnlyList<byte>? CertificateData { get; set; }
-    TestPassword? CertificatePassphrase { get; set; }
+    TestPassword CertificatePassphrase { get; set; }
     AvailableHttpTestSettings HttpTestSettings { get; set; }
     AvailableTextFormatType RequestPostDataFormatType { get; set; }
 }

@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// Model for a name lookup test; each writable member of IDnsTestMutable reads and writes the
     /// same public property, so both views always agree.
     /// </summary>
-    internal class DnsTest : BaseTest, IDnsTest
+    internal class DnsTest : BaseTest, IDnsTest, IDnsTestMutable
     {
         public string EdnsSubnet { get; set; }
 

@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Adds a user agent and a recorded page-load sequence to the emulated web test.
     /// </summary>
-    internal class EmulatedPlusTest : EmulatedTest, IEmulatedPlusTest
+    internal class EmulatedPlusTest : EmulatedTest, IEmulatedPlusTest, IEmulatedPlusTestMutable
     {
         public string UserAgentString { get; set; }
 

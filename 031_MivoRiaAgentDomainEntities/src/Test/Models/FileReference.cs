@@ -5,7 +5,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// <summary>
 	/// Id has no mutable-interface forwarder, so it cannot be set through IFileReferenceMutable.
 	/// </summary>
-	internal class FileReference : IFileReference
+	internal class FileReference : IFileReference, IFileReferenceMutable
 	{
 		#region Property: Checksum
 

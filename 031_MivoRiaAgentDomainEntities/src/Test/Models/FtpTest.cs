@@ -8,7 +8,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// File transfer test; the flags come through the shared IFtpTestBitFlagsFeatureMutable view,
     /// not IFtpTestMutable.
     /// </summary>
-    internal class FtpTest : BaseTest, IFtpTest
+    internal class FtpTest : BaseTest, IFtpTest, IFtpTestMutable
     {
         public Bytes UploadFileSize { get; set; }
 

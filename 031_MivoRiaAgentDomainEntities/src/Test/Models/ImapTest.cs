@@ -7,7 +7,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Mail retrieval test that reuses the file transfer flag type for its options.
     /// </summary>
-    internal class ImapTest : BaseTest, IImapTest
+    internal class ImapTest : BaseTest, IImapTest, IImapTestMutable
     {
         /// <summary>
         /// AuthenticationSchemes is a flags enum, so several schemes can be combined in one value.

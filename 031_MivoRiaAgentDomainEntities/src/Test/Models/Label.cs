@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Named label with a list of values; the list is stored by reference, not copied.
     /// </summary>
-    internal class Label : ILabel
+    internal class Label : ILabel, ILabelMutable
     {
         public string Name { get; set; }
 

@@ -5,7 +5,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Test carrying a raw byte array; the array is shared, not copied, on get and set.
     /// </summary>
-    internal class LegacyMonoTest : BaseTest, ILegacyMonoTest
+    internal class LegacyMonoTest : BaseTest, ILegacyMonoTest, ILegacyMonoTestMutable
     {
         public byte[] Payload { get; set; }
 

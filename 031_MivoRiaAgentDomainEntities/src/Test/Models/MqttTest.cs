@@ -7,7 +7,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Messaging test with a client certificate, its passphrase and publish and subscribe topics.
     /// </summary>
-    internal class MqttTest : BaseTest, IMqttTest
+    internal class MqttTest : BaseTest, IMqttTest, IMqttTestMutable
     {
         /// <summary>
         /// Stored by reference; unlike ProxyConfig, no copy is taken on set.

@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Pairs an address with a node; not derived from BaseTest.
     /// </summary>
-    internal class MultiTestType : IMultiTestType
+    internal class MultiTestType : IMultiTestType, IMultiTestTypeMutable
     {
         public string Address { get; set; }
 

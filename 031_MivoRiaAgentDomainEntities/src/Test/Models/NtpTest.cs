@@ -5,7 +5,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Time server test with no settings beyond those of BaseTest.
     /// </summary>
-    internal class NtpTest : BaseTest, INtpTest
+    internal class NtpTest : BaseTest, INtpTest, INtpTestMutable
     {
     }
 }

@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Ping test: attempt count, buffer size and repeat interval.
     /// </summary>
-    internal class PingTest : BaseTest, IPingTest
+    internal class PingTest : BaseTest, IPingTest, IPingTestMutable
     {
         public int AttemptCount { get; set; }
 

@@ -5,7 +5,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Port test with no settings beyond those of BaseTest.
     /// </summary>
-    internal class PortTest : BaseTest, IPortTest
+    internal class PortTest : BaseTest, IPortTest, IPortTestMutable
     {
     }
 }

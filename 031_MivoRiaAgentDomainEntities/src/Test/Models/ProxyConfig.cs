@@ -11,7 +11,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// Proxy settings whose lists are copied into private List instances on set, so the caller's
     /// collection is never held.
     /// </summary>
-    internal class ProxyConfig : IProxyConfig
+    internal class ProxyConfig : IProxyConfig, IProxyConfigMutable
     {
 
         #region Implementation of IBaseProxyConfigDefintion

@@ -7,7 +7,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Header to add to requests, with a pattern for which child hosts get it.
     /// </summary>
-    internal class RequestHeader : IRequestHeader
+    internal class RequestHeader : IRequestHeader, IRequestHeaderMutable
     {
         public string ChildHostPattern { get; set; }
 

@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Web test for a single request with a chosen HTTP method and a repeat interval.
     /// </summary>
-    internal class SingleObjectTest : WebTest, ISingleObjectTest
+    internal class SingleObjectTest : WebTest, ISingleObjectTest, ISingleObjectTestMutable
     {
         /// <summary>
         /// Null leaves the method unset; nothing here defaults it to GET.

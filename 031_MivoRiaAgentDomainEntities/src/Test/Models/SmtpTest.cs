@@ -9,7 +9,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Mail sending test: auth scheme, client certificate and the shared file transfer flags.
     /// </summary>
-    internal class SmtpTest : BaseTest, ISmtpTest
+    internal class SmtpTest : BaseTest, ISmtpTest, ISmtpTestMutable
     {
         public AuthenticationSchemes AuthenticationMethodTypeId { get; set; }
 

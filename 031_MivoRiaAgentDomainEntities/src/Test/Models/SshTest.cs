@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Remote shell test; its only own setting is the shared file transfer flags.
     /// </summary>
-    internal class SshTest : BaseTest, ISshTest
+    internal class SshTest : BaseTest, ISshTest, ISshTestMutable
     {
         public AvailableFtpTestFlag FtpTestBitFlags { get; set; }
 

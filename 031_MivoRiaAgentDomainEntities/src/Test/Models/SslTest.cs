@@ -6,7 +6,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// Certificate test that pins a certificate and its public key by thumbprint.
     /// </summary>
-    internal class SslTest : BaseTest, ISslTest
+    internal class SslTest : BaseTest, ISslTest, ISslTestMutable
     {
         public SslTest()
         {

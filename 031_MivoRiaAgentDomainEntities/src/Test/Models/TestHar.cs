@@ -8,7 +8,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// One recorded page-load step; NextStep links to the next step, forming a chain that ends at
     /// null.
     /// </summary>
-    internal class TestHar : ITestHar
+    internal class TestHar : ITestHar, ITestHarMutable
     {
         #region Implementation of ITestHarMutable
 

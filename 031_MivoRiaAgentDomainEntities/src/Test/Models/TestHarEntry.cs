@@ -9,7 +9,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
     /// <summary>
     /// One recorded request in a step, with flags, headers, body and an optional redirect.
     /// </summary>
-    internal class TestHarEntry : ITestHarEntry
+    internal class TestHarEntry : ITestHarEntry, ITestHarEntryMutable
     {
         #region Implementation of ITestHarEntryMutable
 

@@ -9,7 +9,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// Internal so the auto-registration module can map it to its public, non-mutable interfaces;
 	/// the explicit mutable members below forward to the same public properties.
 	/// </summary>
-	internal class WebBrowserTest : WebTest, IWebBrowserTest
+	internal class WebBrowserTest : WebTest, IWebBrowserTest, IWebBrowserTestMutable
 	{
 		#region Property: FilmStripSnapshotCaptureFrequency
 

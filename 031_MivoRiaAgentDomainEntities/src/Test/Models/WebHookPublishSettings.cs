@@ -11,7 +11,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// Lists are held as private List copies; the read-only and mutable views share the same
 	/// backing list.
 	/// </summary>
-	internal class WebHookPublishSettings : IWebHookPublishSettings
+	internal class WebHookPublishSettings : IWebHookPublishSettings, IWebHookPublishSettingsMutable
 	{
 		/// <summary>
 		/// Setters copy incoming sequences with ToList, so later changes to the caller's source do

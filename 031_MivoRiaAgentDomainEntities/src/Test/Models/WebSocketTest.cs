@@ -5,5 +5,5 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// <summary>
 	/// No members of its own; a separate concrete type so it is registered against IWebSocketTest.
 	/// </summary>
-	internal class WebSocketTest : WebTest, IWebSocketTest { }
+	internal class WebSocketTest : WebTest, IWebSocketTest, IWebSocketTestMutable { }
 }

@@ -10,7 +10,7 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// Abstract, so the auto-registration module skips it and only concrete subclasses are
 	/// registered.
 	/// </summary>
-	internal abstract class WebTest : BaseTest, IWebTest
+	internal abstract class WebTest : BaseTest, IWebTest, IWebTestMutable
 	{
 		/// <summary>
 		/// Protected Constructor for Serialization.

@@ -6,5 +6,5 @@ namespace MivoRia.Agent.Domain.Entities.Test.Models
 	/// Derives from BaseTest, not WebTest, so it has none of the HTTP, certificate or throttle
 	/// settings.
 	/// </summary>
-	internal class WifiTest : BaseTest, IWifiTest { }
+	internal class WifiTest : BaseTest, IWifiTest, IWifiTestMutable { }
 }

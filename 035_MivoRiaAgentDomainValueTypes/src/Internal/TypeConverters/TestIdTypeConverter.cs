@@ -141,6 +141,8 @@ internal class TestIdTypeConverter : TypeConverter
                 case TestIdType.Manual:
                     manualTestId = convertedValue;
                     break;
+                default:
+                    throw new FormatException("Test ID prefix is not supported.");
             }
 
             return new TestId(scheduledTestId, instantTestId, manualTestId);

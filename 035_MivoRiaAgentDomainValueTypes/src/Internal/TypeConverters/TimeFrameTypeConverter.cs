@@ -13,8 +13,6 @@ namespace MivoRia.Agent.Domain.ValueTypes.Internal.TypeConverters;
 /// </summary>
 internal class TimeFrameTypeConverter : TypeConverter
 {
-    private const string ValueMethodName = nameof(TimeFrame.GetValue);
-
     private static readonly Dictionary<Type, Func<object, object>> ConvertFromFunctorTable = new()
     {
         { typeof(TimeFrame), obj_ => obj_ },

@@ -27,10 +27,10 @@ namespace MivoRia.Agent.Foundation.Proxy.Internal.Linux
         {
         }
 
-        public string ProcessorSocketPath { get; } = Default.ProcessorSocketPath;
+        public string ProcessorSocketPath { get; private set; } = Default.ProcessorSocketPath;
 
-        public Milliseconds ProcessorReadTimeout { get; } = Default.ProcessorReadTimeout;
+        public Milliseconds ProcessorReadTimeout { get; private set; } = Default.ProcessorReadTimeout;
 
-        public Milliseconds ProcessorWriteTimeout { get; } = Default.ProcessorWriteTimeout;
+        public Milliseconds ProcessorWriteTimeout { get; private set; } = Default.ProcessorWriteTimeout;
     }
 }

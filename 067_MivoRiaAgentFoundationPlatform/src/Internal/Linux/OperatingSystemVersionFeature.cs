@@ -93,6 +93,8 @@ namespace MivoRia.Agent.Foundation.Platform.Internal.Linux
 			return parsedResult;
 		}
 
+		private Version _version;
+
 		private static readonly char[] DoubleQuotes = {'"'};
 		private static readonly char[] VersionPartsDelimiter = { '.' };
         

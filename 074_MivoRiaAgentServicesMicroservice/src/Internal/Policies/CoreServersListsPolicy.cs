@@ -78,7 +78,7 @@ internal class CoreServersListsPolicy : Policy, ICoreServersListsPolicy3
             HandleDynamicPolicyUpdatesDisabled(e.PropertyName);
     }
 
-    protected override (bool convertedOk, object result, string conversionInfo) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
+    protected override (bool Success, object ConvertedValue, string FailureDetails) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
     {
         if (ListPropertyNamesSet.Contains(propName))
             return TryConvertConfigSettingToStringList(propName, propType, value);

@@ -9,7 +9,6 @@ using MivoRia.Agent.Domain.ValueTypes.Time;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.IO;
-using MivoRia.Agent.Domain.ValueTypes.Exceptions;
 
 namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
 {
@@ -109,7 +108,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
 
             // Subscribed last, so a change handler never runs before credentials and patterns are
             // set.
-            policy.PropertyChanged += this.ProxyConfigPolicy_PropertyChanged;
+            ((INotifyPropertyChanged)policy).PropertyChanged += this.ProxyConfigPolicy_PropertyChanged;
         }   // end constructor ()
         #endregion
 

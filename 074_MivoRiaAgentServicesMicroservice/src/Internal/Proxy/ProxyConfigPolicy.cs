@@ -67,7 +67,7 @@ internal class ProxyConfigPolicy : Policy, IProxyConfigPolicy, IProxyConfigPolic
     /// Returns a tuple rather than throwing, so a bad value leaves the property at its default and
     /// the message explains why.
     /// </summary>
-    protected override (bool convertedOkay, object result, string resultInfo) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
+    protected override (bool Success, object ConvertedValue, string FailureDetails) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
     {
         if (propName == nameof(FixedProxyTable))
         {
@@ -92,7 +92,7 @@ internal class ProxyConfigPolicy : Policy, IProxyConfigPolicy, IProxyConfigPolic
         try
         {
             var converted = base.TryConvertConfigSettingToPolicyPropertyType(propName, propType, value);
-            if (converted.convertedOkay)
+            if (converted.Success)
             {
                 // Splitting the user name also sets Domain as a side effect, so Domain depends on
                 // Username being converted.

@@ -1,4 +1,3 @@
-using MivoRia.Agent.Services.Messages.Attribute;
 
 
 namespace MivoRia.Agent.Services.Messages.Interfaces.TxEng

@@ -4,13 +4,8 @@ using System.Linq;
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Common;
 using MivoRia.Agent.Domain.ValueTypes.General;
-using MivoRia.Agent.Domain.ValueTypes.Network;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
-using MivoRia.Agent.Domain.ValueTypes.Tests.Dns;
-using MivoRia.Agent.Domain.ValueTypes.Tests.Mail;
-using MivoRia.Agent.Domain.ValueTypes.Tests.Mqtt;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Hosting.Interfaces;
 using MivoRia.Agent.Monitor.Sdk;
@@ -161,9 +156,9 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // an absent one.
         if (testIgnoreDataSizeLimits)
             Caps["common.test.flag.ignore-file-size-limits"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.ignoreSslErrorsOnBasicTests))
+        if (HasTestFlag(flags, AvailableTestFlag.IgnoreSslErrors))
             Caps["common.test.flag.ignore-ssl-errors"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.debugOnError))
+        if (HasTestFlag(flags, AvailableTestFlag.DebugOnError))
             Caps["test.common.flag.debug-on-error"] = true;
         // A whitespace-only script or state is treated as absent.
         if (!string.IsNullOrWhiteSpace(testSettings.TransactionScript))
@@ -182,15 +177,15 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // A test-level configuration of type none falls through to the node-wide proxySettings in
         // the else branch.
         if (null != nodeServiceProxySetting &&
-            nodeServiceProxySetting.ProxyConfigType != AvailableProxyConfigType.none)
+            nodeServiceProxySetting.ProxyConfigType != AvailableProxyConfigType.EnterpriseAgentProxy)
         {
             switch (nodeServiceProxySetting.ProxyConfigType)
             {
                 // A direct configuration returns before the bypass list and credentials are read,
                 // so no proxy keys are written at all.
-                case AvailableProxyConfigType.direct:
+                case AvailableProxyConfigType.Direct:
                     return;
-                case AvailableProxyConfigType.staticProxyServer:
+                case AvailableProxyConfigType.Static:
                     // One static URL serves HTTP, HTTPS and FTP alike. A null URL writes no proxy
                     // address but still lets the bypass list and credentials through.
                     if (nodeServiceProxySetting.ProxyUrl != null)
@@ -201,7 +196,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
                     }
 
                     break;
-                case AvailableProxyConfigType.pACfileConfigurationScript:
+                case AvailableProxyConfigType.ProxyAutoConfig:
                     if (nodeServiceProxySetting.ProxyUrl != null)
                         Caps["test.proxy.pacfile-url"] = nodeServiceProxySetting.ProxyUrl;
                     break;
@@ -261,38 +256,33 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         Caps["test.common.authentication-method"] = webTest.AuthenticationMethodTypeId;
 
         AvailableTestFlag flags = webTest.Test.TestBitFlags;
-        if (HasTestFlag(flags, AvailableTestFlag.ignoreRedirects))
+        if (HasTestFlag(flags, AvailableTestFlag.IgnoreRedirections))
             Caps["test.web.flags.ignore-redirections"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.suppressWebResponseCodeFailures))
+        if (HasTestFlag(flags, AvailableTestFlag.IgnoreResponseCodeFailures))
             Caps["test.web.flags.ignore-response-code-failures"] = true;
         // Any one of these three flags enables header capture.
-        if (HasTestFlag(flags, AvailableTestFlag.headerArchive) ||
-            HasTestFlag(flags, AvailableTestFlag.resolutionMetricHeaderArchive) ||
-            HasTestFlag(flags, AvailableTestFlag.enableSaveResponseHeaders))
+        if (HasTestFlag(flags, AvailableTestFlag.CaptureHeaders) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureHeadersOnError) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureHeadersOnErrorPage))
             Caps["test.web.flags.capture-headers"] = true;
         // Any one of these three flags enables content capture.
-        if (HasTestFlag(flags, AvailableTestFlag.contentArchive) ||
-            HasTestFlag(flags, AvailableTestFlag.resolutionMetricContentArchive) ||
-            HasTestFlag(flags, AvailableTestFlag.enableSaveResponseContent))
+        if (HasTestFlag(flags, AvailableTestFlag.CaptureResponseContent) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureResponseContentOnError) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureResponseContentOnErrorPage))
             Caps["test.web.flags.capture-response-content"] = true;
 
         switch (webTest.HttpTestSettings)
         {
-            case AvailableHttpTestSettings.http20:
+            case AvailableHttpTestSettings.EnableHttp2:
                 Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H2;
                 break;
-            case AvailableHttpTestSettings.http11:
+            case AvailableHttpTestSettings.EnforceHttp1:
                 Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H11;
-                break;
-            case AvailableHttpTestSettings.http10:
-                Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H10;
                 break;
             // With no explicit setting, HTTP/1.1 is chosen only when the useHttp11 flag is set;
             // otherwise the key is left absent.
-            case AvailableHttpTestSettings.none:
+            case AvailableHttpTestSettings.None:
             {
-                if (HasTestFlag(flags, AvailableTestFlag.useHttp11))
-                    Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H11;
             }
 
                 break;
@@ -322,12 +312,12 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
 
         AvailableTestFlag flags = webBrowserTest.Test.TestBitFlags;
         // Any one of these three flags enables screenshot capture.
-        if (HasTestFlag(flags, AvailableTestFlag.filmstrip) ||
-            HasTestFlag(flags, AvailableTestFlag.resolutionMetricWithScreenshot) ||
-            HasTestFlag(flags, AvailableTestFlag.enableSaveScreenshots))
+        if (HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFilmStrip) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFinal) ||
+            HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFinalOnError))
             Caps["test.web.flags.capture-screenshot"] = true;
         // The frequency is copied only when custom filmstrip is flagged, whatever its value.
-        if (HasTestFlag(flags, AvailableTestFlag.customFilmstrip))
+        if (HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFilmStrip))
             Caps["test.web-browser.filmstrip-capture-frequency"] = webBrowserTest.FilmStripSnapshotCaptureFrequency;
         // Width and height are written together, and only for a non-empty viewport.
         if (!webBrowserTest.ViewportSize.IsEmpty)
@@ -339,17 +329,17 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         if (null != webBrowserTest.BandwidthThrottleSettings)
             Caps["test.web-browser.bandwidth-throttle-options"] = webBrowserTest.BandwidthThrottleSettings;
 
-        if (HasTestFlag(flags, AvailableTestFlag.stopOnDocumentComplete))
+        if (HasTestFlag(flags, AvailableTestFlag.StopOnDocumentComplete))
         {
             Caps["test.web-browser.stop-on-document-complete"] = true;
         }
 
-        if (HasTestFlag(flags, AvailableTestFlag.stopOnDomLoaded))
+        if (HasTestFlag(flags, AvailableTestFlag.StopOnDomContentLoaded))
         {
             Caps["test.web-browser.stop-on-dom-loaded"] = true;
         }
 
-        if (HasTestFlag(flags, AvailableTestFlag.enableWebSecurity))
+        if (HasTestFlag(flags, AvailableTestFlag.EnableWebSecurity))
         {
             Caps["test.web-browser.enable-web-security"] = true;
         }
@@ -364,9 +354,9 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
 
         AvailableMonitorTypeFlags monitTypeBitFlags = webBrowserTest.TestManagement.MonitorTypeBitFlags;
         // Scripted-browser settings are filled only for these three monitor groups.
-        if (monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.playwrightScriptedGroup) ||
-            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.playwrightRealWebBrowserGroup) ||
-            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.scriptedWebBrowserGroup))
+        if (monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeEdge) ||
+            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome) ||
+            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile))
         {
             TemporaryPopulatePlaywrightTestSetting(webBrowserTest, nodePolicy);
         }
@@ -381,23 +371,22 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // still apply.
         switch (apiTransactionScriptType)
         {
-            case AvailableApiTransactionScriptType.puppeteer:
+            case AvailableApiTransactionScriptType.Puppeteer:
                 Caps["test.scripted-web-browser.browser-type"] = BrowserChrome;
                 Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePuppeteer;
                 break;
-            case AvailableApiTransactionScriptType.playwright:
-            case AvailableApiTransactionScriptType.playwrightravemultistepimport:
+            case AvailableApiTransactionScriptType.Playwright:
                 // Inside the Playwright case, the scripted group takes precedence and selects
                 // Edge. The other listed groups select Chrome, and a monitor in none of them gets
                 // no browser or engine.
-                if (monitorType.HasFlag(AvailableMonitorTypeFlags.playwrightScriptedGroup))
+                if (monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeEdge))
                 {
                     Caps["test.scripted-web-browser.browser-type"] = BrowserMsEdge;
                     Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePlaywright;
                 }
-                else if (monitorType.HasFlag(AvailableMonitorTypeFlags.playwrightRealWebBrowserGroup) ||
-                         monitorType.HasFlag(AvailableMonitorTypeFlags.scriptedWebBrowserGroup) ||
-                         monitorType.HasFlag(AvailableMonitorTypeFlags.playwrightLoginFormGroup))
+                else if (monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome) ||
+                         monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile) ||
+                         monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlus))
                 {
                     Caps["test.scripted-web-browser.browser-type"] = BrowserChrome;
                     Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePlaywright;
@@ -442,7 +431,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         Caps["common.test.web.http-request-method"] = snoTest.HttpVerb;
 
         if (HasTestFlag(snoTest.Test.TestBitFlags,
-                AvailableTestFlag.exactAvailabilityScheduling | AvailableTestFlag.performanceScheduling) &&
+                AvailableTestFlag.IsContinuous) &&
             snoTest.ContinuousFrequencyMSec > 0)
             Caps["common.test.max-step-time"] = new Seconds(snoTest.ContinuousFrequencyMSec / 1000);
     }
@@ -452,7 +441,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         if (null == emulatedTest) return;
 
         if (HasTestFlag(emulatedTest.Test.TestBitFlags,
-                AvailableTestFlag.exactAvailabilityScheduling | AvailableTestFlag.performanceScheduling) &&
+                AvailableTestFlag.IsContinuous) &&
             emulatedTest.ContinuousFrequencyMSec > 0)
             Caps["common.test.max-step-time"] = new Seconds(emulatedTest.ContinuousFrequencyMSec / 1000);
     }
@@ -462,18 +451,18 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         if (null == traceRouteTest) return;
 
         AvailableTestFlag flags = traceRouteTest.Test.TestBitFlags;
-        if (HasTestFlag(flags, AvailableTestFlag.disableParisTracerouteMode))
+        if (HasTestFlag(flags, AvailableTestFlag.DisableParisTraceRoute))
             Caps["cp-traceroute.test.disable-paris"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.allowPathMtuDiscovery))
+        if (HasTestFlag(flags, AvailableTestFlag.DiscoverPathMtu))
             Caps["cp-traceroute.test.path-mtu-discovery"] = true;
         // The DSCP value 255 is treated as "no value", and it is sent only when complexityScoring
         // is flagged.
-        if (HasTestFlag(flags, AvailableTestFlag.complexityScoring) && traceRouteTest.DscpValue != 255)
+        if (HasTestFlag(flags, AvailableTestFlag.EnableDscp) && traceRouteTest.DscpValue != 255)
             Caps["cp-traceroute.test.dscp"] = traceRouteTest.DscpValue;
-        if (HasTestFlag(flags, AvailableTestFlag.measureEcn) && traceRouteTest.EcnValue.HasValue)
+        if (HasTestFlag(flags, AvailableTestFlag.EnableEcn) && traceRouteTest.EcnValue.HasValue)
             Caps["cp-traceroute.test.ecn"] = traceRouteTest.EcnValue.Value;
         // The AccECN flag is honoured only together with measureEcn.
-        if (HasTestFlag(flags, AvailableTestFlag.measureEcn) && HasTestFlag(flags, AvailableTestFlag.accEcnFlagEnabled))
+        if (HasTestFlag(flags, AvailableTestFlag.EnableEcn) && HasTestFlag(flags, AvailableTestFlag.IsAccEcn))
             Caps["cp-traceroute.test.acc-ecn-flag-enabled"] = true;
         // Zero or negative counts leave the traceroute defaults in place.
         if (traceRouteTest.MaxContinuousHopFails > 0)
@@ -494,11 +483,11 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
             Caps["common.test.send-data-bytes"] = ftpTest.UploadFileSize;
 
         AvailableFtpTestFlag flags = ftpTest.FtpTestBitFlags;
-        if (HasTestFlag(flags, AvailableFtpTestFlag.deleteFile)) Caps["cp-ftp.delete"] = true;
-        if (HasTestFlag(flags, AvailableFtpTestFlag.downloadFile)) Caps["cp-ftp.download"] = true;
-        if (HasTestFlag(flags, AvailableFtpTestFlag.fileSize)) Caps["cp-ftp.file-size"] = true;
-        if (HasTestFlag(flags, AvailableFtpTestFlag.passiveMode)) Caps["cp-ftp.passive"] = true;
-        if (HasTestFlag(flags, AvailableFtpTestFlag.putFile)) Caps["cp-ftp.upload"] = true;
+        if (HasTestFlag(flags, AvailableFtpTestFlag.DeleteFile)) Caps["cp-ftp.delete"] = true;
+        if (HasTestFlag(flags, AvailableFtpTestFlag.DownloadFile)) Caps["cp-ftp.download"] = true;
+        if (HasTestFlag(flags, AvailableFtpTestFlag.GetFileSize)) Caps["cp-ftp.file-size"] = true;
+        if (HasTestFlag(flags, AvailableFtpTestFlag.UsePassive)) Caps["cp-ftp.passive"] = true;
+        if (HasTestFlag(flags, AvailableFtpTestFlag.UploadFile)) Caps["cp-ftp.upload"] = true;
     }
 
     /// <summary>
@@ -528,11 +517,11 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
 
         AvailableTestFlag flags = sslTest.Test.TestBitFlags;
         // Each thumbprint is sent only when its resolution flag is set and the value exists.
-        if (HasTestFlag(flags, AvailableTestFlag.resolutionSscd) && null != sslTest.CertificateThumbprint)
+        if (HasTestFlag(flags, AvailableTestFlag.EnforceCertificatePinning) && null != sslTest.CertificateThumbprint)
             Caps["cp-ssl.test.certificate-thumbprint"] = sslTest.CertificateThumbprint;
-        if (HasTestFlag(flags, AvailableTestFlag.resolutionSscdpk) && null != sslTest.PublicKeyThumbprint)
+        if (HasTestFlag(flags, AvailableTestFlag.EnforcePublicKeyPinning) && null != sslTest.PublicKeyThumbprint)
             Caps["cp-ssl.test.public-key-thumbprint"] = sslTest.PublicKeyThumbprint;
-        if (HasTestFlag(flags, AvailableTestFlag.resolutionDisableCertificateRevocation))
+        if (HasTestFlag(flags, AvailableTestFlag.DisableCertificateRevocationCheck))
             Caps["cp-ssl.test.flags.certificate-revocation.disabled"] = true;
     }
 
@@ -543,7 +532,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         ITestSettings testSettings = mqttTest.Test;
         // This is always written for MQTT, as true or false.
         Caps["test.common.flag.ignore-ssl-errors"] =
-            HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.ignoreSslErrorsOnBasicTests);
+            HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.IgnoreSslErrors);
 
         if (null != mqttTest.CertificateData)
             Caps["common.test.auth-certificates"] = mqttTest.CertificateData;
@@ -552,7 +541,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
 
         // An empty string means no client identifier is sent.
         if (!string.IsNullOrEmpty(mqttTest.AdditionalConfigurationData))
-            Caps["cp-mqtt.client-identifier"] = new ClientIdentifier(mqttTest.AdditionalConfigurationData);
+            Caps["cp-mqtt.client-identifier"] = new Monitor.Domain.DataTypes.ClientIdentifier(mqttTest.AdditionalConfigurationData);
     }
 
     protected void TemporaryPopulatePortSettings(IPortTest portTest)
@@ -587,21 +576,21 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         if (!string.IsNullOrEmpty(dnsTest.TldHostIgnoreList))
             Caps["cp-dns.test.tld-host-ignore-list"] = dnsTest.TldHostIgnoreList;
 
-        if (HasTestFlag(flags, AvailableTestFlag.dnsViaTcp))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsViaTcp))
             Caps["cp-dns.test.dns-via-tcp"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.disableRecursion))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsNoRecursion))
             Caps["cp-dns.test.disable-recursion"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.resolutionHostname))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsHostNameBind))
             Caps["cp-dns.test.enable-hostname-bind-mode"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.nsidEnabled))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsNameServerId))
             Caps["cp-dns.test.nsid"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.tld))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsTryNextNameServerUponFailure))
             Caps["cp-dns.test.exp-try-next-server-upon-failure"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.askBest))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsExperienceBiasTowardsBest))
             Caps["cp-dns.test.exp-bias-towards-best"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.cacheTld))
+        if (HasTestFlag(flags, AvailableTestFlag.DnsExperienceCacheTopLevelDomain))
             Caps["cp-dns.test.exp-cache-tld"] = true;
-        if (HasTestFlag(flags, AvailableTestFlag.dnssecEnabled))
+        if (HasTestFlag(flags, AvailableTestFlag.EnableDnssec))
             Caps["cp-dns.test.enable-dnssec"] = true;
     }
 
@@ -617,12 +606,12 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // Revocation checking is on unless the disable flag is set, which is the inverse of the
         // SSL branch's key.
         Caps["test.common.network-check-cert-revocation"] =
-            !HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.resolutionDisableCertificateRevocation);
+            !HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.DisableCertificateRevocationCheck);
         Caps["test.common.flag.ignore-ssl-errors"] =
-            HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.ignoreSslErrorsOnBasicTests);
+            HasTestFlag(testSettings.TestBitFlags, AvailableTestFlag.IgnoreSslErrors);
 
         // A method of none leaves any earlier value in place rather than writing none.
-        if (AvailableAuthenticationMethod.none !=
+        if (System.Net.AuthenticationSchemes.None !=
             smtpTest.AuthenticationMethodTypeId)
             Caps["test.common.authentication-method"] = smtpTest.AuthenticationMethodTypeId;
 
@@ -637,7 +626,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         if (null == pingTest) return;
 
         if (HasTestFlag(pingTest.Test.TestBitFlags,
-                AvailableTestFlag.exactAvailabilityScheduling | AvailableTestFlag.performanceScheduling) &&
+                AvailableTestFlag.IsContinuous) &&
             pingTest.ContinuousFrequencyMSec > 0)
             Caps["cp-ping.test.continuous-ping-spacing"] = pingTest.ContinuousFrequencyMSec;
     }

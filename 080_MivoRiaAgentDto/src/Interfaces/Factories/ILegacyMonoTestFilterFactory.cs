@@ -1,4 +1,3 @@
-using MivoRia.Agent.Domain.Entities.ActiveTest;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 
 namespace MivoRia.Agent.Dto.Interfaces.Factories

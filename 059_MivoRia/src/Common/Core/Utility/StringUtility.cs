@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace MivoRia.Common.Core.Utility
 {
-    public static class StringUtility
+    public static partial class StringUtility
     {
         public static string Replace(string hayStack, string needle, string replaceNeedle, out bool needleFound)
         {

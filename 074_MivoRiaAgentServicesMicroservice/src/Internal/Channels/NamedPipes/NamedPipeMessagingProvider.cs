@@ -1,6 +1,6 @@
 using Autofac;
 using Autofac.Core;
-using MivoRia.Hawk.Agent.Foundation.Container;
+using MivoRia.Agent.Foundation.Container;
 using System.Collections.Generic;
 
 namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipes

@@ -9,7 +9,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Native.Linux
   /// </summary>
   internal interface ISharedMemoryApi
   {
-    int SmOpen( string name, PosixOpenFlags openFlags, PosixFilePermissions mode );
+    int SmOpen( string name, PosixOpenFlags openFlags, PosixFilePermissions mode = 0 );
 
     void SmClose( int fd );
 

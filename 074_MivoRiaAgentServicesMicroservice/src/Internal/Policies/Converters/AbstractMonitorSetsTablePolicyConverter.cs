@@ -11,7 +11,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
     /// </summary>
     internal abstract class AbstractMonitorSetsTablePolicyConverter<TValue> : IPolicyConverter
     {
-        public (bool result, object? convertedValue, string? errorMessage) TryConvert(string propName, Type propType, string value)
+        public (bool success, object convertedValue, string reason) TryConvert(string propName, Type propType, string value)
         {
             ArgumentNullException.ThrowIfNull(propName);
 

@@ -37,7 +37,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
         private static readonly Seconds RegexTimeout = new(10);
 
 
-        public (bool result, object? convertedValue, string? errorMessage) TryConvert(string propName, Type propType, string value)
+        public (bool success, object convertedValue, string reason) TryConvert(string propName, Type propType, string value)
         {
             if (propName is null)
                 throw new ArgumentNullException(nameof(propName));
@@ -118,7 +118,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
         {
             var result = new Dictionary<MonitorSetId, MonitorSet>();
 
-            var monitorSetCollections = Regex.Split(value, MonitorSetCollectionsRegexPattern, RegexOptions.None, TimeSpan.FromSeconds(RegexTimeout));
+            var monitorSetCollections = Regex.Split(value, MonitorSetCollectionsRegexPattern, RegexOptions.None, TimeSpan.FromSeconds((long)RegexTimeout));
 
             foreach (var monitorSetString in monitorSetCollections)
             {
@@ -147,7 +147,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
 
         protected virtual MonitorSet ConvertToMonitorSet(string monitorSetsString)
         {
-            var parts = Regex.Split(monitorSetsString.Trim(MonitorSetsSeparatorList), MonitorSetRegexPattern, RegexOptions.None, TimeSpan.FromSeconds(RegexTimeout));
+            var parts = Regex.Split(monitorSetsString.Trim(MonitorSetsSeparatorList), MonitorSetRegexPattern, RegexOptions.None, TimeSpan.FromSeconds((long)RegexTimeout));
 
             var monitorSetDictionary = parts.Select(monitorSetPair => new
                                                                 {

@@ -305,7 +305,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy.Legacy
         protected virtual void UpdatePolicies(IReadOnlyDictionary<string, string> mappedPolicySettings) {
             // Relies on the injected dictionary also implementing the mutable interface. The cast
             // throws if it does not.
-            var settings = (Interfaces.IPolicyDictionaryMutable)PolicyDictionary;
+            var settings = (MivoRia.Agent.Foundation.Policy.Interfaces.IPolicyDictionaryMutable)PolicyDictionary;
             foreach(var keyValuePair in mappedPolicySettings) {
                 try {
                     // Cancellation skips the current key, but the loop still tries the remaining

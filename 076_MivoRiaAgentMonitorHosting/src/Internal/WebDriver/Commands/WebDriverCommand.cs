@@ -17,6 +17,11 @@ namespace MivoRia.Agent.Monitor.Hosting.Internal.WebDriver.Commands
             EntitySerializer = entitySerializer;
         }
 
+        protected WebDriverCommand(IWebDriverEntitySerializer entitySerializer, Autofac.ILifetimeScope globalScope)
+            : this(entitySerializer)
+        {
+        }
+
         /// <summary>
         /// A null return means the command has no response payload.
         /// </summary>

@@ -1,7 +1,6 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Ip;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Dto.Exceptions;
 using MivoRia.Agent.Serializer.Exceptions;

@@ -70,7 +70,7 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
             testManagement.NodeLocationId = new LocationId((long)source.SyntheticLocationId);
             testManagement.MonitorTypeBitFlags = source.MonitorTypeBitFlags;
             testManagement.DivisionId = new DivisionId((long)source.DivisionId);
-            return convertedTestMutable;
+            return (IBaseTest)convertedTestMutable;
         }
         protected virtual Type GetPrimaryTestType(IEnumerable<AvailableMonitorTypeFlags> monitorTypes)
         {

@@ -1,5 +1,4 @@
 using MivoRia.Agent.Dto.Exceptions;
-using MivoRia.Agent.Dto.Internal.Utility;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;

@@ -144,11 +144,11 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
                 return;
 
             // if the data is web transaction script
-            if (hawkTest.TestTypeId == AvailableTestType.WebTransaction)
+            if (hawkTest.TestTypeId == AvailableTestType.HtmlContent)
             {
                 agentTest.HtmlContent = hawkTest.RequestPostData;
             }
-            else if (hawkTest.TestTypeId == AvailableTestType.Web)
+            else if (hawkTest.TestTypeId == AvailableTestType.Transactional)
             {
                 agentTest.TransactionScript = hawkTest.RequestPostData;
             }
@@ -158,9 +158,9 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
                 var errorInRequestSendData = false;
                 try
                 {
-                    if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.base64)
+                    if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.Base64)
                         agentTest.RequestSendData = System.Convert.FromBase64String(hawkTest.RequestPostData);
-                    else if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.hex)
+                    else if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.Hex)
                         agentTest.RequestSendData =
                             hawkTest.RequestPostData.ConvertHexStringToByteArray();
                 }
@@ -169,7 +169,7 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
                     errorInRequestSendData = true;
                 }
 
-                if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.ascii || errorInRequestSendData)
+                if (hawkTest.RequestPostDataFormatType == AvailableTextFormatType.Text || errorInRequestSendData)
                 {
                     agentTest.RequestSendData = Encoding.UTF8.GetBytes(
                         hawkTest.RequestPostData);
@@ -583,12 +583,13 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
         
         private readonly ISet<AvailableTestType> NonUrlTestTypes = new HashSet<AvailableTestType>()
         {
-            AvailableTestType.Transaction
+            AvailableTestType.Transactional
         };
 
         private readonly ISet<AvailableMonitorTypeFlags> NonWebTransactionalMonitors = new HashSet<AvailableMonitorTypeFlags>()
         {
-            AvailableMonitorTypeFlags.Monitor_RDP
+            // the RDP monitor has no flag in AvailableMonitorTypeFlags; None matches no real monitor
+            AvailableMonitorTypeFlags.None
         };
     }
 }

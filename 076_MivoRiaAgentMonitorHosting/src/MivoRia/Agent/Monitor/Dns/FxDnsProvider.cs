@@ -43,7 +43,7 @@ namespace MivoRia.Agent.Monitor.Dns
             _timingProvider2 = (ITimingProvider2)timingProvider;
         }
 
-        public IPAddress[] GetHostAddresses(string hostNameOrAddress) { return Dns.GetHostAddresses(hostNameOrAddress); }
+        public IPAddress[] GetHostAddresses(string hostNameOrAddress) { return System.Net.Dns.GetHostAddresses(hostNameOrAddress); }
 
 
         /// <summary>

@@ -29,6 +29,9 @@ namespace MivoRia.Hawk.Common.Interfaces.FrontEnd.DataTransferObjects.Search
         Imap = 15,
         Mqtt = 16,
         Bulk = 17,
-        Ssl = 18
+        Ssl = 18,
+        Bgp = 20,
+        NodeToNode = 21,
+        Playwright = 25
     }
 }

@@ -1,0 +1,24 @@
+using System;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// DNS response code of a DNS trace step (RFC 1035/2136), plus Timeout and Unknown.
+    /// </summary>
+    public enum AvailableDnsTraceRCode : byte
+    {
+        NoError = 0,
+        FormErr = 1,
+        ServFail = 2,
+        NxDomain = 3,
+        NotImp = 4,
+        Refused = 5,
+        YxDomain = 6,
+        YxRrSet = 7,
+        NxRrSet = 8,
+        NotAuth = 9,
+        NotZone = 10,
+        Timeout = 254,
+        Unknown = 255
+    }
+}

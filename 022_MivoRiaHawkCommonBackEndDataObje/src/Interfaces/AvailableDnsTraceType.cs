@@ -1,0 +1,36 @@
+using System;
+
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// DNS trace record type (RFC 1035 type codes).
+    /// </summary>
+    public enum AvailableDnsTraceType : byte
+    {
+        None = 0,
+        A = 1,
+        NS = 2,
+        CNAME = 5,
+        SOA = 6,
+        PTR = 12,
+        MX = 15,
+        TXT = 16,
+        AAAA = 28,
+        SRV = 33,
+        DS = 43,
+        RRSIG = 46,
+        DNSKEY = 48,
+        ANY = 255,
+        Cname = CNAME,
+        Aaaa = AAAA,
+        Ns = NS,
+        Any = ANY,
+        Other = 253,
+        Nameserver = NS,
+        InvalidType = 252,
+        TypeSoaRecord = SOA,
+        TypeARecord = A,
+        TypeAaaaRecord = AAAA,
+        TypeA6Record = AAAA
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using MivoRia.Common.Core.Web;
+
+namespace MivoRia.Common.Core.Utility
+{
+    /// <summary>
+    /// String helpers of MivoRia.Common.Core (059 holds Replace).
+    /// </summary>
+    public static partial class StringUtility
+    {
+        public const char Comma = ',';
+        public const char DoubleQuote = '"';
+        public const char Tab = '\t';
+
+        /// <summary>
+        /// Resolves a macro ${keyword} or ${keyword(p1,p2)}: returns false to leave it as written.
+        /// </summary>
+        public delegate bool MacroDelegate(string keyword, string[] parameters, out string result);
+
+        private static readonly Regex RegexMacro = new Regex(@"\$\{([A-Za-z_][A-Za-z0-9_]*)(?:\(([^)]*)\))?\}", RegexOptions.Compiled);
+        private static readonly ConcurrentDictionary<(string, RegexOptions), Regex> RegexCache = new ConcurrentDictionary<(string, RegexOptions), Regex>();
+        private static readonly string[] ByteStrings = Enumerable.Range(0, 256).Select(i => i.ToString(CultureInfo.InvariantCulture)).ToArray();
+
+        /// <summary>
+        /// Replaces every ${keyword} / ${keyword(p1,p2)} in data by what macroDelegate returns for it.
+        /// </summary>
+        public static string ComposeMacroData(string data, MacroDelegate macroDelegate)
+        {
+            if (string.IsNullOrEmpty(data) || null == macroDelegate)
+            {
+                return data;
+            }
+            return RegexMacro.Replace(data, match =>
+            {
+                string[] parameters = match.Groups[2].Success
+                    ? match.Groups[2].Value.Split(',').Select(p => p.Trim()).ToArray()
+                    : Array.Empty<string>();
+                return macroDelegate(match.Groups[1].Value, parameters, out string result) ? result : match.Value;
+            });
+        }
+
+        public static string ConvertByteArrayToHexString(byte[] data)
+        {
+            return null == data ? null : Convert.ToHexString(data);
+        }
+
+        /// <summary>
+        /// Hex text (upper or lower case, optional "0x" prefix) to bytes.
+        /// </summary>
+        public static byte[] ConvertHexStringToByteArray(this string hex)
+        {
+            if (null == hex)
+            {
+                return null;
+            }
+            hex = hex.Trim();
+            if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            {
+                hex = hex.Substring(2);
+            }
+            return Convert.FromHexString(hex);
+        }
+
+        /// <summary>
+        /// First letters of the words, e.g. "Eastern Standard Time" gives "EST".
+        /// </summary>
+        public static string Acronymize(this string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return text;
+            }
+            return new string(text.Split(new[] { ' ', '\t', '-', '_' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(word => char.ToUpperInvariant(word[0])).ToArray());
+        }
+
+        public static string LowercaseFirstCharacter(this string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : char.ToLowerInvariant(text[0]) + text.Substring(1);
+        }
+
+        /// <summary>
+        /// The text in a non-breaking HTML span (see HtmlUtility.Nobr).
+        /// </summary>
+        public static string Nobr(this string text)
+        {
+            return HtmlUtility.Nobr(text);
+        }
+
+        /// <summary>
+        /// Decimal digits of a byte, e.g. 192 gives {'1','9','2'} (cached, do not modify).
+        /// </summary>
+        public static char[] GetCharArrayFromByte(this byte value)
+        {
+            return ByteStrings[value].ToCharArray();
+        }
+
+        /// <summary>
+        /// The text cut or right-padded with spaces to exactly length characters.
+        /// </summary>
+        public static string GetFixedLengthString(string text, int length)
+        {
+            text ??= string.Empty;
+            return text.Length >= length ? text.Substring(0, length) : text.PadRight(length);
+        }
+
+        /// <summary>
+        /// Escapes separator and escaper with the escaper character (CSV-like fields).
+        /// </summary>
+        public static string Escape(string data, char separator, char escaper)
+        {
+            if (string.IsNullOrEmpty(data) || (data.IndexOf(separator) < 0 && data.IndexOf(escaper) < 0))
+            {
+                return data;
+            }
+            var sb = new StringBuilder(data.Length + 8);
+            foreach (char c in data)
+            {
+                if (c == separator || c == escaper)
+                {
+                    sb.Append(escaper);
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        public static string Unescape(string data, char escaper)
+        {
+            if (string.IsNullOrEmpty(data) || data.IndexOf(escaper) < 0)
+            {
+                return data;
+            }
+            var sb = new StringBuilder(data.Length);
+            for (int index = 0; index < data.Length; index++)
+            {
+                if (data[index] == escaper && index + 1 < data.Length)
+                {
+                    index++;
+                }
+                sb.Append(data[index]);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// A compiled Regex for the pattern, shared between callers (cached per pattern and options).
+        /// </summary>
+        public static Regex OptimizeRegularExpression(string pattern, RegexOptions options, bool useCache = true)
+        {
+            return useCache
+                ? RegexCache.GetOrAdd((pattern, options), key => new Regex(key.Item1, key.Item2 | RegexOptions.Compiled))
+                : new Regex(pattern, options | RegexOptions.Compiled);
+        }
+
+        /// <summary>
+        /// Removes one pair of surrounding double or single quotes.
+        /// </summary>
+        public static string TrimQuotes(string text)
+        {
+            if (null != text && 2 <= text.Length && (('"' == text[0] && '"' == text[text.Length - 1]) || ('\'' == text[0] && '\'' == text[text.Length - 1])))
+            {
+                return text.Substring(1, text.Length - 2);
+            }
+            return text;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace MivoRia.Agent.Monitor.Sdk.DataTypes
+{
+  /// <summary>
+  /// HTTP protocol choices: the test setting (Auto, H10, H11, H2), the versions reported by a
+  /// response status line (Http1/2/3), the transport a request went over, and the curl request
+  /// choices of the single-object monitor.
+  /// </summary>
+  public enum HttpProtocolVersion
+  {
+    Auto,
+    H10,
+    H11,
+    H2,
+    Http1,
+    Http2,
+    Http3,
+    OverHttp,
+    OverHttps,
+    OverUdp,
+    Http2OverCleartext,
+    TLSv1_2,
+    TLSv1_3,
+    HTTP2,
+    HTTP3,
+    HTTP3_ONLY
+  }
+}

@@ -1,0 +1,52 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// Byte-backed error code of SSH and shell script tests, like AvailableSmtpErrorCode; Unknown takes 255.
+    /// </summary>
+    public enum AvailableSshErrorCode : byte
+    {
+        None = 0,
+        ScriptRuntimeError,
+        UnknownError,
+        Alert,
+        ContentMatch,
+        ConnectionRefused,
+        CommandExecutedWithErrorCode,
+        ConnectionTimeout,
+        AuthenticationFailed,
+        AuthenticationHostNotTrusted,
+        ConnectionDisconnected,
+        UnknownHostName,
+        DnsLookupFailed,
+        PatternNotFound,
+        CommandNotExisted,
+        Exception,
+        FailedToCompleteCommand,
+        FailedToOpenChannel,
+        FailedToReceiveData,
+        FailedToRunCommand,
+        FailedToSendCommand,
+        FailedToWaitForServerResponseAfterSendingCommand,
+        ResultsTooBig,
+        ResultsTooSmall,
+        SendCommandTimeout,
+        SessionFailedToInitiate,
+        ShellChannelHasChanged,
+        UnexpectedExecCommandBehavior,
+        UnexpectedExecCommandResultFormat,
+        PatternIsNotValidRegularExpressionFormat,
+        OutputTooLarge,
+        CommandExecFailed,
+        ContentMatchFailed,
+        AuthenticationFailure,
+        CommandExecutionFailure,
+        TimedOut,
+        CommandTooLong,
+        ConnectFailure,
+        UrlFailure,
+        PasswordExpired,
+        DnsFailure,
+        TooMuchTime,
+        Unknown = 255,
+    }
+}

@@ -1,0 +1,15 @@
+namespace MivoRia.Hawk.Common.Interfaces.DataObjects
+{
+    /// <summary>
+    /// SingleUrl is 0, so an unset field reads as SingleUrl.
+    /// </summary>
+    public enum AvailableTestType
+    {
+        SingleUrl = 0,
+        Transactional = 1,
+        HtmlContent = 2,
+        BulkUrl = 3,
+        BulkUrlPlus = 4,
+        NodeToNode = 5,
+    }
+}
