@@ -85,7 +85,7 @@ namespace MivoRia.Common.FileSystem
                         prev=null;
                         continue;
                     } // *************** !IsOk
-                    _queue.SuccessfulCopy(prev);
+                    _queue.SuccessfulCopy(prev, DateTime.UtcNow);
                     if(pr2!=null)
                     {
                         // If the marker item itself was copied, it is cleared so the next unready
@@ -100,7 +100,7 @@ namespace MivoRia.Common.FileSystem
                 // A copy that is not yet due goes back on the queue alone; its NextCopy chain is
                 // not requeued with it. The first such item is remembered in pr2, so meeting it
                 // again means the queue has cycled with nothing due and the pass stops.
-                _queue.Enqueue(prev, includeNested: false);
+                _queue.Enqueue(prev, false);
                 if(pr2!=null)
                 {
                     if(prev!=pr2)

@@ -862,7 +862,7 @@ namespace MivoRia.Common.FileSystem
 			var filePathRemote    = FilePathRemote;
 			var machineName       = this.MachineName;
 
-			var wcfRequest        = new ReadFileChunkRequest(filePathRemote, filePosStart, maxChunkSize, useCompression: useCompression, useShare: true, useCheckSum: false);
+			var wcfRequest        = new ReadFileChunkRequest(filePathRemote, filePosStart, maxChunkSize, useCompression: useCompression, useCheckSum: false);
 
 			Log.LoggerTimer logTimer = null;
 

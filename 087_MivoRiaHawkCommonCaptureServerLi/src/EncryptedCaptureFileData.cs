@@ -115,18 +115,17 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
         {
             _unencrtyptedCaptureFileDataBytes = bytes;
 
-            RSACryptoServiceProvider provider;
+            RSA provider;
 
             // Select the public key
             if (publicKey != null)
             {
                 // Use the given certificate. This is generally used for testing when a certificate needs to be generated and passed along with the original byte array data.
-                _certificate = new X509Certificate2();
                 // Only the public certificate is needed to encrypt; a private key is required only
                 // for Decrypt.
-                _certificate.Import(publicKey);
+                _certificate = new X509Certificate2(publicKey);
 
-                provider = (RSACryptoServiceProvider) _certificate.PublicKey.Key;
+                provider = _certificate.GetRSAPublicKey();
 
             } else
             {
@@ -141,7 +140,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                 {
                     return false;
                 }
-                provider = (RSACryptoServiceProvider) _certificate.PublicKey.Key;
+                provider = _certificate.GetRSAPublicKey();
             }
 
             // The provider is disposed here, so it is not reused after this call.
@@ -170,7 +169,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                     {
                         // OAEP padding; Decrypt relies on this and uses OaepSHA1 to unwrap the
                         // key.
-                        _encyptedSymmetricKey = provider.Encrypt(_unencryptedSymmetricKey, true);
+                        _encyptedSymmetricKey = provider.Encrypt(_unencryptedSymmetricKey, RSAEncryptionPadding.OaepSHA1);
                     }
 
                     using (ICryptoTransform transformEncryptor = symCrypto.CreateEncryptor())
@@ -312,17 +311,20 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 
         public static System.Collections.Generic.List<X509Certificate2> GetAllCaptureCertificates()
         {
-            X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            // Unix has no LocalMachine\My store and no friendly names: there the user's store is
+            // read and the subject name is matched instead.
+            bool isWindows = OperatingSystem.IsWindows();
+            X509Store store = new X509Store(StoreName.My, isWindows ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
             // Includes archived certificates so that data encrypted with a retired certificate can
             // still be decrypted.
-            store.Open(OpenFlags.MaxAllowed | OpenFlags.OpenExistingOnly | OpenFlags.IncludeArchived);
+            store.Open(isWindows ? OpenFlags.MaxAllowed | OpenFlags.OpenExistingOnly | OpenFlags.IncludeArchived : OpenFlags.ReadOnly);
             var allCerts = store.Certificates;
 
             System.Collections.Generic.List<X509Certificate2> certs = new System.Collections.Generic.List<X509Certificate2>();
             foreach (var cert in allCerts)
             {
                 // Matching is case-sensitive and done on a substring of the friendly name.
-                if (cert.FriendlyName.Contains(CertificateIdentifierString))
+                if ((isWindows ? cert.FriendlyName : cert.Subject).Contains(CertificateIdentifierString))
                 {
                     certs.Add(cert);
                 }

@@ -60,6 +60,8 @@ namespace MivoRia.Hawk.Common.DataObjects
         #region public ITableContext implementation
 
         public ITableWrapper<AgentMonitorError>                            AgentMonitorError { get; set; }
+        public ITableWrapper<ApdexFrustrationRatio>                        ApdexFrustrationRatio { get; set; }
+        public ITableWrapper<IpAddressLocation>                            IpAddressLocation { get; set; }
         public ITableWrapper<AlertGroup>                                AlertGroup { get; set; }
         public ITableWrapper<AlertGroupItem>                            AlertGroupItem { get; set; }
         public ITableWrapper<AlertGroupItemNotification>                            AlertGroupItemNotification { get; set; }

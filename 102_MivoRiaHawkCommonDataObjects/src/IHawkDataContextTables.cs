@@ -10,6 +10,8 @@ namespace MivoRia.Hawk.Common.DataObjects
     {
         Table<TEntity> GetTable<TEntity>() where TEntity : class;
         ITableWrapper<AgentMonitorError> AgentMonitorError { get; }
+        ITableWrapper<ApdexFrustrationRatio> ApdexFrustrationRatio { get; }
+        ITableWrapper<IpAddressLocation> IpAddressLocation { get; }
         ITableWrapper<AlertGroup> AlertGroup { get; }
         ITableWrapper<AlertGroupItem> AlertGroupItem { get; }
         ITableWrapper<AlertGroupItemNotification> AlertGroupItemNotification { get; }

@@ -58,6 +58,11 @@ namespace MivoRia.Hawk.Common.DataObjects
             get { return GetWrapper<AgentMonitorError>(); }
         }
 
+        public ITableWrapper<IpAddressLocation> IpAddressLocation
+        {
+            get { return GetWrapper<IpAddressLocation>(); }
+        }
+
         public ITableWrapper<AlertGroup> AlertGroup
         {
             get { return GetWrapper<AlertGroup>(); }

@@ -62,6 +62,20 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
         #region Methods
 
         /// <summary>
+        /// Creates the session if none exists; the caller initializes it with its capabilities.
+        /// </summary>
+        public IWebDriverSession BeginSession(CancellationToken cancellationToken)
+        {
+            _cancellationToken = cancellationToken;
+            if (_session == null)
+            {
+                _session = CreateMonitorTestSession();
+            }
+
+            return _session;
+        }
+
+        /// <summary>
         /// Collects the results, then disposes and clears the session so the next new-session
         /// command starts fresh. Throws if no session is open.
         /// </summary>

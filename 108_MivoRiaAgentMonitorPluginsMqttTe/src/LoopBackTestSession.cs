@@ -1,6 +1,7 @@
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
 {
     using MivoRia.Agent.Monitor.Domain.DataTypes;
+    using MivoRia.Agent.Domain.ValueTypes.Time;
     using System;
     using System.Net;
 
@@ -42,7 +43,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
             PublishTiming = MakeTimeFrame(offset++);
         }
 
-        private static TimeFrame MakeTimeFrame(int v) { return TimeFrame.FromTimestamps(Timestamp.FromTimeValue(v - 1), Timestamp.FromTimeValue(v)); }
+        private static TimeFrame MakeTimeFrame(int v) { return new TimeFrame(new Timestamp(v - 1), new Timestamp(v)); }
 
         public LoopBackTestSession(MonitorContext context) : base(context)
         {

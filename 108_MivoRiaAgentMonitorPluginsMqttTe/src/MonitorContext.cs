@@ -1,6 +1,7 @@
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
 {
     using MivoRia.Agent.Monitor.Domain.DataTypes;
+    using MivoRia.Agent.Domain.ValueTypes.Time;
     using MivoRia.Agent.Monitor.Sdk.Interfaces;
 
     /// <summary>

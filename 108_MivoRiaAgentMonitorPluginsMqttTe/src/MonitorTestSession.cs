@@ -1,6 +1,7 @@
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
 {
     using MivoRia.Agent.Monitor.Domain.DataTypes;
+    using MivoRia.Agent.Domain.ValueTypes.Time;
     using MivoRia.Agent.Monitor.Plugins.MqttTestMonitor.Domain.DataTypes;
     using MivoRia.Agent.Monitor.Sdk.Support;
     using Nmqtt;
@@ -287,7 +288,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
                 requestTimeFrame = _mqttClient.ListenTo(request.Topic, Policy.QoS).Item2;
                 // A listen that lasts at least the policy timeout is reported as a timeout, though
                 // its timing is still kept.
-                if (Context.TimingProvider.ToTimeMetric(requestTimeFrame).ToMilliseconds() >= Policy.SubscribeTimeoutMSec)
+                if (Context.TimingProvider.ToTimeMetric(requestTimeFrame).ToMilliseconds() >= (double)Policy.SubscribeTimeoutMSec)
                 {
                     errorCode = "cp-mqtt.results.error.subscribe-time-out";
                 }

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using MivoRia.Agent.Monitor.Sdk.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 using Nmqtt;
 
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor

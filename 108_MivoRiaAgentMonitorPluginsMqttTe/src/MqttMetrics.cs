@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Plugins.MqttTestMonitor.Domain.DataTypes;
 
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor

@@ -10,6 +10,7 @@ using System.Linq;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
 {
@@ -135,7 +136,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
                 {
                     _otherData = new Dictionary<String, Object>();
                     _otherData["common.results.metrics.timeframe.test"] =
-                        TimeFrame.FromTimestamps(_testBeginTimestamp, _testEndTimestamp);
+                        new TimeFrame(_testBeginTimestamp, _testEndTimestamp);
                 }
 
                 return _otherData;

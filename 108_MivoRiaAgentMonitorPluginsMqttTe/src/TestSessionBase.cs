@@ -9,6 +9,7 @@ using MivoRia.Agent.Monitor.Sdk.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Support;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
 {
@@ -61,13 +62,13 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
         /// </summary>
         /// <param name="context">the test monitor context to use</param>
         protected TestSessionBase(MonitorContext context)
-            : base("Mivoria MQ Telemetry Transport (MQTT) Text Monitor", context.LoggerServices, default(ResourceManagementStrategy))
+            : base("Mivoria MQ Telemetry Transport (MQTT) Text Monitor", context.LoggerServices, default(ResourceManagementStrategy), global::MivoRia.Agent.Monitor.Plugins.MqttTestMonitor.TestResults.Create(context.CurrentTimestamp))
         {
             _context = context;
             // The begin timestamp is taken from the context at construction, so the test timeframe
             // includes any time spent in Initialize.
             Timestamp testBeginTimestamp = CurrentTimestamp;
-            _results = TestResults.Create(testBeginTimestamp);
+            _results = (TestResults)base.TestResults;
         }
 
         #region Public Methods
@@ -76,7 +77,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
         /// Ends the session
         /// </summary>
         /// <returns>the test results at the end of the session</returns>
-        public virtual TestResults EndSession()
+        public override TestResults EndSession()
         {
             // The end time must be set before OtherData is first read, because OtherData caches
             // the timeframe on first access.
@@ -126,6 +127,18 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
             _ = _results.CurrentStep.AddMetric();
         }
         #endregion
+
+        /// <summary>
+        /// Builds the message only when info logging is on.
+        /// </summary>
+        protected void LogInfoException(Func<Tuple<string, Exception>> messageAndException)
+        {
+            if (Log.IsInfoEnabled)
+            {
+                var entry = messageAndException();
+                Log.Info(entry.Item1, entry.Item2);
+            }
+        }
 
         #region Fields
 

@@ -25,7 +25,7 @@ namespace MivoRia.Agent.Monitor.Plugins.PortTestMonitor.Helpers
 
         public ClientConnectResult Connect(string hostName, IPAddress address, InternetPort port, PortMonitorTestSessionPolicy sessionPolicy, CancellationToken cancellationToken)
         {
-            IPEndPoint endpoint = new IPEndPoint(address, port);
+            IPEndPoint endpoint = new IPEndPoint(address, (int)port);
             try
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -80,7 +80,7 @@ namespace MivoRia.Agent.Monitor.Plugins.PortTestMonitor.Helpers
                         break;
 
                     totalAmountOfBytesRead += results.Item1;
-                    responseByteData.AddRange(results.Item2);
+                    responseByteData.AddRange(new ArraySegment<byte>(results.Item2, 0, results.Item1));
                 } while (DataAvailable());
                 receiveResult.With(null, totalAmountOfBytesRead, responseByteData.ToArray());
             }

@@ -38,5 +38,22 @@ namespace MivoRia.Common.Server.Insight
         Custom = 0x8000,
 
         All = 0xFFFF           // careful when adding to this so we don't exceed 0xFFFF
+
+        // The names the Insight jobs and response classes use for the same bits.
+        RequestProcessCpu = ProcessCpuUsage,
+        RequestProcessMemory = ProcessMemoryUsage,
+        RequestMachineCpu = MachineCpuUsage,
+        RequestMachineMemory = MachineMemoryUsage,
+        CpuUsagePercentage = MachineCpuUsage,
+        MemoryUsagePercentage = MachineMemoryUsage,
+        RequestDriveData = DriveUsage,
+        ProcessUptimeSec = ProcessUpTime,
+        UserName = ProcessUserName,
+        IsBuildTypeRelease = ProcessIsBuildTypeRelease,
+        AllProcessStatic = ProcessAnyStatic,
+        OSName = MachineOSName,
+        ProcessorCount = MachineProcessorCount,
+        MachineUptimeSec = MachineUpTime,
+        AllMachineStatic = MachineAnyStatic,
     }
 }

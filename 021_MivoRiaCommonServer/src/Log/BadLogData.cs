@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Diagnostics;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 // ReSharper disable UnusedMember.Global

@@ -36,27 +36,27 @@ namespace MivoRia.Common.Core.IO
 		[ThreadStatic]
 		private static byte[] _smallBuffer;
 
-		public static void WriteEndOfHeader(BinaryWriter writer)
+		public static void WriteEndOfHeader(this BinaryWriter writer)
 		{
 			writer.Write((byte)10);
 		}
 
-		public static void WriteEndOfHeader(BinaryWriter writer, byte endOfHeader)
+		public static void WriteEndOfHeader(this BinaryWriter writer, byte endOfHeader)
 		{
 			writer.Write(endOfHeader);
 		}
 
-		public static void WriteEndOfRecord(BinaryWriter writer)
+		public static void WriteEndOfRecord(this BinaryWriter writer)
 		{
 			writer.Write((byte)10);
 		}
 
-		public static void WriteEndOfRecord(BinaryWriter writer, byte endOfRecord)
+		public static void WriteEndOfRecord(this BinaryWriter writer, byte endOfRecord)
 		{
 			writer.Write(endOfRecord);
 		}
 
-		public static void WriteObject(BinaryWriter writer, IBinaryWriter data)
+		public static void WriteObject(this BinaryWriter writer, IBinaryWriter data)
 		{
 			var hasData = (data != null);
 			writer.Write(hasData);
@@ -66,7 +66,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteVarBinary1(BinaryWriter writer, byte[] data, int? lengthToWrite = null)
+		public static void WriteVarBinary1(this BinaryWriter writer, byte[] data, int? lengthToWrite = null)
 		{
 			const int max = byte.MaxValue;
 			// The length is silently capped at 255, and data is truncated to match. Example: a
@@ -83,7 +83,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteVarBinary2(BinaryWriter writer, byte[] data, int? lengthToWrite = null)
+		public static void WriteVarBinary2(this BinaryWriter writer, byte[] data, int? lengthToWrite = null)
 		{
 			const int max = ushort.MaxValue;
 			// The length is capped at 65535, and longer data is truncated without error.
@@ -97,7 +97,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteVarBinary4(BinaryWriter writer, byte[] data, int? lengthToWrite = null)
+		public static void WriteVarBinary4(this BinaryWriter writer, byte[] data, int? lengthToWrite = null)
 		{
 			// No cap applies here. A negative lengthToWrite writes a negative prefix and no data.
 			var len = lengthToWrite ?? data?.Length ?? 0;
@@ -110,7 +110,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteVarString1(BinaryWriter writer, string value)
+		public static void WriteVarString1(this BinaryWriter writer, string value)
 		{
 			// data may be the thread's shared small buffer, valid only until the next call on this
 			// thread. len, not data.Length, gives the payload size.
@@ -118,13 +118,13 @@ namespace MivoRia.Common.Core.IO
 			WriteVarBinary1(writer, data, len);
 		}
 
-		public static void WriteVarString2(BinaryWriter writer, string value)
+		public static void WriteVarString2(this BinaryWriter writer, string value)
 		{
 			var (data, len) = GetUTF8Bytes(value);
 			WriteVarBinary2(writer, data, len);
 		}
 
-		public static void WriteVarString4(BinaryWriter writer, string value)
+		public static void WriteVarString4(this BinaryWriter writer, string value)
 		{
 			var (data, len) = GetUTF8Bytes(value);
 			WriteVarBinary4(writer, data, len);
@@ -134,7 +134,7 @@ namespace MivoRia.Common.Core.IO
 		/// When the source has more than 255 elements, only the first 255 are written. The count
 		/// byte always matches the number of items that follow.
 		/// </summary>
-		public static void WriteArray1<T>(BinaryWriter writer, T[] array) where T : IBinaryWriter
+		public static void WriteArray1<T>(this BinaryWriter writer, T[] array) where T : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -167,7 +167,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteArray2<T>(BinaryWriter writer, T[] array) where T : IBinaryWriter
+		public static void WriteArray2<T>(this BinaryWriter writer, T[] array) where T : IBinaryWriter
 		{
 			ushort count = 0;
 			var useMax = false;
@@ -198,7 +198,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteArray4<T>(BinaryWriter writer, T[] array) where T : IBinaryWriter
+		public static void WriteArray4<T>(this BinaryWriter writer, T[] array) where T : IBinaryWriter
 		{
 			// A null array writes count 0, and the reader then gives back null rather than an
 			// empty array.
@@ -210,7 +210,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteCollection1<T>(BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
+		public static void WriteCollection1<T>(this BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -242,7 +242,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteCollection2<T>(BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
+		public static void WriteCollection2<T>(this BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
 		{
 			CalcUshortCountMax(collection, out var count, out var useMax);
 
@@ -260,7 +260,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteIntCollection1(BinaryWriter writer, ICollection<int> collection)
+		public static void WriteIntCollection1(this BinaryWriter writer, ICollection<int> collection)
 		{
 			CalcByteCountMax(collection, out var count, out var useMax);
 
@@ -278,7 +278,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteIntCollection2(BinaryWriter writer, ICollection<int> collection)
+		public static void WriteIntCollection2(this BinaryWriter writer, ICollection<int> collection)
 		{
 			CalcUshortCountMax(collection, out var count, out var useMax);
 
@@ -296,7 +296,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteLongCollection1(BinaryWriter writer, List<long> collection)
+		public static void WriteLongCollection1(this BinaryWriter writer, List<long> collection)
 		{
 			CalcByteCountMax(collection, out var count, out var useMax);
 
@@ -314,7 +314,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteByteCollection1(BinaryWriter writer, ICollection<byte> collection)
+		public static void WriteByteCollection1(this BinaryWriter writer, ICollection<byte> collection)
 		{
 			CalcByteCountMax(collection, out var count, out var useMax);
 
@@ -332,7 +332,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteShortCollection1(BinaryWriter writer, ICollection<short> collection)
+		public static void WriteShortCollection1(this BinaryWriter writer, ICollection<short> collection)
 		{
 			CalcByteCountMax(collection, out var count, out var useMax);
 
@@ -350,7 +350,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteLongCollection2(BinaryWriter writer, ICollection<long> collection)
+		public static void WriteLongCollection2(this BinaryWriter writer, ICollection<long> collection)
 		{
 			CalcUshortCountMax(collection, out var count, out var useMax);
 
@@ -368,7 +368,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteLongCollection4(BinaryWriter writer, ICollection<long> collection)
+		public static void WriteLongCollection4(this BinaryWriter writer, ICollection<long> collection)
 		{
 			// Unlike the other writers, a null collection throws here. An empty collection writes
 			// only the zero count.
@@ -378,7 +378,7 @@ namespace MivoRia.Common.Core.IO
 			WriteLongCollection(writer, collection, count);
 		}
 
-		public static void WriteShortCollection2(BinaryWriter writer, ICollection<short> collection)
+		public static void WriteShortCollection2(this BinaryWriter writer, ICollection<short> collection)
 		{
 			CalcUshortCountMax(collection, out var count, out var useMax);
 
@@ -396,7 +396,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteCollection4<T>(BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
+		public static void WriteCollection4<T>(this BinaryWriter writer, ICollection<T> collection) where T : IBinaryWriter
 		{
 			var count = (collection != null) ? collection.Count : 0;
 			writer.Write(count);
@@ -406,12 +406,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary1<T>(BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary1<T>(this BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
 		{
 			WriteDictionary1<T, T>(writer, dictionary);
 		}
 
-		public static void WriteDictionary1<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
+		public static void WriteDictionary1<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -443,7 +443,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionaryKeyValue1<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
+		public static void WriteDictionaryKeyValue1<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -475,7 +475,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary1<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary1<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -507,7 +507,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionarySmallKey1<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionarySmallKey1<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			byte count = 0;
 			var useMax = false;
@@ -539,7 +539,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary2(BinaryReader reader, ref Dictionary<string, double> dictionary)
+		public static void ReadDictionary2(this BinaryReader reader, ref Dictionary<string, double> dictionary)
 		{
 			var count = reader.ReadInt16();
 			// A count of zero or less leaves the passed dictionary untouched rather than clearing
@@ -564,7 +564,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary2(BinaryWriter writer, Dictionary<string, double> dictionary)
+		public static void WriteDictionary2(this BinaryWriter writer, Dictionary<string, double> dictionary)
 		{
 			// The count is cast to short. With more than 32767 entries it turns negative, the body
 			// is skipped, and the reader sees a non-positive count.
@@ -582,7 +582,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary2(BinaryReader reader, ref Dictionary<string, int> dictionary)
+		public static void ReadDictionary2(this BinaryReader reader, ref Dictionary<string, int> dictionary)
 		{
 			var count = reader.ReadInt16();
 			if (0 < count)
@@ -605,7 +605,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary2(BinaryWriter writer, Dictionary<string, int> dictionary)
+		public static void WriteDictionary2(this BinaryWriter writer, Dictionary<string, int> dictionary)
 		{
 			var count = (short)(dictionary?.Count ?? 0);
 			writer.Write(count);
@@ -619,12 +619,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary2<T>(BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary2<T>(this BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
 		{
 			WriteDictionary2<T, T>(writer, dictionary);
 		}
 
-		public static void WriteDictionary2<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
+		public static void WriteDictionary2<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
 		{
 			ushort count = 0;
 			var useMax = false;
@@ -656,7 +656,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionaryKeyValue2<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
+		public static void WriteDictionaryKeyValue2<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
 		{
 			ushort count = 0;
 			var useMax = false;
@@ -688,7 +688,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary2<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary2<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			ushort count = 0;
 			var useMax = false;
@@ -720,7 +720,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionarySmallKey2<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionarySmallKey2<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			ushort count = 0;
 			var useMax = false;
@@ -752,12 +752,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary4<T>(BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary4<T>(this BinaryWriter writer, IDictionary<T, T> dictionary) where T : IBinaryWriter
 		{
 			WriteDictionary4<T, T>(writer, dictionary);
 		}
 
-		public static void WriteDictionary4<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
+		public static void WriteDictionary4<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -767,7 +767,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionaryKeyValue4<TKey, TValue>(BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
+		public static void WriteDictionaryKeyValue4<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryWriter where TValue : IBinaryWriter
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -777,7 +777,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary4<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionary4<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -787,7 +787,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionarySmallKey4<T>(BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
+		public static void WriteDictionarySmallKey4<T>(this BinaryWriter writer, IDictionary<string, T> dictionary) where T : IBinaryWriter
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -797,7 +797,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary(BinaryWriter writer, IDictionary<short, bool> dictionary)
+		public static void WriteDictionary(this BinaryWriter writer, IDictionary<short, bool> dictionary)
 		{
 			// Only keys are written, because the reader sets every value to true. The count is a
 			// short here but an int in the int and long overloads.
@@ -812,7 +812,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary(BinaryWriter writer, IDictionary<int, bool> dictionary)
+		public static void WriteDictionary(this BinaryWriter writer, IDictionary<int, bool> dictionary)
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -825,7 +825,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDictionary(BinaryWriter writer, IDictionary<long, bool> dictionary)
+		public static void WriteDictionary(this BinaryWriter writer, IDictionary<long, bool> dictionary)
 		{
 			var count = (dictionary != null) ? dictionary.Count : 0;
 			writer.Write(count);
@@ -838,22 +838,22 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteIPAddress(BinaryWriter writer, IPAddress ipAddr)
+		public static void WriteIPAddress(this BinaryWriter writer, IPAddress ipAddr)
 		{
 			WriteVarBinary1(writer, ipAddr.GetAddressBytes());
 		}
 
-		public static void WriteIPAddress(BinaryWriter writer, IPAddressStruct ipAddr)
+		public static void WriteIPAddress(this BinaryWriter writer, IPAddressStruct ipAddr)
 		{
 			WriteVarBinary1(writer, ipAddr.GetAddressBytes());
 		}
 
-		public static void WriteIPAddressFixed(BinaryWriter w, IPAddressStruct ipAddr)
+		public static void WriteIPAddressFixed(this BinaryWriter w, IPAddressStruct ipAddr)
 		{
 			ipAddr.WriteFixed(w);
 		}
 
-		public static void WriteNullableIPAddress(BinaryWriter writer, IPAddress ipAddr)
+		public static void WriteNullableIPAddress(this BinaryWriter writer, IPAddress ipAddr)
 		{
 			var hasIPAddr = (ipAddr != null);
 			writer.Write(hasIPAddr);
@@ -863,7 +863,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullableIPAddress(BinaryWriter writer, IPAddressStruct? ipAddr)
+		public static void WriteNullableIPAddress(this BinaryWriter writer, IPAddressStruct? ipAddr)
 		{
 			var hasIPAddr = ipAddr.HasValue;
 			writer.Write(hasIPAddr);
@@ -873,7 +873,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullableIPAddressFixed(BinaryWriter w, IPAddressStruct? ipAddr)
+		public static void WriteNullableIPAddressFixed(this BinaryWriter w, IPAddressStruct? ipAddr)
 		{
 			if (ipAddr.HasValue)
 			{
@@ -885,7 +885,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteList1<T>(BinaryWriter writer, List<T> list) where T : IBinaryWriter
+		public static void WriteList1<T>(this BinaryWriter writer, List<T> list) where T : IBinaryWriter
 		{
 			var len = (byte)Math.Min(255, list?.Count ?? 0);
 			writer.Write(len);
@@ -896,7 +896,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteList2<T>(BinaryWriter writer, List<T> list) where T : IBinaryWriter
+		public static void WriteList2<T>(this BinaryWriter writer, List<T> list) where T : IBinaryWriter
 		{
 			var len = (ushort)Math.Min(65535, list?.Count ?? 0);
 			writer.Write(len);
@@ -907,7 +907,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteList4<T>(BinaryWriter writer, List<T> list) where T : IBinaryWriter
+		public static void WriteList4<T>(this BinaryWriter writer, List<T> list) where T : IBinaryWriter
 		{
 			var len = list?.Count ?? 0;
 			writer.Write(len);
@@ -918,14 +918,14 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, bool? data)
+		public static void WriteNullable(this BinaryWriter writer, bool? data)
 		{
 			// Encoded as 0 for null, 1 for false and 2 for true. The readers map any other byte to
 			// null.
 			writer.Write((byte)(data.HasValue ? (data.Value ? 2 : 1) : 0));
 		}
 
-		public static void WriteNullable(BinaryWriter writer, byte? data)
+		public static void WriteNullable(this BinaryWriter writer, byte? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -935,7 +935,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, sbyte? data)
+		public static void WriteNullable(this BinaryWriter writer, sbyte? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -945,7 +945,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, short? data)
+		public static void WriteNullable(this BinaryWriter writer, short? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -955,7 +955,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, ushort? data)
+		public static void WriteNullable(this BinaryWriter writer, ushort? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -965,7 +965,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, int? data)
+		public static void WriteNullable(this BinaryWriter writer, int? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -975,7 +975,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, uint? data)
+		public static void WriteNullable(this BinaryWriter writer, uint? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -985,7 +985,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, long? data)
+		public static void WriteNullable(this BinaryWriter writer, long? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -995,7 +995,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, ulong? data)
+		public static void WriteNullable(this BinaryWriter writer, ulong? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1005,7 +1005,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, float? data)
+		public static void WriteNullable(this BinaryWriter writer, float? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1015,7 +1015,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, double? data)
+		public static void WriteNullable(this BinaryWriter writer, double? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1025,7 +1025,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, decimal? data)
+		public static void WriteNullable(this BinaryWriter writer, decimal? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1035,7 +1035,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, DateTime? data)
+		public static void WriteNullable(this BinaryWriter writer, DateTime? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1045,7 +1045,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, DateTime? data, DateTimeUtility.Format format)
+		public static void WriteNullable(this BinaryWriter writer, DateTime? data, DateTimeUtility.Format format)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1055,7 +1055,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, TimeSpan? data)
+		public static void WriteNullable(this BinaryWriter writer, TimeSpan? data)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1065,7 +1065,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteNullable(BinaryWriter writer, TimeSpan? data, TimeSpanUtility.Format format)
+		public static void WriteNullable(this BinaryWriter writer, TimeSpan? data, TimeSpanUtility.Format format)
 		{
 			var hasData = data.HasValue;
 			writer.Write(hasData);
@@ -1302,7 +1302,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadEndOfHeader(BinaryReader reader)
+		public static void ReadEndOfHeader(this BinaryReader reader)
 		{
 			var value = reader.ReadByte();
 			if (value != 10)
@@ -1311,7 +1311,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadEndOfHeader(BinaryReader reader, byte expected)
+		public static void ReadEndOfHeader(this BinaryReader reader, byte expected)
 		{
 			var value = reader.ReadByte();
 			if (value != expected)
@@ -1320,7 +1320,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadEndOfRecord(BinaryReader reader)
+		public static void ReadEndOfRecord(this BinaryReader reader)
 		{
 			var value = reader.ReadByte();
 			if (value != 10)
@@ -1329,7 +1329,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadEndOfRecord(BinaryReader reader, byte expected)
+		public static void ReadEndOfRecord(this BinaryReader reader, byte expected)
 		{
 			var value = reader.ReadByte();
 			if (value != expected)
@@ -1343,7 +1343,7 @@ namespace MivoRia.Common.Core.IO
 		/// forceExactSize also requires it to be exactly len long. The return value is the number
 		/// of bytes that count.
 		/// </summary>
-		public static int ReadVarBinary1(BinaryReader reader, ref byte[] data, bool forceExactSize = true)
+		public static int ReadVarBinary1(this BinaryReader reader, ref byte[] data, bool forceExactSize = true)
 		{
 			var len = reader.ReadByte();
 
@@ -1367,7 +1367,7 @@ namespace MivoRia.Common.Core.IO
 			return len;
 		}
 
-		public static byte[] ReadVarBinary1(BinaryReader reader)
+		public static byte[] ReadVarBinary1(this BinaryReader reader)
 		{
 			byte[] data = null;
 			var len = reader.ReadByte();
@@ -1381,7 +1381,7 @@ namespace MivoRia.Common.Core.IO
 			return data;
 		}
 
-		public static int ReadVarBinary2(BinaryReader reader, ref byte[] data, bool forceExactSize = true)
+		public static int ReadVarBinary2(this BinaryReader reader, ref byte[] data, bool forceExactSize = true)
 		{
 			var len = reader.ReadUInt16();
 
@@ -1403,7 +1403,7 @@ namespace MivoRia.Common.Core.IO
 			return len;
 		}
 
-		public static byte[] ReadVarBinary2(BinaryReader reader)
+		public static byte[] ReadVarBinary2(this BinaryReader reader)
 		{
 			byte[] data = null;
 			var len = reader.ReadUInt16();
@@ -1417,7 +1417,7 @@ namespace MivoRia.Common.Core.IO
 			return data;
 		}
 
-		public static int ReadVarBinary4(BinaryReader reader, ref byte[] data, bool forceExactSize = true)
+		public static int ReadVarBinary4(this BinaryReader reader, ref byte[] data, bool forceExactSize = true)
 		{
 			var len = reader.ReadInt32();
 
@@ -1440,7 +1440,7 @@ namespace MivoRia.Common.Core.IO
 			return len;
 		}
 
-		public static byte[] ReadVarBinary4(BinaryReader reader)
+		public static byte[] ReadVarBinary4(this BinaryReader reader)
 		{
 			byte[] data = null;
 			var len = reader.ReadInt32();
@@ -1455,32 +1455,32 @@ namespace MivoRia.Common.Core.IO
 			return data;
 		}
 
-		public static int ReadVarString1(BinaryReader reader, ref string value)
+		public static int ReadVarString1(this BinaryReader reader, ref string value)
 		{
 			return ReadVarString(reader, ref value, reader.ReadByte());
 		}
 
-		public static string ReadVarString1(BinaryReader reader)
+		public static string ReadVarString1(this BinaryReader reader)
 		{
 			return ReadVarString(reader, reader.ReadByte());
 		}
 
-		public static int ReadVarString2(BinaryReader reader, ref string value)
+		public static int ReadVarString2(this BinaryReader reader, ref string value)
 		{
 			return ReadVarString(reader, ref value, reader.ReadUInt16());
 		}
 
-		public static string ReadVarString2(BinaryReader reader)
+		public static string ReadVarString2(this BinaryReader reader)
 		{
 			return ReadVarString(reader, reader.ReadUInt16());
 		}
 
-		public static int ReadVarString4(BinaryReader reader, ref string value)
+		public static int ReadVarString4(this BinaryReader reader, ref string value)
 		{
 			return ReadVarString(reader, ref value, reader.ReadInt32());
 		}
 
-		public static string ReadVarString4(BinaryReader reader)
+		public static string ReadVarString4(this BinaryReader reader)
 		{
 			return ReadVarString(reader, reader.ReadInt32());
 		}
@@ -1519,159 +1519,159 @@ namespace MivoRia.Common.Core.IO
 			return len;
 		}
 
-		public static int ReadArray1<T>(BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
+		public static int ReadArray1<T>(this BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
 		{
 			return ReadArray(reader, ref array, reader.ReadByte());
 		}
 
-		public static int ReadArray2<T>(BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
+		public static int ReadArray2<T>(this BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
 		{
 			return ReadArray(reader, ref array, reader.ReadUInt16());
 		}
 
-		public static int ReadArray4<T>(BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
+		public static int ReadArray4<T>(this BinaryReader reader, ref T[] array) where T : class, IBinaryReader, new()
 		{
 			return ReadArray(reader, ref array, reader.ReadInt32());
 		}
 
-		public static int ReadCollection1<T>(BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
+		public static int ReadCollection1<T>(this BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
 		{
 			return ReadCollection(reader, collection, reader.ReadByte());
 		}
 		
-		public static int ReadCollection2<T>(BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
+		public static int ReadCollection2<T>(this BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
 		{
 			return ReadCollection(reader, collection, reader.ReadUInt16());
 		}
 
-		public static List<int> ReadIntList2(BinaryReader reader)
+		public static List<int> ReadIntList2(this BinaryReader reader)
 		{
 			return ReadIntList(reader, reader.ReadUInt16());
 		}
 
-		public static List<int> ReadIntList1(BinaryReader reader)
+		public static List<int> ReadIntList1(this BinaryReader reader)
 		{
 			return ReadIntList(reader, reader.ReadByte());
 		}
 
-		public static List<long> ReadLongList4(BinaryReader reader)
+		public static List<long> ReadLongList4(this BinaryReader reader)
 		{
 			return ReadLongList(reader, reader.ReadInt32());
 		}
 
-		public static List<long> ReadLongList2(BinaryReader reader)
+		public static List<long> ReadLongList2(this BinaryReader reader)
 		{
 			return ReadLongList(reader, reader.ReadUInt16());
 		}
 
-		public static List<long> ReadLongList1(BinaryReader reader)
+		public static List<long> ReadLongList1(this BinaryReader reader)
 		{
 			return ReadLongList(reader, reader.ReadByte());
 		}
 
-		public static List<short> ReadShortList2(BinaryReader reader)
+		public static List<short> ReadShortList2(this BinaryReader reader)
 		{
 			return ReadShortList(reader, reader.ReadUInt16());
 		}
 
-		public static List<short> ReadShortList1(BinaryReader reader)
+		public static List<short> ReadShortList1(this BinaryReader reader)
 		{
 			return ReadShortList(reader, reader.ReadByte());
 		}
 
-		public static HashSet<short> ReadShortHashSet1(BinaryReader reader)
+		public static HashSet<short> ReadShortHashSet1(this BinaryReader reader)
 		{
 			return ReadShortHashSet(reader, reader.ReadByte());
 		}
 
-		public static HashSet<short> ReadShortHashSet2(BinaryReader reader)
+		public static HashSet<short> ReadShortHashSet2(this BinaryReader reader)
 		{
 			return ReadShortHashSet(reader, reader.ReadInt16());
 		}
 
-		public static HashSet<int> ReadIntHashSet1(BinaryReader reader)
+		public static HashSet<int> ReadIntHashSet1(this BinaryReader reader)
 		{
 			return ReadIntHashSet(reader, reader.ReadByte());
 		}
 
-		public static List<byte> ReadByteList1(BinaryReader reader)
+		public static List<byte> ReadByteList1(this BinaryReader reader)
 		{
 			return ReadByteList(reader, reader.ReadByte());
 		}
 
-		public static int ReadCollection4<T>(BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
+		public static int ReadCollection4<T>(this BinaryReader reader, ICollection<T> collection) where T : IBinaryReader, new()
 		{
 			return ReadCollection(reader, collection, reader.ReadInt32());
 		}
 
-		public static int ReadList1<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList1<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadList(reader, ref list, reader.ReadByte());
 		}
 
-		public static int ReadList1Safe<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList1Safe<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadByte(), out _);
 		}
 
-		public static int ReadList1Safe<T>(BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
+		public static int ReadList1Safe<T>(this BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadByte(), out exCaught);
 		}
 
-		public static int ReadList1<T, TDerived>(BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
+		public static int ReadList1<T, TDerived>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
 		{
 			return ReadList<T, TDerived>(reader, ref list, reader.ReadByte());
 		}
 
-		public static int ReadList2<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList2<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadList(reader, ref list, reader.ReadUInt16());
 		}
 
-		public static int ReadList2Safe<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList2Safe<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadUInt16(), out _);
 		}
 
-		public static int ReadList2Safe<T>(BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
+		public static int ReadList2Safe<T>(this BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadUInt16(), out exCaught);
 		}
 
-		public static int ReadList2<T, TDerived>(BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
+		public static int ReadList2<T, TDerived>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
 		{
 			return ReadList<T, TDerived>(reader, ref list, reader.ReadUInt16());
 		}
 
-		public static int ReadList4<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList4<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadList(reader, ref list, reader.ReadInt32());
 		}
 
-		public static int ReadList4Safe<T>(BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
+		public static int ReadList4Safe<T>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadInt32(), out _);
 		}
 
-		public static int ReadList4Safe<T>(BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
+		public static int ReadList4Safe<T>(this BinaryReader reader, ref List<T> list, out Exception exCaught) where T : IBinaryReader, new()
 		{
 			return ReadListSafe(reader, ref list, reader.ReadInt32(), out exCaught);
 		}
 
-		public static int ReadList4SafeAndOverrideLength<T>(BinaryReader reader, ref List<T> list, int len) where T : IBinaryReader, new()
+		public static int ReadList4SafeAndOverrideLength<T>(this BinaryReader reader, ref List<T> list, int len) where T : IBinaryReader, new()
 		{
 		    // The stored count is read only to advance past it; len from the caller replaces it.
 		    int count = reader.ReadInt32();
 			return ReadListSafe(reader, ref list, len, out _);
 		}
 
-		public static int ReadList4<T, TDerived>(BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
+		public static int ReadList4<T, TDerived>(this BinaryReader reader, ref List<T> list) where T : IBinaryReader where TDerived : T, new()
 		{
 			return ReadList<T, TDerived>(reader, ref list, reader.ReadInt32());
 		}
 
-		public static void ReadObject<T>(BinaryReader reader, ref T data, bool reuseObject = false) where T : class, IBinaryReader, new()
+		public static void ReadObject<T>(this BinaryReader reader, ref T data, bool reuseObject = false) where T : class, IBinaryReader, new()
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -1691,217 +1691,217 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static int ReadDictionary1<T>(BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary1<T>(this BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionary1<T>(BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary1<T>(this BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionary1<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary1<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionarySmallKey1<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey1<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionary1<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary1<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionarySmallKey1<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey1<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionary1<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary1<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionaryKeyValue1<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue1<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionary1<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary1<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue1<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue1<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionary1<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary1<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionaryKeyValue1<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue1<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadByte());
 		}
 
-		public static int ReadDictionary1<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary1<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue1<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue1<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, ref dictionary, reader.ReadByte(), currentCapacity);
 		}
 
-		public static int ReadDictionary2<T>(BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary2<T>(this BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionary2<T>(BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary2<T>(this BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionary2<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary2<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionarySmallKey2<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey2<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionary2<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary2<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionarySmallKey2<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey2<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionary2<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary2<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionaryKeyValue2<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue2<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionary2<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary2<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue2<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue2<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionary2<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary2<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionaryKeyValue2<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue2<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionary2<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary2<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, ref dictionary, reader.ReadUInt16(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue2<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue2<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadUInt16());
 		}
 
-		public static int ReadDictionary4<T>(BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary4<T>(this BinaryReader reader, IDictionary<T, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionary4<T>(BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary4<T>(this BinaryReader reader, ref Dictionary<T, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionary4<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionary4<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionarySmallKey4<T>(BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey4<T>(this BinaryReader reader, IDictionary<string, T> dictionary) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionary4<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionary4<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionary(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionarySmallKey4<T>(BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
+		public static int ReadDictionarySmallKey4<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionary4<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary4<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionaryKeyValue4<TKey, TValue>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue4<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionary4<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
+		public static int ReadDictionary4<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValue : IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue4<TKey, TValue>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
+		public static int ReadDictionaryKeyValue4<TKey, TValue>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TKey : IBinaryReader, new() where TValue : IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValue>(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionary4<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary4<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionaryKeyValue4<TKey, TValue, TValueDerived>(BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue4<TKey, TValue, TValueDerived>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static int ReadDictionary4<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
+		public static int ReadDictionary4<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary, int currentCapacity = 0) where TValueDerived : TValue, IBinaryReader, IKey, new()
 		{
 			return ReadDictionary<TKey, TValue, TValueDerived>(reader, ref dictionary, reader.ReadInt32(), currentCapacity);
 		}
 
-		public static int ReadDictionaryKeyValue4<TKey, TValue, TValueDerived>(BinaryReader reader, ref Dictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
+		public static int ReadDictionaryKeyValue4<TKey, TValue, TValueDerived>(this BinaryReader reader, ref Dictionary<TKey, TValue> dictionary) where TKey : IBinaryReader, new() where TValueDerived : TValue, IBinaryReader, new()
 		{
 			return ReadDictionaryKeyValue<TKey, TValue, TValueDerived>(reader, dictionary, reader.ReadInt32());
 		}
 
-		public static void ReadDictionary(BinaryReader reader, ref Dictionary<short, bool> dictionary, int currentCapacity = 0)
+		public static void ReadDictionary(this BinaryReader reader, ref Dictionary<short, bool> dictionary, int currentCapacity = 0)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt16();
@@ -1927,7 +1927,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary(BinaryReader reader, IDictionary<short, bool> dictionary)
+		public static void ReadDictionary(this BinaryReader reader, IDictionary<short, bool> dictionary)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt16();
@@ -1942,7 +1942,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary(BinaryReader reader, ref Dictionary<int, bool> dictionary, int currentCapacity = 0)
+		public static void ReadDictionary(this BinaryReader reader, ref Dictionary<int, bool> dictionary, int currentCapacity = 0)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt32();
@@ -1964,7 +1964,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary(BinaryReader reader, IDictionary<int, bool> dictionary)
+		public static void ReadDictionary(this BinaryReader reader, IDictionary<int, bool> dictionary)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt32();
@@ -1979,7 +1979,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary(BinaryReader reader, ref Dictionary<long, bool> dictionary, int currentCapacity = 0)
+		public static void ReadDictionary(this BinaryReader reader, ref Dictionary<long, bool> dictionary, int currentCapacity = 0)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt32();
@@ -2001,7 +2001,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDictionary(BinaryReader reader, IDictionary<long, bool> dictionary)
+		public static void ReadDictionary(this BinaryReader reader, IDictionary<long, bool> dictionary)
 		{
 			// assume a null bool value
 			var count = reader.ReadInt32();
@@ -2016,14 +2016,14 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadIPAddress(BinaryReader reader, ref IPAddress ipAddr)
+		public static void ReadIPAddress(this BinaryReader reader, ref IPAddress ipAddr)
 		{
 			byte[] data = null;
 			ReadVarBinary1(reader, ref data);
 			ipAddr = (data != null) ? new IPAddress(data) : null;
 		}
 
-		public static void ReadIPAddress(BinaryReader reader, ref IPAddressStruct ipAddr)
+		public static void ReadIPAddress(this BinaryReader reader, ref IPAddressStruct ipAddr)
 		{
 			// This reads into the shared per-thread buffer with forceExactSize true. A length of
 			// exactly 4096 reuses it; any other length allocates. The length decides IPv4 (4
@@ -2033,12 +2033,12 @@ namespace MivoRia.Common.Core.IO
 			ipAddr = new IPAddressStruct(data, (length == 4));
 		}
 
-		public static void ReadIPAddressFixed(BinaryReader r, ref IPAddressStruct ipAddr)
+		public static void ReadIPAddressFixed(this BinaryReader r, ref IPAddressStruct ipAddr)
 		{
 			ipAddr.ReadFixed(r);
 		}
 
-		public static void ReadNullableIPAddress(BinaryReader reader, ref IPAddress ipAddr)
+		public static void ReadNullableIPAddress(this BinaryReader reader, ref IPAddress ipAddr)
 		{
 			var hasIPAddr = reader.ReadBoolean();
 			if (hasIPAddr)
@@ -2051,7 +2051,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadNullableIPAddress(BinaryReader reader, ref IPAddressStruct? ipAddr)
+		public static void ReadNullableIPAddress(this BinaryReader reader, ref IPAddressStruct? ipAddr)
 		{
 			var hasIPAddr = reader.ReadBoolean();
 			if (hasIPAddr)
@@ -2066,7 +2066,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadNullableIPAddressFixed(BinaryReader r, out IPAddressStruct? ipAddr)
+		public static void ReadNullableIPAddressFixed(this BinaryReader r, out IPAddressStruct? ipAddr)
 		{
 			var tempIPAddr = new IPAddressStruct();
 			tempIPAddr.ReadFixed(r);
@@ -2090,7 +2090,7 @@ namespace MivoRia.Common.Core.IO
 			data.Read(reader);
 		}
 
-		public static void ReadAndCountBytes(BinaryReader reader, IBinaryReader data, ref long countBytes)
+		public static void ReadAndCountBytes(this BinaryReader reader, IBinaryReader data, ref long countBytes)
 		{
 			var stream = reader.BaseStream;
 
@@ -2131,7 +2131,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadNullable(BinaryReader reader, out bool? data)
+		public static void ReadNullable(this BinaryReader reader, out bool? data)
 		{
 			// Bytes other than 1 and 2 also read as null, not as an error.
 			data = reader.ReadByte() switch
@@ -2142,7 +2142,7 @@ namespace MivoRia.Common.Core.IO
 			};
 		}
 
-		public static bool? ReadNullableBool(BinaryReader reader)
+		public static bool? ReadNullableBool(this BinaryReader reader)
 		{
 			return reader.ReadByte() switch
 			{
@@ -2152,7 +2152,7 @@ namespace MivoRia.Common.Core.IO
 			};
 		}
 
-		public static void ReadNullable(BinaryReader reader, out byte? data)
+		public static void ReadNullable(this BinaryReader reader, out byte? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2165,13 +2165,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static byte? ReadNullableByte(BinaryReader reader)
+		public static byte? ReadNullableByte(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadByte() : (byte?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out sbyte? data)
+		public static void ReadNullable(this BinaryReader reader, out sbyte? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2184,13 +2184,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static sbyte? ReadNullableSByte(BinaryReader reader)
+		public static sbyte? ReadNullableSByte(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadSByte() : (sbyte?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out short? data)
+		public static void ReadNullable(this BinaryReader reader, out short? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2203,13 +2203,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static short? ReadNullableShort(BinaryReader reader)
+		public static short? ReadNullableShort(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadInt16() : (short?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out ushort? data)
+		public static void ReadNullable(this BinaryReader reader, out ushort? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2222,13 +2222,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static ushort? ReadNullableUShort(BinaryReader reader)
+		public static ushort? ReadNullableUShort(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadUInt16() : (ushort?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out int? data)
+		public static void ReadNullable(this BinaryReader reader, out int? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2241,13 +2241,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static int? ReadNullableInt(BinaryReader reader)
+		public static int? ReadNullableInt(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadInt32() : (int?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out uint? data)
+		public static void ReadNullable(this BinaryReader reader, out uint? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2260,13 +2260,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static uint? ReadNullableUInt(BinaryReader reader)
+		public static uint? ReadNullableUInt(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadUInt32() : (uint?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out long? data)
+		public static void ReadNullable(this BinaryReader reader, out long? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2279,13 +2279,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static long? ReadNullableLong(BinaryReader reader)
+		public static long? ReadNullableLong(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadInt64() : (long?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out ulong? data)
+		public static void ReadNullable(this BinaryReader reader, out ulong? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2298,13 +2298,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static ulong? ReadNullableULong(BinaryReader reader)
+		public static ulong? ReadNullableULong(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadUInt64() : (ulong?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out float? data)
+		public static void ReadNullable(this BinaryReader reader, out float? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2317,13 +2317,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static float? ReadNullableFloat(BinaryReader reader)
+		public static float? ReadNullableFloat(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadSingle() : (float?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out double? data)
+		public static void ReadNullable(this BinaryReader reader, out double? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2336,13 +2336,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static double? ReadNullableDouble(BinaryReader reader)
+		public static double? ReadNullableDouble(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadDouble() : (double?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out decimal? data)
+		public static void ReadNullable(this BinaryReader reader, out decimal? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2355,13 +2355,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static decimal? ReadNullableDecimal(BinaryReader reader)
+		public static decimal? ReadNullableDecimal(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? reader.ReadDecimal() : (decimal?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out DateTime? data)
+		public static void ReadNullable(this BinaryReader reader, out DateTime? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2374,13 +2374,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static DateTime? ReadNullableDateTime(BinaryReader reader)
+		public static DateTime? ReadNullableDateTime(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? ReadDateTime(reader) : (DateTime?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out DateTime? data, DateTimeUtility.Format format)
+		public static void ReadNullable(this BinaryReader reader, out DateTime? data, DateTimeUtility.Format format)
 		{
 			var hasData = reader.ReadBoolean();
 
@@ -2396,7 +2396,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static DateTime? ReadNullableDateTime(BinaryReader reader, DateTimeUtility.Format format)
+		public static DateTime? ReadNullableDateTime(this BinaryReader reader, DateTimeUtility.Format format)
 		{
 			var hasData = reader.ReadBoolean();
 
@@ -2410,7 +2410,7 @@ namespace MivoRia.Common.Core.IO
 			return null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out TimeSpan? data)
+		public static void ReadNullable(this BinaryReader reader, out TimeSpan? data)
 		{
 			var hasData = reader.ReadBoolean();
 			if (hasData)
@@ -2423,13 +2423,13 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static TimeSpan? ReadNullableTimeSpan(BinaryReader reader)
+		public static TimeSpan? ReadNullableTimeSpan(this BinaryReader reader)
 		{
 			var hasData = reader.ReadBoolean();
 			return hasData ? ReadTimeSpan(reader) : (TimeSpan?) null;
 		}
 
-		public static void ReadNullable(BinaryReader reader, out TimeSpan? data, TimeSpanUtility.Format format)
+		public static void ReadNullable(this BinaryReader reader, out TimeSpan? data, TimeSpanUtility.Format format)
 		{
 			var hasData = reader.ReadBoolean();
 
@@ -2445,7 +2445,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static TimeSpan? ReadNullableTimeSpan(BinaryReader reader, TimeSpanUtility.Format format)
+		public static TimeSpan? ReadNullableTimeSpan(this BinaryReader reader, TimeSpanUtility.Format format)
 		{
 			var hasData = reader.ReadBoolean();
 
@@ -3151,7 +3151,7 @@ namespace MivoRia.Common.Core.IO
 			return CounterType.Zero;
 		}
 
-		public static void WriteCounter(BinaryWriter writer, long count)
+		public static void WriteCounter(this BinaryWriter writer, long count)
 		{
 			var counterType = GetCounterType(count);
 			// Zero also takes this branch. It writes only the tag byte 0 with no payload, because
@@ -3183,7 +3183,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteCounter(BinaryWriter writer, uint count)
+		public static void WriteCounter(this BinaryWriter writer, uint count)
 		{
 			var counterType = GetCounterType(count);
 			if (counterType != CounterType.Byte)
@@ -3205,7 +3205,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static long ReadCounter(BinaryReader reader)
+		public static long ReadCounter(this BinaryReader reader)
 		{
 			var counter = 0L;
 			// The out overload always assigns counter, so this initial value is never read.
@@ -3214,7 +3214,7 @@ namespace MivoRia.Common.Core.IO
 			return counter;
 		}
 
-		public static void ReadCounter(BinaryReader reader, out long counter)
+		public static void ReadCounter(this BinaryReader reader, out long counter)
 		{
 			var contents = reader.ReadByte();
 			// An even byte is a type tag; an odd byte carries the value itself in its upper seven
@@ -3253,7 +3253,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadCounter(BinaryReader reader, out uint counter)
+		public static void ReadCounter(this BinaryReader reader, out uint counter)
 		{
 			var contents = reader.ReadByte();
 			if ((contents & 0x1) == 0)
@@ -3283,12 +3283,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDateTime(BinaryWriter writer, DateTime dateTime)
+		public static void WriteDateTime(this BinaryWriter writer, DateTime dateTime)
 		{
 			writer.Write(dateTime.Ticks);
 		}
 
-		public static void WriteDateTime(BinaryWriter writer, DateTime dateTime, DateTimeUtility.Format format)
+		public static void WriteDateTime(this BinaryWriter writer, DateTime dateTime, DateTimeUtility.Format format)
 		{
 			switch (format)
 			{
@@ -3336,12 +3336,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteTimeSpan(BinaryWriter writer, TimeSpan span)
+		public static void WriteTimeSpan(this BinaryWriter writer, TimeSpan span)
 		{
 			writer.Write(span.Ticks);
 		}
 
-		public static void WriteTimeSpan(BinaryWriter writer, TimeSpan span, TimeSpanUtility.Format format)
+		public static void WriteTimeSpan(this BinaryWriter writer, TimeSpan span, TimeSpanUtility.Format format)
 		{
 			switch (format)
 			{
@@ -3376,7 +3376,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteDateTimeDynamic(BinaryWriter writer, DateTime dateTime)
+		public static void WriteDateTimeDynamic(this BinaryWriter writer, DateTime dateTime)
 		{
 			// DateTime.MinValue is written as a single false byte and read back as MinValue. Every
 			// other value costs 9 bytes.
@@ -3388,18 +3388,18 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadDateTime(BinaryReader reader, ref DateTime dateTime)
+		public static void ReadDateTime(this BinaryReader reader, ref DateTime dateTime)
 		{
 			// Ticks are read back with Utc kind whatever the kind was when written.
 			dateTime = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
 		}
 
-		public static DateTime ReadDateTime(BinaryReader reader)
+		public static DateTime ReadDateTime(this BinaryReader reader)
 		{
 			return new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
 		}
 
-		public static void ReadDateTime(BinaryReader reader, ref DateTime dateTime, DateTimeUtility.Format format)
+		public static void ReadDateTime(this BinaryReader reader, ref DateTime dateTime, DateTimeUtility.Format format)
 		{
 			switch (format)
 			{
@@ -3427,12 +3427,12 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static DateTime ReadDateTimeDynamic(BinaryReader reader)
+		public static DateTime ReadDateTimeDynamic(this BinaryReader reader)
 		{
 			return reader.ReadBoolean() ? ReadDateTime(reader) : DateTime.MinValue;
 		}
 
-		public static void ReadDateTimeDynamic(BinaryReader reader, out DateTime dateTime)
+		public static void ReadDateTimeDynamic(this BinaryReader reader, out DateTime dateTime)
 		{
 			if (reader.ReadBoolean())
 			{
@@ -3444,17 +3444,17 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ReadTimeSpan(BinaryReader reader, ref TimeSpan span)
+		public static void ReadTimeSpan(this BinaryReader reader, ref TimeSpan span)
 		{
 			span = new TimeSpan(reader.ReadInt64());
 		}
 
-		public static TimeSpan ReadTimeSpan(BinaryReader reader)
+		public static TimeSpan ReadTimeSpan(this BinaryReader reader)
 		{
 			return new TimeSpan(reader.ReadInt64());
 		}
 
-		public static void ReadTimeSpan(BinaryReader reader, ref TimeSpan span, TimeSpanUtility.Format format)
+		public static void ReadTimeSpan(this BinaryReader reader, ref TimeSpan span, TimeSpanUtility.Format format)
 		{
 			switch (format)
 			{
@@ -3482,7 +3482,7 @@ namespace MivoRia.Common.Core.IO
 		}
 
 		// To store >=65k bytes, call WriteVarBinary4Compressed
-		public static void WriteVarBinary2Compressed(BinaryWriter writer, byte[] data)
+		public static void WriteVarBinary2Compressed(this BinaryWriter writer, byte[] data)
 		{
 			var doCompression = IsDataLargeEnoughToCompress(data);
 
@@ -3513,7 +3513,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void WriteVarBinary4Compressed(BinaryWriter writer, byte[] data)
+		public static void WriteVarBinary4Compressed(this BinaryWriter writer, byte[] data)
 		{
 			var doCompression = IsDataLargeEnoughToCompress(data);
 
@@ -3529,20 +3529,20 @@ namespace MivoRia.Common.Core.IO
 		}
 
 		// To store >=65k bytes, call WriteVarString4Compressed
-		public static void WriteVarString2Compressed(BinaryWriter writer, string value)
+		public static void WriteVarString2Compressed(this BinaryWriter writer, string value)
 		{
 			var data = (value != null) ? Encoding.UTF8.GetBytes(value) : null;
 			WriteVarBinary2Compressed(writer, data);
 		}
 
-		public static void WriteVarString4Compressed(BinaryWriter writer, string value)
+		public static void WriteVarString4Compressed(this BinaryWriter writer, string value)
 		{
 			var data = (value != null) ? Encoding.UTF8.GetBytes(value) : null;
 			WriteVarBinary4Compressed(writer, data);
 		}
 
 		// To read >=65k bytes, call ReadVarString4Compressed
-		public static int ReadVarString2Compressed(BinaryReader reader, ref string value)
+		public static int ReadVarString2Compressed(this BinaryReader reader, ref string value)
 		{
 			byte[] data = null;
 			// The length returned is the stored (compressed) byte count, not the decoded string
@@ -3560,7 +3560,7 @@ namespace MivoRia.Common.Core.IO
 			return len;
 		}
 
-		public static int ReadVarString4Compressed(BinaryReader reader, ref string value)
+		public static int ReadVarString4Compressed(this BinaryReader reader, ref string value)
 		{
 			byte[] data = null;
 			var len = ReadVarBinary4Compressed(reader, ref data, true);
@@ -3577,7 +3577,7 @@ namespace MivoRia.Common.Core.IO
 		}
 
 		// The 'doDecompression' argument allows for lazy decompression
-		public static int ReadVarBinary2Compressed(BinaryReader reader, ref byte[] data, bool doDecompression)
+		public static int ReadVarBinary2Compressed(this BinaryReader reader, ref byte[] data, bool doDecompression)
 		{
 			var doCompression = reader.ReadBoolean();
 			// The length is read whether or not the data is compressed. When doDecompression is
@@ -3609,7 +3609,7 @@ namespace MivoRia.Common.Core.IO
 		}
 
 		// The 'doDecompression' argument allows for lazy decompression
-		public static int ReadVarBinary4Compressed(BinaryReader reader, ref byte[] data, bool doDecompression)
+		public static int ReadVarBinary4Compressed(this BinaryReader reader, ref byte[] data, bool doDecompression)
 		{
 			var doCompression = reader.ReadBoolean();
 			var len = reader.ReadInt32();

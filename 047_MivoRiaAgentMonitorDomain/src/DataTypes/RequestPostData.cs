@@ -19,6 +19,11 @@ namespace MivoRia.Agent.Monitor.Domain.DataTypes
 			return _value;
 		}
 
+		public static bool operator ==(RequestPostData left, RequestPostData right) => left._value == right._value;
+		public static bool operator !=(RequestPostData left, RequestPostData right) => !(left == right);
+		public override bool Equals(object obj) => obj is RequestPostData other && this == other;
+		public override int GetHashCode() => _value?.GetHashCode() ?? 0;
+
 	}
 
 }

@@ -7,6 +7,7 @@ using MivoRia.Agent.Monitor.Sdk.Support;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Common.Shared.SafeRegex;
 using System.Text;
+using RequestPostData = MivoRia.Agent.Monitor.Domain.DataTypes.RequestPostData;
 
 namespace MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Entities;
 

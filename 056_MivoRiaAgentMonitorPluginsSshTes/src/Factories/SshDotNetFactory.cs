@@ -1,6 +1,7 @@
 using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Interfaces;
 using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Wrapper;
 using Renci.SshNet;
+using ISshClient = MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Interfaces.ISshClient;
 
 namespace MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Factories;
 

@@ -9,6 +9,7 @@ using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Entities;
 using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Exceptions;
 using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using RequestPostData = MivoRia.Agent.Monitor.Domain.DataTypes.RequestPostData;
 
 namespace MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Processors
 {

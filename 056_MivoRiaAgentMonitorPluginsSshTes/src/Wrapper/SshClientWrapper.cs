@@ -1,5 +1,6 @@
 using MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Interfaces;
 using Renci.SshNet;
+using ISshClient = MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Interfaces.ISshClient;
 
 namespace MivoRia.Agent.Monitor.Plugins.SshTestMonitor.Internal.Wrapper
 {

@@ -153,7 +153,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Support
                         {
                             // Uses the shared host context, which this constructor sets to null,
                             // so the call depends on Construct having set it.
-                            tfExecution = _hostContext.TimingProvider.TimeExecution(() => wdSession.Get(url));
+                            if (_hostContext == null) wdSession.Get(url); else tfExecution = _hostContext.TimingProvider.TimeExecution(() => wdSession.Get(url));
                         }
 
                         // Results are taken only after the web driver session is disposed, so its

@@ -880,7 +880,7 @@ namespace MivoRia.Common.Server.Service
         private void StartMonitorService()
         {
             if (_startMonitorService
-                && !WcfMonitorService.StartHost())
+                && !WebMonitor.WebMonitorService.StartHost())
             {
                 StopService(true);
                 Environment.Exit(2);
@@ -890,7 +890,7 @@ namespace MivoRia.Common.Server.Service
         {
             if (_startMonitorService)
             {
-                WcfMonitorService.StopHost();
+                WebMonitor.WebMonitorService.StopHost();
             }
         }
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

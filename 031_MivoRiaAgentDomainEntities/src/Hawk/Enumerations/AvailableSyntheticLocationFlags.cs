@@ -30,6 +30,12 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         ExcludeFromSonarIspOutages = 131072,
         WptProLocation = 262144,
         AllowedHeartbeat = 524288,
-        IsEmulator = 1048576
+        IsEmulator = 1048576,
+        // Names 074's node-policy mapper uses for the flags above.
+        NodePaused = Paused,
+        ScheduledTestsCapable = AllowedSchedule,
+        InstantTestsCapable = AllowedInstant,
+        IgnoreTestDataSizeLimits = IgnoreFileSizeLimits,
+        SecureCoreCommunications = ForceSslUsage
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using Autofac;
 using MivoRia.Agent.Foundation.Container;
 using MivoRia.Agent.Foundation.Platform;
-using MivoRia.Agent.Services.Messages.Mapping;
 using MivoRia.Agent.Services.MicroserviceProcess.Interfaces.Messaging;
 
 namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels

@@ -19,7 +19,7 @@ namespace MivoRia.Agent.Services.Messages.Interfaces.CommEng;
 /// (not shared with a test engine's embedded HTTP client engine), policy facilitation, and user agent generator. Like a test
 /// run invoked HTTP GET, this uses proxy settings and standard system root CA certificates for TLS trust chains.
 /// </summary>
-public interface IRequestContentMessage
+public interface IRequestContentMessage : IMessage
 {
     /// <summary>
     /// Gets a vector of content-providing URI to download files from. For cases where

@@ -1,0 +1,27 @@
+using System.Resources;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+
+namespace HawkData.Tests;
+
+public class InterfacesDataObjectsTests
+{
+    [Fact]
+    public void DisplayFrequenciesMirrorTheStoredRunMinuteFlags()
+    {
+        Assert.Equal(AvailableTestFrequency.TwoHours, EnumConversion.ToTestFrequency(AvailableDisplayTestFrequency.Hours2));
+        Assert.Equal(AvailableDisplayTestFrequency.Minutes15, EnumConversion.ToTestDisplayFrequency(AvailableTestFrequency.FifteenMinutes));
+        // continuous runs have no stored frequency
+        Assert.Equal(AvailableTestFrequency.None, EnumConversion.ToTestFrequency(AvailableDisplayTestFrequency.Continuous200ms));
+        // every hour-based frequency shares a bit with OneDay, no minute-based one does
+        Assert.NotEqual(0L, (long)AvailableTestFrequency.ThreeHours & (long)AvailableTestFrequency.OneDay);
+        Assert.Equal(0L, (long)AvailableTestFrequency.ThirtyMinutesOnly & (long)AvailableTestFrequency.OneDay);
+    }
+
+    [Fact]
+    public void LocalizedStringsResourcesShipUnderTheNameTheirManagerReads()
+    {
+        var manager = new ResourceManager("MivoRia.Hawk.Common.Interfaces.LocalizedStrings", typeof(EnumConversion).Assembly);
+        Assert.Equal("Screen Resolution", manager.GetString("ScreenResolution"));
+        Assert.Equal("ASN", manager.GetString("Asn"));
+    }
+}

@@ -1,0 +1,83 @@
+namespace Services.Tests;
+
+/// <summary>
+/// EngTool (010 + 065 on the 074 micro-service host), run as a user runs it. Sockets go to a
+/// temporary directory through the SocketTransport policy; a second EngTool, started from a copy
+/// named TestEng.dll (the address is the program file name), stands in for the TestEng service.
+/// </summary>
+public class EngToolTests : IDisposable
+{
+    private static readonly string EngToolDll = Path.Combine(ServiceProcess.BinDir("010_MivoRiaAgentServicesToolsEngTool"), "EngTool.dll");
+    private readonly string _tmp = Directory.CreateTempSubdirectory("engtool-").FullName;
+
+    private Dictionary<string, string> Env(int waitMs) => new()
+    {
+        ["SocketTransport_EndpointPathPrefix"] = _tmp + "/",
+        ["EngTool_ResponseMessageWaitTimeout"] = waitMs.ToString(),
+    };
+
+    private string RunEngTool(params string[] args)
+    {
+        using var p = new ServiceProcess(EngToolDll, Env(1000), args);
+        Assert.True(p.WaitForExit(TimeSpan.FromSeconds(60)), "EngTool did not end: " + p.Output);
+        return p.Output;
+    }
+
+    /// <summary>A copy of the EngTool program named TestEng: it listens on TestEng.Operations/Control.</summary>
+    private ServiceProcess StartFakeTestEng(int waitMs)
+    {
+        var dir = Path.Combine(_tmp, "fake");
+        Directory.CreateDirectory(dir);
+        foreach (var f in Directory.GetFiles(Path.GetDirectoryName(EngToolDll)!))
+            File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
+        foreach (var ext in new[] { ".dll", ".deps.json", ".runtimeconfig.json" })
+            File.Copy(Path.Combine(dir, "EngTool" + ext), Path.Combine(dir, "TestEng" + ext), true);
+        var p = new ServiceProcess(Path.Combine(dir, "TestEng.dll"), Env(waitMs), "TestEng", "version");
+        Assert.True(p.WaitForOutput("v1.", TimeSpan.FromSeconds(60)), "fake TestEng did not start: " + p.Output);
+        return p;
+    }
+
+    [Fact]
+    public void Version_PrintsProgramVersion()
+    {
+        Assert.Contains("v1.0.0.0", RunEngTool("TestEng", "version"));
+    }
+
+    [Fact]
+    public void HelpAndMessage_PrintWhatTheirCodePrints()
+    {
+        Assert.Contains("help: NOT YET IMPLEMENTED", RunEngTool("TestEng", "help"));
+        Assert.Contains("message: NOT YET IMPLEMENTED", RunEngTool("TestEng", "message"));
+    }
+
+    [Fact]
+    public void Send_ExecuteTest_ArrivesAtRunningService()
+    {
+        using var receiver = StartFakeTestEng(60000);
+        var sent = RunEngTool("TestEng", "send", "ExecuteTest", "{}");
+        Assert.True(receiver.WaitForExit(TimeSpan.FromSeconds(30)), "no message arrived: " + receiver.Output + sent);
+        Assert.Contains("ExecuteTestMessage", receiver.Output);
+    }
+
+    [Fact]
+    public void Stop_StopsRunningServiceThroughItsControlChannel()
+    {
+        using var receiver = StartFakeTestEng(60000);
+        Assert.Contains("TestEng:StopMessage posted to TestEng.Control", RunEngTool("TestEng", "stop"));
+        Assert.True(receiver.WaitForExit(TimeSpan.FromSeconds(30)), "service still running: " + receiver.Output);
+    }
+
+    [Fact]
+    public void Send_UnknownMessageName_GivesEngToolError()
+    {
+        Assert.Contains("NoSuchThing is not a valid message.", RunEngTool("TestEng", "send", "NoSuchThing", "{}"));
+    }
+
+    [Fact]
+    public void UnknownService_GivesEngToolError()
+    {
+        Assert.Contains("NoSuchEng is not a valid microservice.", RunEngTool("NoSuchEng", "version"));
+    }
+
+    public void Dispose() => Directory.Delete(_tmp, true);
+}
