@@ -141,40 +141,40 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
         private static readonly Milliseconds RegexTimeout = new Milliseconds(3000);
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_iw/dev wlan1 link"
-        private static readonly Regex RegexWifiConnectDuration = new Regex(pattern: @"(?<=connected time:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiConnectDuration = new Regex(pattern: @"(?<=connected time:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_iw/dev wlan1 info"
-        private static readonly Regex RegexWifiChannel = new Regex(pattern: @"(?<=channel\s+)\w+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiChannel = new Regex(pattern: @"(?<=channel\s+)\w+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_nmcli/-f IP4.ADDRESS device show wlan1"
-        private static readonly Regex RegexWifiIpv4Address = new Regex(pattern: @"(?<=IP4.ADDRESS\[1\]:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiIpv4Address = new Regex(pattern: @"(?<=IP4.ADDRESS\[1\]:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_nmcli/-f IP6.ADDRESS device show wlan1"
-        private static readonly Regex RegexWifiIpv6Address = new Regex(pattern: @"(?<=IP6.ADDRESS\[1\]:\s+)[\w\:]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiIpv6Address = new Regex(pattern: @"(?<=IP6.ADDRESS\[1\]:\s+)[\w\:]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_iw/dev wlan1 link"
-        private static readonly Regex RegexWifiMacAddress = new Regex(pattern: @"(?<=Connected to\s+)[\w\:]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiMacAddress = new Regex(pattern: @"(?<=Connected to\s+)[\w\:]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 info" or "/?dev wlan1 info"
-        private static readonly Regex RegexWifiMode = new Regex(pattern: @"(?<=type\s+)((\w)[^\t]+)", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiMode = new Regex(pattern: @"(?<=type\s+)((\w)[^\t]+)", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 link"
-        private static readonly Regex RegexWifiNetworkInterface = new Regex(pattern: @"(?<=Interface\s+)\b\w+\b", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiNetworkInterface = new Regex(pattern: @"(?<=Interface\s+)\b\w+\b", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 link"
-        private static readonly Regex RegexWifiReceivedBytes = new Regex(pattern: @"(?<=rx bytes:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiReceivedBytes = new Regex(pattern: @"(?<=rx bytes:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 link"
-        private static readonly Regex RegexWifiReceiveRate = new Regex(pattern: @"(?<=rx bitrate:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiReceiveRate = new Regex(pattern: @"(?<=rx bitrate:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 link"
-        private static readonly Regex RegexWifiSignal = new Regex(pattern: @"(?<=signal:\s+)\-\w+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiSignal = new Regex(pattern: @"(?<=signal:\s+)\-\w+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "/opt/MivoRia/Agent/Plugins/Native/Wifi/CP_iw/dev wlan1 link"
-        private static readonly Regex RegexWifiTransmitRate = new Regex(pattern: @"(?<=tx bitrate:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiTransmitRate = new Regex(pattern: @"(?<=tx bitrate:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         // "dev wlan1 link"
-        private static readonly Regex RegexWifiTransmittedBytes = new Regex(pattern: @"(?<=tx bytes:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds(RegexTimeout));
+        private static readonly Regex RegexWifiTransmittedBytes = new Regex(pattern: @"(?<=tx bytes:\s+)[\w\.]+", RegexOptions.Compiled, TimeSpan.FromMilliseconds((double)RegexTimeout));
 
         /// <summary>
         /// The keys must match WifiMetrics property names exactly, because
@@ -939,7 +939,7 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
                     arguments = pair.Key + ConnectedWirelessNetworkInterface;
 
                     // execute commands
-                    _wirelessInterfaceLinkInfo = RunExternalCommand(command: NetworkManagerCommand, arguments: arguments);
+                    _wirelessInterfaceLinkInfo = RunExternalCommand(fileName: NetworkManagerCommand, arguments: arguments);
 
                     // parse response
                     if (_wirelessInterfaceLinkInfo != null)
@@ -957,7 +957,7 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
                     // The BSSID is appended last, giving for example "-t -f SECURITY device wifi
                     // list ifname wlan1 bssid 14:cc:20:e1:d2:f0".
                     string arguments1 = NetworkManagerSecurityKeyOption + ConnectedWirelessNetworkInterface + NetworkManagerSecurityKeyBssid;
-                    _wirelessInterfaceLinkInfo = RunExternalCommand(command: NetworkManagerCommand, arguments: arguments1 + _measuredWifiMetric.MacAddress.ToString());
+                    _wirelessInterfaceLinkInfo = RunExternalCommand(fileName: NetworkManagerCommand, arguments: arguments1 + _measuredWifiMetric.MacAddress.ToString());
                     StoreWifiMetric[nameof(WifiMetrics.SecurityType)].Invoke(_measuredWifiMetric, _wirelessInterfaceLinkInfo);
                 }
 
@@ -965,7 +965,7 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
 
                 // get the SignalQuality - this process differs from other commands because the connected
                 // wireless network device interface is part of the response string instead of part of the command option
-                _wirelessInterfaceLinkInfo = RunExternalCommand(command: NetworkManagerCommand, arguments: NetworkManagerWirelessSignalQualityOption);
+                _wirelessInterfaceLinkInfo = RunExternalCommand(fileName: NetworkManagerCommand, arguments: NetworkManagerWirelessSignalQualityOption);
                 // This is called even when the command returned null; Trim then throws inside
                 // StoreWifiSignalQuality and the exception is logged there, so gathering continues
                 // to the null check.
@@ -1104,7 +1104,7 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
             arguments = LinuxWirelessDeviceOption + ConnectedWirelessNetworkInterface + commandOption;
 
             // execute commands
-            _wirelessInterfaceLinkInfo = RunExternalCommand(command: LinuxWirelessCommand, arguments: arguments);
+            _wirelessInterfaceLinkInfo = RunExternalCommand(fileName: LinuxWirelessCommand, arguments: arguments);
 
             // parse response
             if (_wirelessInterfaceLinkInfo != null)

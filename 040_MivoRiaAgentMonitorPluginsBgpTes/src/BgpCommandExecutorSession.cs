@@ -3,7 +3,6 @@ using System.Threading;
 
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Entities;
-using MivoRia.Agent.Monitor.Sdk.Exceptions;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces.WebDriver.Commands;
 

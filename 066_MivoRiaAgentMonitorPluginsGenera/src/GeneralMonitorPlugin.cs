@@ -104,7 +104,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor {
     ///   The context within which the plugin is operating.
     /// </param>
     private void CreateObjectFactory(ITestMonitorHostContext2 hostContext) => 
-      _objectFactory = new GmObjectFactory(hostContext, loggerServices: null);
+      _objectFactory = new GmObjectFactory(hostContext, fileSystem: null);
 
     /// <summary>
     /// <para>

@@ -39,6 +39,19 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
         }
 
         /// <summary>
+        /// Creates the session if none exists; the caller initializes it with its capabilities.
+        /// </summary>
+        public IWebDriverSession BeginSession(CancellationToken cancellationToken)
+        {
+            if (_session == null)
+            {
+                _session = CreateMonitorTestSession();
+            }
+
+            return _session;
+        }
+
+        /// <summary>
         /// Requires an open session. Results are read before Dispose while the session is still
         /// alive, and clearing the field lets the next new-session command start afresh.
         /// </summary>

@@ -11,7 +11,6 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
   using System.Security.Cryptography.X509Certificates;
   using System.Text;
   using System.Text.RegularExpressions;
-  using Mivoria.Plugin.Common.SslTestMonitor.Plugin.SslTestMonitor;
   using MivoRia.Agent.Monitor.Sdk.Interfaces;
   using MivoRia.Common.Core.Utility;
   using Org.BouncyCastle.Asn1;
@@ -627,13 +626,17 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
 
     private void SyncBouncyCastleTrustStoreWithMonoTrustStore(HashSet rootCerts)
     {
-      X509Store rootStore = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+      // Mono kept the system roots in the user store (cert-sync); .NET on Linux has them in the machine store.
+      foreach (var location in new[] { StoreLocation.CurrentUser, StoreLocation.LocalMachine })
+      {
+      X509Store rootStore = new X509Store(StoreName.Root, location);
       rootStore.Open(OpenFlags.ReadOnly);
 
       foreach (X509Certificate2 cert in rootStore.Certificates)
       {
         X509Certificate certificate = new X509CertificateParser().ReadCertificate(cert.RawData);
         rootCerts.Add(new TrustAnchor(certificate, null));
+      }
       }
     }
 

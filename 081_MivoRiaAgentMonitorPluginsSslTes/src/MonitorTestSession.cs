@@ -1,4 +1,3 @@
-using MivoRia.Agent.Domain.ValueTypes.Basics;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Common.Core.Extensions;
 using Org.BouncyCastle.X509;
@@ -18,7 +17,7 @@ using System.Security.Cryptography.X509Certificates;
 using MivoRia.Agent.Domain.ValueTypes.Net;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Agent.Monitor.Sdk.Attributes;
+using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 
 namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
 {

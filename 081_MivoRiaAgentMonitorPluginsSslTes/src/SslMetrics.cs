@@ -198,7 +198,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
           }
         }
 
-        return MetricsStore;
+        return (IReadOnlyDictionary<string, object>)MetricsStore;
       }
     }
   }

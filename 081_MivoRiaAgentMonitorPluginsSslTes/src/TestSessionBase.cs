@@ -99,7 +99,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
     /// <summary>
     /// Initializes the session and its test results.
     /// </summary>
-    protected TestSessionBase(MonitorContext context) : base("Mivoria Secure Sockets Layer (SSL) Monitor", context.LoggerServices, ResourceManagementStrategy.Release, TestResults.Create(context.CurrentTimestamp))
+    protected TestSessionBase(MonitorContext context) : base("Mivoria Secure Sockets Layer (SSL) Monitor", context.LoggerServices, ResourceManagementStrategy.Release, Sdk.Entities.TestResults.Create(context.CurrentTimestamp))
     {
       _context = context;
       // The base class owns the created TestResults; a single monitor result is appended so the

@@ -37,42 +37,42 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
         private const byte CurrentFileVersion = 1;
 
         private static readonly ConfigParameterIntegerLimits ParameterMaxCacheSizeLimits
-            = new ConfigParameterIntegerLimits(defInt: 1000, lowInt: 20, hiInt: 100000);
+            = new ConfigParameterIntegerLimits(defaultValue: 1000, minValue: 20, maxValue: 100000);
         private const string ParameterMaxCacheSize = "UploadCaptureFileJobPoolMaxCacheSize";
         private const string ParameterMaxCacheSizeDescription = "Specifies the max-#-of-cached items in the 'UploadCaptureFileJobPool'.";
 
         private static readonly ConfigParameterIntegerLimits ParameterMaxReportWindowUtcAgeSecLimits
-            = new ConfigParameterIntegerLimits(defInt: 3600 * 2, lowInt: 3600 * 1, hiInt: 3600 * 24);
+            = new ConfigParameterIntegerLimits(defaultValue: 3600 * 2, minValue: 3600 * 1, maxValue: 3600 * 24);
         private const string ParameterMaxReportWindowUtcAgeSec = "UploadCaptureFileJobPoolMaxReportWindowUtcAgeSec";
         private const string ParameterMaxReportWindowUtcAgeSecDescription = "Specifies the max-age-in-sec for any report-window-utc value before the upload-data ages out.";
 
         private static readonly ConfigParameterIntegerLimits ParameterMaxUploadAttemptsLimits
-            = new ConfigParameterIntegerLimits(defInt: 10, lowInt: 5, hiInt: 100);
+            = new ConfigParameterIntegerLimits(defaultValue: 10, minValue: 5, maxValue: 100);
         private const string ParameterMaxUploadAttempts = "UploadCaptureFileJobPoolMaxUploadAttempts";
         private const string ParameterMaxUploadAttemptsDescription = "Specifies the max-attempts for any upload-data before it gets removed from the queue.";
 
         private static readonly ConfigParameterIntegerLimits ParameterMaxUploadJobsLimits
-            = new ConfigParameterIntegerLimits(defInt: 3, lowInt: 1, hiInt: 8);
+            = new ConfigParameterIntegerLimits(defaultValue: 3, minValue: 1, maxValue: 8);
         private const string ParameterMaxUploadJobs = "UploadCaptureFileJobPoolMaxUploadJobs";
         private const string ParameterMaxUploadJobsDescription = "Specifies the max-#-of-upload-jobs to run in parallel.";
 
         private static readonly ConfigParameterIntegerLimits ParameterMaxUploadSizeLimits
-            = new ConfigParameterIntegerLimits(defInt: 16 * 1024 * 1024, lowInt: 4 * 1024 * 1024, hiInt: 64 * 1024 * 1024);
+            = new ConfigParameterIntegerLimits(defaultValue: 16 * 1024 * 1024, minValue: 4 * 1024 * 1024, maxValue: 64 * 1024 * 1024);
         private const string ParameterMaxUploadSize = "UploadCaptureFileJobPoolMaxUploadSize";
         private const string ParameterMaxUploadSizeDescription = "Specifies the max-upload-size for any upload-data, which is exceeded will be rejected.";
 
         private static readonly ConfigParameterIntegerLimits ParameterMinConsecutiveFailuresToPauseLimits
-            = new ConfigParameterIntegerLimits(defInt: 10, lowInt: 1, hiInt: 100);
+            = new ConfigParameterIntegerLimits(defaultValue: 10, minValue: 1, maxValue: 100);
         private const string ParameterMinConsecutiveFailuresToPause = "UploadCaptureFileJobPoolMinConsecutiveFailuresToPause";
         private const string ParameterMinConsecutiveFailuresToPauseDescription = "Specifies the min-#-of-consecutive failures to pause uploads to the capture server.";
 
         private static readonly ConfigParameterIntegerLimits ParameterPauseSecFromConsecutiveFailuresLimits
-            = new ConfigParameterIntegerLimits(defInt: 60, lowInt: 30, hiInt: 300);
+            = new ConfigParameterIntegerLimits(defaultValue: 60, minValue: 30, maxValue: 300);
         private const string ParameterPauseSecFromConsecutiveFailures = "UploadCaptureFileJobPoolPauseSecFromConsecutiveFailures";
         private const string ParameterPauseSecFromConsecutiveFailuresDescription = "Specifies the #-of-seconds to pause when the #-of-min-consecutive failures has occurred.";
 
         private static readonly ConfigParameterIntegerLimits ParameterRunFreqSecLimits
-            = new ConfigParameterIntegerLimits(defInt: 60 * 2 + 30, lowInt: 60 * 1, hiInt: 60 * 15);
+            = new ConfigParameterIntegerLimits(defaultValue: 60 * 2 + 30, minValue: 60 * 1, maxValue: 60 * 15);
         private const string ParameterRunFreqSec = "UploadCaptureFileJobPoolRunFreqSec";
         private const string ParameterRunFreqSecDescription = "Specifies how often (in seconds) to run the 'UploadCaptureFileJobPool' job, to check for disk-cached upload-data, and to deserialize it into the memory-cache (and remove from disk).";
 
@@ -240,34 +240,34 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
             {
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterMaxCacheSize,
                                         description: UploadCaptureFileJobPool.ParameterMaxCacheSizeDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterMaxCacheSizeLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterMaxCacheSizeLimits);
                 p.OnSetValue += param_OnSetValueMaxCacheSize;
                 parameters.Add(p);
 
                 new IntConfigParameter(name: UploadCaptureFileJobPool.ParameterMaxUploadJobs,
                                         description: UploadCaptureFileJobPool.ParameterMaxUploadJobsDescription,
-                                        limits: UploadCaptureFileJobPool.ParameterMaxUploadJobsLimits,
-                                        entries: ConfigParameter.InputTypes.ReadWriteNeedsService,
-                                        actionValueChanged: delegate(int v)
+                                        defaultValue: UploadCaptureFileJobPool.ParameterMaxUploadJobsLimits,
+                                        inputTypes: ConfigParameter.InputTypes.ReadWriteNeedsService,
+                                        onSetValue: delegate(int v)
                                         {
                                             UploadCaptureFileJobPool._maxUploadJobs = v;
                                         }).AddTo(parameters);
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterMaxReportWindowUtcAgeSec,
                                         description: UploadCaptureFileJobPool.ParameterMaxReportWindowUtcAgeSecDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterMaxReportWindowUtcAgeSecLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterMaxReportWindowUtcAgeSecLimits);
                 p.OnSetValue += param_OnSetValueMaxReportWindowUtcAgeSec;
                 parameters.Add(p);
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterMaxUploadAttempts,
                                         description: UploadCaptureFileJobPool.ParameterMaxUploadAttemptsDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterMaxUploadAttemptsLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterMaxUploadAttemptsLimits);
                 p.OnSetValue += param_OnSetValueMaxUploadAttempts;
                 parameters.Add(p);
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterMinConsecutiveFailuresToPause,
                                         description: UploadCaptureFileJobPool.ParameterMinConsecutiveFailuresToPauseDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterMinConsecutiveFailuresToPauseLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterMinConsecutiveFailuresToPauseLimits);
                 p.OnSetValue += delegate(object sender, EventArgs e)
                 {
                     _minConsecutiveFailuresToPause = ((ConfigParameter)sender).ValueInt;
@@ -276,7 +276,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterPauseSecFromConsecutiveFailures,
                                         description: UploadCaptureFileJobPool.ParameterPauseSecFromConsecutiveFailuresDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterPauseSecFromConsecutiveFailuresLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterPauseSecFromConsecutiveFailuresLimits);
                 p.OnSetValue += delegate(object sender, EventArgs e)
                 {
                     _pauseSecFromConsecutiveFailures = ((ConfigParameter)sender).ValueInt;
@@ -285,20 +285,20 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterRunFreqSec,
                                         description: UploadCaptureFileJobPool.ParameterRunFreqSecDescription,
-                                        limitsInt: UploadCaptureFileJobPool.ParameterRunFreqSecLimits);
+                                        limits: UploadCaptureFileJobPool.ParameterRunFreqSecLimits);
                 p.OnSetValue += param_OnSetValueRunFreqSec;
                 parameters.Add(p);
 
                 p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterUseCompression,
                                         description: UploadCaptureFileJobPool.ParameterUseCompressionDescription,
-                                        value: UploadCaptureFileJobPool.ParameterUseCompressionDefault);
+                                        defaultValue: UploadCaptureFileJobPool.ParameterUseCompressionDefault);
                 p.OnSetValue += param_OnSetValueUseCompression;
                 parameters.Add(p);
             }
 
             p = new ConfigParameter(name: UploadCaptureFileJobPool.ParameterMaxUploadSize,
                                     description: UploadCaptureFileJobPool.ParameterMaxUploadSizeDescription,
-                                    limitsInt: UploadCaptureFileJobPool.ParameterMaxUploadSizeLimits);
+                                    limits: UploadCaptureFileJobPool.ParameterMaxUploadSizeLimits);
             p.OnSetValue += delegate(object sender, EventArgs e)
             {
                 _maxUploadSize = ((ConfigParameter)sender).ValueInt;

@@ -161,7 +161,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
 
         private ITcpClient SafeCreateAndConnectTcpClient(string hostNameOrAddress, IPAddress address, InternetPort port)
         {
-            var endpoint = new IPEndPoint(address, port);
+            var endpoint = new IPEndPoint(address, (int)port);
             ITcpClient tcpClient = default;
 
             CurrentMetric.ConnectTiming = Context.TimingProvider.TimeExecution(() =>
@@ -227,7 +227,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                 try
                 {
                     address = Context.DnsProvider.TimedResolveHost(hostNameOrAddress,
-                        Policy.DnsAddressSelectionStrategy).address;
+                        Policy.DnsAddressSelectionStrategy).Item2;
                 }
                 catch (ArgumentNullException argumentNullException)
                 {

@@ -12,6 +12,9 @@ using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Foundation.Security;
 using MivoRia.Agent.Monitor.Domain.Attributes;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
+using TestId = MivoRia.Agent.Domain.ValueTypes.Tests.TestId;
+using TestPassword = MivoRia.Agent.Domain.ValueTypes.Tests.TestPassword;
+using TestUserName = MivoRia.Agent.Domain.ValueTypes.Tests.TestUserName;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 
 namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor

@@ -77,7 +77,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                     }
                 }
 
-                return MetricsStore;
+                return (IReadOnlyDictionary<string, object>)MetricsStore;
             }
         }
     }

@@ -105,7 +105,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
         /// <param name="context">context to use to query test results for</param>
         /// <param name="loggerServicesFactory">logger services factory to use to perform logging for test results</param>
         protected TestSessionBase(IMonitorContext context, ILoggerServicesFactory loggerServicesFactory)
-            : base("Mivoria SMTP Monitor", context.LoggerServices, ResourceManagementStrategy.FreeTestResources, TestResults.Create(((MonitorContext)context).CurrentTimestamp))
+            : base("Mivoria SMTP Monitor", context.LoggerServices, ResourceManagementStrategy.FreeTestResources, Sdk.Entities.TestResults.Create(((MonitorContext)context).CurrentTimestamp))
         {
             _context = context;
             _loggerServicesFactory = loggerServicesFactory;

@@ -188,6 +188,10 @@ namespace MivoRia.Common.Core.Configuration
             return;
         }
 
+        public ConfigParameter(string name, string description, string[] defaultValue, ParameterType parameterType, InputTypes inputType, ExtraConditions extraCondition) : this(name, description, defaultValue, parameterType, inputType, extraCondition, null)
+        {
+        }
+
         public ConfigParameter(string name, string description, string[] defaultValue) : this(name, description, defaultValue, ParameterType.MultipleString, InputTypes.None, ExtraConditions.None, null)
         {
             return;
@@ -263,6 +267,11 @@ namespace MivoRia.Common.Core.Configuration
         #endregion
 
         #region Public Static Utility Methods
+        public static void SetMember(ref string member, string input, int maxLength, string propertyName)
+        {
+            SetMember(ref member, input, maxLength, propertyName, SetMemberOptions.ThrowException);
+        }
+
         public static void SetMember(ref string member, string input, int maxLength, string propertyName, SetMemberOptions options)
         {
             SetMember(ref member, input, maxLength, propertyName, options, LoggerSingleton.ILog);

@@ -1443,7 +1443,7 @@ namespace MivoRia.Common.Core.Configuration
             {
                 // Window dimensions are read only from the registry, so saving or restoring them
                 // needs RegistryKey set before GetValues.
-                param = new ConfigParameter(ParameterWinFormDimensions, ParameterWinFormDimensionsDescription, null,
+                param = new ConfigParameter(ParameterWinFormDimensions, ParameterWinFormDimensionsDescription, (string)null,
                     ConfigParameter.InputTypes.Registry);
                 param.OnSetValue += param_OnSetValueWinFormDimensions;
                 Add(param);

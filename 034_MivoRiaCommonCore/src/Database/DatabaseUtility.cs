@@ -184,10 +184,10 @@ namespace MivoRia.Common.Core.Database
 			string encryptUserPasswordFileString = encryptUserPasswordFile?.ValueString;
 			int connTimeout = connectTimeout.ValueInt;
 			int maxNetDotPoolSize = maxDotNetPoolSize.ValueInt;
-			int minDotNetPoolSize = minDotNetPoolSize.ValueInt;
+			int minNetDotPoolSize = minDotNetPoolSize.ValueInt;
 			bool isMARS = multipleActiveResultSets.ValueBool;
 			bool applyTrustServerCertificate = applyTrustServerCertificateNullable ?? TrustServerCertificate.ValueBool;
-            string result = BuildConnectionString(dataSourceString, initialCatalogString, encryptTypeString, encryptKeyFileString, encryptUserPasswordFileString, connTimeout, maxNetDotPoolSize, minDotNetPoolSize, isMARS, awsSecretIdCredentialsString);
+            string result = BuildConnectionString(dataSourceString, initialCatalogString, encryptTypeString, encryptKeyFileString, encryptUserPasswordFileString, connTimeout, maxNetDotPoolSize, minNetDotPoolSize, isMARS, awsSecretIdCredentialsString);
 
 			if(applyTrustServerCertificate)
 			{

@@ -516,7 +516,7 @@ namespace MivoRia.Common.Core.Har
                 .AddEntry(ByteKeyIndexedRequestHeaderLines, _dictionaryIndexedRequestHeaderLines)
                 .AddEntry(ByteKeyIndexedRequestHeaders, _dictionaryIndexedRequestHeaders)
                 .AddEntry(ByteKeyEntries, _listEntries)
-                .AddEntry(ByteKeyNextStep, _nextStep)
+                .AddEntry(ByteKeyNextStep, (IJsonWriterByteDictionary)_nextStep)
                 ;
         }
 

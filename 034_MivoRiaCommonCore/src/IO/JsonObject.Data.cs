@@ -448,6 +448,19 @@ namespace MivoRia.Common.Core.IO
             _extensionType = extensionType;
         }
 
+        /// <summary>
+        /// An IP address as its 4 or 16 address bytes (as WriteMessagePack writes it).
+        /// </summary>
+        public JsonObject(System.Net.IPAddress value)
+            : this(value?.GetAddressBytes())
+        {
+        }
+
+        public JsonObject(MivoRia.Common.Core.Web.IPAddressStruct value)
+            : this(value.GetAddressBytes())
+        {
+        }
+
         public JsonObject(IList<JsonObject> value)
         {
             _object = value;
@@ -1470,28 +1483,23 @@ namespace MivoRia.Common.Core.IO
             }
         }
 
-        public static JsonObject ConvertObjectToJsonObject<T>(T obj) where T : IJsonWriter
+        /// <summary>
+        /// The JSON form of obj through its IJsonWriter or IJsonWriterDictionary (an empty object for null).
+        /// </summary>
+        public static JsonObject ConvertObjectToJsonObject<T>(T obj)
         {
-            JsonObject json = null;
-            if (null != obj)
-            {
-                obj.Write(out json);
-            }
-            else
-            {
-                json = new JsonObject();
-            }
-            return json;
+            return ToJsonObject(obj) ?? throw new JsonObjectException(string.Format(CultureInfo.InvariantCulture,
+                "Type '{0}' has no JSON writer.", obj.GetType().Name));
         }
 
         public static void ConvertJsonObjectToObject<T>(JsonObject json, ref T obj)
-            where T : class, IJsonReader, new()
+            where T : class, new()
         {
             ConvertJsonObjectToObject<T>(json, ref obj, false);
         }
 
         public static void ConvertJsonObjectToObject<T>(JsonObject json, ref T obj, bool setObjectToNullIfJsonObjectIsNull)
-            where T : class, IJsonReader, new()
+            where T : class, new()
         {
             // A JSON Null or Unknown leaves obj null only when the flag is set; otherwise Read is
             // called anyway, creating the object first if it is missing.
@@ -1501,7 +1509,13 @@ namespace MivoRia.Common.Core.IO
                 {
                     obj = new T();
                 }
-                obj.Read(json);
+                switch (obj)
+                {
+                    case IJsonReader reader: reader.Read(json); break;
+                    case IJsonReaderDictionary readerDictionary: readerDictionary.Read(json.DictionaryObject ?? new Dictionary<string, JsonObject>()); break;
+                    case IJsonReaderByteDictionary readerByteDictionary: readerByteDictionary.Read(json.ByteDictionaryObject ?? new Dictionary<byte, JsonObject>()); break;
+                    default: throw new JsonObjectException(string.Format(CultureInfo.InvariantCulture, "Type '{0}' has no JSON reader.", typeof(T).Name));
+                }
             }
             else
             {
@@ -1568,9 +1582,6 @@ namespace MivoRia.Common.Core.IO
             {
                 throw new JsonObjectException(JsonObjectException.ErrorType.InvalidStringObject);
             }
-        }
-
-
         }
 
         /// <summary>

@@ -394,7 +394,7 @@ namespace MivoRia.Common.Core.IO
                     }
                 }
 
-                return Instance._model.Deserialize(streamToUse, default(T), null);
+                return Instance._model.Deserialize<T>(streamToUse, default(T), (object)null);
             }
             finally
             {
@@ -685,7 +685,7 @@ namespace MivoRia.Common.Core.IO
             {
                 // The shared parameter list is cloned so that setting the current context as the
                 // default does not change it for later requests. Index 2 is the context parameter.
-                _ = ObjectUtility.Clone(ListMonitorParameters, out List<MonitorParameter> monitorParameters);
+                ObjectUtility.Clone(ListMonitorParameters, out List<MonitorParameter> monitorParameters);
                 monitorParameters[2].DefaultValue = context;
                 return
                     MonitorQuerySingleton.GetMonitorResultsTitle(MonitorFormat.Html, MonitorQuerySingleton.GetMonitorAnchor(this)) +

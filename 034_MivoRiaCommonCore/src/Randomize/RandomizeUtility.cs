@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using MivoRia.Common.Core;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Log4Net;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 
@@ -754,7 +753,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="maxValue">The max value.</param>
       /// <param name="isMaxInclusive">if set to <c>true</c> [is max inclusive].</param>
       /// <returns>System.Int64.</returns>
-      public static long RandomLong(long minValue, long maxValue, bool isMaxInclusive)
+      public static long RandomLong(long minValue, long maxValue, bool isMaxInclusive = false)
       {
          if (maxValue < minValue)
          {

@@ -121,3 +121,32 @@ namespace MivoRia.Common.Core.Randomize
         public const string PerMethodRenaming = "renaming";
     }
 }
+
+namespace MivoRia.Common.Core.Randomize
+{
+    using System.Collections.Generic;
+
+    public static class RandomizeObjectExtensions
+    {
+        /// <summary>
+        /// A new T filled with random data (IRandomize.Randomize with the given parameters).
+        /// </summary>
+        public static T RandomizeObject<T>(this IDictionary<string, RandomizeParameter> parameters) where T : IRandomize, new()
+        {
+            var item = new T();
+            item.Randomize(parameters);
+            return item;
+        }
+    }
+}
+
+namespace MivoRia.Common.Core.IO
+{
+    /// <summary>
+    /// protobuf-net type model contexts named by CPDataContractAttribute.ProtoContractContext.
+    /// </summary>
+    public static class CPProtoBufContext
+    {
+        public const string Internal = "Internal";
+    }
+}

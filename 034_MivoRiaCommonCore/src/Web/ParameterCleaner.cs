@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using MivoRia.Common.Core.Utility;
 
 namespace MivoRia.Common.Core.Web {
+#if SYSTEM_WEB // class ParameterCleaner reads System.Web.HttpContext (classic ASP.NET, not on net10.0); nothing calls it. ParameterCleanerException below is used by Server.
 	public class ParameterCleaner {
 		private NameValueCollection _parameters;
 		/// <summary>
@@ -246,6 +247,7 @@ namespace MivoRia.Common.Core.Web {
 		}
 	}
 
+#endif
 	public class ParameterCleanerException : Exception {
 		public ParameterCleanerException(string message, Exception ex)
 			:

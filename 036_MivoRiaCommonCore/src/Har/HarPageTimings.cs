@@ -9,7 +9,7 @@ namespace MivoRia.Common.Core.Har
     /// Timing metrics for one page. Every metric is optional: a null field is left out of the JSON
     /// and counts as zero in Equals.
     /// </summary>
-    public class HarPageTimings : IEquatable<HarPageTimings>, IJsonReaderWriter
+    public class HarPageTimings : IEquatable<HarPageTimings>, IJsonReaderWriter, IRandomize
     {
         #region randomize keys
 

@@ -597,7 +597,7 @@ namespace MivoRia.Common.Core.Har
 				AddEntry(ByteKeyUrl, _url).
 				AddEntry(ByteKeyFlags, (long)_flags).
 				AddEntry(ByteKeyPostData, _postData).
-				AddEntry(ByteKeyRedirection, _redirection);
+				AddEntry(ByteKeyRedirection, (IJsonWriterByteDictionary)_redirection);
 		}
 
 		/// <summary>

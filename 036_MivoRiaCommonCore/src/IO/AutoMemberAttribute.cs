@@ -167,7 +167,7 @@ namespace MivoRia.Common.Core.IO
                     (!_rndMinValue.HasValue || !_rndMaxValue.HasValue || RndDoubleValues == null) &&
                     parentObject is BaseVersionedData parentData &&
                     name.EndsWith(VersionRandomizationName)
-                ) RndDoubleValues = new[] { parentData.CurrentVersion };
+                ) RndDoubleValues = new double[] { parentData.CurrentVersion };
                 else if (nonNullableType == typeof(DateTime) || nonNullableType == typeof(TimeSpan) || nonNullableType == typeof(IPAddressStruct))
                 {
                     if (RndDoubleValues == null) ValidateMinMaxValues(0, 100);

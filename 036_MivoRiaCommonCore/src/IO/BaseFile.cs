@@ -1083,7 +1083,7 @@ namespace MivoRia.Common.Core.IO
 			// SynchronizationLockException, or a lock is left held. The monitor is reentrant, so
 			// nested calls on one thread (IsOpen, Close) are fine.
 			if (!_noLocking)
-				Monitor.Enter(_lockObject);
+				System.Threading.Monitor.Enter(_lockObject);
 		}
 
 		/// <summary>
@@ -1092,7 +1092,7 @@ namespace MivoRia.Common.Core.IO
 		protected void CheckLockExit()
 		{
 			if (!_noLocking)
-				Monitor.Exit(_lockObject);
+				System.Threading.Monitor.Exit(_lockObject);
 		}
 
 		/// <summary>

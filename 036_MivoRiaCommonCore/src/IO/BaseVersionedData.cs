@@ -28,6 +28,7 @@ namespace MivoRia.Common.Core.IO
         /// The default Version.
         /// </summary>
         public const byte DefaultVersion = 1;
+        public const byte CurrentVersionValue = DefaultVersion; // derived records declare their own
 
         /// <summary>
         /// The Version JSON Key.

@@ -9,6 +9,7 @@ namespace MivoRia.Common.Core.IO {
     public class CPDataContractAttribute : Attribute {
         public const byte ByteKeyVersion = 0;
         public const byte ByteKeySuperclass = 254;
+        public const byte ByteKeyInnerDataContract = 253; // key of an inner data contract embedded in its container
         public const byte ByteKeyDictionaryEnd = 255;
         public const string JsonKeyVersion = "V";
         public const string JsonKeySuperclass = "SUPER";

@@ -18,6 +18,8 @@ namespace MivoRia.Common.Core.IO {
             Json = 2,
             MsgPackAndJson = MsgPack + Json,
             ProtoBuf = 4,
+            DoNotSpecify = 0, // no usage given: every format
+            ByteKey = MsgPack, // spelling used by callers
         }
 
         /// <summary>

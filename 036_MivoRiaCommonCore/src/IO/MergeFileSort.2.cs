@@ -32,8 +32,8 @@ namespace MivoRia.Common.Core.IO
 
         #region Member Variables
 
-        private static readonly ConfigParameterIntegerLimits MaxItemsInMemoryLimits = new ConfigParameterIntegerLimits(defaultValue: 100000, lowerLimit: 1000, upperLimit: 50000000);
-        private static readonly ConfigParameterIntegerLimits KWayMergeLimits = new ConfigParameterIntegerLimits(defaultValue: 16, lowerLimit: 2, upperLimit: 128);
+        private static readonly ConfigParameterIntegerLimits MaxItemsInMemoryLimits = new ConfigParameterIntegerLimits(100000, 1000, 50000000);
+        private static readonly ConfigParameterIntegerLimits KWayMergeLimits = new ConfigParameterIntegerLimits(16, 2, 128);
         /// <summary>
         /// The default uses a quarter of the cores, at least 1. On 8 cores this is 2.
         /// </summary>
@@ -1409,8 +1409,8 @@ namespace MivoRia.Common.Core.IO
                 var fileSortOutput = GetMergeFileNameFinal();
                 var numberMin = new T();
                 var message = $"data={typeof(T).Name} - {_namePrefix}";
-                var loggerTimerMergeTotal = new LoggerTimer(log: logger, message: message);
-                var loggerTimerMerge = new LoggerTimer(log: logger, message: message);
+                var loggerTimerMergeTotal = new LoggerTimer(log: logger, title: message);
+                var loggerTimerMerge = new LoggerTimer(log: logger, title: message);
                 var localKWayMerge = KWayMerge;
 
                 // Setup data holders for prefetched data, while ensuring that we don't exceed the amount that are around.

@@ -14,7 +14,7 @@ namespace MivoRia.Common.Core.IO
       /// every numbered file. Indexes above 999999 get more digits and no longer match that
       /// pattern.
       /// </summary>
-      public static string GetMergeFileName(string namePrefix, int? index)
+      public static string GetMergeFileName(string namePrefix, int? index = null)
       {
          return index != null ? String.Format(CultureInfo.InvariantCulture, "{0}_{1:d6}{2}", namePrefix, index, ".dat") : String.Format(CultureInfo.InvariantCulture, "{0}_??????{1}", namePrefix, ".dat");
       }

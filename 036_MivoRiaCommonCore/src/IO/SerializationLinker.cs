@@ -103,11 +103,11 @@ namespace MivoRia.Common.Core.IO
         /// <summary>
         /// serialize an object to json using CodeGen classes
         /// </summary>
-        public static JsonObject SerializeJson(object instance, Dictionary<string, JsonObject> dictionary = null, SerializationContext context = null)
+        public static JsonObject SerializeJson(this object instance, Dictionary<string, JsonObject> dictionary = null, SerializationContext context = null)
         {
             // A null instance yields a JsonObject wrapping null, without a type lookup.
             if (instance == null)
-                return new JsonObject(null);
+                return new JsonObject((string)null);
 
             var lambdas = _dictionary.GetOrAdd(instance.GetType(), CreateActions);
             return lambdas.SerializeJson(instance, dictionary, context);

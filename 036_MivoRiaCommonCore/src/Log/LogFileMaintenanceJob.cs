@@ -439,7 +439,7 @@ namespace MivoRia.Common.Core.Log
                     // The arguments are days, hours, minutes and seconds. Hours above 24 are
                     // allowed, so 240 hours spans 10 days.
                     var maxCompressionAge               = new TimeSpan(0, _minHoursOldToCompressOldLogFiles, 0, 0);
-                    string[] previousOlderLogFiles = logFile.GetPreviousLogFiles(olderRecentThan: maxCompressionAge);
+                    string[] previousOlderLogFiles = logFile.GetPreviousLogFiles(maxCompressionAge, TimeSpan.MaxValue);
 
                     if ((previousOlderLogFiles?.Length ?? 0) > 0)
                     {
@@ -479,10 +479,10 @@ namespace MivoRia.Common.Core.Log
                     // Initialize.
                     if (_timeIntervalMetricJob != null)
                     {
-                        _timeIntervalMetricJob.AddMetric(name: TimeIntervalKeyCompressOldLogFiles, utcStart: utcStartTime, durationMs: 0, isCounter: true, value: count, isAggregate: false, expire: null, collectionFlags: null, utcExpire: null);
+                        _timeIntervalMetricJob.AddMetric(TimeIntervalKeyCompressOldLogFiles, utcStartTime, 0, true, count, false, null, null, null);
                         // The span is reported in whole seconds, truncated. For example, 2.9 s is
                         // reported as 2.
-                        _timeIntervalMetricJob.AddMetric(name: TimeIntervalKeyCompressOldLogFilesSpan, utcStart: utcStartTime, durationMs: 0, isCounter: true, value: (long)timer.Span.TotalSeconds, isAggregate: false, expire: null, collectionFlags: null, utcExpire: null);
+                        _timeIntervalMetricJob.AddMetric(TimeIntervalKeyCompressOldLogFilesSpan, utcStartTime, 0, true, (long)timer.Span.TotalSeconds, false, null, null, null);
                     }
                 }
             }

@@ -200,7 +200,7 @@ namespace MivoRia.Common.Core.Monitor
                 }
                 case MonitorFormat.Json:
                 {
-                    if (AutoMonitorUtility.CanHandleJsonFormat(item))
+                    if (AutoMonitorUtility.CanHandleJsonFormat(item) != AutoMonitorUtility.JsonSerializationType.None)
                         return AutoMonitorUtility.GetMonitorContent(item, format);
                     return JsonObject.ToJson(item);
                 }
@@ -275,7 +275,7 @@ namespace MivoRia.Common.Core.Monitor
                         {
                             // On this path count is ignored and every item is written; only the
                             // JsonObject fallback honours count.
-                            if (AutoMonitorUtility.CanHandleJsonFormat(typeof(T)))
+                            if (AutoMonitorUtility.CanHandleJsonFormat(typeof(T)) != AutoMonitorUtility.JsonSerializationType.None)
                                 results = @"[" +
                                           string.Join(",",
                                               enumerable.Select(item => AutoMonitorUtility.GetMonitorContent(item, format)))

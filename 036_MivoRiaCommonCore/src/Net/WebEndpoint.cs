@@ -262,6 +262,7 @@ namespace MivoRia.Common.Core.Net
     
     public class WebEndpointJob : BaseWinHttpWebRequestJob
     {
+        private bool _continueOnWebRequestError; // continue with the next queued request after a failed one
         private const   string          ClassName                                  = nameof( WebEndpointJob );
         private const   string          TimeIntervalKeyHttpEndpointJob             = "HttpEndpointJob";
         private const   string          TimeIntervalKeyHttpEndpointJobDataLength   = "HttpEndpointJob-DataLength";
@@ -477,15 +478,15 @@ namespace MivoRia.Common.Core.Net
             // the timing metric above.
             TimeIntervalMetricJobObject?.AddMetric
             (
-                timeIntervalKey:   TimeIntervalKeyHttpEndpointJobDataLength
-              , timestampTicksUtc: start
-              , timeSpanTicks:     0
-              , isSuccess:         isSuccess
-              , count:             NextResult.PostData?.Length ?? 0
-              , isComplete:        false
-              , errorMessages:     null
-              , successMessages:   null
-              , registeredCountJobs:  null
+                TimeIntervalKeyHttpEndpointJobDataLength
+              , start
+              , 0
+              , isSuccess
+              , NextResult.PostData?.Length ?? 0
+              , false
+              , null
+              , null
+              , null
             );
 
             // The pool is updated last, after this attempt has been logged and measured.

@@ -159,7 +159,7 @@ public class WebEndpointQueueJobPool : QueueJobPool<WebEndpointData, WebEndpoint
 	/// Compares by reference, so two distinct items with equal values are both tracked and removed
 	/// one by one.
 	/// </summary>
-	private HashSet<WebEndpointData> _setPendingMessages = new HashSet<WebEndpointData>(ReferenceEqualityComparer.Instance);
+	private HashSet<WebEndpointData> _setPendingMessages = new HashSet<WebEndpointData>(System.Collections.Generic.ReferenceEqualityComparer.Instance);
 
 	public string MonitorName => "web-endpoint-queue-job-pool";
 

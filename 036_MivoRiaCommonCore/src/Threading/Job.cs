@@ -610,7 +610,7 @@ namespace MivoRia.Common.Core.Threading
 				};
 
 				// Make sure that certain threads apartment state is STA to guarantee compatability with OLE.
-				thread.SetApartmentState(_apartmentState);
+				if (OperatingSystem.IsWindows()) { thread.SetApartmentState(_apartmentState); } // COM apartments exist on Windows only
 
 				// Start the thread.
 				thread.Start();
@@ -653,6 +653,11 @@ namespace MivoRia.Common.Core.Threading
 		/// The pool this job was added to (null when it runs alone).
 		/// </summary>
 		public JobPool Pool { get; internal set; }
+
+		/// <summary>
+		/// Set by unit tests: jobs then work only on the data the test gave them.
+		/// </summary>
+		public bool IsInUnitTestMode { get; set; }
 
 		/// <summary>
 		/// Runs the job's loop on the thread pool instead of its own thread (TplJobPool).

@@ -109,6 +109,15 @@ namespace MivoRia.Common.Core.Threading
             thread.Start();
         }
 
+        /// <summary>
+        /// Starts the pool; a logger given here becomes the pool's Log.
+        /// </summary>
+        public void Start(ILogger log)
+        {
+            if (null != log) { Log = log; }
+            Start();
+        }
+
         public virtual void Pause()
         {
             lock (_lockObject) { _isPaused = true; }

@@ -239,7 +239,7 @@ namespace MivoRia.Common.Core.Threading
             serializer
                 .AddEntry(ByteKeyIntervalType, (byte)(_intervalType))
                 .AddEntry(ByteKeyTimeInterval, _timeInterval)
-                .AddEntry(ByteKeyAggregateMetrics, _aggregateMetrics);
+                .AddEntry(ByteKeyAggregateMetrics, (IJsonWriterByteDictionary)_aggregateMetrics);
             lock (_lockObject)
             {
                 serializer.AddEntryDictionary(ByteKeyDictionaryMetrics, _dictionaryMetrics);

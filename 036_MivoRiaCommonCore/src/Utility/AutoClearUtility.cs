@@ -41,7 +41,7 @@ namespace MivoRia.Common.Core.Utility
 
                     var memberAccessExpr = Expression.MakeMemberAccess(
                         instance,
-                        (MemberInfo)(mr.PropertyInfo ?? mr.FieldInfo));
+                        ((MemberInfo)mr.PropertyInfo ?? mr.FieldInfo));
 
                     // if memberType has a Clear() method it will be called to clear it
 
@@ -99,7 +99,7 @@ namespace MivoRia.Common.Core.Utility
                         Expression.Assign(
                             Expression.MakeMemberAccess(
                                 instance,
-                                (MemberInfo)(mr.PropertyInfo ?? mr.FieldInfo)),
+                                ((MemberInfo)mr.PropertyInfo ?? mr.FieldInfo)),
                             memberDefaultValueExpr)
                     );
                 }

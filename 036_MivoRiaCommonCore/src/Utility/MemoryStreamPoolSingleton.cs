@@ -19,7 +19,7 @@ namespace MivoRia.Common.Core.Utility
 		/// Limits for the number of MemoryStreams to cache in the pool
 		/// </summary>
 		private static readonly ConfigParameterIntegerLimits ParameterPoolMaxSizeLimits = new ConfigParameterIntegerLimits(
-			DefaultIntDefaultValue: 500, DefaultIntMin: 1, DefaultIntMax: 10000);
+			500, 1, 10000);
 
 		/// <summary>
 		/// The name of the parameter used to specify the maximum number of MemoryStreams in the singleton pool.
@@ -35,7 +35,7 @@ namespace MivoRia.Common.Core.Utility
 		/// Limits for MemoryStream initial size for MemoryStreams added to the pool.
 		/// </summary>
 		private static readonly ConfigParameterIntegerLimits ParameterMemoryStreamInitialSizeLimits = new ConfigParameterIntegerLimits(
-			DefaultIntDefaultValue: 64 * 1024, DefaultIntMin: 1024, DefaultIntMax: 128 * 1024);
+			64 * 1024, 1024, 128 * 1024);
 
 		/// <summary>
 		/// The name of the parameter used to specify the initial size of MemoryStreams added to the singleton pool.

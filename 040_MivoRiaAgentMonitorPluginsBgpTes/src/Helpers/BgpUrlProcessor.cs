@@ -8,7 +8,6 @@ using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Entities;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Exceptions;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Interfaces;
-using MivoRia.Agent.Monitor.Sdk.Exceptions;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 
 using Newtonsoft.Json.Linq;

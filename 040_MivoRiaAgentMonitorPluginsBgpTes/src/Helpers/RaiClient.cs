@@ -10,7 +10,6 @@ using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Entities;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Exceptions;
 using MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Interfaces;
-using MivoRia.Agent.Monitor.Sdk.Exceptions;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 namespace MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Helpers
 {

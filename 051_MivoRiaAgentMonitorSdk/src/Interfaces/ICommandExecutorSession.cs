@@ -11,7 +11,11 @@ namespace MivoRia.Agent.Monitor.Sdk.Interfaces
     /// </summary>
     public interface ICommandExecutorSession : IDisposable
     {
-        IWebDriverSession BeginSession(CancellationToken cancellationToken);
+        /// <summary>
+        /// Older plug-ins (Wi-Fi, SMTP, IMAP) predate this member and start sessions only through
+        /// <see cref="ICommandExecutorSessionTemporary"/>.
+        /// </summary>
+        IWebDriverSession BeginSession(CancellationToken cancellationToken) => throw new NotSupportedException();
 
         IWebDriverCommandResponse ExecuteCommand(IWebDriverCommand command);
 

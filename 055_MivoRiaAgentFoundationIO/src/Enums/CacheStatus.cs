@@ -20,6 +20,14 @@ namespace MivoRia.Agent.Foundation.IO.Enums
         /// </summary>
         Unknown = -1,
         Created = Resident,
-        Saved = External
+        Saved = External,
+
+        /// <summary>
+        /// Names used by the plug-ins (SNO 070, General CLI 066): no stream yet, data held in memory, data in its file.
+        /// </summary>
+        NotInitialized = Unknown,
+        Buffered = Resident,
+        Cached = Resident,
+        Indexed = External
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MivoRia.Agent.Domain.DataTypes;
 using MivoRia.Agent.Foundation.Object;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;

@@ -2,6 +2,7 @@
 using System;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces;
+using IMetricItemFactory = MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces.IMetricItemFactory;
 using Newtonsoft.Json.Converters;
 
 namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Converters;

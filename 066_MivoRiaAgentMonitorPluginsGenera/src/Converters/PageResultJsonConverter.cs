@@ -2,6 +2,7 @@
 using System;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces;
+using IPageResultFactory = MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces.IPageResultFactory;
 using Newtonsoft.Json.Converters;
 
 // ReSharper disable once CheckNamespace

@@ -9,5 +9,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces
     internal interface IGmTestSessionPolicy : ISessionPolicy
     {
         Seconds CtmTimeout { get; }
+
+        void SetOption(string optionName, object optionValue, MivoRia.Common.Shared.SafeRegex.Regex regEx = null);
     }
 }

@@ -40,6 +40,27 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
 		private readonly Timestamp _stepBeginTimestamp;
 		#endregion
 
+		#region Constructors
+		public GeneralMonitorTestSession(IGmTestSessionPolicyFactory gmTestSessionPolicyFactory, IGmTestMonitorPolicy gmTestMonitorPolicy,
+			IGmTestProcessor gmTestProcessor, ICtmMetadataManager ctmMetadataManager, ICtmMetadataValidator metadataValidator,
+			IGmGlobalPolicy globalPolicies, IGeneralMonitorContext context, ILoggerServicesFactory loggerServicesFactory,
+			CancellationToken cancellationToken)
+			: base("Mivoria General Command-Line Tool Monitor", context?.LoggerServices, ResourceManagementStrategy.Managed, new GmTestResults())
+		{
+			_gmTestSessionPolicyFactory = gmTestSessionPolicyFactory ?? throw new ArgumentNullException(nameof(gmTestSessionPolicyFactory));
+			_gmTestMonitorPolicy = gmTestMonitorPolicy ?? throw new ArgumentNullException(nameof(gmTestMonitorPolicy));
+			_gmTestProcessor = gmTestProcessor ?? throw new ArgumentNullException(nameof(gmTestProcessor));
+			_ctmMetadataManager = ctmMetadataManager ?? throw new ArgumentNullException(nameof(ctmMetadataManager));
+			_metadataValidator = metadataValidator ?? throw new ArgumentNullException(nameof(metadataValidator));
+			_globalPolicies = globalPolicies ?? throw new ArgumentNullException(nameof(globalPolicies));
+			_context = context;
+			_loggerServicesFactory = loggerServicesFactory ?? throw new ArgumentNullException(nameof(loggerServicesFactory));
+			_cancellationToken = cancellationToken;
+			// The test and its step are timed from the session's creation.
+			_stepBeginTimestamp = context.CurrentTimestamp;
+		}
+		#endregion
+
 		#region Protected Properties
 		protected IGmMonitorTestResults? CurrentMonitorResult => _results?.CurrentMonitorResult;
 		protected IGmStepResults? CurrentStep => CurrentMonitorResult?.CurrentStep;
@@ -99,7 +120,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
 			// The URI and the monitor settings must be on the policy before Process reads it.
 			_gmTestMonitorPolicy.AddUriToCapabilities(uri);
 
-			_gmTestMonitorPolicy.SetMonitorSettings(scheme, _globalPolicies.GlobalPolicy);
+			_gmTestMonitorPolicy.SetMonitorSettings(scheme, (ITestMonitorPolicy2)_globalPolicies.GlobalPolicy);
 
 			// Runs synchronously. Each call replaces the results and metrics of the previous call.
 			var result = _gmTestProcessor.Process(_currentUrl, _gmTestMonitorPolicy, _gmTestSessionPolicy, _loggerServices, _cancellationToken);

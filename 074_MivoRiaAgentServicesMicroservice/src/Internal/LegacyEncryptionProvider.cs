@@ -41,7 +41,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
             throw new NotImplementedException (UnimplementedReason);
         }
 
-        public (byte [] encryptedData, byte [] key) Encrypt (string plainText)
+        public (byte [], byte []) Encrypt (string plainText)
         {
             throw new NotImplementedException (UnimplementedReason);
         }

@@ -42,7 +42,7 @@ internal class TestMonitorTypePrioritizerBo : ITestMonitorTypePrioritizerBo
     // zero-valued member matches HasFlag and is always listed.
     foreach (AvailableMonitorTypeFlags flag in Enum.GetValues(typeof(AvailableMonitorTypeFlags)))
     {
-      if (IsMonitorTypeTargeted(addOnTestMonitors, flag))
+      if (flag != NoMonitors && IsMonitorTypeTargeted(addOnTestMonitors, flag))
         prioritizedList.Add(flag);
     }
 

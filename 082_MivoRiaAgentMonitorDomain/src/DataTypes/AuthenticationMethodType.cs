@@ -43,4 +43,12 @@ public enum AuthenticationMethodType {
 	/// HTTP Authentication header with SPNEGO Authentication Method.
 	/// </summary>
 	Negotiate,
+
+	// The names the SMTP plug-in (101) uses; its policy maps the test's authentication scheme onto them.
+	NoAuthentication,
+	Kerberos,
+	IWA,
+	WindowsAnonymous,
+	TmgForms,
+	CramMD5,
 }

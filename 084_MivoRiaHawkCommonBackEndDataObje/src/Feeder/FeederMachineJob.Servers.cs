@@ -11,6 +11,13 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
+    /// <summary>Status-type values of the Machine/ApplicationMachine tables.</summary>
+    public enum IsEnabledBit : byte
+    {
+        No = 0,
+        Yes = 1
+    }
+
     /// <summary>
     /// The machine feed's own part: the server roles a feed file is pushed to, the push itself
     /// (a copy to each role's directory on each machine of that role), and the query that loads
@@ -48,13 +55,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             HawkGui = 1L << 21,
             HawkAgentService = 1L << 22,
             BackHaul = 1L << 23
-        }
-
-        /// <summary>Status-type values of the Machine/ApplicationMachine tables.</summary>
-        public enum IsEnabledBit : byte
-        {
-            No = 0,
-            Yes = 1
         }
 
         /// <summary>Sub-directory of each role's directory that receives feed files.</summary>
@@ -113,7 +113,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException)
                 {
-                    Log?.Write(LoggerLevel.Warning, $"{ClassName}.SendFileToServers: '{fileName}' to '{target}': {ex.Message}");
+                    Log?.Warn($"{ClassName}.SendFileToServers: '{fileName}' to '{target}': {ex.Message}");
                 }
             }
             return copies;

@@ -85,7 +85,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 		/// "_TA_Dictionary" followed by the nested "_TAA_..." parts. Non-generic, non-array types
 		/// give an empty string.
 		/// </summary>
-		protected static string GetMethodNameSuffix(Type type, string genericTypePrefix)
+		protected static string GetMethodNameSuffix(Type type, string genericTypePrefix = null)
 		{
 			var arguments = type.GenericTypeArguments;
 

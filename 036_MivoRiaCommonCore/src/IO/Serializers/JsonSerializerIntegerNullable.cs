@@ -30,7 +30,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                     // to char.
                     return $"(char) SerializationUtility.ValidateUShort(JsonObject.ReadMessagePackInt32({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Int16:
-                    return manager.Min <= short.MinValue && manager.Max >= short.MaxValue
+                    return manager.Min <= short.MinValue && manager.Max >= (ulong)short.MaxValue
                         ? "JsonObject.ReadMessagePackInt16(" + binaryReaderVariable + ")"
                         : $"SerializationUtility.ValidateShort(JsonObject.ReadMessagePackInt16({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Int32:
@@ -82,7 +82,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                     // The cast to char applies to the validated ushort value.
                     return $"(char) SerializationUtility.ValidateNullableUShort(JsonObject.ReadMessagePackNullableInt32({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Int16:
-                    return manager.Min <= short.MinValue && manager.Max >= short.MaxValue
+                    return manager.Min <= short.MinValue && manager.Max >= (ulong)short.MaxValue
                         ? "JsonObject.ReadMessagePackNullableInt16(" + binaryReaderVariable + ")"
                         : $"SerializationUtility.ValidateNullableShort(JsonObject.ReadMessagePackNullableInt16({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Int32:

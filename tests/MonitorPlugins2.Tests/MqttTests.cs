@@ -1,0 +1,46 @@
+using MivoRia.Agent.Domain.ValueTypes.Time;
+using MivoRia.Agent.Monitor.Domain.DataTypes;
+using Xunit;
+
+namespace MonitorPlugins2.Tests;
+
+/// <summary>MQTT plug-in (cp-mqtt) against mosquitto on a high port: connect, subscribe (wait for SUBACK), publish.</summary>
+public class MqttTests
+{
+    private static Peer StartMosquitto()
+    {
+        var dir = Peer.NewDir();
+        var port = Peer.FreePort();
+        File.WriteAllText(Path.Combine(dir, "mosquitto.conf"), $"listener {port} 127.0.0.1\nallow_anonymous true\n");
+        return Peer.Start(dir, port, "/usr/sbin/mosquitto", $"-c {dir}/mosquitto.conf");
+    }
+
+    private static IReadOnlyDictionary<string, object> Run(int port, string requests) => Hosting.Metric(Hosting.Run("MqttTestMonitor",
+        $"cp-mqtt://127.0.0.1:{port}", new Dictionary<string, object>
+        {
+            ["common.test.max-step-time"] = new Seconds(20),
+            ["cp-mqtt.client-identifier"] = new ClientIdentifier("mivoria-test"),
+            ["common.test.request-post-data"] = new RequestPostData(requests),
+        }));
+
+    [Fact]
+    public void SubscribeAndPublish_WithTimings()
+    {
+        using var broker = StartMosquitto();
+        var metric = Run(broker.Port, "requesttype: subscribe\ntopic: mivoria/test\nrequesttype: publish\ntopic: mivoria/test\nmessage: hello");
+
+        Assert.False(metric.ContainsKey("cp-mqtt.results.error-code"), metric.GetValueOrDefault("cp-mqtt.results.error-code") as string);
+        Hosting.AssertPhases(metric, "common.results.metrics.timeframe.connect", "cp-mqtt.results.metrics.time.subscribe", "cp-mqtt.results.metrics.time.publish");
+        Assert.True((int)metric["cp-mqtt.results.metric.size.publish.message"] > 0);
+    }
+
+    [Fact]
+    public void WildcardPublishTopic_IsInvalidTopic()
+    {
+        using var broker = StartMosquitto();
+        var metric = Run(broker.Port, "requesttype: publish\ntopic: mivoria/#\nmessage: hello");
+
+        Assert.Equal("cp-mqtt.results.error.invalid-topic", metric["cp-mqtt.results.error-code"]);
+        Hosting.AssertPhases(metric, "common.results.metrics.timeframe.connect");
+    }
+}
