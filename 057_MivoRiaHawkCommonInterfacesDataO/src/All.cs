@@ -21,7 +21,14 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// Treats content as as base64 encoded binary data.
     /// </summary>
     Base64 = 2,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        Default = 3,
+        Disabled = 4,
+        UNKNOWN = 5,
+        UTF8 = 6,
+        Undefined = 7,
+        Unknown = 8
+    }
 
   /// <summary>
   /// Indicates what pattern will be used when matching values.
@@ -244,7 +251,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// Sits apart at 131, outside the 101 to 107 range.
     /// </summary>
     FallbackForbidden = 131,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        Other = 132,
+        PingTimeout = 133,
+        PingUnPingableHost = 134
+    }
 
   /// <summary>
   /// Byte-backed. Unknown is zero, so a hop with no classification reads as Unknown.
@@ -270,8 +281,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// A known public network.
     /// </summary>
     Other = 3,
-
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        Public = 4,
+        Undefined = 5
+    }
 
   /// <summary>
   /// Defines the flags available for selection.
@@ -307,7 +320,23 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// remain free.
     /// </summary>
     DeadPath = 1 << 14,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        CityMax = 1,
+        CityMin = 2,
+        CountryMax = 4,
+        CountryMin = 8,
+        Destination = 16,
+        Error = 32,
+        HopMax = 64,
+        HopMin = 128,
+        LatencyMax = 256,
+        LatencyMin = 512,
+        NoError = 1024,
+        PacketLossMax = 2048,
+        PacketLossMin = 4096,
+        TestRunMax = 8192,
+        TestRunMin = 16384
+    }
 
   /// <summary>
   /// Defines tracing sample pricing models.
@@ -630,7 +659,29 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     GooglePixelTablet = 59,
     GooglePixel5a = 60,
     IPad8Gen = 61,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        AndroidPhone = 62,
+        DesktopChrome = 63,
+        DesktopIE = 64,
+        GalaxyNotePhone = 65,
+        GalaxyS6Phone = 66,
+        GalaxyTablet = 67,
+        IPad2Tablet = 68,
+        IPadMiniTablet = 69,
+        IPhone5Phone = 70,
+        IPhone6Phone = 71,
+        IPhone6sPhone = 72,
+        IPhone7Phone = 73,
+        IPhonePhone = 74,
+        KindleFireTablet = 75,
+        LumiaPhone = 76,
+        Nexus4Phone = 77,
+        Nexus7Tablet = 78,
+        NonSpecific = 79,
+        NotInSessionOrInvalid = 80,
+        UNKNOWN = 81,
+        none = None
+    }
 
   /// <summary>
   /// Picks where settings come from. Parent is zero and so is the default.
@@ -641,7 +692,13 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     Specific = 1,
     ParentAndSpecific = 2,
     NoSettings = 3,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        Historical = 4,
+        Inherit = 5,
+        Local = 6,
+        None = 7,
+        Single = 8
+    }
 
   /// <summary>
   /// Defines the chart library to be used to render the given settings.
@@ -894,7 +951,22 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// The problem is unknown.
     /// </summary>
     Unknown = byte.MaxValue,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        CloseTimeout = 59,
+        ConnectFailure = 60,
+        HandshakeFailure = 61,
+        IoFailure = 62,
+        NoError = 63,
+        NoMoreDataItems = 64,
+        NoPermission = 65,
+        PageContentMismatch = 66,
+        ReceiveTimeout = 67,
+        SendFailure = 68,
+        SslHandshakeFailure = 69,
+        TransactionFailure = 70,
+        TransferFailure = 71,
+        UnknownState = 72
+    }
 
   /// <summary>
   /// One bit per week of the month, so several weeks can be chosen. Every week gives 31. There is
@@ -974,7 +1046,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// The problem is unknown.
     /// </summary>
     Unknown = byte.MaxValue,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        ConnectionFailed = 6,
+        ContentMismatch = 7,
+        SystemLimitFailed = 8
+    }
 
   /// <summary>
   /// Defines all valid network modes used for metrics such as link speeds and other performance measures.
@@ -1179,8 +1255,17 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// <summary>
     /// WPT usage for Timeline tests.
     /// </summary>
-    JsonObjectWaterfallData = 4
-  }
+    JsonObjectWaterfallData = 4,
+        // members the BackEndDataObjects code (022/084) uses
+        Default = 5,
+        JsonObjectWaterfallRecord = 6,
+        Lighthouse = 7,
+        NotSet = 8,
+        Step = 9,
+        WebPageTestLighthouse = 10,
+        WebPageTestStepRun = 11,
+        WebPageTestTestRun = 12
+    }
 
   /// <summary>
   /// The view a WPT record came from. None is zero and so is the default.
@@ -1202,8 +1287,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// <summary>
     /// A Lighthouse run.
     /// </summary>
-    Lighthouse = 3
-  }
+    Lighthouse = 3,
+        // members the BackEndDataObjects code (022/084) uses
+        RepeatedRun = 4
+    }
 
   /// <summary>
   /// Status codes for the WPT queue and upload exchange, numbered in sequence up to 42. Unknown is
@@ -1285,8 +1372,50 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// <summary>
     /// Kept apart from the sequential codes so that new codes can be added below it.
     /// </summary>
-    Unknown = 255
-  }
+    Unknown = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        ErrorExists = 256,
+        ErrorInstantWptResultInstantDivisionInvalid = 257,
+        ErrorInstantWptResultNoInstantDivisionId = 258,
+        ErrorInstantWptResultNoInstantTestId = 259,
+        ErrorRequest = 260,
+        ErrorTestKeyMissing = 261,
+        ErrorWptEnqueueKeyFound = 262,
+        ErrorWptEnqueueNoMachineName = 263,
+        ErrorWptEnqueueNoPriority = 264,
+        ErrorWptEnqueueUpdateTypeInvalid = 265,
+        ErrorWptInternalError = 266,
+        ErrorWptMachineNotReady = 267,
+        ErrorWptNodeIdMissing = 268,
+        ErrorWptNodeInactive = 269,
+        ErrorWptNodeIndetifiableInHeader = 270,
+        ErrorWptNodeNonWptType = 271,
+        ErrorWptNodeNotFound = 272,
+        ErrorWptNodeOtherPopulation = 273,
+        ErrorWptNodePriorityInvalid = 274,
+        ErrorWptParametersInvalidFormat = 275,
+        ErrorWptPostData = 276,
+        ErrorWptPostTooLarge = 277,
+        ErrorWptQueueEmpty = 278,
+        ErrorWptQueueInconsistent = 279,
+        ErrorWptResultAlreadyReceived = 280,
+        ErrorWptResultNoRecordTime = 281,
+        ErrorWptResultNoSaasDeviceTypeId = 282,
+        ErrorWptResultNoSaasTestId = 283,
+        ErrorWptResultParsing = 284,
+        ErrorWptResultProcessingOther = 285,
+        ErrorWptResultSaasDivisionInvalid = 286,
+        ErrorWptResultSaasProductInvalid = 287,
+        ErrorWptResultSaasTestIdInvalid = 288,
+        ErrorWptResultTestKeyInvalid = 289,
+        ErrorWptResultTestNotInQueue = 290,
+        ErrorWptUnknownTest = 291,
+        ErrorWptUpdateNoStatusCode = 292,
+        ErrorWptUpdateTestResultsUnSerializable = 293,
+        NotUnderstood = 294,
+        UnableToReadPostData = 295,
+        UnknownError = 296
+    }
   /// <summary>
   /// Option bits sent with a WPT test. Lighthouse is bit 0.
   /// </summary>
@@ -1307,6 +1436,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
   {
     Completed = 0,
     Cancelled = 1,
-    Error = 2
-  }
+    Error = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Failure = 3,
+        OK = 4,
+        Success = 5
+    }
 }

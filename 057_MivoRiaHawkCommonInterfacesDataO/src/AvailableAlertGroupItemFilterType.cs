@@ -26,6 +26,21 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// Use as agent or destination filter type
         /// </summary>
-        Destination
+        Destination,
+        // members the BackEndDataObjects code (022/084) uses
+        AnyDotByTransactionStep = 0,
+        ByTransactionStep = 1,
+        CustomFilter = 2,
+        DestinationNode = 3,
+        Either = 4,
+        HighestSeverityNodeOnly = 5,
+        IpAddress = 6,
+        Last = 7,
+        NodeCidr = 8,
+        RecipientGroup = 9,
+        TransactionStepAll = 10,
+        TransactionStepIndex = 11,
+        TransactionStepType = 12,
+        http_status = 13
     }
 }

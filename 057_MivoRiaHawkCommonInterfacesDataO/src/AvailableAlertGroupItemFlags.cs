@@ -64,5 +64,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Internet Sonar option.
         /// </summary>
         UseOneMinuteIntervals = 2048,
+        // members the BackEndDataObjects code (022/084) uses
+        DoAllInstancesTriggered = 4096,
+        DoCheckForConsecutivity = 8192,
+        DoMatchAllRecords = 16384,
+        DoMatchByAsn = 32768,
+        DoOmitScatterplotImage = 65536,
+        DoTreatAsMovingWindow = 131072,
+        DoTreatAsPageFailure = 262144,
+        DoTriggerByUniqueNodes = 524288,
+        DoUseOneMinuteIntervals = 1048576
     }
 }

@@ -19,5 +19,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Information level.
         /// </summary>
         Information = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Range = 3
     }
 }

@@ -24,5 +24,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Other percentage based trigger.
         /// </summary>
         PercentageOther = 3,
+        // members the BackEndDataObjects code (022/084) uses
+        DeliquencyPercent = 4,
+        Historical = 5,
+        PerRun = 6,
+        Percent = 7,
+        Percentage = 8,
+        Value = 9
     }
 }

@@ -38,5 +38,19 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         [ProtoEnum]
         Csv,
+        // members the BackEndDataObjects code (022/084) uses
+        Customized = 1,
+        CustomizedData = 2,
+        Disabled = 3,
+        FormatNotAvailable = 4,
+        HarAgent = 5,
+        HawkApertureRealTimeAlerts = 6,
+        Manual = 7,
+        Message = 8,
+        OneAlertPerPostJson = 9,
+        TEXT = 10,
+        Template = 11,
+        Undefined = 12,
+        Unknown = 13
     }
 }

@@ -24,5 +24,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// The template is a RUM template.
         /// </summary>
         RUM = 4,
+        // members the BackEndDataObjects code (022/084) uses
+        Data = 5,
+        Generic = 6,
+        MicrosoftTeams = 7
     }
 }

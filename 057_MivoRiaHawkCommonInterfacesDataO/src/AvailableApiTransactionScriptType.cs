@@ -28,6 +28,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// JSON Browsing.
         /// </summary>
-        JSON = 5
+        JSON = 5,
+        // members the BackEndDataObjects code (022/084) uses
+        MultiStepChainableJavascript = 6,
+        SingleStepTransactionalJavascript = 7
     }
 }

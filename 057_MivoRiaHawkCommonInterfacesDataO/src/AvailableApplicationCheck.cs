@@ -28,5 +28,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Check a specific notification on necessity to aggregate observations after they're recalculated.
         /// </summary>
         CanAggregateObservations = 1 << 2,
+        // members the BackEndDataObjects code (022/084) uses
+        DoNotCheckOnNoData = 1,
+        DoNotWaitForImprovement = 2,
+        DoObservationAggregation = 4
     }
 }

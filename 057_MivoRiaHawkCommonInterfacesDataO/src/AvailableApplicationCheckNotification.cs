@@ -24,5 +24,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Indicates notification by API.
         /// </summary>
         Api = 1 << 1,
+        // members the BackEndDataObjects code (022/084) uses
+        HawkMonitorNotificationApi = 1
     }
 }

@@ -162,5 +162,32 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         [ProtoEnum]
         CloudCaptureServer = 25,
+        // members the BackEndDataObjects code (022/084) uses
+        BackHault = 26,
+        Bandwidth = 27,
+        Bgp = 28,
+        Branch = 29,
+        CPServer = 30,
+        CaptureAgent = 31,
+        CaptureServerSynthetic = 32,
+        Collocated = 33,
+        Feeder = 34,
+        Fundamental = 35,
+        GlimpseResults = 36,
+        HawkAgentService = 37,
+        HawkDataServer = 38,
+        HawkDataServerAgent = 39,
+        HawkGuiBrowser = 40,
+        Host = 41,
+        Manager = 42,
+        MonitorScheduleServer = 43,
+        PromethuesExporter = 44,
+        Results = 45,
+        SyntheticAgent = 46,
+        SyntheticNode = 47,
+        SyntheticPreloadServer = 48,
+        TraceRouteServer = 49,
+        Wpt = 50,
+        XMLReport = 51
     }
 }

@@ -27,5 +27,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         [ProtoEnum]
         Specific = 3,
+        // members the BackEndDataObjects code (022/084) uses
+        Internet = 4,
+        LatestSnapshot = 5,
+        PreviousStable = 6,
+        ResolveIfPossible = 7
     }
 }

@@ -45,5 +45,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Represents the authentication that allows for use of other mechanisms.
         /// </summary>
         Negotiate,
+        // members the BackEndDataObjects code (022/084) uses
+        Form = 1
     }
 }

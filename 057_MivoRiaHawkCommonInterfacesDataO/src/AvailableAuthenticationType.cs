@@ -14,5 +14,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Represents a token based type of token validation step.
         /// </summary>
         Token,
+        // members the BackEndDataObjects code (022/084) uses
+        Basic = 1,
+        Header = 2,
+        HttpDigest = 3,
+        Normal = 4,
+        Protocol = 5
     }
 }

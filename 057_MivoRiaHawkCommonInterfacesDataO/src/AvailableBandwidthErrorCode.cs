@@ -29,5 +29,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// The test could not be performed.
         /// </summary>
         UploadEstimationFailed = 4,
+        // members the BackEndDataObjects code (022/084) uses
+        BandwidthNoError = 5
     }
 }

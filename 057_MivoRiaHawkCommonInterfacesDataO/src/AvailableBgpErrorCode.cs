@@ -44,5 +44,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// An unknown error occurred.
         /// </summary>
         Unknown = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        DnsLookupError = UnresolvedHost,
+        DnsLookupTimeout = 7,
+        NoError = None
     }
 }

@@ -50,5 +50,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Peer result with for unknown error code.
         /// </summary>
         Unknown = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        CreationConnecting = 7,
+        ErrorReceived = 8,
+        HoldTimerExpired = 9,
+        NoError = None,
+        OpenMessageError = 10
     }
 }

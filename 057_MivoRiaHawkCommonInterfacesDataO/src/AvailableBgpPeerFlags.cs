@@ -32,5 +32,13 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Indicate when the node must not use BGP extensions.
         /// </summary>
         Basic = 1 << 3,
+        // members the BackEndDataObjects code (022/084) uses
+        StandardIPv4 = 1,
+        StandardIPv6 = 2,
+        V4Multicast = 4,
+        V4Unicast = 8,
+        V4v6MP = 16,
+        V6Multicast = 32,
+        V6Unicast = 64
     }
 }

@@ -10,6 +10,10 @@ public enum AvailableBgpPeerResendStatus : byte
 /// shifts the stored numbers.
 /// </summary>
 FullStateSpecific,
-FullStateTotal
-}
+FullStateTotal,
+        // members the BackEndDataObjects code (022/084) uses
+        AckResend = 0,
+        NeedsResend = 1,
+        None = 2
+    }
 }

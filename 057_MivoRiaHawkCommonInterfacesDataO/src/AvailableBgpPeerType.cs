@@ -10,6 +10,11 @@ public enum AvailableBgpPeerType : byte
 /// </summary>
 IPv4 = 1,
 IPv6,
-IPv4And6
-}
+IPv4And6,
+        // members the BackEndDataObjects code (022/084) uses
+        Both = 2,
+        V4Only = 3,
+        V4v6 = 4,
+        V6Only = 5
+    }
 }

@@ -9,6 +9,11 @@ public enum AvailableBgpPushStatus : byte
 /// Stored as a byte; FullStateOnly must stay 1 wherever the value is persisted or exchanged.
 /// </summary>
 Default = 0,
-FullStateOnly = 1
-}
+FullStateOnly = 1,
+        // members the BackEndDataObjects code (022/084) uses
+        OutlyingData = 2,
+        ProvidingCompleteStateOnly = 3,
+        Unknown = 4,
+        WithdrawalMoreSpecificFromLessSpecific = 5
+    }
 }

@@ -18,6 +18,8 @@ Valid = 1,
 /// <summary>
 /// Invalid
 /// </summary>
-Invalid = 2
-}
+Invalid = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Unknown = 3
+    }
 }

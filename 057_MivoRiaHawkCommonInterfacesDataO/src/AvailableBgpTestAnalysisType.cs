@@ -8,6 +8,8 @@ public enum AvailableBgpTestAnalysisType : byte
 /// <summary>
 /// Only member, so the zero default of any byte field reads as SubnetAnalysis.
 /// </summary>
-SubnetAnalysis = 0
-}
+SubnetAnalysis = 0,
+        // members the BackEndDataObjects code (022/084) uses
+        BestPath = 1
+    }
 }

@@ -10,6 +10,9 @@ public enum AvailableCertificateType
 /// </summary>
 Client = 0,
 Root = 1,
-SSO = 2
-}
+SSO = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        CertificateAuthority = 3,
+        CertificatePrivateKey = 4
+    }
 }

@@ -13,6 +13,13 @@ ChildrenChecking = 3,
 MetricTimingSeconds = 4,
 MetricTimingMicroSeconds = 5,
 ForGlimpseFlex = 6,
-FormatJson = 7
-}
+FormatJson = 7,
+        // members the BackEndDataObjects code (022/084) uses
+        ApplyInsightDimensionsToChildren = 8,
+        DataFormatHTTPHeaderKey = 9,
+        DataFormatUsePathJSON = 10,
+        MetricIsCounter = 11,
+        MetricIsMicroSeconds = 12,
+        MetricIsSeconds = 13
+    }
 }

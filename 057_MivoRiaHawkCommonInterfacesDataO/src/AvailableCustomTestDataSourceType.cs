@@ -19,6 +19,12 @@ HttpHeader = 0,
 HttpContent = 1,
 
 [ProtoEnum]
-PerformanceMark = 2
-}
+PerformanceMark = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Default = 3,
+        Header = 4,
+        HttpContentResponse = 5,
+        HttpHeadersResponse = 6,
+        InsightModuleData = 7
+    }
 }

@@ -15,6 +15,11 @@ public enum AvailableCustomTestDataType
 Dimension = 0,
 
 [ProtoEnum]
-Metric = 1
-}
+Metric = 1,
+        // members the BackEndDataObjects code (022/084) uses
+        BrandPerformanceIndicator = 2,
+        BrandPerformanceTracepoint = 3,
+        LightStream = 4,
+        Partition = 5
+    }
 }

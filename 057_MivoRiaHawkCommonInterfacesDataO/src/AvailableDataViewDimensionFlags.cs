@@ -126,6 +126,20 @@ PageBy = 262144,
 /// Treat multi-value dimensions as a comma separated list in an ARRAY_TO_STRING function . For ex: treat tag. Without this flag treat multi-value dimensions
 /// as a JSON array
 /// </summary>
-CombineMultiValue = 524288
-}
+CombineMultiValue = 524288,
+        // members the BackEndDataObjects code (022/084) uses
+        FilterCombineMultiValue = CombineMultiValue,
+        FilterExclude = IsFilterExclude,
+        FilterJsonArray = IsFilterJsonArray,
+        FilterQueryString = IsFilterQueryString,
+        FilterSingleRegex = 2097152,
+        IncludeDerivedDenormalizedKeys = 4194304,
+        IsFilterIdBased = 8388608,
+        IsFilterNumeric = 16777216,
+        IsFilterReplacementBased = TreatAsReplacementFilter,
+        IsFilterToActiveRecords = FilterToActiveRecords,
+        IsFilterWildcard = IsFilterRegex,
+        NoCallableKeys = 33554432,
+        SuppressDashboardSummaryReport = 67108864
+    }
 }

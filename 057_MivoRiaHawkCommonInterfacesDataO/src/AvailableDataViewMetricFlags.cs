@@ -21,6 +21,9 @@ IsFilterExclude = 2,
 /// <summary>
 /// This flag indicates if the metric should be shown by the parent UI by default.
 /// </summary>
-IsMetricDefault = 4
-}
+IsMetricDefault = 4,
+        // members the BackEndDataObjects code (022/084) uses
+        FilterExclude = 8,
+        FilterOnly = 16
+    }
 }

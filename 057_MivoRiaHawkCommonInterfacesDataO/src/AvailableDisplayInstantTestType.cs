@@ -22,6 +22,8 @@ Ntp = 14,
 Imap = 15, 
 Mqtt = 16,
 Ssl = 18,
-Bandwidth = 22
-}
+Bandwidth = 22,
+        // members the BackEndDataObjects code (022/084) uses
+        HttpPost = 23
+    }
 }

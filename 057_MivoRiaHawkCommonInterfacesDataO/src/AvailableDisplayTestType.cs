@@ -35,6 +35,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		TransactionRecorder = 27,
 		Latency = 28,
 		WptDetailedWebPage = 29,
-		WptDetailedCustomScript = 30
-	}
+		WptDetailedCustomScript = 30,
+        // members the BackEndDataObjects code (022/084) uses
+        BackBomb = 31,
+        Browser = 32,
+        BrowserScript = 33,
+        BrowserTransactional = 34,
+        MobileTransactional = 35,
+        Pinned = 36,
+        SingleObject = 37,
+        SyntheticPublicKeyPrimary = 38,
+        TransactionalEmailRoundTrip = 39,
+        TransactionalEmailSend = 40,
+        Unknown = 41,
+        VoiceTransactional = 42,
+        WebPageTestTransactionAccelerated = 43
+    }
 }

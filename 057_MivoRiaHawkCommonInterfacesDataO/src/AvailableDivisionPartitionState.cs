@@ -10,6 +10,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		TransitionDelta = 2,
 		Finalize = 3,
 		Complete = 4,
-		Failure = 5
-	}
+		Failure = 5,
+        // members the BackEndDataObjects code (022/084) uses
+        Catchup = 6,
+        PromoteFailover = 7,
+        SyncMaster = 8,
+        SyncSlave = 9
+    }
 }

@@ -264,6 +264,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		Unassigned252 = 252,
 		Unassigned253 = 253,
 		QClassNone = 254,
-		QClassAny = 255
-	}
+		QClassAny = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        In = IN,
+        Internet = 256
+    }
 }

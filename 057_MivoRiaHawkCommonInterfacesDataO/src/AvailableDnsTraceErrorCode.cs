@@ -90,6 +90,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		SocketErrorTryAgain = 244,
 		SocketErrorNoRecovery = 245,
 		SocketErrorNoData = 246,
-		SocketErrorUnknown = byte.MaxValue
-	}
+		SocketErrorUnknown = byte.MaxValue,
+        // members the BackEndDataObjects code (022/084) uses
+        CustomDnsTraceServerAddress = 247,
+        CustomServerRecord = 248
+    }
 }

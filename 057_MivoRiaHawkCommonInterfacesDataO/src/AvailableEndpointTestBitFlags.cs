@@ -9,6 +9,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 	public enum AvailableEndpointTestBitFlags : byte
 	{
 		None = 0,
-		TcpTraceRouteFallbackToIcmp = 1
-	}
+		TcpTraceRouteFallbackToIcmp = 1,
+        // members the BackEndDataObjects code (022/084) uses
+        BigObject = 2
+    }
 }

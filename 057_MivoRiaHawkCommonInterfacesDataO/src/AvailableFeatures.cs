@@ -76,6 +76,30 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		/// <summary>
 		/// This is the highest bit still usable without turning the value negative.
 		/// </summary>
-		SonarEnabled = 0x4000000000000000L
-	}
+		SonarEnabled = 0x4000000000000000L,
+        // members the BackEndDataObjects code (022/084) uses
+        // older names of features above
+        CaptureHeaders = CaptureHttpHeaders,
+        CaptureResponseContent = CaptureResponseContentOrMetaData,
+        Filmstrip = CaptureFilmstrip,
+        FinalBrowserSnapshot = CaptureTestEndScreenshot,
+        UnlimitedUrlLength = SyntheticPageUrlTruncationDisabled,
+        // older per-type features with no bit of their own in this full enum: they share the
+        // unused bit 0 (value 1)
+        CaptureDetailCertificate = 1L,
+        MonitorTypeDnsQuery = 1L,
+        MonitorTypeDnsSoa = 1L,
+        MonitorTypeDnsTrace = 1L,
+        MonitorTypeFtpDownLoad = 1L,
+        MonitorTypeHttp = 1L,
+        MonitorTypePing = 1L,
+        NetworkSynthetic1G = 1L,
+        NetworkSynthetic2G = 1L,
+        NetworkSynthetic3G = 1L,
+        NetworkSynthetic4G = 1L,
+        NetworkSynthetic5G = 1L,
+        NetworkSyntheticIpv6 = 1L,
+        RequestServerPingByDeviceHost = 1L,
+        SyntheticAddtoMaxTestSize = 1L
+    }
 }

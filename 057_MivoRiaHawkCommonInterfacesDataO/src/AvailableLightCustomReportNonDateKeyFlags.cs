@@ -81,5 +81,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Display as full text.
         /// </summary>
         DisplayAsFullText=32,
+        // members the BackEndDataObjects code (022/084) uses
+        ApplyTopDimensions = 64,
+        FilterByValue = 128,
+        SortByValueAscending = 256,
+        SortByValueDescending = 512
     }
 }

@@ -23,5 +23,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Allow this node to apply restricted cloud data.
         /// </summary>
         AllowCloudRestrictedData=2,
+        // members the BackEndDataObjects code (022/084) uses
+        AuthorizedSecureProcessing = 4
     }
 }

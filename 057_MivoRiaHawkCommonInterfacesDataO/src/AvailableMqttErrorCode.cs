@@ -73,6 +73,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// We failed to reply or handle the request.
         /// </summary>
-        Unknown=255
+        Unknown=255,
+        // members the BackEndDataObjects code (022/084) uses
+        MqttConnect = ConnectionFailure,
+        MqttDns = DnsFailure,
+        MqttInternal = 8,
+        MqttInvalidRequest = InvalidRequest,
+        MqttInvalidTopic = InvalidTopic,
+        MqttNetwork = 9,
+        MqttProtocol = 10,
+        MqttPublish = PublishFailure,
+        MqttSslProtocol = 15,
+        MqttSubscribe = SubscribeFailure,
+        MqttTimeout = Timeout,
+        MqttTransactionFailed = 16,
+        MqttUnknown = Unknown
     }
 }

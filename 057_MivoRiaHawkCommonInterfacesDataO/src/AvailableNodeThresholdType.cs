@@ -16,6 +16,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// NodeAgainstNodeAverage=2.
         /// </summary>
-        NodeAgainstNodeAverage = 2
+        NodeAgainstNodeAverage = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        NotUsed = 3
     }
 }

@@ -21,5 +21,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         [DataTablePartitionKey("w")]
         [TestDataTablePartitionKey("wut", "wut")]
         Wpt = 3,
+        // members the BackEndDataObjects code (022/084) uses
+        BgpNode = 4,
+        Glimpse = 5,
+        Normal = 6,
+        Realuser = RealUser,
+        Synthentic = 7
     }
 }

@@ -58,5 +58,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         IcmpError = 11044,
         DestinationScopeMismatch = 11045,
         IpGeneralFailure = 11050,
+        // members the BackEndDataObjects code (022/084) uses
+        ERROR_SYNTH_LOADBALANCING = 11051,
+        Error_Probe_Failure = 11052,
+        None = 11053,
+        PingErrorUnknown = 11054,
+        Timeout = 11055
     }
 }

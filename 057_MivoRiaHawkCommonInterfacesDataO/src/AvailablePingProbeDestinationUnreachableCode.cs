@@ -34,6 +34,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// Additional code (Not originally defined) indicating success.
         /// </summary>
-        Success = 255
+        Success = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        Other = 253,
+        SuccessValue = Success
     }
 }

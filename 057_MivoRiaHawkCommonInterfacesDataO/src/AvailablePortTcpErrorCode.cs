@@ -31,6 +31,28 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         SocketError = 70,
 
-        Unknown = byte.MaxValue
+        Unknown = byte.MaxValue,
+        // members the BackEndDataObjects code (022/084) uses
+        AddressNotConnected = 71,
+        ConnectRequestFailed = 72,
+        ConnectionResultFailed = 73,
+        Dns = 74,
+        ObjectContentSystem = 75,
+        PageContentContainsString = 76,
+        PageContentDoesNotContainString = 77,
+        PageContentInvalidKey = 78,
+        PageContentInvalidRanges = 79,
+        PageContentInvalidSignature = 80,
+        PageContentInvalidSize = 81,
+        PageContentTooSmall = 82,
+        PageContentXPathExists = 83,
+        ReceiveConnectionClosed = 84,
+        ReceiveResultFailed = 85,
+        ScriptCategoryError = 86,
+        SendConnectionClosed = 87,
+        SendResultFailed = 88,
+        SslTimeHandshake = 89,
+        SslTimeResultFailed = 90,
+        WebSocket = 91
     }
 }

@@ -8,6 +8,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         EnterpriseAgentProxy,
         Direct,
         Static,
-        ProxyAutoConfig
+        ProxyAutoConfig,
+        // members the BackEndDataObjects code (022/084) uses
+        PAC = 0,
+        TCP = 1
     }
 }

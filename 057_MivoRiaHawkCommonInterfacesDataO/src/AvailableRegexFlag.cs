@@ -41,5 +41,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Example: "*hello" ==> "^.*hello$"
         /// </summary>
         EndsWith = 16,
+        // members the BackEndDataObjects code (022/084) uses
+        StringRegexContains = 32,
+        StringRegexEndsWith = 64,
+        StringRegexExact = 128,
+        StringRegexStartsWith = 256
     }
 }

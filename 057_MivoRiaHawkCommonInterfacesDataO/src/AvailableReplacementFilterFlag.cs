@@ -17,5 +17,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         UsePattern = 1,
         UseGroup = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Full = 3,
+        PartialRegexPattern = 4
     }
 }

@@ -23,5 +23,14 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         RequestBlock,
         RequestDelay,
         DnsResolverOverride,
+        // members the BackEndDataObjects code (022/084) uses
+        AcceptCharset = AcceptCharSet,
+        CustomHeader = 0,
+        HTTP_COOKIE = 1,
+        MivoriaMultiRequests = 2,
+        Referrer = 3,
+        UNKNOWN = 4,
+        other = 5,
+        user_agent = 6
     }
 }

@@ -7,6 +7,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     {
         Location,
         City,
-        ISP
+        ISP,
+        // members the BackEndDataObjects code (022/084) uses
+        Disabled = 0,
+        InternetServiceProvider = 1,
+        LocationFacility = 2,
+        NetworkSkip = 3,
+        None = 4,
+        Sequential = 5,
+        SyntheticLocation = 6,
+        Unknown = 7
     }
 }

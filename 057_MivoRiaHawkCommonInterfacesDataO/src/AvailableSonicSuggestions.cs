@@ -28,5 +28,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         inlineSmallCss,
         AvoidMixedSecureInsecureContent,
         ServeScaledImages,
+        // members the BackEndDataObjects code (022/084) uses
+        EnableCompression = 2,
+        LeverageBrowserCaching = 3,
+        MainResourceServerResponseTime = 4,
+        MinifyResources = 5,
+        MinimizeRenderBlockingResources = 6,
+        OptimizeImages = 7
     }
 }

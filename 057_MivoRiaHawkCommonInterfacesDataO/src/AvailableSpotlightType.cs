@@ -20,5 +20,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         NetworkOutage,
         SmartboardRca,
         RumMobileTrendshift,
+        // members the BackEndDataObjects code (022/084) uses
+        ActiveFirewall = 2,
+        ActiveGPOC = 3,
+        App = 4,
+        BGPIPChange = 5,
+        Backbone = 6,
+        CDNGPOC = 7,
+        DNSSmoke = 8,
+        Default = 9,
+        HTTPSmoke = 10,
+        RUMActiveGPOC = 11,
+        RUMBackbone = 12,
+        RootCause = 13,
+        Undefined = 14,
+        WebPerformance = 15
     }
 }

@@ -14,6 +14,31 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Any = 6,
         Bgp = 7,
         WebPageTest = 8,
-        EnterpriseLight = 9
+        EnterpriseLight = 9,
+        // members the BackEndDataObjects code (022/084) uses
+        Agent = 10,
+        All = 11,
+        AllPrivate = 12,
+        BroadbandOnly = 13,
+        CLOUD = 14,
+        Cellular = 15,
+        DC_NODE = 16,
+        EnterpriseCloud = 17,
+        External = 18,
+        ExternalBrowser = 19,
+        Hyperfiber = 20,
+        IPv6 = 21,
+        None = 22,
+        Original = 23,
+        ROUTING = 24,
+        RepresentativeWirelessOnly = 25,
+        TRACE_ROUTE = 26,
+        Unknown = 27,
+        WiFi = 28,
+        Wireless1G = 29,
+        Wireless2G = 30,
+        Wireless3G = 31,
+        Wireless4G = 32,
+        Wireless5G = 33
     }
 }

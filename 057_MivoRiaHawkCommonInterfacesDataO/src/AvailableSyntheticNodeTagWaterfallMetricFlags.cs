@@ -34,5 +34,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         IsCriticalPath = 0x00000800,
         
         HasRedirectNeedsConfirmation = 0x00001000,
+        // members the BackEndDataObjects code (022/084) uses
+        CaptureHeaders = 131072,
+        CaptureResponseContent = 262144,
+        CapturedContent = 524288,
+        CapturedHeaders = 1048576,
+        CriticalPath = 2097152,
+        HttpVersion1_1Used = 4194304,
+        HttpVersion1_2Used = 8388608,
+        HttpVersion1_3Used = 16777216,
+        IsDeflate = 33554432,
+        IsFromPrecedingStep = 67108864,
+        IsPreviousStep = 134217728,
+        KeepAliveEnabledCalculated = 268435456,
+        RedirectNeedsConfirmation = 536870912,
+        RequestHeadersCaptured = 1073741824
     }
 }

@@ -29,8 +29,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// Indicates that the desire is to use ProtoBuf format. This is not currently implemented, 
     /// but was one of many formats experimented with for the RUM service.
     /// </summary>
-    ProtoBuf = 2
-  }
+    ProtoBuf = 2,
+        // members the BackEndDataObjects code (022/084) uses
+        Binary = 3,
+        Json = 4,
+        MessagePack = 5
+    }
 
   /// <summary>
   /// Numbering starts at 1, so zero is not a database.
@@ -42,8 +46,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     InternetPulse = 3,
     Sonar = 4,
     Tracing = 5,
-    Synthetic = 6
-  }
+    Synthetic = 6,
+        // members the BackEndDataObjects code (022/084) uses
+        RealUser = 7,
+        RealUserNew = 8,
+        RealUserSecondary = 9
+    }
 
   /// <summary>
   /// Zero means the table has no sub-type. Each sub-type name starts with its parent's prefix,
@@ -692,7 +700,40 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// Returns a variables parameters set.
     /// </summary>
     Var,
-  }
+        // members the BackEndDataObjects code (022/084) uses
+        Asn = 0,
+        AsnNumber = 1,
+        City = 2,
+        Continent = 3,
+        Country = 4,
+        DivisionGlobalVariable = 5,
+        HelperUrlAuthority = 6,
+        HelperUrlAuthorityPathAndQuery = 7,
+        HelperUrlHostname = 8,
+        HelperUrlPath = 9,
+        HelperUrlPathAndQuery = 10,
+        HelperUrlQuery = 11,
+        Ip = 12,
+        Isp = 13,
+        RandomInt = 14,
+        RandomString = 15,
+        State = 16,
+        SyntheticLocationId = 17,
+        SyntheticLocationIpAddress = 18,
+        SyntheticLocationLatitude = 19,
+        SyntheticLocationLongitude = 20,
+        SyntheticLocationName = 21,
+        SyntheticLocationNetworkType = 22,
+        TestReferenceRoundRobin = 23,
+        TestReferenceRoundRobinDivisibleByInterval = 24,
+        Timestamp = 25,
+        Timestamp1 = 26,
+        TimestampDate = 27,
+        TimestampDateTime = 28,
+        TimestampEpoch = 29,
+        UserControlledPassword = 30,
+        UserControlledUsername = 31
+    }
 
   /// <summary>
   /// The time parts a Time macro can emit. The names are the tokens themselves, so renaming one
@@ -787,8 +828,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// <summary>
     /// An image type of unknown.
     /// </summary>
-    Unknown = 5
-  }
+    Unknown = 5,
+        // members the BackEndDataObjects code (022/084) uses
+        Optimized = 6,
+        Other = 7
+    }
 
   /// <summary>
   /// Implicit numbers: QueueFull is 0, NoValue is 1 and NoResponse is 2.
@@ -797,8 +841,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
   {
     QueueFull,
     NoValue,
-    NoResponse
-  }
+    NoResponse,
+        // members the BackEndDataObjects code (022/084) uses
+        Client = 0,
+        Server = 1
+    }
 
   /// <summary>
   /// Shared constants for real user ingestion headers and report set names.
@@ -976,8 +1023,31 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     Hours6 = 360,
     Hours8 = 480,
     Hours12 = 720,
-    Hours24 = 1440
-  }
+    Hours24 = 1440,
+        // members the BackEndDataObjects code (022/084) uses
+        DayOnly = 1441,
+        EightHoursOnly = 1442,
+        FifteenMinutes = 1443,
+        FiveMinutesOnly = 1444,
+        FourHoursOnly = 1445,
+        FourMinutesOnly = 1446,
+        Minutes0 = 1447,
+        OneHourOnly = 1448,
+        OneMinuteOnly = 1449,
+        RunMinutes1 = 1450,
+        RunMinutes2 = 1451,
+        RunMinutes3 = 1452,
+        RunMinutes5 = 1453,
+        SixHoursOnly = 1454,
+        TenMinutesOnly = 1455,
+        ThirtyMinutesOnly = 1456,
+        ThreeHoursOnly = 1457,
+        ThreeMinutesOnly = 1458,
+        TwelveHoursOnly = 1459,
+        TwentyMinutesOnly = 1460,
+        TwoHoursOnly = 1461,
+        TwoMinutesOnly = 1462
+    }
 
   /// <summary>
   /// Implicit numbers from None = 0 up to OK = 5. The order is significant, so append new states
@@ -990,8 +1060,26 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     Response,
     ResponseRetry,
     ResponseRecovered,
-    OK
-  }
+    OK,
+        // members the BackEndDataObjects code (022/084) uses
+        EventualSuccess = 0,
+        Late = 1,
+        OKSlippageResponse = 2,
+        OnTime = 3,
+        Recovered = 4,
+        RequestSlippage = 5,
+        ResponseSlippage = 6,
+        Retried = 7,
+        Retry = 8,
+        RetryFailure = 9,
+        RetryGiven = 10,
+        RetrySuccess = 11,
+        RuntimeResponseNeeded = 12,
+        RuntimeResponseRetry = 13,
+        ScheduleSkipped = 14,
+        SlippageRequest = 15,
+        Undefined = 16
+    }
 
   /// <summary>
   /// Starts at 1 and counts upward, so InternetSonarIsp is 4. Byte-backed, and zero is not a valid

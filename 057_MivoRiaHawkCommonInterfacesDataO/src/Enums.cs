@@ -66,6 +66,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         DownloadFile,
         UploadFile,
         DeleteFile,
+        // members the BackEndDataObjects code (022/084) uses
+        IsFtpUploadTypeFileBased = 1,
+        UploadGenerated = 2,
+        UploadTest = 3
     }
 
     /// <summary>
@@ -161,7 +165,51 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         #endregion
 
-        Unknown = 255
+        Unknown = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        AppendAccessDenied = 59,
+        AppendFailed = 60,
+        AppendNoSuchFileOrDirectory = 61,
+        ContentDoesNotMatch = 62,
+        ContentMatchFailure = 63,
+        ContentMatchNotFound = 64,
+        ContentMinimumFailure = 65,
+        CouldNotCreateConnectionStreams = 66,
+        DeleteFileAccessDenied = 67,
+        DeleteFileFailed = 68,
+        DeleteFileNoSuchFileOrDirectory = 69,
+        DeleteFileUnknown = 70,
+        DnsLookupFailed = 71,
+        ErrorConnection = 72,
+        FtpLoginAccessDenied = 73,
+        FtpLoginNoSuchUsr = 74,
+        FtpLoginPasswordInvalid = 75,
+        FtpLoginUnknown = 76,
+        ObjectContentSystemError = 77,
+        PageContentBufferTooLarge = 78,
+        PageContentBufferTooSmall = 79,
+        PageContentDoesNotMatch = 80,
+        PageContentStreamCorrupt = 81,
+        PageContentStreamRead = 82,
+        SecurityHandshakeFailed = 83,
+        SizeAccessDenied = 84,
+        SizeFailed = 85,
+        SizeNoSuchFileOrDirectory = 86,
+        SizeUnknown = 87,
+        StorAccessDenied = 88,
+        StorFailed = 89,
+        StorNoSuchFileOrDirectory = 90,
+        TcpConnectionMode = 91,
+        TcpConnectionRefused = 92,
+        TcpTimeOut = 93,
+        TcpUnknown = 94,
+        TransferAccessDenied = 95,
+        TransferFailed = 96,
+        TransferNoSuchFileOrDirectory = 97,
+        TransferPassiveTryinInterrupted = 98,
+        TransferPipeFailed = 99,
+        TransferUnknown = 100,
+        UserInitiated = 101
     }
     #endregion
 
@@ -179,6 +227,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         GeoIpAlwaysNoFallBack,
         GeoIpAlwaysMaxMind,
         AgentMaxMind,
+        // members the BackEndDataObjects code (022/084) uses
+        All = 1,
+        CITY_COUNTRY_STATE_ASN = 2,
+        None = 3,
+        PrimaryGeoSecondaryNetwork = 4,
+        PrimaryNetworkSecondaryGeo = 5,
+        PrimarySecondaryGeo = 6,
+        SecondaryGeoPrimaryNetwork = 7,
+        SecondaryPrimaryGeo = 8
     }
 
     #endregion
@@ -311,7 +368,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>Cancellation of existing Event.</summary>
         Cancel,
         /// <summary>Completion of existing Event.</summary>
-        Finish
+        Finish,
+        // members the BackEndDataObjects code (022/084) uses
+        NoGlimpseEvent = 1
     }
 
     public enum AvailableGlimpseHistogramType: int
@@ -595,7 +654,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Browser,
         OS,
         MobileDevice,
-        MobileBrand
+        MobileBrand,
+        // members the BackEndDataObjects code (022/084) uses
+        Device = 1,
+        Mobile = 2,
+        OperatingSystem = 3
     }
 
     public enum AvailableGlimpseViewType: int
@@ -700,6 +763,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         BenchmarkTest,
 
         PrivateBenchmark,
+        // members the BackEndDataObjects code (022/084) uses
+        EndUser = 2,
+        EventWebforms = 3,
+        InstantTest = 4,
+        RealUserWeb = 5,
+        SiteSonar = 6
     }
 
     [Flags]
@@ -841,6 +910,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// A DNS Resolver, typically used with services providing DNS resolution such as Cisco Umbrella, Google DNS, etc
         /// </summary>
         DnsResolver,
+        // members the BackEndDataObjects code (022/084) uses
+        Undefined = 0,
+        Unknown = 1
     }
 
     #endregion
@@ -852,6 +924,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         None = 0,
         MicrosoftTeams = 1,
         Zoom,
+        // members the BackEndDataObjects code (022/084) uses
+        NotAvailable = 2
     }
 
     #endregion
@@ -1051,6 +1125,21 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         #endregion
 
         Unknown = 255,
+        // members the BackEndDataObjects code (022/084) uses
+        Authentication = 59,
+        Command = 60,
+        CommandAlertCondition = 61,
+        Connection = 62,
+        Dns = 63,
+        ExceedsMaxSize = 64,
+        Login = 65,
+        Logout = 66,
+        NoContent = 67,
+        NoError = 68,
+        PageContentAlertCondition = 69,
+        Redirects = 70,
+        Select = 71,
+        TLS = 72
     }
 
     #endregion
@@ -1106,6 +1195,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         [ProtoBuf.ProtoEnum]
         Custom = 16,
+        // members the BackEndDataObjects code (022/084) uses
+        DiskUsage = 17,
+        HttpInsightCustom = 18,
+        HttpInsightMachineName = 19,
+        HttpInsightMachineOSName = 20,
+        HttpInsightMachineProcessorCount = 21,
+        HttpInsightMachineUpTimeSec = 22,
+        HttpInsightProcessIsBuildTypeRelease = 23,
+        HttpInsightProcessName = 24,
+        HttpInsightProcessUpTimeSec = 25,
+        HttpInsightProcessUserName = 26,
+        HttpInsightProcessVersion = 27,
+        WebBuilderElement = 28,
+        WebBuilderVariable = 29
     }
 
     #endregion
@@ -1253,6 +1356,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Replace,
         Add,
         Subtract,
+        // members the BackEndDataObjects code (022/084) uses
+        Exclude = 1
     }
 
     public enum AvailableInternetServiceRegion: byte
@@ -1311,6 +1416,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Finance,
 
         Monitoring,
+        // members the BackEndDataObjects code (022/084) uses
+        PrimaryInternetService = 1
     }
 
     #endregion
@@ -1364,6 +1471,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Minor,
         Major,
         Critical,
+        // members the BackEndDataObjects code (022/084) uses
+        Ignore = 1
     }
 
     public enum AvailableIsDownIncidentType: int
@@ -1371,6 +1480,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         None = 0,
         Incident,
         Outage,
+        // members the BackEndDataObjects code (022/084) uses
+        Ignore = 1
     }
 
     #endregion
@@ -1456,6 +1567,18 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Minutes5,
         Minutes10,
         Minutes30,
+        // members the BackEndDataObjects code (022/084) uses
+        Daily = 1,
+        Hourly = 2,
+        Interval10Minutes = 3,
+        Interval30Minutes = 4,
+        Interval5Minutes = 5,
+        Monthly = 6,
+        MonthlyWeekday = 7,
+        Quarterly = 8,
+        QuarterlyWeekday = 9,
+        Weekday = 10,
+        Weekly = 11
     }
 
     #endregion

@@ -66,7 +66,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Factories
             client.Port = url.Port < 1 ? (int)InternetPort.Ftp : url.Port;
             client.ConnectTimeout = (int)sessionPolicy.MaxConnectionTimeout;
             client.DataConnectionType = sessionPolicy.IsPassive ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
-            client.EncryptionMode = encryptionMode;
+            client.EncryptionMode = (FtpEncryptionMode)encryptionMode;
             client.ReadTimeout = (int)sessionPolicy.MaxSendAndRecieveTimeout;
             client.DownloadRateLimit = (uint)sessionPolicy.ReadBufferSize;
             client.DataConnectionConnectTimeout = (int)sessionPolicy.MaxConnectionTimeout;

@@ -181,7 +181,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
             {
                 // The handler must be attached before Connect so the greeting and login exchange
                 // appear in the transcript.
-                _ftpClient.OnLogEvent = OnLogEvent;
+                ((FluentFTP.FtpClient)_ftpClient).OnLogEvent = OnLogEvent;
             }
         }
 
@@ -389,7 +389,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
                 var uploadTask = client.UploadAsync(
                     randomStream,
                     remotePath,
-                    FtpExists.Overwrite,
+                    FtpRemoteExists.Overwrite,
                     false,
                     null,
                     cancellationToken);
@@ -400,7 +400,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
 
                 // A false result still records the payload length, together with the
                 // upload-failure message key, and does not throw.
-                if (uploadTask.Result)
+                if (uploadTask.Result == FtpStatus.Success)
                 {
                     // The length of the random stream is the number of bytes sent, since the
                     // stream is built from a fixed buffer.

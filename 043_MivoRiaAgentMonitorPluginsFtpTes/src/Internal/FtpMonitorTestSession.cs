@@ -29,7 +29,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
         private Uri _currentUrl;
 
         public FtpMonitorTestSession(FtpMonitorContext context, IFtpUrlProcessor urlProcessor, CancellationToken cancellationToken)
-            : base("MivoRia File Transfer Protocol (FTP) Test Monitor", context.LoggerServices, Sdk.DataTypes.ResourceManagementStrategy.MaintainOnlyDuringTestProcessing, Monitor.Sdk.Entities.TestResults.Create(context.CurrentTimestamp))
+            : base("MivoRia File Transfer Protocol (FTP) Test Monitor", context.LoggerServices, Sdk.DataTypes.ResourceManagementStrategy.MaintainOnlyDuringTestProcessing, Sdk.Entities.TestResults.Create(context.CurrentTimestamp))
         {
             _context = context;
             _urlProcessor = urlProcessor;

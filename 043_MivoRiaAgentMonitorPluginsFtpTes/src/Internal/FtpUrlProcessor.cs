@@ -15,6 +15,8 @@ using MivoRia.Agent.Monitor.Plugins.SecretsScrubber.Factories;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using FluentFTP;
 using Renci.SshNet.Common;
+using FtpException = MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Exceptions.FtpException;
+using FtpResult = MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Entities.FtpResult;
 
 namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal;
 

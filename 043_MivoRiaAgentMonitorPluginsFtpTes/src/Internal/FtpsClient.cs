@@ -4,7 +4,6 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
     using System.Security.Cryptography.X509Certificates;
     using System.Threading;
     using FluentFTP;
-    using FluentFTP.Client.Modules;
     using Agent.Domain.ValueTypes.Time;
     using Entities;
     using Enums;
@@ -43,7 +42,7 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
             // The base receives a null inner client. This replaces it with a secure client built
             // for the given encryption mode.
             _ftpClient = ftpClientFactory.CreateFtpSecureClient(url, sessionPolicy, proxyProvider, encryptionMode);
-            _ftpClient.OnLogEvent = OnLogEvent;
+            ((FluentFTP.FtpClient)_ftpClient).OnLogEvent = OnLogEvent;
             _ftpClient.ValidateCertificate += OnValidateCertificate;
             IgnoreSslErrors = sessionPolicy.IgnoreSslErrors;
         }

@@ -169,14 +169,14 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
 
                 ftpDownloadResult.With(fileSize,
-                    time: time
+                    downloadTiming: time
                 );
             }
             catch (Exception ex)
             {
                 _logger.Debug($"[{_sessionPolicy.TestId}] {nameof(SftpClient)}.{nameof(Download)} {ex}");
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
-                ftpDownloadResult.With(time: time);
+                ftpDownloadResult.With(downloadTiming: time);
                 throw;
             }
         }
@@ -194,13 +194,13 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
                 var attributes = client.GetAttributes(remotePath, cancellationToken);
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
                 // May report a null size when the server returns no attributes.
-                ftpFileSizeResult.With(attributes?.Size, time: time);
+                ftpFileSizeResult.With(attributes?.Size, fileSizeTiming: time);
             }
             catch (Exception ex)
             {
                 _logger.Debug($"[{_sessionPolicy.TestId}] {nameof(SftpClient)}.{nameof(GetFileSize)} {ex}");
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
-                ftpFileSizeResult.With(time: time);
+                ftpFileSizeResult.With(fileSizeTiming: time);
                 throw;
             }
         }
@@ -219,13 +219,13 @@ namespace MivoRia.Agent.Monitor.Plugins.FtpTestMonitor.Internal
                 client.UploadFile(randomStream, remotePath, canOverride: true, cancellationToken);
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
                 // Reads Length after the upload, so the stream must support Length.
-                ftpUploadResult.With(randomStream.Length, time: time);
+                ftpUploadResult.With(randomStream.Length, uploadTiming: time);
             }
             catch (Exception ex)
             {
                 _logger.Debug($"[{_sessionPolicy.TestId}] {nameof(SftpClient)}.{nameof(Upload)} {ex}");
                 time = new TimeFrame(startTime, _timingProvider.GetTimestamp());
-                ftpUploadResult.With(time: time);
+                ftpUploadResult.With(uploadTiming: time);
                 throw;
             }
         }

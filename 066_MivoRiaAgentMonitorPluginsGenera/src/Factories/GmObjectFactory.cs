@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO.Abstractions;
 using System.Threading;
 
+using MivoRia.Agent.Diagnostics.CpuUsageProbe;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Converters;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.DummyEntities;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Entities;
@@ -219,7 +220,7 @@ internal class GmObjectFactory : ICtmComponentFactory, ICtmComponentJsonConverte
 
     #region IGmProcessRunnerFactory Members
 
-    IProcessRunner IGmProcessRunnerFactory.Create(ILoggerServices loggerServices)
+    IGmProcessRunner IGmProcessRunnerFactory.Create(ILoggerServices loggerServices)
     {
         if (loggerServices == null)
         {
@@ -228,7 +229,7 @@ internal class GmObjectFactory : ICtmComponentFactory, ICtmComponentJsonConverte
 
         // The loggers are checked here because the runner is built with a null first argument and
         // relies on the given loggers.
-        return new GmProcessRunner(null, loggerServices);
+        return new GmProcessRunner(null, loggerServices, new CTMCpuProbe(new LinuxCpuTimeReader(), new LinuxChildProcessWaiter()));
     }
 
     #endregion

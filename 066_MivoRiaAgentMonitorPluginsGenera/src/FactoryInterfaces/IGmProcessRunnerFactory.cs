@@ -1,4 +1,5 @@
 #nullable enable
+using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces;
 using MivoRia.Agent.Monitor.Plugins.ProcessHandler.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 
@@ -14,5 +15,5 @@ internal interface IGmProcessRunnerFactory
     /// </summary>
     /// <param name="loggerServices">An instance of an logger services object.</param>
     /// <returns>An instance of an IProcessRunner.</returns>
-    IProcessRunner Create(ILoggerServices loggerServices);
+    IGmProcessRunner Create(ILoggerServices loggerServices);
 }

@@ -12,10 +12,10 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces
     internal interface IGmProcessRunner
     {
         GmExecutionResult RunWithMetrics(string executableFile,
-            string inputDataForProcess,
-            string uniqueLoggingId ,
+            string input,
+            string arguments,
             CancellationToken cancellationToken ,
-            Process process ,
+            Process existingProcess ,
             IKeepaliveManager keepaliveManager);
     }
 }

@@ -10,6 +10,7 @@ using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Exceptions;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.FactoryInterfaces;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Helpers;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces;
+using MivoRia.Agent.Monitor.Sdk.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Support;
 

@@ -1,4 +1,5 @@
 using System;
+using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Entities;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Helpers;
 using MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Interfaces;

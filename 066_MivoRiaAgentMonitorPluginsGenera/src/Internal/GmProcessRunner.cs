@@ -155,6 +155,15 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
         }
 
         /// <summary>
+        /// Removes the base runner's line handlers, as the base WrapupProcess does after its wait.
+        /// </summary>
+        private void DetachProcessOutputHandlers(Process process)
+        {
+            process.OutputDataReceived -= OutputDataReceivedHandler;
+            process.ErrorDataReceived -= ErrorDataReceivedHandler;
+        }
+
+        /// <summary>
         /// Process raises a final event with null Data at end of stream. TrySetResult ignores
         /// repeated signals.
         /// </summary>

@@ -38,8 +38,8 @@ internal class TestMonitorTypePrioritizerBo : ITestMonitorTypePrioritizerBo
   protected virtual IList<AvailableMonitorTypeFlags> GetOrderedMonitorTypesList(AvailableMonitorTypeFlags primaryTest, AvailableMonitorTypeFlags addOnTestMonitors)
   {
     var prioritizedList = new List<AvailableMonitorTypeFlags> { primaryTest };
-    // Add-ons follow enum declaration order, so reordering the enum changes priority; a
-    // zero-valued member matches HasFlag and is always listed.
+    // Add-ons follow enum declaration order, so reordering the enum changes priority; the
+    // zero-valued None matches HasFlag for any input, so it is skipped.
     foreach (AvailableMonitorTypeFlags flag in Enum.GetValues(typeof(AvailableMonitorTypeFlags)))
     {
       if (flag != NoMonitors && IsMonitorTypeTargeted(addOnTestMonitors, flag))

@@ -12,7 +12,7 @@ namespace MivoRia.Agent.Foundation.Security
         /// </summary>
         public static void DecodeCertificate(byte[] encodedCertData, out byte[] certData, out string certPassphrase)
         {
-            throw new NotSupportedException("TMP");
+            MivoRia.Common.Core.Utility.CertificateUtility.DecodeCertificate(encodedCertData, out certData, out certPassphrase);
         }
     }
 }

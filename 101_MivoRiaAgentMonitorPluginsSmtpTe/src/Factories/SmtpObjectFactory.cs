@@ -1,3 +1,4 @@
+using MivoRia.Agent.Diagnostics.CpuUsageProbe;
 using MivoRia.Agent.Monitor.Plugins.LogDecorator;
 using MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor.FactoryInterfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
@@ -47,7 +48,8 @@ internal class SmtpObjectFactory:
         // Only the most recent token is kept, so a later Create replaces the token the earlier
         // sessions were given.
         _cancellationToken = cancellationToken;
-        return new CommandExecutorSession(this);
+        return new CommandExecutorSession(this, cancellationToken,
+            new NetPluginCpuProbe(new LinuxCpuTimeReader(), new LinuxCurrentThreadIdProvider()), new TestRunCpuTicksAggregator(), _hostContext.Logger);
     }
 
     IMonitorContext IMonitorContextFactory.Create()
