@@ -27,8 +27,8 @@ namespace MivoRia.Agent.Monitor.Plugins.ImapTestMonitor
 
 		#region Properties
 		protected MonitorContext Context => (MonitorContext)_context;
-		protected IMetricItem CurrentMetric => ((StepResults)CurrentStep).CurrentMetric;
-		protected IStepResults CurrentStep => _results.CurrentStep;
+		protected ImapMetrics CurrentMetric => (ImapMetrics)CurrentStep.CurrentMetric;
+		protected StepResults CurrentStep => (StepResults)_results.CurrentStep;
 		protected Timestamp CurrentTimestamp => ((MonitorContext)_context).CurrentTimestamp;
 		protected Uri CurrUrl { get; set; }
 		protected ILog logger;

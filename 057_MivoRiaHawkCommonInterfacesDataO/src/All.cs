@@ -321,21 +321,21 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     /// </summary>
     DeadPath = 1 << 14,
         // members the BackEndDataObjects code (022/084) uses
-        CityMax = 1,
-        CityMin = 2,
-        CountryMax = 4,
-        CountryMin = 8,
-        Destination = 16,
-        Error = 32,
-        HopMax = 64,
-        HopMin = 128,
-        LatencyMax = 256,
-        LatencyMin = 512,
-        NoError = 1024,
-        PacketLossMax = 2048,
-        PacketLossMin = 4096,
-        TestRunMax = 8192,
-        TestRunMin = 16384
+        CityMax = 32768,
+        CityMin = 65536,
+        CountryMax = 131072,
+        CountryMin = 262144,
+        Destination = 524288,
+        Error = 1048576,
+        HopMax = 2097152,
+        HopMin = 4194304,
+        LatencyMax = 8388608,
+        LatencyMin = 16777216,
+        NoError = 33554432,
+        PacketLossMax = 67108864,
+        PacketLossMin = 134217728,
+        TestRunMax = 268435456,
+        TestRunMin = 536870912
     }
 
   /// <summary>

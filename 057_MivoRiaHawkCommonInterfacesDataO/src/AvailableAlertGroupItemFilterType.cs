@@ -28,19 +28,19 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Destination,
         // members the BackEndDataObjects code (022/084) uses
-        AnyDotByTransactionStep = 0,
-        ByTransactionStep = 1,
-        CustomFilter = 2,
-        DestinationNode = 3,
-        Either = 4,
-        HighestSeverityNodeOnly = 5,
-        IpAddress = 6,
-        Last = 7,
-        NodeCidr = 8,
-        RecipientGroup = 9,
-        TransactionStepAll = 10,
-        TransactionStepIndex = 11,
-        TransactionStepType = 12,
-        http_status = 13
+        AnyDotByTransactionStep = 6,
+        ByTransactionStep = 7,
+        CustomFilter = 8,
+        DestinationNode = 9,
+        Either = 10,
+        HighestSeverityNodeOnly = 11,
+        IpAddress = 12,
+        Last = 13,
+        NodeCidr = 14,
+        RecipientGroup = 15,
+        TransactionStepAll = 16,
+        TransactionStepIndex = 17,
+        TransactionStepType = 18,
+        http_status = 19
     }
 }

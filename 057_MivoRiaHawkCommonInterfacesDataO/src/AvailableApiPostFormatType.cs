@@ -39,18 +39,18 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         [ProtoEnum]
         Csv,
         // members the BackEndDataObjects code (022/084) uses
-        Customized = 1,
-        CustomizedData = 2,
-        Disabled = 3,
-        FormatNotAvailable = 4,
-        HarAgent = 5,
-        HawkApertureRealTimeAlerts = 6,
-        Manual = 7,
-        Message = 8,
-        OneAlertPerPostJson = 9,
-        TEXT = 10,
-        Template = 11,
-        Undefined = 12,
-        Unknown = 13
+        Customized = 5,
+        CustomizedData = 6,
+        Disabled = 7,
+        FormatNotAvailable = 8,
+        HarAgent = 9,
+        HawkApertureRealTimeAlerts = 10,
+        Manual = 11,
+        Message = 12,
+        OneAlertPerPostJson = 13,
+        TEXT = 14,
+        Template = 15,
+        Undefined = 16,
+        Unknown = 17
     }
 }

@@ -29,8 +29,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         CanAggregateObservations = 1 << 2,
         // members the BackEndDataObjects code (022/084) uses
-        DoNotCheckOnNoData = 1,
-        DoNotWaitForImprovement = 2,
-        DoObservationAggregation = 4
+        DoNotCheckOnNoData = 8,
+        DoNotWaitForImprovement = 16,
+        DoObservationAggregation = 32
     }
 }

@@ -25,6 +25,6 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Api = 1 << 1,
         // members the BackEndDataObjects code (022/084) uses
-        HawkMonitorNotificationApi = 1
+        HawkMonitorNotificationApi = 4
     }
 }

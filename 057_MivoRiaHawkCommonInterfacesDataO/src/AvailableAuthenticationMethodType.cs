@@ -46,6 +46,6 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Negotiate,
         // members the BackEndDataObjects code (022/084) uses
-        Form = 1
+        Form = 8
     }
 }

@@ -15,10 +15,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Token,
         // members the BackEndDataObjects code (022/084) uses
-        Basic = 1,
-        Header = 2,
-        HttpDigest = 3,
-        Normal = 4,
-        Protocol = 5
+        Basic = 2,
+        Header = 3,
+        HttpDigest = 4,
+        Normal = 5,
+        Protocol = 6
     }
 }

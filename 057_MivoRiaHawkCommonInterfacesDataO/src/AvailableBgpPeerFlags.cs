@@ -33,12 +33,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Basic = 1 << 3,
         // members the BackEndDataObjects code (022/084) uses
-        StandardIPv4 = 1,
-        StandardIPv6 = 2,
-        V4Multicast = 4,
-        V4Unicast = 8,
-        V4v6MP = 16,
-        V6Multicast = 32,
-        V6Unicast = 64
+        StandardIPv4 = 16,
+        StandardIPv6 = 32,
+        V4Multicast = 64,
+        V4Unicast = 128,
+        V4v6MP = 256,
+        V6Multicast = 512,
+        V6Unicast = 1024
     }
 }

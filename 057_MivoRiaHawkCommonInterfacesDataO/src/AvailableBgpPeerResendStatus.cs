@@ -12,8 +12,8 @@ public enum AvailableBgpPeerResendStatus : byte
 FullStateSpecific,
 FullStateTotal,
         // members the BackEndDataObjects code (022/084) uses
-        AckResend = 0,
-        NeedsResend = 1,
-        None = 2
+        AckResend = 2,
+        NeedsResend = 3,
+        None = 4
     }
 }

@@ -12,9 +12,9 @@ IPv4 = 1,
 IPv6,
 IPv4And6,
         // members the BackEndDataObjects code (022/084) uses
-        Both = 2,
-        V4Only = 3,
-        V4v6 = 4,
-        V6Only = 5
+        Both = 4,
+        V4Only = 5,
+        V4v6 = 6,
+        V6Only = 7
     }
 }

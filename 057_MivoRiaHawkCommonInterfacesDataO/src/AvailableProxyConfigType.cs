@@ -10,7 +10,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Static,
         ProxyAutoConfig,
         // members the BackEndDataObjects code (022/084) uses
-        PAC = 0,
-        TCP = 1
+        PAC = 4,
+        TCP = 5
     }
 }

@@ -25,12 +25,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         DnsResolverOverride,
         // members the BackEndDataObjects code (022/084) uses
         AcceptCharset = AcceptCharSet,
-        CustomHeader = 0,
-        HTTP_COOKIE = 1,
-        MivoriaMultiRequests = 2,
-        Referrer = 3,
-        UNKNOWN = 4,
-        other = 5,
-        user_agent = 6
+        CustomHeader = 18,
+        HTTP_COOKIE = 19,
+        MivoriaMultiRequests = 20,
+        Referrer = 21,
+        UNKNOWN = 22,
+        other = 23,
+        user_agent = UserAgent
     }
 }

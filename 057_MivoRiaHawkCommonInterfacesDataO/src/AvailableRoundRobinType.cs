@@ -9,13 +9,13 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         City,
         ISP,
         // members the BackEndDataObjects code (022/084) uses
-        Disabled = 0,
-        InternetServiceProvider = 1,
-        LocationFacility = 2,
-        NetworkSkip = 3,
-        None = 4,
-        Sequential = 5,
-        SyntheticLocation = 6,
-        Unknown = 7
+        Disabled = 3,
+        InternetServiceProvider = 4,
+        LocationFacility = 5,
+        NetworkSkip = 6,
+        None = 7,
+        Sequential = 8,
+        SyntheticLocation = 9,
+        Unknown = 10
     }
 }

@@ -29,11 +29,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         AvoidMixedSecureInsecureContent,
         ServeScaledImages,
         // members the BackEndDataObjects code (022/084) uses
-        EnableCompression = 2,
-        LeverageBrowserCaching = 3,
-        MainResourceServerResponseTime = 4,
-        MinifyResources = 5,
-        MinimizeRenderBlockingResources = 6,
-        OptimizeImages = 7
+        EnableCompression = 20,
+        LeverageBrowserCaching = 21,
+        MainResourceServerResponseTime = 22,
+        MinifyResources = 23,
+        MinimizeRenderBlockingResources = 24,
+        OptimizeImages = 25
     }
 }

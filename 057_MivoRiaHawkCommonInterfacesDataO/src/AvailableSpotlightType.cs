@@ -21,19 +21,19 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SmartboardRca,
         RumMobileTrendshift,
         // members the BackEndDataObjects code (022/084) uses
-        ActiveFirewall = 2,
-        ActiveGPOC = 3,
-        App = 4,
-        BGPIPChange = 5,
-        Backbone = 6,
-        CDNGPOC = 7,
-        DNSSmoke = 8,
-        Default = 9,
-        HTTPSmoke = 10,
-        RUMActiveGPOC = 11,
-        RUMBackbone = 12,
-        RootCause = 13,
-        Undefined = 14,
-        WebPerformance = 15
+        ActiveFirewall = 16,
+        ActiveGPOC = 17,
+        App = 18,
+        BGPIPChange = 19,
+        Backbone = 20,
+        CDNGPOC = 21,
+        DNSSmoke = 22,
+        Default = 23,
+        HTTPSmoke = 24,
+        RUMActiveGPOC = 25,
+        RUMBackbone = 26,
+        RootCause = 27,
+        Undefined = 28,
+        WebPerformance = 29
     }
 }

@@ -67,9 +67,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         UploadFile,
         DeleteFile,
         // members the BackEndDataObjects code (022/084) uses
-        IsFtpUploadTypeFileBased = 1,
-        UploadGenerated = 2,
-        UploadTest = 3
+        IsFtpUploadTypeFileBased = 8,
+        UploadGenerated = 16,
+        UploadTest = 32
     }
 
     /// <summary>
@@ -167,49 +167,49 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         Unknown = 255,
         // members the BackEndDataObjects code (022/084) uses
-        AppendAccessDenied = 59,
-        AppendFailed = 60,
-        AppendNoSuchFileOrDirectory = 61,
-        ContentDoesNotMatch = 62,
-        ContentMatchFailure = 63,
-        ContentMatchNotFound = 64,
-        ContentMinimumFailure = 65,
-        CouldNotCreateConnectionStreams = 66,
-        DeleteFileAccessDenied = 67,
-        DeleteFileFailed = 68,
-        DeleteFileNoSuchFileOrDirectory = 69,
-        DeleteFileUnknown = 70,
-        DnsLookupFailed = 71,
-        ErrorConnection = 72,
-        FtpLoginAccessDenied = 73,
-        FtpLoginNoSuchUsr = 74,
-        FtpLoginPasswordInvalid = 75,
-        FtpLoginUnknown = 76,
-        ObjectContentSystemError = 77,
-        PageContentBufferTooLarge = 78,
-        PageContentBufferTooSmall = 79,
-        PageContentDoesNotMatch = 80,
-        PageContentStreamCorrupt = 81,
-        PageContentStreamRead = 82,
-        SecurityHandshakeFailed = 83,
-        SizeAccessDenied = 84,
-        SizeFailed = 85,
-        SizeNoSuchFileOrDirectory = 86,
-        SizeUnknown = 87,
-        StorAccessDenied = 88,
-        StorFailed = 89,
-        StorNoSuchFileOrDirectory = 90,
-        TcpConnectionMode = 91,
-        TcpConnectionRefused = 92,
-        TcpTimeOut = 93,
-        TcpUnknown = 94,
-        TransferAccessDenied = 95,
-        TransferFailed = 96,
-        TransferNoSuchFileOrDirectory = 97,
-        TransferPassiveTryinInterrupted = 98,
-        TransferPipeFailed = 99,
-        TransferUnknown = 100,
-        UserInitiated = 101
+        AppendAccessDenied = 8,
+        AppendFailed = 9,
+        AppendNoSuchFileOrDirectory = 13,
+        ContentDoesNotMatch = 17,
+        ContentMatchFailure = 18,
+        ContentMatchNotFound = 19,
+        ContentMinimumFailure = 24,
+        CouldNotCreateConnectionStreams = 25,
+        DeleteFileAccessDenied = 26,
+        DeleteFileFailed = 27,
+        DeleteFileNoSuchFileOrDirectory = 28,
+        DeleteFileUnknown = 29,
+        DnsLookupFailed = 36,
+        ErrorConnection = 37,
+        FtpLoginAccessDenied = 38,
+        FtpLoginNoSuchUsr = 39,
+        FtpLoginPasswordInvalid = 44,
+        FtpLoginUnknown = 45,
+        ObjectContentSystemError = 46,
+        PageContentBufferTooLarge = 47,
+        PageContentBufferTooSmall = 48,
+        PageContentDoesNotMatch = 49,
+        PageContentStreamCorrupt = 50,
+        PageContentStreamRead = 55,
+        SecurityHandshakeFailed = 56,
+        SizeAccessDenied = 57,
+        SizeFailed = 60,
+        SizeNoSuchFileOrDirectory = 61,
+        SizeUnknown = 62,
+        StorAccessDenied = 63,
+        StorFailed = 64,
+        StorNoSuchFileOrDirectory = 65,
+        TcpConnectionMode = 66,
+        TcpConnectionRefused = 67,
+        TcpTimeOut = 68,
+        TcpUnknown = 69,
+        TransferAccessDenied = 70,
+        TransferFailed = 71,
+        TransferNoSuchFileOrDirectory = 72,
+        TransferPassiveTryinInterrupted = 73,
+        TransferPipeFailed = 74,
+        TransferUnknown = 75,
+        UserInitiated = 76
     }
     #endregion
 
@@ -228,14 +228,14 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         GeoIpAlwaysMaxMind,
         AgentMaxMind,
         // members the BackEndDataObjects code (022/084) uses
-        All = 1,
-        CITY_COUNTRY_STATE_ASN = 2,
-        None = 3,
-        PrimaryGeoSecondaryNetwork = 4,
-        PrimaryNetworkSecondaryGeo = 5,
-        PrimarySecondaryGeo = 6,
-        SecondaryGeoPrimaryNetwork = 7,
-        SecondaryPrimaryGeo = 8
+        All = 6,
+        CITY_COUNTRY_STATE_ASN = 7,
+        None = 8,
+        PrimaryGeoSecondaryNetwork = 9,
+        PrimaryNetworkSecondaryGeo = 10,
+        PrimarySecondaryGeo = 11,
+        SecondaryGeoPrimaryNetwork = 12,
+        SecondaryPrimaryGeo = 13
     }
 
     #endregion
@@ -370,7 +370,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>Completion of existing Event.</summary>
         Finish,
         // members the BackEndDataObjects code (022/084) uses
-        NoGlimpseEvent = 1
+        NoGlimpseEvent = 7
     }
 
     public enum AvailableGlimpseHistogramType: int
@@ -656,9 +656,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         MobileDevice,
         MobileBrand,
         // members the BackEndDataObjects code (022/084) uses
-        Device = 1,
-        Mobile = 2,
-        OperatingSystem = 3
+        Device = 5,
+        Mobile = 6,
+        OperatingSystem = 7
     }
 
     public enum AvailableGlimpseViewType: int
@@ -764,11 +764,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         PrivateBenchmark,
         // members the BackEndDataObjects code (022/084) uses
-        EndUser = 2,
-        EventWebforms = 3,
-        InstantTest = 4,
-        RealUserWeb = 5,
-        SiteSonar = 6
+        EndUser = 16,
+        EventWebforms = 17,
+        InstantTest = 18,
+        RealUserWeb = 19,
+        SiteSonar = 20
     }
 
     [Flags]
@@ -911,8 +911,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         DnsResolver,
         // members the BackEndDataObjects code (022/084) uses
-        Undefined = 0,
-        Unknown = 1
+        Undefined = 8,
+        Unknown = 9
     }
 
     #endregion
@@ -925,7 +925,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         MicrosoftTeams = 1,
         Zoom,
         // members the BackEndDataObjects code (022/084) uses
-        NotAvailable = 2
+        NotAvailable = 3
     }
 
     #endregion
@@ -1357,7 +1357,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Add,
         Subtract,
         // members the BackEndDataObjects code (022/084) uses
-        Exclude = 1
+        Exclude = 4
     }
 
     public enum AvailableInternetServiceRegion: byte
@@ -1417,7 +1417,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         Monitoring,
         // members the BackEndDataObjects code (022/084) uses
-        PrimaryInternetService = 1
+        PrimaryInternetService = 21
     }
 
     #endregion
@@ -1472,7 +1472,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Major,
         Critical,
         // members the BackEndDataObjects code (022/084) uses
-        Ignore = 1
+        Ignore = 4
     }
 
     public enum AvailableIsDownIncidentType: int
@@ -1481,7 +1481,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Incident,
         Outage,
         // members the BackEndDataObjects code (022/084) uses
-        Ignore = 1
+        Ignore = 3
     }
 
     #endregion
@@ -1568,17 +1568,17 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Minutes10,
         Minutes30,
         // members the BackEndDataObjects code (022/084) uses
-        Daily = 1,
-        Hourly = 2,
-        Interval10Minutes = 3,
-        Interval30Minutes = 4,
-        Interval5Minutes = 5,
-        Monthly = 6,
-        MonthlyWeekday = 7,
-        Quarterly = 8,
-        QuarterlyWeekday = 9,
-        Weekday = 10,
-        Weekly = 11
+        Daily = 12,
+        Hourly = 13,
+        Interval10Minutes = 14,
+        Interval30Minutes = 15,
+        Interval5Minutes = 16,
+        Monthly = 17,
+        MonthlyWeekday = 18,
+        Quarterly = 19,
+        QuarterlyWeekday = 20,
+        Weekday = 21,
+        Weekly = 22
     }
 
     #endregion

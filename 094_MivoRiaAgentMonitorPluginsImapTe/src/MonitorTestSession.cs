@@ -47,8 +47,8 @@ namespace MivoRia.Agent.Monitor.Plugins.ImapTestMonitor
         private static readonly Regex RegexSubject = new Regex (@"^(subject):\s*(\S.*)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex RegexBody = new Regex (@"^(body):\s*(\S.*)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-        public MonitorTestSession(MonitorContext context, CancellationToken cancellationToken)
-            : base(context)
+        public MonitorTestSession(Sdk.Interfaces.IMonitorContext context, FactoryInterfaces.ILoggerServicesFactory loggerServicesFactory, CancellationToken cancellationToken)
+            : base(context, loggerServicesFactory)
         {
             _imapClient = new ImapClient ();
             _cancellationToken = cancellationToken;

@@ -1,3 +1,5 @@
+using Xunit;
+
 namespace Services.Tests;
 
 /// <summary>
@@ -16,14 +18,20 @@ public class EngToolTests : IDisposable
         ["EngTool_ResponseMessageWaitTimeout"] = waitMs.ToString(),
     };
 
-    private string RunEngTool(params string[] args)
+    private string RunEngTool(params string[] args) => RunEngTool(1000, args);
+
+    /// <summary>EngTool waits waitMs for a reply after its command; sends go out meanwhile.</summary>
+    private string RunEngTool(int waitMs, params string[] args)
     {
-        using var p = new ServiceProcess(EngToolDll, Env(1000), args);
+        using var p = new ServiceProcess(EngToolDll, Env(waitMs), args);
         Assert.True(p.WaitForExit(TimeSpan.FromSeconds(60)), "EngTool did not end: " + p.Output);
         return p.Output;
     }
 
-    /// <summary>A copy of the EngTool program named TestEng: it listens on TestEng.Operations/Control.</summary>
+    /// <summary>
+    /// A copy of the EngTool program as TestEng.dll: its address (the program file name) is TestEng,
+    /// so it listens on TestEng.Operations and TestEng.Control, with EngTool's dummy handlers.
+    /// </summary>
     private ServiceProcess StartFakeTestEng(int waitMs)
     {
         var dir = Path.Combine(_tmp, "fake");
@@ -31,7 +39,9 @@ public class EngToolTests : IDisposable
         foreach (var f in Directory.GetFiles(Path.GetDirectoryName(EngToolDll)!))
             File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
         foreach (var ext in new[] { ".dll", ".deps.json", ".runtimeconfig.json" })
-            File.Copy(Path.Combine(dir, "EngTool" + ext), Path.Combine(dir, "TestEng" + ext), true);
+            File.Move(Path.Combine(dir, "EngTool" + ext), Path.Combine(dir, "TestEng" + ext));
+        var deps = Path.Combine(dir, "TestEng.deps.json");
+        File.WriteAllText(deps, File.ReadAllText(deps).Replace("\"EngTool.dll\"", "\"TestEng.dll\""));
         var p = new ServiceProcess(Path.Combine(dir, "TestEng.dll"), Env(waitMs), "TestEng", "version");
         Assert.True(p.WaitForOutput("v1.", TimeSpan.FromSeconds(60)), "fake TestEng did not start: " + p.Output);
         return p;
@@ -54,16 +64,17 @@ public class EngToolTests : IDisposable
     public void Send_ExecuteTest_ArrivesAtRunningService()
     {
         using var receiver = StartFakeTestEng(60000);
-        var sent = RunEngTool("TestEng", "send", "ExecuteTest", "{}");
+        var sent = RunEngTool(3000, "TestEng", "send", "ExecuteTest", "{}");
         Assert.True(receiver.WaitForExit(TimeSpan.FromSeconds(30)), "no message arrived: " + receiver.Output + sent);
-        Assert.Contains("ExecuteTestMessage", receiver.Output);
+        // EngTool's receiver prints the body of the message it got
+        Assert.Contains("\"TestEnvelope\"", receiver.Output);
     }
 
     [Fact]
     public void Stop_StopsRunningServiceThroughItsControlChannel()
     {
         using var receiver = StartFakeTestEng(60000);
-        Assert.Contains("TestEng:StopMessage posted to TestEng.Control", RunEngTool("TestEng", "stop"));
+        Assert.Contains("TestEng:StopMessage posted to TestEng.Control", RunEngTool(3000, "TestEng", "stop"));
         Assert.True(receiver.WaitForExit(TimeSpan.FromSeconds(30)), "service still running: " + receiver.Output);
     }
 

@@ -45,7 +45,7 @@ namespace MivoRia.Agent.Monitor.Plugins.CustomTestMonitor.Entities
                     }
                 }
 
-                return MetricsStore;
+                return (IReadOnlyDictionary<string, object>)MetricsStore;
             }
         }
 

@@ -15,6 +15,7 @@ namespace MivoRia.Agent.Monitor.Sdk.DataTypes
     AlwaysDisconnected,
     DisposeAfterTestRun,
     FreeTestResources,
-    LimitConcurrency
+    LimitConcurrency,
+    MaintainOnlyDuringTestProcessing
   }
 }

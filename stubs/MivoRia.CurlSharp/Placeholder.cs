@@ -1,0 +1,1 @@
+namespace MivoRia.CurlSharp { internal class Placeholder {} }
