@@ -13,5 +13,9 @@ namespace MivoRia.Common.Interfaces.Core
         // spellings used by callers
         Warning = Warn,
         Normal = Info,
+        Medium = Info,
+        Fine = Debug,
+        Exception = Error,
+        USER = Info,
     }
 }

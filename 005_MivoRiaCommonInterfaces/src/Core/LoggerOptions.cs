@@ -35,5 +35,6 @@ namespace MivoRia.Common.Interfaces.Core
         RawPrefix = ConsoleSameLine,
         RawNewline = ConsoleSameLineFinal,
         SendEmail = Email,
+        MSG_TO_EMAIL = Email,
     }
 }

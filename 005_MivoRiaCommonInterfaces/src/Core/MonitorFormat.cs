@@ -20,5 +20,9 @@ namespace MivoRia.Common.Interfaces.Core
         HTML = Html,
         CSV = Csv,
         JSON = Json,
+        Normal = Html,
+        Nut = Text, // plain text, no markup
+        BinaryCompressed = BinaryGzip,
+        CompressedBinaryStream = BinaryGzip,
     }
 }

@@ -290,10 +290,16 @@ namespace MivoRia.Common.Core.Configuration
                     input = input.ToLowerInvariant();
                 else if (0 < (options & SetMemberOptions.ForceToUpper))
                     input = input.ToUpperInvariant();
+                if (0 < (options & SetMemberOptions.OnlyLettersDigitsUnderscoreOrDash))
+                    input = new string(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(input, c => char.IsLetterOrDigit(c) || '_' == c || '-' == c)));
 
                 if (input.Length <= maxLength)
                 {
                     member = input;
+                }
+                else if (0 < (options & SetMemberOptions.NullIfTooLong))
+                {
+                    member = null;
                 }
                 else if ((options & SetMemberOptions.LogThrowException) == SetMemberOptions.None)
                 {
@@ -2204,7 +2210,12 @@ namespace MivoRia.Common.Core.Configuration
             CommandLineRegistryOptional = 0x00000011,
             NameValueCollectionRegistryOptional = 0x00000014,
             All = 0x00000F,
-            AllOptional = 0x0001D
+            AllOptional = 0x0001D,
+            // sources named by callers: application settings, configuration files and query strings are name/value collections
+            AppConfig = NameValueCollection,
+            ConfigFile = NameValueCollection,
+            QueryString = NameValueCollection,
+            Database = 0x00000020, // read by the database-backed containers; no source of its own here
         }
 
         public enum ParameterType
@@ -2231,6 +2242,52 @@ namespace MivoRia.Common.Core.Configuration
             ForceToUpper = 0x00000020,
             ThrowExceptionOnNullOrEmptyOnly = 0x40,
             PreventNullOrEmptyThrowExceptionOnly = 0x48,
+            NullIfTooLong = 0x80, // a too long value sets null instead of being cut
+            OnlyLettersDigitsUnderscoreOrDash = 0x100, // other characters are dropped
+            // names used by callers for the behaviours above (trimming and null for empty input are the default)
+            Default = None,
+            Trim = None,
+            TrimToMinimum = None,
+            TrimToNull = None,
+            Null = None,
+            NullIfWhitespace = None,
+            DebugValidate = None,
+            RequiredNotEmpty = PreventNullOrEmptyString,
+            NonNullAndNonEmpty = PreventNullOrEmptyString,
+            ValidateNonEmpty = PreventNullOrEmptyString,
+            TrimCheckForNullOrEmpty = PreventNullOrEmptyString,
+            ToLower = ForceToLower,
+            Lowercase = ForceToLower,
+            ValidateAlphaNumeric = OnlyLettersDigitsUnderscoreOrDash,
+            ToUpperAlphaNumericOnly = ForceToUpper | OnlyLettersDigitsUnderscoreOrDash,
+        }
+
+        /// <summary>
+        /// Parameter (property) names shared by the data classes' randomize keys.
+        /// </summary>
+        public static class ParameterNames
+        {
+            public const string BatchSize = nameof(BatchSize);
+            public const string CheckForDuplicateKeysDuringSelectChecks = nameof(CheckForDuplicateKeysDuringSelectChecks);
+            public const string CountParameters = nameof(CountParameters);
+            public const string DataFile = nameof(DataFile);
+            public const string DoBulkSelectCheck = nameof(DoBulkSelectCheck);
+            public const string DoFailoverInsertsToUpdates = nameof(DoFailoverInsertsToUpdates);
+            public const string ExtraWhereClause = nameof(ExtraWhereClause);
+            public const string HasShard = nameof(HasShard);
+            public const string IsBinary = nameof(IsBinary);
+            public const string IsCompressed = nameof(IsCompressed);
+            public const string Operation = nameof(Operation);
+            public const string RecordIndexEnd = nameof(RecordIndexEnd);
+            public const string RecordIndexStart = nameof(RecordIndexStart);
+            public const string RecordSeparator = nameof(RecordSeparator);
+            public const string Shard = nameof(Shard);
+            public const string SkipSelectCheck = nameof(SkipSelectCheck);
+            public const string Table = nameof(Table);
+            public const string TextFieldEscaper = nameof(TextFieldEscaper);
+            public const string TextFieldSeparator = nameof(TextFieldSeparator);
+            public const string ThrowExceptionIfNoRecordsModified = nameof(ThrowExceptionIfNoRecordsModified);
+            public const string Version = nameof(Version);
         }
     }
 }

@@ -1614,7 +1614,10 @@ namespace MivoRia.Common.Core.Configuration
             /// All sets both IsServiceRunningAsConsole and IsWinForm, and with both set
             /// SetParameters adds only the console parameters.
             /// </summary>
-            All = Database | IsServiceRunningAsConsoleLogStartParametersHelpVersion | IsWinForm
+            All = Database | IsServiceRunningAsConsoleLogStartParametersHelpVersion | IsWinForm,
+            File = 128, // values may come from the configuration file
+            UseAlternatePrecedence = 256, // same as the UseAlternatePrecedence property
+            SaveConfigurationOnExit = 512,
         }
 
         public const string RandomizeCountParametersKey = nameof(ConfigParameterContainer) + ".CountParameters";

@@ -16,6 +16,8 @@ namespace MivoRia.Common.Core.Utility
         public const char Comma = ',';
         public const char DoubleQuote = '"';
         public const char Tab = '\t';
+        public const char Newline = '\n';
+        public const char Period = '.';
 
         /// <summary>
         /// Resolves a macro ${keyword} or ${keyword(p1,p2)}: returns false to leave it as written.
@@ -156,6 +158,58 @@ namespace MivoRia.Common.Core.Utility
             return useCache
                 ? RegexCache.GetOrAdd((pattern, options), key => new Regex(key.Item1, key.Item2 | RegexOptions.Compiled))
                 : new Regex(pattern, options | RegexOptions.Compiled);
+        }
+
+        /// <summary>
+        /// Wraps data in escaper; inner escapers get a backslash, and an odd run of trailing backslashes one more.
+        /// </summary>
+        public static string EscapeViaBackslash(string data, char escaper)
+        {
+            if (null == data)
+            {
+                return new string(escaper, 2);
+            }
+            int trailing = data.Length - data.TrimEnd('\\').Length;
+            string body = (1 == trailing % 2 ? data + "\\" : data).Replace(escaper.ToString(), "\\" + escaper);
+            return escaper + body + escaper;
+        }
+
+        /// <summary>
+        /// From index (just after an opening character) finds the matching closing character, skipping nested
+        /// pairs and quoted text. On success end is its index and index moves past it.
+        /// </summary>
+        public static bool FindEndOfString(string text, char open, char close, ref int index, out int end)
+        {
+            int depth = 1;
+            char quote = '\0';
+            for (int i = index; null != text && i < text.Length; i++)
+            {
+                char c = text[i];
+                if ('\0' != quote)
+                {
+                    if ('\\' == c) i++;
+                    else if (c == quote) quote = '\0';
+                }
+                else if ('"' == c || '\'' == c) quote = c;
+                else if (c == close && 0 == --depth)
+                {
+                    end = i;
+                    index = i + 1;
+                    return true;
+                }
+                else if (c == open) depth++;
+            }
+            end = -1;
+            return false;
+        }
+
+        /// <summary>
+        /// The trimmed, non-empty parts of text split at separator; null when there are none.
+        /// </summary>
+        public static string[] GetTrimmedStringPartsWithLength(string text, char separator)
+        {
+            string[] parts = (text ?? string.Empty).Split(separator).Select(p => p.Trim()).Where(p => 0 < p.Length).ToArray();
+            return 0 < parts.Length ? parts : null;
         }
 
         /// <summary>

@@ -43,7 +43,12 @@ namespace MivoRia.Common.Core.Utility
             /// All other components are considered.
             /// Presented here for use in timing.
             /// </summary>
-            SSMSC
+            SSMSC,
+
+            // names used by callers for the formats above
+            Full = DDHHMISS,
+            Days = DDHHMISS,
+            TotalWords = DDHHMISS,
         }
 
         private delegate string TimeSpanStringDelegate(TimeSpan span);
@@ -77,7 +82,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// This method gets the span's string value. Prefixed with a + or - sign depending on the span's value.
         /// </summary>
-        public static string GetString(TimeSpan span, Format format)
+        public static string GetString(this TimeSpan span, Format format = Format.HHMISS)
         {
             StringBuilder stringBuilder = new StringBuilder(20);
 

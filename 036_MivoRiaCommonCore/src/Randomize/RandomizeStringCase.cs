@@ -13,6 +13,14 @@ namespace MivoRia.Common.Core.Randomize
         LowerWithSpaces,
         UpperHex,
         LowerHex,
-        Mixed = Any // spelling used by callers
+        Mixed = Any, // spellings used by callers
+        MixedCase = Any,
+        Mix = Any,
+        Random = Any,
+        AsIs = Any,
+        None = Any,
+        InitialCase = Any,
+        CapitalizedWords = AnyWithSpaces,
+        Lowercase = Lower,
     }
 }

@@ -332,6 +332,14 @@ namespace MivoRia.Common.Core.Threading
 			Priority = priority;
 		}
 
+		/// <summary>
+		/// A job that works on a database connection (see <see cref="UseConnection"/>).
+		/// </summary>
+		protected Job(bool useConnection) : this(ThreadPriority.Normal)
+		{
+			UseConnection = useConnection;
+		}
+
 		~Job()
 		{
 			Dispose(false);
@@ -401,6 +409,15 @@ namespace MivoRia.Common.Core.Threading
 				{ _waitHandlesPostRequisites[i++] = job.EventWorkHasCompleted; }
 			}
 
+			// A connection job without a connection opens one from its pool's connection string.
+			if (UseConnection && null == Connection && !string.IsNullOrEmpty(Pool?.ConnectionString))
+			{
+				var connection = new System.Data.SqlClient.SqlConnection(Pool.ConnectionString);
+				connection.Open();
+				Connection = connection;
+				_ownsConnection = true;
+			}
+
 			if (null != log)
 			{ log.Debug("Job.Initialize(END):    {0}", GetType().Name); }
 
@@ -423,6 +440,13 @@ namespace MivoRia.Common.Core.Threading
 			// and sets each job's exit event.
 			if (null != _jobNext)
 			{ _jobNext.Terminate(); }
+
+			if (_ownsConnection)
+			{
+				(Connection as IDisposable)?.Dispose();
+				Connection = null;
+				_ownsConnection = false;
+			}
 
 			// Mark the job as terminated.
 			_isInitialized = false;
@@ -658,6 +682,19 @@ namespace MivoRia.Common.Core.Threading
 		/// Set by unit tests: jobs then work only on the data the test gave them.
 		/// </summary>
 		public bool IsInUnitTestMode { get; set; }
+
+		/// <summary>
+		/// True when the job works on a database connection (<see cref="Connection"/>).
+		/// </summary>
+		public bool UseConnection { get; }
+
+		/// <summary>
+		/// The job's database connection (a System.Data.IDbConnection): given by the caller, or opened on
+		/// Initialize from the pool's connection string and closed on Terminate.
+		/// </summary>
+		public object Connection { get; set; }
+
+		private bool _ownsConnection;
 
 		/// <summary>
 		/// Runs the job's loop on the thread pool instead of its own thread (TplJobPool).

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
+using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Interfaces.Core;
 
 namespace MivoRia.Common.Core.Threading
@@ -38,7 +39,7 @@ namespace MivoRia.Common.Core.Threading
         }
 
         public string Name { get; protected set; }
-        public int MaxParallelJobs { get; protected set; }
+        public int MaxParallelJobs { get; set; }
         public string ConnectionString { get; protected set; }
         public DatabaseKind DatabaseKind { get; protected set; }
         public ILogger Log { get; set; }
@@ -47,6 +48,32 @@ namespace MivoRia.Common.Core.Threading
         public bool IsPaused { get { lock (_lockObject) { return _isPaused; } } }
         public bool HasStopped => _eventStop.WaitOne(0);
         public int CountJobs { get { lock (_lockObject) { return _jobs.Count; } } }
+
+        /// <summary>Limits (default, min, max) of the number of jobs a pool runs at the same time.</summary>
+        public static readonly ConfigParameterIntegerLimits ParallelJobLimits = new ConfigParameterIntegerLimits(4, 1, 256);
+
+        public const string ParameterJobPoolMaxParallelJobs = "JobPoolMaxParallelJobs";
+
+        /// <summary>Default number of parallel jobs for pools that take theirs from the configuration.</summary>
+        public static int DefaultMaxParallelJobs { get; private set; } = ParallelJobLimits.DefaultInt;
+
+        public static void AddParameters(ConfigParameterContainer parameters)
+        {
+            if (null == parameters || null != parameters[ParameterJobPoolMaxParallelJobs])
+            {
+                return;
+            }
+            parameters.Add(new IntConfigParameter(ParameterJobPoolMaxParallelJobs, "Default number of jobs a job pool runs at the same time.",
+                ParallelJobLimits, value => DefaultMaxParallelJobs = value));
+        }
+
+        /// <summary>Calls action for each job (on a copy of the list, so the action may add or remove jobs).</summary>
+        public void DoActionForEachJob(Action<Job> action)
+        {
+            Job[] jobs;
+            lock (_lockObject) { jobs = _jobs.ToArray(); }
+            foreach (Job job in jobs) { action(job); }
+        }
 
         public Job GetJobByIndex(int index)
         {

@@ -67,5 +67,34 @@ namespace MivoRia.Common.Core.Utility
         public static double GetXmlNodeDouble(this XmlNode node) => double.Parse(Text(node), NumberStyles.Float, CultureInfo.InvariantCulture);
         public static bool GetXmlNodeBool(this XmlNode node) => bool.Parse(Text(node));
         public static DateTime GetXmlNodeDateTime(this XmlNode node) => DateTime.Parse(Text(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+
+        /// <summary>Writes obj to fileName with the XmlSerializer.</summary>
+        public static void Serialize<T>(T obj, string fileName)
+        {
+            using var stream = System.IO.File.Create(fileName);
+            new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, obj);
+        }
+
+        /// <summary>Reads a T written by Serialize from fileName.</summary>
+        public static T Deserialize<T>(string fileName)
+        {
+            using var stream = System.IO.File.OpenRead(fileName);
+            return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(stream);
+        }
+
+        /// <summary>Parses XML text as is (no DTD processing); preserveWhitespace keeps the layout for writing back.</summary>
+        public static XmlDocument ParseXmlRaw(string text, bool preserveWhitespace, bool throwOnError)
+        {
+            var document = new XmlDocument { PreserveWhitespace = preserveWhitespace, XmlResolver = null };
+            try
+            {
+                document.LoadXml(text);
+            }
+            catch (XmlException) when (!throwOnError)
+            {
+                return null;
+            }
+            return document;
+        }
     }
 }

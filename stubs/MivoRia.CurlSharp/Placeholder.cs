@@ -1,1 +1,0 @@
-namespace MivoRia.CurlSharp { internal class Placeholder {} }
