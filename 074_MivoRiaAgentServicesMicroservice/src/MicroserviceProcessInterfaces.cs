@@ -260,7 +260,12 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Interfaces.Policies
         Capture,
         DataCenterCapture,
         Logger,
-        Scheduler
+        Scheduler,
+        // other names the CommEng library (098) uses for the same families
+        Missing = None,
+        Unknown = None,
+        Log = Logger,
+        Schedule = Scheduler
     }
 
     [PolicyDescription(

@@ -15,6 +15,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
         private UploadCaptureFileJobPool _uploadCaptureJobPool;
         private TimeIntervalMetricJob _timeIntervalMetricJob;
         private const string TimeIntervalKeyUpload = "upload-capture";
+        private const string CURRENT_SOURCE_FILE = "/src/Hawk/Common/CaptureServer/Library/UploadCaptureFileJob.cs";
 
         private const string TimeIntervalKeyUploadDescription =
             "This measures the #-of-bytes-uploaded of capture-data to the capture-server.<br/>Success/failure counts are attributed to the success status of the uploads.";

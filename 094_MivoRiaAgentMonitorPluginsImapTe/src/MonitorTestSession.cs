@@ -194,7 +194,7 @@ namespace MivoRia.Agent.Monitor.Plugins.ImapTestMonitor
 						// decides whether the later steps run.
 						if (_imapClient.IsAuthenticated)
 						{
-                            String opData = Policy.RequestPostData.ToString();
+                            String opData = Policy.RequestPostData == null ? null : Encoding.UTF8.GetString(Policy.RequestPostData);
                             if (!string.IsNullOrEmpty(opData))
                             {
                                 Tuple<SearchRequest, EmailRequest> requestPostDataResult = ProcessRequestPostData (opData);

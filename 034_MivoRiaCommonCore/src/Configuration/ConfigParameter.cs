@@ -2216,6 +2216,7 @@ namespace MivoRia.Common.Core.Configuration
             ConfigFile = NameValueCollection,
             QueryString = NameValueCollection,
             Database = 0x00000020, // read by the database-backed containers; no source of its own here
+            ReadWriteNeedsService = All, // settable from every source; a change takes effect after a service restart
         }
 
         public enum ParameterType

@@ -1570,7 +1570,9 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
         /// <summary>
         /// Forse ASCII only string iws validated and will fail on control characters.
         /// </summary>
-        AsciiNoEscaped
+        AsciiNoEscaped,
+
+        None = Any, // spelling used by callers
     }
 
     #endregion

@@ -612,6 +612,14 @@ namespace MivoRia.Common.Core.IO
             return value.IndexOf('\\') < 0 ? value : ConvertStringFromJson(value);
         }
 
+        /// <summary>
+        /// Unescapes JSON string content, checked against stringType.
+        /// </summary>
+        public static string ConvertStringFromJson(string input, StringType stringType)
+        {
+            return null == input ? null : ConvertStringFromJson(input, 0, input.Length, stringType);
+        }
+
         private static string ConvertStringFromJsonOld(string input)
         {
             return ConvertStringFromJson(input);

@@ -1290,5 +1290,12 @@ namespace MivoRia.Common.Core.IO
 		public BaseFileException(string msg, Exception innerEx) : base (msg, innerEx)
 		{
 		}
+
+		/// <summary>
+		/// Serialization constructor of derived exceptions.
+		/// </summary>
+		protected BaseFileException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
+		{
+		}
 	}
 }

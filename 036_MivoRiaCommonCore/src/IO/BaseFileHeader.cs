@@ -80,6 +80,20 @@ namespace MivoRia.Common.Core.IO
         {
             return;
         }
+
+        /// <summary>
+        /// Kinds of data a header announces; stored as its DataVersion.
+        /// </summary>
+        public enum VariableFlag : byte
+        {
+            None = 0,
+            IsIPData = 1,
+        }
+
+        public BaseFileHeader(VariableFlag flag)
+            : this((byte)flag)
+        {
+        }
         /// <summary>
         /// Sets the format version to CurrentVersionValue; dataVersion describes the data that
         /// follows, not the header.

@@ -158,12 +158,12 @@ namespace MivoRia.Common.Core.IO
 		#endregion RemoveLeadingSlashes
 
 		#region DeleteSafe: A Safe form of 'File.Delete', returns a boolean indidicating success.
-		public static bool DeleteSafe(string file) { return (DeleteSafe(file, (ILogger)null)); }
+		public static bool DeleteSafe(this string file) { return (DeleteSafe(file, (ILogger)null)); }
 		/// <summary>
 		/// Returns true for a null or missing file; false only when the delete threw, and then the
 		/// exception is logged at the given level.
 		/// </summary>
-		public static bool DeleteSafe(string file, ILogger log, LoggerLevel level = LoggerLevel.Normal) {
+		public static bool DeleteSafe(this string file, ILogger log, LoggerLevel level = LoggerLevel.Normal) {
 			bool result = true;
 			try {
 				if (file != null)
@@ -210,6 +210,22 @@ namespace MivoRia.Common.Core.IO
 		#endregion CopyToDriectory
 
 		#region Copy
+		/// <summary>
+		/// Copies fileSource to fileDestination (creating its directory), replacing an existing destination only
+		/// when useOverwrite. A failure throws when useThrow, else returns false.
+		/// </summary>
+		public static bool Copy(string fileSource, string fileDestination, bool useOverwrite, bool useThrow) {
+			try {
+				string dir = Path.GetDirectoryName(Path.GetFullPath(fileDestination));
+				if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+				File.Copy(fileSource, fileDestination, useOverwrite);
+				return true;
+			}
+			catch (Exception) when (!useThrow) {
+				return false;
+			}
+		}
+
 		public static bool Copy(string fileSource, string fileDestination) {
 			return (Copy(fileSource, fileDestination, false, false, false, Log.LoggerSingleton.Log));
 		}

@@ -30,10 +30,14 @@ namespace MivoRia.Common.Core.Install
         private static readonly object LockInstance = new object();
         private static int _fatalExceptions;
 
+        /// <summary>Lock and instance shared with derived installers' Init.</summary>
+        protected static readonly object _lockObject = LockInstance;
+        protected static AutoInstall _instance;
+
         public static ApplicationType AppType { get; private set; }
         public static string ConfigType { get; set; } = "Production";
         public static bool ForceSslUsage { get; set; } = true;
-        public static AutoInstall Instance { get; private set; }
+        public static AutoInstall Instance { get => _instance; private set => _instance = value; }
 
         /// <summary>True when the AutoInstall parameter was set on the command line or in the configuration.</summary>
         public static bool IsActive
@@ -49,6 +53,42 @@ namespace MivoRia.Common.Core.Install
         public static bool HasTooManyFatalExceptions => _fatalExceptions >= MaxFatalExceptions;
 
         public AutoInstallStats Stats { get; } = new AutoInstallStats();
+
+        /// <summary>Set by the process monitor when the process should be restarted (by the next install run).</summary>
+        public bool HasTooHighCpuUsage { get; set; }
+        public bool HasTooHighMemoryUsage { get; set; }
+
+        /// <summary>Called with each response header of the publishing server; derived installers capture their own.</summary>
+        protected virtual void ProcessOtherHeaders(string header)
+        {
+        }
+
+        /// <summary>Why the publishing server's other headers are not acceptable, or null when they are.</summary>
+        protected virtual string GetValidationMessageForOtherHeaders()
+        {
+            return null;
+        }
+
+        /// <summary>Runs just before the pending install's batch file.</summary>
+        protected virtual void PreRunPendingInstallBatchFile()
+        {
+        }
+
+        /// <summary>Adds installer-specific lines to the status page.</summary>
+        protected virtual void AppendMonitorResultsAdditional(MivoRia.Common.Core.Web.HtmlWriter writer, MonitorFormat format)
+        {
+        }
+
+        /// <summary>When header matches regex, stores its first group (trimmed) in value; returns whether it matched.</summary>
+        protected static bool IsResponseHeaderMatch(string header, ref string value, System.Text.RegularExpressions.Regex regex)
+        {
+            var match = regex.Match(header ?? string.Empty);
+            if (match.Success)
+            {
+                value = match.Groups[1].Value.Trim();
+            }
+            return match.Success;
+        }
 
         public static void AddParameters(ConfigParameterContainer parameters)
         {

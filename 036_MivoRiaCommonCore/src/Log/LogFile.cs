@@ -48,6 +48,7 @@ namespace MivoRia.Common.Core.Log
 			Hours8 = +28800,
 			Hours12 = +43200,
 			Hours24 = +86400,
+			Hour = Hours1, // spelling used by callers
 		}
 
 		/// <summary>

@@ -22,5 +22,7 @@ namespace MivoRia.Common.Core.Randomize
         InitialCase = Any,
         CapitalizedWords = AnyWithSpaces,
         Lowercase = Lower,
+        LowerAndUpper = Any,
+        InvariantCulture = Any,
     }
 }

@@ -118,6 +118,14 @@ namespace MivoRia.Common.Core.Threading
             AddMetric(causeName, collectedDateTime, intervalSeconds, averageOverInterval, (long)Math.Round(value), consoleOutput, path, pathType, description);
         }
 
+        /// <summary>
+        /// Counts one success of causeName whose value is count.
+        /// </summary>
+        public void AddMetric(string causeName, DateTime collectedDateTime, long count, string description)
+        {
+            AddMetric(causeName, collectedDateTime, 0, true, count, false, null, null, description);
+        }
+
         public override bool DoWork()
         {
             return true;

@@ -44,6 +44,7 @@ namespace MivoRia.Common.Core.Web
             MacAddressInvalid = 0x0080,
 
             IPAddressInvalid = 0x0100,
+            MissingMACAddress = 0x0200, // no MAC header and no machine entry without MAC
         }
         #endregion
 

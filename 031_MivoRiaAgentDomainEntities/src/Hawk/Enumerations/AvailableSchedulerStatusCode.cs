@@ -45,6 +45,10 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         TokenExpired = 53,
         TokenNew = 54,
         TokenNewReplacement = 55,
+        // activation-token codes that make CommEng (098) discard its token; values not known from the tree
+        MissingOrCorruptActivationToken = 56,
+        IncorrectActivationTokenConfigReport = 57,
+        IncorrectActivationTokenResultReport = 58,
         ConfigurationNotReady = 60,
         ConfigurationNodeInvalid = 61,
         ConfigurationNodeLackingMonitorSets = 62,

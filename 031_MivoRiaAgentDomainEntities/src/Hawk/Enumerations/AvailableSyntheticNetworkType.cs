@@ -18,6 +18,9 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         Any = 6,
         Bgp = 7,
         WebPageTest = 8,
-        EnterpriseLight = 9
+        EnterpriseLight = 9,
+        // used by the CommEng test query balancer (098); values not known from the tree
+        BackboneTraceRoute = 10,
+        CloudBackboneTraceRoute = 11
     }
 }

@@ -106,6 +106,17 @@ namespace MivoRia.Common.Core.Utility {
 		/// Gets the first NIC.
 		/// </summary>
 		/// <returns>NetworkInterface.</returns>
+		/// <summary>
+		/// True when the adapter has a unicast IPv6 address that is not link-local (fe80::/10).
+		/// </summary>
+		public static bool HasNonLinkLocalIpv6Address( NetworkInterface nic ) {
+			if( null == nic ) return false;
+			foreach( UnicastIPAddressInformation info in nic.GetIPProperties().UnicastAddresses ) {
+				if( System.Net.Sockets.AddressFamily.InterNetworkV6 == info.Address.AddressFamily && !info.Address.IsIPv6LinkLocal ) return true;
+			}
+			return false;
+		}
+
 		public static NetworkInterface GetFirstNic() {
 			// Returns the first non-loopback adapter whatever its status, so it may be down.
 			foreach ( var item in NetworkInterface.GetAllNetworkInterfaces() ) {
