@@ -2,32 +2,30 @@ namespace MivoRia.Hawk.Common.DataObjectsEF {
 	using System;
 
 	/// <summary>
-	/// The constructor arguments are discarded, so reflection can detect only that the attribute is
-	/// present, not the option or name passed.
+	/// These names shadow the System.ComponentModel.DataAnnotations(.Schema) attributes inside this namespace; each hands its
+	/// arguments to the real attribute it derives from, which EF Core maps by (KeyAttribute is sealed there, so [Key] stays a mark).
 	/// </summary>
-	public class DatabaseGeneratedAttribute : Attribute {
-		public DatabaseGeneratedAttribute() { }
+	public class DatabaseGeneratedAttribute : System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedAttribute {
+		public DatabaseGeneratedAttribute() : base(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity) { }
 
-		public DatabaseGeneratedAttribute(DatabaseGeneratedOption option) { }
+		public DatabaseGeneratedAttribute(DatabaseGeneratedOption option) : base((System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption)option) { }
 	}
 
-	public class ColumnAttribute : Attribute {
+	public class ColumnAttribute : System.ComponentModel.DataAnnotations.Schema.ColumnAttribute {
 		public ColumnAttribute() { }
 
-		public ColumnAttribute(String name) { }
+		public ColumnAttribute(String name) : base(name) { }
 	}
 
 	public class KeyAttribute : Attribute {
 		public KeyAttribute() { }
 	}
 
-	public class NotMappedAttribute : Attribute {
+	public class NotMappedAttribute : System.ComponentModel.DataAnnotations.Schema.NotMappedAttribute {
 		public NotMappedAttribute() { }
 	}
 
-	public class TableAttribute : Attribute {
-		public TableAttribute() { }
-
-		public TableAttribute(String name) { }
+	public class TableAttribute : System.ComponentModel.DataAnnotations.Schema.TableAttribute {
+		public TableAttribute(String name) : base(name) { }
 	}
 }

@@ -32,7 +32,12 @@ namespace MivoRia.Common.Data
             None = 0,
             Insert = 1,
             Update = 2,
-            InsertUpdate = 3
+            InsertUpdate = 3,
+            // names used by the back-end data objects for the values above (key and not-null fields are inserted, value fields inserted and updated)
+            IsKey = Insert, PrimaryKey = Insert, KeyField = Insert, NotNull = Insert, Required = Insert, Unmodifiable = Insert,
+            Always = InsertUpdate, ForceUpdateIfNewIsNull = InsertUpdate, ValueField = InsertUpdate, IsOptional = InsertUpdate,
+            IsSelect = InsertUpdate, Keep = InsertUpdate,
+            Skip = None,
         }
 
         /** \brief Type of data field update supported. */
@@ -41,7 +46,10 @@ namespace MivoRia.Common.Data
             None = 0,
             Normal = 1,
             Increment = 2,
-            Decrement = 3
+            Decrement = 3,
+            // names used by the back-end data objects for the values above (key fields in a WHERE are not updated)
+            BitwiseOR = Normal, Overwrite = Normal, Replace = Normal, Set = Normal, Standard = Normal,
+            Ignore = None, NotUpdateable = None, Where = None,
         }
 
         /** \brief Value for current version of the character-string field. */

@@ -41,6 +41,15 @@ namespace MivoRia.Common.Data
         UIntNullable,
         ULongNullable,
         UShortNullable,
-        StringContainer
+        StringContainer,
+        // SQL and CLR type names used by the back-end data objects for the types above
+        Boolean = Bool,
+        DataTypeDateTime = DateTime, Date = DateTime, SmallDateTime = DateTime,
+        DataTypeInt32 = Int, Int32 = Int,
+        DataTypeInt64 = Long,
+        Int16 = Short, SmallInt = Short,
+        NVarChar = String, StringVarChar = String, VarChar = String,
+        Single = Float,
+        TinyInt = Byte,
     }
 }

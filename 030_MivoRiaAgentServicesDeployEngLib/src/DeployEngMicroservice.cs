@@ -28,7 +28,8 @@ internal class DeployEngMicroservice : MicroserviceProcess.Microservice
     (
         MicroserviceProcess.ICancellationToken cancellationToken
         , IDeployEngModel deployEngModel
-    )
+        , MivoRia.Agent.Foundation.Logging.Interfaces.IAgentLoggerFactory loggerFactory
+    ) : base(loggerFactory)
     {
         _CancellationToken = cancellationToken;
         _DeployEngModel = deployEngModel;

@@ -3,6 +3,7 @@ using System.Text.Json;
 using MivoRia.Agent.Domain;
 using MivoRia.Agent.Foundation.Platform;
 using MivoRia.Agent.Foundation.Policy;
+using MivoRia.Agent.Services.DeployEng.Library.Internal.Interfaces;
 
 #pragma warning disable IDE0130
 

@@ -78,6 +78,8 @@ internal class RegisterLocatorParserClasses : AutoRegisterModule
     /// <typeparam name="TInterface"></typeparam>
     /// <typeparam name="TType"></typeparam>
     private void RegisterLocatorJsonSerializer<TInterface, TType>(ContainerBuilder builder)
+        where TInterface : class
+        where TType : class
     {
         // A new serializer is made for each resolve, so no instance is shared between parses.
         builder.RegisterType<LocatorJsonSerializer<TInterface, TType>>().InstancePerDependency();

@@ -222,7 +222,7 @@ namespace MivoRia.Common.FileSystem
         {
             if (IsCompressed)
             {
-                return CompressionUtility.Decompress(_bytes);
+                return MivoRia.Common.Core.IO.CompressionUtility.Decompress(_bytes);
             }
             return _bytes;
         }

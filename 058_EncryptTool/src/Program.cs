@@ -428,7 +428,7 @@ namespace EncryptTool
                      input = System.IO.File.ReadAllBytes(program.InputFile);
                      // keyData is passed by ref so it comes back holding the key used. Both the
                      // cipher and that key are then written to the registry subkey.
-                     cipher = encryptUtility.Encrypt(input, ref keyData);
+                     cipher = encryptUtility.Encrypt(input, out keyData);
                   }
                   else
                   {
@@ -439,7 +439,7 @@ namespace EncryptTool
                {
                   if (outputRegSubKey != null)
                   {
-                     cipher = encryptUtility.Encrypt(program.InputData, ref keyData);
+                     cipher = encryptUtility.Encrypt(program.InputData, out keyData);
                   }
                   else
                   {

@@ -31,5 +31,18 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor
 
             return stringBuilder.ToString();
         }
+
+        /// <summary>
+        /// Cuts log text to maxLength characters and marks the cut with "..."; a negative limit (-1) keeps it whole.
+        /// </summary>
+        public static string TruncateAndEllipsize(this string value, int maxLength)
+        {
+            if (value == null || maxLength < 0 || value.Length <= maxLength)
+            {
+                return value;
+            }
+
+            return value.Substring(0, maxLength) + "...";
+        }
     }
 }

@@ -12,7 +12,8 @@ public class SyntheticTransactionTests
                               "clickAndWait(\"//div[@id='main']/a[2]\")\r\n" +
                               "verifyTextPresent(\"Welcome\")\r\n";
 
-        var transaction = SyntheticTransactionUtility.Parse(script, AvailableMonitorType.SyntheticNodeBrowserChrome);
+        // the parser knows the transaction monitor kinds by their retired names (browser, emulated, socket, ...)
+        var transaction = SyntheticTransactionUtility.Parse(script, AvailableMonitorType.WebTransactionBrowser);
 
         // open and clickAndWait each start a step; the verify stays in the second one
         Assert.Equal(2, transaction.CountSteps);

@@ -24,5 +24,13 @@ namespace MivoRia.Common.Interfaces.Core
         Nut = Text, // plain text, no markup
         BinaryCompressed = BinaryGzip,
         CompressedBinaryStream = BinaryGzip,
+        // names used by the back-end data objects for the values above
+        All = Html, Click = Html, Flat = Html, Full = Html, MonHTML = Html, Portal = Html, PrettySimple = Html, Simple = Html, Standard = Html,
+        Web = Html, html = Html, HtmlWithTextValue = Html, TableDataBinded = Html,
+        CsvHtmlHeader = Csv,
+        JsonKeyValue = Json, KeyValueRecords = Json,
+        Raw = Text, String = Text, TextRecord = Text, ObjectTypeOnly = Text,
+        Compressed = BinaryGzip,
+        Null = None, UNKNOWN = None, unknown = None,
     }
 }

@@ -342,7 +342,7 @@ namespace MivoRia.Common.Server.Feeder
             {
                 // The delta metrics cache is loaded and sorted before base initialization. A
                 // failure only logs a warning, so the job still starts.
-                _cachedMetricsDelta.ReadWrite();
+                _cachedMetricsDelta.ReadWrite(true);
                 _cachedMetricsDelta.Sort();
             }
             catch (Exception ex)

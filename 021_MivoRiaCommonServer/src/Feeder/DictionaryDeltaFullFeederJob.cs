@@ -670,7 +670,7 @@ namespace MivoRia.Common.Server.Feeder
               if (long.TryParse(id, out idNumber))
               {
                 // make the anchor - it will look like this: <a href="http://localhost:8080/monitor?name=DNS&id=391">391</a>
-                id = MonitorQuerySingleton.GetMonitorAnchor(this, idNumber, null);
+                id = MonitorQuerySingleton.GetMonitorAnchor(this, idNumber, (string)null);
               }
               else
               {

@@ -350,7 +350,7 @@ private bool _hasNameData = false;
             }
 
             var log = Log;
-            var logger = new LoggerTimer(log, logParams: "file=" + fileName);
+            var logger = new LoggerTimer(log, "file=" + fileName);
             var header = CreateHeader();
 
             var list = (List<TValue>)null;
@@ -358,7 +358,7 @@ private bool _hasNameData = false;
             var backupFileName = fileName + ".bak";
             try
             {
-                BinaryFile.Deserialize(fileName: fileName, header: header, list: ref list, isCompressed: IsCompressed, log: log, catchAndLog: false, lockRetryWaitMSec: SleepMSecWhenAnotherProcessControlsFile);
+                BinaryFile.Deserialize(fileName, header, ref list, IsCompressed, log, sleepMSecWhenAnotherProcessControlsFile: SleepMSecWhenAnotherProcessControlsFile);
             }
             catch (Exception ex)
             {
@@ -392,7 +392,7 @@ private bool _hasNameData = false;
                 var backupList = (List<TValue>)null;
                 try
                 {
-                    BinaryFile.Deserialize(fileName: backupFileName, header: header, list: ref backupList, isCompressed: IsCompressed, log: log, catchAndLog: false, lockRetryWaitMSec: SleepMSecWhenAnotherProcessControlsFile);
+                    BinaryFile.Deserialize(backupFileName, header, ref backupList, IsCompressed, log, sleepMSecWhenAnotherProcessControlsFile: SleepMSecWhenAnotherProcessControlsFile);
                 }
                 catch (Exception ex)
                 {
@@ -450,14 +450,14 @@ private bool _hasNameData = false;
             }
 
             var log = Log;
-            var logger = new LoggerTimer(log, logParams: "file=" + fileName);
+            var logger = new LoggerTimer(log, "file=" + fileName);
             var header = CreateHeader();
             var list = (List<TValue>)null;
             var dictionary = (Dictionary<TKey, TValue>)null;
 
             if (_hasIsActiveData)
             {
-                BinaryFile.Deserialize(fileName: fileName, header: header, list: ref list, isCompressed: IsCompressed, log: log, catchAndLog: false, lockRetryWaitMSec: SleepMSecWhenAnotherProcessControlsFile);
+                BinaryFile.Deserialize(fileName, header, ref list, IsCompressed, log, sleepMSecWhenAnotherProcessControlsFile: SleepMSecWhenAnotherProcessControlsFile);
                 dictionary = new Dictionary<TKey, TValue>(1 + (int)(1.5 * list.Count));
 
                 TKey key;
@@ -472,7 +472,7 @@ private bool _hasNameData = false;
             }
             else
             {
-                BinaryFile.Deserialize(fileName: fileName, header: header, dictionary: ref dictionary, isCompressed: IsCompressed, log: log, catchAndLog: false, lockRetryWaitMSec: SleepMSecWhenAnotherProcessControlsFile);
+                BinaryFile.Deserialize(fileName, header, ref dictionary, IsCompressed, log, sleepMSecWhenAnotherProcessControlsFile: SleepMSecWhenAnotherProcessControlsFile);
             }
 
             PreFinalizeDictionaryFull(dictionary);
@@ -493,7 +493,7 @@ private bool _hasNameData = false;
         {
             var fileName = DirectoryOutputFileName;
             var log = Log;
-            var logger = new LoggerTimer(log, logParams: "file=" + fileName);
+            var logger = new LoggerTimer(log, "file=" + fileName);
 
             Clear();
 
@@ -511,7 +511,7 @@ private bool _hasNameData = false;
                 if (header is BaseFileHeader header2)
                     header2.Count = countItems;
 
-                BinaryFile.Serialize(fileName: fileName, writer: header, list: _list, isCompressed: IsCompressed, log: log);
+                BinaryFile.Serialize(fileName, header, _list, IsCompressed, log);
             }
 
             //Every time we write to the binary file, also update the in memory cache

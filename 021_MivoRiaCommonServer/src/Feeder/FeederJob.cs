@@ -12,6 +12,7 @@ using System.IO;
 using System.Globalization;
 using MivoRia.Common.Core.Install;
 using MivoRia.Common.Interfaces.Core;
+using AppTypeValue = MivoRia.Common.Core.Install.AutoInstall.ApplicationType;
 using Microsoft.Data.SqlClient;
 
 namespace MivoRia.Common.Server.Feeder
@@ -46,10 +47,10 @@ namespace MivoRia.Common.Server.Feeder
     protected const string TimeIntervalKeySpanMSecFormatDescription = "Counts the #-of-msec to read from or write to the '{0}' feed.  Both successes & failures are collected.";
     protected const byte CurrentCacheVersion = 1;
     protected const int DefaultConvertToByteArrayCapacity = 1024;
-    public static int MaxItemsForFullScan { get; private set; } = ParameterMaxItemsForFullScanLimits.DefaultInt;
-    public static int SleepMSecWhenAnotherProcessControlsFile { get; private set; } = ParameterSleepMSecWhenAnotherProcessControlsFileLimits.DefaultInt;
     private static readonly ConfigParameterIntegerLimits ParameterMaxItemsForFullScanLimits = new ConfigParameterIntegerLimits(100, 20, 500);
     private static readonly ConfigParameterIntegerLimits ParameterSleepMSecWhenAnotherProcessControlsFileLimits = new ConfigParameterIntegerLimits(1000, 100, 5000);
+    public static int MaxItemsForFullScan { get; private set; } = ParameterMaxItemsForFullScanLimits.DefaultInt;
+    public static int SleepMSecWhenAnotherProcessControlsFile { get; private set; } = ParameterSleepMSecWhenAnotherProcessControlsFileLimits.DefaultInt;
     protected static readonly ConfigParameterIntegerLimits MaxCachedMetricLimits = new ConfigParameterIntegerLimits(300, 10, 1000);
     protected static readonly ConfigParameterIntegerLimits MinHoursOldToDeleteLimits = new ConfigParameterIntegerLimits(24, 0, 168);
     public const string ContentTypeBinary = "application/octet-stream";

@@ -37,7 +37,7 @@ namespace MivoRia.Common.Server.Insight
 
         Custom = 0x8000,
 
-        All = 0xFFFF           // careful when adding to this so we don't exceed 0xFFFF
+        All = 0xFFFF,          // careful when adding to this so we don't exceed 0xFFFF
 
         // The names the Insight jobs and response classes use for the same bits.
         RequestProcessCpu = ProcessCpuUsage,

@@ -9,6 +9,13 @@ namespace MivoRia.Common.Server.Middleware
     {
         private const string NameParam = @"name";
         private const string ParametersParam = @"parameters";
+
+        /// <summary>
+        /// The query middleware ends the pipeline, so next is not kept.
+        /// </summary>
+        public MonitorQuerySingletonMiddleware(RequestDelegate next)
+        {
+        }
         
         /// <summary>
         /// A missing or empty name falls back to the default monitor. The lookup uses the static

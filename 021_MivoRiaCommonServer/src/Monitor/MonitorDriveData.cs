@@ -199,7 +199,7 @@ namespace MivoRia.Common.Server.Monitor
         {
             var ret = new HtmlWriter();
 
-            ret.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, "status:drive (static)", includeSlaveTasks: true));
+            ret.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, "status:drive (static)"));
 
             ret.Table()
                .Tr()
@@ -364,7 +364,7 @@ namespace MivoRia.Common.Server.Monitor
         {
             Version = RandomizeUtility.RandomByte(parameters, RandomizeVersion);
             // overwriteExisting replaces the current entries with 1 to 5 random devices.
-            RandomizeUtility.RandomizeList(ref _listDeviceData, parameters, RandomizeUtility.RandomInt(parameters, RandomizeDeviceCount), overwriteExisting: true);
+            RandomizeUtility.RandomizeList(ref _listDeviceData, parameters, RandomizeUtility.RandomInt(parameters, RandomizeDeviceCount));
         }
 
         public string GetMonitorContent(MonitorFormat format, bool applyTableCell)

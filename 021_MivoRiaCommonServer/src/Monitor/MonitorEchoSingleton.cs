@@ -34,8 +34,8 @@ namespace MivoRia.Common.Server.Monitor
         /// 64 MiB (allowed range 1 KiB to 128 MiB).
         /// </summary>
         private static readonly ConfigParameterIntegerLimits
-            ParameterMaxRequestsPerSecLimits = new ConfigParameterIntegerLimits(1, min: 1, max: 100),
-            ParameterMaxBodySizeLimits = new ConfigParameterIntegerLimits(64 * 1024 * 1024, min: 1024, max: 128 * 1024 * 1024);
+            ParameterMaxRequestsPerSecLimits = new ConfigParameterIntegerLimits(1, 1, 100),
+            ParameterMaxBodySizeLimits = new ConfigParameterIntegerLimits(64 * 1024 * 1024, 1024, 128 * 1024 * 1024);
 
         #region Storage
 

@@ -112,7 +112,7 @@ namespace MivoRia.Common.Server.Monitor
 
 			if (readCount > 2)
 			{
-				r.GetListWithObjects<MonitorRepositoryVersionData>(JsonKeyRepositoryVersions, ref _listRepositoryVersions, null, null, true);
+				r.GetListWithObjects<MonitorRepositoryVersionData>(JsonKeyRepositoryVersions, out _listRepositoryVersions, null, null, true);
 
 				var listCount = _listRepositoryVersions?.Count ?? 0;
 

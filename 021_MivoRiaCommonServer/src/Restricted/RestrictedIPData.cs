@@ -567,7 +567,7 @@ namespace MivoRia.Common.Server.Restricted
 			_restriction = (RestrictedType)jsonReader.GetByte(JsonKeyRestriction);
 			var addressDomainMachineOrUser = jsonReader.GetString(JsonKeyAddressDomainMachineOrUser);
 
-			jsonReader.GetDictionaryFromList(JsonKeyDictionaryAllowedApplicationTypes, ref _dictionaryAllowedApplicationTypes);
+			jsonReader.GetDictionaryFromList(JsonKeyDictionaryAllowedApplicationTypes, out _dictionaryAllowedApplicationTypes);
 			_macAddress = jsonReader.GetString(JsonKeyMACAddress);
 
 			ParseAddressDomainMachineOrUser(addressDomainMachineOrUser);

@@ -5,6 +5,9 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Middleware;
 using MivoRia.Common.Server.Restricted;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.Kestrel.Https;
 using System;
@@ -156,13 +159,55 @@ namespace MivoRia.Common.Server.WebMonitor
             _whitelistConfiguration.UpdateDynamicWhitelist(listRestrictedIPData);
         }
 
+        private static Microsoft.Extensions.Hosting.IHost _webHost;
+
+        /// <summary>
+        /// Starts Kestrel on WebMonitorServicePort (every local address) with the WebMonitorServiceStartup
+        /// pipeline; returns false (logged) when the host cannot start, e.g. when the port is taken.
+        /// </summary>
         public static bool StartHost()
         {
-            return true;
+            lock (_lockWebHost)
+            {
+                if (null != _webHost)
+                    return true;
+                try
+                {
+                    var host = new Microsoft.Extensions.Hosting.HostBuilder()
+                        .ConfigureWebHost(web => web
+                            .ConfigureLogging(logging => logging.Services.AddSingleton<Microsoft.Extensions.Logging.ILoggerProvider>(
+                                new MivoRia.Common.Server.Log.KestrelLoggerProvider(new WebMonitorServiceLogger(Log))))
+                            .UseKestrel(options =>
+                            {
+                                options.ListenAnyIP(_port);
+                                options.Limits.MaxConcurrentConnections = _maxConcurrentConnections < 0 ? null : _maxConcurrentConnections;
+                                options.Limits.MaxRequestBodySize = _maxReceivedMessageSize;
+                            })
+                            .ConfigureServices(services => services
+                                .AddSingleton<IWhitelistConfiguration>(_whitelistConfiguration)
+                                .AddSingleton(Core.Monitor.MonitorQuerySingleton.Instance))
+                            .UseStartup<WebMonitorServiceStartup>())
+                        .Build();
+                    host.Start();
+                    _webHost = host;
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    Log?.Exception(ex, LoggerOptions.None, LoggerLevel.Error, "The web monitor service could not start on port {0}.", _port);
+                    return false;
+                }
+            }
         }
 
         public static void StopHost()
         {
+            lock (_lockWebHost)
+            {
+                _webHost?.StopAsync().GetAwaiter().GetResult();
+                _webHost?.Dispose();
+                _webHost = null;
+            }
         }
 
         #region "Event Handling"

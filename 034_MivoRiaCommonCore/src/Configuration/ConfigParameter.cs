@@ -939,7 +939,7 @@ namespace MivoRia.Common.Core.Configuration
 
         public bool IsNone
         {
-            get { return (_extraConditionFlags == ExtraConditions.None) || _extraConditionFlags == ExtraConditions.IsRequired || _extraConditionFlags == ExtraConditions.IsExplicit; }
+            get { return (_extraConditionFlags == ExtraConditions.None) || _extraConditionFlags == ExtraConditions.IsRequired || _extraConditionFlags == ExtraConditions.IsExplicit || _extraConditionFlags == ExtraConditions.OutputResolve; }
         }
 
         public bool IsRequired
@@ -1724,7 +1724,7 @@ namespace MivoRia.Common.Core.Configuration
                     case ParameterType.String:
                         if (IsNone)
                         {
-                            value = strParam;
+                            value = ExtraConditions.OutputResolve == _extraConditionFlags && !string.IsNullOrEmpty(strParam) ? Path.GetFullPath(strParam) : strParam;
                         }
                         else if (IsBoolean)
                         {
@@ -2192,6 +2192,7 @@ namespace MivoRia.Common.Core.Configuration
             IsEmail = 0x00000020,
             IsFile = 0x00000040,
             IsExplicit = 0x00000080,
+            OutputResolve = 0x00000100, // a plain string naming a path; the command-line value is resolved to a full path
         }
 
         [FlagsAttribute]
@@ -2216,7 +2217,13 @@ namespace MivoRia.Common.Core.Configuration
             ConfigFile = NameValueCollection,
             QueryString = NameValueCollection,
             Database = 0x00000020, // read by the database-backed containers; no source of its own here
-            ReadWriteNeedsService = All, // settable from every source; a change takes effect after a service restart
+            ReadWriteNeedsService = All, // settable from every source; a change takes effect after a service restart,
+            // kinds named by the feeder jobs' own parameters: the job keeps the value, no outside source
+            AllowUserModified = None, Both = None, CheckBox = None, DATE_TIMEDOTNET_UTC = None, DateTime = None, DateTimeCodeUtcDisabled = None,
+            DateTimeFlexible = None, DateTimeString = None, DateTimeText = None, DateTimeUtc = None, Hidden = None, HiddenJSON = None,
+            HiddenSingle = None, Internal = None, Minute = None, MultipleItemCombo = None, Number = None, Pattern = None, PermitDateTime = None,
+            ReadOnly = None, Readable = None, Readonly = None, SessionHostIdentifier = None, Setting = None, String = None, StringArray = None,
+            Text = None, TextBox = None, TextableDate = None, TypeDateTime = None, Utc = None, Utility = None, utc = None,
         }
 
         public enum ParameterType
@@ -2261,6 +2268,29 @@ namespace MivoRia.Common.Core.Configuration
             Lowercase = ForceToLower,
             ValidateAlphaNumeric = OnlyLettersDigitsUnderscoreOrDash,
             ToUpperAlphaNumericOnly = ForceToUpper | OnlyLettersDigitsUnderscoreOrDash,
+            // names used by the back-end data objects for the values above
+            NoTruncate = ThrowException, StrictSize = ThrowException, ExecptionOnMaxSize = ThrowException,
+            ValidateMaxLengthExceptionThrow = ThrowException, PreventTruncatedUrls = ThrowException,
+            LogError = Log, TruncateAndDebugLogTruncatedValue = Log,
+            CaseInsensitiveToLower = ForceToLower, ConvertToLowerInvariant = ForceToLower, LowerCase = ForceToLower,
+            ForceUppercaseIfValid = ForceToUpper,
+            NoEmptyString = PreventNullOrEmptyString, REQUIRED = PreventNullOrEmptyString, NOTNULL = PreventNullOrEmptyString,
+            RefuseEmptyValue = PreventNullOrEmptyString, CheckEmpty = PreventNullOrEmptyString, EmptyStringNullIsReject = PreventNullOrEmptyString,
+            REQUIRED_ERROR = PreventNullOrEmptyThrowExceptionOnly, ExceptionOnNullOrEmpty = PreventNullOrEmptyThrowExceptionOnly,
+            ThrowOnEmpty = PreventNullOrEmptyThrowExceptionOnly,
+            SetNullIfLengthTooLong = NullIfTooLong,
+            ValidateIdentifierPassiveXml = OnlyLettersDigitsUnderscoreOrDash,
+            AllowDelete = None, AllowEmpty = None, AllowEmptyString = None, AllowNonAscii = None, AllowNull = None, AllowNullString = None,
+            AnyInvalidRejectsAll = None, AssumeNoSpaces = None, AssumeUninitialized = None, CanBeEmpty = None, CombineNullAndDefault = None,
+            ConvertEmptyNull = None, ConvertEmptyStringToNull = None, ConvertNewLineToSpace = None, ConvertNullToEmpty = None, CopyValue = None,
+            DefaultEmptyStringNotNull = None, Defaults = None, DisallowInvalidFilePathCharacters = None, Empty2Null = None, EmptyToNull = None,
+            Force = None, IgnoreEmpty = None, Intern = None, IsNullable = None, MapDollarString = None, NONE = None, Name = None, NullAllowed = None,
+            NullIsOk = None, RemoveControlCharacters = None, ReplaceEmptyStringWithNull = None, ReplaceWithRandomString = None,
+            SetIfSmallerThanOrEqualTo = None, SetNull = None, SetNullIfEmpty = None, SetNullIfEmptyString = None, SetOrClear = None,
+            SetToNullIfEmpty = None, TreatEmptyStringAsNull = None, TrimEmptyToNull = None, TrimEndBackSlash = None, TrimIfLonger = None,
+            TrimLeadingAndTrailingWhitespace = None, TrimNullOnEmpty = None, TrimRandomize = None, TrimSemiColons = None, TrimSpaces = None,
+            TrimStartEnd = None, TrimString = None, TrimValue = None, TrimWhiteSpace = None, TrimWhitespace = None,
+            TrimWhitespaceTruncateOnOverflow = None, TrimXml = None, Truncate = None, TruncateIfLongerThanMax = None,
         }
 
         /// <summary>

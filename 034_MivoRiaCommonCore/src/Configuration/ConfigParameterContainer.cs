@@ -592,7 +592,8 @@ namespace MivoRia.Common.Core.Configuration
             set
             {
                 if (_hasSetParameters) throw new ConfigParameterContainerException(String.Format(CultureInfo.InvariantCulture, FormatPropertyException, "RegistryKey"));
-                if (value != null)
+                // The registry exists only on Windows; elsewhere the values come from the other sources.
+                if (value != null && OperatingSystem.IsWindows())
                 {
                     if (_reg == null) _reg = new RegistryUtility(value);
                     else _reg.Key = value;
@@ -1618,6 +1619,8 @@ namespace MivoRia.Common.Core.Configuration
             File = 128, // values may come from the configuration file
             UseAlternatePrecedence = 256, // same as the UseAlternatePrecedence property
             SaveConfigurationOnExit = 512,
+            UseDefaultConfigDialog = Help, // the default help screen (console on Linux)
+            UseDefaultVersionParameter = Version,
         }
 
         public const string RandomizeCountParametersKey = nameof(ConfigParameterContainer) + ".CountParameters";

@@ -1561,6 +1561,7 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
         /// Don't check, emit proper JSON anyway.
         /// </summary>
         Any = 0,
+        Undefined = Any, // spelling used by callers
 
         /// <summary>
         /// Force ASCII only string and validate against CPrintAscii. Performance impact! Whole string must be validated.

@@ -629,6 +629,14 @@ namespace MivoRia.Common.Core.IO
 
         #region Text, equality, randomize
 
+        /// <summary>
+        /// The JSON text indented for reading (two spaces per level).
+        /// </summary>
+        public string ToStringFormatted()
+        {
+            return Newtonsoft.Json.Linq.JToken.Parse(ToString()).ToString(Newtonsoft.Json.Formatting.Indented);
+        }
+
         public override string ToString()
         {
             var sb = new StringBuilder();
@@ -857,6 +865,34 @@ namespace MivoRia.Common.Core.IO
             new JsonObject(dictionary).WriteMessagePack(writer);
         }
 
+        /// <summary>
+        /// Writes a record's string-keyed dictionary (its Write(IDictionary)) as a MessagePack map; with writeVersion the
+        /// record's Version goes first so that ReadBson can restore it.
+        /// </summary>
+        public static void WriteBson<T>(T data, BinaryWriter writer, bool writeVersion = false, int capacityHint = 0)
+            where T : BaseVersionedData
+        {
+            var dictionary = new Dictionary<string, JsonObject>(Math.Max(capacityHint, data.DictionaryCapacity));
+            data.Write(dictionary);
+            if (writeVersion)
+            {
+                WriteMessagePack(writer, data.Version);
+            }
+            new JsonObject(dictionary).WriteMessagePack(writer);
+        }
+
+        public static void ReadBson<T>(T data, BinaryReader reader, bool readVersion = false)
+            where T : BaseVersionedData
+        {
+            if (readVersion)
+            {
+                data.Version = ReadMessagePackByte(reader);
+            }
+            var json = new JsonObject();
+            json.ReadMessagePack(reader);
+            data.Read(json.DictionaryObject ?? new Dictionary<string, JsonObject>());
+        }
+
         public static void ReadByteBson<T>(T data, BinaryReader reader, bool readVersion = false)
             where T : BaseVersionedData, IJsonReaderByteDictionary
         {
@@ -965,6 +1001,16 @@ namespace MivoRia.Common.Core.IO
         /// returns null and an empty string returns an empty string. The input is split on '\n' and
         /// "\n" is written between the pieces, so every newline is escaped.
         /// </summary>
+        /// <summary>
+        /// As ConvertStringToJson(input); the escaped text is also appended to appendTo when given.
+        /// </summary>
+        public static string ConvertStringToJson(string input, StringBuilder appendTo)
+        {
+            string json = ConvertStringToJson(input);
+            appendTo?.Append(json);
+            return json;
+        }
+
         public static string ConvertStringToJson(string input)
         {
             if (null == input)

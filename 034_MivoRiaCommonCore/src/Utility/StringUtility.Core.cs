@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using MivoRia.Common.Core.Web;
+using SafeRegex = MivoRia.Common.Shared.SafeRegex;
 
 namespace MivoRia.Common.Core.Utility
 {
@@ -25,7 +26,7 @@ namespace MivoRia.Common.Core.Utility
         public delegate bool MacroDelegate(string keyword, string[] parameters, out string result);
 
         private static readonly Regex RegexMacro = new Regex(@"\$\{([A-Za-z_][A-Za-z0-9_]*)(?:\(([^)]*)\))?\}", RegexOptions.Compiled);
-        private static readonly ConcurrentDictionary<(string, RegexOptions), Regex> RegexCache = new ConcurrentDictionary<(string, RegexOptions), Regex>();
+        private static readonly ConcurrentDictionary<(string, RegexOptions), SafeRegex.Regex> RegexCache = new ConcurrentDictionary<(string, RegexOptions), SafeRegex.Regex>();
         private static readonly string[] ByteStrings = Enumerable.Range(0, 256).Select(i => i.ToString(CultureInfo.InvariantCulture)).ToArray();
 
         /// <summary>
@@ -153,17 +154,17 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// A compiled Regex for the pattern, shared between callers (cached per pattern and options).
         /// </summary>
-        public static Regex OptimizeRegularExpression(string pattern, RegexOptions options, bool useCache = true)
+        public static SafeRegex.Regex OptimizeRegularExpression(string pattern, RegexOptions options, bool useCache = true)
         {
             return useCache
-                ? RegexCache.GetOrAdd((pattern, options), key => new Regex(key.Item1, key.Item2 | RegexOptions.Compiled))
-                : new Regex(pattern, options | RegexOptions.Compiled);
+                ? RegexCache.GetOrAdd((pattern, options), key => new SafeRegex.Regex(key.Item1, key.Item2 | RegexOptions.Compiled))
+                : new SafeRegex.Regex(pattern, options | RegexOptions.Compiled);
         }
 
         /// <summary>
         /// Wraps data in escaper; inner escapers get a backslash, and an odd run of trailing backslashes one more.
         /// </summary>
-        public static string EscapeViaBackslash(string data, char escaper)
+        public static string EscapeViaBackslash(this string data, char escaper)
         {
             if (null == data)
             {

@@ -43,12 +43,7 @@ namespace MivoRia.Common.Core.Utility
             /// All other components are considered.
             /// Presented here for use in timing.
             /// </summary>
-            SSMSC,
-
-            // names used by callers for the formats above
-            Full = DDHHMISS,
-            Days = DDHHMISS,
-            TotalWords = DDHHMISS,
+            SSMSC
         }
 
         private delegate string TimeSpanStringDelegate(TimeSpan span);
@@ -82,7 +77,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// This method gets the span's string value. Prefixed with a + or - sign depending on the span's value.
         /// </summary>
-        public static string GetString(this TimeSpan span, Format format = Format.HHMISS)
+        public static string GetString(TimeSpan span, Format format)
         {
             StringBuilder stringBuilder = new StringBuilder(20);
 

@@ -5,9 +5,9 @@ using System.Collections.Specialized;
 using MivoRia.Common.Core.Utility;
 
 namespace MivoRia.Common.Core.Web {
-#if SYSTEM_WEB // class ParameterCleaner reads System.Web.HttpContext (classic ASP.NET, not on net10.0); nothing calls it. ParameterCleanerException below is used by Server.
 	public class ParameterCleaner {
 		private NameValueCollection _parameters;
+#if SYSTEM_WEB // System.Web.HttpContext (classic ASP.NET) is not on net10.0; Server's CleanerDelegate converters and the NameValueCollection form are used
 		/// <summary>
 		/// Reads only the query string; form fields are not seen.
 		/// </summary>
@@ -17,6 +17,7 @@ namespace MivoRia.Common.Core.Web {
 		public ParameterCleaner(System.Web.HttpRequest request)
 			: this(request.QueryString) {
 		}
+#endif
 
 		public ParameterCleaner(NameValueCollection parameters) {
 			_parameters = parameters;
@@ -247,7 +248,6 @@ namespace MivoRia.Common.Core.Web {
 		}
 	}
 
-#endif
 	public class ParameterCleanerException : Exception {
 		public ParameterCleanerException(string message, Exception ex)
 			:

@@ -41,6 +41,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.Net
         public static readonly InternetPort Ssh = new InternetPort(22);
         public static readonly InternetPort Sftp = Ssh;
         public static readonly InternetPort Smtp = new InternetPort(25);
+        public static readonly InternetPort Dns = new InternetPort(53);
         public static readonly InternetPort Http = new InternetPort(80);
         public static readonly InternetPort Https = new InternetPort(443);
         public static readonly InternetPort Ftps = new InternetPort(990);

@@ -23,6 +23,11 @@ namespace MivoRia.Agent.Domain.ValueTypes.Tests
         public static bool operator ==(TestPassword v1, TestPassword v2) => v1.Equals(v2);
         public static bool operator !=(TestPassword v1, TestPassword v2) => !v1.Equals(v2);
 
+        /// <summary>
+        /// The text itself; null for Invalid.
+        /// </summary>
+        public static explicit operator string(TestPassword password) => password._value;
+
         public static readonly TestPassword Invalid = default;
 
         private readonly string _value;

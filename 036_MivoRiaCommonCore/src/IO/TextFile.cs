@@ -697,6 +697,14 @@ namespace MivoRia.Common.Core.IO
                 ReadNextFieldWithoutUsingReadLine(indexField, maxFields, doEscapeCheck);
         }
 
+        /// <summary>
+        /// The next field of the current record (whether it ends the record is not reported).
+        /// </summary>
+        public string ReadNextField()
+        {
+            return ReadNextField(out _, true);
+        }
+
         public string ReadNextField(out bool isEndOfRecord)
         {
             return ReadNextField(out isEndOfRecord, true);

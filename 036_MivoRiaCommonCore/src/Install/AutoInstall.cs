@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Interfaces.Core;
@@ -11,7 +12,7 @@ namespace MivoRia.Common.Core.Install
     /// The back-end publishing server it would consult is not part of this build: when active without
     /// an update source it only records its checks (see Stats).
     /// </summary>
-    public class AutoInstall : Job
+    public class AutoInstall : Job, IMonitorQuery
     {
         public enum ApplicationType
         {
@@ -57,6 +58,25 @@ namespace MivoRia.Common.Core.Install
         /// <summary>Set by the process monitor when the process should be restarted (by the next install run).</summary>
         public bool HasTooHighCpuUsage { get; set; }
         public bool HasTooHighMemoryUsage { get; set; }
+
+        public string MonitorName => "auto-install";
+        public string MonitorDescription => "Automatic update of this program";
+
+        /// <summary>Status page: application type, configuration type, checks so far, then the installer's own lines.</summary>
+        public string GetMonitorResults(IDictionary<string, string> parameters, IMonitorQueryResponseContext responseContext)
+        {
+            var writer = new MivoRia.Common.Core.Web.HtmlWriter();
+            writer.Append(MivoRia.Common.Core.Monitor.MonitorQuerySingleton.GetMonitorResultsTitle(MonitorFormat.Html, MonitorName));
+            writer.Table();
+            writer.TableKeyValueHeader();
+            writer.TableKeyValueRecord("Application-Type", AppType.ToString());
+            writer.TableKeyValueRecord("Config-Type", ConfigType);
+            writer.TableKeyValueRecord("Is-Active", IsActive.ToString());
+            writer.TableEnd();
+            AppendMonitorResultsAdditional(writer, MonitorFormat.Html);
+            writer.BodyEndHtmlEnd();
+            return writer.ToString();
+        }
 
         /// <summary>Called with each response header of the publishing server; derived installers capture their own.</summary>
         protected virtual void ProcessOtherHeaders(string header)

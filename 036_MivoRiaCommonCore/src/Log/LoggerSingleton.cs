@@ -203,6 +203,14 @@ namespace MivoRia.Common.Core.Log
     }
 
     /// <summary>
+    /// Initializes the Singleton with the options applied to every Loggable object.
+    /// </summary>
+    public static Logger Init(LoggerOptions applyAll)
+    {
+      return Init(null, false, LoggerOptions.NONE, applyAll, FileUtility.DirectoryLog);
+    }
+
+    /// <summary>
     /// Initializes the Singleton specifying any settings you'd like to override
     /// that will be applied to all Loggable objects (removeAll has priority over applyAll and these
     /// settings will be applied based on the Logger.LoggerShouldLog result).

@@ -45,7 +45,13 @@ namespace MivoRia.Common.Core.Monitor
         {
             Integer = 0,
             String = 1,
-            Bool = 2
+            Bool = 2,
+            INT = Integer, // spelling used by callers
+            // names used by the back-end data objects for the values above
+            Byte = Integer, INT32 = Integer, Int = Integer, Int16 = Integer, Int32 = Integer, Int32Nullable = Integer, IntegerType = Integer,
+            Number = Integer, Numeric = Integer, NumericInteger = Integer,
+            Boolean = Bool,
+            Auto = String, Text = String, DateTime = String,
         }
 
         #endregion

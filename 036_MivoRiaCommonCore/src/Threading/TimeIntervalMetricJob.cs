@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MivoRia.Common.Core.Configuration;
+using MivoRia.Common.Core.IO;
+using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 
 namespace MivoRia.Common.Core.Threading
@@ -116,6 +118,52 @@ namespace MivoRia.Common.Core.Threading
             bool consoleOutput, string path, string pathType, string description)
         {
             AddMetric(causeName, collectedDateTime, intervalSeconds, averageOverInterval, (long)Math.Round(value), consoleOutput, path, pathType, description);
+        }
+
+        /// <summary>
+        /// Counts one success or failure of causeName at now with value (isPerSec: the value is already a rate; it is stored as given).
+        /// </summary>
+        public void AddMetric(string causeName, DateTime now, bool isPerSec, bool isSuccess, long value, string description = null)
+        {
+            AddMetric(causeName, now, 0, isSuccess, value, description: description);
+        }
+
+        /// <summary>
+        /// The current and previous hour of the metrics named in keys (the value: skip copying non-aggregated metrics),
+        /// or null when none of them has data.
+        /// </summary>
+        public HourlyData GetMostRecentHourlyData(IDictionary<string, bool> keys)
+        {
+            var utcNowHour = DateTimeUtility.TruncateToHour(DateTime.UtcNow);
+            var result = new HourlyData();
+            foreach (var key in keys)
+            {
+                var copy = GetMetric(key.Key)?.GetMostRecentHourlyData(utcNowHour, key.Value);
+                if (null != copy)
+                {
+                    result.Metrics[key.Key] = copy;
+                }
+            }
+            return 0 < result.Metrics.Count ? result : null;
+        }
+
+        /// <summary>
+        /// Hourly metrics by name, written as a JSON dictionary of the metric lists.
+        /// </summary>
+        public class HourlyData : IJsonWriter
+        {
+            public Dictionary<string, TimeIntervalMetricContainerList> Metrics { get; } = new Dictionary<string, TimeIntervalMetricContainerList>();
+
+            public void Write(out JsonObject writer)
+            {
+                var dictionary = new Dictionary<string, JsonObject>(Metrics.Count);
+                foreach (var metric in Metrics)
+                {
+                    metric.Value.Write(out var json);
+                    dictionary[metric.Key] = json;
+                }
+                writer = new JsonObject(dictionary);
+            }
         }
 
         /// <summary>

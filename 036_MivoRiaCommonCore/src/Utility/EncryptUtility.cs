@@ -1393,7 +1393,7 @@ namespace MivoRia.Common.Core.Utility
                 }
 
                 // encrypt
-                encrypted = rsa.Encrypt(input, RSAEncryptionPadding.OaepSHA1);
+                encrypted = rsa.Encrypt(input, RSAEncryptionPadding.Pkcs1); // the padding DecryptAsymmetric removes
 
                 // save xml key to memory byte array
                 keyPrivateByte = Encoding.UTF8.GetBytes(rsa.ToXmlString(true));

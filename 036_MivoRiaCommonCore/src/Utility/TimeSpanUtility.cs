@@ -8,7 +8,8 @@ namespace MivoRia.Common.Core.Utility
 	public static class TimeSpanUtility
 	{
 		#region Private types
-		public enum Format { HHMISS, HHMISSMSC, DDHHMISS, SSMSC };
+		public enum Format { HHMISS, HHMISSMSC, DDHHMISS, SSMSC, Full = DDHHMISS, Days = DDHHMISS, TotalWords = DDHHMISS, // names used by callers
+			Millisecond = SSMSC, Seconds = SSMSC, TotalSecondsMillisecondsCulture = SSMSC, WholeMilliseconds = SSMSC, NaturalLanguageFullDecimal = DDHHMISS };
 
 		private delegate string TimeSpanStringDelegate(TimeSpan span);
 		#endregion
@@ -25,7 +26,7 @@ namespace MivoRia.Common.Core.Utility
 		}
 
 		[DebuggerStepThrough()]
-		public static string GetString(this TimeSpan span, Format format)
+		public static string GetString(this TimeSpan span, Format format = Format.HHMISS)
 		{
 			StringBuilder buffer = new StringBuilder(20);
 			// The sign is written once and every part is made absolute, so -1:30 gives "-00:01:30"

@@ -68,18 +68,50 @@ namespace MivoRia.Common.Core.Utility
         public static bool GetXmlNodeBool(this XmlNode node) => bool.Parse(Text(node));
         public static DateTime GetXmlNodeDateTime(this XmlNode node) => DateTime.Parse(Text(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 
-        /// <summary>Writes obj to fileName with the XmlSerializer.</summary>
+        /// <summary>Writes obj to fileName with the XmlSerializer (see CreateSerializer).</summary>
         public static void Serialize<T>(T obj, string fileName)
         {
             using var stream = System.IO.File.Create(fileName);
-            new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, obj);
+            CreateSerializer(typeof(T)).Serialize(stream, obj);
+        }
+
+        /// <summary>
+        /// XmlSerializer of type that leaves out the public members of its base classes that carry no XML attribute
+        /// (the job and runtime state of e.g. a Job-derived control object); the type's own members are written as declared.
+        /// </summary>
+        private static System.Xml.Serialization.XmlSerializer CreateSerializer(Type type)
+        {
+            var overrides = new System.Xml.Serialization.XmlAttributeOverrides();
+            for (Type baseType = type.BaseType; null != baseType && typeof(object) != baseType; baseType = baseType.BaseType)
+            {
+                const System.Reflection.BindingFlags Declared = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly;
+                foreach (var member in System.Linq.Enumerable.Concat<System.Reflection.MemberInfo>(baseType.GetProperties(Declared), baseType.GetFields(Declared)))
+                {
+                    if (!System.Linq.Enumerable.Any(member.GetCustomAttributes(true), a => a.GetType().Namespace == "System.Xml.Serialization"))
+                    {
+                        overrides.Add(baseType, member.Name, new System.Xml.Serialization.XmlAttributes { XmlIgnore = true });
+                    }
+                }
+            }
+            return new System.Xml.Serialization.XmlSerializer(type, overrides);
         }
 
         /// <summary>Reads a T written by Serialize from fileName.</summary>
         public static T Deserialize<T>(string fileName)
         {
             using var stream = System.IO.File.OpenRead(fileName);
-            return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(stream);
+            return (T)CreateSerializer(typeof(T)).Deserialize(stream);
+        }
+
+        /// <summary>The document's XML text, indented two spaces per level.</summary>
+        public static string FormatOutput(this XmlDocument document)
+        {
+            var text = new System.Text.StringBuilder();
+            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, IndentChars = "  " }))
+            {
+                document.Save(writer);
+            }
+            return text.ToString();
         }
 
         /// <summary>Parses XML text as is (no DTD processing); preserveWhitespace keeps the layout for writing back.</summary>
@@ -94,6 +126,104 @@ namespace MivoRia.Common.Core.Utility
             {
                 return null;
             }
+            return document;
+        }
+
+        private static readonly System.Text.RegularExpressions.Regex RegexHtmlToken = new System.Text.RegularExpressions.Regex(
+            @"<!--.*?-->|<![^>]*>|<\?[^>]*>|</\s*([A-Za-z][\w:\-]*)[^>]*>|<([A-Za-z][\w:\-]*)((?:[^>""']|""[^""]*""|'[^']*')*?)(/?)>",
+            System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly System.Text.RegularExpressions.Regex RegexHtmlAttribute = new System.Text.RegularExpressions.Regex(
+            @"([^\s=/""'<>]+)(?:\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s>]+)))?", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly string[] HtmlVoidElements = { "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "track", "wbr" };
+        private static readonly string[] HtmlSelfClosingSiblings = { "option", "li", "p", "tr", "td", "th" };
+
+        /// <summary>
+        /// Reads HTML as an XmlDocument the way a browser would: element and attribute names lower case, void elements empty,
+        /// unclosed elements closed by their parent's end tag or the end of text, stray end tags ignored, script/style kept as text,
+        /// comments and doctype dropped, entities decoded. The elements hang under one root element "html".
+        /// </summary>
+        public static XmlDocument ParseXmlRawUsingHtmlRules(string html)
+        {
+            var document = new XmlDocument { XmlResolver = null };
+            XmlElement root = document.CreateElement("html");
+            document.AppendChild(root);
+            var open = new System.Collections.Generic.List<XmlElement> { root };
+            int position = 0;
+            html ??= string.Empty;
+            void AddText(int end)
+            {
+                if (end > position)
+                {
+                    open[open.Count - 1].AppendChild(document.CreateTextNode(System.Net.WebUtility.HtmlDecode(html.Substring(position, end - position))));
+                }
+            }
+            for (var token = RegexHtmlToken.Match(html); token.Success; token = token.NextMatch())
+            {
+                if (token.Index < position)
+                {
+                    continue; // inside script/style text
+                }
+                AddText(token.Index);
+                position = token.Index + token.Length;
+                if (token.Groups[1].Success)
+                {
+                    string endName = token.Groups[1].Value.ToLowerInvariant();
+                    int index = open.FindLastIndex(e => e.Name == endName);
+                    if (0 < index)
+                    {
+                        open.RemoveRange(index, open.Count - index);
+                    }
+                    continue;
+                }
+                if (!token.Groups[2].Success)
+                {
+                    continue;
+                }
+                string name = token.Groups[2].Value.ToLowerInvariant();
+                if ("html" == name)
+                {
+                    continue;
+                }
+                if (Array.IndexOf(HtmlSelfClosingSiblings, name) >= 0 && open[open.Count - 1].Name == name)
+                {
+                    open.RemoveAt(open.Count - 1);
+                }
+                XmlElement element;
+                try
+                {
+                    element = document.CreateElement(XmlConvert.VerifyNCName(name.Replace(':', '-')));
+                }
+                catch (XmlException)
+                {
+                    continue;
+                }
+                foreach (System.Text.RegularExpressions.Match attribute in RegexHtmlAttribute.Matches(token.Groups[3].Value))
+                {
+                    string attributeName = attribute.Groups[1].Value.ToLowerInvariant();
+                    string value = attribute.Groups[2].Success ? attribute.Groups[2].Value : attribute.Groups[3].Success ? attribute.Groups[3].Value
+                        : attribute.Groups[4].Success ? attribute.Groups[4].Value : attributeName;
+                    try
+                    {
+                        element.SetAttribute(XmlConvert.VerifyNCName(attributeName.Replace(':', '-')), System.Net.WebUtility.HtmlDecode(value));
+                    }
+                    catch (XmlException)
+                    {
+                    }
+                }
+                open[open.Count - 1].AppendChild(element);
+                if ("script" == name || "style" == name)
+                {
+                    int end = html.IndexOf("</" + name, position, StringComparison.OrdinalIgnoreCase);
+                    end = 0 > end ? html.Length : end;
+                    element.AppendChild(document.CreateTextNode(html.Substring(position, end - position)));
+                    position = end;
+                }
+                else if (0 == token.Groups[4].Length && 0 > Array.IndexOf(HtmlVoidElements, name))
+                {
+                    open.Add(element);
+                }
+            }
+            AddText(html.Length);
             return document;
         }
     }

@@ -31,7 +31,31 @@ namespace MivoRia.Common.Core.Web
         public event EventHandler<WinHttpReadDataEventArgs> OnReadData;
 
         public Logger Log { get; set; }
-        public int TimeoutMSec { get; set; } = DefaultTimeoutMSec;
+        public int TimeoutMSec { get; set; } = ConfiguredTimeoutMSec;
+
+        public const string ParameterTimeoutMSec = "WinHttpTimeoutMSec";
+        public static readonly MivoRia.Common.Core.Configuration.ConfigParameterIntegerLimits TimeoutMSecLimits =
+            new MivoRia.Common.Core.Configuration.ConfigParameterIntegerLimits(DefaultTimeoutMSec, 1000, 600000);
+
+        /// <summary>Request timeout of new instances, from the WinHttpTimeoutMSec parameter.</summary>
+        public static int ConfiguredTimeoutMSec { get; private set; } = DefaultTimeoutMSec;
+
+        /// <summary>
+        /// Adds the WinHttpTimeoutMSec parameter. isInteractive (command-line tools) offers it on the command line too;
+        /// services read it from their configuration.
+        /// </summary>
+        public static void AddParameters(MivoRia.Common.Core.Configuration.ConfigParameterContainer parameters, bool isInteractive)
+        {
+            if (null == parameters || null != parameters[ParameterTimeoutMSec])
+            {
+                return;
+            }
+            var inputTypes = isInteractive
+                ? MivoRia.Common.Core.Configuration.ConfigParameter.InputTypes.All
+                : MivoRia.Common.Core.Configuration.ConfigParameter.InputTypes.EnvironmentNameValueCollection;
+            parameters.Add(new MivoRia.Common.Core.Configuration.IntConfigParameter(ParameterTimeoutMSec, "Timeout of HTTP requests (milliseconds).",
+                TimeoutMSecLimits, inputTypes, value => ConfiguredTimeoutMSec = value));
+        }
         public bool AllowAutoRedirect { get; set; } = true;
         public string UserAgent { get; set; } = "MivoRia-Agent";
 

@@ -2,7 +2,6 @@ using Autofac;
 using MivoRia.Agent.Services.TxEng.Library.Interfaces;
 using MivoRia.Agent.Services.TxEng.Library.Internal.Models;
 using MivoRia.Agent.Foundation.Container;
-using MivoRia.Agent.Foundation.Object.Lifetime;
 
 namespace MivoRia.Agent.Services.TxEng.Library.Internal
 {

@@ -7,7 +7,10 @@ namespace MivoRia.Agent.Services.TxEng.Library.Internal
     internal enum TestExecutionMode
     {
         NonBrowserSingleUrl,
-        Transactional
+        Transactional,
+        // Test context kinds chosen by TxEngModel: a single URL test, or a script run by the interpreter.
+        Single,
+        Multi
     }
 #pragma warning restore 1591
 }

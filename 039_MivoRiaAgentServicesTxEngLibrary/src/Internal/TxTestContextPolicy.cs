@@ -1,5 +1,4 @@
 using MivoRia.Agent.Foundation.Policy;
-using MivoRia.Agent.Foundation.Policy.Argument;
 using MivoRia.Agent.Foundation.Policy.Attributes;
 
 namespace MivoRia.Agent.Services.TxEng.Library.Internal

@@ -266,7 +266,7 @@ internal class TxTestContext : ITxTestContext
 
     protected virtual IMessageChannel OpenInterpreterMessageChannel(string channelName)
     {
-        return _MessagingProvider.OpenChannel(channelName, ChannelDirectionFlags.Outbound | ChannelDirectionFlags.Inbound);
+        return _MessagingProvider.OpenChannel(channelName, ChannelDirectionFlags.Output);
     }
 
     protected virtual IWebDriverCommand CreateWebDriverCommand(string method, string commandPath)
@@ -277,14 +277,14 @@ internal class TxTestContext : ITxTestContext
 
     protected virtual void DispatchErrorResults(ITestEnvelope testEnvelope, string statusMessage)
     {
-        var messageTest = _ResultMessageFactory.Create(_SourceAddress, testEnvelope, statusMessage, this._ExecutionCpuTicks?.Value);
+        var messageTest = _ResultMessageFactory.Create(_SourceAddress, testEnvelope, statusMessage);
 
         _MessageDispatcher.DeliverMessage(messageTest);
     }
 
     protected virtual void DispatchTransactionResultsAvailable(ITestEnvelope testEnvelope, string statusMessage)
     {
-        var messageTest = _ResultMessageFactory.Create(_SourceAddress, testEnvelope, statusMessage, this._ExecutionCpuTicks?.Value);
+        var messageTest = _ResultMessageFactory.Create(_SourceAddress, testEnvelope, statusMessage);
 
         _MessageDispatcher.DeliverMessage(messageTest);
     }
@@ -347,7 +347,7 @@ internal class TxTestContext : ITxTestContext
                 else
                 {
                     lastStepsResults = (IStepResultsMutable)_StepResultsFactory.Create();
-                    monitorResultsMutable.StepResults.Add(lastStepsResults);
+                    monitorResultsMutable.StepResults.Add((IStepResults)lastStepsResults);
                 }
 
                 lastStepsResults.OtherData["common.results.error-code"] = statusCode;
@@ -535,8 +535,8 @@ internal class TxTestContext : ITxTestContext
         {
             foreach (var authCredential in test.AuthenticationCredentials)
             {
-                dict.Add("Symbol:Library:Username:" + authCredential.Key, $"{authCredential.Value.UserName}");
-                dict.Add("Symbol:Library:Password:" + authCredential.Key, $"{authCredential.Value.Password}");
+                dict.Add("Symbol:Library:Username:" + authCredential.Key, $"{authCredential.Value.username}");
+                dict.Add("Symbol:Library:Password:" + authCredential.Key, $"{authCredential.Value.password}");
             }
         }
 

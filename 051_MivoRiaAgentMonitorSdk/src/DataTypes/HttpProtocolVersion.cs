@@ -18,10 +18,12 @@ namespace MivoRia.Agent.Monitor.Sdk.DataTypes
     OverHttps,
     OverUdp,
     Http2OverCleartext,
-    TLSv1_2,
-    TLSv1_3,
-    HTTP2,
-    HTTP3,
-    HTTP3_ONLY
+    // The SNO plug-in's (070) newer names of the four above: its policy yields the Over* values and its libcurl
+    // table is keyed by these.
+    TLSv1_2 = OverHttp,
+    TLSv1_3 = OverHttps,
+    HTTP2 = Http2OverCleartext,
+    HTTP3 = OverUdp,
+    HTTP3_ONLY = 15
   }
 }

@@ -23,9 +23,9 @@ namespace MivoRia.Agent.Foundation.IO.Enums
         Saved = External,
 
         /// <summary>
-        /// Names used by the plug-ins (SNO 070, General CLI 066): no stream yet, data held in memory, data in its file.
+        /// Names used by the plug-ins (SNO 070, General CLI 066): nothing written yet, data held in memory, data in its file.
         /// </summary>
-        NotInitialized = Unknown,
+        NotInitialized = New,
         Buffered = Resident,
         Cached = Resident,
         Indexed = External

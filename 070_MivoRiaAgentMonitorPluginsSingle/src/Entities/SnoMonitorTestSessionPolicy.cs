@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
-using MivoRia.Agent.Domain.ValueTypes.Logging;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Foundation.String;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Exceptions;

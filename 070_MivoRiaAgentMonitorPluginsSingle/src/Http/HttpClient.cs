@@ -1,5 +1,7 @@
 using MivoRia.Agent.Domain.ValueTypes.Net;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
+using TestPassword = MivoRia.Agent.Domain.ValueTypes.Tests.TestPassword;
+using TestUserName = MivoRia.Agent.Domain.ValueTypes.Tests.TestUserName;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
 using MivoRia.Agent.Monitor.Domain.Entities;

@@ -3,7 +3,6 @@ using MivoRia.Agent.Foundation.Object.Processes;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Factories;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
-using MivoRia.Agent.Monitor.Sdk.Interfaces.Strategy;
 using System.IO.Abstractions;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Utilities;
 

@@ -6,6 +6,14 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces
     internal enum HostLevel
     {
         Root ,
-        Child
+        Child,
+
+        /// <summary>
+        /// Names of the state machine and the policy defaults: the first hop of a top-level request (and the
+        /// target by default) reads Root headers; redirects and child requests read Child headers.
+        /// </summary>
+        Primary = Root,
+        Secondary = Child,
+        Target = Root
     }
 }

@@ -21,6 +21,8 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces
         new Milliseconds SslTime { get; set; }
         new Milliseconds StartTransferTime { get; set; }
         new Milliseconds TotalTime { get; set; }
+        new long ContentLength { get; set; }
+        new string ContentType { get; set; }
         /// <summary>
         /// Send and receive are kept as time frames rather than durations, so each keeps its start
         /// point as well as its length.

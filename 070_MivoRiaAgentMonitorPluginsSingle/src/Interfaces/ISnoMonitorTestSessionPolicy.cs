@@ -153,6 +153,8 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces
         /// </summary>
         void SetOptionAll(string optionName, string optionValue, Regex regEx);
 
+        void SetOption(string optionName, object optionValue, Regex regEx = null);
+
         /// <summary>
         /// Gets the value of the specified header.
         /// </summary>

@@ -1,6 +1,4 @@
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Entities;
-using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.DataTypes;
-using MivoRia.Common.Shared.String;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal;
 
 namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces

@@ -174,7 +174,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
             {
                 throw new ArgumentOutOfRangeException(nameof(entryTtl), "Timeout must be within a valid range.");
             }
-            return new CancellationTokenSource(TimeSpan.FromSeconds(entryTtl));
+            return new CancellationTokenSource(TimeSpan.FromSeconds((long)entryTtl));
         }
 
         private void ValidateKey(string key)
@@ -189,7 +189,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
         {
             // Computed just before the timer starts, so ExpiresAtUtc can be a moment earlier than
             // the real eviction.
-            return DateTime.UtcNow.AddSeconds(entryTtl);
+            return DateTime.UtcNow.AddSeconds((long)entryTtl);
         }
 
         private void RemoveRevocationStatusCacheEntryOnTokenTimeout(object? stateObj)

@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-using MivoRia.Agent.Domain.ValueTypes;
+using Time = MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Exceptions;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Utilities;

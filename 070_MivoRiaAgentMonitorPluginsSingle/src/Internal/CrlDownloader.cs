@@ -1,5 +1,5 @@
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes;
+using Time = MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal;
 

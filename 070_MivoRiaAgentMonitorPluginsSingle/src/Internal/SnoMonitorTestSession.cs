@@ -4,7 +4,6 @@ using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Plugins.SecretsScrubber.Interfaces;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Entities;
 using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces;
-using MivoRia.Agent.Monitor.Sdk.Assertions;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Interfaces.WebDriver.Commands;
 using System;

@@ -308,7 +308,7 @@ internal abstract class TestSessionBase : WebDriverSessionBase
                                 ICertificateConverter certificateConverter,
                                 IScrubber scrubber,
                                 CancellationToken cancellationToken)
-                                        : base("Mivoria Single Object (SNO) Test Monitor", context.LoggerServices, ResourceManagementStrategy.LimitConcurrency, TestResults.Create(context.CurrentTimestamp))
+                                        : base("Mivoria Single Object (SNO) Test Monitor", context.LoggerServices, ResourceManagementStrategy.LimitConcurrency, Sdk.Entities.TestResults.Create(context.CurrentTimestamp))
     {
         _context = context;
         _urlProcessor = urlProcessor;

@@ -8,7 +8,6 @@ using System.Diagnostics.CodeAnalysis;
 using MivoRia.Agent.Monitor.Sdk.Support;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using Interfaces = MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Interfaces;
-using MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Model;
 using System.Security.Cryptography.X509Certificates;
 
 namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Ssl

@@ -30,9 +30,12 @@ public class DeployEngMessagesModule : Module
     }
 
     /// <summary>
-    /// Registers nothing, so this module adds no services to the container.
+    /// The locator script messages that DeployEng and CommEng exchange, and their factory.
     /// </summary>
     protected override void Load(ContainerBuilder builder)
     {
+        builder.RegisterType<SubscribeToLocatorScriptsMessage>().As<ISubscribeToLocatorScriptsMessage>().AsSelf();
+        builder.RegisterType<LocatorScriptAvailableMessage>().As<ILocatorScriptAvailableMessage>().AsSelf();
+        builder.RegisterType<DeployEngMessagesFactory>().AsImplementedInterfaces().InstancePerLifetimeScope();
     }
 }

@@ -2,14 +2,11 @@ using System;
 using System.Linq;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using protobuf = ProtoBuf;
-using MivoRia.Common.Core.Keys;
 using MivoRia.Common.Core.IO;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.EF;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Core.Extensions;
-using MivoRia.Hawk.Common.BackEndDataObjectsEF.Feeder;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {

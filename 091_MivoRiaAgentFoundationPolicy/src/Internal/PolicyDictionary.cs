@@ -14,7 +14,7 @@ namespace MivoRia.Agent.Foundation.Policy.Internal
     /// Merged table of settings from every policy source, filled once in the constructor. Writes
     /// through IPolicyDictionaryMutable raise PropertyChanged with the key as the property name.
     /// </summary>
-    internal class PolicyDictionary : IPolicyDictionary2, IPolicyDictionaryMutable
+    internal class PolicyDictionary : IPolicyDictionary2, IPolicyDictionaryMutable, INotifyPropertyChanged
     {
         private ConcurrentDictionary<string, string> _ActivePolicyTable { get; }
         public IPolicyConverterFactory PolicyConverterFactory { get; }

@@ -1,6 +1,5 @@
 using MivoRia.Agent.Business.GlobalPolicies.ValueTypes;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.ValueTypes;
-using MivoRia.Common.Interfaces.Identification;
 using System;
 
 namespace MivoRia.Agent.Services.CommEng.Library.Interfaces;

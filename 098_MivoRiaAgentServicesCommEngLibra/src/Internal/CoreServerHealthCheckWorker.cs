@@ -164,7 +164,7 @@ internal class CoreServerHealthCheckWorker : ICoreServerHealthCheckWorker
 
 			foreach ((CoreServerFamily family, Uri endpoint) in healthEndpoints)
 			{ 
-				var message = this.RequestContentMessageFactory.Create([endpoint]);
+				var message = this.RequestContentMessageFactory.Create([endpoint], null, null);
 
 				// Responses arrive through the callback; family and endpoint are captured per
 				// iteration, so each response is recorded against the family that asked for it.

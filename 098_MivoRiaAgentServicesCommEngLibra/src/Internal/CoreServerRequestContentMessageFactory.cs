@@ -4,6 +4,7 @@ using System.Linq;
 using MivoRia.Agent.Business.GlobalPolicies.ValueTypes;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.ValueTypes;
+using MivoRia.Agent.Services.CommEng.Library.Internal.Workers.Messages;
 using MivoRia.Agent.Services.Messages.Interfaces.CommEng;
 
 namespace MivoRia.Agent.Services.CommEng.Library.Internal

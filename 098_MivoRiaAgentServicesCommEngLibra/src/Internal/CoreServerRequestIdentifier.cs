@@ -67,7 +67,7 @@ internal class CoreServerRequestIdentifier : ICoreServerRequestIdentifier
                 serverFamily: requestMetadataList.Length > 0 && requestMetadataList.All(request => request.ServerFamily == requestMetadataList[0].ServerFamily)
                     ? requestMetadataList[0].ServerFamily
                     : default,
-                requestId: requestId,
+                messageId: requestId,
                 replyAddress: replyAddress);
         }
 
@@ -78,10 +78,10 @@ internal class CoreServerRequestIdentifier : ICoreServerRequestIdentifier
         return new CoreServerRequestContext(
             operationName: request.OperationName,
             serverFamily: request.ServerFamily,
-            requestId: requestId,
+            messageId: requestId,
             replyAddress: replyAddress,
             monitorSet: monitorSet,
-            isKnown: true);
+            isIdentified: true);
     }
 
     private CoreRequestMetadata IdentifyRequest(Uri endpoint)

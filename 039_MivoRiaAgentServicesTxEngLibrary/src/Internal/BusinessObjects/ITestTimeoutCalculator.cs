@@ -1,8 +1,6 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Test;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
-using MivoRia.Agent.Domain.Entities.Tsg.Entities;
-using MivoRia.Agent.Domain.Entities.Tsg.Enumerations;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Services.Messages.Interfaces;
 

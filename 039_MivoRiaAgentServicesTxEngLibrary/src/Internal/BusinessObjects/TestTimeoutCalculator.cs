@@ -1,7 +1,6 @@
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
-using MivoRia.Agent.Domain.Entities.Tsg.Enumerations;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Services.Messages.Interfaces;
 using System;
@@ -24,7 +23,7 @@ namespace MivoRia.Agent.Services.TxEng.Library.Internal.BusinessObjects
 
         private bool IsTransactionTest(ITestManagement testManagement)
         {
-            return testManagement.TestTypeId == AvailableTestType.TransactionalScript;
+            return testManagement.TestTypeId == AvailableTestType.Transactional;
         }
 
         private bool IsSingleUrlTest(ITestManagement testManagement)

@@ -42,4 +42,12 @@ public interface IContentAvailableMessage : IMessage
      /// Gets the ID of the corresponding request that this message responds to.
      /// </summary>
      UniqueMessageId SenderId { get; }
+
+     /// <summary>
+     /// The endpoint that was requested and the HTTP status it answered with (null without a response);
+     /// read by the CommEng core-server health checks.
+     /// </summary>
+     Uri RequestedEndpoint { get; }
+
+     System.Net.HttpStatusCode? HttpStatusCode { get; }
 }

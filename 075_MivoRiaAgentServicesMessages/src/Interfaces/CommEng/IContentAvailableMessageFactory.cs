@@ -40,6 +40,8 @@ namespace MivoRia.Agent.Services.Messages.Interfaces.CommEng
             string filename,
             DateTime fileTimestamp,
             string statusMessage,
-            IReadOnlyList<KeyValuePair<string, string>> metadata);
+            IReadOnlyList<KeyValuePair<string, string>> metadata,
+            Uri requestedEndpoint = null,
+            System.Net.HttpStatusCode? httpStatusCode = null);
     }
 }

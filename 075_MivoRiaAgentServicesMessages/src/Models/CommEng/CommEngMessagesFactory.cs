@@ -182,7 +182,9 @@ namespace MivoRia.Agent.Services.Messages.Models.CommEng
             string filename,
             DateTime fileTimestamp,
             string statusMessage,
-            IReadOnlyList<KeyValuePair<string, string>> metadata)
+            IReadOnlyList<KeyValuePair<string, string>> metadata,
+            Uri requestedEndpoint,
+            System.Net.HttpStatusCode? httpStatusCode)
         {
             // Only the timestamp and sender id are checked; destination, content, filename, status
             // message and metadata may all reach the message unvalidated, including null.
@@ -192,7 +194,7 @@ namespace MivoRia.Agent.Services.Messages.Models.CommEng
             // filename and statusMessage are both strings, so they are passed by name; a
             // TypedParameter of string would match both constructor parameters and one would
             // receive the other's value.
-            return _Container.Resolve<IContentAvailableMessage>(new Parameter[]
+            var message = _Container.Resolve<IContentAvailableMessage>(new Parameter[]
             {
                 new TypedParameter(destination.GetType(), destination),
                 new TypedParameter(senderId.GetType(), senderId),
@@ -202,6 +204,12 @@ namespace MivoRia.Agent.Services.Messages.Models.CommEng
                 new NamedParameter("statusMessage", statusMessage),
                 new TypedParameter(typeof(IReadOnlyList<KeyValuePair<string, string>>), metadata),
             });
+            if (message is ContentAvailableMessage model)
+            {
+                model.RequestedEndpoint = requestedEndpoint;
+                model.HttpStatusCode = httpStatusCode;
+            }
+            return message;
         }
         
         /// <summary>

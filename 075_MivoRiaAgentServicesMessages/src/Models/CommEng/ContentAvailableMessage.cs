@@ -42,6 +42,10 @@ namespace MivoRia.Agent.Services.Messages.Models.CommEng
         /// Gets or sets an optional status message of this result. May be null.
         /// </summary>
         public string StatusMessage { get; set; }
+
+        public Uri RequestedEndpoint { get; set; }
+
+        public System.Net.HttpStatusCode? HttpStatusCode { get; set; }
         
         /// <summary>
         /// Initializes this message type from the default values.

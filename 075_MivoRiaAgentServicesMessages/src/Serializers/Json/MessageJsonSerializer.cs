@@ -90,6 +90,8 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json
 
         protected override bool ReadTerminator(Stream dataStream)
         {
+            // With no terminator (the default) a message runs to the end of the data, byte buffers included.
+            if (_MessageTerminatorBytes.Length == 0) return base.ReadTerminator(dataStream);
             var terminatorBytes = new byte[_MessageTerminatorBytes.Length];
             dataStream.Read(terminatorBytes);
             if (terminatorBytes.SequenceEqual(_MessageTerminatorBytes))

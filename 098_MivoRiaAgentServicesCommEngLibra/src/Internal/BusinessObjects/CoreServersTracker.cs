@@ -54,11 +54,11 @@ internal class CoreServersTracker : ICoreServersTracker
                 // Passing this makes the tracker the trigger's ContextObject. The Triggered
                 // handlers cast it back to find which family fired.
                 FailureTrigger
-                    = triggerActionFactory.Create(policy.FailureCountThreshold,
+                    = triggerActionFactory.Create((ulong) policy.FailureCountThreshold,
                                                     new(1000L * (int) (long) policy.FailureTimeThreshold), this
                                                  );
                 SuccessTrigger
-                    = triggerActionFactory.Create(policy.SuccessCountThreshold,
+                    = triggerActionFactory.Create((ulong) policy.SuccessCountThreshold,
                                                     new(1000L * (int) (long) policy.SuccessTimeThreshold), this
                                                  );
             }

@@ -1,5 +1,4 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
-using MivoRia.Agent.Domain.Extensions;
 using MivoRia.Agent.Dto.Interfaces;
 using MivoRia.Agent.Foundation.Policy;
 using MivoRia.Agent.Foundation.Policy.Interfaces;

@@ -1,7 +1,6 @@
 using MivoRia.Agent.Foundation.Policy;
 using MivoRia.Agent.Foundation.Policy.Attributes;
 using MivoRia.Agent.Foundation.Policy.Interfaces;
-using MivoRia.Agent.Foundation.Policy.PolicyAccessor;
 using MivoRia.Agent.Services.CommEng.Library.Internal;
 using MivoRia.Agent.Services.CommEng.Library.Internal.Policies;
 using MivoRia.Agent.Services.MicroserviceProcess;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.Entities;
-using MivoRia.Agent.Services.CommEng.Library.Interfaces.EventArgs;
 
 namespace MivoRia.Agent.Services.CommEng.Library.Internal.Entities
 {

@@ -3,7 +3,6 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.Harvesters
     using System.Net.NetworkInformation;
     using MivoRia.Agent.Services.CommEng.Library.Interfaces.Harvesters;
     using Entities;
-    using Foundation.Logging.Public.Module;
     using Foundation.Platform;
     using Monitor.Hosting;
 

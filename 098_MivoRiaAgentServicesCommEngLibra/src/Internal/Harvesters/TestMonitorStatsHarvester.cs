@@ -7,7 +7,6 @@ using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Foundation.Tasks;
-using MivoRia.Agent.Serializer.NetCore;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.Entities;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.Harvesters;

@@ -1,6 +1,5 @@
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Hawk;
 using MivoRia.Agent.Serializer.Interfaces;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.Entities;
 using MivoRia.Agent.Services.MicroserviceProcess;

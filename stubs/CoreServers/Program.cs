@@ -1,0 +1,83 @@
+// Stands in for MivoRia's back-end "core servers" (schedule, log, capture, auto-install
+// publishing), which are not part of this tree: a plain HTTP server on 127.0.0.1 that answers
+// CommEng's requests from files and keeps everything it receives.
+//
+//   CoreServers <port> <data-dir> <store-dir>
+//
+// data-dir (each file optional; a missing one is answered with the one-byte "no data" reply "0"):
+//   sncfg          node configuration  /hawkscheduleserver/sncfg.ashx
+//   tests          test list           /hawkscheduleserver/sn.ashx?a=gettests...
+//   feed           feeder data         /hawkscheduleserver/snfeed.ashx
+//   fileref/<id>   referenced files    /hawkscheduleserver/fileref.ashx?id=<id>
+//   locator.json   locator script      /autoinstallpublishingserver/autoinstall.ashx
+// /<server>/health answers 200 "OK". Every request is logged to <store-dir>/requests.log
+// ("METHOD /path?query CPM=.. CPID=.. bytes=N") and every request body is stored as
+// <store-dir>/<n>-<server>-<file>.bin. Replies carry CPS: 0 and version: 1.
+using System.Net;
+using System.Text;
+
+if (args.Length < 3 || !int.TryParse(args[0], out var port))
+{
+    Console.Error.WriteLine("usage: CoreServers <port> <data-dir> <store-dir>");
+    return 2;
+}
+var dataDir = args[1];
+var storeDir = args[2];
+Directory.CreateDirectory(storeDir);
+
+using var listener = new HttpListener();
+listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+listener.Start();
+Console.WriteLine($"core servers stand-in listening on http://127.0.0.1:{port}/");
+
+var sequence = 0;
+var logLock = new object();
+while (listener.IsListening)
+{
+    var context = await listener.GetContextAsync();
+    _ = Task.Run(() => Handle(context));
+}
+return 0;
+
+void Handle(HttpListenerContext context)
+{
+    var request = context.Request;
+    var path = request.Url!.AbsolutePath.ToLowerInvariant();
+    using var body = new MemoryStream();
+    request.InputStream.CopyTo(body);
+    var number = Interlocked.Increment(ref sequence);
+    var segments = path.Trim('/').Split('/');
+    if (body.Length > 0)
+        File.WriteAllBytes(Path.Combine(storeDir, $"{number}-{segments[0]}-{segments[^1].Replace(".ashx", "")}.bin"), body.ToArray());
+    lock (logLock)
+        File.AppendAllText(Path.Combine(storeDir, "requests.log"),
+            $"{request.HttpMethod} {request.Url.PathAndQuery} CPM={request.Headers["CPM"]} CPID={request.Headers["CPID"]} bytes={body.Length}\n");
+
+    var (status, reply) = Answer(path, request.QueryString);
+    context.Response.StatusCode = status;
+    context.Response.Headers["CPS"] = "0";
+    context.Response.Headers["version"] = "1";
+    context.Response.ContentType = "application/octet-stream";
+    context.Response.OutputStream.Write(reply);
+    context.Response.Close();
+}
+
+(int, byte[]) Answer(string path, System.Collections.Specialized.NameValueCollection query)
+{
+    if (path.EndsWith("/health"))
+        return (200, Encoding.ASCII.GetBytes("OK"));
+    var file = path switch
+    {
+        "/hawkscheduleserver/sncfg.ashx" => "sncfg",
+        "/hawkscheduleserver/snfeed.ashx" => "feed",
+        "/hawkscheduleserver/sn.ashx" when query["a"] == "gettests" => "tests",
+        "/hawkscheduleserver/fileref.ashx" => Path.Combine("fileref", Path.GetFileName(query["id"] ?? query["f"] ?? "")),
+        "/autoinstallpublishingserver/autoinstall.ashx" => "locator.json",
+        "/hawkscheduleserver/sn.ashx" or "/hawklogserver/sn.ashx" or "/hawkcaptureserver/up.ashx" => null,
+        _ => "",
+    };
+    if (file == "")
+        return (404, []);
+    var full = file == null ? null : Path.Combine(dataDir, file);
+    return (200, full != null && File.Exists(full) ? File.ReadAllBytes(full) : Encoding.ASCII.GetBytes("0"));
+}

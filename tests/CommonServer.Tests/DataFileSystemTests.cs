@@ -1,0 +1,102 @@
+using MivoRia.Common.Core.IO;
+using MivoRia.Common.Data;
+using MivoRia.Common.FileSystem;
+using Xunit;
+
+namespace CommonServer.Tests;
+
+public class DataTests
+{
+    [Fact]
+    public void JsonPath_selects_values_and_filters_with_a_logic_node()
+    {
+        var json = new JsonObject();
+        json.Parse("{\"store\":{\"items\":[{\"name\":\"pen\",\"price\":2},{\"name\":\"book\",\"price\":12},{\"name\":\"lamp\",\"price\":30}]}}");
+
+        Assert.Equal("book", new JsonPath("$.store.items[1].name").ReadSingle(json).StringObject);
+        var expensive = new JsonPath("$.store.items[?(@.price > 10)].name").Read(json);
+        Assert.Equal(new[] { "book", "lamp" }, expensive.Select(j => j.StringObject));
+    }
+
+    [Fact]
+    public void LogicNode_evaluates_expressions()
+    {
+        Assert.True(LogicNode.Parse("3 > 2").IsTrue());
+        Assert.True(LogicNode.Parse("(3 > 2) && (1 == 1)").IsTrue());
+        Assert.False(LogicNode.Parse("5 < 3 || 2 > 4").IsTrue());
+    }
+}
+
+public class FileSystemTests
+{
+    [Fact]
+    public void CopyDirectory_copies_a_local_tree()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "fscopy-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(root, "src"), target = Path.Combine(root, "dst");
+        Directory.CreateDirectory(Path.Combine(source, "sub"));
+        File.WriteAllText(Path.Combine(source, "a.txt"), "alpha");
+        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "beta");
+
+        var parameters = new DirectoryCopyParameters
+        {
+            MachineName = "localhost",
+            ConnectionState = FileSystemConnectionState.NetBios,
+            DirectoryPathLocal = source,
+            DirectoryPathRemote = target,
+            FileSearchPatterns = new[] { "*" },
+        };
+        var response = FileSystemUtility.CopyDirectory(parameters, null);
+
+        Assert.NotNull(response);
+        Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
+        Assert.Equal("beta", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
+    }
+}
+
+/// <summary>A bulk record: id and value.</summary>
+public class ReadingRecord : BaseVersionedData
+{
+    public int Id { get; set; }
+    public double Value { get; set; }
+    public override void Write(BinaryWriter writer) { base.Write(writer); writer.Write(Id); writer.Write(Value); }
+    public override void Read(BinaryReader reader) { base.Read(reader); Id = reader.ReadInt32(); Value = reader.ReadDouble(); }
+}
+
+public class ReadingBulkFile : BinaryDbBulkFile<ReadingRecord>
+{
+    private readonly string _dir;
+    public ReadingBulkFile(string dir) { _dir = dir; }
+    public override string TableName => "Readings";
+    public override DbBulk.OperationType Operation => DbBulk.OperationType.Insert;
+    protected override string DirectoryOutput => _dir;
+    protected override void Prepare(DbBulk dbBulk) { }
+}
+
+public class DbBulkFileTests
+{
+    [Fact]
+    public void BinaryDbBulkFile_writes_records_and_a_control_file_and_reads_them_back()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "dbbulk-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var file = new ReadingBulkFile(dir);
+        Assert.True(file.OpenWrite(DateTime.UtcNow));
+        for (int i = 1; i <= 3; i++) file.WriteData(new ReadingRecord { Id = i, Value = i * 1.5 });
+        file.IsOK = true;
+        Assert.True(file.Close(true, out string controlFile));
+        Assert.True(File.Exists(controlFile));
+
+        var bulk = DbBulk.Deserialize(controlFile);
+        Assert.Equal("Readings", bulk.Table);
+        Assert.Equal(file.Name, bulk.DataFile);
+
+        // The data file named by the control file reads back through the same bulk-file class.
+        var reader = new ReadingBulkFile(dir) { Name = bulk.DataFile };
+        reader.OpenRead();
+        var values = new List<double>();
+        for (var record = new ReadingRecord(); reader.ReadData(record); record = new ReadingRecord()) values.Add(record.Value);
+        reader.Close(true);
+        Assert.Equal(new[] { 1.5, 3.0, 4.5 }, values);
+    }
+}

@@ -1,0 +1,128 @@
+using System.Diagnostics;
+using System.Text;
+using Services.Tests;
+using Xunit;
+
+namespace DeployEng.Tests;
+
+/// <summary>
+/// The DeployEng program (072 + 030 on the 074 host) run as a user runs it, with its sockets,
+/// locator scripts, installer store (versions directory) and node directory in a temporary
+/// directory through its policies. <see cref="FakeCommEng"/> plays the CommEng. The node package is
+/// a small .rpm (rpmbuild) that installs snsvctest, which prints its version for "snsvctest -v".
+/// Needs the Debian packages rpm, rpm2cpio and cpio.
+/// </summary>
+public class DeployEngTests : IDisposable
+{
+    private const string Version = "1.2.3.4";
+    private const string ScriptName = "meldaLor_HawkSyntheticNodeService_" + Version + ".prod.Release.json";
+    private const string PackageName = "meldaLor_HawkSyntheticNodeService_" + Version + ".prod.Release.rpm";
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+    private static readonly string DeployEngDll = Path.Combine(ServiceProcess.BinDir("072_MivoRiaAgentServicesDeployEng"), "DeployEng.dll");
+
+    private readonly string _tmp = Directory.CreateTempSubdirectory("deployeng-").FullName;
+    private readonly FakeCommEng _commEng;
+
+    public DeployEngTests() => _commEng = new FakeCommEng(_tmp);
+
+    private string Dir(string name) => Path.Combine(_tmp, name);
+
+    private ServiceProcess StartDeployEng() => new(DeployEngDll, new Dictionary<string, string>
+    {
+        ["SocketTransport_EndpointPathPrefix"] = _tmp + "/",
+        ["DeployEng_LocatorScriptsDirectoryPosix"] = Dir("scripts"),
+        ["DeployEng_ApplicationInstallDirectoryVersionsPosix"] = Dir("versions"),
+        ["DeployEng_HawkSyntheticNodeServiceDirectoryPosix"] = Dir("node"),
+    });
+
+    /// <summary>A locator script whose install_agent action names the package at a URL (CommEng fetches it).</summary>
+    private static byte[] LocatorScript() => Encoding.UTF8.GetBytes($$"""
+        {"signature": "", "directives": {
+          "nodes": {"include": ["{{Environment.MachineName}}"]},
+          "platforms": {"Linux": {"actions": [{"id": "install_agent", "name": "install node",
+            "parameters": [{"urls": ["http://127.0.0.1:8081/autoinstallpublishingserver/{{PackageName}}"]}]}]} } } }
+        """);
+
+    /// <summary>Builds the node package: an .rpm holding node/snsvctest, which prints the version.</summary>
+    private byte[] BuildPackage()
+    {
+        var top = Dir("rpmbuild");
+        var spec = Path.Combine(_tmp, "node.spec");
+        File.WriteAllText(spec, $"""
+            Name: HawkSyntheticNodeService
+            Version: {Version}
+            Release: 1
+            Summary: test node
+            License: none
+            BuildArch: noarch
+            %description
+            test node
+            %install
+            mkdir -p %{"{buildroot}"}{Dir("node")}
+            printf '#!/bin/sh\necho {Version}\n' > %{"{buildroot}"}{Dir("node")}/snsvctest
+            chmod 755 %{"{buildroot}"}{Dir("node")}/snsvctest
+            %files
+            {Dir("node")}/snsvctest
+            """);
+        using var p = Process.Start(new ProcessStartInfo("rpmbuild", $"-bb --quiet --define \"_topdir {top}\" {spec}") { RedirectStandardError = true })!;
+        var errors = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, "rpmbuild failed: " + errors);
+        return File.ReadAllBytes(Directory.GetFiles(top, "*.rpm", SearchOption.AllDirectories).Single());
+    }
+
+    [Fact]
+    public void LocatorScript_DownloadsPackageThroughCommEng_AndInstallsNode()
+    {
+        var package = BuildPackage();
+        using var deployEng = StartDeployEng();
+        var subscription = _commEng.Receive("SubscribeToLocatorScriptsMessage", Wait);
+        Assert.Equal("0.0.0.0", subscription["CurrentLocatorVersionString"]!.GetValue<string>());
+
+        _commEng.SendLocatorScript(ScriptName, LocatorScript());
+        var request = _commEng.Receive("RequestContentMessage", Wait);
+        Assert.EndsWith(PackageName, request["ProviderEndpoints"]![0]!.GetValue<string>());
+        _commEng.SendContent(request["MessageId"]!["Value"]!.GetValue<string>(), PackageName, package);
+
+        Assert.True(deployEng.WaitForOutput($"installed version {Version}", Wait), deployEng.Output);
+        Assert.True(File.Exists(Path.Combine(Dir("scripts"), ScriptName)));
+        Assert.Equal(package, File.ReadAllBytes(Path.Combine(Dir("versions"), PackageName)));
+        Assert.True(File.Exists(Path.Combine(Dir("node"), "snsvctest")));
+    }
+
+    [Fact]
+    public void LocatorScript_ForInstalledVersion_IsSkipped()
+    {
+        // the script and the package of this version are stored, and snsvctest -v reports it
+        Directory.CreateDirectory(Dir("scripts"));
+        File.WriteAllBytes(Path.Combine(Dir("scripts"), ScriptName), LocatorScript());
+        Directory.CreateDirectory(Dir("versions"));
+        File.WriteAllText(Path.Combine(Dir("versions"), PackageName), "not unpacked");
+        Directory.CreateDirectory(Dir("node"));
+        File.WriteAllText(Path.Combine(Dir("node"), "snsvctest"), $"#!/bin/sh\necho {Version}\n");
+        File.SetUnixFileMode(Path.Combine(Dir("node"), "snsvctest"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+        using var deployEng = StartDeployEng();
+        var subscription = _commEng.Receive("SubscribeToLocatorScriptsMessage", Wait);
+        Assert.Equal(Version, subscription["CurrentLocatorVersionString"]!.GetValue<string>());
+
+        _commEng.SendLocatorScript(ScriptName, LocatorScript());
+        Assert.True(deployEng.WaitForOutput($"version {Version} is already installed", Wait), deployEng.Output);
+    }
+
+    [Fact]
+    public void MalformedLocatorScript_IsRejectedByParser()
+    {
+        using var deployEng = StartDeployEng();
+        _commEng.Receive("SubscribeToLocatorScriptsMessage", Wait);
+
+        _commEng.SendLocatorScript(ScriptName, Encoding.UTF8.GetBytes("{ this is not a locator script"));
+        Assert.True(deployEng.WaitForOutput("rejected: locatorDirectives is null. Verify the JSON is well-formed.", Wait), deployEng.Output);
+    }
+
+    public void Dispose()
+    {
+        _commEng.Dispose();
+        Directory.Delete(_tmp, true);
+    }
+}

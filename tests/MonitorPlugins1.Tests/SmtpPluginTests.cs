@@ -1,0 +1,96 @@
+using System.Text;
+using MivoRia.Agent.Domain.ValueTypes.Tests;
+using MivoRia.Agent.Domain.ValueTypes.Time;
+using Xunit;
+
+namespace MonitorPlugins1.Tests;
+
+/// <summary>
+/// The SMTP plug-in (101) against python3-aiosmtpd on 127.0.0.1: EHLO, STARTTLS, AUTH PLAIN,
+/// MAIL/RCPT/DATA, QUIT. Needs the Debian packages python3-aiosmtpd and openssl.
+/// </summary>
+public class SmtpPluginTests
+{
+    // aiosmtpd with a self-signed certificate and one account; it stores each message it accepts.
+    // Like postfix it sends a multi-line EHLO reply in one write (the plug-in reads one buffer per command).
+    private const string PeerScript = """
+        import asyncio, ssl, sys
+        from aiosmtpd.controller import Controller
+        from aiosmtpd.smtp import SMTP, AuthResult
+        port, workdir = int(sys.argv[1]), sys.argv[2]
+        class OneWriteSMTP(SMTP):
+            async def push(self, status):
+                if status.startswith('250-'):
+                    self._pending = getattr(self, '_pending', '') + status + '\r\n'
+                    return
+                pending, self._pending = getattr(self, '_pending', ''), ''
+                await super().push(pending + status)
+        class Store:
+            async def handle_DATA(self, server, session, envelope):
+                with open(workdir + '/received.eml', 'wb') as f:
+                    f.write(envelope.content)
+                return '250 OK stored'
+        def auth(server, session, envelope, mechanism, data):
+            return AuthResult(success=(data.login, data.password) == (b'probe', b'secret'), handled=False)
+        class TlsController(Controller):
+            def factory(self):
+                context = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
+                context.load_cert_chain(workdir + '/cert.pem', workdir + '/key.pem')
+                return OneWriteSMTP(self.handler, tls_context=context, authenticator=auth, hostname='localhost')
+        controller = TlsController(Store(), hostname='127.0.0.1', port=port)
+        controller.start()
+        asyncio.get_event_loop().run_until_complete(asyncio.sleep(3600))
+        """;
+
+    private const string Message = "From: monitor@example.test\r\nTo: probe@example.test\r\nSubject: smtp-probe\r\n\r\nhello from the SMTP monitor\r\n";
+
+    [Fact]
+    public void StartTlsAuthAndMail_AreTimedAndDelivered()
+    {
+        var (dir, port) = StartPeer(out var peer);
+        using (peer)
+        using (var director = PluginHost.Director("SmtpTestMonitor"))
+        {
+            var results = director.TemporaryDirectDispatchTest(new Uri($"cp-smtps://127.0.0.1:{port}"), Caps("secret"));
+
+            var data = PluginHost.Metric(results);
+            Assert.False(data.ContainsKey("common.results.waterfall.error-code"), data.GetValueOrDefault("common.results.waterfall.error-code")?.ToString());
+            foreach (var phase in new[] { "cp-smtp.results.mail-greeting-time", "cp-smtp.results.mail-helo-time", "cp-smtp.results.mail-auth-time",
+                         "common.results.metrics.timeframe.ssl", "common.results.metrics.timeframe.send" })
+                Assert.False(((TimeFrame)data[phase]).IsInvalid, phase);
+            Assert.Contains("250 OK stored", (string)data["cp-smtp.results.server-data"]);
+            Assert.Contains("Subject: smtp-probe", File.ReadAllText(Path.Combine(dir, "received.eml")));
+        }
+    }
+
+    [Fact]
+    public void WrongPassword_GivesAuthenticationFailure_AndSendsNoMail()
+    {
+        var (dir, port) = StartPeer(out var peer);
+        using (peer)
+        using (var director = PluginHost.Director("SmtpTestMonitor"))
+        {
+            var results = director.TemporaryDirectDispatchTest(new Uri($"cp-smtps://127.0.0.1:{port}"), Caps("wrong"));
+
+            Assert.Equal("cp-smtp.results.error.command-failure-authentication", PluginHost.Step(results).OtherData["common.results.error-code"]);
+            Assert.False(File.Exists(Path.Combine(dir, "received.eml")));
+        }
+    }
+
+    private static (string Dir, int Port) StartPeer(out Peer peer)
+    {
+        var dir = PluginHost.TempDir();
+        PluginHost.Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -subj /CN=localhost -days 1 -keyout {dir}/key.pem -out {dir}/cert.pem");
+        File.WriteAllText(Path.Combine(dir, "peer.py"), PeerScript);
+        var port = PluginHost.FreePort();
+        peer = new Peer("/usr/bin/python3", $"{dir}/peer.py {port} {dir}", port);
+        return (dir, port);
+    }
+
+    private static MivoRia.Agent.Monitor.Sdk.Interfaces.ITestMonitorCapabilities Caps(string password) => PluginHost.Caps(
+        ("common.test.auth-username", new TestUserName("probe")),
+        ("common.test.auth-password", new TestPassword(password)),
+        ("common.test.flag.ignore-ssl-errors", true),
+        ("common.test.network-check-cert-revocation", false),
+        ("common.test.send-data-bytes", Encoding.UTF8.GetBytes(Message)));
+}

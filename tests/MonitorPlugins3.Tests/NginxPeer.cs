@@ -1,0 +1,97 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+
+namespace MonitorPlugins3.Tests;
+
+/// <summary>
+/// Debian's nginx on 127.0.0.1 at two free high ports (plain HTTP and HTTPS), with its configuration, a page and a
+/// self-signed certificate (made with openssl) in a temporary folder.
+/// </summary>
+internal sealed class NginxPeer : IDisposable
+{
+    private readonly Process _nginx;
+
+    public NginxPeer()
+    {
+        Dir = PluginHost.TempDir();
+        Directory.CreateDirectory(Path.Combine(Dir, "www"));
+        File.WriteAllText(Path.Combine(Dir, "www", "index.html"), Page);
+        Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=localhost -addext subjectAltName=IP:127.0.0.1 " +
+                       $"-keyout {Dir}/key.pem -out {Dir}/cert.pem");
+        HttpPort = FreePort();
+        HttpsPort = FreePort();
+        File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $$"""
+            daemon off;
+            worker_processes 1;
+            pid {{Dir}}/nginx.pid;
+            events { worker_connections 32; }
+            http {
+              access_log off;
+              client_body_temp_path {{Dir}}/tmp;
+              proxy_temp_path {{Dir}}/tmp;
+              fastcgi_temp_path {{Dir}}/tmp;
+              uwsgi_temp_path {{Dir}}/tmp;
+              scgi_temp_path {{Dir}}/tmp;
+              default_type text/html;
+              server { listen 127.0.0.1:{{HttpPort}}; root {{Dir}}/www; }
+              server { listen 127.0.0.1:{{HttpsPort}} ssl; ssl_certificate {{Dir}}/cert.pem; ssl_certificate_key {{Dir}}/key.pem; root {{Dir}}/www; }
+            }
+            """);
+        _nginx = Process.Start(new ProcessStartInfo("nginx", $"-c {Dir}/nginx.conf -p {Dir} -e {Dir}/error.log") { UseShellExecute = false })!;
+        WaitForPort(HttpPort);
+        WaitForPort(HttpsPort);
+    }
+
+    public const string Page = "<html><body>MivoRia single object</body></html>\n";
+
+    public string Dir { get; }
+
+    public int HttpPort { get; }
+
+    public int HttpsPort { get; }
+
+    public void Dispose()
+    {
+        if (!_nginx.HasExited)
+            _nginx.Kill();
+        _nginx.WaitForExit();
+        Directory.Delete(Dir, true);
+    }
+
+    public static int FreePort()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    private static void Run(string file, string arguments)
+    {
+        using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardError = true, UseShellExecute = false })!;
+        process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        if (process.ExitCode != 0)
+            throw new InvalidOperationException($"{file} failed with {process.ExitCode}");
+    }
+
+    private void WaitForPort(int port)
+    {
+        for (var i = 0; i < 100; i++)
+        {
+            try
+            {
+                using var client = new TcpClient();
+                client.Connect(IPAddress.Loopback, port);
+                return;
+            }
+            catch (SocketException)
+            {
+                if (_nginx.HasExited)
+                    throw new InvalidOperationException("nginx stopped: " + File.ReadAllText(Path.Combine(Dir, "error.log")));
+                Thread.Sleep(50);
+            }
+        }
+        throw new TimeoutException($"nginx does not listen on {port}");
+    }
+}
