@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Text;
 using Services.Tests;
 using Xunit;
@@ -21,9 +24,16 @@ public class DeployEngTests : IDisposable
     private static readonly string DeployEngDll = Path.Combine(ServiceProcess.BinDir("072_MivoRiaAgentServicesDeployEng"), "DeployEng.dll");
 
     private readonly string _tmp = Directory.CreateTempSubdirectory("deployeng-").FullName;
-    private readonly FakeCommEng _commEng;
+    private readonly List<IDisposable> _peers = new();
+    private FakeCommEng _fake;
 
-    public DeployEngTests() => _commEng = new FakeCommEng(_tmp);
+    private FakeCommEng _commEng => _fake ??= Peer(new FakeCommEng(_tmp));
+
+    private T Peer<T>(T peer) where T : IDisposable
+    {
+        _peers.Add(peer);
+        return peer;
+    }
 
     private string Dir(string name) => Path.Combine(_tmp, name);
 
@@ -36,11 +46,11 @@ public class DeployEngTests : IDisposable
     });
 
     /// <summary>A locator script whose install_agent action names the package at a URL (CommEng fetches it).</summary>
-    private static byte[] LocatorScript() => Encoding.UTF8.GetBytes($$"""
+    private static byte[] LocatorScript(string packageBaseUrl = "http://127.0.0.1:8081/autoinstallpublishingserver") => Encoding.UTF8.GetBytes($$"""
         {"signature": "", "directives": {
           "nodes": {"include": ["{{Environment.MachineName}}"]},
           "platforms": {"Linux": {"actions": [{"id": "install_agent", "name": "install node",
-            "parameters": [{"urls": ["http://127.0.0.1:8081/autoinstallpublishingserver/{{PackageName}}"]}]}]} } } }
+            "parameters": [{"urls": ["{{packageBaseUrl}}/{{PackageName}}"]}]}]} } } }
         """);
 
     /// <summary>Builds the node package: an .rpm holding node/snsvctest, which prints the version.</summary>
@@ -120,9 +130,72 @@ public class DeployEngTests : IDisposable
         Assert.True(deployEng.WaitForOutput("rejected: locatorDirectives is null. Verify the JSON is well-formed.", Wait), deployEng.Output);
     }
 
+    /// <summary>
+    /// The whole job: CommEng (095, its config plus DeployEngMessagesModule) polls the core servers
+    /// stand-in (stubs/CoreServers) for the locator script DeployEng subscribed to, hands it on, and
+    /// downloads the package the script names (served here) for DeployEng, which installs it.
+    /// </summary>
+    [Fact]
+    public void WithCommEngAndStandIn_ScriptIsPublished_AndNodeIsInstalled()
+    {
+        var package = BuildPackage();
+        using var packages = new HttpListener();
+        var packagePort = FreePort();
+        packages.Prefixes.Add($"http://127.0.0.1:{packagePort}/");
+        packages.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await packages.GetContextAsync();
+            context.Response.OutputStream.Write(package);
+            context.Response.Close();
+        });
+
+        var standInPort = FreePort();
+        Directory.CreateDirectory(Dir("data"));
+        File.WriteAllBytes(Path.Combine(Dir("data"), "locator.json"), LocatorScript($"http://127.0.0.1:{packagePort}"));
+        var standIn = Peer(new ServiceProcess(Path.Combine(ServiceProcess.BinDir("stubs/CoreServers"), "CoreServers.dll"),
+            new Dictionary<string, string>(), standInPort.ToString(), Dir("data"), Dir("store")));
+        Assert.True(standIn.WaitForOutput("listening", Wait), standIn.Output);
+
+        var commEngDir = Dir("commeng");
+        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter")))
+            File.Copy(f, Path.Combine(Directory.CreateDirectory(commEngDir).FullName, Path.GetFileName(f)));
+        var config = Path.Combine(commEngDir, "CommEng.config.json");
+        var json = JsonNode.Parse(File.ReadAllText(config))!;
+        if (!json.ToJsonString().Contains("DeployEngMessagesModule"))
+            json["modules"]!.AsArray().Add(new JsonObject { ["type"] = "MivoRia.Agent.Services.Messages.Registration.DeployEngMessagesModule, MivoRia.Agent.Services.Messages" });
+        File.WriteAllText(config, json.ToJsonString());
+        var server = $"http://127.0.0.1:{standInPort}";
+        var env = new Dictionary<string, string>
+        {
+            ["SocketTransport_EndpointPathPrefix"] = _tmp + "/",
+            ["KestrelWebHost_HttpsListenPort"] = "0",
+            ["ApplicationDirectories_ServiceDataDirectory"] = Dir("var"),
+            ["CoreServers_LocatorScriptsEndpointBaseUrl"] = server + "/autoinstallpublishingserver/autoinstall.ashx",
+        };
+        foreach (var family in new[] { "Schedule", "Log", "Capture", "DataCenterCapture" })
+            (env[$"CoreServersLists_{family}ServersList"], env[$"CoreServersLists_Current{family}Server"]) = (server, server);
+        Peer(new ServiceProcess(Path.Combine(commEngDir, "CommEng.dll"), env));
+
+        using var deployEng = StartDeployEng();
+        Assert.True(deployEng.WaitForOutput($"installed version {Version}", TimeSpan.FromSeconds(90)), deployEng.Output);
+        Assert.Contains("GET /autoinstallpublishingserver/autoinstall.ashx?a=HawkSyntheticNodeService&v=0.0.0.0", File.ReadAllText(Path.Combine(Dir("store"), "requests.log")));
+        Assert.Equal(package, File.ReadAllBytes(Path.Combine(Dir("versions"), PackageName)));
+        Assert.True(File.Exists(Path.Combine(Dir("node"), "snsvctest")));
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     public void Dispose()
     {
-        _commEng.Dispose();
+        foreach (var peer in _peers) peer.Dispose();
         Directory.Delete(_tmp, true);
     }
 }

@@ -43,6 +43,19 @@ internal static class PluginHost
         return new CapabilitySet(all);
     }
 
+    /// <summary>
+    /// The command-session path (plug-ins without the direct path): a session for the scheme,
+    /// initialized from the capabilities, one navigation, then the results.
+    /// </summary>
+    public static ITestResults RunSession(TestMonitorsDirector director, Uri url, ITestMonitorCapabilities caps)
+    {
+        using var session = director.CreateMonitorTestSession(url.Scheme, CancellationToken.None);
+        var webDriver = session.BeginSession(CancellationToken.None);
+        webDriver.Initialize(caps);
+        webDriver.Get(url);
+        return session.EndSession();
+    }
+
     public static IStepResults Step(ITestResults results) => results.MonitorResults.Single().StepResults.Single();
 
     public static IReadOnlyDictionary<string, object> Metric(ITestResults results) => Step(results).Metrics.Single().MetricData;

@@ -8,7 +8,7 @@ namespace MonitorPlugins3.Tests;
 /// Debian's nginx on 127.0.0.1 at two free high ports (plain HTTP and HTTPS), with its configuration, a page and a
 /// self-signed certificate (made with openssl) in a temporary folder.
 /// </summary>
-internal sealed class NginxPeer : IDisposable
+public sealed class NginxPeer : IDisposable
 {
     private readonly Process _nginx;
 

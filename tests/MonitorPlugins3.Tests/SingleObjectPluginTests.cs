@@ -1,61 +1,103 @@
+using System.Net;
+using System.Text;
 using MivoRia.Agent.Domain.ValueTypes.Time;
+using MivoRia.Agent.Monitor.Domain.DataTypes;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using MivoRia.Agent.Monitor.Sdk.Support;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace MonitorPlugins3.Tests;
 
 /// <summary>
-/// The SNO plug-in (070) fetches one object over libcurl (stubs/MivoRia.CurlSharp) from nginx on 127.0.0.1.
+/// The SNO plug-in (070), run by Hosting, fetches one object through libcurl (stubs/MivoRia.CurlSharp over Debian's
+/// libcurl4) from nginx on 127.0.0.1, over HTTP and over HTTPS with a certificate made by the test.
+/// Needs the Debian packages nginx-light (or nginx), libcurl4 and openssl.
 /// </summary>
-public class SingleObjectPluginTests(ITestOutputHelper output)
+public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
 {
-    private IReadOnlyDictionary<string, object> Fetch(string url, bool ignoreSslErrors = false)
+    private const string Waterfall = "common.results.waterfall.";
+    private const string Phase = "common.results.metrics.timeframe.";
+
+    [Fact]
+    public void HttpGet_ReportsStatusHeadersBytesAndPhaseTimings()
     {
-        var work = PluginHost.TempDir();
-        using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", work, new Dictionary<string, string> { ["IsKerberosEnabled"] = "false" });
+        var data = Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/index.html", out var error);
+
+        Assert.Null(error);
+        Assert.False(data.ContainsKey(Waterfall + "error-code"));
+        Assert.Equal(HttpStatusCode.OK, data[Waterfall + "protocol.http-status-code"]);
+        Assert.Equal(NginxPeer.Page, Encoding.UTF8.GetString(((EncodedDataBuffer)data[Waterfall + "response.body.encoded-data"]).Data.ToArray()));
+        Assert.Contains("Content-Length: 48", Text(data[Waterfall + "response.headers.encoded-data"]));
+        Assert.StartsWith("GET /index.html HTTP/1.1", Text(data[Waterfall + "request.headers.encoded-data"]));
+        var phases = new[] { "dns", "connect", "send", "receive" }.Select(p => (TimeFrame)data[Phase + p]).ToArray();
+        Assert.All(phases, frame => Assert.False(frame.IsInvalid));
+        for (var i = 1; i < phases.Length; i++)
+            Assert.True(phases[i - 1].End <= phases[i].Begin);
+        Assert.False(data.ContainsKey(Phase + "ssl"));
+    }
+
+    [Fact]
+    public void HttpsGet_TimesTheTlsHandshakeBetweenConnectAndSend()
+    {
+        var data = Fetch($"cp-sno-https://127.0.0.1:{nginx.HttpsPort}/index.html", out var error, ignoreSslErrors: true);
+
+        Assert.Null(error);
+        Assert.Equal(HttpStatusCode.OK, data[Waterfall + "protocol.http-status-code"]);
+        var connect = (TimeFrame)data[Phase + "connect"];
+        var ssl = (TimeFrame)data[Phase + "ssl"];
+        var send = (TimeFrame)data[Phase + "send"];
+        Assert.False(ssl.IsInvalid);
+        Assert.True(connect.End <= ssl.Begin && ssl.Begin <= ssl.End && ssl.End <= send.Begin);
+    }
+
+    [Fact]
+    public void HttpsGet_SelfSignedCertificate_FailsOpenSslVerification()
+    {
+        Fetch($"cp-sno-https://127.0.0.1:{nginx.HttpsPort}/index.html", out var error);
+
+        Assert.Equal("results.error.openssl.depth-zero-self-signed-certificate", error);
+    }
+
+    [Fact]
+    public void MissingPage_TakesTheResponseCodeErrorPath()
+    {
+        var data = Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/missing.html", out var error);
+
+        Assert.Equal("common.results.error.other.response-code-failure", error);
+        Assert.Equal(HttpStatusCode.NotFound, data[Waterfall + "protocol.http-status-code"]);
+    }
+
+    [Fact]
+    public void RefusedConnection_TakesTheConnectionErrorPath()
+    {
+        Fetch($"cp-sno-http://127.0.0.1:{NginxPeer.FreePort()}/index.html", out var error);
+
+        Assert.Equal("common.results.error.other.connection-failure", error);
+    }
+
+    /// <summary>
+    /// One test session through the WebDriver-style path; a failed test ends with the plug-in's TestErrorException,
+    /// whose error code is returned, and the session's results are read after it.
+    /// </summary>
+    private static IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false)
+    {
+        using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", PluginHost.TempDir(),
+            new Dictionary<string, string> { ["IsKerberosEnabled"] = "false" });
         Assert.Empty(director.Failures);
-        var results = director.TemporaryDirectDispatchTest(new Uri(url),
-            PluginHost.Caps(("common.test.max-step-time", new Seconds(10)), ("common.test.flag.ignore-ssl-errors", ignoreSslErrors)));
-        var step = results.MonitorResults.Single().StepResults.Single();
-        var data = step.Metrics.Single().MetricData;
-        foreach (var kv in data) output.WriteLine($"{kv.Key} = {kv.Value} ({kv.Value?.GetType().Name})");
-        foreach (var kv in step.OtherData) output.WriteLine($"step {kv.Key} = {kv.Value} ({kv.Value?.GetType().Name})");
-        foreach (var l in PluginHost.LogLines) output.WriteLine(l);
-        return data;
+        using var session = director.CreateMonitorTestSession(new Uri(url).Scheme, CancellationToken.None);
+        var test = ((ICommandExecutorSessionTemporary)session).BeginSession(PluginHost.Caps(
+            ("common.test.max-step-time", new Seconds(10)), ("common.test.flag.ignore-ssl-errors", ignoreSslErrors)));
+        errorCode = null;
+        try
+        {
+            test.Get(new Uri(url));
+        }
+        catch (TestErrorException ex)
+        {
+            errorCode = ex.ErrorCode;
+        }
+        return PluginHost.Metric(session.EndSession());
     }
 
-    [Fact]
-    public void Http()
-    {
-        using var nginx = new NginxPeer();
-        Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/index.html");
-    }
-
-    [Fact]
-    public void Https()
-    {
-        using var nginx = new NginxPeer();
-        Fetch($"cp-sno-https://127.0.0.1:{nginx.HttpsPort}/index.html", ignoreSslErrors: true);
-    }
-
-    [Fact]
-    public void HttpsUntrusted()
-    {
-        using var nginx = new NginxPeer();
-        Fetch($"cp-sno-https://127.0.0.1:{nginx.HttpsPort}/index.html");
-    }
-
-    [Fact]
-    public void NotFound()
-    {
-        using var nginx = new NginxPeer();
-        Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/missing.html");
-    }
-
-    [Fact]
-    public void Refused()
-    {
-        Fetch($"cp-sno-http://127.0.0.1:{NginxPeer.FreePort()}/index.html");
-    }
+    private static string Text(object buffer) => Encoding.UTF8.GetString(((EncodedDataBuffer)buffer).Data.ToArray());
 }

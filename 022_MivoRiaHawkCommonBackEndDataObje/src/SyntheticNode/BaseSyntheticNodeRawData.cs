@@ -408,6 +408,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             return true;
         }
 
+        /// <summary>Adds a measured value to the measurement; null means "not measured" and adds nothing.</summary>
+        public static bool AggregateMeasurement(IMeasurement measurement, long? value)
+        {
+            if (measurement == null || !value.HasValue)
+                return false;
+            measurement.Aggregate(value.Value);
+            return true;
+        }
+
+        public static bool AggregateMeasurement(IMeasurement measurement, double? value)
+        {
+            if (measurement == null || !value.HasValue)
+                return false;
+            measurement.Aggregate(value.Value);
+            return true;
+        }
+
         public virtual bool HandleMacros(string keyword, string[] parameters, out string result)
         {
             switch (keyword)

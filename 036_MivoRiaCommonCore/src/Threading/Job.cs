@@ -689,10 +689,10 @@ namespace MivoRia.Common.Core.Threading
 		public bool UseConnection { get; }
 
 		/// <summary>
-		/// The job's database connection (a System.Data.IDbConnection): given by the caller, or opened on
+		/// The job's database connection: given by the caller, or opened on
 		/// Initialize from the pool's connection string and closed on Terminate.
 		/// </summary>
-		public object Connection { get; set; }
+		public System.Data.IDbConnection Connection { get; set; }
 
 		private bool _ownsConnection;
 

@@ -1,0 +1,75 @@
+using MivoRia.Agent.Domain.ValueTypes.Time;
+using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using MivoRia.Agent.Monitor.Sdk.Support;
+using Xunit;
+
+namespace MonitorPlugins3.Tests;
+
+/// <summary>
+/// The General CLI plug-in (066), run by Hosting, finds a CLI test tool (CTM) by its manifest, runs it with the test
+/// policy on standard input and turns the JSON results it prints into test results.
+/// </summary>
+public class GeneralCliPluginTests
+{
+    private const string ResultJson = """{"MonitorResults":[{"StepResults":[{"Metrics":[{"MetricData":{"cp-echo-tool.results.metrics.pages.number":3,"cp-echo-tool.results.flag.url-received.boolean":URL_SEEN}}],"OtherData":{}}],"OtherData":{}}],"OtherData":{}}""";
+
+    [Fact]
+    public void ManifestTool_RunsWithThePolicy_AndItsJsonBecomesTheResults()
+    {
+        var tool = "input=$(cat)\ncase \"$input\" in *cp-echo-tool://127.0.0.1/check*) seen=true;; *) seen=false;; esac\n" +
+                   $"echo '{ResultJson}' | sed \"s/URL_SEEN/$seen/\"\n";
+        using var director = CreateDirector(tool);
+
+        var results = director.TemporaryDirectDispatchTest(new Uri("cp-echo-tool://127.0.0.1/check"), Caps());
+
+        var data = PluginHost.Metric(results);
+        Assert.Equal(3L, data["cp-echo-tool.results.metrics.pages.number"]);
+        Assert.Equal(true, data["cp-echo-tool.results.flag.url-received.boolean"]);
+        Assert.Equal("127.0.0.1", results.MonitorResults.Single().StepResults.Single().Host);
+    }
+
+    [Fact]
+    public void FailingTool_TakesTheFatalPluginErrorPath()
+    {
+        using var director = CreateDirector("cat > /dev/null\necho 'browser not found' >&2\nexit 3\n");
+
+        var ex = Assert.Throws<FatalPluginMonitorException>(
+            () => director.TemporaryDirectDispatchTest(new Uri("cp-echo-tool://127.0.0.1/check"), Caps()));
+
+        Assert.Contains("must not be Null, Empty or Whitespace", ex.Message);
+    }
+
+    [Fact]
+    public void UnknownScheme_IsNotServed()
+    {
+        using var director = CreateDirector("echo '{}'\n");
+
+        Assert.False(director.IsMonitorAvailable(new Uri("cp-other-tool://127.0.0.1/")));
+        Assert.True(director.IsMonitorAvailable(new Uri("cp-echo-tool://127.0.0.1/")));
+    }
+
+    private static ITestMonitorCapabilities Caps() => PluginHost.Caps(("common.test.max-step-time", new Seconds(20)));
+
+    /// <summary>
+    /// A CTM folder (manifest, checksum file, the tool as a shell script) under the policy's CTM base location.
+    /// </summary>
+    private static PluginHost.RecordingDirector CreateDirector(string toolScript)
+    {
+        var work = PluginHost.TempDir();
+        var ctm = Directory.CreateDirectory(Path.Combine(work, "ctms", "echo-tool")).FullName;
+        File.WriteAllText(Path.Combine(ctm, "manifest.json"),
+            """{"Name":"echo-tool","ManifestVersion":1,"MonitorVersion":"1.0.0","SchemeIds":["cp-echo-tool"],"Components":[{"Path":"tool.sh","Checksum":""}]}""");
+        File.WriteAllText(Path.Combine(ctm, "manifest.json.checksum"), "-");
+        var tool = Path.Combine(ctm, "tool.sh");
+        File.WriteAllText(tool, "#!/bin/sh\n" + toolScript);
+        File.SetUnixFileMode(tool, (UnixFileMode)Convert.ToInt32("755", 8));
+
+        var director = PluginHost.CreateDirector("GeneralCliTestMonitor", work, new Dictionary<string, string>
+        {
+            ["CtmBaseLocation"] = Path.Combine(work, "ctms"),
+            ["CtmPreferredLocation"] = "",
+        });
+        Assert.Empty(director.Failures);
+        return director;
+    }
+}
