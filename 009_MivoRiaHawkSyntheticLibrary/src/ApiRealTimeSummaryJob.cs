@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Net;
 using System.Threading;
 
-using MivoRia.Agent.Services.Jobs.Http;
-using MivoRia.Agent.Services.Messages.Contracts;
 using MivoRia.Agent.Services.Messages.Serializers.Json;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
@@ -13,7 +11,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Synthetic.Library.Messages.Serializers.Json;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

@@ -7,7 +7,6 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Agent.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Har;

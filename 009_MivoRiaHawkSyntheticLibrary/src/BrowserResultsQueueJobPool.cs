@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using MivoRia.Agent.Domain.ValueTypes.Monitor;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
@@ -10,8 +9,6 @@ using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.Interfaces.Monitor;
-using MivoRia.Hawk.Common.Synthetic.Transaction.Browser;
 
 // ReSharper disable ConvertToAutoProperty
 

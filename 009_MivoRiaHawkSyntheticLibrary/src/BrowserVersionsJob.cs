@@ -15,17 +15,9 @@ namespace MivoRia.Hawk.Synthetic.Library
     using MivoRia.Common.Core.Utility;
     using MivoRia.Common.Core.Threading;
     using MivoRia.Common.Interfaces.Core;
-    using MivoRia.Common.Core.Net.FtpClient;
-    using MivoRia.Common.Core.Data.Objects;
     using MivoRia.Common.Core.Monitor;
-    using MivoRia.Hawk.Common.DataObjects.Objects;
-    using MivoRia.Common.Core.Logging;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
-    using MivoRia.Hawk.Common.CaptureServer.Library.Networking.Capture.Database;
-    using MivoRia.Hawk.Synthetic.Library.Monitors;
     using MivoRia.Common.Server.Monitor;
-    using MivoRia.Hawk.Common.CaptureServer.Library.BackEnd;
-    using MivoRia.Common.Server.Shared;
 
     public class BrowserVersionsJob : Job, IMonitorQuery
     {

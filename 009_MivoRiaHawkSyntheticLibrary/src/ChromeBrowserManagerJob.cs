@@ -2,16 +2,10 @@ namespace MivoRia.Hawk.Synthetic.Library
 {
     using MivoRia.Common.Core;
     using MivoRia.Common.Core.Extensions;
-    using MivoRia.Common.Core.Infrastructure;
     using MivoRia.Common.Core.IO;
     using MivoRia.Common.Core.Utility;
-    using MivoRia.Common.Model.Comparator;
-    using MivoRia.Common.Models.Synthetic;
-    using MivoRia.Common.Server.Services.MachineInfo;
     using MivoRia.Common.Shared;
-    using MivoRia.Common.Shared.Extensions;
     using MivoRia.Common.Shared.SafeRegex;
-    using MivoRia.Hawk.Common.Browser.Abstraction;
     using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
     using System;
     using System.Collections.Concurrent;

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.IO;
 using System;
 using System.Net;
 using System.Net.Sockets;
-using MivoRia.Hawk.Agent.Foundation.Logic.Utility;
 using WebSocketSharp.Server;
 
 namespace MivoRia.Hawk.Synthetic.Library

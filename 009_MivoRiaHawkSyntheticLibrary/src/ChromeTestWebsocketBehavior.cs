@@ -3,10 +3,8 @@ using System;
 using WebSocketSharp;
 using WebSocketSharp.Server;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.Transaction.Scripts.Brower;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.IO;
-using MivoRia.Hawk.Common.BackEndDataObjects.Brower;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

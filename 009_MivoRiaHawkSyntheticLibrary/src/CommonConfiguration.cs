@@ -12,7 +12,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.CaptureServer.Library;
-using Mivoria.Hawk.Agent.Common.Models;
 using MivoRia.Hawk.Synthetic.Library.Proxy;
 
 namespace MivoRia.Hawk.Synthetic.Library

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Synthetic.Transaction.Browser;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

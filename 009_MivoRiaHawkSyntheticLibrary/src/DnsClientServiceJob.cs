@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Interfaces;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;

@@ -14,7 +14,6 @@ using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Logging;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 

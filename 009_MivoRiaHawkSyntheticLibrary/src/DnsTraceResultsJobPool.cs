@@ -9,7 +9,6 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 
 #endregion

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 
-using MivoRia.Common.Interfaces.Logging;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

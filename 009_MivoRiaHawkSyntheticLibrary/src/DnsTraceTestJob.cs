@@ -1,23 +1,11 @@
-using MivoRia.Agent.Monitor.Domain.ValueTypes.Synthetic.DnsExperience;
-using MivoRia.Agent.Monitor.Sdk.Synthetic.Imap;
-using MivoRia.Agent.Monitor.Sdk.Synthetic.Mqtt;
-using MivoRia.Agent.Monitor.Sdk.Synthetic.Smtp;
-using MivoRia.Agent.Monitor.Sdk.Synthetic.Ssl;
-using MivoRia.Agent.Monitor.Sdk.Synthetic.TransactionV2;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Log;
-using MivoRia.Common.Core.Networking;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Server.Monitor;
-using MivoRia.Hawk.Agent.Common;
-using MivoRia.Hawk.Common.Agent;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Synthetic.DnsExperience;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticTransactionV2;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Interfaces.BusinessObjects;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
 using MivoRia.Hawk.Synthetic.Library.Logging;
@@ -26,7 +14,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using MivoRia.Hawk.Common.Synthetic.TransactionV2;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

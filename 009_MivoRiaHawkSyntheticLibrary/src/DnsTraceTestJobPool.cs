@@ -1,5 +1,4 @@
 using System;
-using MivoRia.Common.Core.Interfaces.Monitor;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;

@@ -3,8 +3,6 @@ using System.Globalization;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Hawk.Agent.Foundation;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Diagnostics;
-using MivoRia.Hawk.Synthetic.Library.Interfaces;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

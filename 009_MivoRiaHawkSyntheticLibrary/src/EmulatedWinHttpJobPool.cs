@@ -1,19 +1,9 @@
 using System;
 using MivoRia.Agent.Domain.ValueTypes;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Logging;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Runtime;
-using MivoRia.Hawk.Agent.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Enums;
-using MivoRia.Hawk.Common.BackEndDataObjects.HawkJob.SyntheticTest;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticTransactionDataStore;
 using MivoRia.Hawk.Common.CaptureServer;
-using MivoRia.Hawk.Common.Synthetic.Emulated;
-using MivoRia.Hawk.Synthetic.Library.Asp;
-using MivoRia.Hawk.Synthetic.Library.JobBase;
-using MivoRia.Hawk.Synthetic.Library.SyntheticTest.Asp;
 using MivoRia.Hawk.Synthetic.Library.Utility;
 
 namespace MivoRia.Hawk.Synthetic.Library

@@ -12,7 +12,6 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Utility;
-using MivoRia.Common.Core.Utility.Extensions;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server.Monitor;

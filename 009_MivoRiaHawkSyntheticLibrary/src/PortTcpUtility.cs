@@ -8,7 +8,6 @@ using System.Threading;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.BackEndDataObjects.Trace;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Interfaces.Core;

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Common.Agent.Configuration.Interfaces;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Har;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;

@@ -17,17 +17,14 @@ namespace MivoRia.Hawk.Synthetic.Library
     using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
     using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
     using MivoRia.Hawk.Common.CaptureServer.Library;
-    using MivoRia.Hawk.Common.CaptureServer.Library.BusinessObjects;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
     using MivoRia.Common.Core;
     using MivoRia.Common.Core.Log;
-    using MivoRia.Common.Core.Protocols.WebSocket.WebSocketSharp;
     using MivoRia.Common.Core.Utility;
     using MivoRia.Common.Core.Web;
     using MivoRia.Common.Interfaces.Core;
     using Hawk.Synthetic.Library;
     using Hawk.Synthetic.Library.BusinessObjects;
-    using Hawk.Synthetic.Library.Protocols.WebSocket;
 
     using Regex = MivoRia.Common.Shared.SafeRegex.Regex;
     using Har = MivoRia.Common.Core.Har;

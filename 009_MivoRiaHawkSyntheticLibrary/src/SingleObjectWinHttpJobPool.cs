@@ -2,10 +2,6 @@ using System;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Shared;
-using MivoRia.Common.Shared.Configuration;
-using MivoRia.Common.Shared.Monitor;
-using MivoRia.Common.Shared.Monitor.Configuration;
 using Newtonsoft.Json.Linq;
 
 namespace MivoRia.Hawk.Synthetic.Library

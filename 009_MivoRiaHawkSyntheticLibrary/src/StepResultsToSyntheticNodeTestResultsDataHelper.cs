@@ -10,8 +10,6 @@ using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk;
-using MivoRia.Common.Core.Suppressions;
-using MivoRia.Common.Core.Utilities;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects;

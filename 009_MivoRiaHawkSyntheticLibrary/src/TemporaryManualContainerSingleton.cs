@@ -6,10 +6,6 @@ using MivoRia.Agent.Monitor.Hosting.Timing;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
-using MivoRia.Hawk.Agent.Policy.Interfaces;
-using MivoRia.Hawk.Common.Synthetic.Processing.Core;
-using MivoRia.Hawk.Common.Synthetic.Processing.Services;
-using MivoRia.Hawk.Common.Synthetic.Processing.Timing;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
@@ -19,7 +15,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Reflection;
-using MivoRia.Agent.Monitor.Domain.ValueTypes;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

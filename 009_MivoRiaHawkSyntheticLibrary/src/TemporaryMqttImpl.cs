@@ -1,10 +1,7 @@
 using MivoRia.Agent.Domain.ValueTypes.Net;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Implementation.Agent.Core;
-using MivoRia.Agent.Monitor.Implementation.Capabilities;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Common.Synthetic.Transaction.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Core.Log;
@@ -13,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using MivoRia.Hawk.Common.BackEndDataObjects.Timing;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

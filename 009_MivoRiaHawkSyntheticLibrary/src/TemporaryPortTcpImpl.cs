@@ -1,8 +1,6 @@
 using MivoRia.Agent.Domain.ValueTypes.Net;
 using MivoRia.Agent.Domain.ValueTypes.Time;
-using MivoRia.Agent.Domain.ValueTypes.Tests.PortTcp;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Implementation.Agent.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper;

@@ -5,8 +5,6 @@ using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Hawk.Agent.Implementations;
-using MivoRia.Hawk.Agent.Implementations.MonitorDirector;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Common.Interfaces;

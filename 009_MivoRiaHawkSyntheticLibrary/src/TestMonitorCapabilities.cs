@@ -1,4 +1,3 @@
-using MivoRia.Agent.Domain.ValueTypes.Network;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;

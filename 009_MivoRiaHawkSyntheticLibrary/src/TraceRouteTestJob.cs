@@ -4,12 +4,8 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Hawk.Common.BackEndDataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.TraceRoute;
-using MivoRia.Hawk.Common.Interfaces.Configuration;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Synthetic.Common;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
-using MivoRia.Hawk.Synthetic.Library.Configuration;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

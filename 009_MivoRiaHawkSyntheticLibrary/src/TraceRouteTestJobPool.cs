@@ -1,7 +1,6 @@
 using System;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Synthetic.Library.Configuration;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

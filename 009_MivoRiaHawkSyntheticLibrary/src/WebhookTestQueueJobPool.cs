@@ -15,7 +15,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
 using MivoRia.Hawk.Synthetic.Library.Logging;
-using MivoRia.Common.Interfaces.EnumValues;
 using MivoRia.Hawk.Synthetic.Library;
 using MivoRia.Agent.Monitor.Sdk;
 

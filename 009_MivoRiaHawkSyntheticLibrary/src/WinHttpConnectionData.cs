@@ -4,7 +4,6 @@ using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Synthetic.Library.EngineProcess;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

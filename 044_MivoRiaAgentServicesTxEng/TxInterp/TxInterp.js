@@ -129,6 +129,7 @@ async function run(message) {
   }
   send('TxiScriptCompleteMessage', { SenderId: message.MessageId, StatusCode: statusCode, StatusMessage: statusMessage,
     TxEnvelope: { Context: envelope.Context, Script: envelope.Script } });
+  server.close();           // the channel is done; TxEng ends this process when it has the results
   setTimeout(() => process.exit(0), 1000);
 }
 

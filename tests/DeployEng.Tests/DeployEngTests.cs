@@ -131,7 +131,7 @@ public class DeployEngTests : IDisposable
     }
 
     /// <summary>
-    /// The whole job: CommEng (095, its config plus DeployEngMessagesModule) polls the core servers
+    /// The whole job: CommEng (095 with its config) polls the core servers
     /// stand-in (stubs/CoreServers) for the locator script DeployEng subscribed to, hands it on, and
     /// downloads the package the script names (served here) for DeployEng, which installs it.
     /// </summary>
@@ -160,11 +160,6 @@ public class DeployEngTests : IDisposable
         var commEngDir = Dir("commeng");
         foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter")))
             File.Copy(f, Path.Combine(Directory.CreateDirectory(commEngDir).FullName, Path.GetFileName(f)));
-        var config = Path.Combine(commEngDir, "CommEng.config.json");
-        var json = JsonNode.Parse(File.ReadAllText(config))!;
-        if (!json.ToJsonString().Contains("DeployEngMessagesModule"))
-            json["modules"]!.AsArray().Add(new JsonObject { ["type"] = "MivoRia.Agent.Services.Messages.Registration.DeployEngMessagesModule, MivoRia.Agent.Services.Messages" });
-        File.WriteAllText(config, json.ToJsonString());
         var server = $"http://127.0.0.1:{standInPort}";
         var env = new Dictionary<string, string>
         {

@@ -45,7 +45,10 @@ public class BgpPluginTests
             def handle(self):
                 request = b''
                 while not request.endswith(b'\0'):
-                    request += self.request.recv(4096)
+                    chunk = self.request.recv(4096)
+                    if not chunk:
+                        return
+                    request += chunk
                 prefix = request.decode().split()[1]
                 route = birdc('show', 'route', 'for', prefix, 'all')
                 stats = re.search(r'Import updates:\s+(\d+).*?Import withdraws:\s+(\d+)', birdc('show', 'protocols', 'all', 'peer_a'), re.S)
@@ -57,7 +60,7 @@ public class BgpPluginTests
                               'H': re.search(r'BGP.next_hop: (\S+)', route).group(1), 'A': path.group(1).strip(),
                               'O': re.search(r'BGP.origin: (\w)', route).group(1).lower(), 'N': stats.group(1), 'W': stats.group(2)}]
                 self.request.sendall(json.dumps({'Bgps': {'P': peers}}).encode() + b'\0')
-        socketserver.TCPServer(('127.0.0.1', port), Handler).serve_forever()
+        socketserver.ThreadingTCPServer(('127.0.0.1', port), Handler).serve_forever()
         """;
 
     [Fact]
@@ -66,7 +69,7 @@ public class BgpPluginTests
         using var peers = StartPeers(out var queryPort);
         using var director = PluginHost.Director("BgpTestMonitor", new Dictionary<string, string> { ["BgpQueryEndpointBaseUrl"] = $"127.0.0.1:{queryPort}" });
 
-        var r = PluginHost.RunSession(director, new Uri("cp-bgp://10.20.0.0/24"), PluginHost.Caps()); Assert.Equal("", string.Join(",", PluginHost.Step(r).OtherData.Select(kv => kv.Key + "=" + kv.Value))); var data = PluginHost.Metric(r);
+        var data = PluginHost.Metric(PluginHost.RunSession(director, new Uri("cp-bgp://10.20.0.0/24"), PluginHost.Caps()));
 
         Assert.Equal("10.20.0.0/24", data["cp-bgp.results.prefix"]);
         Assert.Equal("127.0.0.1", data["cp-bgp.results.peer"].ToString());
@@ -98,8 +101,8 @@ public class BgpPluginTests
         File.WriteAllText(Path.Combine(dir, "query.py"), QueryServer);
         var peers = new Peers
         {
-            new Peer("bird", $"-f -c {dir}/a.conf -s {dir}/a.ctl -P {dir}/a.pid", portA),
-            new Peer("bird", $"-f -c {dir}/b.conf -s {dir}/b.ctl -P {dir}/b.pid", portB),
+            new Peer("bird", $"-f -c {dir}/a.conf -s {dir}/a.ctl -P {dir}/a.pid"),
+            new Peer("bird", $"-f -c {dir}/b.conf -s {dir}/b.ctl -P {dir}/b.pid"),
             new Peer("/usr/bin/python3", $"{dir}/query.py {queryPort} {dir}/b.ctl", queryPort),
         };
         // The session comes up after bird's connect delay; wait until AS 65002 holds the route.

@@ -168,9 +168,12 @@ internal sealed class Peer : IDisposable
 {
     private readonly Process _process;
 
-    public Peer(string file, string args, int port, string workDir = null)
+    /// <summary>Starts the server and, for a port above 0, waits until it accepts connections there.</summary>
+    public Peer(string file, string args, int port = 0)
     {
-        _process = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = workDir ?? "" })!;
+        _process = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false })!;
+        if (port == 0)
+            return;
         var deadline = DateTime.UtcNow.AddSeconds(15);
         while (true)
         {
@@ -187,9 +190,12 @@ internal sealed class Peer : IDisposable
         }
     }
 
+    /// <summary>SIGTERM first, so a master process (dovecot) stops and reaps its children; then kill what is left.</summary>
     public void Dispose()
     {
-        try { _process.Kill(entireProcessTree: true); } catch (InvalidOperationException) { }
+        try { PluginHost.Run("kill", $"-TERM {_process.Id}"); } catch (InvalidOperationException) { /* already gone */ }
+        if (!_process.WaitForExit(5000))
+            _process.Kill(entireProcessTree: true);
         _process.WaitForExit(5000);
         _process.Dispose();
     }

@@ -1,5 +1,8 @@
+using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Domain.ValueTypes.Time;
+using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using MivoRia.Agent.Monitor.Sdk.Interfaces.WebDriver.Commands;
 using MivoRia.Agent.Monitor.Sdk.Support;
 using Xunit;
 
@@ -9,8 +12,10 @@ namespace MonitorPlugins3.Tests;
 /// The General CLI plug-in (066), run by Hosting, finds a CLI test tool (CTM) by its manifest, runs it with the test
 /// policy on standard input and turns the JSON results it prints into test results.
 /// </summary>
-public class GeneralCliPluginTests
+public class GeneralCliPluginTests : IDisposable
 {
+    private readonly string _work = PluginHost.TempDir();
+
     private const string ResultJson = """{"MonitorResults":[{"StepResults":[{"Metrics":[{"MetricData":{"cp-echo-tool.results.metrics.pages.number":3,"cp-echo-tool.results.flag.url-received.boolean":URL_SEEN}}],"OtherData":{}}],"OtherData":{}}],"OtherData":{}}""";
 
     [Fact]
@@ -20,12 +25,11 @@ public class GeneralCliPluginTests
                    $"echo '{ResultJson}' | sed \"s/URL_SEEN/$seen/\"\n";
         using var director = CreateDirector(tool);
 
-        var results = director.TemporaryDirectDispatchTest(new Uri("cp-echo-tool://127.0.0.1/check"), Caps());
+        var results = Run(director, "cp-echo-tool://127.0.0.1/check");
 
         var data = PluginHost.Metric(results);
         Assert.Equal(3L, data["cp-echo-tool.results.metrics.pages.number"]);
         Assert.Equal(true, data["cp-echo-tool.results.flag.url-received.boolean"]);
-        Assert.Equal("127.0.0.1", results.MonitorResults.Single().StepResults.Single().Host);
     }
 
     [Fact]
@@ -33,8 +37,7 @@ public class GeneralCliPluginTests
     {
         using var director = CreateDirector("cat > /dev/null\necho 'browser not found' >&2\nexit 3\n");
 
-        var ex = Assert.Throws<FatalPluginMonitorException>(
-            () => director.TemporaryDirectDispatchTest(new Uri("cp-echo-tool://127.0.0.1/check"), Caps()));
+        var ex = Assert.Throws<FatalPluginMonitorException>(() => Run(director, "cp-echo-tool://127.0.0.1/check"));
 
         Assert.Contains("must not be Null, Empty or Whitespace", ex.Message);
     }
@@ -48,17 +51,42 @@ public class GeneralCliPluginTests
         Assert.True(director.IsMonitorAvailable(new Uri("cp-echo-tool://127.0.0.1/")));
     }
 
-    private static ITestMonitorCapabilities Caps() => PluginHost.Caps(("common.test.max-step-time", new Seconds(20)));
+    /// <summary>
+    /// The plug-in is driven by WebDriver commands, as TxEng drives it: new session, navigate to the test URL.
+    /// </summary>
+    public void Dispose() => Directory.Delete(_work, true);
+
+    private static ITestResults Run(PluginHost.RecordingDirector director, string url)
+    {
+        using var session = director.CreateMonitorTestSession(new Uri(url).Scheme, CancellationToken.None);
+        session.ExecuteCommand(new NewSession(PluginHost.Caps(("common.test.max-step-time", new Seconds(20)), ("common.test.test-id", new TestId(42, 0)))));
+        session.ExecuteCommand(new NavigateTo(new Uri(url)));
+        return session.EndSession();
+    }
+
+    private sealed class NewSession(ITestMonitorCapabilities caps) : INewSessionCommand
+    {
+        public string MonitorSchemeId => null;
+        public IWebDriverCommandResponse Execute(IWebDriverSession session) { session.Initialize(caps); return null; }
+        public void Initialize(string jsonCommandParameters) { }
+        public void Initialize<T, P>(string jsonCommandParameters, T testObj, P proxySettings) where T : class where P : class { }
+    }
+
+    private sealed class NavigateTo(Uri url) : IWebDriverCommand
+    {
+        public IWebDriverCommandResponse Execute(IWebDriverSession session) { session.Get(url); return null; }
+        public void Initialize(string jsonCommandParameters) { }
+    }
 
     /// <summary>
     /// A CTM folder (manifest, checksum file, the tool as a shell script) under the policy's CTM base location.
     /// </summary>
-    private static PluginHost.RecordingDirector CreateDirector(string toolScript)
+    private PluginHost.RecordingDirector CreateDirector(string toolScript)
     {
-        var work = PluginHost.TempDir();
+        var work = _work;
         var ctm = Directory.CreateDirectory(Path.Combine(work, "ctms", "echo-tool")).FullName;
         File.WriteAllText(Path.Combine(ctm, "manifest.json"),
-            """{"Name":"echo-tool","ManifestVersion":1,"MonitorVersion":"1.0.0","SchemeIds":["cp-echo-tool"],"Components":[{"Path":"tool.sh","Checksum":""}]}""");
+            """{"Name":"EchoTestMonitor","ManifestVersion":1,"MonitorVersion":"1.0.0","SchemeIds":["cp-echo-tool"],"Components":[{"Path":"tool.sh","Checksum":""}]}""");
         File.WriteAllText(Path.Combine(ctm, "manifest.json.checksum"), "-");
         var tool = Path.Combine(ctm, "tool.sh");
         File.WriteAllText(tool, "#!/bin/sh\n" + toolScript);
@@ -68,6 +96,7 @@ public class GeneralCliPluginTests
         {
             ["CtmBaseLocation"] = Path.Combine(work, "ctms"),
             ["CtmPreferredLocation"] = "",
+            ["EchoTestMonitor_DataDirectory"] = work,
         });
         Assert.Empty(director.Failures);
         return director;

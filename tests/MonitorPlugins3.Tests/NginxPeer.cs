@@ -54,7 +54,7 @@ public sealed class NginxPeer : IDisposable
     public void Dispose()
     {
         if (!_nginx.HasExited)
-            _nginx.Kill();
+            _nginx.Kill(entireProcessTree: true);
         _nginx.WaitForExit();
         Directory.Delete(Dir, true);
     }

@@ -114,31 +114,16 @@ internal static class PluginHost
     }
 
     /// <summary>
-    /// Every plug-in log line, for the test output when a test fails.
+    /// Loggers that take every level and drop the text.
     /// </summary>
-    public static readonly System.Collections.Concurrent.ConcurrentQueue<string> LogLines = new();
-
     private sealed class Loggers : ILoggerServices
     {
-        public ILog GetLogger(Type type)
-        {
-            var log = System.Reflection.DispatchProxy.Create<ILog, LogLine>();
-            ((LogLine)(object)log).Source = type.Name;
-            return log;
-        }
+        public ILog GetLogger(Type type) => System.Reflection.DispatchProxy.Create<ILog, NullLog>();
     }
 
-    public class LogLine : System.Reflection.DispatchProxy
+    public class NullLog : System.Reflection.DispatchProxy
     {
-        public string Source { get; set; }
-
-        protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
-        {
-            if (method.Name.StartsWith("get_Is"))
-                return true;
-            LogLines.Enqueue($"{method.Name} {Source}: {string.Join(" ", args ?? [])}");
-            return null;
-        }
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args) => method.ReturnType == typeof(bool) ? true : null;
     }
 
     /// <summary>

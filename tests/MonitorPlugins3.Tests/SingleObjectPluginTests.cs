@@ -13,8 +13,10 @@ namespace MonitorPlugins3.Tests;
 /// libcurl4) from nginx on 127.0.0.1, over HTTP and over HTTPS with a certificate made by the test.
 /// Needs the Debian packages nginx-light (or nginx), libcurl4 and openssl.
 /// </summary>
-public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
+public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>, IDisposable
 {
+    private readonly string _work = PluginHost.TempDir();
+
     private const string Waterfall = "common.results.waterfall.";
     private const string Phase = "common.results.metrics.timeframe.";
 
@@ -79,9 +81,9 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
     /// One test session through the WebDriver-style path; a failed test ends with the plug-in's TestErrorException,
     /// whose error code is returned, and the session's results are read after it.
     /// </summary>
-    private static IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false)
+    private IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false)
     {
-        using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", PluginHost.TempDir(),
+        using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", _work,
             new Dictionary<string, string> { ["IsKerberosEnabled"] = "false" });
         Assert.Empty(director.Failures);
         using var session = director.CreateMonitorTestSession(new Uri(url).Scheme, CancellationToken.None);
@@ -98,6 +100,8 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
         }
         return PluginHost.Metric(session.EndSession());
     }
+
+    public void Dispose() => Directory.Delete(_work, true);
 
     private static string Text(object buffer) => Encoding.UTF8.GetString(((EncodedDataBuffer)buffer).Data.ToArray());
 }

@@ -4,7 +4,7 @@ using MivoRia.Agent.Foundation.Policy.Attributes;
 
 namespace MivoRia.Agent.Services.Workflow.Library.Interfaces
 {
-    public interface ITestEnvelopeTrackerPolicy : IPolicy
+    public interface ITestEnvelopeTrackerPolicy
     {
         /// <summary>
         /// Delay between retries to reach the primary test envelope; default 1000 ms.

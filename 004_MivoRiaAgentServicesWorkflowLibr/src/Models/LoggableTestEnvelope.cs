@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
 using MivoRia.Agent.Foundation.Logging.Interfaces;
@@ -11,7 +13,7 @@ namespace MivoRia.Agent.Services.Workflow.Library.Models
     /// Pairs a test envelope with the logger for its run and forwards every data member to the
     /// wrapped envelope, so changes land on the original instance.
     /// </summary>
-    public class LoggableTestEnvelope : ILoggableTestEnvelope, ITestEnvelopeMutable
+    public class LoggableTestEnvelope : ILoggableTestEnvelope, ITestEnvelopeMutable, ITestEnvelope
     {
         private readonly ITestEnvelopeMutable _testEnvelope;
 

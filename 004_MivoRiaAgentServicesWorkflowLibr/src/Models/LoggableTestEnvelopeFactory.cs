@@ -1,3 +1,4 @@
+using System;
 using MivoRia.Agent.Foundation.Logging.Interfaces;
 using MivoRia.Agent.Services.Messages.Interfaces;
 using MivoRia.Agent.Services.Workflow.Library.Interfaces;

@@ -7,6 +7,16 @@ namespace MivoRia.Common.Interfaces.Core
     {
     }
 
+    /// <summary>
+    /// Binary form without the end-of-record marker, so a derived or containing object can append its own members.
+    /// </summary>
+    public interface IBinaryReaderWriterNoEndOfRecord : IBinaryReaderWriter
+    {
+        void WriteNoEndOfRecord(System.IO.BinaryWriter writer);
+
+        void ReadNoEndOfRecord(System.IO.BinaryReader reader);
+    }
+
     public interface IXmlObjectReaderWriter : IXmlObjectReader, IXmlObjectWriter
     {
     }

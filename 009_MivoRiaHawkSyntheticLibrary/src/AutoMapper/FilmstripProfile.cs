@@ -8,7 +8,6 @@ using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Common.Interfaces;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Shared.Event.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;

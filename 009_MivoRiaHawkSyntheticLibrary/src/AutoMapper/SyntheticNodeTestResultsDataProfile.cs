@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Entities;
-using MivoRia.Agent.Monitor.Sdk.Extensions;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Server.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Synthetic.Library.Logging;
 

@@ -6,13 +6,11 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Synthetic.Library.BusinessObjects.Helpers;
 using MivoRia.Hawk.Synthetic.Library.Utility;
 using System.Text;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using MivoRia.Common.Server.Shared.Threading;
 
 namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using Mivoria.Hawk.Agent.Common.Models;
 using MivoRia.Common.Core.Web;
 using SafeRegex = MivoRia.Common.Shared.SafeRegex.Regex;
 

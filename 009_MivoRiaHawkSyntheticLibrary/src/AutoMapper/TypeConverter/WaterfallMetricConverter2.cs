@@ -8,7 +8,6 @@ using System.Text;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
-using MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter.ValueResolver;
 using AutoMapper;
 
 namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter

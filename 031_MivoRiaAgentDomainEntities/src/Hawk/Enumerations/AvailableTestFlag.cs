@@ -79,6 +79,9 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         /// The highest value is 55, and 15 is the only unused number below it, so a new member
         /// takes 56.
         /// </summary>
-        IsAccEcn                                = 55UL
+        IsAccEcn                                = 55UL,
+        // flags the TestEng workflow checks (heartbeat and continuous ping tests)
+        TestIpRequired                          = 56UL,
+        PingEnabled                             = 57UL
     }
 }

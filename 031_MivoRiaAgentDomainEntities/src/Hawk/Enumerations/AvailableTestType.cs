@@ -11,5 +11,8 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         BulkUrl = 3,
         BulkUrlPlus = 4,
         NodeToNode = 5,
+        // the workflow's names: a configured single-object test, a multi-object (node-to-node) test
+        ConfiguredObject = SingleUrl,
+        MultiObject = NodeToNode,
     }
 }

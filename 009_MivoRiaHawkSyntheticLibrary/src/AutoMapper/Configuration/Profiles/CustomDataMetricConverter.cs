@@ -5,7 +5,6 @@ using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter;
-using MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter.ValueResolver;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
 using AutoMapper;
 

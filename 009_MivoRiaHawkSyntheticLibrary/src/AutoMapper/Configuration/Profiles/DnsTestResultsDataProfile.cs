@@ -1,7 +1,6 @@
 using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.TestTypeConfigurations;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
 
 namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles

@@ -3,7 +3,6 @@ using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.TestTypeConfigurations;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using MivoRia.Agent.Domain.ValueTypes;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Domain.Entities.StepResults.ResultMetrics;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;

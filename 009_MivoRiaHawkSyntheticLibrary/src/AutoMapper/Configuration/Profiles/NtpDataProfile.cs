@@ -2,7 +2,6 @@ using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.TestTypeConfigurations;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 
