@@ -24,6 +24,7 @@ using MivoRia.Hawk.Common.Synthetic.Transaction;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
 using MivoRia.Hawk.Synthetic.Library.Logging;
 using SafeRegex = MivoRia.Common.Shared.SafeRegex;
+using SyntheticNodeUtility = MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

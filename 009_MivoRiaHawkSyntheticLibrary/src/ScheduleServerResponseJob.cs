@@ -14,6 +14,7 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
 using MivoRia.Hawk.Synthetic.Library.Utility;
+using SyntheticNodeUtility = MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

@@ -24,6 +24,7 @@ using MivoRia.Hawk.Synthetic.Library.AutoMapper.Factories;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Interfaces;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter;
 using MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities;
+using WaterfallMetricConverter = MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter.WaterfallMetricConverter;
 
 namespace MivoRia.Hawk.Synthetic.Library {
     /// <summary>

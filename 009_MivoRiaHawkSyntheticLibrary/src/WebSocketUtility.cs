@@ -16,6 +16,7 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
+using Logger = MivoRia.Common.Core.Log.Logger;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

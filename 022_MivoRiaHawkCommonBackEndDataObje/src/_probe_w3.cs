@@ -1,10 +1,7 @@
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
     public class FeederGlimpseSite { }
-    public class FeederDivision { }
     public class FeederGlimpseSitePackage { }
-    public class FeederTestFolder { }
-    public class FeederProduct { }
     public class FeederClient { }
     public class FeederSyntheticPopulation { }
     public class FeederInternetServiceOverride { }
