@@ -1,10 +1,6 @@
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
     public class FeederGlimpseSite { }
-    public class FeederGlimpseSitePackage { }
-    public class FeederClient { }
-    public class FeederSyntheticPopulation { }
-    public class FeederInternetServiceOverride { }
     public class FeederInternetServiceJob { }
     public class FeederAlertGroupJob { }
     public class FeederTestJob<T> { }

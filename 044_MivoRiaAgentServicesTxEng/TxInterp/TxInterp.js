@@ -49,7 +49,6 @@ function send(typeName, body, attempt = 1) {
   const length = Buffer.alloc(4); length.writeInt32BE(json.length);
   const socket = net.createConnection(outputPath, () => socket.end(Buffer.concat([length, json, terminator])));
   socket.on('error', (e) => attempt < 30 ? setTimeout(() => send(typeName, body, attempt + 1), 500) : console.error('send failed: ' + e.message));
-  return message.MessageId.Value;
 }
 
 class CommandError extends Error {

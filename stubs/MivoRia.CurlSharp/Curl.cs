@@ -20,7 +20,9 @@ namespace MivoRia.CurlSharp
         /// Callers written for the Windows build import "libcurl" (also for the OpenSSL functions it carried);
         /// on Debian that name is libcurl.so.4, whose dependency tree holds libssl.so.3 for those symbols.
         /// </summary>
+#pragma warning disable CA2255 // a library's module initializer on purpose: it must run before any "libcurl" import of its load context
         [ModuleInitializer]
+#pragma warning restore CA2255
         internal static void MapLibraryName()
         {
             var context = AssemblyLoadContext.GetLoadContext(typeof(Curl).Assembly) ?? AssemblyLoadContext.Default;

@@ -41,7 +41,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public byte[] CertificateData { get; set; }
         public bool CertificateIsActive { get; set; }
         public bool HasEncryptedUserName => AuthenticationPasswordKey != null && 0 < AuthenticationPasswordKey.Length;
-        public IList<int> ListAuthenticationIds { get; set; } = new List<int>();
+        public IList<int> ListAuthenticationIds { get; } = new List<int>();
         public IList<int> ListProxyConfigIds { get; set; } = new List<int>();
         public List<short> ListTargetedPopulationIds { get; set; } = new List<short>();
         public IAssociatedAdvancedSettingsLight AssociatedAdvancedSettings { get; set; }
@@ -61,13 +61,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             return true;
         }
 
+        public bool AddAuthenticationId(int authenticationId) => AddDistinct(ListAuthenticationIds, authenticationId);
+
+        public bool AddProxyConfigId(int proxyConfigId) => AddDistinct(ListProxyConfigIds, proxyConfigId);
+
         public bool AddSyntheticLocationId(short syntheticLocationId) => _dictionarySyntheticLocationIds.TryAdd(syntheticLocationId, true);
 
         public bool AddSyntheticLocationGroupId(int syntheticLocationGroupId) => AddDistinct(_listSyntheticLocationGroupIds, syntheticLocationGroupId);
 
         public bool AddCustomTestDataElementId(int customTestDataElementId) => AddDistinct(_listCustomTestDataElementIds, customTestDataElementId);
 
-        private static bool AddDistinct(List<int> list, int id)
+        private static bool AddDistinct(IList<int> list, int id)
         {
             if (list.Contains(id)) return false;
             list.Add(id);

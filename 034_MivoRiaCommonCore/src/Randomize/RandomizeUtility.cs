@@ -330,7 +330,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Int16.</returns>
-      public static short RandomShort(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static short RandomShort(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomShort(TryGetValue(parameters, defaultParameter));
       }
@@ -386,7 +386,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.UInt16.</returns>
-      public static ushort RandomUShort(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static ushort RandomUShort(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomUShort(TryGetValue(parameters, defaultParameter));
       }
@@ -572,7 +572,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.DateTime.</returns>
-      public static DateTime RandomDateTime(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static DateTime RandomDateTime(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomDateTime(TryGetValue(parameters, defaultParameter));
       }
@@ -950,7 +950,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.UInt64.</returns>
-      public static ulong RandomULong(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static ulong RandomULong(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomULong(TryGetValue(parameters, defaultParameter));
       }
@@ -1012,7 +1012,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Single.</returns>
-      public static float RandomFloat(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static float RandomFloat(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomFloat(TryGetValue(parameters, defaultParameter));
       }
@@ -1074,7 +1074,7 @@ namespace MivoRia.Common.Core.Randomize
       /// <param name="parameters">The parameters.</param>
       /// <param name="defaultParameter">The default parameter.</param>
       /// <returns>System.Double.</returns>
-      public static double RandomDouble(IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
+      public static double RandomDouble(this IDictionary<string, RandomizeParameter> parameters, RandomizeParameter defaultParameter)
       {
          return RandomDouble(TryGetValue(parameters, defaultParameter));
       }

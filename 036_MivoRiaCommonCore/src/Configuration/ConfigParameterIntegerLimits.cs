@@ -68,6 +68,15 @@ public class ConfigParameterIntegerLimits : BaseVersionedData, IRandomize, IEqua
     public ConfigParameterIntegerLimits()
     {
     }
+    /// <summary>Int and capitalized parameter names used by callers; same limits as the long constructor.</summary>
+    public ConfigParameterIntegerLimits(int defaultInt, int minInt, int maxInt) : this((long)defaultInt, minInt, maxInt)
+    {
+    }
+
+    public ConfigParameterIntegerLimits(ulong DefaultValue, ulong MinValue, ulong MaxValue) : this((long)DefaultValue, (long)MinValue, (long)MaxValue)
+    {
+    }
+
     public ConfigParameterIntegerLimits(long defaultValue, long minValue, long maxValue)
     {
         // Reversed bounds are swapped and the default clamped, so Min <= Default <= Max holds

@@ -1,0 +1,94 @@
+// Nested dictionaries and arrays, constants and small helpers of the partial class JsonObject
+// that the Hawk back-end data objects (022/084) call.
+using System.Collections.Generic;
+using System.Text;
+
+namespace MivoRia.Common.Core.IO
+{
+    public partial class JsonObject
+    {
+        public static readonly JsonObject One = new JsonObject(1L);
+        public static readonly JsonObject Json_true = new JsonObject(true);
+        public static readonly JsonObject Json_false = new JsonObject(false);
+
+        public bool IsStringAndHasLength => IsString && !string.IsNullOrEmpty(StringObject);
+
+        /// <summary>The address written as 4 or 16 bytes; null when the value is not binary.</summary>
+        public System.Net.IPAddress IPAddressObject => BinaryObject is byte[] bytes && (bytes.Length == 4 || bytes.Length == 16) ? new System.Net.IPAddress(bytes) : null;
+
+        public MivoRia.Common.Core.Web.IPAddressStruct IPAddressStruct => BinaryObject is byte[] bytes ? new MivoRia.Common.Core.Web.IPAddressStruct(bytes) : default;
+
+        /// <summary>Adds a new dictionary under the key and returns it for filling.</summary>
+        public static IDictionary<string, JsonObject> GetJsonDictionaryForWriting(IDictionary<string, JsonObject> parent, string key)
+        {
+            var dictionary = new Dictionary<string, JsonObject>();
+            parent[key] = new JsonObject(dictionary);
+            return dictionary;
+        }
+
+        /// <summary>The dictionary under the key, or null when there is none.</summary>
+        public static IDictionary<string, JsonObject> GetJsonDictionaryForReading(IDictionary<string, JsonObject> parent, string key)
+        {
+            return parent != null && parent.TryGetValue(key, out var value) ? value?.DictionaryObject : null;
+        }
+
+        public static IList<JsonObject> GetJsonArrayForWriting(IDictionary<string, JsonObject> parent, string key)
+        {
+            var list = new List<JsonObject>();
+            parent[key] = new JsonObject(list);
+            return list;
+        }
+
+        public static IList<JsonObject> GetJsonArrayForReading(IDictionary<string, JsonObject> parent, string key)
+        {
+            return parent != null && parent.TryGetValue(key, out var value) ? value?.ArrayObject : null;
+        }
+
+        public IList<JsonObject> GetJsonArrayForWriting(string key) => GetJsonArrayForWriting(DictionaryObject, key);
+
+        public IList<JsonObject> GetJsonArrayForReading(string key) => GetJsonArrayForReading(DictionaryObject, key);
+
+        /// <summary>Empties a dictionary or array value; other values are left as they are.</summary>
+        public void Clear()
+        {
+            if (IsDictionary) DictionaryObject?.Clear();
+            else if (IsByteDictionary) ByteDictionaryObject?.Clear();
+            else if (IsArray) ArrayObject?.Clear();
+        }
+
+        public static IDictionary<string, JsonObject> ToJsonDictionary(IJsonWriterDictionary item)
+        {
+            var dictionary = new Dictionary<string, JsonObject>();
+            item.Write(dictionary);
+            return dictionary;
+        }
+
+        /// <summary>Drops the white space outside string literals of a JSON text.</summary>
+        public static string RemoveWhiteSpacesInJson(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return json;
+            var output = new StringBuilder(json.Length);
+            bool inString = false, escaped = false;
+            foreach (var c in json)
+            {
+                if (inString)
+                {
+                    output.Append(c);
+                    if (escaped) escaped = false;
+                    else if (c == '\\') escaped = true;
+                    else if (c == '"') inString = false;
+                }
+                else if (c == '"')
+                {
+                    inString = true;
+                    output.Append(c);
+                }
+                else if (!char.IsWhiteSpace(c))
+                {
+                    output.Append(c);
+                }
+            }
+            return output.ToString();
+        }
+    }
+}
