@@ -160,3 +160,6 @@ const server = net.createServer((socket) => {
 server.listen(inputPath);
 process.on('exit', () => { try { fs.unlinkSync(inputPath); } catch (e) { /* gone */ } });
 for (const signal of ['SIGTERM', 'SIGINT']) process.on(signal, () => process.exit(0));
+// TxEng owns this process: once it is gone (this process is re-parented) there is nobody to answer
+const parent = process.ppid;
+setInterval(() => { if (process.ppid !== parent) process.exit(3); }, 2000).unref();

@@ -959,20 +959,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// The enum is narrowed to byte and used as a shift count. C# masks long shift counts to 6
         /// bits, so ids must stay below 64 to address a distinct bit.
         /// </summary>
-        public static bool HasMonitorType(long monitorTypeBitFlags, AvailableMonitorType monitorType) => HasMonitorType(monitorTypeBitFlags, (byte)monitorType);
+        public static bool HasMonitorType(this long monitorTypeBitFlags, AvailableMonitorType monitorType) => HasMonitorType(monitorTypeBitFlags, (byte)monitorType);
 
         /// <summary>
         /// Tests a single bit. An id of 64 or above would wrap onto a low bit.
         /// </summary>
-        public static bool HasMonitorType(long monitorTypeBitFlags, byte monitorTypeId) => 0 < (monitorTypeBitFlags & (1L << monitorTypeId));
+        public static bool HasMonitorType(this long monitorTypeBitFlags, byte monitorTypeId) => 0 < (monitorTypeBitFlags & (1L << monitorTypeId));
 
         public static bool HasMonitorTypeBgpOnly(long monitorTypeBitFlags) => HasMonitorTypeSpecificGroupOnly(monitorTypeBitFlags, MonitorTypeBitFlagsAnySyntheticBgp);
 
-        public static bool AreAnyMonitorTypeBitFlagsTargeted(long monitorTypeBitFlagsTargeted, long monitorTypeBitFlagsPermitted) => 0 < (monitorTypeBitFlagsTargeted & monitorTypeBitFlagsPermitted);
+        public static bool AreAnyMonitorTypeBitFlagsTargeted(this long monitorTypeBitFlagsTargeted, long monitorTypeBitFlagsPermitted) => 0 < (monitorTypeBitFlagsTargeted & monitorTypeBitFlagsPermitted);
 
         public static bool HasMonitorTypeDns(long monitorTypeBitFlags) => 0 < (monitorTypeBitFlags & SyntheticUtility.MonitorTypeBitFlagsAnySyntheticDns);
 
-        public static bool HasMonitorTypeEmulatedPlus(long monitorTypeBitFlags) => 0 < (monitorTypeBitFlags & MonitorTypeBitFlagsEmulatedPlus);
+        public static bool HasMonitorTypeEmulatedPlus(this long monitorTypeBitFlags) => 0 < (monitorTypeBitFlags & MonitorTypeBitFlagsEmulatedPlus);
 
         public static bool HasMonitorTypeFeo(long monitorTypeBitFlags) => 0 < (monitorTypeBitFlags & MonitorTypeBitFlagsFeo);
 
@@ -1248,7 +1248,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             return monitorType;
         }
 
-        public static string GetMonitorTypeBitFlagsString(long monitorTypeBitFlags) => EnumerationUtility.GetBitFlagsString<AvailableMonitorType>(monitorTypeBitFlags, true, GetMonitorTypeAcronym);
+        public static string GetMonitorTypeBitFlagsString(this long monitorTypeBitFlags) => EnumerationUtility.GetBitFlagsString<AvailableMonitorType>(monitorTypeBitFlags, true, GetMonitorTypeAcronym);
 
         public static string GetMonitorTypeBitFlagsStringShortened(long monitorTypeBitFlags) => EnumerationUtility.GetBitFlagsString<AvailableMonitorType>(monitorTypeBitFlags, true, false, ", ", GetMonitorTypeAcronym, 3);
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System;
+using MivoRia.Hawk.Agent.Service.Api.Actors;
 
 namespace MivoRia.Hawk.Agent.Service.Api
 {
@@ -155,7 +156,7 @@ namespace MivoRia.Hawk.Agent.Service.Api
             bool ok;
             string status;
             // Any failure of the control call counts as "not running", never as an error.
-            if (Fixme.ServiceCtl("is-active", serviceName, out ok, out status) == false || ok == false)
+            if (Fixme.ServiceCtl("is-active", serviceName, out ok, out status, null) == false || ok == false)
             {
                 ret = false;
                 return;

@@ -31,7 +31,7 @@ public sealed class TxEngHost : IDisposable
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         File.WriteAllText(Path.Combine(Dir, "nginx.conf"),
-            $"daemon off; pid {Dir}/nginx.pid; error_log {Dir}/error.log; events {{}}\n" +
+            $"daemon off; master_process off; pid {Dir}/nginx.pid; error_log {Dir}/error.log; events {{}}\n" +
             $"http {{ access_log {Dir}/access.log; client_body_temp_path {Dir}; proxy_temp_path {Dir}; fastcgi_temp_path {Dir};\n" +
             $"  uwsgi_temp_path {Dir}; scgi_temp_path {Dir}; server {{ listen 127.0.0.1:{Port}; root {www}; }} }}\n");
         _nginx = Process.Start(new ProcessStartInfo("/usr/sbin/nginx", $"-e {Dir}/error.log -p {Dir} -c {Dir}/nginx.conf") { RedirectStandardError = true })!;

@@ -330,7 +330,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// Validates the value is within the specified range.
         /// </summary>
-        public static byte ValidateByte(long value, byte maxValue = byte.MaxValue, byte minValue = byte.MinValue)
+        public static byte ValidateByte(this long value, byte maxValue = byte.MaxValue, byte minValue = byte.MinValue)
         {
             // The clamp is done in long, so the cast to byte only sees a value inside the range
             // when min <= max. For example, 300 becomes 255 and -5 becomes 0. Because the minimum
@@ -371,7 +371,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// Validates the value is within the specified range.
         /// </summary>
-        public static short ValidateShort(long value, short maxValue = short.MaxValue, short minValue = short.MinValue)
+        public static short ValidateShort(this long value, short maxValue = short.MaxValue, short minValue = short.MinValue)
         {
             // For example, 40000 becomes 32767 with the default bounds.
             return (short)Math.Max(minValue, Math.Min(maxValue, value));
@@ -409,7 +409,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// Validates the value is within the specified range.
         /// </summary>
-        public static int ValidateInt(long value, int maxValue = int.MaxValue, int minValue = int.MinValue)
+        public static int ValidateInt(this long value, int maxValue = int.MaxValue, int minValue = int.MinValue)
         {
             // The input is a long, so values past int's range are clamped before the cast instead
             // of being truncated.
@@ -448,7 +448,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// Validates the value is within the specified range.
         /// </summary>
-        public static long ValidateLong(long value, long maxValue = long.MaxValue, long minValue = long.MinValue)
+        public static long ValidateLong(this long value, long maxValue = long.MaxValue, long minValue = long.MinValue)
         {
             return Math.Max(minValue, Math.Min(maxValue, value));
         }

@@ -20,7 +20,7 @@ namespace MivoRia.Common.Core.Utility
         /// </summary>
         /// <typeparam name="T">The <code>Type</code> of the "Enum" parameter from the <code>bitFlags</code> argument</typeparam>
         /// <returns>The string of all "Enum" values in the <code>bitFlags</code> parameter whose bits are set, separated by a comma</returns>
-        public static string GetBitFlagsString<T>(long bitFlags)
+        public static string GetBitFlagsString<T>(this long bitFlags)
         {
             return GetBitFlagsString<T>( bitFlags, false, false, DefaultSep, null, 0 );
         }
@@ -32,43 +32,43 @@ namespace MivoRia.Common.Core.Utility
         /// The <code>enumType</code> parameter is assumed to have all items aligned to bit boundries, and the argument can then 
         /// use this method to obtain the string of items represented by the passed <code>bitFlags</code>.
         /// </summary>
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, false, DefaultSep, null, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, doesEnumHaveFlagsAttribute, DefaultSep, null, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, ConvertEnumValueDelegate<T> delConvertEnumValue)
+        public static string GetBitFlagsString<T>(this long bitFlags, ConvertEnumValueDelegate<T> delConvertEnumValue)
         {
             return GetBitFlagsString<T>( bitFlags, false, false, DefaultSep, delConvertEnumValue, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, ConvertEnumValueDelegate<T> delConvertEnumValue)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, ConvertEnumValueDelegate<T> delConvertEnumValue)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, false, DefaultSep, delConvertEnumValue, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, false, sep, delConvertEnumValue, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, ConvertEnumValueDelegate<T> delConvertEnumValue)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, ConvertEnumValueDelegate<T> delConvertEnumValue)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, doesEnumHaveFlagsAttribute, DefaultSep, delConvertEnumValue, 0 );
         }
 
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue)
         {
             return GetBitFlagsString<T>( bitFlags, startFromZero, doesEnumHaveFlagsAttribute, sep, delConvertEnumValue, 0 );
         }
 
         /// <returns>String with comma delimited enum values that are set in <code>bitFlags</code></returns>
-        public static string GetBitFlagsString<T>(long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue, int maxMatches)
+        public static string GetBitFlagsString<T>(this long bitFlags, bool startFromZero, bool doesEnumHaveFlagsAttribute, string sep, ConvertEnumValueDelegate<T> delConvertEnumValue, int maxMatches)
         {
             StringBuilder     sb     = new StringBuilder();
             long              iVal   = 0;

@@ -56,7 +56,8 @@ namespace MivoRia.Agent.Services.Messages.Registration
       typeof( TxiExecuteTxScriptMessage ),
       typeof( TxiExecuteWebDriverCommandMessage ),
       typeof( TxiScriptCompleteMessage ),
-      typeof( TxiWebDriverCommandResponseMessage )
+      typeof( TxiWebDriverCommandResponseMessage ),
+      typeof( TxiStopTestExecutionMessage )
     };
 
     protected override void Load( ContainerBuilder builder )

@@ -140,7 +140,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                     {
                         processStartInfo = new ProcessStartInfo
                         {
-                            FileName = "/opt/mivoria/bin/snsvctest.exe",
+                            FileName = Program.SnsvctestPath,
                             Arguments = commandLine + " " + this.AdditionalCommandLineOptions + " " + _ProxyConfigCommandLineOptions,
                             WorkingDirectory = temporaryWorkingDirectory,
                             CreateNoWindow = true,

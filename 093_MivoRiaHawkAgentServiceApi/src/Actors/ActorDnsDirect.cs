@@ -90,7 +90,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // testInstance goes up only for URLs that are run, so skipped IP URLs leave no
                 // gaps in the callback numbering.
                 commandLine =
-                   " -monitor=13 -url=" + testUrl + String.Format(" -api_url={0}{1}/{2}", "http://127.0.0.1/api/v1/tests/result/", Test.TestExecutionId.Value, testInstance.ToString());
+                   " -monitor=13 -url=" + testUrl + String.Format(" -api_url={0}{1}/{2}", Program.ResultsUrl, Test.TestExecutionId.Value, testInstance.ToString());
                 base.ExecuteAsync(testInstance++, commandLine);
 
                 executeTest = true;

@@ -44,7 +44,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 }
 
                 commandLine = " -monitor=10 -url=" + QuoteArgument(testUrl) +
-                    $" -api_url=http://127.0.0.1/api/v1/tests/result/" +
+                    $" -api_url={Program.ResultsUrl}" +
                     $"{Test.TestExecutionId.Value}/{testInstance.ToString()}";
 
                 base.ExecuteAsync(testInstance++, commandLine);

@@ -43,7 +43,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // Each URL runs as its own process, and its results come back at
                 // /{executionId}/{instance}.
                 commandLine = " -monitor=8 -url=" + testUrl +
-                    String.Format(" -api_url={0}{1}/{2}", "http://127.0.0.1/api/v1/tests/result/", Test.TestExecutionId.Value, testInstance.ToString());
+                    String.Format(" -api_url={0}{1}/{2}", Program.ResultsUrl, Test.TestExecutionId.Value, testInstance.ToString());
                     base.ExecuteAsync(testInstance++, commandLine);
             }
         }

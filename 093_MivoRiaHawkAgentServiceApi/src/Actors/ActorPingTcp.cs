@@ -47,7 +47,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // with a start of 0, URLs a and b report to /{id}/0 and /{id}/1.
                 // Test.TestExecutionId must have a value or .Value throws.
                 commandLine = " -monitor=11 -url=" + testUrl +
-                    String.Format(" -api_url={0}{1}/{2}", "http://127.0.0.1/api/v1/tests/result/", Test.TestExecutionId.Value, testInstance.ToString());
+                    String.Format(" -api_url={0}{1}/{2}", Program.ResultsUrl, Test.TestExecutionId.Value, testInstance.ToString());
                     base.ExecuteAsync(testInstance++, commandLine);
             }
         }

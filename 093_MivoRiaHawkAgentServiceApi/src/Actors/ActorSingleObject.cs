@@ -20,7 +20,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // The instance number in the callback URL matches the one passed to base, because
                 // the post-increment happens after both are read.
                 commandLine =
-                   " -monitor=2 -url=" + testUrl + String.Format(" -api_url={0}{1}/{2}", "http://127.0.0.1/api/v1/tests/result/", Test.TestExecutionId.Value, testInstance.ToString());
+                   " -monitor=2 -url=" + testUrl + String.Format(" -api_url={0}{1}/{2}", Program.ResultsUrl, Test.TestExecutionId.Value, testInstance.ToString());
 
                 base.ExecuteAsync(testInstance++, commandLine);
             }

@@ -12,7 +12,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
         {
             foreach (var url in Test.TestUrls)
             {
-                commandLine = $" -monitor=9 -url={url} -api_url=http://127.0.0.1/api/v1/tests/result/{Test.TestExecutionId.Value}/{testInstance}";
+                commandLine = $" -monitor=9 -url={url} -api_url={Program.ResultsUrl}{Test.TestExecutionId.Value}/{testInstance}";
                 base.ExecuteAsync(testInstance++, commandLine);
             }
         }

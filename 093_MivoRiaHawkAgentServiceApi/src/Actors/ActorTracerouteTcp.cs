@@ -24,7 +24,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // InvalidOperationException.
                 commandLine = 
                     " -monitor=29 -url=" + url +
-                    String.Format(" -api_url={0}{1}/{2}", "http://127.0.0.1/api/v1/tests/result/", Test.TestExecutionId.Value, testInstance.ToString());
+                    String.Format(" -api_url={0}{1}/{2}", Program.ResultsUrl, Test.TestExecutionId.Value, testInstance.ToString());
                 base.ExecuteAsync(testInstance++, commandLine);
             }
         }

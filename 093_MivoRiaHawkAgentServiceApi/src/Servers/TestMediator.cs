@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
-using MivoRia.Hawk.Agent.Common.Shared;
 using MivoRia.Hawk.Agent.Service.Api.Actors;
 using MivoRia.Hawk.Agent.Service.Api.Interfaces;
 using MivoRia.Hawk.Agent.Service.Api.Models;

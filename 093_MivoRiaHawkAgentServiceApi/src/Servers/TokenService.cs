@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using MivoRia.Common.Shared.Core.Common.Helpers.Server;
-using MivoRia.Common.Shared.Mono.ExtensionMethods;
 using MivoRia.Hawk.Agent.Service.Api.Interfaces;
 using MivoRia.Hawk.Agent.Service.Api.Models;
-using MivoRia.Hawk.Agent.Service.Api.Services;
 using MivoRia.Common.Shared.Core.Utility;
 
 namespace MivoRia.Hawk.Agent.Service.Api.Servers

@@ -132,9 +132,9 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
         destination.IsCached = MappingValueExtractor.Get<bool?>(metricData, "common.results.waterfall.flag.content-is-cached.boolean");
         // Each version flag is either true or null and never false, so only the matching version
         // is marked.
-        destination.IsHttpVersion1Point1 = protocolVersion == HttpProtocolVersion.HttpVersion1Dot1 ? true : null;
-        destination.IsHttpVersion2 = protocolVersion == HttpProtocolVersion.HttpVersion2 ? true : null;
-        destination.IsHttpVersion3 = protocolVersion == HttpProtocolVersion.HttpVersion3 ? true : null;
+        destination.IsHttpVersion1Point1 = protocolVersion == HttpProtocolVersion.Http1 ? true : null;
+        destination.IsHttpVersion2 = protocolVersion == HttpProtocolVersion.Http2 ? true : null;
+        destination.IsHttpVersion3 = protocolVersion == HttpProtocolVersion.Http3 ? true : null;
         destination.MethodType = method;
         destination.ReceiveTimeMSec = MappingValueExtractor.Get<int?>(metricData, "common.results.metrics.receive.ms");
         destination.ReturnCode = returnCode;

@@ -1,0 +1,7 @@
+namespace MivoRia.Agent.Foundation.Serialization.Interfaces;
+
+/// <summary> Serializes <typeparamref name="TInput"/> to and from a byte array. </summary>
+/// <typeparam name="TInput"> The type of the object to serialize and deserialize. </typeparam>
+public interface IBinarySerializer<TInput> : ISerializer<TInput, byte[]>
+{
+}
