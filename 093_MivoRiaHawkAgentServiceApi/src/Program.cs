@@ -15,7 +15,6 @@ namespace MivoRia.Hawk.Agent.Service.Api
     /// Settings (appSettings of SnApiSvc.dll.config, or the command line):
     ///   -url=http://127.0.0.1:80/api/v1/          BaseUrl: where the API listens; snsvctest posts results back below it
     ///   -snsvctest=/opt/mivoria/bin/snsvctest.exe SnsvctestPath: the tester the actors start
-    /// "SnApiSvc -new_client_id" prints a client_id for POST /token on this machine.
     /// </summary>
     public class Program
     {
@@ -31,16 +30,9 @@ namespace MivoRia.Hawk.Agent.Service.Api
             {
                 if (arg.StartsWith("-url=")) BaseUrl = arg.Substring("-url=".Length);
                 else if (arg.StartsWith("-snsvctest=")) SnsvctestPath = arg.Substring("-snsvctest=".Length);
-                else if (arg == "-new_client_id")
-                {
-                    // A client_id for POST /token on this machine, valid for an hour.
-                    Console.WriteLine(TokenUtility<AgentInfo, AesManaged>.GenerateSNAPISvcToken(new AgentInfo { MachineName = Environment.MachineName },
-                        TokenUtility<AgentInfo, AesManaged>.DefaultSharedSecret, DateTime.UtcNow, 256, (aes, encoded) => encoded, 3600));
-                    return 0;
-                }
                 else
                 {
-                    Console.Error.WriteLine("usage: SnApiSvc [-url=http://127.0.0.1:80/api/v1/] [-snsvctest=/opt/mivoria/bin/snsvctest.exe] | -new_client_id");
+                    Console.Error.WriteLine("usage: SnApiSvc [-url=http://127.0.0.1:80/api/v1/] [-snsvctest=/opt/mivoria/bin/snsvctest.exe]");
                     return 1;
                 }
             }

@@ -1,0 +1,98 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text.Json.Nodes;
+using MivoRia.Common.Shared.Core.Utility;
+
+namespace SnApi.Tests;
+
+public class SnApiTests : IClassFixture<SnApiHost>
+{
+    private readonly SnApiHost _api;
+
+    public SnApiTests(SnApiHost api) => _api = api;
+
+    [Fact]
+    public async Task Token_IsIssuedForAClientIdOfThisMachine_AndRequestsWithoutItGet401()
+    {
+        string token = await _api.TokenAsync();
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.SendAsync(HttpMethod.Get, "tests", null)).Status);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.SendAsync(HttpMethod.Get, "tests", "AAAAAAAAAAAAAAAAAAAAAA==")).Status);
+        var (status, body) = await _api.SendAsync(HttpMethod.Get, "tests", token);
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal("success", (string?)body!["errors"]![0]!["message"]);
+    }
+
+    [Fact]
+    public async Task Token_ForAnotherMachine_IsRefused()
+    {
+        string clientId = TokenUtility<AgentInfo, AesManaged>.GenerateSNAPISvcToken(new AgentInfo { MachineName = "other-host" },
+            TokenUtility<AgentInfo, AesManaged>.DefaultSharedSecret, DateTime.UtcNow, 256, (aes, encoded) => encoded, 60);
+        var reply = await _api.Http.PostAsync(_api.BaseUrl + "token", new FormUrlEncodedContent(new Dictionary<string, string> { ["client_id"] = clientId }));
+
+        var errors = JsonNode.Parse(await reply.Content.ReadAsStringAsync())!.AsArray();
+        Assert.Contains("not for this machine", (string?)errors[0]!["message"]);
+    }
+
+    [Fact]
+    public async Task AsyncTests_RunSnsvctest_AndGetTestReturnsTheResultsItPosted()
+    {
+        string token = await _api.TokenAsync();
+        using var page = new HttpListener();
+        string pageUrl = $"http://127.0.0.1:{SnApiHost.FreePort()}/";
+        page.Prefixes.Add(pageUrl);
+        page.Start();
+        _ = page.GetContextAsync().ContinueWith(t => { using var w = new StreamWriter(t.Result.Response.OutputStream); w.Write("local page"); });
+
+        foreach (var (type, url, monitor) in new[] { ("ping", "http://127.0.0.1", "8"), ("sno", pageUrl, "2") })
+        {
+            var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", token, $"{{\"testType\":\"{type}\",\"testUrl\":\"{url}\"}}");
+            string id = (string)started!["results"]!["testExecutionId"]!;
+
+            JsonNode? body = null;
+            for (int i = 0; i < 100 && (body == null || (int)body["errors"]![0]!["code"]! == 202); i++)
+            {
+                await Task.Delay(100);
+                body = (await _api.SendAsync(HttpMethod.Get, "tests/" + id, token)).Body;
+            }
+            var result = JsonNode.Parse((string)body!["results"]!["dictionary"]![0]!)!;
+            Assert.Equal(monitor, (string?)result["monitor"]);
+            Assert.Equal(url, (string?)result["url"]);
+            if (type == "sno") Assert.Equal("local page", (string?)result["body"]);
+        }
+    }
+
+    [Fact]
+    public async Task Network_ShowsTheMachinesNetworkSettings()
+    {
+        var (status, body) = await _api.SendAsync(HttpMethod.Get, "network", await _api.TokenAsync());
+
+        Assert.Equal(HttpStatusCode.OK, status);
+        var network = JsonNode.Parse((string)body!["results"]!["dictionary"]!)!;
+        Assert.Contains(network["ip_addresses"]!.AsArray(), a => (string?)a!["address"] == "127.0.0.1");
+        Assert.NotNull(network["dns"]);
+        Assert.Equal("common", (string?)network["proxies"]![0]!["Key"]);
+    }
+
+    [Theory]
+    [InlineData("{\"testType\":\"nope\",\"testUrl\":\"http://127.0.0.1\"}", "The nope is not supported.")]
+    [InlineData("{\"testType\":\"ping\",\"testUrl\":\"127.0.0.1\"}", "The testUrl 127.0.0.1 is not a valid Uri.")]
+    [InlineData("{\"testType\":\"ping\"}", "There must be at least two parameters.Specifically, testType and testUrl.")]
+    public async Task BadTestRequests_GetTheApisErrorResponse(string request, string message)
+    {
+        var (status, body) = await _api.SendAsync(HttpMethod.Post, "tests/async", await _api.TokenAsync(), request);
+
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal(404, (int)body!["errors"]![0]!["code"]!);
+        Assert.Equal(message, (string?)body["errors"]![0]!["message"]);
+    }
+
+    [Fact]
+    public async Task UnhandledException_GetsTheInternalErrorHandlersReply()
+    {
+        var (status, body) = await _api.SendAsync(HttpMethod.Get, "error", await _api.TokenAsync());
+
+        Assert.Equal(HttpStatusCode.InternalServerError, status);
+        Assert.Equal("Unhandled exception.", (string?)body!["errors"]![0]!["message"]);
+    }
+}
