@@ -477,6 +477,18 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
     }
 
+    // Asks for new tests from the job's own thread, without resuming it.
+    public bool MakeRequest()
+    {
+      return MakeRequest(0, false);
+    }
+
+    // Asks for the test (0: new tests) from another thread, resuming the job to send at once.
+    public bool MakeRequest(long testId)
+    {
+      return MakeRequest(testId, true);
+    }
+
     public virtual bool MakeRequest(long testId, bool doResume)
     {
       bool rv = false;

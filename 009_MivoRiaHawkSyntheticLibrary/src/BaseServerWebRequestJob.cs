@@ -15,6 +15,11 @@ namespace MivoRia.Hawk.Synthetic.Library
   {
     private const string ActivationTokenRegistryKey = "MostRecentSchedulerToken";
 
+    // The node's test-mode state and results flags, shared with the test jobs.
+    protected static bool IsInTestMode => BaseJob.IsInTestMode;
+    protected static bool IsTestModeQueueEmpty() => BaseJob.IsTestModeQueueEmpty();
+    protected static bool GetEmulatedPlusFlag(Results results) => BaseResultsJob.GetEmulatedPlusFlag(results);
+
     /// <summary>
     /// Header values are shared by all instances and rebuilt at most once per five-minute bucket of
     /// the hour.

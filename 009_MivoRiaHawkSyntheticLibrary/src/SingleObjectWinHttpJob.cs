@@ -28,6 +28,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
     using Regex = MivoRia.Common.Shared.SafeRegex.Regex;
     using Har = MivoRia.Common.Core.Har;
+    using SyntheticNodeUtility = MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility;
 
     public class SingleObjectWinHttpJob : BaseWinHttpJob
     {

@@ -35,6 +35,11 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         public static TemporaryManualContainerSingleton Instance { get; private set; }
 
+        /// <summary>
+        /// The logger the container was initialized with.
+        /// </summary>
+        public Logger Log { get { return _log; } }
+
         #region Potentially passed in
 
         public IDataCacheProvider DataCacheProvider { get; private set; }

@@ -8,7 +8,7 @@ namespace MivoRia.Agent.Foundation.String
     /// </summary>
     public static class EnumUtility
     {
-        public static bool HasTestFlag<TEnum>(TEnum testBitFlags, TEnum testFlag) where TEnum : struct, Enum
+        public static bool HasTestFlag<TEnum>(this TEnum testBitFlags, TEnum testFlag) where TEnum : struct, Enum
         {
             var flag = Convert.ToUInt64(testFlag);
             return 0 < flag && flag <= 64 && 0 != (Convert.ToUInt64(testBitFlags) & (1UL << (int)(flag - 1)));

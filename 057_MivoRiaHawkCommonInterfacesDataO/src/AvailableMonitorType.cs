@@ -300,7 +300,43 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         WebOrb = 255,
         Webpage = 256,
         Wifi = 257,
-        eSRUNEndpoint_Bandwidth = 258
+        eSRUNEndpoint_Bandwidth = 258,
+        // names of the Hawk synthetic library (009) for the node's monitor types above (its jobs switch on them)
+        Synthetic = SyntheticNodeSingleObject, TestTypeSimpleBrowser = SyntheticNodeSingleObject, BasicTest = SyntheticNodeSingleObject,
+        EMULATED = SyntheticNodeEmulated, EmulatedTest = SyntheticNodeEmulated, TestTypeWebTransaction = SyntheticNodeEmulated,
+        PageSpeed = SyntheticNodeBrowserFeoDesktop, SpinningWeb = SyntheticNodeBrowserFeoDesktop,
+        SnMqtt = SyntheticNodeMqtt, TestTypeMqtt = SyntheticNodeMqtt, SnImap = SyntheticNodeImap, TestTypeImap = SyntheticNodeImap,
+        SyntheticNtp = SyntheticNodeNtp, TestTypeNtp = SyntheticNodeNtp,
+        ICMP = SyntheticNodePing, Ping6 = SyntheticNodePing, TestTypePing = SyntheticNodePing,
+        SENode = SyntheticNodeTraceRoute, TestTypeHttpTrace = SyntheticNodeTraceRoute,
+        DNSTRACE = SyntheticNodeDnsTrace, WinsockLookup = SyntheticNodeDnsTrace, TestTypeDnsTrace = SyntheticNodeDnsTrace,
+        TransactionalSynthetic = SyntheticNodeDnsTrace, Dns_Trace_Tcp = SyntheticNodeDnsTrace, SyntheticNodeDNS = SyntheticNodeDnsTrace,
+        TCP = SyntheticNodePingTcp, TestTypePingTcpTrace = SyntheticNodePingTcp,
+        TestTypeDns = SyntheticNodeDnsExperience, GetHtml = SyntheticNodeDnsExperience, Dns_Trace_Udp = SyntheticNodeDnsExperience,
+        TestTypeDnsExperience = SyntheticNodeDnsDirect,
+        SynUdpNode = SyntheticNodeTraceRouteUdp, TraceRouteUdp = SyntheticNodeTraceRouteUdp, TraceRoute_Udp = SyntheticNodeTraceRouteUdp,
+        TestTypeUdpTrace = SyntheticNodeTraceRouteUdp,
+        PortTcp = SyntheticNodePortTcp, SyntheticPortTcp = SyntheticNodePortTcp, TestTypePortTcp = SyntheticNodePortTcp,
+        FtpGet = SyntheticNodeFtp, SyntheticNodeFTP = SyntheticNodeFtp, TestTypeFtp = SyntheticNodeFtp,
+        BrowserIE = SyntheticNodeStreaming,
+        WebTest = SyntheticNodeBrowserChrome, SyntheticNodeDesktop_Browser = SyntheticNodeBrowserChrome,
+        HttpMetaRequestEmulatedPlus = SyntheticNodeEmulatedPlus, TestTypeHttp = SyntheticNodeEmulatedPlus,
+        HttpMetaRequestEmulatedPlusMobile = SyntheticNodeEmulatedPlusMobile, TestTypeHttpInstantaneous = SyntheticNodeEmulatedPlusMobile,
+        SnSmtp = SyntheticNodeSmtp, SyntheticNodeSMTP = SyntheticNodeSmtp, TestTypeSmtp = SyntheticNodeSmtp,
+        SyntheticPortUdp = SyntheticNodePortUdp, TestTypePortTcpPing = SyntheticNodePortUdp,
+        UDP = SyntheticNodePingUdp, SyntheticPingUdp = SyntheticNodePingUdp, TestTypePingUdpTrace = SyntheticNodePingUdp,
+        HttpMetaRequestEmulatedApi = SyntheticNodeEmulatedApi, TestTypeWebTransactionInstantaneous = SyntheticNodeEmulatedApi,
+        SyntheticNodeMobile_Mobile = SyntheticNodeBrowserMobile,
+        SyntheticNodeSFTP = SyntheticNodeSftp, TestTypeFtpClearCredentials = SyntheticNodeSftp,
+        Ssh = SyntheticNodeSsh, SyntheticNodeSSH = SyntheticNodeSsh, TestTypeSsh = SyntheticNodeSsh,
+        SynTcpNode = SyntheticNodeTraceRouteTcp, TraceRouteTcp = SyntheticNodeTraceRouteTcp, TraceRoute_Tcp = SyntheticNodeTraceRouteTcp,
+        TestTypeTcpTrace = SyntheticNodeTraceRouteTcp, TCPInSessionTracerouteTestType = SyntheticNodeTraceRouteTcp,
+        Websocket = SyntheticNodeWebSocket, SyntheticWebSocket = SyntheticNodeWebSocket, TestTypeWebSocket = SyntheticNodeWebSocket,
+        SnSsl = SyntheticNodeSsl, TestTypeSsl = SyntheticNodeSsl, TestTypeWifi = SyntheticNodeWifi,
+        ShellScript = SyntheticNodeShellScript, SyntheticNodeSNMP = SyntheticNodeShellScript, TestTypeSshScp = SyntheticNodeShellScript,
+        SyntheticNodeDesktop_Edge = SyntheticNodeEdge, WebPagePerfEvents = WebPageTest, Unidentified = None,
+        // the node's own kinds with no type above: below the retired ones
+        FtpVerify = -101, SyntheticNodeExplicitTLSHTTP = -102, SyntheticNodeImplicitTLSHTTP = -103, SyntheticNodeSMTPSecured = -104
     }
 
     /// <summary>
@@ -486,6 +522,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Nprobe R-Factor
         /// </summary>
         NprobeRFactor = 8_796_093_022_208,
+        // names of the Hawk synthetic library (009) for the flags above
+        NodeSynthetic = SyntheticNode, SyntheticNodeMobile = SyntheticNodeBrowserMobile, SyntheticNodeDesktop = SyntheticNodeBrowserChrome,
+        SyntheticNodeLagoon = SyntheticNodeBrowserFeoDesktop,
     }
 
     /// <summary>

@@ -433,7 +433,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// Exact comparison. A dimension left at the 0 default never matches any defined member.
         /// </summary>
-        public static bool IsDimensionDataTypeMatch(AvailableLightCustomReportNonDateKey dimensionType, AvailableDimensionDataType dimensionDataType)
+        public static bool IsDimensionDataTypeMatch(this AvailableLightCustomReportNonDateKey dimensionType, AvailableDimensionDataType dimensionDataType)
         {
             return GetDimensionDataType(dimensionType) == dimensionDataType;
         }
@@ -469,6 +469,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             Double = 7,
             Label = 8,
             KeyValue = 9,
+            // names used by the back-end data objects
+            String = Text, Regular = Text, Numerical = Integer, Boolean = Bool, Ip = Address, Binary = IdWithBitFlagFilter,
         }
 
         /// <summary>

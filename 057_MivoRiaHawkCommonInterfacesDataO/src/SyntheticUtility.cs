@@ -1022,7 +1022,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Looks up the acronym by the enum's numeric value. MonitorTypeAcronyms must stay in enum
         /// order, and any value outside the array gives "NA".
         /// </summary>
-        public static string GetMonitorTypeAcronym(AvailableMonitorType monitorType)
+        public static string GetMonitorTypeAcronym(this AvailableMonitorType monitorType)
         {
             string name = null;
 
@@ -1326,7 +1326,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         public static bool IsSyntheticBrowserOrEmulatedMonitorType(AvailableMonitorType monitorType) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorType) & MonitorTypeBitFlagsAnySyntheticBrowserOrEmulated);
 
-        public static bool IsSyntheticTransactionalMonitorType(AvailableMonitorType monitorType) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorType) & MonitorTypeBitFlagsAnySyntheticTransactional);
+        public static bool IsSyntheticTransactionalMonitorType(this AvailableMonitorType monitorType) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorType) & MonitorTypeBitFlagsAnySyntheticTransactional);
 
         public static bool IsSyntheticBrowserOrStreamingMonitorType(AvailableMonitorType monitorType) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorType) & MonitorTypeBitFlagsAnySyntheticBrowserOrStreaming);
 
@@ -1365,7 +1365,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         public static bool IsSyntheticNtpMonitorType(AvailableMonitorType monitorType) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorType) & MonitorTypeBitFlagsAnySyntheticNtp);
 
-        public static bool IsSyntheticPingMonitorType(AvailableMonitorType monitorType) => IsSyntheticPingMonitorType((byte)monitorType);
+        public static bool IsSyntheticPingMonitorType(this AvailableMonitorType monitorType) => IsSyntheticPingMonitorType((byte)monitorType);
 
         public static bool IsSyntheticPingMonitorType(byte monitorTypeId) => 0L < (ConvertMonitorTypeToMonitorTypeBitFlags(monitorTypeId) & MonitorTypeBitFlagsAnySyntheticPing);
 

@@ -49,7 +49,9 @@ namespace MivoRia.Common.Data {
 			/// <summary>
 			/// Do a select command.  If you do this, no DB-writer will save to data-file.
 			/// </summary>
-			Select
+			Select,
+			// names used by the back-end data objects: bulk inserts, and upserts (update, else insert)
+			BulkInsert = Insert, DbBulkInsert = Insert, InsertOrUpdate = InsertUpdate, MergeAnyNew = InsertUpdate, UpsertByImportantColumns = InsertUpdate,
 		}
 
 		private byte _version = CurrentVersionValue; // current default version (so-as to help detecting whether a record has been saved using an 'Optional' field or not)

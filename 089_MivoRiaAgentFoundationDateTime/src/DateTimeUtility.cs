@@ -267,7 +267,7 @@ public static class DateTimeUtility
     /// <param name="timestamp">The timestamp to truncate.</param>
     /// <param name="truncateIntervalSeconds">Seconds to truncate the timestamp down to.</param>
     /// <returns>A total truncated timestamp.</returns>
-    public static System.DateTime TruncateToInterval(System.DateTime timestamp, int truncateIntervalSeconds)
+    public static System.DateTime TruncateToInterval(this System.DateTime timestamp, int truncateIntervalSeconds)
     {
         // Only the seconds field is rounded down, and milliseconds are dropped. For example,
         // second 47 with an interval of 15 gives 45. An interval of zero throws

@@ -17,5 +17,6 @@ namespace MivoRia.Common.Interfaces.Core
         Fine = Debug,
         Exception = Error,
         USER = Info,
+        Notice = Info,
     }
 }

@@ -36,5 +36,11 @@ namespace MivoRia.Common.Interfaces.Core
         RawNewline = ConsoleSameLineFinal,
         SendEmail = Email,
         MSG_TO_EMAIL = Email,
+        // options of single calls from the back-end data objects; none of them changes where the entry goes
+        AvoidCaching = None, IncludeStackTrace = None, NoPing = None,
+        // names of the Hawk synthetic library (009): extra detail levels of debug entries, the test-mode
+        // (console) copy of the waterfall, and the file/event-log pair
+        none = None, Level2 = None, DiagnosticMask = None, Layer512 = None,
+        DebugCommands = Debug, TestMode = Console, InfoFile = File, LogFileAndEventLog = File | EventLog,
     }
 }

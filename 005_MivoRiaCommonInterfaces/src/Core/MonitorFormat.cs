@@ -32,5 +32,6 @@ namespace MivoRia.Common.Interfaces.Core
         Raw = Text, String = Text, TextRecord = Text, ObjectTypeOnly = Text,
         Compressed = BinaryGzip,
         Null = None, UNKNOWN = None, unknown = None,
+        Native = Html, WalkerBrowser = Html, // the Hawk synthetic library's (009) monitor pages
     }
 }

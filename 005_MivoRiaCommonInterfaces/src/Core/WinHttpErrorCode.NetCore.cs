@@ -345,5 +345,24 @@ namespace MivoRia.Common.Interfaces.Core
         WINHTTP_SECURE_CERT_WRONG_USAGE = WinHttpSecureCertWrongUsage,
         WINHTTP_SECURE_CHANNEL_ERROR = WinHttpSecureChannelError,
         WINHTTP_SECURE_INVALID_CA = WinHttpSecureInvalidCA,
+        // names the Hawk synthetic library (009) uses; the numbers its sibling jobs write as literals
+        ERROR_WINHTTP_SECURE_INVALID_CERT = WinHttpSecureInvalidCert,
+        Wininet_Internet_Operation_Cancelled = WinHttpOperationCanceled,
+        CustomDirectionErrorNullUrl = WinHttpRedirectFailed, WinHttp_Response_Redirect_Unresolvable = WinHttpRedirectFailed,
+        CustomDirectionTooManyHops = OtherTooManyRedirects, WinHttp_Response_Redirect = OtherTooManyRedirects,
+        WinHttp_Too_Many_Redirects = OtherTooManyRedirectsTestFromObjectUrl,
+        ResponseTooLarge = OtherTooManyBytesUrl, WinHttp_Incomplete_Response_Body = OtherTooManyBytesUrl,
+        WinHttp_Too_Many_Bytes = OtherTooManyBytesTestFromObjectUrl,
+        WinHttp_Too_Many_Total_Bytes = OtherTooManyBytesTest,
+        WinHttp_Too_Many_Urls = OtherTooManyUrls,
+        WinHttp_Response_Incomplete = OtherTooMuchTime,
+        WinHttp_Step_Timeout = OtherTooMuchTimeTest,
+        WinHttp_Transaction_Timeout = OtherTooMuchTimeTransactionTest,
+        WinHttp_Exceeded_Frame_Recursion_Limit = OtherTooManyFrameRecursions,
+        WinHttp_HostNameResolution = OtherBase + 7, // 50007, the internal DNS failure
+        CertificateExpired = OtherExpectedNextTransactionStep, WinHttp_Transaction_Previous_Step_Assert_Failed = OtherExpectedNextTransactionStep,
+        WinHttp_Transaction_Assert_Failed = OtherExpectedNextTransactionStep,
+        WinHttp_Transaction_Previous_Step_Failed = OtherTransactionStepItemFailure,
+        Unexpected = Unknown, UnknownError = Unknown,
     }
 }

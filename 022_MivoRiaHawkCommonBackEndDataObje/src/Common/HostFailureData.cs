@@ -170,7 +170,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             // Entries read are added into the existing dictionary, whose earlier contents are not
             // cleared here. The end-of-record marker has to be read after the dictionary, matching
             // the order Write uses.
-            MivoRia.Common.Core.IO.BinaryFileUtility.ReadDictionary(reader, _dictionaryHosts);
+            MivoRia.Common.Core.IO.BinaryFileUtility.ReadDictionary(reader, ref _dictionaryHosts);
             MivoRia.Common.Core.IO.BinaryFileUtility.ReadEndOfRecord(reader);
         }
 
@@ -213,7 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
             base.Read(reader);
             MivoRia.Common.Core.IO.JsonDeserializer jsonObject = new MivoRia.Common.Core.IO.JsonDeserializer(reader);
-            jsonObject.GetDictionaryWithObjects(JsonKeyHosts, ref _dictionaryHosts);
+            jsonObject.GetDictionaryWithObjects(JsonKeyHosts, out _dictionaryHosts);
         }
 
         /// <inheritdoc/>

@@ -67,7 +67,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
       }
 
       // May rewrite _pattern again, so Pattern can differ from the string passed in.
-      RegularExpressionUtility.PrepareRegex(ref this._pattern, this._regexFlags, ref this._regex, false);
+      RegularExpressionUtility.PrepareRegex(ref this._pattern, this._regexFlags, out this._regex, false);
     }
 
     #endregion

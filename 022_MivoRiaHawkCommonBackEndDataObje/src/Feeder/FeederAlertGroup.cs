@@ -460,7 +460,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public FeederAlertGroup(AlertGroup data)
         {
             // A record counts as active only when its status type is NONE.
-            _isActive = data.StatusTypeId == (int)StatusType.NONE;
+            _isActive = data.StatusTypeId == (int)AvailableStatusType.InActive;
             _id = data.Id;
             DivisionId = data.DivisionId;
             Name = data.Name;

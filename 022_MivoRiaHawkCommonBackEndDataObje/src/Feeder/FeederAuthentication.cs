@@ -246,7 +246,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			_authenticationKey = data.AuthenticationKey;
 			ChangeDate = data.ChangeDate;
 			// Only the Active status maps to true; every other status becomes inactive.
-			IsActive = (data.StatusTypeId == (byte)StatusType.Active);
+			IsActive = (data.StatusTypeId == (byte)AvailableStatusType.Active);
 			DivisionId = data.DivisionId;
 
 			ObjectId = data.ObjectId;
@@ -262,9 +262,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			AuthenticationTypeId = copyFrom.AuthenticationTypeId;
 			// The secret arrays are copied through ObjectUtility.Clone so the copy does not share
 			// arrays with the source.
-			ObjectUtility.Clone(copyFrom._authenticationUsername, ref _authenticationUsername);
-			ObjectUtility.Clone(copyFrom._authenticationPassword, ref _authenticationPassword);
-			ObjectUtility.Clone(copyFrom._authenticationKey, ref _authenticationKey);
+			ObjectUtility.Clone(copyFrom._authenticationUsername, out _authenticationUsername);
+			ObjectUtility.Clone(copyFrom._authenticationPassword, out _authenticationPassword);
+			ObjectUtility.Clone(copyFrom._authenticationKey, out _authenticationKey);
 			// Overrides are copied too, unlike in Equals, so a clone keeps reading the same
 			// fallback values.
 			_authenticationPasswordOverride = copyFrom._authenticationPasswordOverride;

@@ -123,7 +123,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public FeederBenchmarkIndex(BenchmarkIndex data)
         {
             _id = data.Id;
-            _isActive = data.StatusTypeId == (int)StatusType.Active;
+            _isActive = data.StatusTypeId == (int)AvailableStatusType.Active;
             _name = data.Name;
             _divisionId = data.DivisionId;
             _changeDate = data.ChangeDate;

@@ -352,7 +352,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 queryResults = from item in benchmarkIndexes
                                where
-                                 item.StatusTypeId == (int)StatusType.Active
+                                 item.StatusTypeId == (int)AvailableStatusType.Active
                                select item;
             }
 

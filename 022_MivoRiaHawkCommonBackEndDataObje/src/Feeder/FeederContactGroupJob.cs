@@ -230,7 +230,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                                                                                                   AvailableObjectType.ContactGroup,
                                                                                                   connection,
                                                                                                   log,
-                                                                                                  out maxChangeDateDeletedObjects,
+                                                                                                  ref maxChangeDateDeletedObjects,
                                                                                                   true);
                 if (changeLogIds != null)
                     foreach (long id in changeLogIds)

@@ -588,7 +588,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					 default:
 						 // The pattern is passed by ref and may be rewritten; the monitor shows
 						 // the prepared form as "optimized".
-						 RegularExpressionUtility.PrepareRegex(ref _regexPattern, _regexFlags, ref _regex);
+						 RegularExpressionUtility.PrepareRegex(ref _regexPattern, _regexFlags, out _regex);
 						 break;
 				 }
 			 }

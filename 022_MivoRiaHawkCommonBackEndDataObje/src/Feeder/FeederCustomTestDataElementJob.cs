@@ -331,7 +331,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
           // rows, so a full feed carries no deletions.
           var query = (isDelta
               ? select.Where(o => o.ChangeDate >= maxChangeDatePrevUtcPlusBuffer && o.ChangeDate < utcQueryEnd)
-              : select.Where(o => o.StatusTypeId == (int)StatusType.Active));
+              : select.Where(o => o.StatusTypeId == (int)AvailableStatusType.Active));
 
           foreach (var databaseItem in query)
           {

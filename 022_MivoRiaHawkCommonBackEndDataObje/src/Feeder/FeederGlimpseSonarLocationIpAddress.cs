@@ -293,10 +293,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		{
 			_changeDate = copyFrom._changeDate;
 			_id = copyFrom._id;
-			ObjectUtility.Clone(copyFrom._ipRangeEndBytes, ref _ipRangeEndBytes);
-			ObjectUtility.Clone(copyFrom._ipRangeStartBytes, ref _ipRangeStartBytes);
-			ObjectUtility.Clone(copyFrom._internalIpRangeEndBytes, ref _internalIpRangeEndBytes);
-			ObjectUtility.Clone(copyFrom._internalIpRangeStartBytes, ref _internalIpRangeStartBytes);
+			ObjectUtility.Clone(copyFrom._ipRangeEndBytes, out _ipRangeEndBytes);
+			ObjectUtility.Clone(copyFrom._ipRangeStartBytes, out _ipRangeStartBytes);
+			ObjectUtility.Clone(copyFrom._internalIpRangeEndBytes, out _internalIpRangeEndBytes);
+			ObjectUtility.Clone(copyFrom._internalIpRangeStartBytes, out _internalIpRangeStartBytes);
 			_cidrBits = copyFrom._cidrBits;
 			_cidrBitsInternal = copyFrom._cidrBitsInternal;
 		}

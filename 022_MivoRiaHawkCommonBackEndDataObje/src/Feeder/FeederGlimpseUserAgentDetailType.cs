@@ -752,16 +752,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             new JsonSerializationBuilder(writer).
 
-                AddEntry(JsonKeyCategoryId, _categoryId, 0).
+                AddEntry(JsonKeyCategoryId, _categoryId, (byte)0).
                 AddEntry(JsonKeyChangeDate, _changeDate, DateTime.MinValue).
-                AddEntry(JsonKeyDetailId, _detailId, 0).
+                AddEntry(JsonKeyDetailId, _detailId, (byte)0).
                 AddEntry(JsonKeyDetailName, _detailName).
                 AddEntry(JsonKeyGlimpseSiteTypeBitFlags, (long)_glimpseSiteTypeBitFlags, 0L).
                 AddEntry(JsonKeyId, _id, 0).
                 AddEntry(JsonKeyIsActive, _isActive, false).
-                AddEntry(JsonKeyOrderNumber, _orderNumber, 0).
-                AddEntry(JsonKeyParentCategoryId, _parentCategoryId, 0).
-                AddEntry(JsonKeyParentDetailId, _parentDetailId, 0).
+                AddEntry(JsonKeyOrderNumber, _orderNumber, (byte)0).
+                AddEntry(JsonKeyParentCategoryId, _parentCategoryId, (byte)0).
+                AddEntry(JsonKeyParentDetailId, _parentDetailId, (byte)0).
                 AddEntry(JsonKeyRegexFlags, _regexFlags, 0).
                 AddEntry(JsonKeyRegexPattern, _regexPattern)
                 ;

@@ -245,7 +245,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     parameters.TryGetValue(MonitorParameterUserAgent, out userAgent);
                     if (userAgent == null)
                     {
-                        listItemsByName = GetListItemsByName(parameters, out titleParameter);
+                        listItemsByName = GetListItemsByName(parameters, ref titleParameter);
                     }
                 }
                 else

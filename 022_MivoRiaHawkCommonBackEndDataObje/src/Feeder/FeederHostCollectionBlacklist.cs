@@ -478,7 +478,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public void UpdateRegexPatternObject()
         {
-            RegularExpressionUtility.PrepareRegex(ref _regexPattern, _regexFlags, ref _regex, false);
+            RegularExpressionUtility.PrepareRegex(ref _regexPattern, _regexFlags, out _regex, false);
 
         }
 

@@ -507,7 +507,7 @@ public class FeederHostCollectionBlacklistJob : DictionaryDeltaFullFeederJob<int
             {
                 // Deleted ids are looked up over the same window as the changed rows, so a delete
                 // and an update falling in one run are both seen.
-                deletedObjects = ChangeLogUtilityEF.GetMostRecentDeletedObjects(maxChangeDatePrevUtcPlusBuffer, /* minDate */ utcQueryEnd, AvailableObjectType.HostCollectionBlacklist, connection, log, out newMaxChangeDatePrevUtc, true /* onlyCheckForOlderChanges */);
+                deletedObjects = ChangeLogUtilityEF.GetMostRecentDeletedObjects(maxChangeDatePrevUtcPlusBuffer, /* minDate */ utcQueryEnd, AvailableObjectType.HostCollectionBlacklist, connection, log, ref newMaxChangeDatePrevUtc, true /* onlyCheckForOlderChanges */);
 
                 if (deletedObjects != null)
                 {
@@ -780,7 +780,7 @@ public class FeederHostCollectionBlacklistJob : DictionaryDeltaFullFeederJob<int
             var jsonObject = new JsonObject();
             jsonObject.Parse(json);
             List<FeederHostCollectionBlacklist> list = null;
-            JsonObject.ConvertJsonObjectToList(jsonObject, out list);
+            JsonObject.ConvertJsonObjectToList(jsonObject, ref list);
 
             Int32 listCount = list != null ? list.Count : 0;
             // The capacity of 1 + 2n keeps the load factor low. For example, 50 items give room

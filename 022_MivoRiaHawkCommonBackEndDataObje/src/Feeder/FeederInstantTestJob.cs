@@ -380,7 +380,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // changed rows, so both sides of a delta cover the same span.
                 deletedMachineIds = ChangeLogUtilityEF.GetMostRecentDeletedObjects(
                     maxChangeDatePrevUtcPlusBuffer, utcQueryEnd,
-                    AvailableObjectType.InstantTest, conn, log, out utcLastQueriedLog, true);
+                    AvailableObjectType.InstantTest, conn, log, ref utcLastQueriedLog, true);
 
                 if (deletedMachineIds != null)
                 {

@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             ParentInternetServiceId = service.ParentInternetServiceId;
             Name = service.Name;
             // Any status other than Active, including unknown values, yields IsActive false.
-            IsActive = service.StatusTypeId == (byte)DataObjectsEF.StatusType.Active;
+            IsActive = service.StatusTypeId == (byte)AvailableStatusType.Active;
             Provider = service.InternetServiceProvider;
             // The cast does not check the value, so a type id with no enum member passes through
             // as a raw number.

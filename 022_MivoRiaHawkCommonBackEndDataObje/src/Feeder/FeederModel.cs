@@ -365,7 +365,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // Each default passed here matches the default used for the same key in Read, so an
             // entry left out on write reads back as the same value.
             storeWriter.AddEntry(JsonKeyChangeDate, _changeDate, default(DateTime))
-                .AddEntry(JsonKeyId, _id, 0)
+                .AddEntry(JsonKeyId, _id, (short)0)
                 .AddEntry(JsonKeyIsActive, _isActive, false)
                 .AddEntry(JsonKeyIsInternal, _isInternal, false)
                 .AddEntry(JsonKeyName, _name)

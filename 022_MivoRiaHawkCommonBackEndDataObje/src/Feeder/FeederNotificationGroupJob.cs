@@ -319,7 +319,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                         AvailableObjectType.NotificationGroup,
                         connection,
                         Log,
-                        out mostRecentDeletedObjectsChangeDate);
+                        ref mostRecentDeletedObjectsChangeDate);
 
                 if (mostRecentDeletedObjectsIds != null)
                 {

@@ -578,7 +578,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _customReportPath = deserializer.GetString(FeederPartition.JsonKeyCustomReportPath);
             // Child partitions are serialized without their back-reference. The loop below
             // restores Master on each child after the dictionary has been rebuilt.
-            deserializer.GetDictionaryWithObjects(FeederPartition.JsonKeyDictionaryReplicaSets, ref _dictionaryReplicaSets, true);
+            deserializer.GetDictionaryWithObjects(FeederPartition.JsonKeyDictionaryReplicaSets, out _dictionaryReplicaSets, true);
             LogIntervalSecOverride = deserializer.GetIntNullable(FeederPartition.JsonKeyLogIntervalSecOverride);
             _id = deserializer.GetInt(FeederPartition.JsonKeyId);
             _machineId = deserializer.GetInt(FeederPartition.JsonKeyMachineId);

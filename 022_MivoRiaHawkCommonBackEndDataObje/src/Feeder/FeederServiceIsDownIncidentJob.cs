@@ -36,12 +36,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// Minutes of slack added before incident and outage starts; the default of 0 means exact
         /// alignment.
         /// </summary>
-        private static readonly ConfigParameterIntegerLimits ParameterMaxMinutesFromIncidentLimits = new ConfigParameterIntegerLimits(minimum: 0, maximum: 1440, defaultInt: 0);
+        private static readonly ConfigParameterIntegerLimits ParameterMaxMinutesFromIncidentLimits = new ConfigParameterIntegerLimits(minInt: 0, maxInt: 1440, defaultInt: 0);
         /// <summary>
         /// An unresolved incident older than this many days is treated as resolved at its creation
         /// plus this many days.
         /// </summary>
-        private static readonly ConfigParameterIntegerLimits ParameterMaxDaysUnresolvedLimits = new ConfigParameterIntegerLimits(minimum: 1, maximum: 90, defaultInt: 7);
+        private static readonly ConfigParameterIntegerLimits ParameterMaxDaysUnresolvedLimits = new ConfigParameterIntegerLimits(minInt: 1, maxInt: 90, defaultInt: 7);
 
         private static readonly string ParameterShowIncidentLookupInMonitorContentEnabled = "ShowIncidentLookupDictInMonitorContentEnabled";
         private static readonly string ParameterShowIncidentLookupInMonitorContentEnabledDescription = "If true, the content of the incident lookup dictionary will be shown in monitor content.";

@@ -571,7 +571,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 _lastModifiedTimeUtc = jd.GetDateTime(JsonKeyLastModifiedTimeUtc, DateTime.MinValue);
                 lock (_lockTokens)
                 {
-                    jd.GetDictionaryWithObjects(JsonKeyDictionaryTokens, ref _dictionaryTokens);
+                    jd.GetDictionaryWithObjects(JsonKeyDictionaryTokens, out _dictionaryTokens);
                 }
             }
 

@@ -186,9 +186,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             CaptureSnapshotFilmStripFreq = copyFrom.CaptureSnapshotFilmStripFreq;
             // The certificate data bypasses the public setter and goes through ObjectUtility.Clone
             // into the field.
-            ObjectUtility.Clone(copyFrom._certificateData, ref _certificateData);
+            ObjectUtility.Clone(copyFrom._certificateData, out _certificateData);
             CertificateIsActive = copyFrom.CertificateIsActive;
-            ObjectUtility.Clone(copyFrom._certificateThumbprint, ref _certificateThumbprint);
+            ObjectUtility.Clone(copyFrom._certificateThumbprint, out _certificateThumbprint);
             ContinuousFrequencyMSec = copyFrom.ContinuousFrequencyMSec;
             ClientObject = copyFrom.ClientObject;
             CrossLevelTestBitFlags = copyFrom.CrossLevelTestBitFlags;
@@ -275,7 +275,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // The gzipped mini HAR bytes are cloned into the field, and the parsed log is rebuilt
             // through its own copy constructor.
-            ObjectUtility.Clone(copyFrom._miniHarGzip, ref _miniHarGzip);
+            ObjectUtility.Clone(copyFrom._miniHarGzip, out _miniHarGzip);
 
             if (copyFrom._miniHarLog != null)
             {

@@ -40,7 +40,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
 
-        public static IHawkDataContext GetHawkDataContextEF(IDbConnection connection, int timeoutSec = 300)
+        public static IHawkDataContext GetHawkDataContextEF(this IDbConnection connection, int timeoutSec = 300)
         {
             var context = ContextForUnitTest ?? new HawkDataContext(connection);
             // The timeout is applied to the test context as well, so a shared test context keeps
@@ -49,7 +49,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             return context;
         }
 
-        public static IHawkReportDataContext GetHawkReportDataContextEF(IDbConnection connection, int timeoutSec = 300)
+        public static IHawkReportDataContext GetHawkReportDataContextEF(this IDbConnection connection, int timeoutSec = 300)
         {
             var context = ReportContextForUnitTest ?? new HawkReportDataContext(connection);
             context.CommandTimeout = timeoutSec;

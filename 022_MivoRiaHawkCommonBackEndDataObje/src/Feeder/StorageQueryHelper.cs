@@ -17,7 +17,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// <summary>
         /// Refresh interval in seconds: default and minimum one hour, maximum one day.
         /// </summary>
-        private static readonly ConfigParameterIntegerLimits ParameterRunFreqSecStorageLimits = new ConfigParameterIntegerLimits(defaultInt: 3600, minimum: 3600, maximum: 86400);
+        private static readonly ConfigParameterIntegerLimits ParameterRunFreqSecStorageLimits = new ConfigParameterIntegerLimits(defaultInt: 3600, minInt: 3600, maxInt: 86400);
         private static readonly StorageQueryHelper _instance = new StorageQueryHelper();
 
         public static StorageQueryHelper Instance => _instance;

@@ -317,7 +317,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
             _ipRangeBytes = ipRangeBytes;
 
             IPAddressStruct startingIPAddress = new IPAddressStruct(), endingIPAddress = new IPAddressStruct();
-            IPAddressUtility.GetIpAddressRange(new IPAddressStruct(ipRangeBytes), cidrBits, ref startingIPAddress, ref endingIPAddress);
+            IPAddressUtility.GetIpAddressRange(new IPAddressStruct(ipRangeBytes), cidrBits, out startingIPAddress, out endingIPAddress);
 
             this.StartingIPAddressBytes = startingIPAddress.GetAddressBytes();
             this.EndingIPAddressBytes = endingIPAddress.GetAddressBytes();

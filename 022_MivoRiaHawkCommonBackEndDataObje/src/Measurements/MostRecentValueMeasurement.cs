@@ -151,8 +151,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             VersionMostRecentValue = mostRecentValueVersion;
 
             _isLeastRecent = reader.ReadBoolean();
-            BinaryFileUtility.ReadDateTime(reader, out _mostRecentTimestamp);
-            BinaryFileUtility.ReadVarString1(reader, out _stringValue);
+            BinaryFileUtility.ReadDateTime(reader, ref _mostRecentTimestamp);
+            BinaryFileUtility.ReadVarString1(reader, ref _stringValue);
 
             if (_stringValue == null)
             {

@@ -173,8 +173,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
             base.Read(reader);
             _value = reader.ReadDouble();
-            reader.ReadNullable(ref _nonSampledValue);
-            reader.ReadNullable(ref _standardError);
+            reader.ReadNullable(out _nonSampledValue);
+            reader.ReadNullable(out _standardError);
             reader.ReadEndOfRecord();
         }
 

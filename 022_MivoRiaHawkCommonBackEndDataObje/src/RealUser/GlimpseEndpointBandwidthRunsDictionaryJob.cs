@@ -42,7 +42,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			};
 		private static readonly ConfigParameterIntegerLimits ParameterMaxTestsPerDayLimits =
 			new ConfigParameterIntegerLimits(
-				defaultInt : 4, minimumInt : 1, maximumInt : 10);
+				defaultValue : 4, minValue : 1, maxValue : 10);
 
 		private const string ParameterRequestTimeoutSecs = "EndpointBandwidthRunsDictionaryRequestTimeoutSecs";
 		private const string ParameterRequestTimeoutSecsDescription =
@@ -52,7 +52,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			"another bandwidth test run will be allowed.";
 		private static readonly ConfigParameterIntegerLimits ParameterRequestTimeoutSecsLimits =
 			new ConfigParameterIntegerLimits(
-				defaultInt : 600, minimumInt : 60, maximumInt : 3600);
+				defaultValue : 600, minValue : 60, maxValue : 3600);
 
 		/// <summary>
 		/// The job runs hourly, so an entry that can be scheduled again may stay for up to an hour

@@ -332,7 +332,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
       new JsonSerializationBuilder(writer).AddEntry("s",SiteId,0).
       AddEntry("u",_url,null).AddEntry("m",(byte)MonitorType,
                                        (byte)AvailableMonitorType.None).AddEntry("b",(byte)TestBitFlags,
-                       0).AddEntry(JsonKeyAdditionalInstructions,_additionalInstructions,null);
+                       (byte)0).AddEntry(JsonKeyAdditionalInstructions,_additionalInstructions,null);
 
       // DateTime.MinValue means no create time, so the "c" key is omitted; on Read a missing "c"
       // is expected to come back as MinValue so the round trip stays equal.

@@ -652,7 +652,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			ListEntities = tempList;
 			deserializer.GetListWithObjects(JsonKeyTestsInstant, out _listTestsInstant);
 			deserializer.GetListWithObjects(JsonKeyTestsScheduled, out _listTestsScheduled);
-			deserializer.GetDictionary(JsonKeyConfigParameters, ref _dictionaryConfigParameters);
+			deserializer.GetDictionary(JsonKeyConfigParameters, out _dictionaryConfigParameters);
 			_logServerTime = DateTimeUtility.ConvertStringToDateTimeUtc(
 				deserializer.GetString(JsonKeyLogServerTime), false);
 		}

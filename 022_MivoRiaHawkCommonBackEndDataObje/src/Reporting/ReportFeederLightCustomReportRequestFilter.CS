@@ -487,7 +487,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
       _associatedKey   = deserializer.GetString         (JsonKeyAssociatedKey);
       _changeDate      = deserializer.GetDateTime       (JsonKeyChangeDate);
 
-      deserializer.GetDictionaryFromList(JsonKeyDictionaryIdKeys,   ref _dictionaryIdKeys);
+      deserializer.GetDictionaryFromList(JsonKeyDictionaryIdKeys,   out _dictionaryIdKeys);
       deserializer.GetDictionary(        JsonKeyDictionaryNameKeys, out _dictionaryNameKeys);
 
       _dimensionFlags  = (AvailableDataViewDimensionFlags)deserializer.GetInt            (JsonKeyDimensionFlags);
@@ -967,7 +967,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
       _isExclude               =                           RandomizeUtility.RandomBoolean(parameters, RandomizeIsExclude);
       _changeDate              =                           RandomizeUtility.RandomDateTime(parameters, RandomizeChangeDate);
 
-      byte    keyCount         =(byte)Math.Max(1,          RandomizeUtility.RandomByte(parameters, RandomizeKeyCount));
+      byte    keyCount         =(byte)Math.Max((byte)1,          RandomizeUtility.RandomByte(parameters, RandomizeKeyCount));
       bool    hasKeyNames      =                           RandomizeUtility.RandomBoolean(parameters, RandomizeHasKeyNames);
 
       if (1 < versionNumber)

@@ -61,44 +61,44 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             @"Valid values are 1, 2, 3, 4, 6, and 12.";
         private static readonly ConfigParameterIntegerLimits ParameterRunFreq5MinuteIntervalLimts =
             new ConfigParameterIntegerLimits(
-                minimumInt: 1L,
-                defaultInt: 1L,
-                maximumInt: 12L);
+                minValue: 1L,
+                defaultValue: 1L,
+                maxValue: 12L);
         private static readonly ConfigParameterIntegerLimits ParameterWaitSecBetweenAlertsLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 5 * 60,
-                defaultInt: 15 * 60,
-                maximumInt: 3 * 60 * 60);
+                minValue: 5 * 60,
+                defaultValue: 15 * 60,
+                maxValue: 3 * 60 * 60);
         private static readonly ConfigParameterIntegerLimits ParameterMaxStatsLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 50L,
-                defaultInt: 100L,
-                maximumInt: 1000L);
+                minValue: 50L,
+                defaultValue: 100L,
+                maxValue: 1000L);
         private static readonly ConfigParameterIntegerLimits ParameterMaxTestIdsLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 3L,
-                defaultInt: 10L,
-                maximumInt: 100L);
+                minValue: 3L,
+                defaultValue: 10L,
+                maxValue: 100L);
         private static readonly ConfigParameterIntegerLimits ParameterThresholdLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 1L,
-                defaultInt: 10L,
-                maximumInt: 10000L);
+                minValue: 1L,
+                defaultValue: 10L,
+                maxValue: 10000L);
         private static readonly ConfigParameterIntegerLimits ParameterThresholdPercentageLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 0L,
-                defaultInt: 5L,
-                maximumInt: 50L);
+                minValue: 0L,
+                defaultValue: 5L,
+                maxValue: 50L);
         private static readonly ConfigParameterIntegerLimits ParameterThresholdTotalLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 1L,
-                defaultInt: 50L,
-                maximumInt: 10000L);
+                minValue: 1L,
+                defaultValue: 50L,
+                maxValue: 10000L);
         private static readonly ConfigParameterIntegerLimits ParameterThresholdTotalPercentageLimits =
             new ConfigParameterIntegerLimits(
-                minimumInt: 0L,
-                defaultInt: 2L,
-                maximumInt: 25L);
+                minValue: 0L,
+                defaultValue: 2L,
+                maxValue: 25L);
         private const string ParameterSuppressEmail = "TestQueueSlippageNotificationSuppressEmail";
         private const string ParameterSuppressEmailDescription =
             @"If set, then no slippage email notifications will be sent.";

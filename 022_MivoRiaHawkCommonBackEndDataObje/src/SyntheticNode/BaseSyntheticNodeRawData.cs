@@ -163,27 +163,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         protected IPAddressStruct? AddressStructRaw { get; set; }
 
-        public virtual IPAddressStruct? AddressStruct => AddressStructRaw;
+        public virtual IPAddressStruct? AddressStruct { get => AddressStructRaw; set => AddressStructRaw = value; }
         public virtual IPAddressStruct? AddressStructFirstNonPrivateNetworkPrioritized => AddressStruct;
 
         public AvailableSyntheticErrorType ErrorType => SyntheticNodeWaterfallMetric.GetErrorType(ErrorCode);
 
-        public bool HasErrorAny => ErrorCode != 0;
-        public bool HasErrorDns => ErrorType == AvailableSyntheticErrorType.Dns;
-        public bool HasErrorConnection => ErrorType == AvailableSyntheticErrorType.Connection;
-        public bool HasErrorSsl => ErrorType == AvailableSyntheticErrorType.Ssl;
-        public bool HasErrorNoResponse => ErrorType == AvailableSyntheticErrorType.NoResponse;
-        public bool HasErrorResponse => ErrorType == AvailableSyntheticErrorType.Response;
-        public bool HasErrorTimeout => ErrorType == AvailableSyntheticErrorType.Timeout;
-        public bool HasErrorObjectContentSystem => ErrorType == AvailableSyntheticErrorType.ObjectContentSystem;
-        public bool HasErrorTransaction => ErrorType == AvailableSyntheticErrorType.Transaction;
-        public bool HasErrorPageContent => ErrorType == AvailableSyntheticErrorType.PageContent;
-        public bool HasErrorOther => ErrorType == AvailableSyntheticErrorType.Other;
+        /// <summary>Error flags a subclass set explicitly; unset flags follow ErrorCode.</summary>
+        private bool? _hasErrorAny, _hasErrorDns, _hasErrorConnection, _hasErrorSsl, _hasErrorNoResponse, _hasErrorResponse, _hasErrorTimeout, _hasErrorObjectContentSystem, _hasErrorTransaction, _hasErrorPageContent, _hasErrorOther, _hasErrorLoad, _hasErrorLoadObjects;
+        public bool HasErrorAny { get => _hasErrorAny ?? (ErrorCode != 0); set => _hasErrorAny = value; }
+        public bool HasErrorDns { get => _hasErrorDns ?? (ErrorType == AvailableSyntheticErrorType.Dns); set => _hasErrorDns = value; }
+        public bool HasErrorConnection { get => _hasErrorConnection ?? (ErrorType == AvailableSyntheticErrorType.Connection); set => _hasErrorConnection = value; }
+        public bool HasErrorSsl { get => _hasErrorSsl ?? (ErrorType == AvailableSyntheticErrorType.Ssl); set => _hasErrorSsl = value; }
+        public bool HasErrorNoResponse { get => _hasErrorNoResponse ?? (ErrorType == AvailableSyntheticErrorType.NoResponse); set => _hasErrorNoResponse = value; }
+        public bool HasErrorResponse { get => _hasErrorResponse ?? (ErrorType == AvailableSyntheticErrorType.Response); set => _hasErrorResponse = value; }
+        public bool HasErrorTimeout { get => _hasErrorTimeout ?? (ErrorType == AvailableSyntheticErrorType.Timeout); set => _hasErrorTimeout = value; }
+        public bool HasErrorObjectContentSystem { get => _hasErrorObjectContentSystem ?? (ErrorType == AvailableSyntheticErrorType.ObjectContentSystem); set => _hasErrorObjectContentSystem = value; }
+        public bool HasErrorTransaction { get => _hasErrorTransaction ?? (ErrorType == AvailableSyntheticErrorType.Transaction); set => _hasErrorTransaction = value; }
+        public bool HasErrorPageContent { get => _hasErrorPageContent ?? (ErrorType == AvailableSyntheticErrorType.PageContent); set => _hasErrorPageContent = value; }
+        public bool HasErrorOther { get => _hasErrorOther ?? (ErrorType == AvailableSyntheticErrorType.Other); set => _hasErrorOther = value; }
         public bool HasErrorDnsConnectSsl => HasErrorDns || HasErrorConnection || HasErrorSsl;
         public bool HasErrorDnsConnectSslNoResponse => HasErrorDnsConnectSsl || HasErrorNoResponse;
         /// <summary>The page did not load: any error other than content and object errors.</summary>
-        public bool HasErrorLoad => HasErrorAny && !HasErrorPageContent && !HasErrorObjectContentSystem;
-        public bool HasErrorLoadObjects => HasErrorObjectContentSystem;
+        public bool HasErrorLoad { get => _hasErrorLoad ?? (HasErrorAny && !HasErrorPageContent && !HasErrorObjectContentSystem); set => _hasErrorLoad = value; }
+        public bool HasErrorLoadObjects { get => _hasErrorLoadObjects ?? (HasErrorObjectContentSystem); set => _hasErrorLoadObjects = value; }
 
         public virtual bool IsPageAvailable => !HasErrorLoad;
         public virtual bool IsLastRecord => NextStepObject == null;
@@ -227,6 +229,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         public ulong SslCertificateIssuerHashDJB2 => _sslCertificateIssuer == null ? 0UL : HashUtility.DJB2_64(_sslCertificateIssuer);
 
+        public DateTime ActualRuntimeUtc { get; set; }
+        public short SyntheticLocationId { get; set; }
+        public string MonitorVersion { get; set; }
+        public string NodeAddress { get; set; }
+        public bool HasDestinationPing { get; set; }
+        /// <summary>True when the record changed since it was last stored.</summary>
+        public bool IsDirty { get; set; }
+        /// <summary>Ids of the alert group items this run triggered.</summary>
+        public IDictionary<int, bool> DictionaryTriggeredAlertGroupItemIds { get; set; }
+
+        /// <summary>Sets the URL and its stored hash (a null hash is computed from the URL).</summary>
+        public void SetUrlAndHash(string url, ulong? urlHashDJB2)
+        {
+            Url = url;
+            _urlHashDJB2 = urlHashDJB2 ?? _urlHashDJB2;
+        }
+
         public virtual List<AvailableLightCustomReportNonDateKey> RegisteredDimensions => new List<AvailableLightCustomReportNonDateKey>();
 
         public virtual List<AvailablePartitionTestReportMetricType> RegisteredMetrics => new List<AvailablePartitionTestReportMetricType>();
@@ -262,6 +281,27 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 sum += value.Value;
             }
             return sum;
+        }
+
+        /// <summary>The minute of a run time as dimension text.</summary>
+        public static string FormatTimestamp(DateTime timestamp) => timestamp.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+
+        /// <summary>A host name as stored: trimmed, lower case, without the root dot; null when empty.</summary>
+        public static string ValidateHostName(string hostName)
+        {
+            string host = hostName?.Trim().TrimEnd('.');
+            return string.IsNullOrEmpty(host) ? null : host.ToLowerInvariant();
+        }
+
+        /// <summary>Adds numerator/denominator to a ratio measurement; false for other measurements.</summary>
+        public static bool AggregateRatioMeasurement(IMeasurement measurement, int numerator, int denominator)
+        {
+            if (measurement is RatioMeasurement ratio)
+            {
+                ratio.Aggregate((long)numerator, (long)denominator);
+                return true;
+            }
+            return false;
         }
 
         public static string MakeTdString(int? value) => value?.ToString(CultureInfo.InvariantCulture) ?? "-";

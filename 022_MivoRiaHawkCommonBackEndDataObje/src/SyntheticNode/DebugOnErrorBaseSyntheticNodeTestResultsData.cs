@@ -311,7 +311,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             base.Write(writer);
             new JsonSerializationBuilder(writer).
-                AddEntry(JsonKeyVersionDebugOnErrorBaseSN, _versionDebugOnErrorBaseSN, 1);
+                AddEntry(JsonKeyVersionDebugOnErrorBaseSN, _versionDebugOnErrorBaseSN, (byte)1);
 
             // JSON keeps the same split as binary but both forms share the "CHC" key. The DJB2
             // value is written as a decimal string, so a null hash gives a null entry.

@@ -933,7 +933,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public void WriteLightOld(out JsonObject writer)
         {
             // Make sure we fit in version 4 layout no-matter-what.
-            Version = (byte) Math.Min(4, Version);
+            Version = (byte) Math.Min((byte)4, Version);
 
             var list = new List<JsonObject>(2);
             WriteLightOld(list);
@@ -950,7 +950,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public void WriteLightOld(IList<JsonObject> list)
         {
             // Make sure we fit in version 4 layout no-matter-what.
-            Version = (byte) Math.Min(4, Version);
+            Version = (byte) Math.Min((byte)4, Version);
             list.Add(new JsonObject(_keyName));
             list.Add(new JsonObject(_value));
         }

@@ -401,7 +401,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			base.Write(writer);
 			// The version is passed with 1 as a second argument and the nullable fields with none;
 			// the JSON keys here must stay the same as the ones Read uses.
-			new JsonSerializationBuilder(writer).AddEntry("VM", _versionMqtt, 1).AddEntry("PS", _publishSize).AddEntry("PT", _publishTimeMSec)
+			new JsonSerializationBuilder(writer).AddEntry("VM", _versionMqtt, (byte)1).AddEntry("PS", _publishSize).AddEntry("PT", _publishTimeMSec)
 				.AddEntry("SS", _subscribeSize)
 				.AddEntry("ST", _subscribeTimeMSec);
 		}

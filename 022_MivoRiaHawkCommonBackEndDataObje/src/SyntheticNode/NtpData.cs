@@ -459,10 +459,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_spanMSec = reader.ReadInt32();
 			BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
 			BinaryFileUtility.ReadNullable(reader, out _responseTimeMSec);
-			BinaryFileUtility.ReadNullable(reader, ref _localClockOffsetSec);
-			BinaryFileUtility.ReadNullable(reader, ref _rootDelaySec);
-			BinaryFileUtility.ReadNullable(reader, ref _roundTripDelaySec);
-			BinaryFileUtility.ReadNullable(reader, ref _rootDispersion);
+			BinaryFileUtility.ReadNullable(reader, out _localClockOffsetSec);
+			BinaryFileUtility.ReadNullable(reader, out _rootDelaySec);
+			BinaryFileUtility.ReadNullable(reader, out _roundTripDelaySec);
+			BinaryFileUtility.ReadNullable(reader, out _rootDispersion);
 			BinaryFileUtility.ReadEndOfRecord(reader);
 		}
 

@@ -275,7 +275,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// Key choice must mirror ReadPrivate so a record written one way reads back the same
 			// way; 0 is passed as the default value.
-			sb.AddEntry(useAbbreviationKeys ? GetJsonKey(JsonKeyIndexAbbr, upperCase) : JsonKeyIndex, Index, 0);
+			sb.AddEntry(useAbbreviationKeys ? GetJsonKey(JsonKeyIndexAbbr, upperCase) : JsonKeyIndex, Index, (short)0);
 			sb.AddEntry(useAbbreviationKeys ? GetJsonKey(JsonKeyStatusAbbr, upperCase) : JsonKeyStatus, (int)_status, 0);
 		}
 

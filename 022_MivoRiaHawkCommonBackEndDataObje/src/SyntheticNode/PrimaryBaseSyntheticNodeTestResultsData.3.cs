@@ -541,7 +541,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // triggerValue is set whenever a length exists, even if the alert does not
                     // fire.
                     triggerValue = PrimaryBaseSyntheticNodeTestResultsData.ConvertToAlertTriggerValue(alertBytesLength.Value);
-                    isTrigger = alertGroupItem.IsValueTriggered((double)alertBytesLength, out isCritical);
+                    isTrigger = alertGroupItem.IsValueTriggered((double)alertBytesLength, ref isCritical);
 
                     if ((isTrigger == true) && (alertGroupItem.DoTreatAsPageFailure == true))
                     {
@@ -581,7 +581,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // timeInfoMSec is written whenever a time exists, regardless of whether the
                     // alert fires.
                     timeInfoMSec = alertTimeInfoMSec.Value;
-                    isTrigger = alertGroupItem.IsValueTriggered((double)timeInfoMSec, out isCritical);
+                    isTrigger = alertGroupItem.IsValueTriggered((double)timeInfoMSec, ref isCritical);
 
                     // Bottleneck details are filled in only for a fired TierBottleneck alert on a
                     // BaseSyntheticNodeTestResultsData. Otherwise the error, step, address and
@@ -590,7 +590,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     {
                         BaseSyntheticNodeTestResultsData testData = data as BaseSyntheticNodeTestResultsData;
                         if (testData != null)
-                            testData.GetWorstPerformingObject(alertGroupItem, out errorKey, out errorValue, out transactionStepIndex, out transactionStepName, out errorAddress, out listBottleneckData);
+                            testData.GetWorstPerformingObject(alertGroupItem, ref errorKey, ref errorValue, ref transactionStepIndex, ref transactionStepName, ref errorAddress, ref listBottleneckData);
                     }
                 }
             }
@@ -637,7 +637,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // triggerValue is set whenever a Wifi value exists, even when the alert does not
                 // fire.
                 triggerValue = PrimaryBaseSyntheticNodeTestResultsData.ConvertToAlertTriggerValue(value);
-                isTrigger = alertGroupItem.IsValueTriggered(value, out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered(value, ref isCritical);
             }
 
             return isTrigger;
@@ -691,7 +691,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         if (metric != null)
                         {
                             double metricValue = metric.Value;
-                            isTrigger = alertGroupItem.IsValueTriggered(metricValue, out isCritical);
+                            isTrigger = alertGroupItem.IsValueTriggered(metricValue, ref isCritical);
 
                             // The metric is stored as float for reporting, which can lose
                             // precision for large or very fine values. The trigger decision above
@@ -736,7 +736,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 triggerValue = (float)alertScore.Value;
                 // The comparison uses the float-rounded score, so it matches the reported
                 // triggerValue exactly.
-                isTrigger = alertGroupItem.IsValueTriggered((double)triggerValue, out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered((double)triggerValue, ref isCritical);
             }
 
             return isTrigger;
@@ -756,7 +756,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // The byte count of script failures, 0 to 255, is reported and compared as a
                 // number.
                 triggerValue = scriptFailure.Value;
-                isTrigger = alertGroupItem.IsValueTriggered((double)triggerValue, out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered((double)triggerValue, ref isCritical);
             }
 
             return isTrigger;
@@ -779,11 +779,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // trigger type compares the raw error count.
             if (alertGroupItem.AlertTriggerTypeId != (int)AvailableAlertTriggerType.Percentage)
             {
-                isTrigger = alertGroupItem.IsValueTriggered((double)tagFailureData.GetErrorCounter(tagTypeId), out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered((double)tagFailureData.GetErrorCounter(tagTypeId), ref isCritical);
             }
             else
             {
-                isTrigger = alertGroupItem.IsValueTriggered(tagFailureData.GetErrorPercentage(tagTypeId), out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered(tagFailureData.GetErrorPercentage(tagTypeId), ref isCritical);
             }
 
             return isTrigger;
@@ -801,7 +801,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             if (pingValue != null)
             {
                 double value = pingValue.Value;
-                isTrigger = alertGroupItem.IsValueTriggered(value, out isCritical);
+                isTrigger = alertGroupItem.IsValueTriggered(value, ref isCritical);
 
                 // Unlike the byte length and Wifi checks, triggerValue is written only when the
                 // alert fires, so a non-trigger leaves the caller's value unchanged.

@@ -456,7 +456,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			NodeProcessingTimeMSec       = deserializer.GetInt(JsonKeyNodeProcessingTimeMSec);
 			_noSqlProcessingTime         = deserializer.GetDateTimeNullable(JsonKeyNoSqlProcessingTime);
 			_groupNumber                 = deserializer.GetByteNullable(JsonKeyGroupNumber);
-			deserializer.GetDictionaryWithObjects(JsonKeyTriggerAlertGroupItems, ref _dictionaryTriggeredAlertGroupItems, null);
+			deserializer.GetDictionaryWithObjects(JsonKeyTriggerAlertGroupItems, out _dictionaryTriggeredAlertGroupItems, null);
 			_jsonData               = deserializer.GetJsonObject(JsonKeyJsonData);
 			deserializer.GetListWithObjects(JsonKeyGlobalVariables, out _listGlobalVariables);
 			MonitorVersion          = deserializer.GetString(JsonKeyMonitorVersion);

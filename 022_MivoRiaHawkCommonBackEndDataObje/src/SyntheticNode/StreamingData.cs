@@ -1319,12 +1319,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // ReadDictionary also accepts.
             if (null != _harRequest)
             {
-                ((HarCookieHeadersData)_harRequest).Write(ref dictionaryObject);  // This is a HarCookieHeaders function 
+                ((HarCookieHeadersData)_harRequest).Write(out dictionaryObject);  // This is a HarCookieHeaders function 
                 dictionaryData["request"] = dictionaryObject;
             }
             if (null != _harResponse)
             {
-                ((HarCookieHeadersData)_harResponse).Write(ref dictionaryObject);
+                ((HarCookieHeadersData)_harResponse).Write(out dictionaryObject);
                 dictionaryData["response"] = dictionaryObject;
             }
         }

@@ -1147,7 +1147,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _logServerUrl = deserializer.GetString(ByteKeyLogServerUrl);
             _longitude = deserializer.GetFloatNullable(ByteKeyLongitude);
             MachineName = deserializer.GetString(ByteKeyMachineName);
-            deserializer.GetArrayWithObjects(ByteKeyMonitorSets, ref _monitorSets);
+            deserializer.GetArrayWithObjects(ByteKeyMonitorSets, out _monitorSets);
             _monitorTypeBitFlags = deserializer.GetLong(ByteKeyMonitorTypeBitFlags);
             _scheduleServerUrl = deserializer.GetString(ByteKeyScheduleServerUrl);
             _spanNodeToServerOffset = deserializer.GetTimeSpan(ByteKeySpanNodeToServerOffset);

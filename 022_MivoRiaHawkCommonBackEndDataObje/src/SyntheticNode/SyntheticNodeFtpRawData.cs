@@ -32,7 +32,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// <summary>
 		/// The version of the FTP data.
 		/// </summary>
-		public byte VersionFTP { get => _versionFTP; private set => _versionFTP = BaseVersionedData.ValidateVersionForReading(version: value, desiredVersion: CurrentVersionValueFTP); }
+		public byte VersionFTP { get => _versionFTP; private set => _versionFTP = BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueFTP); }
 
 		/// <summary>
 		/// Gets or sets the ConnectTimeMSec
@@ -62,7 +62,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// <summary>
 		/// Returns the DownloadFileThroughput.
 		/// </summary>
-		public double? DownloadFileThroughput => SyntheticUtility.CalculateThroughput(calculatedSize: _downloadFileSize ?? 0, calculatedTimeMSec: _downloadFileTimeMSec ?? 0);
+		public double? DownloadFileThroughput => SyntheticUtility.CalculateThroughput(_downloadFileSize ?? 0, _downloadFileTimeMSec ?? 0);
 
 		/// <summary>
 		/// Gets or sets the GetFileSizeTimeMSec
@@ -182,7 +182,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// asked for; only the FTP version key is driven by the version argument.
 			IDictionary<string, RandomizeParameter> newParameters = BaseSyntheticNodeCustomRawData.GetVersionParameters(version: 4, parameters: parameters);
 
-			return RandomizeUtility.GetVersionParameters(version: version, parameters: newParameters, desiredVersion: CurrentVersionValueFTP, versionKey: RandomizeVersionFTPKey);
+			return RandomizeUtility.GetVersionParameters(version, newParameters, CurrentVersionValueFTP, RandomizeVersionFTPKey);
 		}
 		#endregion
 
@@ -205,26 +205,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// The version byte goes out ahead of the fields so a reader can tell whether
 			// ConnectTimeMSec and SslTimeMSec are present; ValidateVersionForWriting takes the
 			// field by reference and may change it before the branch below tests it.
-			writer.Write(BaseVersionedData.ValidateVersionForWriting(version: ref _versionFTP, desiredVersion: CurrentVersionValueFTP));
+			writer.Write(BaseVersionedData.ValidateVersionForWriting(ref _versionFTP, CurrentVersionValueFTP));
 
 			// Field order is part of the binary format and must stay in step with
 			// ReadNoEndOfRecord; new fields belong after the version 2 block, behind a new version
 			// check.
-			BinaryFileUtility.WriteNullable(writer: writer, value: _dnsTimeMSec);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _uploadFileSize);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _uploadFileTimeMSec);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _getFileSize);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _getFileSizeTimeMSec);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _downloadFileSize);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _downloadFileTimeMSec);
-			BinaryFileUtility.WriteNullable(writer: writer, value: _deleteFileTimeMSec);
+			BinaryFileUtility.WriteNullable(writer, _dnsTimeMSec);
+			BinaryFileUtility.WriteNullable(writer, _uploadFileSize);
+			BinaryFileUtility.WriteNullable(writer, _uploadFileTimeMSec);
+			BinaryFileUtility.WriteNullable(writer, _getFileSize);
+			BinaryFileUtility.WriteNullable(writer, _getFileSizeTimeMSec);
+			BinaryFileUtility.WriteNullable(writer, _downloadFileSize);
+			BinaryFileUtility.WriteNullable(writer, _downloadFileTimeMSec);
+			BinaryFileUtility.WriteNullable(writer, _deleteFileTimeMSec);
 
 			// Deal with members added in version 2
 			//
 			if (_versionFTP > 1)
 			{
-				BinaryFileUtility.WriteNullable(writer: writer, value: ConnectTimeMSec);
-				BinaryFileUtility.WriteNullable(writer: writer, value: SslTimeMSec);
+				BinaryFileUtility.WriteNullable(writer, ConnectTimeMSec);
+				BinaryFileUtility.WriteNullable(writer, SslTimeMSec);
 			}
 		}
 
@@ -241,22 +241,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// version 2 fields follow; the field order here must match WriteNoEndOfRecord exactly,
 			// or every later value is read from the wrong bytes.
 			_versionFTP = reader.ReadByte();
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _dnsTimeMSec);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _uploadFileSize);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _uploadFileTimeMSec);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _getFileSize);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _getFileSizeTimeMSec);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _downloadFileSize);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _downloadFileTimeMSec);
-			BinaryFileUtility.ReadNullable(reader: reader, value: out _deleteFileTimeMSec);
+			BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
+			BinaryFileUtility.ReadNullable(reader, out _uploadFileSize);
+			BinaryFileUtility.ReadNullable(reader, out _uploadFileTimeMSec);
+			BinaryFileUtility.ReadNullable(reader, out _getFileSize);
+			BinaryFileUtility.ReadNullable(reader, out _getFileSizeTimeMSec);
+			BinaryFileUtility.ReadNullable(reader, out _downloadFileSize);
+			BinaryFileUtility.ReadNullable(reader, out _downloadFileTimeMSec);
+			BinaryFileUtility.ReadNullable(reader, out _deleteFileTimeMSec);
 
 			// Deal with members added in version 2
 			//
 			if (_versionFTP > 1)
 			{
-				BinaryFileUtility.ReadNullable(reader: reader, value: out int? intValue);
+				BinaryFileUtility.ReadNullable(reader, out int? intValue);
 				ConnectTimeMSec = intValue;
-				BinaryFileUtility.ReadNullable(reader: reader, value: out intValue);
+				BinaryFileUtility.ReadNullable(reader, out intValue);
 				SslTimeMSec = intValue;
 			}
 
@@ -273,7 +273,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// The same short names are used for a timing and a byte count, for example "Download"
 			// for both the download time and the download size, so times and sizes must stay in
 			// separate Timings and ByteCounters sections or one would overwrite the other.
-			IDictionary<string, JsonObject> jsonTimingDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary: dictionary, key: JsonKeyTimings);
+			IDictionary<string, JsonObject> jsonTimingDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyTimings);
 
 			if (ConnectTimeMSec.HasValue)
 			{
@@ -308,7 +308,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// Only values that are set are written, so a missing key on reading means null, not
 			// zero.
-			IDictionary<string, JsonObject> jsonByteCountersDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary: dictionary, key: JsonKeyByteCounters);
+			IDictionary<string, JsonObject> jsonByteCountersDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyByteCounters);
 
 			if (_downloadFileSize.HasValue)
 			{
@@ -333,7 +333,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			base.Read(dictionary: dictionary);
 			// A missing section or key leaves the current value unchanged rather than clearing it,
 			// so reading into a reused object keeps older values unless Clear is called first.
-			IDictionary<string, JsonObject> jsonTimingDictionary = JsonObject.GetJsonDictionaryForReading(dictionary: dictionary, key: JsonKeyTimings);
+			IDictionary<string, JsonObject> jsonTimingDictionary = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyTimings);
 
 			if (jsonTimingDictionary != null)
 			{
@@ -369,7 +369,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				}
 			}
 
-			IDictionary<string, JsonObject> jsonByteCountersDictionary = JsonObject.GetJsonDictionaryForReading(dictionary: dictionary, key: JsonKeyByteCounters);
+			IDictionary<string, JsonObject> jsonByteCountersDictionary = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyByteCounters);
 
 			if (jsonByteCountersDictionary != null)
 			{
@@ -581,22 +581,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// The version is drawn first because it decides below whether connect and SSL times
 			// are randomized; the setter passes it through ValidateVersionForReading.
-			VersionFTP = RandomizeUtility.RandomByte(parameters: parameters, p: RandomizeVersionFTP);
-			_deleteFileTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeDeleteFileTimeMSec);
-			_dnsTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeDnsTimeMSec);
-			_downloadFileSize = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeDownloadFileSize);
-			_downloadFileTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeDownloadFileTimeMSec);
-			_getFileSize = RandomizeUtility.RandomLong(parameters: parameters, p: RandomizeGetFileSize);
-			_getFileSizeTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeGetFileSizeTimeMSec);
-			_uploadFileSize = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeUploadFileSize);
-			_uploadFileTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeUploadFileTimeMSec);
+			VersionFTP = RandomizeUtility.RandomByte(parameters, RandomizeVersionFTP);
+			_deleteFileTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeDeleteFileTimeMSec);
+			_dnsTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeDnsTimeMSec);
+			_downloadFileSize = RandomizeUtility.RandomInt(parameters, RandomizeDownloadFileSize);
+			_downloadFileTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeDownloadFileTimeMSec);
+			_getFileSize = RandomizeUtility.RandomLong(parameters, RandomizeGetFileSize);
+			_getFileSizeTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeGetFileSizeTimeMSec);
+			_uploadFileSize = RandomizeUtility.RandomInt(parameters, RandomizeUploadFileSize);
+			_uploadFileTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeUploadFileTimeMSec);
 
 			// Deal with members added in version 2
 			//
 			if (VersionFTP > 1)
 			{
-				ConnectTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeConnectTimeMSec);
-				SslTimeMSec = RandomizeUtility.RandomInt(parameters: parameters, p: RandomizeSslTimeMSec);
+				ConnectTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeConnectTimeMSec);
+				SslTimeMSec = RandomizeUtility.RandomInt(parameters, RandomizeSslTimeMSec);
 			}
 		}
 
@@ -918,7 +918,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// The default for the version parameter is the current version, so random data uses the
 		/// version 2 layout unless the parameters say otherwise.
 		/// </summary>
-		private static readonly RandomizeParameter RandomizeVersionFTP = new RandomizeParameter(keyText: RandomizeVersionFTPKey, CurrentVersionValueFTP);
+		private static readonly RandomizeParameter RandomizeVersionFTP = new RandomizeParameter(RandomizeVersionFTPKey, CurrentVersionValueFTP);
 
 		private const string JsonSubKeyConnectTimeMSec = "Connect";
 		/// <summary>
@@ -926,65 +926,65 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public const string RandomizeConnectTimeMSecKey = "SyntheticNodeFtpRawData.ConnectTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeConnectTimeMSec = new RandomizeParameter(keyText: RandomizeConnectTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeConnectTimeMSec = new RandomizeParameter(RandomizeConnectTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeDeleteFileTimeMSecKey = "SyntheticNodeFtpRawData.DeleteFileTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeDeleteFileTimeMSec = new RandomizeParameter(keyText: RandomizeDeleteFileTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeDeleteFileTimeMSec = new RandomizeParameter(RandomizeDeleteFileTimeMSecKey, 1, 10);
 
-		private static readonly RandomizeParameter RandomizeDnsTimeMSec = new RandomizeParameter(keyText: RandomizeDnsTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeDnsTimeMSec = new RandomizeParameter(RandomizeDnsTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeDnsTimeMSecKey = "SyntheticNodeFtpRawData.DnsTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeDownloadFileSize = new RandomizeParameter(keyText: RandomizeDownloadFileSizeKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeDownloadFileSize = new RandomizeParameter(RandomizeDownloadFileSizeKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeDownloadFileSizeKey = "SyntheticNodeFtpRawData.DownloadFileSize";
 
-		private static readonly RandomizeParameter RandomizeDownloadFileTimeMSec = new RandomizeParameter(keyText: RandomizeDownloadFileTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeDownloadFileTimeMSec = new RandomizeParameter(RandomizeDownloadFileTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeDownloadFileTimeMSecKey = "SyntheticNodeFtpRawData.DownloadFileTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeGetFileSize = new RandomizeParameter(keyText: RandomizeGetFileSizeKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeGetFileSize = new RandomizeParameter(RandomizeGetFileSizeKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeGetFileSizeKey = "SyntheticNodeFtpRawData.GetFileSize";
 
-		private static readonly RandomizeParameter RandomizeGetFileSizeTimeMSec = new RandomizeParameter(keyText: RandomizeGetFileSizeTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeGetFileSizeTimeMSec = new RandomizeParameter(RandomizeGetFileSizeTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeGetFileSizeTimeMSecKey = "SyntheticNodeFtpRawData.GetFileSizeTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeUploadFileSize = new RandomizeParameter(keyText: RandomizeUploadFileSizeKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeUploadFileSize = new RandomizeParameter(RandomizeUploadFileSizeKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeUploadFileSizeKey = "SyntheticNodeFtpRawData.UploadFileSize";
 
-		private static readonly RandomizeParameter RandomizeUploadFileTimeMSec = new RandomizeParameter(keyText: RandomizeUploadFileTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeUploadFileTimeMSec = new RandomizeParameter(RandomizeUploadFileTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.
 		/// </summary>
 		public const string RandomizeUploadFileTimeMSecKey = "SyntheticNodeFtpRawData.UploadFileTimeMSec";
 
-		private static readonly RandomizeParameter RandomizeSslTimeMSec = new RandomizeParameter(keyText: RandomizeSslTimeMSecKey, lowerBound: 1, upperBound: 10);
+		private static readonly RandomizeParameter RandomizeSslTimeMSec = new RandomizeParameter(RandomizeSslTimeMSecKey, 1, 10);
 
 		/// <summary>
 		/// Randomization parameter key.

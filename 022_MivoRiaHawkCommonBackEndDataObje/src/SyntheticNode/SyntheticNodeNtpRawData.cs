@@ -326,10 +326,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             reader.ReadNullable(out _responseTimeMSec);
             // Seconds are stored as full doubles here. Only binary keeps sub-millisecond precision
             // and negative delays, and Equals depends on that.
-            reader.ReadNullable(ref _localClockOffsetSec);
-            reader.ReadNullable(ref _rootDelaySec);
-            reader.ReadNullable(ref _roundTripDelaySec);
-            reader.ReadNullable(ref _rootDispersion);
+            reader.ReadNullable(out _localClockOffsetSec);
+            reader.ReadNullable(out _rootDelaySec);
+            reader.ReadNullable(out _roundTripDelaySec);
+            reader.ReadNullable(out _rootDispersion);
         }
 
         /// <summary>

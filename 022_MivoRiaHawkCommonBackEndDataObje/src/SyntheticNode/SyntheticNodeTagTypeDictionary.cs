@@ -183,7 +183,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             base.Read(reader);
 
             _countRedirects = reader.ReadInt16();
-            reader.ReadDictionary(_dictionaryTagTypes);
+            reader.ReadDictionary(ref _dictionaryTagTypes);
 
             BinaryFileUtility.ReadEndOfRecord(reader);
         }

@@ -54,12 +54,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             ContinuousFrequencyMSec = jsonReader.GetShort(83);
             CustomizedFormatData = jsonReader.GetString(15);
             _customizedFormatType = (AvailableApiPostFormatType)jsonReader.GetByte(73);
-            jsonReader.GetDictionaryWithObjects(81, ref _dictionaryAuthenticationTokens, null, true);
-            jsonReader.GetDictionaryWithObjects(16, ref _dictionaryAuthenticationUsernamePasswords, null, true);
+            jsonReader.GetDictionaryWithObjects(81, out _dictionaryAuthenticationTokens, null, true);
+            jsonReader.GetDictionaryWithObjects(16, out _dictionaryAuthenticationUsernamePasswords, null, true);
             jsonReader.GetDictionary(17, out _dictionaryDivisionInsightIndicators, null, true);
             jsonReader.GetDictionary(18, out _dictionaryDivisionInsightTracepoints, null, true);
-            jsonReader.GetDictionaryWithObjects(19, ref _dictionaryFileReferences, null, true);
-            jsonReader.GetDictionaryWithObjects(72, ref _dictionaryFileData, true);
+            jsonReader.GetDictionaryWithObjects(19, out _dictionaryFileReferences, null, true);
+            jsonReader.GetDictionaryWithObjects(72, out _dictionaryFileData, true);
             _divisionId = jsonReader.GetInt(20);
             _divisionParentId = jsonReader.GetLong(21);
             _divisionParentType = (AvailableObjectType)jsonReader.GetByte(22);

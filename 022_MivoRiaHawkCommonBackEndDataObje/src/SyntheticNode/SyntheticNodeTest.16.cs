@@ -206,7 +206,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						}
 						else
 						{
-							stringBuilder.Append(this.GetUserAgentString(this._emulatedPlusUserAgentType));
+							stringBuilder.Append(GetUserAgentString(this._emulatedPlusUserAgentType));
 						}
 					}
 				}
@@ -276,13 +276,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			}
 			string requestHeadersString = this.GetRequestHeadersString(false, null, availableRequestHeaderType, false);
 			bool flag2 = false;
-			didHostChange = (host != null && this.ValidateHostRequestHeader(ref requestHeadersString, ref host, url, out flag2));
+			didHostChange = (host != null && ValidateHostRequestHeader(ref requestHeadersString, ref host, url, out flag2));
 			bool flag3 = didHostChange;
 			if (flag3)
 			{
 				// text is always null here, so FinalizeHostUrl gets no header string from this
 				// path.
-				this.FinalizeHostUrl(ref host, ref url, text, flag2);
+				FinalizeHostUrl(ref host, ref url, text, flag2);
 			}
 			return requestHeadersString;
 		}
@@ -323,7 +323,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			{
 				requestPostData = this._requestPostData;
 			}
-			return this.GetRequestPostDataBytes(this._requestPostDataFormatType, requestPostData, log, throwException);
+			return GetRequestPostDataBytes(this._requestPostDataFormatType, requestPostData, log, throwException);
 		}
 
 		/// <summary>
@@ -533,7 +533,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			bool flag3 = !flag && this.IsTransactionalTestWithRequestPostData;
 			if (flag3)
 			{
-				Match match = this.RegexSetHeaderRequestBlock.Match(this._requestPostData);
+				Match match = RegexSetHeaderRequestBlock.Match(this._requestPostData);
 				flag = match.Success;
 			}
 			return flag;
@@ -850,12 +850,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public bool HasTestFlag(AvailableTestFlag flag)
 		{
-			return this.HasTestFlag(flag, this._testBitFlags);
+			return HasTestFlag(flag, this._testBitFlags);
 		}
 
 		public bool HasFtpTestFlag(AvailableFtpTestFlag flag)
 		{
-			return this.HasFtpTestFlag(this._ftpTestBitFlags, flag);
+			return HasFtpTestFlag(this._ftpTestBitFlags, flag);
 		}
 
 		public byte[] ConvertToByteArray()
@@ -883,7 +883,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				bool flag2 = 0 < this._runMinutesFrequency && !this._reportWindowTime.Equals(DateTime.MinValue);
 				if (flag2)
 				{
-					DateTime adjustedTimestamp = this.GetAdjustedTimestamp(this._actualRuntimeSpanOffset, utcNow);
+					DateTime adjustedTimestamp = GetAdjustedTimestamp(this._actualRuntimeSpanOffset, utcNow);
 					DateTime expectedRuntime = (!this._expectedRuntime.Equals(DateTime.MinValue)) ? this._expectedRuntime : this._reportWindowTime;
 					DateTime d2 = expectedRuntime.AddMinutes((double)this._runMinutesFrequency);
 					result = (d2 < adjustedTimestamp);
@@ -908,7 +908,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public DateTime GetAdjustedActualRuntime(DateTime timestamp)
 		{
-			DateTime adjustedTimestamp = this.GetAdjustedTimestamp(this._actualRuntimeSpanOffset, timestamp);
+			DateTime adjustedTimestamp = GetAdjustedTimestamp(this._actualRuntimeSpanOffset, timestamp);
 			bool flag = !this._expectedRuntime.Equals(DateTime.MinValue);
 			if (flag)
 			{

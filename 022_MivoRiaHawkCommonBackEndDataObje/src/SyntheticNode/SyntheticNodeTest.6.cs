@@ -269,8 +269,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _apiPostUrlRealTimeNumOfAttemptsBeforeAlert = copyFrom._apiPostUrlRealTimeNumOfAttemptsBeforeAlert;
             _apiTransactionScriptType = copyFrom._apiTransactionScriptType;
             _authenticationMethodTypeId = copyFrom._authenticationMethodTypeId;
-            ObjectUtility.Clone(copyFrom._authenticationPassword, ref _authenticationPassword);
-            ObjectUtility.Clone(copyFrom._authenticationPasswordKey, ref _authenticationPasswordKey);
+            ObjectUtility.Clone(copyFrom._authenticationPassword, out _authenticationPassword);
+            ObjectUtility.Clone(copyFrom._authenticationPasswordKey, out _authenticationPasswordKey);
             _authenticationPasswordOverride = copyFrom._authenticationPasswordOverride;
             _authenticationUserName = copyFrom._authenticationUserName;
             _captureSnapshotFilmStripFreq = copyFrom._captureSnapshotFilmStripFreq;

@@ -33,7 +33,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             // The schedule server URL is registered in every mode, including the schedule-only
             // mode.
-            param = new ConfigParameter(name: ParameterScheduleServerUrl, description: ParameterScheduleServerUrlDescription, value: ParameterScheduleServerUrlDefault);
+            param = new ConfigParameter(name: ParameterScheduleServerUrl, description: ParameterScheduleServerUrlDescription, defaultValue: ParameterScheduleServerUrlDefault);
             param.OnSetValue += param_OnSetValueScheduleServerUrl;
             parameters.Add(param);
 
@@ -41,7 +41,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // app. The full app gets no such setting.
             if (onlyScheduleServerUrl || isFullApp == false)
             {
-                param = new ConfigParameter(name: ParameterScheduleServerRequestFormatBinary, description: ParameterScheduleServerRequestFormatBinaryDescription, value: true);
+                param = new ConfigParameter(name: ParameterScheduleServerRequestFormatBinary, description: ParameterScheduleServerRequestFormatBinaryDescription, defaultValue: true);
                 param.OnSetValue += param_OnSetValueScheduleServerRequestFormatBinary;
                 parameters.Add(param);
             }
@@ -56,23 +56,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // whatever values they already hold.
             if (onlyScheduleServerUrl == false)
             {
-                param = new ConfigParameter(name: ParameterAllowBrowserInstanceToMakeRequests, description: ParameterAllowBrowserInstanceToMakeRequestsDescription, value: false);
+                param = new ConfigParameter(name: ParameterAllowBrowserInstanceToMakeRequests, description: ParameterAllowBrowserInstanceToMakeRequestsDescription, defaultValue: false);
                 param.OnSetValue += param_OnSetValueAllowBrowserInstanceToMakeRequests;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterAllowCaptureOnErrorDataForAllTransactionSteps, description: ParameterAllowCaptureOnErrorDataForAllTransactionStepsDescription, value: true);
+                param = new ConfigParameter(name: ParameterAllowCaptureOnErrorDataForAllTransactionSteps, description: ParameterAllowCaptureOnErrorDataForAllTransactionStepsDescription, defaultValue: true);
                 param.OnSetValue += param_OnSetValueAllowCaptureOnErrorDataForAllTransactionSteps;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterAllowChildTooManyBytesErrorToStopTest, description: ParameterAllowChildTooManyBytesErrorToStopTestDescription, value: false);
+                param = new ConfigParameter(name: ParameterAllowChildTooManyBytesErrorToStopTest, description: ParameterAllowChildTooManyBytesErrorToStopTestDescription, defaultValue: false);
                 param.OnSetValue += param_OnSetValueAllowChildTooManyBytesErrorToStopTest;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterAllowChildTooManyRedirectsErrorToStopTest, description: ParameterAllowChildTooManyRedirectsErrorToStopTestDescription, value: false);
+                param = new ConfigParameter(name: ParameterAllowChildTooManyRedirectsErrorToStopTest, description: ParameterAllowChildTooManyRedirectsErrorToStopTestDescription, defaultValue: false);
                 param.OnSetValue += param_OnSetValueAllowChildTooManyRedirectsToStopTest;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterAllowSpeedIndexCalculationsOnFilmstrip, description: ParameterAllowSpeedIndexCalculationsOnFilmstripDescription, value: false);
+                param = new ConfigParameter(name: ParameterAllowSpeedIndexCalculationsOnFilmstrip, description: ParameterAllowSpeedIndexCalculationsOnFilmstripDescription, defaultValue: false);
                 // Inline handler. It reads the new value from the sender, so the cast requires the
                 // event to be raised by a ConfigParameter.
                 param.OnSetValue += (sender_, e_) =>
@@ -81,7 +81,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 };
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterLogServerUrl, description: ParameterLogServerUrlDescription, value: ParameterLogServerUrlDefault);
+                param = new ConfigParameter(name: ParameterLogServerUrl, description: ParameterLogServerUrlDescription, defaultValue: ParameterLogServerUrlDefault);
                 param.OnSetValue += param_OnSetValueLogServerUrl;
                 parameters.Add(param);
 
@@ -111,11 +111,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                 // IntConfigParameter with Number input is used for these URL caps, while most
                 // other limited settings here use the base ConfigParameter.
-                param = new IntConfigParameter(name: ParameterMaxUrlsPerDomain, description: ParameterMaxUrlsPerDomainDescription, limits: ParameterMaxUrlsPerDomainLimits, inputType: ConfigParameter.InputTypes.Number);
+                param = new IntConfigParameter(name: ParameterMaxUrlsPerDomain, description: ParameterMaxUrlsPerDomainDescription, defaultValue: ParameterMaxUrlsPerDomainLimits, inputTypes: ConfigParameter.InputTypes.Number);
                 param.OnSetValue += param_OnSetValueMaxUrlsPerDomain;
                 parameters.Add(param);
 
-                param = new IntConfigParameter(name: ParameterMaxUrlsPerTest, description: ParameterMaxUrlsPerTestDescription, limits: ParameterMaxUrlsPerTestLimits, inputType: ConfigParameter.InputTypes.Number);
+                param = new IntConfigParameter(name: ParameterMaxUrlsPerTest, description: ParameterMaxUrlsPerTestDescription, defaultValue: ParameterMaxUrlsPerTestLimits, inputTypes: ConfigParameter.InputTypes.Number);
                 param.OnSetValue += param_OnSetValueMaxUrlsPerTest;
                 parameters.Add(param);
 
@@ -123,7 +123,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 param.OnSetValue += param_OnSetValueMinRootLoadTimePctToTriggerDebugOnError;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterPageSpeedScoreViaImpact, description: ParameterPageSpeedScoreViaImpactDescription, value: true);
+                param = new ConfigParameter(name: ParameterPageSpeedScoreViaImpact, description: ParameterPageSpeedScoreViaImpactDescription, defaultValue: true);
                 param.OnSetValue += param_OnSetValuePageSpeedScoreViaImpact;
                 parameters.Add(param);
 
@@ -140,19 +140,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // Registry-type settings. ShowDetails and ShowWaterfall are the ones
                 // UpdateRegistry writes back, so their names must stay registered here for that
                 // call to find them.
-                param = new ConfigParameter(name: ParameterShowDetails, description: ParameterShowDetailsDescription, value: false, parameterType: ConfigParameter.ParameterType.Registry);
+                param = new ConfigParameter(name: ParameterShowDetails, description: ParameterShowDetailsDescription, defaultValue: false, parameterType: ConfigParameter.ParameterType.Registry);
                 param.OnSetValue += param_OnSetValueShowDetails;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterShowPageSpeedDetails, description: ParameterShowPageSpeedDetailsDescription, value: false, parameterType: ConfigParameter.ParameterType.Registry);
+                param = new ConfigParameter(name: ParameterShowPageSpeedDetails, description: ParameterShowPageSpeedDetailsDescription, defaultValue: false, parameterType: ConfigParameter.ParameterType.Registry);
                 param.OnSetValue += param_OnSetValueShowPageSpeedDetails;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterShowWaterfall, description: ParameterShowWaterfallDescription, value: true, parameterType: ConfigParameter.ParameterType.Registry);
+                param = new ConfigParameter(name: ParameterShowWaterfall, description: ParameterShowWaterfallDescription, defaultValue: true, parameterType: ConfigParameter.ParameterType.Registry);
                 param.OnSetValue += param_OnSetValueShowWaterfall;
                 parameters.Add(param);
 
-                param = new ConfigParameter(name: ParameterShowZoneHostProcessingTime, description: ParameterShowZoneHostProcessingTimeDescription, value: true);
+                param = new ConfigParameter(name: ParameterShowZoneHostProcessingTime, description: ParameterShowZoneHostProcessingTimeDescription, defaultValue: true);
                 param.OnSetValue += param_OnSetValueShowZoneHostProcessingTime;
                 parameters.Add(param);
 
@@ -182,7 +182,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                 // The default comes from a named constant rather than a literal, unlike the other
                 // boolean settings in this method.
-                param = new ConfigParameter(name: ParameterSonicFeoSaveOptimizedImagesToFileSystem, description: ParameterSonicFeoSaveOptimizedImagesToFileSystemDescription, value: ParameterSonicFeoSaveOptimizedImagesToFileSystemDefault);
+                param = new ConfigParameter(name: ParameterSonicFeoSaveOptimizedImagesToFileSystem, description: ParameterSonicFeoSaveOptimizedImagesToFileSystemDescription, defaultValue: ParameterSonicFeoSaveOptimizedImagesToFileSystemDefault);
                 param.OnSetValue += param_onSetValueSonicFeoSaveOptimizedImagesToFileSystem;
                 parameters.Add(param);
 
@@ -206,10 +206,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // These parallel-job caps use the action form and AddTo instead of an
                     // OnSetValue handler. The lambda stores each new value directly into its
                     // field.
-                    new IntConfigParameter(name: ParameterMaxParallelJobsDnsTrace, description: ParameterMaxParallelJobsDnsTraceDescription, limits: ParameterMaxParallelJobsDnsTraceLimits, inputType: ConfigParameter.InputTypes.Number, action: v => { _maxParallelJobsDnsTrace = v; }).AddTo(parameters);
-                    new IntConfigParameter(name: ParameterMaxParallelJobsEmulated, description: ParameterMaxParallelJobsEmulatedDescription, limits: ParameterMaxParallelJobsEmulatedLimits, inputType: ConfigParameter.InputTypes.Number, action: v => { _maxParallelJobsEmulated = v; }).AddTo(parameters);
-                    new IntConfigParameter(name: ParameterMaxParallelJobsSingleObject, description: ParameterMaxParallelJobsSingleObjectDescription, limits: ParameterMaxParallelJobsSingleObjectLimits, inputType: ConfigParameter.InputTypes.Number, action: v => { _maxParallelJobsSingleObject = v; }).AddTo(parameters);
-                    new IntConfigParameter(name: ParameterMaxParallelJobsTraceRoute, description: ParameterMaxParallelJobsTraceRouteDescription, limits: ParameterMaxParallelJobsTraceRouteLimits, inputType: ConfigParameter.InputTypes.Number, action: v => { _maxParallelJobsTraceRoute = v; }).AddTo(parameters);
+                    new IntConfigParameter(name: ParameterMaxParallelJobsDnsTrace, description: ParameterMaxParallelJobsDnsTraceDescription, defaultValue: ParameterMaxParallelJobsDnsTraceLimits, inputTypes: ConfigParameter.InputTypes.Number, onSetValue: v => { _maxParallelJobsDnsTrace = v; }).AddTo(parameters);
+                    new IntConfigParameter(name: ParameterMaxParallelJobsEmulated, description: ParameterMaxParallelJobsEmulatedDescription, defaultValue: ParameterMaxParallelJobsEmulatedLimits, inputTypes: ConfigParameter.InputTypes.Number, onSetValue: v => { _maxParallelJobsEmulated = v; }).AddTo(parameters);
+                    new IntConfigParameter(name: ParameterMaxParallelJobsSingleObject, description: ParameterMaxParallelJobsSingleObjectDescription, defaultValue: ParameterMaxParallelJobsSingleObjectLimits, inputTypes: ConfigParameter.InputTypes.Number, onSetValue: v => { _maxParallelJobsSingleObject = v; }).AddTo(parameters);
+                    new IntConfigParameter(name: ParameterMaxParallelJobsTraceRoute, description: ParameterMaxParallelJobsTraceRouteDescription, defaultValue: ParameterMaxParallelJobsTraceRouteLimits, inputTypes: ConfigParameter.InputTypes.Number, onSetValue: v => { _maxParallelJobsTraceRoute = v; }).AddTo(parameters);
 
                     param = new ConfigParameter(name: ParameterMinOffsetBetweenRootFirstByteAndChildStart, description: ParameterMinOffsetBetweenRootFirstByteAndChildStartDescription, limits: ParameterMinOffsetBetweenRootFirstByteAndChildStartLimits);
                     param.OnSetValue += param_OnSetValueMinOffsetBetweenRootFirstByteAndChildStart;

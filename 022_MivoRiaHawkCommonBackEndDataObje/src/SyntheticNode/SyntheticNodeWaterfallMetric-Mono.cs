@@ -457,7 +457,7 @@ public partial class SyntheticNodeWaterfallMetric
 		{
 			// True only when the error code or return code marks a response error, the failure is
 			// not flagged as acceptable, and the error code is not 50025.
-			if (!(this.IsErrorResponse(this._errorCode) || this.IsErrorReturnCode(this._returnCode)) ||
+			if (!(IsErrorResponse(this._errorCode) || IsErrorReturnCode(this._returnCode)) ||
 			    (this.IsResponseCodeFailureOK || this._errorCode == 50025))
 				return false;
 			return true;
@@ -478,7 +478,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsTimeoutError => this.IsErrorTimeout(this._errorCode);
+	public bool IsTimeoutError => IsErrorTimeout(this._errorCode);
 
 	public bool IsTimeoutErrorAny
 	{
@@ -494,7 +494,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsTimeoutErrorRequest => this.IsErrorTimeoutRequest(this._errorCode);
+	public bool IsTimeoutErrorRequest => IsErrorTimeoutRequest(this._errorCode);
 
 	public bool IsTimeoutErrorRequestAny
 	{
@@ -510,7 +510,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsTransactionError => this.IsErrorTransaction(this._errorCode);
+	public bool IsTransactionError => IsErrorTransaction(this._errorCode);
 
 	public bool IsTransactionErrorAny
 	{
@@ -526,7 +526,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsCancelledError => this.IsErrorCancelled(this);
+	public bool IsCancelledError => IsErrorCancelled(this);
 	
 	public AvailableTagType? TagType
 	{
@@ -712,7 +712,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsConnectionError => this.IsErrorConnection(this._errorCode);
+	public bool IsConnectionError => IsErrorConnection(this._errorCode);
 
 	public bool IsConnectionErrorAny
 	{
@@ -758,7 +758,7 @@ public partial class SyntheticNodeWaterfallMetric
 
 	public bool IsDnsOrConnectionError => this.IsError && (this.IsDnsError || this.IsConnectionError);
 
-	public bool IsDnsError => this.IsErrorDns(this._errorCode);
+	public bool IsDnsError => IsErrorDns(this._errorCode);
 
 	public bool IsDnsErrorAny
 	{
@@ -954,7 +954,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsNoResponseError => this.IsErrorNoResponse(this._errorCode);
+	public bool IsNoResponseError => IsErrorNoResponse(this._errorCode);
 
 	public bool IsNoResponseErrorAny
 	{
@@ -970,9 +970,9 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsObjectContentSystemError => this.IsErrorObjectContentSystem(this._errorCode);
+	public bool IsObjectContentSystemError => IsErrorObjectContentSystem(this._errorCode);
 
-	public bool IsObjectContentSystemErrorRequest => this.IsErrorObjectContentSystemRequest(this._errorCode);
+	public bool IsObjectContentSystemErrorRequest => IsErrorObjectContentSystemRequest(this._errorCode);
 
 	public bool IsObjectContentSystemErrorAny
 	{
@@ -988,9 +988,9 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsOtherError => this.IsErrorOther(this._errorCode);
+	public bool IsOtherError => IsErrorOther(this._errorCode);
 	
-	public bool IsPageContentError => this.IsErrorPageContent(this._errorCode);
+	public bool IsPageContentError => IsErrorPageContent(this._errorCode);
 
 	public bool IsPageContentErrorAny
 	{
@@ -1018,7 +1018,7 @@ public partial class SyntheticNodeWaterfallMetric
 		}
 	}
 
-	public bool IsSslError => this.IsErrorSsl(this._errorCode);
+	public bool IsSslError => IsErrorSsl(this._errorCode);
 	
 	public bool IsSslErrorAny
 	{

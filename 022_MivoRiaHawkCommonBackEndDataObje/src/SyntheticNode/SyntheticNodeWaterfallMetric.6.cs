@@ -41,10 +41,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     blnResult = BaseSyntheticNodeRawData.AggregatePercentageMeasurement(measurement, (this.IsError ? 0 : 1), 1);
                     break;
                 case (AvailablePartitionTestReportMetricType.BlockedTime):
-                    blnResult = this.AggregateMeasurement(measurement, this._blockedTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._blockedTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.Connect):
-                    blnResult = this.AggregateMeasurement(measurement, this._connectTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._connectTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.B2Bytes):
                     // Byte, time and count metrics per resource kind share one pattern: only a
@@ -194,7 +194,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 case (AvailablePartitionTestReportMetricType.ContentZoneCount):
                     // The count is narrowed to int before aggregation; this cast has no overflow
                     // check.
-                    blnResult = this.AggregateMeasurement(measurement, ((int)this.CountAssociatedContentZoneIds));
+                    blnResult = AggregateMeasurement(measurement, ((int)this.CountAssociatedContentZoneIds));
                     break;
                 case (AvailablePartitionTestReportMetricType.CustomDataElementDimensions):
                     // These two always aggregate and keep the result true, even when the count is
@@ -210,10 +210,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     blnResult = BaseSyntheticNodeRawData.AggregatePercentageMeasurement(measurement, (this.IsError ? 1 : 0), 1);
                     break;
                 case (AvailablePartitionTestReportMetricType.Dns):
-                    blnResult = this.AggregateMeasurement(measurement, this._dnsTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._dnsTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.DownloadSize):
-                    blnResult = this.AggregateMeasurement(measurement, this.TotalBytes);
+                    blnResult = AggregateMeasurement(measurement, this.TotalBytes);
                     break;
                 case (AvailablePartitionTestReportMetricType.CustomInsightsIndicator):
                     // Starts as false so a request without custom metrics, or without the
@@ -280,43 +280,43 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     blnResult = BaseSyntheticNodeRawData.IncrementMeasurement(measurement, this.IsTimeoutError);
                     break;
                 case (AvailablePartitionTestReportMetricType.Receive):
-                    blnResult = this.AggregateMeasurement(measurement, this._receiveTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._receiveTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.RedirectTime):
                     // A missing redirect time becomes 0, so a request without redirects still
                     // contributes a zero rather than being skipped.
-                    blnResult = this.AggregateMeasurement(measurement, (int)(this.RedirectTimeMSecFull.GetValueOrDefault()));
+                    blnResult = AggregateMeasurement(measurement, (int)(this.RedirectTimeMSecFull.GetValueOrDefault()));
                     break;
                 case (AvailablePartitionTestReportMetricType.ResponseBytes):
-                    blnResult = this.AggregateMeasurement(measurement, this._contentBytes);
+                    blnResult = AggregateMeasurement(measurement, this._contentBytes);
                     break;
                 case (AvailablePartitionTestReportMetricType.Send):
-                    blnResult = this.AggregateMeasurement(measurement, this._sendTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._sendTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.ServerResponseTime):
                     // Derived long or double timings are cast to int here; values outside the int
                     // range do not survive the cast intact.
-                    blnResult = this.AggregateMeasurement(measurement, (int)(this.ServerResponseTimeMSec));
+                    blnResult = AggregateMeasurement(measurement, (int)(this.ServerResponseTimeMSec));
                     break;
                 case (AvailablePartitionTestReportMetricType.Ssl):
-                    blnResult = this.AggregateMeasurement(measurement, this._sslTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._sslTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.Throughput):
-                    blnResult = this.AggregateMeasurement(measurement, this.Throughput);
+                    blnResult = AggregateMeasurement(measurement, this.Throughput);
                     break;
                 case (AvailablePartitionTestReportMetricType.Duration2):
                 case (AvailablePartitionTestReportMetricType.FirstByte):
                     // Duration2 and FirstByte share the same source value, the time to first byte.
-                    blnResult = this.AggregateMeasurement(measurement, this.FirstByteTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this.FirstByteTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.Wait):
-                    blnResult = this.AggregateMeasurement(measurement, this._waitTimeMSec);
+                    blnResult = AggregateMeasurement(measurement, this._waitTimeMSec);
                     break;
                 case (AvailablePartitionTestReportMetricType.WaitReceive):
-                    blnResult = this.AggregateMeasurement(measurement, (int)(this.WaitReceiveTimeMSec));
+                    blnResult = AggregateMeasurement(measurement, (int)(this.WaitReceiveTimeMSec));
                     break;
                 case (AvailablePartitionTestReportMetricType.LoadTime):
-                    blnResult = this.AggregateMeasurement(measurement, (int)(this.LoadTimeMSec));
+                    blnResult = AggregateMeasurement(measurement, (int)(this.LoadTimeMSec));
                     break;
                 default:
                     blnResult = false;

@@ -926,7 +926,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // Decompressed size is kept only when it differs from the wire size. Zero therefore
             // means uncompressed, or no difference.
             ContentBytesDecompressed = winHttp.ResponseDataDecompressedLength != winHttp.ResponseDataLength ? winHttp.ResponseDataDecompressedLength : 0;
-            ErrorCode = winHttp.ErrorCode;
+            ErrorCode = (ushort)winHttp.ErrorCode;
             // Header size is capped at 32767, because the value is stored as a short. For example,
             // 40000 header bytes are recorded as 32767.
             HeaderBytes = size_http_response_headers <= ushort.MaxValue / 2 ? (short)size_http_response_headers : (short)(ushort.MaxValue / 2);

@@ -267,6 +267,16 @@ namespace MivoRia.Common.Core.Configuration
         #endregion
 
         #region Public Static Utility Methods
+        /// <summary>Sets a binary member; input longer than maxLength bytes throws.</summary>
+        public static void SetMember(ref byte[] member, byte[] input, int maxLength, string propertyName)
+        {
+            if (null != input && input.Length > maxLength)
+            {
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "{0} is longer than {1} bytes.", propertyName, maxLength), propertyName);
+            }
+            member = input;
+        }
+
         public static void SetMember(ref string member, string input, int maxLength, string propertyName)
         {
             SetMember(ref member, input, maxLength, propertyName, SetMemberOptions.ThrowException);
@@ -2193,6 +2203,7 @@ namespace MivoRia.Common.Core.Configuration
             IsFile = 0x00000040,
             IsExplicit = 0x00000080,
             OutputResolve = 0x00000100, // a plain string naming a path; the command-line value is resolved to a full path
+            NotEmpty = IsRequired, NotNull = IsRequired, // names used by callers
         }
 
         [FlagsAttribute]
@@ -2215,6 +2226,7 @@ namespace MivoRia.Common.Core.Configuration
             // sources named by callers: application settings, configuration files and query strings are name/value collections
             AppConfig = NameValueCollection,
             ConfigFile = NameValueCollection,
+            Configuration = NameValueCollection,
             QueryString = NameValueCollection,
             Database = 0x00000020, // read by the database-backed containers; no source of its own here
             ReadWriteNeedsService = All, // settable from every source; a change takes effect after a service restart,
@@ -2224,6 +2236,12 @@ namespace MivoRia.Common.Core.Configuration
             HiddenSingle = None, Internal = None, Minute = None, MultipleItemCombo = None, Number = None, Pattern = None, PermitDateTime = None,
             ReadOnly = None, Readable = None, Readonly = None, SessionHostIdentifier = None, Setting = None, String = None, StringArray = None,
             Text = None, TextBox = None, TextableDate = None, TypeDateTime = None, Utc = None, Utility = None, utc = None,
+            // names of the Hawk synthetic library (009): sources, and the screen kinds, groups and modes of its parameters
+            // (these take the container's sources)
+            Cmd = CommandLine, Config = NameValueCollection, WindowsRegistry = Registry, NodeRegistry = Registry, EnvironmentVariable = Environment,
+            Optional = RegistryOptional, AssistOptional = RegistryOptional, ReadWriteReadOnly = All,
+            Admin = None, AgentOnlyRead = None, Button = None, General = None, GroupBox = None, HarmonyNM = None, Maintenance = None,
+            NodeOnlyRead = None, Normal = None, Numeric = None, Other = None, Range = None, Setup = None, Textbox = None, UndefinedText = None,
         }
 
         public enum ParameterType
@@ -2233,7 +2251,10 @@ namespace MivoRia.Common.Core.Configuration
             Integer32,
             Integer64,
             MultipleString,
-            Binary
+            Binary,
+            // names used by callers: a list of strings, and booleans (kept as Integer32, also those read from the registry)
+            ArrayString = MultipleString, Boolean = Integer32, Registry = Integer32,
+            Bool = Integer32, BooleanOneOrZero = Integer32, Percentage = Integer32,
         }
 
         [FlagsAttribute]
@@ -2255,6 +2276,7 @@ namespace MivoRia.Common.Core.Configuration
             // names used by callers for the behaviours above (trimming and null for empty input are the default)
             Default = None,
             Trim = None,
+            ForceTrim = None,
             TrimToMinimum = None,
             TrimToNull = None,
             Null = None,

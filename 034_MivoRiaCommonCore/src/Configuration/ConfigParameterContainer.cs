@@ -1616,6 +1616,7 @@ namespace MivoRia.Common.Core.Configuration
             /// SetParameters adds only the console parameters.
             /// </summary>
             All = Database | IsServiceRunningAsConsoleLogStartParametersHelpVersion | IsWinForm,
+            JustUseDefaults = None, // TestEng's legacy setup: defaults plus the values it hands over
             File = 128, // values may come from the configuration file
             UseAlternatePrecedence = 256, // same as the UseAlternatePrecedence property
             SaveConfigurationOnExit = 512,

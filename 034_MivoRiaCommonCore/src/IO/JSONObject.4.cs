@@ -1574,6 +1574,10 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
         AsciiNoEscaped,
 
         None = Any, // spelling used by callers
+        // spellings of the back-end data objects: no character check
+        Auto = Any, Content = Any, Dictionary = Any, Full = Any, IgnoreWhenNotAlone = Any, Json = Any, NotSpecified = Any,
+        QuotationMark = Any, Single = Any, Strict = Any,
+        Decoded = Any, Escaped = Any, QuotedOnly = Any, // spellings of the Hawk synthetic library (009)
     }
 
     #endregion

@@ -854,13 +854,13 @@ namespace MivoRia.Common.Core.IO
         /// (as a MessagePack integer) so that ReadByteBson can restore it; capacityHint sizes the dictionary.
         /// </summary>
         public static void WriteByteBson<T>(T data, BinaryWriter writer, bool writeVersion = false, int capacityHint = 0)
-            where T : BaseVersionedData, IJsonWriterByteDictionary
+            where T : IJsonWriterByteDictionary
         {
             var dictionary = new Dictionary<byte, JsonObject>(Math.Max(capacityHint, data.DictionaryCapacity));
             data.Write(dictionary);
             if (writeVersion)
             {
-                WriteMessagePack(writer, data.Version);
+                WriteMessagePack(writer, (data as BaseVersionedData)?.Version ?? 0);
             }
             new JsonObject(dictionary).WriteMessagePack(writer);
         }
@@ -870,23 +870,24 @@ namespace MivoRia.Common.Core.IO
         /// record's Version goes first so that ReadBson can restore it.
         /// </summary>
         public static void WriteBson<T>(T data, BinaryWriter writer, bool writeVersion = false, int capacityHint = 0)
-            where T : BaseVersionedData
+            where T : IJsonWriterDictionary
         {
             var dictionary = new Dictionary<string, JsonObject>(Math.Max(capacityHint, data.DictionaryCapacity));
             data.Write(dictionary);
             if (writeVersion)
             {
-                WriteMessagePack(writer, data.Version);
+                WriteMessagePack(writer, (data as BaseVersionedData)?.Version ?? 0);
             }
             new JsonObject(dictionary).WriteMessagePack(writer);
         }
 
         public static void ReadBson<T>(T data, BinaryReader reader, bool readVersion = false)
-            where T : BaseVersionedData
+            where T : IJsonReaderDictionary
         {
             if (readVersion)
             {
-                data.Version = ReadMessagePackByte(reader);
+                byte version = ReadMessagePackByte(reader);
+                if (data is BaseVersionedData versioned) versioned.Version = version;
             }
             var json = new JsonObject();
             json.ReadMessagePack(reader);
@@ -894,11 +895,12 @@ namespace MivoRia.Common.Core.IO
         }
 
         public static void ReadByteBson<T>(T data, BinaryReader reader, bool readVersion = false)
-            where T : BaseVersionedData, IJsonReaderByteDictionary
+            where T : IJsonReaderByteDictionary
         {
             if (readVersion)
             {
-                data.Version = ReadMessagePackByte(reader);
+                byte version = ReadMessagePackByte(reader);
+                if (data is BaseVersionedData versioned) versioned.Version = version;
             }
             var json = new JsonObject();
             json.ReadMessagePack(reader);

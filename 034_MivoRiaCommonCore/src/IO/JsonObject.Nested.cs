@@ -11,6 +11,19 @@ namespace MivoRia.Common.Core.IO
         public static readonly JsonObject Json_true = new JsonObject(true);
         public static readonly JsonObject Json_false = new JsonObject(false);
 
+        /// <summary>A number, or Null when the value is missing.</summary>
+        public JsonObject(long? value)
+        {
+            _object = value;
+            _objectType = value.HasValue ? ObjectType.Integer : ObjectType.Null;
+        }
+
+        public JsonObject(float? value)
+        {
+            _object = value;
+            _objectType = value.HasValue ? ObjectType.Float : ObjectType.Null;
+        }
+
         public bool IsStringAndHasLength => IsString && !string.IsNullOrEmpty(StringObject);
 
         /// <summary>The address written as 4 or 16 bytes; null when the value is not binary.</summary>
@@ -63,6 +76,49 @@ namespace MivoRia.Common.Core.IO
             return dictionary;
         }
 
+        /// <summary>How a record's keys are written (WriteBson with a key option).</summary>
+        public enum KeyOption { Required, AlwaysWrite }
+
+        public static void WriteBson<T>(T data, System.IO.BinaryWriter writer, bool writeVersion, KeyOption keyOption) where T : IJsonWriterDictionary
+        {
+            WriteBson(data, writer, writeVersion);
+        }
+
+        /// <summary>The byte-keyed dictionary a record writes, as one JsonObject.</summary>
+        public static JsonObject ToJsonByteDictionary(IJsonWriterByteDictionary item)
+        {
+            var dictionary = new Dictionary<byte, JsonObject>(item.DictionaryCapacity);
+            item.Write(dictionary);
+            return new JsonObject(dictionary);
+        }
+
+        /// <summary>The MessagePack bytes of the value (the binary form; asMessagePack is kept for callers).</summary>
+        public byte[] ToByteArray(bool asMessagePack = true)
+        {
+            using var stream = new System.IO.MemoryStream();
+            using (var writer = new System.IO.BinaryWriter(stream))
+            {
+                WriteMessagePack(writer);
+            }
+            return stream.ToArray();
+        }
+
+        /// <summary>The records of a JSON array text, each read by its dictionary (or JsonObject) reader.</summary>
+        public static List<T> FromJsonArray<T>(string json) where T : class, new()
+        {
+            var array = new JsonObject();
+            array.Parse(json);
+            var list = new List<T>();
+            foreach (JsonObject item in array.ArrayObject ?? new List<JsonObject>())
+            {
+                var t = new T();
+                if (t is IJsonReaderDictionary reader) reader.Read(item.DictionaryObject ?? new Dictionary<string, JsonObject>());
+                else if (t is IJsonReader jsonReader) jsonReader.Read(item);
+                list.Add(t);
+            }
+            return list;
+        }
+
         /// <summary>Drops the white space outside string literals of a JSON text.</summary>
         public static string RemoveWhiteSpacesInJson(string json)
         {
@@ -90,5 +146,17 @@ namespace MivoRia.Common.Core.IO
             }
             return output.ToString();
         }
+    }
+
+    /// <summary>The nested-dictionary helpers of JsonObject called on a dictionary.</summary>
+    public static class JsonDictionaryExtensions
+    {
+        public static IDictionary<string, JsonObject> GetJsonDictionaryForWriting(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonDictionaryForWriting(parent, key);
+
+        public static IDictionary<string, JsonObject> GetJsonDictionaryForReading(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonDictionaryForReading(parent, key);
+
+        public static IList<JsonObject> GetJsonArrayForWriting(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonArrayForWriting(parent, key);
+
+        public static IList<JsonObject> GetJsonArrayForReading(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonArrayForReading(parent, key);
     }
 }

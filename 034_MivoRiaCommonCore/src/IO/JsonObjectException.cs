@@ -60,6 +60,9 @@ namespace MivoRia.Common.Core.IO
 			IsNull,
 			ExpectedByteArrayObject,
 			ExpectedByteDictionaryObject,
+			ObjectTypeMismatch,
+			ProtocolViolation,
+			ValueMissing,
 		}
 	}
 }

@@ -12,6 +12,11 @@ namespace MivoRia.Common.Core.Randomize
         {
         }
 
+        public EnglishStringRandomizeParameter(string name, RandomizeStringCase stringCase, int fixedStringLength)
+            : this(name, stringCase, fixedStringLength, fixedStringLength)
+        {
+        }
+
         public EnglishStringRandomizeParameter(string name, int stringLengthRangeStart, int stringLengthRangeEnd)
             : this(name, RandomizeStringCase.Any, stringLengthRangeStart, stringLengthRangeEnd)
         {

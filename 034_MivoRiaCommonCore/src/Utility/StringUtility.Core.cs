@@ -29,10 +29,32 @@ namespace MivoRia.Common.Core.Utility
         private static readonly ConcurrentDictionary<(string, RegexOptions), SafeRegex.Regex> RegexCache = new ConcurrentDictionary<(string, RegexOptions), SafeRegex.Regex>();
         private static readonly string[] ByteStrings = Enumerable.Range(0, 256).Select(i => i.ToString(CultureInfo.InvariantCulture)).ToArray();
 
+        /// <summary>Longest decimal text of each integer type (sign included).</summary>
+        public const int ByteDecimalDigitsLength = 3, ShortDecimalDigitsLength = 6, UshortDecimalDigitsLength = 5, IntDecimalDigitsLength = 11,
+            UintDecimalDigitsLength = 10, LongDecimalDigitsLength = 20, UlongDecimalDigitsLength = 20;
+
+        public static string FormatThis(this string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
+        public static string Append(this string text, string other)
+        {
+            return text + other;
+        }
+
+        /// <summary>"major.minor[.build[.revision]]" as four numbers (missing parts 0).</summary>
+        public static bool TryParseVersionString(string text, out (int, int, int, int) version)
+        {
+            bool ok = Version.TryParse(text, out Version parsed);
+            version = ok ? (parsed.Major, parsed.Minor, Math.Max(0, parsed.Build), Math.Max(0, parsed.Revision)) : default;
+            return ok;
+        }
+
         /// <summary>
         /// Replaces every ${keyword} / ${keyword(p1,p2)} in data by what macroDelegate returns for it.
         /// </summary>
-        public static string ComposeMacroData(string data, MacroDelegate macroDelegate)
+        public static string ComposeMacroData(this string data, MacroDelegate macroDelegate)
         {
             if (string.IsNullOrEmpty(data) || null == macroDelegate)
             {
@@ -47,7 +69,7 @@ namespace MivoRia.Common.Core.Utility
             });
         }
 
-        public static string ConvertByteArrayToHexString(byte[] data)
+        public static string ConvertByteArrayToHexString(this byte[] data)
         {
             return null == data ? null : Convert.ToHexString(data);
         }
@@ -154,7 +176,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// A compiled Regex for the pattern, shared between callers (cached per pattern and options).
         /// </summary>
-        public static SafeRegex.Regex OptimizeRegularExpression(string pattern, RegexOptions options, bool useCache = true)
+        public static SafeRegex.Regex OptimizeRegularExpression(this string pattern, RegexOptions options, bool useCache = true)
         {
             return useCache
                 ? RegexCache.GetOrAdd((pattern, options), key => new SafeRegex.Regex(key.Item1, key.Item2 | RegexOptions.Compiled))
@@ -207,7 +229,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// The trimmed, non-empty parts of text split at separator; null when there are none.
         /// </summary>
-        public static string[] GetTrimmedStringPartsWithLength(string text, char separator)
+        public static string[] GetTrimmedStringPartsWithLength(this string text, char separator)
         {
             string[] parts = (text ?? string.Empty).Split(separator).Select(p => p.Trim()).Where(p => 0 < p.Length).ToArray();
             return 0 < parts.Length ? parts : null;

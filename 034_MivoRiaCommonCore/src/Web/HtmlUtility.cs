@@ -7,6 +7,10 @@ namespace MivoRia.Common.Core.Web
     public static class HtmlUtility
     {
         public const string WhiteSpace = "&nbsp;";
+        public const string Nbsp = WhiteSpace;
+
+        /// <summary>Values of a cell's align attribute.</summary>
+        public static class HorizontalAlign { public const string Left = "left", Center = "center", Right = "right"; }
         public const string AbbreviationNo = "N";
         public const string AbbreviationYes = "Y";
 

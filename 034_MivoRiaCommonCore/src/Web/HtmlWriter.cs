@@ -19,6 +19,11 @@ namespace MivoRia.Common.Core.Web
         public byte TableCellSpacing { get { return _tableCellSpacing; } set { _tableCellSpacing = value; } }
 
         public const string FormatHtml = "html";
+        public const string HtmlNonBreakingSpace = HtmlUtility.WhiteSpace;
+
+        /// <summary>Values of a cell's align attribute (Td(text, align)).</summary>
+        public static class TdAlign { public const string Left = HtmlUtility.HorizontalAlign.Left, Center = HtmlUtility.HorizontalAlign.Center, Right = HtmlUtility.HorizontalAlign.Right; }
+        public static class TextAlign { public const string Left = TdAlign.Left, Center = TdAlign.Center, Right = TdAlign.Right; }
 
         //----------------------------------------------------------------------
         public HtmlWriter() : this (string.Empty, 1024) { }

@@ -73,6 +73,11 @@ public class ConfigParameterIntegerLimits : BaseVersionedData, IRandomize, IEqua
     {
     }
 
+    /// <summary>Parameter names used by the Hawk synthetic library (009).</summary>
+    public ConfigParameterIntegerLimits(long defaultValue, int minIntValue, int maxIntValue) : this(defaultValue, (long)minIntValue, (long)maxIntValue)
+    {
+    }
+
     public ConfigParameterIntegerLimits(ulong DefaultValue, ulong MinValue, ulong MaxValue) : this((long)DefaultValue, (long)MinValue, (long)MaxValue)
     {
     }

@@ -11,6 +11,7 @@ namespace MivoRia.Common.Core.Har
         None = 0,
         IsRoot = 1,
         IsBlockingScript = 2,
-        IsHttps = 4
+        IsHttps = 4,
+        Default = None, Root = IsRoot, // names used by callers
     }
 }

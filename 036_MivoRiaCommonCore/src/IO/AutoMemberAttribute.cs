@@ -16,6 +16,8 @@ namespace MivoRia.Common.Core.IO
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
     public class AutoMemberAttribute : Attribute
     {
+        /// <summary>RndName of a dictionary's values (the "$Value" form callers also write as text).</summary>
+        public const string RndNameValueConstant = "$Value";
         private const string VersionRandomizationName = ".Version";
         private const string MonitorOverrideValueParameter = "value";
         private const string MonitorOverrideFormatParameter = "format";

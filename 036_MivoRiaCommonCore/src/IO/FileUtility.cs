@@ -17,6 +17,7 @@ namespace MivoRia.Common.Core.IO
 		/// </summary>
 		private const FileOptions FileFlagNoBuffering = (FileOptions)0x20000000;
 
+		public const int OneMegaByte = 1024 * 1024;
 		public const string SubDirectoryCache = "cache";
 		public const string SubDirectoryInput = "input";
 		public const string SubDirectoryInstall = "install";

@@ -26,6 +26,7 @@ namespace MivoRia.Common.Core.Install
 
         public const string ParameterAutoInstall = "AutoInstall";
         public const string ParameterAutoInstallConfigType = "AutoInstallConfigType";
+        public const string ParameterAutoInstallPublishingServerUrl = "AutoInstallPublishingServerUrl";
         public const int MaxFatalExceptions = 10;
 
         private static readonly object LockInstance = new object();
@@ -38,6 +39,8 @@ namespace MivoRia.Common.Core.Install
         public static ApplicationType AppType { get; private set; }
         public static string ConfigType { get; set; } = "Production";
         public static bool ForceSslUsage { get; set; } = true;
+        /// <summary>Server that publishes new versions (the AutoInstallPublishingServerUrl parameter); null: none.</summary>
+        public static string PublishingServerUrl { get; set; }
         public static AutoInstall Instance { get => _instance; private set => _instance = value; }
 
         /// <summary>True when the AutoInstall parameter was set on the command line or in the configuration.</summary>
@@ -58,6 +61,8 @@ namespace MivoRia.Common.Core.Install
         /// <summary>Set by the process monitor when the process should be restarted (by the next install run).</summary>
         public bool HasTooHighCpuUsage { get; set; }
         public bool HasTooHighMemoryUsage { get; set; }
+        /// <summary>Set when the configuration that selects the version to install has changed.</summary>
+        public bool HasConfigurationChange { get; set; }
 
         public string MonitorName => "auto-install";
         public string MonitorDescription => "Automatic update of this program";
@@ -72,6 +77,7 @@ namespace MivoRia.Common.Core.Install
             writer.TableKeyValueRecord("Application-Type", AppType.ToString());
             writer.TableKeyValueRecord("Config-Type", ConfigType);
             writer.TableKeyValueRecord("Is-Active", IsActive.ToString());
+            writer.TableKeyValueRecord(ParameterAutoInstallPublishingServerUrl, PublishingServerUrl ?? string.Empty);
             writer.TableEnd();
             AppendMonitorResultsAdditional(writer, MonitorFormat.Html);
             writer.BodyEndHtmlEnd();
@@ -124,6 +130,8 @@ namespace MivoRia.Common.Core.Install
             }
             parameters.Add(new ConfigParameter(ParameterAutoInstall, "Enables the automatic update of this program.", false));
             parameters.Add(new ConfigParameter(ParameterAutoInstallConfigType, "Configuration type (environment) of the installation.", ConfigType));
+            parameters.Add(new StringConfigParameter(ParameterAutoInstallPublishingServerUrl, "URL of the server that publishes new versions.", string.Empty,
+                ConfigParameter.InputTypes.None, v => PublishingServerUrl = string.IsNullOrWhiteSpace(v) ? null : v));
         }
 
         public static AutoInstall Init(ILogger log = null)

@@ -1187,6 +1187,13 @@ namespace MivoRia.Common.Core.Log
 		public void Warn(string msg, LoggerOptions options, params object[] args) => Log(LoggerLevel.Warn, (args?.Length ?? 0) > 0 ? string.Format(CultureInfo.InvariantCulture, msg, args) : msg, options);
 
 		/// <summary>
+		/// Log a Warn (Info) level event with the exception and an optional message text.
+		/// </summary>
+		public void Warn(Exception ex, string msg = null, params object[] args) => Exception(ex, OptionsWarn, LoggerLevel.Warn, msg, args);
+
+		public void Info(Exception ex, string msg = null, params object[] args) => Exception(ex, OptionsInfo, LoggerLevel.Info, msg, args);
+
+		/// <summary>
 		/// Log a Warn level event with the specified message text.
 		/// </summary>
 		/// <param name="condition">Condition required to log event.</param>

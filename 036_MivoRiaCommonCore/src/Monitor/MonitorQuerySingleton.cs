@@ -17,6 +17,7 @@ namespace MivoRia.Common.Core.Monitor
     public class MonitorQuerySingleton : IMonitorQuery, IMonitorContent
     {
         public const string DefaultTitlePrefix = "monitor";
+        public const string NonBreakingSpace = HtmlUtility.WhiteSpace;
 
         #region Public methods
 
@@ -149,6 +150,7 @@ namespace MivoRia.Common.Core.Monitor
         /// Without a query, the plain id is returned, so callers can render ids whether or not the
         /// target query exists.
         /// </summary>
+        [System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // (query, id, null) means no parameters
         public static string GetMonitorAnchor(IMonitorQuery monitorQuery, long id,
             IDictionary<string, string> parameters = null)
         {
@@ -619,6 +621,15 @@ namespace MivoRia.Common.Core.Monitor
         protected MonitorQuerySingleton()
         {
             Add(this);
+        }
+    }
+
+    /// <summary>A query's anchor to one of its records, called on the query (e.g. a feeder job's Instance).</summary>
+    public static class MonitorQueryExtensions
+    {
+        public static string GetMonitorAnchor(this IMonitorQuery monitorQuery, long id, string text = null)
+        {
+            return null == text ? MonitorQuerySingleton.GetMonitorAnchor(monitorQuery, id, (IDictionary<string, string>)null) : MonitorQuerySingleton.GetMonitorAnchor(monitorQuery, id, text);
         }
     }
 }

@@ -14,6 +14,7 @@ namespace MivoRia.Common.Core.Threading
     public class JobPool : IDisposable
     {
         private readonly List<Job> _jobs = new List<Job>();
+        private readonly List<JobPool> _jobPoolPrerequisites = new List<JobPool>();
         private readonly object _lockObject = new object();
         private readonly ManualResetEvent _eventStop = new ManualResetEvent(false);
         private readonly ManualResetEvent _eventExit = new ManualResetEvent(false);
@@ -88,6 +89,16 @@ namespace MivoRia.Common.Core.Threading
         /// <summary>
         /// Adds a job; once the pool runs, the job starts at once.
         /// </summary>
+        /// <summary>
+        /// A pool that must run while this one runs (a queue its jobs feed): started before this
+        /// pool's jobs and stopped with it. It does not count in CountJobs.
+        /// </summary>
+        public void AddJobPoolPreRequisite(JobPool jobPool)
+        {
+            if (null == jobPool) { throw new ArgumentNullException(nameof(jobPool)); }
+            lock (_lockObject) { _jobPoolPrerequisites.Add(jobPool); }
+        }
+
         protected void AddProtected(Job job)
         {
             int index;
@@ -124,6 +135,7 @@ namespace MivoRia.Common.Core.Threading
                 Initialize();
                 IsInitialized = true;
             }
+            foreach (var jobPool in _jobPoolPrerequisites) { if (!jobPool.IsInitialized) { jobPool.Start(Log); } }
             for (int index = 0; index < CountJobs; index++)
             {
                 DoStartJob(index);
@@ -171,6 +183,7 @@ namespace MivoRia.Common.Core.Threading
             if (!IsInitialized || _eventStop.WaitOne(0)) { return; }
             _eventStop.Set();
             ForEachStartedJob(job => job.Stop(timeoutMSec));
+            foreach (var jobPool in _jobPoolPrerequisites) { jobPool.Stop(timeoutMSec); }
             if (0 != timeoutMSec) { _eventExit.WaitOne(timeoutMSec); }
         }
 

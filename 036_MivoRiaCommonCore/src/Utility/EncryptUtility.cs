@@ -215,6 +215,9 @@ namespace MivoRia.Common.Core.Utility
             /// The indentifier for the AsymmetricRSA algorithm as an EncryptUtility.Choice
             /// </summary>
             AsymmetricRSA = 10,
+            // names used by the back-end data objects for the choices above
+            MD5 = HashMD5, SHA256 = HashSHA256,
+            AES_Rinjdael = SymmetricRijndael, Aes256 = SymmetricRijndael, Rijndael128 = SymmetricRijndael, Rinjdael = SymmetricRijndael, Symmetric_Rijndael_256 = SymmetricRijndael,
         }
 
         #region Class Constructor

@@ -10,6 +10,22 @@ namespace MivoRia.Common.Core.Utility
 {
     public static class ObjectUtility
     {
+        public static double? SafeDoubleCast(int? value)
+        {
+            return value;
+        }
+
+        /// <summary>The value, or default(T) when null.</summary>
+        public static T GetValueOrDefaultStruct<T>(this T? value) where T : struct
+        {
+            return value.GetValueOrDefault();
+        }
+
+        public static T SafeValue<T>(this T? value) where T : struct
+        {
+            return value.GetValueOrDefault();
+        }
+
         #region "Utilities"
 
         #region "Equality Sniffers"

@@ -39,6 +39,11 @@ namespace MivoRia.Common.Core.Utility
       /// The search is for a pattern that strings must end with.
       /// </summary>
       EndsWith = 0x0010,
+      /// <summary>
+      /// The pattern is plain text, not a regular expression.
+      /// </summary>
+      Literal = 0x0020,
+      IgnoreCase = CaseInsensitive, // spelling used by callers
     }
     /// <summary>
     /// This represents the various filters that can be performed on a replacement.  This is used for replacing a field's value when there was more than one value returned from a regular expression match.  We want to control replacing the correct value (or pattern) in the string data that was returned in a regular expression match.

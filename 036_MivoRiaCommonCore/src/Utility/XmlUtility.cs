@@ -10,21 +10,29 @@ namespace MivoRia.Common.Core.Utility
     public static class XmlUtility
     {
         /// <summary>The child element called name, or null.</summary>
-        public static XmlNode GetXmlNodeForReading(this XmlNode parent, string name)
+        public static XmlNode GetXmlNodeForReading(this XmlNode parent, string key)
         {
-            return parent?[name];
+            return parent?[key];
         }
 
-        public static XmlNode GetXmlNodeForWriting(this XmlNode parent, XmlDocument document, string name)
+        /// <summary>
+        /// Appends a new child element sectionHeader. With clear an existing child of that name is replaced;
+        /// without it repeated children (list items) are kept.
+        /// </summary>
+        public static XmlNode GetXmlNodeForWriting(this XmlNode parent, XmlDocument document, string sectionHeader, bool clear = false)
         {
-            XmlElement element = document.CreateElement(name);
+            if (clear && parent[sectionHeader] is XmlNode existing)
+            {
+                parent.RemoveChild(existing);
+            }
+            XmlElement element = document.CreateElement(sectionHeader);
             parent.AppendChild(element);
             return element;
         }
 
-        public static XmlNode GetXmlNodeForWritingValue(this XmlNode parent, XmlDocument document, string name, object value)
+        public static XmlNode GetXmlNodeForWritingValue(this XmlNode parent, XmlDocument document, string nodeName, object value)
         {
-            XmlNode node = GetXmlNodeForWriting(parent, document, name);
+            XmlNode node = GetXmlNodeForWriting(parent, document, nodeName, false);
             node.InnerText = ToXmlText(value);
             return node;
         }

@@ -20,6 +20,12 @@ namespace MivoRia.Common.Core.Web
 
         public const string HeaderKeyIdentifierMACAddress = "CPM";
         public const string HeaderKeyIdentifierMachineName = "CPID";
+        public const string HttpHeaderIdMACAddress = HeaderKeyIdentifierMACAddress;
+        public const string HttpHeaderIdMachineName = HeaderKeyIdentifierMachineName;
+        /// <summary>Response headers of the schedule server: status code, session token, hash of the body.</summary>
+        public const string HttpHeaderSchedulerStatusCode = "CPS";
+        public const string HttpHeaderSchedulerToken = "CPT";
+        public const string HttpHeaderSchedulerHash = "CPH";
 
 
         private const string DefaultSaltFormatWptSenderId = "{0}WPT_SENDER_SALT_PLACEHOLDER";
@@ -45,6 +51,9 @@ namespace MivoRia.Common.Core.Web
 
             IPAddressInvalid = 0x0100,
             MissingMACAddress = 0x0200, // no MAC header and no machine entry without MAC
+            MachineIdentifierDidNotMatchMacAddress = 0x0400,
+            // names used by the back-end data objects
+            Success = None, Invalid = MachineNameInvalid, InvalidIPAddress = IPAddressInvalid,
         }
         #endregion
 

@@ -864,7 +864,7 @@ namespace MivoRia.Common.Core.Web
 				return GetPortString(uri.Scheme, uri.Port);
 		}
 
-		public static string GetPortString(string url)
+		public static string GetPortString(this string url)
 		{
 			string portString = string.Empty;
 
@@ -948,7 +948,7 @@ namespace MivoRia.Common.Core.Web
 			return httpUrl;
 		}
 
-		public static string VerifyUrlBeginsWithHttp(string url)
+		public static string VerifyUrlBeginsWithHttp(this string url)
 		{
 			string httpUrl = url ?? string.Empty;
 
@@ -1049,7 +1049,7 @@ namespace MivoRia.Common.Core.Web
 			return host;
 		}
 
-		public static string GetPathAndQueryFromUrl(string url)
+		public static string GetPathAndQueryFromUrl(this string url)
 		{
 			string pathAndQuery = null;
 
@@ -1113,7 +1113,7 @@ namespace MivoRia.Common.Core.Web
 			return query;
 		}
 
-		public static string GetSchemeFromUrl(string url)
+		public static string GetSchemeFromUrl(this string url)
 		{
 			string scheme = null;
 

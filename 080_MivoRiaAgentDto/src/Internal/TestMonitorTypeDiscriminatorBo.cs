@@ -56,7 +56,7 @@ namespace MivoRia.Agent.Dto.Internal
 
             // Enum.GetValues yields values sorted by underlying value, so the result follows that
             // order.
-            foreach (object monitorType in Enum.GetValues(typeof(AvailableMonitorTypeFlags)))
+            foreach (object monitorType in Enum.GetValues<AvailableMonitorTypeFlags>().Distinct())
             {
                 if (IsMonitorTypeTargeted(monitorBitFlags, (AvailableMonitorTypeFlags)monitorType))
                 {

@@ -40,7 +40,7 @@ internal class TestMonitorTypePrioritizerBo : ITestMonitorTypePrioritizerBo
     var prioritizedList = new List<AvailableMonitorTypeFlags> { primaryTest };
     // Add-ons follow enum declaration order, so reordering the enum changes priority; the
     // zero-valued None matches HasFlag for any input, so it is skipped.
-    foreach (AvailableMonitorTypeFlags flag in Enum.GetValues(typeof(AvailableMonitorTypeFlags)))
+    foreach (AvailableMonitorTypeFlags flag in Enum.GetValues<AvailableMonitorTypeFlags>().Distinct())
     {
       if (flag != NoMonitors && IsMonitorTypeTargeted(addOnTestMonitors, flag))
         prioritizedList.Add(flag);

@@ -243,7 +243,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
         {
             var w = new JsonSerializationByteBuilder(writer);
             w.AddEntry(ByteKeyQueryPrefix, _queryPrefix, null)
-                .AddEntry(ByteKeyError, (byte) _errorCode, 0)
+                .AddEntry(ByteKeyError, (byte) _errorCode, (byte)0)
                 .AddEntry(ByteKeyListItems, _listItems, null);
         }
 

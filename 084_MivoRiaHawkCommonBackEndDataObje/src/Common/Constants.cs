@@ -11,6 +11,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		/// </summary>
 		public const uint DefaultCaptureSnapshotFilmStripFreq = 5;
 
+		public const int Int32_Zero = 0;
+		public const long Int64_Zero = 0;
+
+		/// <summary>
+		/// Error codes set on a metric: none, and the content failures an alert treated as a page failure turns into
+		/// </summary>
+		public const ushort ErrorCode_None = 0;
+		public const ushort ErrorCode_GeneralServerErrorsPageContentFailure = (ushort)MivoRia.Common.Interfaces.Core.WinHttpErrorCode.WINHTTP_ERROR_PAGE_Invalid;
+		public const ushort ErrorCode_GeneralServerErrorsObjectContentFailure = (ushort)MivoRia.Common.Interfaces.Core.WinHttpErrorCode.CONTENT_MD5_MATCH_FAILURE;
+
 		/// <summary>
 		/// The default maximum download bytes
 		/// </summary>

@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             ObjectTypeId = (AvailableObjectType)internetServiceOverrideType.ObjectTypeId;
             // Only the Active status maps to true. Every other status becomes false, and the
             // status itself is not kept.
-            IsActive = internetServiceOverrideType.StatusTypeId == (byte)StatusType.Active;
+            IsActive = internetServiceOverrideType.StatusTypeId == (byte)AvailableStatusType.Active;
             ChangeDate = internetServiceOverrideType.ChangeDate;
             CreateDate = internetServiceOverrideType.CreateDate;
         }

@@ -797,7 +797,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
 						// Use WinHttp to get what Chrome doesn't provide: SSL, DNS, or other error message
 						winHttp.Run(request.Url);
 						if (0 != winHttp.ErrorCode)
-							metric.ErrorCode = winHttp.ErrorCode;
+							metric.ErrorCode = (ushort)winHttp.ErrorCode;
 						else
 							metric.ErrorCode = 50201;
 					}

@@ -1871,7 +1871,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                      // city bytes.
                      if (0 < _countryId)
                      {
-                        reader.ReadNullable(ref _stateId);
+                        reader.ReadNullable(out _stateId);
                         reader.ReadNullable(out _cityId);
                      }
                      if (version > 6)

@@ -807,7 +807,7 @@ public class SyntheticNodeTraceRouteRawHopData : IoUtils.BaseVersionedData, IClo
     if (6 < writeVersion) {
       Ping = RandomizeUtility.RandomizeObject<PingData>(parameters);
     } else {
-      _address = IPAddressStruct.TryParse(RandomizeUtility.RandomString(parameters, RandomizeAddress), out var addr) ?
+      _address = IPAddressStruct.TryParse(RandomizeUtility.RandomString(parameters, RandomizeAddress), out IPAddressStruct addr) ?
         addr : (IPAddressStruct?)null;
 
       byte packets = RandomizeUtility.RandomByte(parameters, RandomizePacketsSent);

@@ -1,6 +1,5 @@
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
-using MivoRia.Agent.Domain.ValueTypes.Telemetry;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.MicroserviceProcess.Interfaces.Policies;

@@ -39,8 +39,8 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.BusinessObjects
             
             // Both named strategies must be registered even though only one becomes active;
             // otherwise construction fails.
-            var tickCapacityStrategy = strategies.FirstOrDefault(s => s.StrategyName == nameof(TickCapacityManager))
-                                       ?? throw new Exception($"{nameof(TickCapacityManager)} strategy is missing!");
+            var tickCapacityStrategy = strategies.FirstOrDefault(s => s.StrategyName == "TickCapacityManager")
+                                       ?? throw new Exception($"{"TickCapacityManager"} strategy is missing!");
             var defaultCapacityStrategy = strategies.FirstOrDefault(s => s.StrategyName == nameof(DefaultCapacityManager))
                                           ?? throw new Exception($"{nameof(DefaultCapacityManager)} strategy is missing!");
 

@@ -18,7 +18,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Handlers
         public void Execute(IContentAvailableMessage message)
         {
             // The message goes back unchanged as its own response, routed by its SenderId.
-            _MessageRouter.RouteMessage(message: message, senderId: msg_ => msg_.SenderId, responseMessage: msg_ => msg_);
+            _MessageRouter.RouteMessage(message, msg_ => msg_.SenderId, msg_ => msg_);
         }
 
         /// <summary>

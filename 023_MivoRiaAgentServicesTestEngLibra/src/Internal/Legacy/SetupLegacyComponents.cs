@@ -15,14 +15,12 @@ using MivoRia.Agent.Foundation.Policy;
 using MivoRia.Agent.Foundation.Policy.Interfaces;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.IO.Logging;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.CaptureServer.Library;
-using MivoRia.Hawk.Common.Interfaces.DataObjects.Interfaces;
 using ILogger = MivoRia.Common.Interfaces.Core.ILogger;
 
 
@@ -101,7 +99,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
             // Convert policies into nameValue collection which can be used by legacy.
             var nameValueCollection = FormulateNameValueCollectionFromPolicyDictionary();
             // Supplies the values; SetConfigParameters only registers which parameters exist.
-            configParameterContainer.SetConfiguration(configuration: nameValueCollection);
+            configParameterContainer.SetConfiguration(nameValueCollection);
 
             //
             // Get TestEngLegacy config parameters.
@@ -190,7 +188,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
             {
                 jobPool.Add(MivoRia.Agent.Services.TestEng.Legacy.Internal
                     .DivisionGlobalVariableDataCacheWithExtraLoggingJob
-                    .Init(Hawk.Common.Interfaces.DataObjects.AvailableApplicationType.AgentSDT,
+                    .Init(Hawk.Common.Interfaces.DataObjects.AvailableApplicationType.SyntheticAgent,
                         GlobalVariablesSnapshotPolicy));
             }
 

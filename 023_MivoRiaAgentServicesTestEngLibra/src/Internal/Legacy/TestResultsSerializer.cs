@@ -6,7 +6,6 @@ using MivoRia.Agent.Services.Messages.Serializers.Json.Specialized;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MivoRia.Agent.Services.Messages.Utility;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
 {
@@ -22,7 +21,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
             IList<JsonConverter> converters)
             :
             base(binaryStreamsJsonConverterFactory: binaryStreamsJsonConverterFactory,
-                converters: converters, encodingString: DefaultEncoding)
+                converters: converters, jsonBodyEncoding: DefaultEncoding)
         {
         }
 
@@ -37,7 +36,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
                 throw new ArgumentException(message: "Cannot be an empty collection",
                     paramName: nameof(resultsTuplesBytes));
 
-            var deserialized = base.Deserialize(bytes: resultsTuplesBytes);
+            var deserialized = base.Deserialize(resultsTuplesBytes);
 
             return deserialized;
         }
@@ -51,7 +50,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Legacy
             if (resultsTuples == null) throw new ArgumentNullException(paramName: nameof(resultsTuples));
             if (!resultsTuples.Any()) throw new ArgumentException(message: "Cannot be an empty collection", paramName: nameof(resultsTuples));
 
-            var serialized = base.Serialize(obj: resultsTuples);
+            var serialized = base.Serialize(resultsTuples);
 
             return serialized;
         }

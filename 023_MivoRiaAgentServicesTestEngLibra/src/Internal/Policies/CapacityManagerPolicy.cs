@@ -41,7 +41,7 @@ internal class CapacityManagerPolicy : Policy, ICapacityManagerPolicy
         /// <summary>
         /// Three seconds at most are spent waiting for capacity updates.
         /// </summary>
-        public static readonly Seconds MaxCapacityUpdatesWaitInterval = 3;
+        public static readonly Seconds MaxCapacityUpdatesWaitInterval = new Seconds(3);
     }
 
     #endregion // Private Classes

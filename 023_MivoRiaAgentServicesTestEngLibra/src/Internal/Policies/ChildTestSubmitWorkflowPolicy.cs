@@ -52,7 +52,7 @@ internal class ChildTestSubmitWorkflowPolicy : Policy, IChildTestSubmitWorkflowP
         /// <summary>
         /// Child test submit interval default.
         /// </summary>
-        public static readonly Seconds WorkflowCommitTimeoutSeconds = 60;
+        public static readonly Seconds WorkflowCommitTimeoutSeconds = new Seconds(60);
     }
 
     #endregion // Private Classes

@@ -43,7 +43,7 @@ internal class FileUploadDownloaderPolicy : Policy, IFileUploadDownloaderPolicy
     /// </summary>
     private static class Default
     {
-        public static readonly Seconds DownloadTimeout = 30;
+        public static readonly Seconds DownloadTimeout = new Seconds(30);
         public static readonly string DownloadCacheFileDir = @"/var/MivoRia/Agent/Services/TestEng/Cache/TestFiles/";
     }
 

@@ -46,7 +46,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Policies
         /// Custom parsing for MonitorSetsCapacityTable. Every other property goes to the base
         /// conversion.
         /// </summary>
-        protected override (bool Success, object ConvertedSetting, string ConvertionErrorInfoMessage) TryConvertConfigSettingToPolicyPropertyType(
+        protected override (bool Success, object ConvertedValue, string FailureDetails) TryConvertConfigSettingToPolicyPropertyType(
             string propName,
             Type propType,
             string value)

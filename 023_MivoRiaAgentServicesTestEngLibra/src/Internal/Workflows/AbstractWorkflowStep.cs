@@ -1,6 +1,7 @@
 using MivoRia.Agent.Services.MicroserviceProcess;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using MivoRia.Agent.Services.Workflow.Library.Workflows;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
 {

@@ -120,11 +120,11 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
         // delay in milliseconds.
         if( i > 0)
         {
-          ShelveHeartbeatTests(testManagement.ContinuousFrequencyMSec, i, mutableHeartbeatTest, TestEnvelopeUtility.GetTestActualRuntime(testEnvelope));
+          ShelveHeartbeatTests(testManagement.ContinuousFrequencyMSec, i, baseHeartbeatTest, TestEnvelopeUtility.GetTestActualRuntime(testEnvelope));
         }
         else
         {
-          PostHeartbeatTestToSelf(mutableHeartbeatTest, TestEnvelopeUtility.GetTestActualRuntime(testEnvelope));
+          PostHeartbeatTestToSelf(baseHeartbeatTest, TestEnvelopeUtility.GetTestActualRuntime(testEnvelope));
         }
       }
     }

@@ -78,7 +78,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
       {
           HandleTestFailure(testId, $"{nameof(multiTest)} is either null " +
                                     $"or contains invalid {nameof(multiTest.Address)} or {nameof(multiTest.NodeId)}, " +
-                                    $"hence part of {nameof(TestType.NodeToNode)} test with {nameof(multiTest.NodeId)} " +
+                                    $"hence part of {nameof(AvailableTestType.NodeToNode)} test with {nameof(multiTest.NodeId)} " +
                                     $"({multiTest?.NodeId}) will not be run.");
           return testMessage;
       }
@@ -146,7 +146,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
     private static void ThrowInvalidOperationException(String name, String value, NodeId nodeId)
     {
         throw new InvalidOperationException($"Received invalid value '{value}' for the field {name}, " +
-                                            $"hence part of {nameof(TestType.NodeToNode)} test with {nameof(nodeId)} " +
+                                            $"hence part of {nameof(AvailableTestType.NodeToNode)} test with {nameof(nodeId)} " +
                                             $"({nodeId}) will not be run.");
     }
 

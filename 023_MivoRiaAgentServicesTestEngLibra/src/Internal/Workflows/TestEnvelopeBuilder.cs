@@ -76,7 +76,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
             _testManagement = DtoEntityFactory.Create<ITestManagement>();
             var testManagement = TestObjectMapper.MapTestManagement(_testManagement, _primaryTestEnvelope, multiTest);
             testManagement.MonitorTypeBitFlags = monitorTypeFlag;
-            testManagement.GroupNumber = monitorSetId;
+            testManagement.GroupNumber = (int)monitorSetId;
             return this;
         }
 
@@ -96,7 +96,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
             var testManagement = TestObjectMapper.MapTestManagement(_testManagement, _primaryTestEnvelope);
             testManagement.TestTypeId = availableTestType;
             testManagement.MonitorTypeBitFlags = monitorTypeFlag;
-            testManagement.GroupNumber = monitorSetId;
+            testManagement.GroupNumber = (int)monitorSetId;
             return this;
         }
         /// <inheritdoc />

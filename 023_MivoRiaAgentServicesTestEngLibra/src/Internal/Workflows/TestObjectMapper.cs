@@ -56,18 +56,18 @@ internal class TestObjectMapper : ITestObjectMapper
     var v = value.Test.TestManagement;
 
     mapped.ActualRuntimeSpanOffset = v.ActualRuntimeSpanOffset;
-    mapped.AlertGroupItems = v.AlertGroupItems;
+    mapped.AlertGroupItems = v.AlertGroupItems?.ToList();
     mapped.ApiTransactionScriptType = v.ApiTransactionScriptType;
     mapped.ContinuousFrequencyMSec = v.ContinuousFrequencyMSec;
     mapped.CreationTime = v.CreationTime;
-    mapped.CustomTestDataElements = v.CustomTestDataElements;
-    mapped.DictionaryDivisionInsightIndicators = v.DictionaryDivisionInsightIndicators;
-    mapped.DictionaryDivisionInsightTracepoints = v.DictionaryDivisionInsightTracepoints;
+    mapped.CustomTestDataElements = v.CustomTestDataElements?.ToList();
+    mapped.DictionaryDivisionInsightIndicators = v.DictionaryDivisionInsightIndicators?.ToDictionary(kv => kv.Key, kv => kv.Value);
+    mapped.DictionaryDivisionInsightTracepoints = v.DictionaryDivisionInsightTracepoints?.ToDictionary(kv => kv.Key, kv => kv.Value);
     mapped.DivisionId = v.DivisionId;
     mapped.ExpectedRuntime = v.ExpectedRuntime;
     mapped.GroupNumber = v.GroupNumber;
     mapped.IsUsingCloudStorageOverride = v.IsUsingCloudStorageOverride;
-    mapped.Labels = v.Labels;
+    mapped.Labels = v.Labels?.ToList();
     mapped.MonitorTypeBitFlags = v.MonitorTypeBitFlags;
     mapped.NodeLocationId = v.NodeLocationId;
     mapped.ReportWindowTime = v.ReportWindowTime;
@@ -106,8 +106,8 @@ internal class TestObjectMapper : ITestObjectMapper
     mapped.PingAttempts = v.PingAttempts;
     mapped.PingBufferSize = v.PingBufferSize;
     mapped.PingOverride = v.PingOverride;
-    mapped.RequestHeaders = v.RequestHeaders;
-    mapped.RequestSendData = v.RequestSendData;
+    mapped.RequestHeaders = v.RequestHeaders?.ToList();
+    mapped.RequestSendData = v.RequestSendData?.ToList();
     mapped.TestBitFlags = v.TestBitFlags;
     mapped.TestId = v.TestId;
     mapped.TransactionScript = v.TransactionScript;
@@ -130,8 +130,8 @@ internal class TestObjectMapper : ITestObjectMapper
     mapped.PostUrl = source.PostUrl;
     mapped.PostUrlFormatType = source.PostUrlFormatType;
     mapped.PostUrlNumOfAttemptsBeforeAlert = source.PostUrlNumOfAttemptsBeforeAlert;
-    mapped.SummaryAlertGroupItems = source.SummaryAlertGroupItems;
-    mapped.SummaryRequestHeaders = source.SummaryRequestHeaders;
+    mapped.SummaryAlertGroupItems = source.SummaryAlertGroupItems?.ToList();
+    mapped.SummaryRequestHeaders = source.SummaryRequestHeaders?.ToList();
     mapped.TestName = source.TestName;
 
     return mapped;

@@ -72,7 +72,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
             {
                 ChildHostPattern = childHostPattern,
                 HeaderName = Policy.TraceHeaderKey,
-                RequestHeaderTypeId = AvailableRequestHeaderType.CustomHeader,
+                RequestHeaderTypeId = AvailableRequestHeaderType.Custom,
                 RequestValue = traceHeaderValue
             };
         }
@@ -83,7 +83,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
             {
                 ChildHostPattern = childHostPattern,
                 HeaderName = Policy.TraceStateHeaderKey,
-                RequestHeaderTypeId = AvailableRequestHeaderType.CustomHeader,
+                RequestHeaderTypeId = AvailableRequestHeaderType.Custom,
                 RequestValue = Policy.TraceStateValue
             };
         }

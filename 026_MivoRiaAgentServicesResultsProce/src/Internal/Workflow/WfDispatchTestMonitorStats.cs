@@ -8,6 +8,7 @@ using MivoRia.Agent.Services.Workflow.Library.TestEnvelopeManagement;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using System.IO;
+using DataKeys = MivoRia.Agent.Services.ResultsProcessing.Library.Internal.ResultsProcessorContextKeys;
 
 namespace MivoRia.Agent.Services.ResultsProcessing.Library.Internal.Workflow;
 

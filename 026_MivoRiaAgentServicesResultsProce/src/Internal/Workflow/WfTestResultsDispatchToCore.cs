@@ -68,7 +68,7 @@ internal class WfTestResultsDispatchToCore
 			.DoTestEngResultsProcessing(
 				testEnvelope: value,
 				testInfo: testInfo,
-				legacyLogger: this.LegacyLogger);
+				log: this.LegacyLogger);
 
 		// A null result aborts the step, so no queuing, completion flag or report message happens
 		// for this test.
@@ -121,7 +121,7 @@ internal class WfTestResultsDispatchToCore
 		// Only the GlobalTest id type counts as global; every other id type is treated as local.
 		var isGlobal = testId.IdType == TestIdType.GlobalTest;
 
-		long nodeLocationId = testManagement.NodeLocationId;
+		long nodeLocationId = (long)testManagement.NodeLocationId;
 		List<Monitor.Domain.Entities.TestInfoLabel> labels = new List<Monitor.Domain.Entities.TestInfoLabel>();
 		if (testManagement.Labels != null)
 		{
@@ -178,7 +178,7 @@ internal class WfTestResultsDispatchToCore
 				summariesRequestHeaders,
 				webhookSummaries.TestName,
 				(int)testId.IdType,
-				webhookSummaries.DivisionParentId,
+				(long)webhookSummaries.DivisionParentId,
 				(int)webhookSummaries.DivisionParentType);
 		}
 

@@ -343,7 +343,7 @@ internal class WfTestResultsProcessChildTestResults : AbstractWorkflowStep<ITest
     protected virtual void PostTestResultAvailableMessageToSelf(ITestEnvelope testEnvelope)
     {
         ITransactionResultAvailableMessage response =
-            TransactionResultAvailableMessageFactory.Create(MicroserviceAddress.Self, testEnvelope);
+            TransactionResultAvailableMessageFactory.Create(MicroserviceAddress.Self, testEnvelope, null);
 
         MessageDispatcher.DeliverMessage(response);
     }

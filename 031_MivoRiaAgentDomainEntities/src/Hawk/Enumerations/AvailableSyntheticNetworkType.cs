@@ -21,6 +21,16 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         EnterpriseLight = 9,
         // used by the CommEng test query balancer (098); values not known from the tree
         BackboneTraceRoute = 10,
-        CloudBackboneTraceRoute = 11
+        CloudBackboneTraceRoute = 11,
+        // node kinds TestEng's capacity managers and outage detection check (023); values not known from the tree
+        NodeGroup = 12,
+        VirtualMachineClusterNodeGroup = 13,
+        EntGenA = 14,
+        EnterpriseServers = 15,
+        EnterpriseAgent = 16,
+        Sc2012Consolidation = 17,
+        Satellite = 18,
+        FixedWireless = 19,
+        Cellular = 20
     }
 }

@@ -82,6 +82,16 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         IsAccEcn                                = 55UL,
         // flags the TestEng workflow checks (heartbeat and continuous ping tests)
         TestIpRequired                          = 56UL,
-        PingEnabled                             = 57UL
+        PingEnabled                             = 57UL,
+        DnsExperience                           = 58UL,
+        DeepTrace                               = 59UL,
+        ShowRequests                            = 60UL,
+        // the workflow's names for flags above
+        Verify                                  = VerifyOnError,
+        DebugOnErrorChild                       = DebugOnErrorFirstChild,
+        IgnoreCertificateRevocation             = DisableCertificateRevocationCheck,
+        IgnoreServerCertificate                 = IgnoreSslErrors,
+        Connection                              = DebugOnError,
+        Response                                = DebugOnError
     }
 }

@@ -35,7 +35,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.BusinessObjects.RuleEn
         /// unclassified by this set. Grouping by ErrorType is for readability only.
         /// </summary>
         protected override void SetupRules() {
-            Rules = [
+            Rules = new HashSet<Rule>([
                 new Rule("results.error.curl.could-not-resolve-host",                  ErrorType.Dns,     AvailableMonitorTypeFlags.Web),
                 new Rule("results.error.curl.could-not-resolve-proxy",                 ErrorType.Dns,     AvailableMonitorTypeFlags.Web),
                 new Rule("results.error.curl.ftp-cant-get-host",                       ErrorType.Dns,     AvailableMonitorTypeFlags.Web),
@@ -205,7 +205,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.BusinessObjects.RuleEn
                 new Rule("common.results.error.ssl-cert-revoked",                       ErrorType.Ssl, AvailableMonitorTypeFlags.Url),
                 new Rule("common.results.error.other-ssl-failure",                      ErrorType.Ssl, AvailableMonitorTypeFlags.Transaction),
                 new Rule("common.results.error.other-ssl-failure",                      ErrorType.Ssl, AvailableMonitorTypeFlags.Url)
-            ];
+            ]);
         }
         #endregion // AbstractRuleSet Implementation
     }

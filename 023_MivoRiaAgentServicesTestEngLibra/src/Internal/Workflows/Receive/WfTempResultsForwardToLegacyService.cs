@@ -69,7 +69,7 @@ internal class WfTempResultsForwardToLegacyService : AbstractWorkflowStep<ITestE
                 // implementation throws InvalidCastException here.
                 var resultsMutable = (ITestResultsMutable)results;
                 resultsMutable.OtherData["common.results.test-begin.datetime"] = beginTime;
-                results = resultsMutable;
+                results = (ITestResults)resultsMutable;
             }
 
             // The serializer takes a sequence of (results, info) pairs, so a single test is

@@ -14,6 +14,7 @@ using MivoRia.Agent.Services.Messages.Interfaces.TestEng;
 using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Agent.Services.TestEng.Library.Interfaces;
+using MivoRia.Agent.Services.Workflow.Library.Interfaces;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
 {

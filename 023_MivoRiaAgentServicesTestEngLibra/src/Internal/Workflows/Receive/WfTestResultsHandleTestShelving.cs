@@ -8,6 +8,7 @@ using MivoRia.Agent.Services.Messages.Interfaces;
 using MivoRia.Agent.Services.Messages.Interfaces.TxEng;
 
 using MivoRia.Agent.Services.TestEng.Library.Interfaces;
+using MivoRia.Agent.Services.Workflow.Library.Interfaces;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
 {

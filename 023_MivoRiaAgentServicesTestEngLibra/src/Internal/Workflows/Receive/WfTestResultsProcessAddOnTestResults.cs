@@ -4,12 +4,12 @@ using System.IO;
 using System.Linq;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Domain.Enumerations;
 using MivoRia.Agent.Services.Messages;
 using MivoRia.Agent.Services.Messages.Interfaces;
 using MivoRia.Agent.Services.Messages.Interfaces.TxEng;
 using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.TestEng.Library.Interfaces;
+using MivoRia.Agent.Services.Workflow.Library.Interfaces;
 using MivoRia.Agent.Services.TestEng.Library.Internal.Policies;
 using MivoRia.Agent.Services.Messages.Interfaces.TestEng;
 using System.Diagnostics;
@@ -214,7 +214,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
 
 		protected virtual void PostTestResultAvailableMessageToSelf(ITestEnvelope testEnvelope)
 		{
-			var transactionMessage = TransactionResultAvailableMessageFactory.Create(MicroserviceAddress.Self, testEnvelope);
+			var transactionMessage = TransactionResultAvailableMessageFactory.Create(MicroserviceAddress.Self, testEnvelope, null);
 
 			MessageDispatcher.DeliverMessage(transactionMessage);
 		}

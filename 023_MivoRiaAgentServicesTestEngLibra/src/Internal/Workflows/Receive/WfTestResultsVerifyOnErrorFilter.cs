@@ -6,11 +6,8 @@ using System.Linq;
 
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
-using MivoRia.Agent.Domain.ValueTypes.Common;
-using MivoRia.Agent.Domain.ValueTypes.Enumerations;
 using MivoRia.Agent.Foundation.Logging.Interfaces;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Domain.Global;
 using MivoRia.Agent.Services.Messages;
 using MivoRia.Agent.Services.Messages.Interfaces;
 using MivoRia.Agent.Services.Messages.Interfaces.TestEng;
@@ -18,7 +15,6 @@ using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.Workflow.Library.Interfaces;
 using MivoRia.Agent.Services.Workflow.Library.TestEnvelopeManagement;
 using MivoRia.Agent.Services.Workflow.Library.Workflows;
-using MivoRia.Agent.Services.Workflow.Library.Workflows.Utility;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive;
 

@@ -241,7 +241,7 @@ internal class WfTestCredentialLibraryForSingleUrlTests : AbstractWorkflowStep<I
                         // macroKeyword here holds the parameter text, not the keyword.
                         if (macroKeyword.Length <= MaxMacroParameterStringLength)
                             macroParameters = StringUtility.Split(macroKeyword, MacroParameterSeparator,
-                                            MacroParameterEscaperDouble, MacroParameterEscaperSingle);
+                                            MacroParameterEscaperDouble, MacroParameterEscaperSingle, true);
                     }
                 }
 

@@ -103,7 +103,7 @@ internal class WfTestExpiryFilter : AbstractFilterWorkflowStep<ITestEnvelope>
         }
         var offset = new TimeSpan(0, 0, (int)(long)timeSpan);
 
-        var testManagement = (ITestManagementMutable)testEnvelope.Test.TestManagement;
+        var testManagement = (Domain.Entities.Test.Interfaces.ITestManagementMutable)testEnvelope.Test.TestManagement;
 
         if (testManagement.ActualRuntime != DateTime.MinValue) testManagement.ActualRuntime -= offset;
         if (testManagement.CreationTime != DateTime.MinValue) testManagement.CreationTime -= offset;

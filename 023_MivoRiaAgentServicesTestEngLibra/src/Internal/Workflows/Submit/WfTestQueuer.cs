@@ -17,5 +17,14 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Submit
             : base(nextStep, cancellationToken)
         {
         }
+
+        /// <summary>
+        /// Queuing itself is the coordinator's (capacity per monitor set); this step hands the test on.
+        /// </summary>
+        public override void Process(ITestEnvelope value)
+        {
+            CancellationToken.Token.ThrowIfCancellationRequested();
+            NextStep.Process(value);
+        }
     }
 }

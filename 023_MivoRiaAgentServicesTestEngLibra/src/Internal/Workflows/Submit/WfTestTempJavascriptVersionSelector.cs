@@ -47,7 +47,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Submit
                 if (check == true)
                 {
                     ITestManagementMutable testManagement = (ITestManagementMutable)value.Test.TestManagement;
-                    testManagement.ApiTransactionScriptType = AvailableApiTransactionScriptType.JsTwo;
+                    testManagement.ApiTransactionScriptType = AvailableApiTransactionScriptType.JavaScriptV2;
                 }
                 // Without the marker the original script comes back and is written back unchanged.
                 if (javascript != null)

@@ -5,7 +5,6 @@ using MivoRia.Agent.Domain.Entities.Test.Interfaces;
 using MivoRia.Agent.Services.MicroserviceProcess;
 using MivoRia.Agent.Services.Messages.Interfaces;
 using MivoRia.Agent.Services.TestEng.Library.Internal.Policies;
-using MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Submit.Interfaces;
 
 namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Submit
 {

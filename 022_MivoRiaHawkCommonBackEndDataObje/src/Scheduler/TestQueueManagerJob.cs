@@ -1,0 +1,7 @@
+using MivoRia.Common.Core.Threading;
+namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
+{
+    public class TestQueueManagerJob : Job
+    {
+    }
+}

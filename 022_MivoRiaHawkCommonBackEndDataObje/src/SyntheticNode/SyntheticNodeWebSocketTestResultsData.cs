@@ -1,0 +1,7 @@
+namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
+{
+    public class SyntheticNodeWebSocketTestResultsData : DebugOnErrorBaseSyntheticNodeTestResultsData
+    {
+        public SyntheticNodeWebSocketTestResultsData() { }
+    }
+}
