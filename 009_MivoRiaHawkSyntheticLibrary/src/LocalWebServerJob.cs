@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.ServiceModel.Web;
 using System.Text;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
@@ -184,7 +183,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
                 if (contentType != null)
                 {
-                    WebOperationContext.Current.OutgoingResponse.ContentType = contentType;
+                    responseContext?.SetHeader("Content-Type", contentType);
                 }
 
                 if ((content != null) && (_timeIntervalMetricJob != null))

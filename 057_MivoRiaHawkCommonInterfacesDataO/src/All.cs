@@ -254,7 +254,16 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // members the BackEndDataObjects code (022/084) uses
         Other = 132,
         PingTimeout = 133,
-        PingUnPingableHost = 134
+        PingUnPingableHost = 134,
+    // names used by the Hawk synthetic library (009)
+    All_Attempts_Timed_Out = Timeout, BadHost = ResolveFailure, CannotBeParsed = 135,
+    CannotConnectToRemote = ConnectionFailure, CouldNotGetToLocation = DestinationUnreachable, Error = Other,
+    Failed_To_Reach_Destination = DestinationUnreachable, FallbackIsForbidden = FallbackForbidden,
+    HostNameTooLong = MissingHost, Host_Unreachable = DestinationUnreachable, InvalidHost = ResolveFailure,
+    Loop = LoopFailure, Network_Unreachable = DestinationUnreachable,
+    Next_Hop_Identified_Multiple_Times = LoopFailure, NoError = None, ScriptRuntimeError = 136, Success = None,
+    TooManyFailures = TooManyHopFailures, TracerouteTimeOut = Timeout,
+    TracerouteTooManyFailures = TooManyHopFailures, TracerouteTooManyHops = TooManyHops
     }
 
   /// <summary>
@@ -571,7 +580,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     CongestionDetected = 5,
     QuicVersionNotSupported = 6,
     BleachedPath = 7,
-    AccEcnBleachedPath = 8
+    AccEcnBleachedPath = 8,
+    // names used by the Hawk synthetic library (009)
+    AccBleachedPath = AccEcnBleachedPath, AccBleachingDetected = AccEcnBleachingDetected,
+    AccCongestionDetected = AccEcnCongestionDetected, AccECN = AccEcnSupported, PassedTheEcnTest = Supported
   }
   /// <summary>
   /// Defines the flags available for selection.
@@ -965,7 +977,13 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SslHandshakeFailure = 69,
         TransactionFailure = 70,
         TransferFailure = 71,
-        UnknownState = 72
+        UnknownState = 72,
+    // names used by the Hawk synthetic library (009)
+    WebSocketAssertionFailed = TransactionVerbFailure, WebSocketConnectResetOrRefused = ConnectionFailure,
+    WebSocketDnsFailure = DnsFailure, WebSocketError = Unknown, WebSocketInvalidRedirect = TooManyRedirections,
+    WebSocketInvalidUrl = TransactionInvalidUrl, WebSocketReplyNotMatched = 73, WebSocketReplyNotReceived = 74,
+    WebSocketTlsError = SslFailure, WebSocketTransactionTimedOut = TimeoutTransaction,
+    WebSocketUnknownError = Unknown
     }
 
   /// <summary>
@@ -1049,7 +1067,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // members the BackEndDataObjects code (022/084) uses
         ConnectionFailed = 6,
         ContentMismatch = 7,
-        SystemLimitFailed = 8
+        SystemLimitFailed = 8,
+    // names used by the Hawk synthetic library (009)
+    FailedToReadWifiAdaptorData = UnknownInternalFailure, UnknownAgentHostPlatform = UnknownHostPlatformError,
+    WifiAdaptationNotPresent = 9, WifiAdaptorNotPresent = AdaptorNotPresent, WifiConnected = 10, WifiEnabled = 11,
+    WifiMetricNotFound = MetricNotFound, WifiNotConnected = 12
     }
 
   /// <summary>

@@ -51,6 +51,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TEXT = 14,
         Template = 15,
         Undefined = 16,
-        Unknown = 17
+        Unknown = 17,
+        // names used by the Hawk synthetic library (009)
+        none = None
     }
 }

@@ -188,6 +188,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SyntheticPreloadServer = 48,
         TraceRouteServer = 49,
         Wpt = 50,
-        XMLReport = 51
+        XMLReport = 51,
+        // names used by the Hawk synthetic library (009)
+        MivoriaChromeLinux = MivoriaChrome, TypeGoogleChromeCpInternalWebDriver = 52
     }
 }

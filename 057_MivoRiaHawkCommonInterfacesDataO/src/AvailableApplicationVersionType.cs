@@ -31,6 +31,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Internet = 4,
         LatestSnapshot = 5,
         PreviousStable = 6,
-        ResolveIfPossible = 7
+        ResolveIfPossible = 7,
+        // names used by the Hawk synthetic library (009)
+        MivoriaChromePrimary = Stable, MivoriaChromeSecondary = Preview, MivoriaChromeTertiary = PreviousStable
     }
 }

@@ -46,6 +46,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// </summary>
         Negotiate,
         // members the BackEndDataObjects code (022/084) uses
-        Form = 8
+        Form = 8,
+        // names used by the Hawk synthetic library (009)
+        CramMd5 = Cram_MD5, Kerberos = Negotiate, LoginPlain = Login, NTLM = Ntlm
     }
 }

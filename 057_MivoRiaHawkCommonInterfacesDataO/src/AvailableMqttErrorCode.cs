@@ -87,6 +87,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         MqttSubscribe = SubscribeFailure,
         MqttTimeout = Timeout,
         MqttTransactionFailed = 16,
-        MqttUnknown = Unknown
+        MqttUnknown = Unknown,
+        // names used by the Hawk synthetic library (009)
+        Connection = ConnectionFailure, ConnectionRefused = ConnectionFailure, DnsResolutionFailure = DnsFailure,
+        Generic = Unknown, InvalidHostNameFormat = InvalidRequest, OtherSocketFailure = MqttNetwork,
+        PublishRefused = PublishFailure, SubscribeReceiveTimeout = Timeout, SubscribeRefused = SubscribeFailure,
+        SubscribeTimeout = Timeout, SyntheicNodeJobInvalidUrl = TransactionInvalidUrl
     }
 }

@@ -63,6 +63,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Error_Probe_Failure = 11052,
         None = 11053,
         PingErrorUnknown = 11054,
-        Timeout = 11055
+        Timeout = 11055,
+        // names used by the Hawk synthetic library (009)
+        DestinationHostUnreachableTemporary = DestinationHostUnreachable, FailedOtherReason = PingErrorUnknown,
+        HostNameInvalid = ResolveFailure, HostNameTooLong = MissingHost, InvalidUrl = MissingHost,
+        OtherEndTransactionError = 11056, PingCannotBeParsed = 11057,
+        PingDestinationUnreachable = DestinationUnreachable, PingTimeOut = TimedOut, UnableToConnect = 11058,
+        UnknownHost = ResolveFailure, UnknownProblem = PingErrorUnknown, WaitingForProbeAttemptsTimedOut = TimedOut
     }
 }

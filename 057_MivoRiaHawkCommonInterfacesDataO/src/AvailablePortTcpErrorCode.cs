@@ -53,6 +53,14 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SendResultFailed = 88,
         SslTimeHandshake = 89,
         SslTimeResultFailed = 90,
-        WebSocket = 91
+        WebSocket = 91,
+        // names used by the Hawk synthetic library (009)
+        ConfigurationProblem = 92, ConnectException = ConnectionFailure, ConnectTimeout = ConnectionTimeout,
+        Connection = ConnectionFailure, DnsResolutionFailure = UnresolvedHost, HostInvalid = InvalidUrl,
+        HostLookupFailure = UnresolvedHost, HostNotSpecified = InvalidUrl, InvalidConfiguration = 93,
+        InvalidHostNameFormat = InvalidUrl, MonitorProblem = 94, NoError = None,
+        OtherConnectionProblem = ConnectionFailure, OtherException = Unknown, OtherSocketFailure = SocketError,
+        ReceiveDataExceeded = TooMuchReceiveData, ReceiveException = ReceiveFailure, RecvFailure = ReceiveFailure,
+        RecvTimeout = ReceiveTimeout, ScriptRuntimeError = 95, SendException = SendFailure
     }
 }

@@ -31,6 +31,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Referrer = 21,
         UNKNOWN = 22,
         other = 23,
-        user_agent = UserAgent
+        user_agent = UserAgent,
+        // names used by the Hawk synthetic library (009)
+        HttpUserAgent = UserAgent
     }
 }

@@ -82,6 +82,25 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SmtpStartTlsNotSupported = 93,
         SmtpStartTlsTimeout = 94,
         SmtpStartTlsUpgradeError = 95,
-        SmtpUnknownError = 96
+        SmtpUnknownError = 96,
+        // names used by the Hawk synthetic library (009)
+        AuthenticationReceiveTimeout = CommandTimeoutAuth, AuthenticationSendFailure = CommandFailureAuth,
+        CommandFailureAuthentication = CommandFailureAuth, CommandFailureRecipientsTo = CommandFailureRcptTo,
+        CommandTimeoutAuthentication = CommandTimeoutAuth, CommandTimeoutRecipientsTo = CommandTimeoutRcptTo,
+        ConnectFailure = ConnectionFailure, ConnectTimeout = ConnectionTimeout,
+        DataInitReceiveTimeout = CommandTimeoutData, DataInitSendFailure = CommandFailureData, Dns = UnresolvedHost,
+        DnsResolutionFailure = UnresolvedHost, Exception = Unknown, HeloEtzReceiveTimeout = CommandTimeoutEhlo,
+        HeloEtzSendFailure = CommandFailureEhlo, HeloEtzTlsReceiveTimeout = CommandTimeoutEhloSsl,
+        HeloEtzTlsSendFailure = CommandFailureEhloSsl, HeloReceiveTimeout = CommandTimeoutHelo,
+        HeloSendFailure = CommandFailureHelo, HeloTlsReceiveTimeout = CommandTimeoutHeloSsl,
+        HeloTlsSendFailure = CommandFailureHeloSsl, IOFailure = 97, InvalidConfiguration = 98,
+        InvalidHostName = InvalidHost, InvalidUrl = InvalidHost, MailFromReceiveTimeout = CommandTimeoutMailFrom,
+        MailFromSendFailure = CommandFailureMailFrom, MessageReceiveTimeout = CommandTimeoutMessage,
+        MessageSendFailure = CommandFailureMessage, MonitorProblem = 99, NoError = None, NoMessageData = NoMessage,
+        QuitReceiveTimeout = CommandTimeoutQuit, QuitSendFailure = CommandFailureQuit,
+        RcptToReceiveTimeout = CommandTimeoutRcptTo, RcptToSendFailure = CommandFailureRcptTo,
+        ScriptRuntimeError = 100, StartTlsHandshake = SslFailure, StartTlsReceiveTimeout = CommandTimeoutStartTls,
+        StartTlsSendFailure = CommandFailureStartTls, UnhandledException = Unknown,
+        UnknownConnectFailure = PostConnectionFailure
     }
 }

@@ -39,6 +39,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Wireless2G = 30,
         Wireless3G = 31,
         Wireless4G = 32,
-        Wireless5G = 33
+        Wireless5G = 33,
+        // names used by the Hawk synthetic library (009)
+        Aircard = 34, Modem = 35, Satellite = 36
     }
 }

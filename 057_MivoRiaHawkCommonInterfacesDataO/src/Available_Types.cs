@@ -180,7 +180,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         CDPNTP_NTP_PAGE_CONTENT_FAILURE = PageContent,
         SocketError = 8,
         General = 9,
-        Max = 10
+        Max = 10,
+		// names used by the Hawk synthetic library (009)
+		CouldNotResolveHostName = DnsFailure, DnsResolutionFailure = DnsFailure,
+		FailedToConnectSocket = ConnectionFailure, Generic = General, OtherNetworkError = SocketError,
+		OtherUnhandledFailure = Unknown, Socket = SocketError, SyntheicNodeJobInvalidUrl = 11
     }
 
 	/// <summary>

@@ -69,7 +69,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // members the BackEndDataObjects code (022/084) uses
         IsFtpUploadTypeFileBased = 8,
         UploadGenerated = 16,
-        UploadTest = 32
+        UploadTest = 32,
+        // names used by the Hawk synthetic library (009)
+        Passive = UsePassive
     }
 
     /// <summary>
@@ -209,7 +211,19 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TransferPassiveTryinInterrupted = 73,
         TransferPipeFailed = 74,
         TransferUnknown = 75,
-        UserInitiated = 76
+        UserInitiated = 76,
+        // names used by the Hawk synthetic library (009)
+        ConnectionFailed = ConnectionFailure, DeleteFileBusy = DeleteFileUnavailableOrBusy,
+        DeleteFileGenericFailure = DeleteFileOther, DeleteFileInvalidFile = DeleteFileUnavailable,
+        DownloadFileBusy = DownloadFileUnavailableOrBusy, DownloadFileExceededMaxBytes = DownloadFileTooMuchData,
+        DownloadFileGenericFailure = DownloadFileOther, DownloadFileInvalidFile = DownloadFileUnavailable,
+        GetFileSizeGenericFailure = GetFileSizeOther, GetFileSizeInvalidFile = GetFileSizeFileUnavailable,
+        PathMissing = NoFilenameSpecified, ScriptRuntimeError = 77,
+        SftpPathNotFoundDownloadFile = DownloadFilePathNotFound, SftpPathNotFoundGetFileSize = GetFileSizePathNotFound,
+        SftpPathNotFoundUploadFile = UploadFilePathNotFound, Success = None, UnhandledException = Unknown,
+        UnknownError = Unknown, UploadFileGenericFailure = UploadFileOther,
+        UploadFileIllegalFileName = UploadFilenameNotAllowed, UploadFileInvalidFile = UploadFileUnavailableOrBusy,
+        UploadFileTooLarge = UploadFileInsufficientDiskSpace
     }
     #endregion
 
@@ -1139,7 +1153,16 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         PageContentAlertCondition = 69,
         Redirects = 70,
         Select = 71,
-        TLS = 72
+        TLS = 72,
+        // names used by the Hawk synthetic library (009)
+        AuthenticationFailed = AuthenticationFailure, ConnectedPlainTextLoginFailed = Timeout,
+        ConnectedReceiveFailed = FetchFailure, ConnectionFailed = ConnectionFailure,
+        CouldNotResolveHostName = DnsFailure, DnsResolutionFailed = DnsFailure, DnsResolutionFailure = DnsFailure,
+        FailedToConnectSocket = ConnectionFailure, FetchFailed = FetchFailure, HostNameTooLong = 13,
+        IncorrectProtocolCommand = SearchFailure, LostConnectionAfterListCommand = SendFailure,
+        MailBoxNotFound = NotFoundError, NoMessages = NotFoundError, OperationNotSupported = 14,
+        OperationTimeoutFailure = Timeout, OtherUnhandledFailure = Unknown, ProtocolLevelError = 15,
+        SearchFailed = SearchFailure, SendEmailFailed = SendFailure, UnknownFailure = Unknown
     }
 
     #endregion

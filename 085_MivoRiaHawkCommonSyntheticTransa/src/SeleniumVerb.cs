@@ -171,6 +171,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         VerifyPrompt,
         VerifyNotPrompt,
         WaitForPrompt,
-        WaitForNotPrompt
+        WaitForNotPrompt,
+        // names used by the Hawk synthetic library (009)
+        Assert = 161, AssertContent = 162, ScreenShot = 163, SelenPause = 164, SelenUnknown = Unknown, Verify = 165,
+        VerifyContent = 166, WebSocketOpen = 167, WebSocketPause = 168
     }
 }

@@ -77,6 +77,15 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         WaitForChange,
         WaitForNotChange,
         WaitForFormPostBackComplete,
-        WaitForFormPostBackCompleteFirstSeen
+        WaitForFormPostBackCompleteFirstSeen,
+        // names used by the Hawk synthetic library (009)
+        AddGlobalVariable = 71, AddJsVariable = 72, AssertHttpResponseStatusCodeContains = 73,
+        AssertHttpResponseStatusCodeNotContains = 74, AssertIfCheckpointFinished = 75,
+        AssertIfHttpResponseHeaderExists = 76, AssertIfHttpResponseHeaderNotExists = 77, DetectChallenge = 78,
+        Load = 79, LoadVerb = 80, OpenWhileBeginVerb = 81, Snapshot = 82, StoreInVariable = 83,
+        VerifyHttpResponseHeaderExists = 84, VerifyHttpResponseHeaderNotExists = 85,
+        VerifyHttpResponseStatusCodeContains = 86, VerifyHttpResponseStatusCodeNotContains = 87, WebSocketAssert = 88,
+        WebSocketAssertData = 89, WebSocketAssertDataNot = 90, WebSocketAssertNot = 91, WebSocketPing = 92,
+        WebSocketSend = 93, WebSocketSendWaitResponse = 94
     }
 }

@@ -12,5 +12,16 @@ namespace MivoRia.Common.Interfaces.Core
         {
             log.Exception(ex, options, loggerLevel, msg);
         }
+
+        /// <summary>The exception (and message) at Warn or Info level, as the Hawk synthetic library (009) writes them.</summary>
+        public static void Warn(this ILogger log, Exception ex, string msg = null, params object[] args)
+        {
+            log.Exception(ex, LoggerOptions.None, LoggerLevel.Warn, msg, args);
+        }
+
+        public static void Info(this ILogger log, Exception ex, string msg = null, params object[] args)
+        {
+            log.Exception(ex, LoggerOptions.None, LoggerLevel.Info, msg, args);
+        }
     }
 }

@@ -43,6 +43,11 @@ namespace MivoRia.Common.Server.Monitor
         public static string MachineName => Environment.MachineName;
         public static long MemoryCapacityBytes => _memoryCapacityBytes;
         public static string OSName => _osName;
+        public static string OSVersion => Environment.OSVersion.VersionString;
+        /// <summary>Service pack of the operating system (Windows keeps it in the version's revision parts; 0 elsewhere).</summary>
+        public static int ServicePackMajorVersion => Environment.OSVersion.Version.MajorRevision;
+        public static int ServicePackMinorVersion => Environment.OSVersion.Version.MinorRevision;
+        public static string NetFramworkVersion => System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription;
         public static int ProcessorCount => _processorCount;
         public static DateTime StartupTimeUtc => _startupTimeUtc;
 

@@ -206,7 +206,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             return (lValue);
         }
 
-        public static string GetTimingString(int timingMSec, bool displayAsSeconds)
+        public static string GetTimingString(int timingMSec, bool displayAsSeconds = false)
         {
             return (GetTimingString(timingMSec, displayAsSeconds, true));
         }

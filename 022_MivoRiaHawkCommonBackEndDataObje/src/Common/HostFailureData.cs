@@ -170,7 +170,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             // Entries read are added into the existing dictionary, whose earlier contents are not
             // cleared here. The end-of-record marker has to be read after the dictionary, matching
             // the order Write uses.
-            MivoRia.Common.Core.IO.BinaryFileUtility.ReadDictionary(reader, ref _dictionaryHosts);
+            MivoRia.Common.Core.IO.BinaryFileUtility.ReadDictionary1(reader, ref _dictionaryHosts);
             MivoRia.Common.Core.IO.BinaryFileUtility.ReadEndOfRecord(reader);
         }
 
@@ -234,7 +234,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             byte count = MivoRia.Common.Core.Randomize.RandomizeUtility.RandomByte(parameters, RandomizeCountHosts);
             for (int loop = 0; loop < count; ++loop)
             {
-                CPCore.Data.URL.UrlCompact domain = new CPCore.Data.URL.UrlCompact();
+                UrlCompact domain = new UrlCompact();
                 domain.Randomize(parameters);
 
                 HostFailureDataItem hostData = new HostFailureDataItem(domain);
@@ -336,10 +336,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                 return;
             }
 
-            CPCore.Data.URL.UrlCompact domain = metric.Domain;
+            UrlCompact domain = metric.Domain;
             if (domain == null)
             {
-                domain = new CPCore.Data.URL.UrlCompact();
+                domain = new UrlCompact();
                 // With no domain on the metric, the scheme and authority of the URL is parsed as a
                 // fallback. If that parse fails, the metric is dropped and no host is recorded.
                 if (!domain.Parse(metric.UrlCompactObject.SchemeAuthority))
@@ -355,7 +355,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             }
         }
 
-        private void Update(CPCore.Data.URL.UrlCompact domain, MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeWaterfallMetric metric, bool ignoreCheck = false)
+        private void Update(UrlCompact domain, MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeWaterfallMetric metric, bool ignoreCheck = false)
         {
             if (!ignoreCheck && !MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeWaterfallMetric.IsErrorNonCancelled(metric))
             {

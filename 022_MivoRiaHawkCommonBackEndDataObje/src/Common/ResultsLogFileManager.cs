@@ -869,7 +869,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					// added here, so the directory name is expected to end in one or the folder
 					// name to carry it.
 					String directoryName = _dirName + subLoggerFolder;
-					logFile = new ResultsLogFile(machineId, subLoggerId, directoryName, _interval, instantaneousData: false, UseTempExtensionWhenWriting);
+					logFile = new ResultsLogFile(machineId, subLoggerId, directoryName, _interval, isInstantaneous: false, UseTempExtensionWhenWriting);
 					_dictionaryLogFiles.Add((machineId, subLoggerId), logFile);
 				}
 			}
@@ -882,7 +882,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					String directoryName = _dirName;
 					// Instantaneous files live in the base directory, not in a sub-logger folder,
 					// and are keyed by machine id only.
-					logFile = new ResultsLogFile(machineId, subLoggerId: 0, directoryName, _interval, instantaneousData: true, UseTempExtensionWhenWriting);
+					logFile = new ResultsLogFile(machineId, subLoggerId: 0, directoryName, _interval, isInstantaneous: true, UseTempExtensionWhenWriting);
 					_dictionaryInstantaneousLogFiles[machineId] = logFile;
 				}
 			}
@@ -901,16 +901,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			{
 				// metric based on partitionId, wall-clock-time switch !
 				String rollupMetric = TimeIntervalPartitionKey + (isTooLarge ? TimeIntervalSuffixTooBig : String.Empty);
-				_timeIntervalMetricJob.AddMetric(rollupMetric, utcNow, results.PartitionId, success, contentLength, timeTaken: false,
-					description: null, columnName: TimeIntervalColumnNamePartition, columnDescription: TimeIntervalMonitorPartitionDescription);
+				_timeIntervalMetricJob.AddMetric(rollupMetric, utcNow, results.PartitionId, success, contentLength, consoleOutput: false,
+					description: null, path: TimeIntervalColumnNamePartition, pathType: TimeIntervalMonitorPartitionDescription);
 
 				// After a partition reset the same bytes are also credited to the new partition
 				// id, mirroring the update record written to the file.
 				if (0 < newPartitionId)
 				{
 					// also count this metric under the new partition-id
-					_timeIntervalMetricJob.AddMetric(rollupMetric, utcNow, newPartitionId, success, contentLength, timeTaken: false,
-						description: null, columnName: TimeIntervalColumnNamePartition, columnDescription: null);
+					_timeIntervalMetricJob.AddMetric(rollupMetric, utcNow, newPartitionId, success, contentLength, consoleOutput: false,
+						description: null, path: TimeIntervalColumnNamePartition, pathType: null);
 				}
 
 				AvailableMonitorType monitorType = results.MonitorTypeValue;
@@ -920,9 +920,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 				Int32 locationId = locationBySynthetic ? results.SyntheticLocationId : results.SiteId;
 				String columnName = locationBySynthetic ? TimeIntervalColumnNameSyntheticLocation : TimeIntervalColumnNameSite;
 				String rollupMonitorMetric = GetMonitorLocationKey(monitorType) + (isTooLarge ? TimeIntervalSuffixTooBig : String.Empty);
-				_timeIntervalMetricJob.AddMetric(rollupMonitorMetric, utcNow, locationId, success, contentLength, timeTaken: false,
-					description: null, columnName: columnName,
-					columnDescription: (locationBySynthetic ? TimeIntervalMonitorSyntheticDescription : TimeIntervalMonitorGlimpseDescription));
+				_timeIntervalMetricJob.AddMetric(rollupMonitorMetric, utcNow, locationId, success, contentLength, consoleOutput: false,
+					description: null, path: columnName,
+					pathType: (locationBySynthetic ? TimeIntervalMonitorSyntheticDescription : TimeIntervalMonitorGlimpseDescription));
 			}
 		}
 

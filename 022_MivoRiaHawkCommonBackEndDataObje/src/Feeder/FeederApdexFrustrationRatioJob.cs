@@ -722,7 +722,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         protected override string CreateAdditionalTableRecordsForSearchOnClick()
         {
             return MonitorParameter.CreateTableRecordsForSearchOnClick(ListMonitorParameters,
-                isOuterTRNeeded: false);
+                false);
         }
 
         /// <summary>

@@ -336,7 +336,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // Deletions are read from the change log over the same window as the changed rows,
                 // so a row changed and then deleted inside one window is sent both ways.
-                removeObjects = ChangeLogUtilityEF.GetMostRecentDeletedObjects(maxChangeDatePrevUtcPlusBuffer, utcQueryNow, AvailableObjectType.CaptureServerSyntheticPopulation, connection, l, ref latestDeletedDate, withCommit: true);
+                removeObjects = ChangeLogUtilityEF.GetMostRecentDeletedObjects(maxChangeDatePrevUtcPlusBuffer, utcQueryNow, AvailableObjectType.CaptureServerSyntheticPopulation, connection, l, ref latestDeletedDate);
                 if (removeObjects != null)
                 {
                     foreach (long removeObject in removeObjects)

@@ -21,6 +21,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         private readonly List<FeederGlimpseSonarLicenseContract> _listGlimpseSonarLicenseContracts = new List<FeederGlimpseSonarLicenseContract>();
         private readonly List<FeederBusinessLicenseContract> _listInternetWeatherContracts = new List<FeederBusinessLicenseContract>();
+        private readonly List<FeederBusinessLicenseContract> _listGlimpseSonarContracts = new List<FeederBusinessLicenseContract>();
+        private readonly List<FeederBusinessLicenseContract> _listGlimpseWebContracts = new List<FeederBusinessLicenseContract>();
 
         public int Id { get; set; }
         public int PartitionId { get; set; }
@@ -55,6 +57,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
         public bool HasFeature(AvailableFeatures feature) => 0 != (SettingsBitFlags & (long)feature);
+
+        /// <summary>Endpoint (Sonar) site types take Sonar contracts; all other site types take web contracts.</summary>
+        public static bool IsSonarSiteType(AvailableGlimpseSiteType siteType) =>
+            siteType == AvailableGlimpseSiteType.EndpointInstantTest || siteType == AvailableGlimpseSiteType.EndpointScheduledTest || siteType == AvailableGlimpseSiteType.EndpointDesktopApp;
+
+        /// <summary>Adds a Glimpse business-licence contract with its package (Sonar or web).</summary>
+        public bool AddGlimpseBusinessLicenseContract(bool isSonar, EF.BusinessLicenseContract record, EF.GlimpseSitePackage package)
+        {
+            if (record == null) return false;
+            (isSonar ? _listGlimpseSonarContracts : _listGlimpseWebContracts).Add(new FeederBusinessLicenseContract(record, package));
+            return true;
+        }
+
+        /// <summary>The package of the first active contract of the site's kind (Sonar or web) that runs at utcNow; null if none.</summary>
+        public FeederGlimpseSitePackage LookupActiveContract(DateTime utcNow, FeederGlimpseSite site)
+        {
+            var contracts = site != null && IsSonarSiteType(site.GlimpseSiteType) ? _listGlimpseSonarContracts : _listGlimpseWebContracts;
+            foreach (var contract in contracts)
+            {
+                if (contract.IsActive && contract.Package != null && contract.IsMatch(utcNow)) return contract.Package;
+            }
+            return null;
+        }
 
         public bool AddGlimpseSonarLicenseContract(EF.GlimpseSonarLicenseContract record, EF.GlimpseSitePackage package)
         {

@@ -77,7 +77,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		public override FeederMachineJob.SendToMachineFlags ApplicationToReceiveFeed => FeederMachineJob.SendToMachineFlags.LogServersBgp;
 
 		public FeederClientAsnJob()
-			: base(allowListInExternalFeeds: false)
+			: base(false)
 		{
 			this.AllowDeletedItemFeeds = false;
 		}

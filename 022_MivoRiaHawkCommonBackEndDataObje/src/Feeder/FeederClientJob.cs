@@ -450,6 +450,36 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             timer.Stop();
         }
 
+        /// <summary>
+        /// Attaches the Glimpse business-licence contracts (live, or ended within the last 7 days) with their live packages to
+        /// the clients: Sonar contracts are those whose package is for an endpoint site type, web contracts the others.
+        /// </summary>
+        private void DoGlimpseBusinessLicenseContractQuery(bool isSonar)
+        {
+            var timer = new LoggerTimer(Log);
+            var dc = FeederUtilityEF.GetHawkDataContextEF(Connection, 60);
+            var minEndTime = timer.UtcStartTime.AddDays(-7);
+            var query =
+                from c in dc.BusinessLicenseContract
+                join p in dc.GlimpseSitePackage on c.PackageId equals p.Id
+                where (c.StatusTypeId == 0 || c.StatusTypeId == 1 && c.EndTime >= minEndTime) && p.StatusTypeId == 0 &&
+                    c.ContractTypeId == (byte)AvailableLicenseContractType.Glimpse && c.ObjectTypeId == (byte)AvailableObjectType.Client
+                orderby c.ObjectId, c.StartTime, c.EndTime, c.Id descending
+                select new { Contract = c, Package = p };
+            var dictionaryClients = new Dictionary<int, FeederClient>(_list.Count);
+            foreach (var client in _list) dictionaryClients[client.Id] = client;
+            foreach (var item in query)
+            {
+                if (FeederClient.IsSonarSiteType((AvailableGlimpseSiteType)item.Package.GlimpseSiteTypeId) == isSonar &&
+                    dictionaryClients.TryGetValue((int)item.Contract.ObjectId.GetValueOrDefault(), out var client) &&
+                    client.AddGlimpseBusinessLicenseContract(isSonar, item.Contract, item.Package))
+                {
+                    timer.Counter++;
+                }
+            }
+            timer.Stop();
+        }
+
         private void DoAssociatedSonarLicenseContractQuery()
         {
             var timer = new LoggerTimer(Log);

@@ -80,7 +80,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     {
       IsCompressed = true;
       // Countries are reloaded once every 24 hours.
-      RunFrequencySec = Constants.SECONDS_24_HOURS;
+      RunFrequencySec = Common.Constants.SECONDS_24_HOURS;
 
     }
 

@@ -254,7 +254,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 mostRecentDeletedObjects = ChangeLogUtilityEF.GetMostRecentDeletedObjects(
                     maxChangeDatePrevUtcPlusBuffer, utcQueryEnd, AvailableObjectType.DataView, connection, log,
-					ref utcCutoff, isBetweenRange: true);
+					ref utcCutoff);
                 if (mostRecentDeletedObjects != null)
                 {
                     foreach (long id in mostRecentDeletedObjects)

@@ -326,7 +326,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             if (isDelta)
             {
                 deletedItems = ChangeLogUtilityEF.GetMostRecentDeletedObjects(
-                    maxChangeDatePrevUtcPlusBuffer, utcQueryEnd, AvailableObjectType.GlimpseEvent, connection, log, maxChangeDateDeleted: ref maxChangeDateDeleted);
+                    maxChangeDatePrevUtcPlusBuffer, utcQueryEnd, AvailableObjectType.GlimpseEvent, connection, log, ref maxChangeDateDeleted);
 
                 if (deletedItems != null)
                 {

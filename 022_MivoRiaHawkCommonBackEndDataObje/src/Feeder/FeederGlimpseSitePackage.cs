@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
@@ -16,7 +17,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// limits and the storage/feature bits (AvailableGlimpseSitePackageBitFlags) a site gets. A
     /// contract whose hard limit is reached gets a package without page views.
     /// </summary>
-    public class FeederGlimpseSitePackage : BaseVersionedData, IKey, IName, IRandomize
+    public class FeederGlimpseSitePackage : BaseVersionedData, IKey, IName, IRandomize, IEquatable<FeederGlimpseSitePackage>
     {
         public const byte CurrentVersionValue = 1;
         private const int HoursPerDay = 24;
@@ -46,10 +47,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public int? FreqSecDiagnostics { get; set; }
         public bool HasHardLimitBeenReached { get; set; }
         public DateTime ChangeDate { get; set; }
+        /// <summary>The period the hard limit counts page views over: MaxPageViewsPerDay, MonthlyPageViews[month - 1] or YearlyPageViews.</summary>
+        public AvailableGlimpsePricingModel PricingModel { get; set; }
+        public long[] MonthlyPageViews { get; set; } = new long[12];
+        public long YearlyPageViews { get; set; }
 
         public override byte CurrentVersion => CurrentVersionValue;
         public object Key => Id;
         public bool HasOutageAnalyzer => 0 != (GlimpseSitePackageBitFlags & (int)AvailableGlimpseSitePackageBitFlags.OutageAnalyzer);
+        public bool HasHardLimit => 0 != (GlimpseSitePackageBitFlags & (int)AvailableGlimpseSitePackageBitFlags.HasHardLimit);
+        public bool HasProviderStorage => 0 != (GlimpseSitePackageBitFlags & (int)AvailableGlimpseSitePackageBitFlags.ProviderStorage);
+
+        public void SetHasHardLimitBeenReached(bool reached) => HasHardLimitBeenReached = reached;
 
         public FeederGlimpseSitePackage() { }
 
@@ -70,6 +79,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             FreqSecDiagnostics = row.FreqSecDiagnostics;
             HasHardLimitBeenReached = hasHardLimitBeenReached;
             ChangeDate = row.ChangeDate;
+            PricingModel = (AvailableGlimpsePricingModel)row.GlimpsePricingModelId;
+            MonthlyPageViews = new[] { row.MaxPageViewsMonthJan, row.MaxPageViewsMonthFeb, row.MaxPageViewsMonthMar, row.MaxPageViewsMonthApr, row.MaxPageViewsMonthMay, row.MaxPageViewsMonthJun,
+                row.MaxPageViewsMonthJul, row.MaxPageViewsMonthAug, row.MaxPageViewsMonthSep, row.MaxPageViewsMonthOct, row.MaxPageViewsMonthNov, row.MaxPageViewsMonthDec }.Select(v => v ?? 0L).ToArray();
+            YearlyPageViews = row.MaxPageViewsYear ?? 0L;
         }
 
         public FeederGlimpseSitePackage(FeederGlimpseSitePackage copyFrom)
@@ -123,6 +136,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             writer.Write(FreqSecDiagnostics ?? -1);
             writer.Write(HasHardLimitBeenReached);
             writer.Write(ChangeDate.Ticks);
+            writer.Write((byte)PricingModel);
+            foreach (var pageViews in MonthlyPageViews) writer.Write(pageViews);
+            writer.Write(YearlyPageViews);
         }
 
         public override void Read(BinaryReader reader)
@@ -144,7 +160,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             FreqSecDiagnostics = freqSec < 0 ? null : freqSec;
             HasHardLimitBeenReached = reader.ReadBoolean();
             ChangeDate = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
+            PricingModel = (AvailableGlimpsePricingModel)reader.ReadByte();
+            MonthlyPageViews = Enumerable.Range(0, 12).Select(_ => reader.ReadInt64()).ToArray();
+            YearlyPageViews = reader.ReadInt64();
         }
+
+        /// <summary>Equal when every stored field is equal (compared through the binary form).</summary>
+        public bool Equals(FeederGlimpseSitePackage other)
+        {
+            if (other == null) return false;
+            if (ReferenceEquals(this, other)) return true;
+            using var a = new MemoryStream();
+            using var b = new MemoryStream();
+            Write(new BinaryWriter(a));
+            other.Write(new BinaryWriter(b));
+            return a.ToArray().AsSpan().SequenceEqual(b.ToArray());
+        }
+
+        public override bool Equals(object obj) => Equals(obj as FeederGlimpseSitePackage);
+
+        public override int GetHashCode() => Id;
 
         public override string GetMonitorContent(MonitorFormat format)
         {

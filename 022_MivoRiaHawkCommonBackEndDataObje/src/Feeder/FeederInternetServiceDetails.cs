@@ -166,26 +166,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			// the BSON body.
 			base.Write (writer);	// Write the version information
 
-			JsonObject.WriteBson(this, writer, monitor: true, estimatedSize: 4);
+			JsonObject.WriteBson(this, writer, capacityHint: 4);
 		}
 
 		public override void Read(BinaryReader reader)
 		{
 			base.Read(reader);		// Read the version information
 
-			JsonObject.ReadBson(this, reader, monitor: true);
+			JsonObject.ReadBson(this, reader);
 		}
 
 		public override void Write(IDictionary<string, JsonObject> writer)
 		{
-			SerializationLinker<FeederInternetServiceDetails>.SerializeJson(this, writer, context: null, shouldPivot: false);
+			SerializationLinker<FeederInternetServiceDetails>.SerializeJson(this, writer, context: null);
 		}
 
 		public override void Read(IDictionary<string, JsonObject> reader)
 		{
 			FeederInternetServiceDetails feederInternetServiceDetails = this;
 
-			SerializationLinker<FeederInternetServiceDetails>.DeserializeJson(reader, ref feederInternetServiceDetails, context: null, shouldPivot: false);
+			SerializationLinker<FeederInternetServiceDetails>.DeserializeJson(reader, ref feederInternetServiceDetails, context: null);
 		}
 
 		#endregion // Overridden Methods

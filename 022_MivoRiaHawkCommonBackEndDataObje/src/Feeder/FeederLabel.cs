@@ -238,7 +238,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       {
          base.Write(writer);
          // The key id is passed as the property id to the byte-keyed BSON writer.
-         JsonObject.WriteByteBson(this, writer, propertyId: ByteKeyLabelKeyId);
+         JsonObject.WriteByteBson(this, writer);
       }
 
       public void Read(IDictionary<byte, JsonObject> reader)

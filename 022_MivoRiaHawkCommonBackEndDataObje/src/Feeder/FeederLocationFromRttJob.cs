@@ -101,7 +101,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// Ctor.
         /// </summary>
         public FeederLocationFromRttJob() :
-            base(writeToTable: false)
+            base(false)
         {
             // The base description is extended rather than replaced, so the base help text is
             // still shown.
@@ -256,11 +256,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         protected override string CreateAdditionalTableRecordsForSearchOnClick()
         {
             return MonitorParameter.CreateTableRecordForSearchOnClick(
-                name: MonitorParameterIpAddress, 
-                displayName: "IP-Address",
-                type: MonitorParameter.DataType.Text, 
-                defaultVal: null, 
-                tableCol: 0);
+                MonitorParameterIpAddress, 
+                "IP-Address",
+                MonitorParameter.DataType.Text, 
+                null, 
+                0);
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             switch (Version)
             {
                 case 2:
-                    JsonObject.WriteBson(this, writer, compress: true, version: Version);
+                    JsonObject.WriteBson(this, writer);
                     break;
                 default:
                     writer.Write(_id);
@@ -143,7 +143,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             switch (Version)
             {
                 case 2:
-                    JsonObject.ReadBson(this, reader, raw: true);
+                    JsonObject.ReadBson(this, reader);
                     break;
                 default:
                     _id = reader.ReadInt32();

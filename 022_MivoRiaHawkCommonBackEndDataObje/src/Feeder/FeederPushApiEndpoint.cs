@@ -642,7 +642,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // The length prefix lets a reader skip or bound the BSON block. ReadBson is called
                 // with readLengthPrefix true to match.
-                JsonObject.WriteBson(this, writer, writeLengthPrefix: true, fieldCount: 4);
+                JsonObject.WriteBson(this, writer, capacityHint: 4);
                 return;
             }
 
@@ -699,7 +699,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // emits them.
             if (3 < version)
             {
-                JsonObject.ReadBson(this, reader, readLengthPrefix: true);
+                JsonObject.ReadBson(this, reader);
                 return;
             }
 

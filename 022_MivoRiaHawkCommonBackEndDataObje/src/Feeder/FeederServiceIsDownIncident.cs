@@ -204,7 +204,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			html.Tr().Td($"Components-To-InternetServicesUsed (count={value.Count})").Td();
 			foreach (var keyValue in value)
 			{
-				var serviceAnchors = keyValue.Value.Select(serviceId => MonitorQuerySingleton.GetMonitorAnchor(internetServiceJob, serviceId, DataViewDimensionHelper.GetInternetServiceIdOrFullText(serviceId, enableLinks: true)));
+				var serviceAnchors = keyValue.Value.Select(serviceId => MonitorQuerySingleton.GetMonitorAnchor(internetServiceJob, serviceId, DataViewDimensionHelper.GetInternetServiceIdOrFullText(serviceId, true)));
 				var serviceAnchorsString = string.Join("<br/>", serviceAnchors);
 				html.TableKeyValueRecord(keyValue.Key, serviceAnchorsString);
 			}

@@ -68,7 +68,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         Dictionary<ValueTuple<DateTime, short>, List<FeederServiceIsDownIncident>> _internetServiceIncidentLookup = new Dictionary<ValueTuple<DateTime, short>, List<FeederServiceIsDownIncident>>();
         DateTime _lastDictUpdate;
 
-        public FeederServiceIsDownIncidentJob() : base(foreProcess: false) {
+        public FeederServiceIsDownIncidentJob() : base(false) {
             ObjectType = AvailableObjectType.ServiceIsDownIncident;
             UseConnectionWithDictionary = true;
         }

@@ -2124,7 +2124,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			}
 
 			RestrictedIPData restrictedIPData = new RestrictedIPData();
-			bool result = restrictedIPData.Parse(data, parseIpAddresses: true);
+			bool result = restrictedIPData.Parse(data);
 
 			if (result)
 			{

@@ -587,7 +587,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             if (feederScheduleJob != null)
             {
                 dictionaryTestFolderIds.Clear();
-                testSchedule = feederScheduleJob.GetSchedule(productId, testFolderId, test.TestScheduleId, isTest: true, ref isMissingSomething, ref useParent, dictionaryTestFolderIds);
+                testSchedule = feederScheduleJob.GetSchedule(productId, testFolderId, test.TestScheduleId, isTestSchedule: true, ref isMissingSomething, ref useParent, dictionaryTestFolderIds);
 
                 // The missing flag is reset, so a break in the test-schedule chain does not stop
                 // the maintenance-schedule lookup.
@@ -596,7 +596,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 maintenanceSchedule = feederScheduleJob.GetSchedule(productId,
                                                                     testFolderId,
                                                                     test.MaintenanceScheduleId,
-                                                                    isTest: false,
+                                                                    isTestSchedule: false,
                                                                     ref isMissingSomething,
                                                                     ref useParentMaintenance,
                                                                     dictionaryTestFolderIds);
@@ -1375,7 +1375,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             var isDelta = CurrentIsDelta;
             var log = Log;
-            var loggerTimer = new LoggerTimer(log, suffix: "(" + (isDelta ? "delta" : "full") + ")");
+            var loggerTimer = new LoggerTimer(log, "(" + (isDelta ? "delta" : "full") + ")");
             FeederTestFlyweight entry;
             var connection = Connection;
             // The context is created with a 300 passed alongside the connection; no other timeout

@@ -1341,7 +1341,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       }
 
       // Pre-size the dictionary based on the previous number of entries.
-      var dictionaryTestFolderParentToTestFolderIds = new Dictionary<int, IList<int>>(Math.Max(MivoRia.Common.Core.Utility.Constants.Capacity1001, 1 + (2 * cntCapacity)));
+      var dictionaryTestFolderParentToTestFolderIds = new Dictionary<int, IList<int>>(Math.Max(Common.Constants.Capacity1001, 1 + (2 * cntCapacity)));
 
       IList<int> listTestFolderChildrenIds;
       FeederTestFolder temp;

@@ -136,13 +136,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		public override void Write(System.IO.BinaryWriter writer)
 		{
 			base.Write(writer);
-			JsonObject.WriteBson(this, writer, includeDeclaredPropertiesOnly: true);
+			JsonObject.WriteBson(this, writer);
 		}
 
 		public override void Read(System.IO.BinaryReader reader)
 		{
 			base.Read(reader);
-			JsonObject.ReadBson(this, reader, includeDeclaredPropertiesOnly: true);
+			JsonObject.ReadBson(this, reader);
 		}
 
 		/// <summary>

@@ -19,6 +19,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         NotAuth = 9,
         NotZone = 10,
         Timeout = 254,
-        Unknown = 255
+        Unknown = 255,
+        // names used by the Hawk synthetic library (009)
+        FORMERR = FormErr, NOERROR = NoError, NONE = NoError, NOTAUTH = NotAuth, NOTIMP = NotImp, NOTIMPL = NotImp,
+        NOTZONE = NotZone, NXDOMAIN = NxDomain, NXRRSET = NxRrSet, REFUSED = Refused, SERVFAIL = ServFail,
+        TIMEOUT = Timeout, YXDOMAIN = YxDomain, YXRRSET = YxRrSet
     }
 }

@@ -88,10 +88,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 		public string MonitorName => "glimpse-endpoint-bandwidth-runs";
 
 		private GlimpseEndpointBandwidthRunsDictionaryJob() : base(
-			CacheFileVersion : CurrentCacheFileVersion,
-			CacheFileName : CacheFileName,
-			StoragePath : FileUtility.DirectoryCache,
-			fLog : true)
+			CurrentCacheFileVersion,
+			CacheFileName,
+			FileUtility.DirectoryCache,
+			true)
 		{
 			// The cache file is stored gzip-compressed, which matches the .gz name of
 			// CacheFileName.
@@ -202,11 +202,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 				.Hr()
 				.Append(MonitorParameter.CreateScriptForSearchOnClick(
 					this,
-					fIncludeFooter: true))
+					true))
 				.Append(MonitorParameter.CreateTableRecordForSearchOnClick(
 					ListMonitorParameters,
-					teaxtSearchVariableName: null,
-					fIncludeFooter: true))
+					null,
+					true))
 				.Hr();
 
 			// A positive group id lists that group's records; otherwise, when there is data, a
@@ -230,7 +230,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 						"Sonar-Group",
 						MonitorQuerySingleton.GetMonitorAnchor(
 							FeederGlimpseSonarGroupJob.Instance,
-							idData : sonarGroupId))
+							id: sonarGroupId))
 					.TableKeyValueRecord(
 						"Records",
 						MonitorQuerySingleton.GetMonitorHeaderContentFooterPivoted(monitorFormat,

@@ -486,7 +486,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     break;
                 case AvailablePartitionTestReportMetricType.EndpointThroughputCount:
                     // Each record adds one to the count.
-                    result = GlimpseDetailsRecord.IncrementCounterMeasurement(measurement, is_reset: true, helperData: helperData);
+                    result = GlimpseDetailsRecord.IncrementCounterMeasurement(measurement, flag: true, helperData: helperData);
                     break;
             }
 
@@ -495,7 +495,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
         public object GetDimensionKey(FeederAlertGroupItemFilter filter, FeederAlertGroupItemFilter.GenerateObjectDelegate delGenerateObject)
         {
-            return DetailsRecord?.GetDimensionKey(filter, delGenerateObject, includeErrorCodeValue:false);
+            return DetailsRecord?.GetDimensionKey(filter, delGenerateObject, false);
         }
 
         /// <summary>

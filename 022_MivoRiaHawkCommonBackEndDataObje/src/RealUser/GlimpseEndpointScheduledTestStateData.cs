@@ -122,10 +122,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             SyntheticUtility.ConvertMonitorTypeBitFlagsToNumericArray(SyntheticUtility.MonitorTypeBitFlagsRealUserAnyEndpoint));
 
         private static readonly RandomizeParameter RandomizeIsLocationTargeted = new BooleanRandomizeParameter(RandomizeIsLocationTargetedKey,
-            chancePercent: 25);
+            25);
 
         private static readonly RandomizeParameter RandomizeIsOrc2 = new BooleanRandomizeParameter(RandomizeIsOrc2Key,
-            chancePercent: 25);
+            25);
 
         /// <summary>
         /// RandomizeParameter used by <see cref="Randomize"/> to control the range of 

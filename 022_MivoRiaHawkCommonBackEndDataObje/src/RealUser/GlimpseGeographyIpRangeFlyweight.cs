@@ -92,7 +92,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 case AvailableLightCustomReportNonDateKey.Domain:
                     return data?.DomainId ?? 0;
                 case AvailableLightCustomReportNonDateKey.ISP:
-                case AvailableLightCustomReportNonDateKey.Isp:
                     return data?.IspId ?? 0;
                 case AvailableLightCustomReportNonDateKey.Organization:
                     return data?.OrganizationId ?? 0;

@@ -1215,7 +1215,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting {
                 _topErrors = RandomizeUtility.RandomByte(parameters, RandomizeTopErrors);
                 if (2 < version) {
                     RandomizeUtility.RandomizeList(ref _listFilters,
-                        RandomizeUtility.RandomByte(parameters, RandomizeCountFilters), minimumTwo: true);
+                        Math.Max(2, (int)RandomizeUtility.RandomByte(parameters, RandomizeCountFilters)));
                     if (3 < version) {
                         _objectType = (AvailableObjectType)RandomizeUtility.RandomByte(parameters, RandomizeObjectTypeId);
                         if (4 < version) {

@@ -20,7 +20,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
     /// Report flyweight for a <c>feeder test</c> where <c>is_active</c> = 1.
     /// </summary>
     [DataContract]
-    public class ReportFeederTestFlyweight : FeederTestFlyweight, IEquatable<ReportFeederTestFlyweight>, IComparable<ReportFeederTestFlyweight>
+    public class ReportFeederTestFlyweight : FeederTestFlyweight, IEquatable<ReportFeederTestFlyweight>, IComparable<ReportFeederTestFlyweight>, IFeederTest
     {
         private const string ClassName = "ReportFeederTestFlyweight";
 

@@ -668,18 +668,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     if (queue != null)
                     {
                         // We enqueue an instance of the immutable, shared, org+test-specific SyntheticNodeTest in the TestQueue for FEO Test.
-                        var      instance      = ScheduleServerFeederTestJob.GetSyntheticNodeTest(utcNow: utcNow,
-                                                                      serverTest: serverTest,
-                                                                      testChangeDateUtc: utcNow,
-                                                                      cachedDate: DateTime.MinValue,
-                                                                      machType: default(byte8),
-                                                                      synLocId: nodeId,
-                                                                   monitorType: null,
-                                               geographyCityIdFromLocationSet: cityId,
-                                        internetServiceProviderIdFromLocationSet: ispId,
-                                                     shouldBeRandomizedOverTime: false,
-                                         shouldAdjustCountdownImmediatelyToZero: true,
-                                                   syntheticNetworkTypeOverride: default(AvailableSyntheticNetworkType?));
+                        var      instance      = ScheduleServerFeederTestJob.GetSyntheticNodeTest(utcNow,
+                                                                      serverTest,
+                                                                      utcNow,
+                                                                      DateTime.MinValue,
+                                                                      default(byte8),
+                                                                      nodeId,
+                                                                   null,
+                                               cityId,
+                                        ispId,
+                                                     false,
+                                         true,
+                                                   default(AvailableSyntheticNetworkType?));
 
                         // Adding the FEO bit on top of the test's other monitor-type flags marks
                         // this queued instance as a FEO run.

@@ -1233,7 +1233,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
         public void Clear()
         {
-            _configurationData.Clear( keepHardware:  true);
+            _configurationData.Clear(all: false);
             _lastChangeDateUtc  = DateTime.MinValue;
             _listHealthData.Clear();
             _machineName        = null;

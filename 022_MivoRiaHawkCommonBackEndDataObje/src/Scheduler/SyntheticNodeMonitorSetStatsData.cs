@@ -402,7 +402,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 						{
 							// Keys use the same minute-precision UTC format that the JSON Write
 							// emits.
-							DateTime key = DateTimeUtility.ConvertStringToDateTimeUtc(item.Key, ensureSeconds: false);
+							DateTime key = DateTimeUtility.ConvertStringToDateTimeUtc(item.Key);
 							DictionaryTimestampToUniqueTests[key] = (int)item.Value.IntegerObject;
 						}
 					}

@@ -199,10 +199,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// _maxStats affect only the trimming in GetMostRecentStats.
         /// </summary>
         protected TestQueueSlippageNotificationJob() : base(
-            currentFileVersion: CurrentFileVersion,
-            cacheFilename: CacheFileName,
-            cacheDirectory: FileUtility.DirectoryCache,
-            maxSize: _maxStats)
+            CurrentFileVersion,
+            CacheFileName,
+            FileUtility.DirectoryCache,
+            _maxStats)
         {
             _maxReductionPercentage = this.MaxListSizeReductionPercentage;
         }
@@ -692,14 +692,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                         sb.Append(stats.GetMonitorHeader(monitorFormat));
                         sb.Append(stats.GetMonitorContent(
                             monitorFormat,
-                            headerOnly: false,
-                            footerOnly: !hideTestIds,
-                            filterSyntheticLocationId: syntheticLocationId,
-                            filterMonitorTypeId: monitorTypeId,
-                            hasHtml: out bool hasHtml,
-                            includeTestIds: true,
-                            showSourceArray: false,
-                            filterExpr: filterExpr));
+                            false,
+                            !hideTestIds,
+                            syntheticLocationId,
+                            monitorTypeId,
+                            out bool hasHtml,
+                            true,
+                            false,
+                            filterExpr));
                         sb.Append(stats.GetMonitorFooter(monitorFormat));
                     }
                 }
@@ -725,7 +725,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                             {
                                 outputHeaderAndFooter = true;
                                 sb.Hr();
-                                sb.Append(query.GetMonitorHeader(monitorFormat, summaryOnly: false, tableOnly: viewSingleTable));
+                                sb.Append(query.GetMonitorHeader(monitorFormat, false, viewSingleTable));
                                 outputFooter = query.GetMonitorFooter(monitorFormat);
                             }
 
@@ -733,14 +733,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                         }
                         sb.Append(stats.GetMonitorContent(
                             monitorFormat,
-                            headerOnly: false,
-                            footerOnly: false,
-                            filterSyntheticLocationId: syntheticLocationId,
-                            filterMonitorTypeId: monitorTypeId,
-                            hasHtml: out bool hasHtml,
-                            includeTestIds: true,
-                            showSourceArray: viewSingleTable,
-                            filterExpr: filterExpr));
+                            false,
+                            false,
+                            syntheticLocationId,
+                            monitorTypeId,
+                            out bool hasHtml,
+                            true,
+                            viewSingleTable,
+                            filterExpr));
                         if (!viewSingleTable)
                         {
                             sb.Append(stats.GetMonitorFooter(monitorFormat));
@@ -800,8 +800,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 }
                 sb.Append(kv.ToString());
                 responseContext.SetContentType(
-                    mediaType: "application/json",
-                    charset: "utf-8");
+                    "application/json",
+                    "utf-8");
             }
             return sb.ToString();
         }
@@ -827,10 +827,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             // One job per thread. Unsent e-mails are kept in EmailCacheFileName. The pool is
             // started before base initialization runs.
             _emailJobPool = new EmailJobPool(
-                emailHost: EmailUtility.Host,
-                emailPort: EmailUtility.Port,
-                maxJobsPerThread: 1,
-                cacheFile: EmailCacheFileName);
+                EmailUtility.Host,
+                EmailUtility.Port,
+                1,
+                EmailCacheFileName);
             _emailJobPool.Log = Log;
             _emailJobPool.Start();
             base.Initialize();
@@ -1081,16 +1081,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             sbHtml.Append(statsAgg.GetMonitorHeader(monitorFormat));
             sbHtml.Append(statsAgg.GetMonitorContent(
                 monitorFormat,
-                headerOnly: true,
-                footerOnly: false,
-                filterSyntheticLocationId: default(short?),
-                filterMonitorTypeId: default(byte?),
-                hasHtml: out bool hasHtml,
-                includeTestIds: false,
-                showSourceArray: false,
-                filterExpr: null));
+                true,
+                false,
+                default(short?),
+                default(byte?),
+                out bool hasHtml,
+                false,
+                false,
+                null));
             sbHtml.BodyEndHtmlEnd();
-            var message = new EmailMessage(from: _emailFrom, to: string.Join(";", _emailTo), subject: subject, message: sbHtml.ToString(), isHtml: true);
+            var message = new EmailMessage(_emailFrom, string.Join(";", _emailTo), subject, sbHtml.ToString(), true);
             // The CSV attachment is built only when the HTML part had content. Its file name
             // carries the hour start.
             if (hasHtml)
@@ -1099,21 +1099,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 sbCsv.Append(statsAgg.GetMonitorHeader(monitorFormat));
                 sbCsv.Append(statsAgg.GetMonitorContent(
                     monitorFormat,
-                    headerOnly: true,
-                    footerOnly: true,
-                    filterSyntheticLocationId: default(short?),
-                    filterMonitorTypeId: default(byte?),
-                    hasHtml: out hasHtml,
-                    includeTestIds: true,
-                    showSourceArray: false,
-                    filterExpr: null));
+                    true,
+                    true,
+                    default(short?),
+                    default(byte?),
+                    out hasHtml,
+                    true,
+                    false,
+                    null));
                 sbCsv.Append(statsAgg.GetMonitorFooter(monitorFormat));
                 message.AddAttachment(new EmailMessageAttachment(
-                    filename: string.Format(CultureInfo.InvariantCulture,
+                    string.Format(CultureInfo.InvariantCulture,
                         "scheduleserver_slippage_details_{0}.csv",
                         DateTimeUtility.GetString(statsAgg.TimeIntervalUtc, DateTimeUtility.Format.YYYYMMDDHHMISS)),
-                    mediaType: "text/csv",
-                    content: sbCsv.ToString()));
+                    "text/csv",
+                    sbCsv.ToString()));
             }
             _emailJobPool.Send(message);
         }
@@ -1136,7 +1136,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     _utcLastAlert = _utcNow;
                     var logger = Log as Logger;
                     var subject = logger.GetEmailSubject("INFO: ", "Node Slippage Alert");
-                    var email = new EmailMessage(from: _emailFrom, to: string.Join(";", _emailTo), subject: subject, message: message, isHtml: true);
+                    var email = new EmailMessage(_emailFrom, string.Join(";", _emailTo), subject, message, true);
                     email.Priority = MailPriority.High;
                     _emailJobPool.Send(email);
                 }

@@ -140,7 +140,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// the source untouched. skipInsight leaves the custom elements null, while the version and
         /// both hashes are always copied.
         /// </summary>
-        protected DebugOnErrorBaseSyntheticNodeTestResultsData(DebugOnErrorBaseSyntheticNodeTestResultsData copyFrom, bool skipTriggeredAlertGroupItems, bool skipInsight = false) : base(copyFrom, skipTriggeredAlertGroupItems, applySyntheticNodeMachineName: true)
+        protected DebugOnErrorBaseSyntheticNodeTestResultsData(DebugOnErrorBaseSyntheticNodeTestResultsData copyFrom, bool skipTriggeredAlertGroupItems, bool skipInsight = false) : base(copyFrom, skipTriggeredAlertGroupItems)
         {
             _versionDebugOnErrorBaseSN = copyFrom._versionDebugOnErrorBaseSN;
 

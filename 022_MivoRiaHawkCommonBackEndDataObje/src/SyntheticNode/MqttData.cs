@@ -429,7 +429,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			writer.WriteNextField(_publishTimeMSec.HasValue ? PublishTimeMSecNormalized.Value.ToString(CultureInfo.InvariantCulture) : string.Empty);
 			writer.WriteNextField(_publishSize.HasValue ? _publishSize.Value.ToString(CultureInfo.InvariantCulture) : string.Empty);
 			writer.WriteNextField(_subscribeSize.HasValue ? _subscribeSize.Value.ToString(CultureInfo.InvariantCulture) : string.Empty);
-			writer.WriteNextField(_subscribeTimeMSec.HasValue ? SubscribeTimeMSecNormalized.Value.ToString(CultureInfo.InvariantCulture) : string.Empty, last: true);
+			writer.WriteNextField(_subscribeTimeMSec.HasValue ? SubscribeTimeMSecNormalized.Value.ToString(CultureInfo.InvariantCulture) : string.Empty, true);
 		}
 
 		public override string GetMonitorHeaderAdditional(MonitorFormat format)
@@ -445,8 +445,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// A missing time is shown as zero through GetValueOrDefault. A size shows only when it
 			// is above zero, formatted with group separators, and otherwise becomes a non-breaking
 			// space so the cell keeps its place.
-			return new HtmlWriter().Append(base.GetMonitorContentAdditional(format)).Td(MivoRia.Hawk.Common.BackEndDataObjects.Common.BaseWaterfallMetric.GetTimingString(_publishTimeMSec.GetValueOrDefault(), compactForm: false, includeUnitsForMsec: false) ?? "&nbsp;", "right").Td((0 < _publishSize.GetValueOrDefault()) ? string.Format(CultureInfo.InvariantCulture, "{0:n0}", _publishSize.Value) : "&nbsp;", "right")
-				.Td(MivoRia.Hawk.Common.BackEndDataObjects.Common.BaseWaterfallMetric.GetTimingString(_subscribeTimeMSec.GetValueOrDefault(), compactForm: false, includeUnitsForMsec: false) ?? "&nbsp;", "right")
+			return new HtmlWriter().Append(base.GetMonitorContentAdditional(format)).Td(MivoRia.Hawk.Common.BackEndDataObjects.Common.BaseWaterfallMetric.GetTimingString(_publishTimeMSec.GetValueOrDefault(), false, false) ?? "&nbsp;", "right").Td((0 < _publishSize.GetValueOrDefault()) ? string.Format(CultureInfo.InvariantCulture, "{0:n0}", _publishSize.Value) : "&nbsp;", "right")
+				.Td(MivoRia.Hawk.Common.BackEndDataObjects.Common.BaseWaterfallMetric.GetTimingString(_subscribeTimeMSec.GetValueOrDefault(), false, false) ?? "&nbsp;", "right")
 				.Td((0 < _subscribeSize.GetValueOrDefault()) ? string.Format(CultureInfo.InvariantCulture, "{0:n0}", _subscribeSize.Value) : "&nbsp;", "right")
 				.ToString();
 		}

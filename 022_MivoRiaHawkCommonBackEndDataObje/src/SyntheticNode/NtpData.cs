@@ -54,7 +54,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		static readonly RandomizeParameter RandomizeHost = new EnglishStringRandomizeParameter(RandomizeHostKey,
 			RandomizeStringCase.LowerCamelCase,
-			minimumLength: 5, maximumLength: 12);
+			5, 12);
 
 		static readonly RandomizeParameter RandomizeDnsTimeMSec = new RandomizeParameter(RandomizeDnsTimeMSecKey, 1, 1000);
 		static readonly RandomizeParameter RandomizeErrorCode = new RandomizeParameter(RandomizeErrorCodeKey,

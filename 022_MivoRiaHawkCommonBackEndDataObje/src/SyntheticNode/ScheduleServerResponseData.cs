@@ -18,6 +18,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using MivoRia.Hawk.Common.BackEndDataObjects.DataContract.SyntheticNode;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
     using ProtoBuf;
+    using SerializationContext = MivoRia.Common.Core.IO.SerializationContext;
 
     /// <summary>
     /// Used by the scheduler to send a response to the scheduler.
@@ -28,6 +29,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     [CPDataContract(38)]
     public class ScheduleServerResponseData : BaseVersionedData, ICloneable, IEquatable<ScheduleServerResponseData>, IJsonReaderWriter, IRandomize
     {
+        // Versions: 2 adds the global variables, 3 the instantaneous flag, 4 the group number.
+        private const byte VersionV1 = 1, VersionV2 = 2, VersionV3 = 3, VersionV4 = 4;
+
         public const byte CurrentVersionValue = VersionV4;
 
         public const string ClassName = "ScheduleServerResponseData";

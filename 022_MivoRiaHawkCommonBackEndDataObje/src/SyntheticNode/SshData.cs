@@ -1126,15 +1126,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
    var writer = new HtmlWriter();
    writer.Tr().Td(HtmlUtility.Nobr(HostAddress))
     .Td(HasError ? _errorCode.ToString() : "&nbsp;")
-    .Td(BaseWaterfallMetric.GetTimingString(_dnsTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
-    .Td(BaseWaterfallMetric.GetTimingString(_connectTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
-    .Td(BaseWaterfallMetric.GetTimingString(_keyExchTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
-    .Td(BaseWaterfallMetric.GetTimingString(_authTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
-    .Td(BaseWaterfallMetric.GetTimingString(_execCommandTimeMSec ?? 0, showRenderingPattern: false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(_dnsTimeMSec, false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(_connectTimeMSec, false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(_keyExchTimeMSec, false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(_authTimeMSec, false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(_execCommandTimeMSec ?? 0, false) ?? "&nbsp;", "right")
     .Td(_execCommandResultsBytes > 0 ? string.Format(CultureInfo.InvariantCulture, "{0:n0}", _execCommandResultsBytes) : "&nbsp;", "right")
     .Td(_returnCode)
-    .Td(BaseWaterfallMetric.GetTimingString(BannerExchangeTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
-    .Td(BaseWaterfallMetric.GetTimingString(ServiceRequestExchangeTimeMSec, showRenderingPattern: false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(BannerExchangeTimeMSec, false) ?? "&nbsp;", "right")
+    .Td(BaseWaterfallMetric.GetTimingString(ServiceRequestExchangeTimeMSec, false) ?? "&nbsp;", "right")
     .TrEnd();
    return writer.ToString();
   }

@@ -70,8 +70,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         private static readonly RandomizeParameter RandomizeCountSetAddressValues = new RandomizeParameter(RandomizeCountSetAddressValuesKey, 0, 2);
         private static readonly RandomizeParameter RandomizeCountSetAsnValues = new RandomizeParameter(RandomizeCountSetAsnValuesKey, 0, 2);
         private static readonly RandomizeParameter RandomizeDnssecTimeMSec = new RandomizeParameter(RandomizeDnssecTimeMSecKey, 10, 1000);
-        private static readonly RandomizeParameter RandomizeHasDnssecTime = new BooleanRandomizeParameter(RandomizeHasDnssecTimeKey, percentageOfTrue: 20);
-        private static readonly RandomizeParameter RandomizeHasNameServerId = new BooleanRandomizeParameter(RandomizeHasNameServerIdKey, percentageOfTrue: 25);
+        private static readonly RandomizeParameter RandomizeHasDnssecTime = new BooleanRandomizeParameter(RandomizeHasDnssecTimeKey, 20);
+        private static readonly RandomizeParameter RandomizeHasNameServerId = new BooleanRandomizeParameter(RandomizeHasNameServerIdKey, 25);
         private static readonly RandomizeParameter RandomizeHasNextLevel = new BooleanRandomizeParameter(RandomizeHasNextLevelKey);
         private static readonly RandomizeParameter RandomizeHasPingData = new RandomizeParameter(RandomizeHasPingDataKey, 0, 0, 0, 0, 1);
         private static readonly RandomizeParameter RandomizeNameServerId = new EnglishStringRandomizeParameter(RandomizeNameServerIdKey, 8, 16);

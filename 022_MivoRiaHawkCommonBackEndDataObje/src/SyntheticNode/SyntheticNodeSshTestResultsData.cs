@@ -170,7 +170,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// Ssh setter, so a null argument keeps the default empty SshData.
         /// </summary>
         public SyntheticNodeSshTestResultsData(DebugOnErrorBaseSyntheticNodeTestResultsData copyFrom, SshData sshData)
-            : base(copyFrom, includeAvailableDomainDataResults: true, includeErrorData: false)
+            : base(copyFrom, true, false)
         {
             Ssh = sshData;
         }

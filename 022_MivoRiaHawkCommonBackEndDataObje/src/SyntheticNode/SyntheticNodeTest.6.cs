@@ -351,8 +351,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             // Both alert-group lists are copied without keeping a lock tied to the source object's
             // lists.
-            AssignListAlertGroupItemsInternal(out _listAlertGroupItems, copyFrom._listAlertGroupItems, true, isLockedByReference: false);
-            AssignListAlertGroupItemsInternal(out _listApiRealTimeSummaryAlertGroupItems, copyFrom._listApiRealTimeSummaryAlertGroupItems, true, isLockedByReference: false);
+            AssignListAlertGroupItemsInternal(out _listAlertGroupItems, copyFrom._listAlertGroupItems, true);
+            AssignListAlertGroupItemsInternal(out _listApiRealTimeSummaryAlertGroupItems, copyFrom._listApiRealTimeSummaryAlertGroupItems, true);
 
             // The remaining collections are copied here. This must stay after the field
             // assignments above.

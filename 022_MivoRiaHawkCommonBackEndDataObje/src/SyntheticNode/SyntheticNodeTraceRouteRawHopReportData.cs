@@ -1002,13 +1002,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						{
 							int packetsSent = _rawData?.DestinationPing?.CountPacketsSent ?? 0;
 
-							value = 0 < packetsSent ? SyntheticUtility.CalculateSyntheticExperienceScoreForNetworkTests(packetsLossPct: _rawData.DestinationPing.PacketLossPct, averageRoundTrip: _rawData.DestinationPing.RoundTripTimeMSecAvg) : 0;
+							value = 0 < packetsSent ? SyntheticUtility.CalculateSyntheticExperienceScoreForNetworkTests(_rawData.DestinationPing.PacketLossPct, _rawData.DestinationPing.RoundTripTimeMSecAvg) : 0;
 						}
 						else if (_hopData != null)
 						{
 							int packetsSent = _hopData?.PacketsSent ?? 0;
 
-							value = packetsSent > 0 ? SyntheticUtility.CalculateSyntheticExperienceScoreForNetworkTests(packetsLossPct: _hopData.PacketLossPctNullable, averageRoundTrip: _hopData.RoundTripTimeMSecAvg) : 0;
+							value = packetsSent > 0 ? SyntheticUtility.CalculateSyntheticExperienceScoreForNetworkTests(_hopData.PacketLossPctNullable, _hopData.RoundTripTimeMSecAvg) : 0;
 						}
 
 						if (value != null)

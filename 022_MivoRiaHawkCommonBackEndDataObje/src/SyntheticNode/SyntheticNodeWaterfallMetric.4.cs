@@ -240,7 +240,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// Only versions 1 and 2 carry the parent URL slot; from version 3 on this position
 			// holds the redirect instead.
 			if ( _versionFull < 3 )
-				JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _parentUrl, useKnownTypes: true ); // Legacy field, no longer used
+				JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _parentUrl); // Legacy field, no longer used
 
 			// This is just en empty block iff a null metricRedirect
 			JsonObject jsonRead = listReaderArray[ index++ ];
@@ -267,9 +267,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// The redirect level is read as a byte, so values above 255 wrap.
 			_redirectLevel = (byte)listReaderArray[ index++ ].IntegerObject;
-			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _cookieDictionary, useKnownTypes: true );
-			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _cookieDictionaryRequest, useKnownTypes: true );
-			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _customDataElements, useKnownTypes: true );
+			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _cookieDictionary);
+			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _cookieDictionaryRequest);
+			JsonObject.ConvertJsonObjectToObject( listReaderArray[ index++ ], ref _customDataElements);
 
 			// Clear additional fields before appropriate reads below
 			_browserErrorString = null;
@@ -659,7 +659,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 								if ( !requestHeaders.Contains( ":" ) )
 								{
 									// Ensure contains a colon
-									int index = RandomizeUtility.RandomInt( 1, requestHeaders.Length - 2, unique: true );
+									int index = RandomizeUtility.RandomInt( 1, requestHeaders.Length - 2, true );
 									requestHeaders = requestHeaders.Remove( index, 1 ).Insert( index, ":" );
 								}
 

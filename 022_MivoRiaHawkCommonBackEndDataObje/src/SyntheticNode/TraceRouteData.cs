@@ -1059,7 +1059,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_isReadFromBinary = true;
 			base.Read(reader);
 			byte[] addressBytes = null;
-			BinaryFileUtility.ReadVarBinary1(reader, ref addressBytes, minimumMaxSize: true);
+			BinaryFileUtility.ReadVarBinary1(reader, ref addressBytes);
 			if (addressBytes != null)
 			{
 				_address = new IPAddress(addressBytes);
@@ -1132,7 +1132,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 							WindowScale = windowScale;
 							if (7 < version)
 							{
-								BinaryFileUtility.ReadObject(reader, ref _destinationPing, minimumMaxSize: false);
+								BinaryFileUtility.ReadObject(reader, ref _destinationPing);
 								if (8 < version)
 								{
 									FallbackReason = (TraceRouteFallbackReason)reader.ReadByte();

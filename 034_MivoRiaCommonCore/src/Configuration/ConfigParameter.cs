@@ -257,6 +257,19 @@ namespace MivoRia.Common.Core.Configuration
 
             _valueDefault = _value;
         }
+
+        /// <summary>
+        /// Named-argument form used by the feeder and scheduler jobs: without valueType the default value's type picks the
+        /// parameter type (bool, DateTime, string[], else string); a read-only parameter takes no input source.
+        /// </summary>
+        public ConfigParameter(string name, string description, object valueDefault, ParameterType? valueType = null, InputTypes inputType = InputTypes.None,
+            ExtraConditions extraConditions = ExtraConditions.None, string actionUri = null, bool isReadOnly = false)
+            : this(name, description, valueDefault,
+                  valueType ?? (valueDefault is bool ? ParameterType.Integer32 : valueDefault is string[] ? ParameterType.MultipleString : ParameterType.String),
+                  isReadOnly ? InputTypes.None : inputType,
+                  extraConditions | (valueDefault is bool ? ExtraConditions.IsBoolean : valueDefault is DateTime ? ExtraConditions.IsDateTime : ExtraConditions.None), null)
+        {
+        }
         #endregion
 
         #region Public Static Methods

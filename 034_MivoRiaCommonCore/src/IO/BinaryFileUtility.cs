@@ -411,6 +411,12 @@ namespace MivoRia.Common.Core.IO
 			WriteDictionary1<T, T>(writer, dictionary);
 		}
 
+		/// <summary>A sorted dictionary whose values carry their keys: the same form as WriteDictionary1 (count byte, then the values).</summary>
+		public static void WriteDictionary<TKey, TValue>(this BinaryWriter writer, SortedDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
+		{
+			WriteDictionary1<TKey, TValue>(writer, dictionary);
+		}
+
 		public static void WriteDictionary1<TKey, TValue>(this BinaryWriter writer, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryWriter
 		{
 			byte count = 0;
@@ -1719,6 +1725,14 @@ namespace MivoRia.Common.Core.IO
 		public static int ReadDictionarySmallKey1<T>(this BinaryReader reader, ref Dictionary<string, T> dictionary, int currentCapacity = 0) where T : IBinaryReader, new()
 		{
 			return ReadDictionarySmallKey(reader, ref dictionary, reader.ReadByte(), currentCapacity);
+		}
+
+		/// <summary>Reads what WriteDictionary(SortedDictionary) wrote; each value's IKey.Key is its key.</summary>
+		public static int ReadDictionary<TKey, TValue>(this BinaryReader reader, ref SortedDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()
+		{
+			dictionary ??= new SortedDictionary<TKey, TValue>();
+			dictionary.Clear();
+			return ReadDictionary1<TKey, TValue>(reader, dictionary);
 		}
 
 		public static int ReadDictionary1<TKey, TValue>(this BinaryReader reader, IDictionary<TKey, TValue> dictionary) where TValue : IBinaryReader, IKey, new()

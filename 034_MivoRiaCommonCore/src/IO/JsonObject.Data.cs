@@ -495,9 +495,14 @@ namespace MivoRia.Common.Core.IO
 
         /// <summary>
         /// Parses data into this object and returns the index just past the value, or -1 when nothing was found.
+        /// Without throwExceptionOnInvalidJson, invalid text returns -1 as in ParseSafe.
         /// </summary>
-        public int Parse(string data, StringType stringType, bool allowSpaces = true)
+        public int Parse(string data, StringType stringType, bool allowSpaces = true, bool throwExceptionOnInvalidJson = true)
         {
+            if (!throwExceptionOnInvalidJson)
+            {
+                return ParseSafe(data, stringType);
+            }
             SetNullObjectType();
             _binaryObjectType = BinaryObjectType.None;
             if (null == data)
@@ -846,6 +851,16 @@ namespace MivoRia.Common.Core.IO
 
         public override void Read(BinaryReader reader)
         {
+            ReadMessagePack(reader);
+        }
+
+        /// <summary>Reads the MessagePack form; with readVersion a leading version number (as ReadBson reads it) comes first.</summary>
+        public void Read(BinaryReader reader, bool readVersion)
+        {
+            if (readVersion)
+            {
+                ReadMessagePackByte(reader);
+            }
             ReadMessagePack(reader);
         }
 

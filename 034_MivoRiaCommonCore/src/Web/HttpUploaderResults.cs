@@ -6,7 +6,7 @@ namespace MivoRia.Common.Core.Web
 	/// A mutable struct with public fields, so assignment copies everything except the shared
 	/// response byte array.
 	/// </summary>
-	public struct HttpUploaderResults
+	public class HttpUploaderResults
 	{
 		public byte[] ResponseDataDecompressed;
 		public WinHttpErrorCode ErrorCode;

@@ -354,4 +354,12 @@ namespace MivoRia.Common.Core.IO
             BinaryFileUtility.ValidateVersion(this, "Version", Version, CurrentVersion);
         }
     }
+
+    /// <summary>The version clamps of <see cref="BaseVersionedData"/> called on a version byte.</summary>
+    public static class BaseVersionedDataExtensions
+    {
+        public static byte ValidateVersionForReading(this byte version, byte versionCurrent) => BaseVersionedData.ValidateVersionForReading(version, versionCurrent);
+
+        public static byte ValidateVersionForWriting(this ref byte version, byte versionCurrent) => BaseVersionedData.ValidateVersionForWriting(ref version, versionCurrent);
+    }
 }

@@ -227,6 +227,17 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
+		/// <summary>Copies, replacing an existing destination when overwrite; a failure is logged and returns false.</summary>
+		public static bool Copy(string fileSource, string fileDestination, ILogger logger, bool overwrite = false) {
+			try {
+				return Copy(fileSource, fileDestination, overwrite, true);
+			}
+			catch (Exception e) {
+				logger?.Warn("FileUtility.Copy - {0} -> {1}: {2}", fileSource, fileDestination, e.Message);
+				return false;
+			}
+		}
+
 		public static bool Copy(string fileSource, string fileDestination) {
 			return (Copy(fileSource, fileDestination, false, false, false, Log.LoggerSingleton.Log));
 		}

@@ -440,8 +440,10 @@ namespace MivoRia.Common.Core.Web
         
         // Validates and creates by default machine identifier header for requests with no machine identifier
         // Machine identifier provided with header is the local machine name , queryable with Environment.MachineName
+        // The header always carries its time and tag, and the machine name is the machine's fingerprint, so
+        // doIncludeMachineFingerprint and includeTimeAndTag (named by the Hawk synthetic library) change nothing.
         public static string CreateSimpleEncryptedHeaderMachineIdentifier(DateTimeFormat dateTimeFormat = DateTimeFormat.YYYYMM
-            , string machineNameOverride = null, bool createNameAndValue = true)
+            , string machineNameOverride = null, bool createNameAndValue = true, bool doIncludeMachineFingerprint = true, bool includeTimeAndTag = true)
         {
             var machineName = (machineNameOverride ?? Environment.MachineName).ToUpperInvariant();
             return HttpHeaderUtility.CreateSimpleEncryptedHeaderMachineNameIdentifier(HttpHeaderUtility.HeaderKeyIdentifierMachineName, HttpHeaderUtility.IdentifierTypeMachineName, machineName, DefaultSaltifyMachineName, _encryptHashSHA1, DateTime.UtcNow, dateTimeFormat, createNameAndValue);

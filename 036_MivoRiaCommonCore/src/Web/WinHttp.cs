@@ -37,7 +37,7 @@ namespace MivoRia.Common.Core.Web
         /// <summary>Raised for each new connection; the handler numbers it (ConnectionIndex).</summary>
         public event EventHandler<WinHttpConnectionEventArgs> OnConnection;
         /// <summary>Raised when the request is ready, right before it is sent (callers delay requests here).</summary>
-        public event EventHandler OnPreWait;
+        public event EventHandler<EventArgs> OnPreWait;
 
         /// <summary>Redirects followed within one request (WinHTTP's default).</summary>
         public static int MaxRedirects { get; set; } = 10;
@@ -58,6 +58,8 @@ namespace MivoRia.Common.Core.Web
         public bool DisableCookies { get; set; }
         /// <summary>The caller's data for this instance (its connection data).</summary>
         public object AssociatedObject { get; set; }
+        /// <summary>Callers hold it while they run a request on this instance.</summary>
+        public object LockObject { get; } = new object();
 
         private readonly CookieContainer _cookies = new CookieContainer();
         private CancellationTokenSource _cancel;

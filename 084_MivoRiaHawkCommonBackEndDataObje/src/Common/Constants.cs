@@ -12,6 +12,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		public const uint DefaultCaptureSnapshotFilmStripFreq = 5;
 
 		public const int Int32_Zero = 0;
+		public const int Capacity1001 = 1001;
+		public const int SECONDS_24_HOURS = 24 * 60 * 60;
 		public const long Int64_Zero = 0;
 
 		/// <summary>

@@ -562,7 +562,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       int idx = 0;
       FeederGlimpseSonarLocation sonarLocation;
 
-      IHawkDataContext context = FeederUtilityEF.GetHawkDataContextEF(Connection, batchSize: 20);
+      IHawkDataContext context = FeederUtilityEF.GetHawkDataContextEF(Connection);
       // The query closes over the local sonarLocationId, and each enumeration of it reads the
       // current value. Assigning sonarLocationId inside the loop below therefore makes every run
       // fetch the rows for the current location, so the query does not need to be rebuilt each

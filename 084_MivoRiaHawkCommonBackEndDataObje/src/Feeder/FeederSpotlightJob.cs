@@ -241,7 +241,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			var log = Log;
 			using (var logger = new LoggerTimer(
 				log,
-				queryMessageSuffix: $"({(isDelta ? "delta" : "full")})"))
+				$"({(isDelta ? "delta" : "full")})"))
 			{
 				var connection = Connection;
 				var hawkDataContextEF = FeederUtilityEF.GetHawkDataContextEF(Connection);
@@ -294,8 +294,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 						AvailableObjectType.Spotlight,
 						connection,
 						log,
-						ref maxDeletedLogOid,
-						useLastValue: true);
+						ref maxDeletedLogOid);
 					if (deletedIds != null)
 					{
 						foreach (var id in deletedIds)

@@ -152,9 +152,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
         private ReportSyntheticLocationMachineOnlineStatusFile _machineOnlineStatusFile = new ReportSyntheticLocationMachineOnlineStatusFile();
 
-        private ReportSyntheticLocationSlippageFile _slippageFileAgg1Hour = new ReportSyntheticLocationSlippageFile(isAgg1Hour: true);
+        private ReportSyntheticLocationSlippageFile _slippageFileAgg1Hour = new ReportSyntheticLocationSlippageFile(byHour: true);
 
-        private ReportSyntheticLocationSlippageFile _slippageFileAgg5Min = new ReportSyntheticLocationSlippageFile(isAgg1Hour: false);
+        private ReportSyntheticLocationSlippageFile _slippageFileAgg5Min = new ReportSyntheticLocationSlippageFile(byHour: false);
 
         private ScheduleServerSyntheticAgentRejectedFile _rejectedAgentsFile = new ScheduleServerSyntheticAgentRejectedFile();
 

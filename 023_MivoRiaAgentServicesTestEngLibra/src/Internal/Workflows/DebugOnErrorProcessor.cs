@@ -27,7 +27,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows
     /// </summary>
     internal class DebugOnErrorProcessor : AbstractChildTestProcessor, IDebugOnErrorProcessor
     {
-        private const AvailableMonitorTypeFlags DnsTraceMonitorFlag = AvailableMonitorTypeFlags.DnsTrace;
+        private static readonly AvailableMonitorTypeFlags DnsTraceMonitorFlag = AvailableMonitorTypeFlags.DnsTrace;
 
         /// <summary>
         /// Factory Instance for Rule Engine
