@@ -31,7 +31,7 @@ namespace MivoRia.Common.Core.Randomize
         CamelCase = Any, CapitalCamelCase = Any, Capitalize = Any, Capitalized = Any, CaptilizeEachWord = Any, CaseInsensitive = Any, Clamp = Any,
         Default = Any, Digit = Any, First = Any, FirstAndRestLow = Any, FirstLetter = Any, FirstLetterUppercase = Any, FirstUpper = Any,
         Forward = Any, Hybrid = Any, LowerAlphaUpperFirst = Any, LowerCamelCase = Any, LowerFirstLetterUpperRest = Any, MixedWordCase = Any,
-        Mixture = Any, NoPreference = Any, Normal = Any, Proper = Any, UpperAndLowerCase = Any, UpperLower = Any, UpperOrLowerCase = Any,
+        Mixture = Any, NoPreference = Any, Normal = Any, Proper = Any, UpperAndLowerCase = Any, UpperAndLower = Any, UpperLower = Any, UpperOrLowerCase = Any,
         WordStart = Any,
         NaturalEnglishSentence = AnyWithSpaces, Sentence = AnyWithSpaces, Title = AnyWithSpaces, TitleCase = AnyWithSpaces,
     }

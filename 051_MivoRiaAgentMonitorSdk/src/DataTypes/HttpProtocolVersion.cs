@@ -24,6 +24,12 @@ namespace MivoRia.Agent.Monitor.Sdk.DataTypes
     TLSv1_3 = OverHttps,
     HTTP2 = Http2OverCleartext,
     HTTP3 = OverUdp,
-    HTTP3_ONLY = 15
+    HTTP3_ONLY = 15,
+    // The Hawk synthetic library's (009) names of the reported versions.
+    HTTP_1_1 = Http1,
+    Version11 = Http1,
+    HTTP_2 = Http2,
+    Version20 = Http2,
+    Version30 = Http3
   }
 }
