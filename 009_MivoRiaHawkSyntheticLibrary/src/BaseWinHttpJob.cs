@@ -196,7 +196,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             // from the wire size.
             metric.ContentBytesDecompressed = (winHttp.ResponseDataDecompressedLength != winHttp.ResponseDataLength)
                 ? winHttp.ResponseDataDecompressedLength : 0;
-            metric.ErrorCode = winHttp.ErrorCode;
+            metric.ErrorCode = (ushort)winHttp.ErrorCode;
             // HeaderBytes is a short, so lengths above 32767 are clamped to 32767 instead of
             // wrapping negative on the cast.
             metric.HeaderBytes = (0x7fff >= headerBytes) ? (short)headerBytes : (Int16)0x7fff;

@@ -402,7 +402,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         public string GetJsonForMonitorStats()
         {
             var jsonMonitors = new Dictionary<string, JsonObject>();
-            var availableMonitorStats = MivoRia.Hawk.Synthetic.Library.Monitors.MonitorStatsCollector.GetLatestMonitorStats();
+            var availableMonitorStats = MonitorStatsCollector.GetLatestMonitorStats();
             foreach (var item in availableMonitorStats)
             {
                 var monitorType = item.Key;

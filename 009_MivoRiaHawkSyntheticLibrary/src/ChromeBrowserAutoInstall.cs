@@ -48,6 +48,8 @@ namespace MivoRia.Hawk.Synthetic.Library
     {
         #region Constants (defaults)
 
+        // Caller file given to the logger's From and LoggerTimer.Stop.
+        private const string LogLocation = "ChromeBrowserAutoInstall.cs";
         private const byte CurrentFileVersion = 1;
         private const int SockReadSize = 4096;
         private const string CachedFileName = "chrome_browser_auto_install_cache.dat.gz";

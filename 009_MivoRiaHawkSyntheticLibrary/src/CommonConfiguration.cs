@@ -13,6 +13,7 @@ using MivoRia.Common.Server.Monitor;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Synthetic.Library.Proxy;
+using Mivoria.Hawk.Agent.Common.Models;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

@@ -551,8 +551,8 @@ namespace MivoRia.Hawk.Synthetic.Library
                                 }
                             case AvailableMonitorType.DnsDirect:
                                 {
-                                    var dnsTraceData = results.GetDnsTraceData();
-                                    results.UserHostAddress = dnsTraceData?.LastLevel?.Address.ToString();
+                                    var dnsTraceDataDirect = results.GetDnsTraceData();
+                                    results.UserHostAddress = dnsTraceDataDirect?.LastLevel?.Address.ToString();
                                     break;
                                 }
                         }

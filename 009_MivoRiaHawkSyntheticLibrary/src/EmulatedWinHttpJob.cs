@@ -280,7 +280,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
     }
 
-    internal static string GetRequestHeaders(string headers, string url, string urlReferrer, WinHttpHostData hostData, string userAgentHeader, IDictionary<string, HarCookie> dictionaryCookiesFromConnection)
+    internal static string GetRequestHeaders(string headers, string url, string urlReferrer, WinHttpHostData hostData, string userAgentHeader, IDictionary<string, HarCookie> dictionaryCookiesFromConnection = null)
     {
       StringBuilder errorMessage = new StringBuilder();
       bool flag = false;
@@ -360,7 +360,7 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// Replays the root entry of a recorded step and follows its redirects recursively, one hop per
     /// call, up to WinHttp.MaxRedirects.
     /// </summary>
-    internal static SyntheticNodeWaterfallMetric RunMiniHarEntryRoot(BaseWinHttpJob winHttpJob, int startTimeOffsetMSec, MiniHarEntry entry, WinHttpConnectionData connectionDataParent, int redirectionCounter)
+    internal static SyntheticNodeWaterfallMetric RunMiniHarEntryRoot(BaseWinHttpJob winHttpJob, int startTimeOffsetMSec, MiniHarEntry entry, WinHttpConnectionData connectionDataParent, int redirectionCounter = 0)
     {
       SyntheticNodeTest test = winHttpJob.Test;
       string urlOrig = entry.Url;

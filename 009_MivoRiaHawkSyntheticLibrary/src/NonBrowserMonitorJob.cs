@@ -1380,7 +1380,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 {
                     // An overrun is recorded as an incomplete response on the WinHttp object
                     // itself. The metric taken from it afterwards then carries the error.
-                    winHttpObject.ErrorCode = (ushort)WinHttpErrorCode.WinHttp_Response_Incomplete;
+                    winHttpObject.ErrorCode = WinHttpErrorCode.WinHttp_Response_Incomplete;
                     // Close tears the object down. Cancel is for callers that cannot close it
                     // safely here, for example while another thread may still be using the handle.
                     if (canSafelyClose)

@@ -230,7 +230,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       [In] int flags
       );
 
-    public static string DoReverseDnsLookup(IPAddress address, ILogger log)
+    public static string DoReverseDnsLookup(IPAddress address, ILogger log = null)
     {
       return DoReverseDnsLookup(address, log, _useGetNameInfoForReverseDnsLookups);
     }
@@ -387,6 +387,16 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
 
       return retVal;
+    }
+
+    /// <summary>
+    /// Ping of a trace-route hop: the hop number is the TTL (0: the configured TTL) and the replies
+    /// go into existingPingData when given. These pings are ICMP already, whatever
+    /// modeIcmpMandatory says.
+    /// </summary>
+    public static PingData Ping(IPAddress address, Logger log, short attempts, out PingReply pingReply, bool modeIcmpMandatory, Int16 bufferSizeOverride, PingData existingPingData = null, int hopNumber = 0)
+    {
+      return Ping(address, log, attempts, out pingReply, false, false, bufferSizeOverride, existingPingData, hopNumber);
     }
 
     public static PingData Ping(IPAddress address, Logger log, short attempts, out PingReply pingReply, bool doDnsLookup, bool isLight, Int16 bufferSizeOverride, PingData retOverride = null, Int32 ttlOverride=0 )

@@ -59,7 +59,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 var resultAge = now - candidateTestResult.Timestamp;
                 // The limit is inclusive: with a limit of 300, a result exactly 300 seconds old is
                 // still returned, while one 301 seconds old is discarded for good.
-                if (resultAge.TotalSeconds <= MaxTestResultsAge)
+                if (resultAge.TotalSeconds <= (long)MaxTestResultsAge)
                 {
                     validTestResult = candidateTestResult;
                     break;
@@ -130,9 +130,9 @@ namespace MivoRia.Hawk.Synthetic.Library
         /// A null notifier leaves the pool never pausing and never filtering, because the outage
         /// window stays unset.
         /// </summary>
-        public ResultsResponseQueueJobPool(byte currentVersion, string fileName, string dirName, int maxParallelJobs,
+        public ResultsResponseQueueJobPool(byte fileVersion, string fileName, string directoryPath, int maxParallelJobs,
             INotifyNetworkOutage notifyNetworkOutage)
-            : base(currentVersion, fileName, dirName, maxParallelJobs)
+            : base(fileVersion, fileName, directoryPath, maxParallelJobs)
         {
             if (notifyNetworkOutage != null)
             {

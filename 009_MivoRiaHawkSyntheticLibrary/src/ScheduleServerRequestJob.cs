@@ -248,16 +248,44 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         private void ScheduleServerRequestJob_OnValidWebResponse(object sender, ScheduleServerRequestJobEventArgs e)
         {
-            if (IsInTestMode || !CheckInQueueDictionary(e.ListTests))
+            if (!IsInTestMode)
+            {
+                EnqueueTests(e.ListTests);
+            }
+        }
+
+        /// <summary>
+        /// Tests for the browser processes, from this job's own request or from the node's request
+        /// made on their behalf; tests already queued are dropped.
+        /// </summary>
+        public void EnqueueTests(IList<SyntheticNodeTest> listTests)
+        {
+            if (!CheckInQueueDictionary(listTests))
             {
                 return;
             }
 
-            foreach (SyntheticNodeTest test in e.ListTests)
+            foreach (SyntheticNodeTest test in listTests)
             {
                 EnqueuePendingTestsChrome(test, false);
             }
             ResumeChromeManager();
+        }
+
+        /// <summary>
+        /// How many tests the node may ask for on behalf of the browser processes now, and whether
+        /// tests still wait for a free process.
+        /// </summary>
+        public int UpdateMaxTestsToRequest(bool doLog, out bool hasPendingTests)
+        {
+            int countPending = CountPendingTestsChrome;
+            hasPendingTests = 0 < countPending;
+            int maxTests = _isBrowserChromeActive ? MaxTestsToRequest : 0;
+            if (doLog)
+            {
+                Log?.Debug("{0}.UpdateMaxTestsToRequest - max {1}, pending {2}", GetType().Name, maxTests, countPending);
+            }
+            return maxTests;
         }
 
         #endregion

@@ -1211,7 +1211,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 }
 
                 DoPostProcessingWeb(_results, _syntheticNodeSingleObjectTestResultsDataFirst, _test,
-                    _dictionaryCaptureFileData, _doVerifyOnError, log);
+                    _dictionaryCaptureFileData, _doVerifyOnError, log, 0, true);
                 SyntheticNodeCheckUtility.UploadCaptureData(_dictionaryCaptureFileData);
             }
             else if (_syntheticNodePingTestResultsData != null)
@@ -1726,7 +1726,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 Double step = (now - _performanceCounterCurrentStepStart) / Convert.ToDouble(_performanceFreq);
                 if (step >= winHttpObject.MaxUrlTimeSec)
                 {
-                    winHttpObject.ErrorCode = 50005;    // step timed out
+                    winHttpObject.ErrorCode = (MivoRia.Common.Interfaces.Core.WinHttpErrorCode)50005;    // step timed out
                     // Closing keeps the connection usable for a follow-up request. Cancelling
                     // aborts the request that is still running.
                     if (canSafelyClose)

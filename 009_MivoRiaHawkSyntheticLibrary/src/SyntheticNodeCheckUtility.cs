@@ -54,7 +54,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
 		public delegate bool JavascriptExecutor(string js, out object obj);
 
-		public static bool CheckAlerts(Results results, SyntheticNodeTest test, bool allowDebugOnError, bool allowAlertContentMatch, bool allowAlertCreation, ILogger log)
+		public static bool CheckAlerts(Results results, SyntheticNodeTest test, bool allowDebugOnError, bool allowAlertContentMatch, bool allowAlertCreation, ILogger log, bool doLogAlerts = false)
 		{
 			PrimaryBaseSyntheticNodeTestResultsData resultsData = results.PrimaryBaseSyntheticNodeTestResults;
 			List<PrimaryBaseSyntheticNodeTestResultsData> listResultsData = new List<PrimaryBaseSyntheticNodeTestResultsData>();
@@ -79,6 +79,8 @@ namespace MivoRia.Hawk.Synthetic.Library
 			{
 				PrimaryBaseSyntheticNodeTestResultsData data = listResultsData[index];
 				data.CheckAlerts(test, monitorType, (byte)index, allowAlertContentMatch, allowAlertCreation, out bool alertCreated, out bool doDebugOnError);
+				if (doLogAlerts && alertCreated)
+					log?.Info("SyntheticNodeCheckUtility.CheckAlerts - alert created for step {0} of test {1}", index, test.TestId);
 			}
 
 			return false;
@@ -159,7 +161,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			{
 				foreach (KeyValuePair<string, double> kvp in dictionaryIndicators!)
 				{
-					if (test.FindDivisionInsightIndicator(kvp.Key, ref divisionId))
+					if (test.FindDivisionInsightIndicator(kvp.Key, out divisionId))
 					{
 						// Page tests store insight values on the final metric. WebSocket results
 						// store them on the results object itself.
@@ -176,7 +178,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			{
 				foreach (KeyValuePair<string, string> kvp in dictionaryTraceros!)
 				{
-					if (test.FindDivisionInsightTracepoint(kvp.Key, ref divisionId))
+					if (test.FindDivisionInsightTracepoint(kvp.Key, out divisionId))
 					{
 						if (finalMetric != null)
 							finalMetric.AddCustomDataDimension(divisionId, kvp.Value);
@@ -485,7 +487,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			ComposeDynamicMacros(metric, webSocketData, step, listChildMetrics, doItems: true, doHeadersAndPostData: true, doFirstItemLast: false, execute);
 		}
 
-		public static void ComposeDynamicMacros(SyntheticNodeWaterfallMetric? metric, WebSocketData? webSocketData, SyntheticTransactionStep? step, IList<SyntheticNodeWaterfallMetric>? listChildMetrics, bool doItems, bool doHeadersAndPostData, bool doFirstItemLast, JavascriptExecutor? execute = null)
+		public static void ComposeDynamicMacros(SyntheticNodeWaterfallMetric? metric, WebSocketData? webSocketData, SyntheticTransactionStep? step, IList<SyntheticNodeWaterfallMetric>? listChildMetrics, bool doItems, bool doHeadersAndPostData = false, bool doFirstItemLast = false, JavascriptExecutor? execute = null)
 		{
 			if (step is null)
 				return;
@@ -831,7 +833,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
 				if (!IPAddress.TryParse(hostname, out IPAddress? ip))
 				{
-					Common.Core.Utility.StopWatch resolveDnsWatch = new Common.Core.Utility.StopWatch(true);
+					MivoRia.Common.Core.Utility.StopWatch resolveDnsWatch = new MivoRia.Common.Core.Utility.StopWatch(true);
 
 					try
 					{
@@ -1077,7 +1079,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			// that is not found does it fall back to a regex covering every mix of encoded and
 			// plain characters.
 			string encodedSensitiveValue = Uri.EscapeDataString(needle);
-			haystack = StringUtility.Replace(haystack, encodedSensitiveValue, MaskedData, ref successfulScrub);
+			haystack = StringUtility.Replace(haystack, encodedSensitiveValue, MaskedData, out successfulScrub);
 
 			if (!successfulScrub)
 			{
@@ -1088,7 +1090,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 					// Only the text of the first regex match is passed to Replace, so only that
 					// one spelling of the encoded value is masked.
 					string strEncoded = matchEncoded.Groups[0].ToString();
-					haystack = StringUtility.Replace(haystack, strEncoded, MaskedData, ref successfulScrub);
+					haystack = StringUtility.Replace(haystack, strEncoded, MaskedData, out successfulScrub);
 				}
 			}
 
@@ -1157,7 +1159,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			{
 				// The replace reports through successfulScrub whether it matched. The encoded
 				// forms are only tried when it reports no match.
-				data = StringUtility.Replace(data, sensitiveData, MaskedData, ref successfulScrub);
+				data = StringUtility.Replace(data, sensitiveData, MaskedData, out successfulScrub);
 
 				if (!successfulScrub)
 				{
@@ -1561,7 +1563,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 				string sourceTypeLower = sourceType!.ToLowerInvariant();
 				bool isBase64 = sourceTypeLower.Equals(MacroExtractSourceResponseContentBinary);
 				string? json = null;
-				Regex? regexPattern = null;
+				MivoRia.Common.Shared.SafeRegex.Regex? regexPattern = null;
 				bool isMultiline = false;
 				int length = int.MinValue;
 				string? format = null;
@@ -1715,14 +1717,14 @@ namespace MivoRia.Hawk.Synthetic.Library
 				if (_listChildMetrics == null)
 					return true;
 
-				Regex? ternaryFalsePattern = null;
+				MivoRia.Common.Shared.SafeRegex.Regex? ternaryFalsePattern = null;
 				string? sourceType = ComposeMacroParameter(parameters![0]);
 				string escapedPattern = ComposeMacroParameter(StringUtility.UnescapeViaBackslash(parameters[1], '\"', '\''))!;
 				// Parameter layout: 0 source, 1 pattern, 2 sub-macros, 3 ternary condition source,
 				// 4 false-branch pattern, 5 false-branch sub-macros.
 				string escapedTernaryFalsePattern = (countParameters >= 5 ? ComposeMacroParameter(StringUtility.UnescapeViaBackslash(parameters[4], '\"', '\''))! : null);
 
-				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out Regex regexPattern))
+				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out MivoRia.Common.Shared.SafeRegex.Regex regexPattern))
 					return false;
 
 				if ((escapedTernaryFalsePattern != null) && !SeleniumUtility.GetRegularExpressionFromPattern(escapedTernaryFalsePattern, out ternaryFalsePattern))
@@ -2263,7 +2265,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 									{
 										// A custom format that yields nothing falls back to the
 										// standard M4Z string.
-										result = SyntheticNodeMacroUtility.FormatTimeViaCustom(dateTime, parameters!, SyntheticNodeMacroUtility.TimeType.UtcTime);
+										result = SyntheticNodeMacroUtility.FormatTimeViaCustom(dateTime, parameters!, SyntheticNodeMacroUtility.TimeType.TimeFormat);
 										if (string.IsNullOrEmpty(result))
 											result = DateTimeUtility.GetString(dateTime, DateTimeUtility.Format.M4Z);
 									}

@@ -367,6 +367,17 @@ namespace MivoRia.Hawk.Synthetic.Library
 		}
 
 		/// <summary>
+		/// The configuration is asked for at the configured run frequency, from the URL that
+		/// GetNextWebRequestUrl gives.
+		/// </summary>
+		private SyntheticNodeConfigurationJob(int applicationIndex)
+			: base(AvailableSyntheticNodeTimeIntervalKey.ScheduleServer.ToString(), SyntheticNodeUtility.SyntheticNodeConfigurationUrl)
+		{
+			_applicationIndex = applicationIndex;
+			RunFrequencySec = _runFreqSec;
+		}
+
+		/// <summary>
 		/// May run only once per process; a second call throws. An index of -1 (the default) marks
 		/// the non-browser instance that talks to the server.
 		/// </summary>

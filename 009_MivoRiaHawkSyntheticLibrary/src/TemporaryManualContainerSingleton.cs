@@ -1,9 +1,11 @@
 using MivoRia.Agent.Monitor.Dns;
+using MivoRia.Agent.Foundation.Platform;
 using MivoRia.Agent.Monitor.Hosting.Interfaces;
 using MivoRia.Agent.Monitor.Hosting.Net;
 using MivoRia.Agent.Monitor.Hosting.Support;
 using MivoRia.Agent.Monitor.Hosting.Timing;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
@@ -15,6 +17,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Reflection;
+using System.Runtime.Loader;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {
@@ -123,9 +126,12 @@ namespace MivoRia.Hawk.Synthetic.Library
             HostContext = new HostContext(null, null, null, LoggerServices, null, this.TimingProvider, this.DataCacheProvider);
 
             string pluginDirectoryPath = this.GetPluginDirectoryPath();
-            ITestMonitorCollection tstMonEnum = new TestMonitorsEnumerator(pluginDirectoryPath, PluginAssemblyExtension, RootAssemblyExtension, _monitorInfoFactory);
+            var pluginLoaderFactory = new PluginLoaderFactory();
+            ITestMonitorCollection tstMonEnum = new TestMonitorsEnumerator(new OperatingSystemInfo(), new HostingPolicy(pluginDirectoryPath), _monitorInfoFactory, pluginLoaderFactory);
 
-            TestDirector = new TestMonitorsDirector(HostContext, _dnsProvider, _httpProvider, null, _socketProvider, tstMonEnum);
+            // Each monitor gets its own host context, built from its policy section.
+            TestDirector = new TestMonitorsDirector(new HostContextFactory(this), new MonitorPolicyFactory(), _dnsProvider, _httpProvider,
+                new CommonPacProvider(null), null, _socketProvider, tstMonEnum, pluginLoaderFactory);
         }
 
         private void CreateDefaultDataCacheProvider()
@@ -234,6 +240,89 @@ namespace MivoRia.Hawk.Synthetic.Library
                 return new MivoRia.Agent.Monitor.Hosting.DataTypes.TestMonitorInfo(assemblyLocation, key, typeName);
             }
             #endregion
+        }
+
+
+        private class OperatingSystemInfo : IOperatingSystemInfo
+        {
+            public PlatformType TypeId => OperatingSystem.IsWindows() ? PlatformType.Windows : PlatformType.Linux;
+            public Version VersionInfo => Environment.OSVersion.Version;
+            public string PrimaryDriveLetter => OperatingSystem.IsWindows() ? Path.GetPathRoot(Environment.SystemDirectory) : "/";
+        }
+
+        private class HostingPolicy : ITestMonitorHostingPolicy
+        {
+            public HostingPolicy(string pluginsRootDirectory) { PluginsRootDirectoryLinux = PluginsRootDirectoryWindows = pluginsRootDirectory; }
+            public string PluginAssemblyExtension => TemporaryManualContainerSingleton.PluginAssemblyExtension;
+            public string PluginsRootDirectoryLinux { get; }
+            public string PluginsRootDirectoryWindows { get; }
+            public string RootAssemblyExtension => TemporaryManualContainerSingleton.RootAssemblyExtension;
+        }
+
+        private class PluginLoaderFactory : IPluginLoaderFactory
+        {
+            public IPluginLoader Create() => new PluginLoader();
+            public void Cleanup(IPluginLoader pluginLoader) => pluginLoader.Dispose();
+        }
+
+        /// <summary>
+        /// Each plug-in in its own load context: what the host has loaded is shared (the SDK
+        /// contract types), other assemblies and native libraries come from beside the plug-in.
+        /// </summary>
+        private class PluginLoader : AssemblyLoadContext, IPluginLoader
+        {
+            private AssemblyDependencyResolver _resolver;
+
+            public Assembly LoadPlugin(string pluginFilePath)
+            {
+                _resolver = new AssemblyDependencyResolver(pluginFilePath);
+                return LoadFromAssemblyPath(pluginFilePath);
+            }
+
+            public void Dispose()
+            {
+            }
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                try
+                {
+                    return Default.LoadFromAssemblyName(assemblyName);
+                }
+                catch (FileNotFoundException)
+                {
+                    string path = _resolver?.ResolveAssemblyToPath(assemblyName);
+                    return path == null ? null : LoadFromAssemblyPath(path);
+                }
+            }
+
+            protected override IntPtr LoadUnmanagedDll(string unmanagedDllName)
+            {
+                string path = _resolver?.ResolveUnmanagedDllToPath(unmanagedDllName);
+                return path == null ? IntPtr.Zero : LoadUnmanagedDllFromPath(path);
+            }
+        }
+
+        /// <summary>The plug-ins run with their default settings; each has a data folder under the cache folder.</summary>
+        private class MonitorPolicy : ITestMonitorPolicy
+        {
+            public MonitorPolicy(string monitorBaseName) { PolicyKeyPrefix = monitorBaseName; }
+            public string this[string policyName] => null;
+            public string DataDirectory => Path.Combine(FileUtility.DirectoryCache, PolicyKeyPrefix);
+            public string PolicyKeyPrefix { get; }
+        }
+
+        private class MonitorPolicyFactory : ITestMonitorPolicyFactory
+        {
+            public ITestMonitorPolicy Create(string monitorBaseName) => new MonitorPolicy(monitorBaseName);
+        }
+
+        private class HostContextFactory : ITestMonitorHostContextFactory
+        {
+            private readonly TemporaryManualContainerSingleton _container;
+            public HostContextFactory(TemporaryManualContainerSingleton container) { _container = container; }
+            public ITestMonitorHostContext Create(ITestMonitorPolicy monitorPolicy, IDictionary<string, string> genericRepository = null)
+                => new HostContext(monitorPolicy, null, genericRepository, _container.LoggerServices, null, _container.TimingProvider, _container.DataCacheProvider);
         }
 
         #endregion

@@ -443,7 +443,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                         }
                         else
                         {
-                            ping.FailureStatus = pResult.Status;
+                            ping.FailureStatus = (AvailablePingErrorCode)pResult.Status;
                         }
 
                         data.Add(ping);
@@ -684,7 +684,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         /// sleeps until no other holder owns the key. ICMP modes, and hosts with no port, run
         /// without waiting. The key is removed in finally even when fnYield throws.
         /// </summary>
-        public static bool WithHostContentionPrevention<T>(string host, AvailableMonitorType monitorType, Func<bool> fnYield)
+        public static bool WithHostContentionPrevention(string host, AvailableMonitorType monitorType, Func<bool> fnYield)
         {
             TraceRouteUpdMode mode = GetTraceRouteModeFromMonitorType(monitorType);
 

@@ -337,7 +337,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         /// <summary>
         /// </summary>
-        public WinHttpHostData(BaseWinHttpJob winHttpJob, bool forceSetupForEmulated)
+        public WinHttpHostData(BaseWinHttpJob winHttpJob, bool forceSetupForEmulated = false)
         {
             _winHttpJob = winHttpJob;
 

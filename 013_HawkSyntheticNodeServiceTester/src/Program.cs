@@ -21,6 +21,7 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Shared;
+using SafeRegex = MivoRia.Common.Shared.SafeRegex;
 using MivoRia.Common.Server.Monitor;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;

@@ -27,7 +27,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         UNKNOWN = 5,
         UTF8 = 6,
         Undefined = 7,
-        Unknown = 8
+        Unknown = 8,
+    // names used by the Hawk synthetic library (009)
+    NotApplicable = Text, Hexadecimal = Hex
     }
 
   /// <summary>

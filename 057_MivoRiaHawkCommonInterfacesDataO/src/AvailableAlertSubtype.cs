@@ -1062,7 +1062,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         ZoneCountRequests = 460,
         ZoneCountResponseBytes = 461,
         ZoneCountResponseBytesSelf = 462,
-        ZoneTimeFirst = 463
+        ZoneTimeFirst = 463,
+        // names used by the Hawk synthetic library (009)
+        NonBrowserSuccessRate = 464, EmulatedResult = 465
     }
 
 }

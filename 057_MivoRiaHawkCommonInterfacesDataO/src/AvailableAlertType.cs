@@ -79,6 +79,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TagPercentFailure = 65,
         TransactionError = 66,
         TransactionTimeout = 67,
-        Zone = 68
+        Zone = 68,
+        // names used by the Hawk synthetic library (009)
+        PingNonBrowserResult = Ping, Emulated = 69
     }
 }

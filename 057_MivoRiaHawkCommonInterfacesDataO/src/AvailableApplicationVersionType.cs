@@ -33,6 +33,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         PreviousStable = 6,
         ResolveIfPossible = 7,
         // names used by the Hawk synthetic library (009)
-        MivoriaChromePrimary = Stable, MivoriaChromeSecondary = Preview, MivoriaChromeTertiary = PreviousStable
+        MivoriaChromePrimary = Stable, MivoriaChromeSecondary = Preview, MivoriaChromeTertiary = PreviousStable,
+        // names used by the Hawk synthetic library (009)
+        Other = 8
     }
 }

@@ -20,6 +20,8 @@ FormatJson = 7,
         DataFormatUsePathJSON = 10,
         MetricIsCounter = 11,
         MetricIsMicroSeconds = 12,
-        MetricIsSeconds = 13
+        MetricIsSeconds = 13,
+        // names used by the Hawk synthetic library (009)
+        IncludeInRequest = 0x1000, IncludeInResponse = 0x2000, ApplyForOnlyFirstOccurrence = 0x4000
     }
 }

@@ -25,6 +25,8 @@ PerformanceMark = 2,
         Header = 4,
         HttpContentResponse = 5,
         HttpHeadersResponse = 6,
-        InsightModuleData = 7
+        InsightModuleData = 7,
+        // names used by the Hawk synthetic library (009)
+        Content = HttpContent
     }
 }

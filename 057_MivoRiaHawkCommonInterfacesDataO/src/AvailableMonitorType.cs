@@ -117,7 +117,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         DomainNameServiceMonitor = 74,
         EmailEndToEnd = 75,
         EmailSend = 76,
-        Emulated = 77,
+        Emulated = SyntheticNodeEmulated, // the node's job and snsvctest compare it with the test's monitor type
         EmulatedPlayback = 78,
         EmulatedPlaybackMobile = 79,
         EmulatedPlus = 80,
@@ -230,7 +230,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SSH = 187,
         SecureSocket = 188,
         Sftp = 189,
-        SingleObject = 190,
+        SingleObject = SyntheticNodeSingleObject, // as Emulated
         Smtp = 191,
         SmtpMonitor = 192,
         Ssl = 193,
@@ -336,7 +336,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         ShellScript = SyntheticNodeShellScript, SyntheticNodeSNMP = SyntheticNodeShellScript, TestTypeSshScp = SyntheticNodeShellScript,
         SyntheticNodeDesktop_Edge = SyntheticNodeEdge, WebPagePerfEvents = WebPageTest, Unidentified = None,
         // the node's own kinds with no type above: below the retired ones
-        FtpVerify = -101, SyntheticNodeExplicitTLSHTTP = -102, SyntheticNodeImplicitTLSHTTP = -103, SyntheticNodeSMTPSecured = -104
+        FtpVerify = -101, SyntheticNodeExplicitTLSHTTP = -102, SyntheticNodeImplicitTLSHTTP = -103, SyntheticNodeSMTPSecured = -104,
+        // snsvctest's (013) names: -monitor numbers, and the DNS queue of the node's monitor-type-to-queue table
+        WinHttp = SyntheticNode, PingTcp = SyntheticNodePingTcp, PingUdp = SyntheticNodePingUdp, WebSockets = SyntheticNodeWebSocket,
+        EmulatedApi = SyntheticNodeEmulatedApi, DnsTraversal = DnsTrace
     }
 
     /// <summary>

@@ -624,7 +624,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         LessThanOrEqualTo = 20,
         NotEqual = 21,
         NotInRange = 22,
-        Range = 23
+        Range = 23,
+		// names used by the Hawk synthetic library (009)
+		Equality = Equals
     }
 
 	[Flags]

@@ -71,7 +71,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         UploadGenerated = 16,
         UploadTest = 32,
         // names used by the Hawk synthetic library (009)
-        Passive = UsePassive
+        Passive = UsePassive,
+        // names used by the Hawk synthetic library (009)
+        PasvActive = 0x01, PasvPassive = 0x02, BinaryTransferMode = 0x04, ListCommand = 0x08, DownloadCommand = 0x10,
+        UploadCommand = 0x20
     }
 
     /// <summary>

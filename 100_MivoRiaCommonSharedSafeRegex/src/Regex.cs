@@ -38,7 +38,7 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         private string _fromCallerInfo;
 
-        public enum RegexLoggerLevel { Debug = 1, Info, Warn, Error }
+        public enum RegexLoggerLevel { Debug = 1, Info, Warn, Error, Warning = Warn }
 
         /// <summary>
         /// One logger is shared by every instance and thread. Each assignment replaces the previous

@@ -42,5 +42,6 @@ namespace MivoRia.Common.Interfaces.Core
         // (console) copy of the waterfall, and the file/event-log pair
         none = None, Level2 = None, DiagnosticMask = None, Layer512 = None,
         DebugCommands = Debug, TestMode = Console, InfoFile = File, LogFileAndEventLog = File | EventLog,
+        Encode = None, // snsvctest (013) removes it; entries are written as they are
     }
 }

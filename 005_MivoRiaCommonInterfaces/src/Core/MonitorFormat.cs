@@ -13,6 +13,7 @@ namespace MivoRia.Common.Interfaces.Core
         ClickhouseSql = 5,
         HtmlPre = 6, // HTML inside a <pre> block
         Text = 7,
+        PrettySimple = 8, // a switch lists it beside Json and Simple, so it needs its own value
         None = -1, // no format chosen
         // spellings used by callers
         Undefined = None,
@@ -25,7 +26,7 @@ namespace MivoRia.Common.Interfaces.Core
         BinaryCompressed = BinaryGzip,
         CompressedBinaryStream = BinaryGzip,
         // names used by the back-end data objects for the values above
-        All = Html, Click = Html, Flat = Html, Full = Html, MonHTML = Html, Portal = Html, PrettySimple = Html, Simple = Html, Standard = Html,
+        All = Html, Click = Html, Flat = Html, Full = Html, MonHTML = Html, Portal = Html, Simple = Html, Standard = Html,
         Web = Html, html = Html, HtmlWithTextValue = Html, TableDataBinded = Html,
         CsvHtmlHeader = Csv,
         JsonKeyValue = Json, KeyValueRecords = Json,

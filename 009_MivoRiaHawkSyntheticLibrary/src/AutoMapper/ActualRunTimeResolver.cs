@@ -5,6 +5,7 @@ using MivoRia.Agent.Monitor.Domain;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using MivoRia.Agent.Domain.ValueTypes.Time;
 
 namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
 {

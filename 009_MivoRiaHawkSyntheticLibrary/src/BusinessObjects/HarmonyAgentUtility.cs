@@ -58,7 +58,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                 }
 
                 measure = "id=" + test.TestKey +
-                          ", m=" + SyntheticNodeUtility.GetMonitorTypeAcronym((AvailableMonitorType)test.MonitorTypeId) + ", " +
+                          ", m=" + MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility.GetMonitorTypeAcronym((AvailableMonitorType)test.MonitorTypeId) + ", " +
                           string.Format("g={0}, ", test.MonitorSetId) +
                           "rpt-window=" + DateTimeUtility.GetString(
                               test.ReportWindowTime, DateTimeUtility.Format.Iso8601Utc) +

@@ -11,7 +11,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
     /// In addition, the decorator notifies/ invokes any subscribed handler on the following events in addition to the filterResults
     /// 1) NetworkOutageDetected and  2) NetworkOutageBackoffTimeExpired.
     /// </summary>
-    internal class NetworkOutageNotificationDecorator : INotifyNetworkOutage2
+    internal class NetworkOutageNotificationDecorator : ITestResultsFilter, INotifyNetworkOutage2
     {
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using MivoRia.Common.Core.Web;
+using Mivoria.Hawk.Agent.Common.Models;
 using SafeRegex = MivoRia.Common.Shared.SafeRegex.Regex;
 
 namespace MivoRia.Hawk.Synthetic.Library.Proxy

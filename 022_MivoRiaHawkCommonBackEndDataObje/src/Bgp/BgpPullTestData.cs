@@ -329,7 +329,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 		{
 			base.Write(w);
 
-			JsonObject.WriteByteBson(this, w, true, ClassName, CurrentVersionValue);
+			JsonObject.WriteByteBson(this, w);
 		}
 
 		public override void Write(IDictionary<string, JsonObject> w)

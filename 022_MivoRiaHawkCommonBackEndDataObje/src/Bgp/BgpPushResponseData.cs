@@ -17,7 +17,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 	/// <summary>
 	/// Response from pushing BGP test results
 	/// </summary>
-	public class BgpPushResponseData : BaseVersionedData, ICloneable, IEquatable<BgpPushResponseData>, IJsonReaderWriter, IRandomize
+	public class BgpPushResponseData : BaseVersionedData, ICloneable, IEquatable<BgpPushResponseData>, IJsonReaderWriter, IJsonReaderWriterByteDictionary, IRandomize
 	{
 		#region Constants
 

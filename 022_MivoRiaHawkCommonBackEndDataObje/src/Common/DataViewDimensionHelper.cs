@@ -1739,7 +1739,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
          return id;
       }
 
-      public static object GetInternetServiceIdOrFullText(short id, bool displayAsFullText) {
+      public static object GetInternetServiceIdOrFullText(short id, bool displayAsFullText = false) {
          string nameToUse = null;
          GetNameFromFeeder(FeederInternetServiceJob.Instance, id, out var _, ref nameToUse, displayAsFullText);
          if (displayAsFullText) {
@@ -1749,7 +1749,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
          return id;
       }
 
-      public static object GetInternetStackMapServiceIdOrFullText(int id, bool displayAsFullText) {
+      public static object GetInternetStackMapServiceIdOrFullText(int id, bool displayAsFullText = false) {
          string nameToUse = null;
          GetNameFromFeeder(FeederStackMapMappedServiceJob.Instance, id, out var _, ref nameToUse, displayAsFullText);
          if (displayAsFullText) {

@@ -61,7 +61,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     public const string RandomizeAlertTriggerTypeIdKey = ClassName + "." + nameof(AlertTriggerTypeId);
     public const string RandomizeAlertTriggerTypeIdTagFailureKey = ClassName + ".AlertTriggerTypeIdTagFailure";
     public const string RandomizeAssociatedObjectIdKey = ClassName + "." + nameof(AssociatedObjectId);
-    public const string RandomizeCountEndpointsKey = ClassName + "." + nameof(CountEndpoints);
+    public const string RandomizeCountEndpointsKey = ClassName + "." + "CountEndpoints";
     public const string RandomizeCountFiltersKey = ClassName + "." + nameof(CountFilters);
     public const string RandomizeDataTypeIdKey = ClassName + "." + nameof(DataTypeId);
     public const string RandomizeDataTypeModifierKey = ClassName + "." + nameof(DataTypeModifier);
@@ -74,12 +74,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     public const string RandomizeEndpointIdsKey = ClassName + ".EndpointIds";
     public const string RandomizeEndpointNotificationTypeIdKey = ClassName + "." + nameof(EndpointNotificationTypeId);
     public const string RandomizeFilterTypeValueKey = ClassName + "." + nameof(FilterTypeValue);
-    public const string RandomizeHasAlertInstructionsKey = ClassName + "." + nameof(HasAlertInstructions);
-    public const string RandomizeHasDimensionTypeIdKey = ClassName + "." + nameof(HasDimensionTypeId);
-    public const string RandomizeHasDisplayTestTypeBitFlagsKey = ClassName + "." + nameof(HasDisplayTestTypeBitFlags);
-    public const string RandomizeHasNameValueKey = ClassName + "." + nameof(HasNameValue);
-    public const string RandomizeHasReportTypeKey = ClassName + "." + nameof(HasReportTypeId);
-    public const string RandomizeHasThresholdUniqueUsersKey = ClassName + "." + nameof(HasThresholdUniqueUsers);
+    public const string RandomizeHasAlertInstructionsKey = ClassName + "." + "HasAlertInstructions";
+    public const string RandomizeHasDimensionTypeIdKey = ClassName + "." + "HasDimensionTypeId";
+    public const string RandomizeHasDisplayTestTypeBitFlagsKey = ClassName + "." + "HasDisplayTestTypeBitFlags";
+    public const string RandomizeHasNameValueKey = ClassName + "." + "HasNameValue";
+    public const string RandomizeHasReportTypeKey = ClassName + "." + "HasReportTypeId";
+    public const string RandomizeHasThresholdUniqueUsersKey = ClassName + "." + "HasThresholdUniqueUsers";
     public const string RandomizeHistoricalReportTimeIntervalCountKey = ClassName + "." + nameof(HistoricalReportTimeIntervalCount);
     public const string RandomizeHistoricalWarningReportTimeIntervalCountKey = ClassName + "." + nameof(HistoricalWarningReportTimeIntervalCount);
     public const string RandomizeIdKey = ClassName + "." + nameof(Id);

@@ -525,8 +525,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// The key formats differ by object type. With checkName "Disk", objectId 5 and flags 1, a
         /// System check gives "Disk-{type}-5-1" and a Monitor check gives "Disk-{type}-5".
         /// </summary>
-        public static string GetObjectTypeKey(string checkName, AvailableObjectType objectType, long objectId,
-            byte partitionTypeFlags)
+        public static string GetObjectTypeKey(string checkName, AvailableObjectType objectType, long objectId = 0,
+            byte partitionTypeFlags = 0)
         {
             switch (objectType)
             {

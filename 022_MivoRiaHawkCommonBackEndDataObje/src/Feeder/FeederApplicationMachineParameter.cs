@@ -75,7 +75,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     public enum AvailableApplicationParameterFlags
     {
       UseDefaultValue = 0x00,
-      ResetToOriginalValue = 0x01
+      ResetToOriginalValue = 0x01,
+      AllowsNull = 0x02
     };
 
     public enum OriginType
@@ -371,7 +372,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
           BinaryFileUtility.ReadDateTime(reader, ref _changeDate);
           break;
         default:
-          this.ReadBson(reader, active: true);
+          this.ReadBson(reader, true);
           return;
       }
       BinaryFileUtility.ReadEndOfRecord(reader);

@@ -12,8 +12,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 	/// <summary>
 	/// Carries one customer network number, keyed by the number itself.
 	/// </summary>
-	[DataContract(Namespace = CPDataContract.GenericDataContractNamespace)]
-	[CPDataContract(ProtoContractContext = ProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
+	[DataContract(Namespace = "mivoria.com")]
+	[CPDataContract(ProtoContractContext = CPProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
 	[ProtoBuf.ProtoContract]
 	public class FeederClientAsn : BaseVersionedDataAutoMember, IDataValidator, IComparable<FeederClientAsn>, IEquatable<FeederClientAsn>, IKey
 	{

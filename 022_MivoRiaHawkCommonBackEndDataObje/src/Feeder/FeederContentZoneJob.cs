@@ -359,6 +359,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         #region Methods
 
+        /// <summary>Loads the data now, on the caller's thread (snsvctest runs single tests without starting the job).</summary>
+        public void InitializePublic()
+        {
+            Initialize();
+        }
+
         protected override void Initialize()
         {
             this.MaxCachedMetrics = _maxCachedMetricsStatic;

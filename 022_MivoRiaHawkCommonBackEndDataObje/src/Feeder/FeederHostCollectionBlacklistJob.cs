@@ -379,6 +379,12 @@ public class FeederHostCollectionBlacklistJob : DictionaryDeltaFullFeederJob<int
 
         #region FeederDeltaFullJob
 
+        /// <summary>Loads the data now, on the caller's thread (snsvctest runs single tests without starting the job).</summary>
+        public void InitializePublic()
+        {
+            Initialize();
+        }
+
         protected override void Initialize()
         {
             MaxCachedMetrics = _maxCachedMetricsStatic;

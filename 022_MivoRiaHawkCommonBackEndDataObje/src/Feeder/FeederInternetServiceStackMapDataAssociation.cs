@@ -18,7 +18,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 	/// </summary>
 	[DataContract]
 	[ProtoContract]
-	[CPDataContract(AllowProtoBufSerialization = true, AllowByteKeySerialization = false, ProtoContractContext = ProtoContractContext.Internal)]
+	[CPDataContract(AllowProtoBufSerialization = true, AllowByteKeySerialization = false, ProtoContractContext = CPProtoBufContext.Internal)]
 	public class FeederInternetServiceStackMapDataAssociation : BaseVersionedDataAutoMember, System.IEquatable<FeederInternetServiceStackMapDataAssociation>
 	{
 		public const byte CurrentVersionValue = 1;

@@ -412,7 +412,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		public override void Read(BinaryReader reader)
 		{
 			base.Read(reader);
-			this.ReadByteBson(reader, readTerminateByte: true);
+			this.ReadByteBson(reader, true);
 		}
 
 		/// <summary>

@@ -235,8 +235,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         ///  if requested by parameter, return Partition.DefaultPartition.  
         /// </summary>
         /// <returns> Returns null or Partition.DefaultPartition. </returns>
-        public FeederPartition LookupFirstMatchingPartitionOnCurrentMachine(AvailablePartitionType? partitionType,
-            bool useDefaultPartitionIfNotFound)
+        public FeederPartition LookupFirstMatchingPartitionOnCurrentMachine(AvailablePartitionType? partitionType = null,
+            bool useDefaultPartitionIfNotFound = false)
         {
             // Really should be no expectation this method is called before at least one Verify event occurs, but
             // at this point plan for possibility.  Ask public interface without lock this method will have

@@ -20,8 +20,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 	/// Carries one outage of a third-party service. Feeds key it by IncidentId and not by the row
 	/// Id.
 	/// </summary>
-	[DataContract(Namespace = CPDataContract.GenericDataContractNamespace)]
-	[CPDataContract(ProtoContractContext = ProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
+	[DataContract(Namespace = "mivoria.com")]
+	[CPDataContract(ProtoContractContext = CPProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
 	[ProtoBuf.ProtoContract]
 	public class FeederServiceIsDownIncident : BaseVersionedDataAutoMember, IDataValidator, IEquatable<FeederServiceIsDownIncident>, IIsActive, IKey, IComparable<FeederServiceIsDownIncident>, IName
 	{

@@ -17,8 +17,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 	/// Carries one SMS sender setup: a name, a country code, a pattern for destination numbers and
 	/// up to three sender numbers selected by id.
 	/// </summary>
-	[DataContract(Namespace = CPDataContract.GenericDataContractNamespace)]
-	[CPDataContract(ProtoContractContext = ProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
+	[DataContract(Namespace = "mivoria.com")]
+	[CPDataContract(ProtoContractContext = CPProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
 	[ProtoBuf.ProtoContract]
 	public class FeederSmsConfiguration : BaseVersionedDataAutoMember, IIsActive, IDataValidator, IComparable<FeederSmsConfiguration>, IEquatable<FeederSmsConfiguration>, IName, IKey
 	{

@@ -19,7 +19,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// </summary>
     [DataContract]
     [ProtoContract]
-    [CPDataContract(AllowProtoBufSerialization = true, AllowByteKeySerialization = false, ProtoContractContext = ProtoContractContext.Internal)]
+    [CPDataContract(AllowProtoBufSerialization = true, AllowByteKeySerialization = false, ProtoContractContext = CPProtoBufContext.Internal)]
     public class FeederStackMapMappedService : BaseVersionedDataAutoMember, IDataValidator, System.IEquatable<FeederStackMapMappedService>, IIsActive, IKey, IName
     {
         public const string ClassName = "FeederStackMapMappedService";

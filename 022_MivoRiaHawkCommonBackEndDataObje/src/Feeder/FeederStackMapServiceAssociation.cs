@@ -14,8 +14,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 	/// <summary>
 	/// Links one mapped service to another. The link type is one of the association types.
 	/// </summary>
-	[DataContract(Namespace = CPDataContract.GenericDataContractNamespace)]
-	[CPDataContract(ProtoContractContext = ProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
+	[DataContract(Namespace = "mivoria.com")]
+	[CPDataContract(ProtoContractContext = CPProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
 	[ProtoBuf.ProtoContract]
 	public class FeederStackMapServiceAssociation : BaseVersionedDataAutoMember, IEquatable<FeederStackMapServiceAssociation>, IKey
 	{

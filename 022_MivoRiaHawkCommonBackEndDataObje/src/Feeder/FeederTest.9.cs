@@ -149,7 +149,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 9);
 
         private static readonly RandomizeParameter RandomizeApiPushTemplateAlertsId = new RandomizeParameter(
-            nameof(FeederTest) + ".." + nameof(ApiPushTemplateAlertsId), 1, 10);
+            nameof(FeederTest) + ".." + "ApiPushTemplateAlertsId", 1, 10);
 
         private static readonly RandomizeParameter RandomizeApplicationVersionId =
             new RandomizeParameter(nameof(FeederTest) + "." + nameof(ApplicationVersionId), 1, 5);
@@ -158,7 +158,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             new RandomizeParameter(nameof(FeederTest) + "." + nameof(ApplicationVersionType), 1, 3);
 
         private static readonly RandomizeParameter RandomizeAuthenticationIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(AuthenticationIds), 1, 20);
+            new RandomizeParameter(nameof(FeederTest) + "." + "AuthenticationIds", 1, 20);
 
         private static readonly RandomizeParameter RandomizeAuthenticationMethodTypeId =
             new RandomizeParameter(nameof(FeederTest) + "." + nameof(AuthenticationMethodTypeId), 1, 10);
@@ -213,7 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 
         private static readonly RandomizeParameter RandomizeCountAuthentications =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(CountAuthentications), 0, 5);
+            new RandomizeParameter(nameof(FeederTest) + "." + "CountAuthentications", 0, 5);
 
         private static readonly RandomizeParameter RandomizeCountProxyConfigIds =
             new RandomizeParameter(nameof(FeederTest) + "." + nameof(CountProxyConfigIds), 0, 5);
@@ -228,7 +228,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             new RandomizeParameter(nameof(FeederTest) + "." + nameof(CountSyntheticLocationIds), 0, 5);
 
         private static readonly RandomizeParameter RandomizeCountTargetedPopulationIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(CountTargetedPopulationIds), 0, 5);
+            new RandomizeParameter(nameof(FeederTest) + "." + "CountTargetedPopulationIds", 0, 5);
 
         /// <summary>
         /// Four zeros and a single 1. At a uniform pick, about one test in five gets the flag.
@@ -238,7 +238,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             1);
 
         private static readonly RandomizeParameter RandomizeCustomTestDataElementIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(CustomTestDataElementIds), 1, 20);
+            new RandomizeParameter(nameof(FeederTest) + "." + "CustomTestDataElementIds", 1, 20);
 
         private static readonly RandomizeParameter RandomizeDataWebhookPushApiEndpointId = new RandomizeParameter(
             nameof(FeederTest) + "." + nameof(DataWebhookPushApiEndpointId), 1, 10);
@@ -300,29 +300,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// uniform pick.
         /// </summary>
         private static readonly RandomizeParameter RandomizeHasCertificateData = new RandomizeParameter(
-            nameof(FeederTest) + "." + nameof(HasCertificateData), 0, 0, 0, 0,
+            nameof(FeederTest) + "." + "HasCertificateData", 0, 0, 0, 0,
             1);
 
         private static readonly RandomizeParameter RandomizeHasDataWebhookPushApiEndpointId =
-            new BooleanRandomizeParameter(nameof(FeederTest) + "." + nameof(HasDataWebhookPushApiEndpointId), 25);
+            new BooleanRandomizeParameter(nameof(FeederTest) + "." + "HasDataWebhookPushApiEndpointId", 25);
 
         private static readonly RandomizeParameter RandomizeHasDnsQueryAttempts =
-            new BooleanRandomizeParameter(nameof(FeederTest) + "." + nameof(HasDnsQueryAttempts));
+            new BooleanRandomizeParameter(nameof(FeederTest) + "." + "HasDnsQueryAttempts");
 
         private static readonly RandomizeParameter RandomizeHasDnsQueryTimeout =
-            new BooleanRandomizeParameter(nameof(FeederTest) + "." + nameof(HasDnsQueryTimeout));
+            new BooleanRandomizeParameter(nameof(FeederTest) + "." + "HasDnsQueryTimeout");
 
         private static readonly RandomizeParameter RandomizeHasDscpValue =
-            new BooleanRandomizeParameter(nameof(FeederTest) + "." + nameof(HasDscpValue));
+            new BooleanRandomizeParameter(nameof(FeederTest) + "." + "HasDscpValue");
 
         private static readonly RandomizeParameter RandomizeHasEcnValue =
-            new BooleanRandomizeParameter(nameof(FeederTest) + "." + nameof(HasEcnValue));
+            new BooleanRandomizeParameter(nameof(FeederTest) + "." + "HasEcnValue");
 
         /// <summary>
         /// Three zeros and a single 1, so about one test in four gets a file reference.
         /// </summary>
         private static readonly RandomizeParameter RandomizeHasFileReferenceId = new RandomizeParameter(
-            nameof(FeederTest) + "." + nameof(HasFileReferenceId), 0, 0, 0,
+            nameof(FeederTest) + "." + "HasFileReferenceId", 0, 0, 0,
             1);
 
         private static readonly RandomizeParameter RandomizeFileReferenceId =
@@ -370,7 +370,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// Four zeros and a single 1, so a ping override is the less common case.
         /// </summary>
         private static readonly RandomizeParameter RandomizeHasPingOverride = new RandomizeParameter(
-            nameof(FeederTest) + "." + nameof(HasPingOverride), 0, 0, 0, 0,
+            nameof(FeederTest) + "." + "HasPingOverride", 0, 0, 0, 0,
             1);
 
         private static readonly RandomizeParameter RandomizeLastHopProbeCount = new RandomizeParameter(
@@ -421,7 +421,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 0x10, 0x20);
 
         private static readonly RandomizeParameter RandomizeProxyConfigIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(ProxyConfigIds), 1, 10);
+            new RandomizeParameter(nameof(FeederTest) + "." + "ProxyConfigIds", 1, 10);
 
         private static readonly RandomizeParameter RandomizeRealUserUrl = new EnglishStringRandomizeParameter(
             nameof(FeederTest) + "." + nameof(RealUserUrl), RandomizeStringCase.UpperCase,
@@ -465,13 +465,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 0x10, 0x20);
 
         private static readonly RandomizeParameter RandomizeSyntheticLocationGroupIds = new RandomizeParameter(
-            nameof(FeederTest) + "." + nameof(SyntheticLocationGroupIds), 1, 20);
+            nameof(FeederTest) + "." + "SyntheticLocationGroupIds", 1, 20);
 
         private static readonly RandomizeParameter RandomizeSyntheticLocationIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(SyntheticLocationIds), 1, 20);
+            new RandomizeParameter(nameof(FeederTest) + "." + "SyntheticLocationIds", 1, 20);
 
         private static readonly RandomizeParameter RandomizeTargetedPopulationsIds =
-            new RandomizeParameter(nameof(FeederTest) + "." + nameof(TargetedPopulationIds), 1, 20);
+            new RandomizeParameter(nameof(FeederTest) + "." + "TargetedPopulationIds", 1, 20);
 
         /// <summary>
         /// The upper bound is long.MaxValue, so any non-negative combination of the 63 low bits can
@@ -530,7 +530,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         private static readonly RandomizeParameter RandomizeBulkUrl =
             new EnglishStringRandomizeParameter(
-                nameof(FeederTest) + "." + nameof(ListBulkUrl),
+                nameof(FeederTest) + "." + "ListBulkUrl",
                 RandomizeStringCase.UpperCase, 8, 24);
 
         /// <summary>

@@ -12,8 +12,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// Carries one legacy instant test record. It keeps StatusTypeId and also the IsActive flag
     /// derived from it.
     /// </summary>
-    [DataContract(Namespace = CPDataContract.GenericDataContractNamespace)]
-    [CPDataContract(ProtoContractContext = ProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
+    [DataContract(Namespace = "mivoria.com")]
+    [CPDataContract(ProtoContractContext = CPProtoBufContext.Internal, AllowProtoBufSerialization = true, AllowByteKeySerialization = false)]
     [ProtoBuf.ProtoContract]
     public class FeederWptInstantTestLegacy : BaseVersionedDataAutoMember, IDataValidator, IComparable<FeederWptInstantTestLegacy>, IEquatable<FeederWptInstantTestLegacy>, IIsActive, IKey
     {

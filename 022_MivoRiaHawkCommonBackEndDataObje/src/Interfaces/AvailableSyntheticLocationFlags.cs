@@ -56,6 +56,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         EnableForceSslUsage = ForceSslUsage,
         EnableIgnoreFileSizeLimits = IgnoreFileSizeLimits,
         EnableMonitorInstantaneousTests = AllowedInstant,
-        EnableMonitorScheduledTests = AllowedSchedule
+        EnableMonitorScheduledTests = AllowedSchedule,
+        // names used by the Hawk synthetic library (009)
+        DoNotLimitFileSize = IgnoreFileSizeLimits
     }
 }

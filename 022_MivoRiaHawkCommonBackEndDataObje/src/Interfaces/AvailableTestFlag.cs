@@ -165,6 +165,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         BillingTestCharged = InstantTestCharged,
         HasScreenShot = CaptureSnapshotFinal,
         DoContentZoneLevel = ContentZone,
-        DoCustomReports = CustomReports
+        DoCustomReports = CustomReports,
+        // snsvctest's (013) names
+        CollectCookieData = CollectCookies, PageSpeed = RunPageSpeed, TraceLoggingAll = 95UL, BlackListIgnore = 96UL
     }
 }

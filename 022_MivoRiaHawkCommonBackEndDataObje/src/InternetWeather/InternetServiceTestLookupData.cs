@@ -4,6 +4,7 @@ using System.Linq;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 {
@@ -553,13 +554,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
                 if (stackMap == null)
                     return false;
                 serviceId = stackMap.ServiceObjectId;
-                if (stackMap.ServiceObjectType == (byte)FeederObjectType.InternetServiceCustom)
+                if (stackMap.ServiceObjectType == AvailableObjectType.CustomInternetService)
                 {
                     serviceType = (byte?)FeederCustomInternetServiceJob.Instance[serviceId]?.InternetServiceTypeId;
                     if (serviceType == null)
                         return false;
                 }
-                else if (stackMap.ServiceObjectType != (byte)FeederObjectType.InternetService)
+                else if (stackMap.ServiceObjectType != AvailableObjectType.TridentInternetService)
                 {
                     return false;
                 }

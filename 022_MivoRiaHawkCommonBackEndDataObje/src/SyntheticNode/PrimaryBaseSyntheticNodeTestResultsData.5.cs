@@ -16,9 +16,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {
-    [Serializable]
-    [CPDataContract(39)]
-    [DataContract]
     [KnownType(typeof(BaseSyntheticNodeTestResultsData))]
     [KnownType(typeof(DebugOnErrorBaseSyntheticNodeTestResultsData))]
     [KnownType(typeof(SyntheticNodeDnsTraceTestResultsData))]
@@ -50,6 +47,27 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 && ObjectUtility.Equals(SetStackMapServicesUsed, other.SetStackMapServicesUsed, true)
                 && (0 >= CountTriggeredAlertGroupItems || CheckDictionaryItems(_dictionaryTriggeredAlertGroupItems, other._dictionaryTriggeredAlertGroupItems))
                 && CheckListItems(_listGlobalVariables, other._listGlobalVariables, CountGlobalVariables);
+        }
+
+        // every pair of the dictionaries matches by key
+        private static bool CheckDictionaryItems<TKey, TValue>(IDictionary<TKey, TValue> items, IDictionary<TKey, TValue> others)
+        {
+            if (items == null || others == null || items.Count != others.Count) return items == others;
+            foreach (KeyValuePair<TKey, TValue> pair in items)
+            {
+                if (!others.TryGetValue(pair.Key, out TValue other) || !EqualityComparer<TValue>.Default.Equals(pair.Value, other)) return false;
+            }
+            return true;
+        }
+
+        // the first count items of both lists match
+        private static bool CheckListItems<T>(IList<T> items, IList<T> others, int count)
+        {
+            for (int index = 0; index < count; ++index)
+            {
+                if (others == null || others.Count <= index || !EqualityComparer<T>.Default.Equals(items[index], others[index])) return false;
+            }
+            return true;
         }
 
         protected virtual void GetMonitorContent(HtmlWriter writer)
@@ -165,6 +183,46 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     MonitorQuerySingleton.GetMonitorHeaderContentFooter(monitorFormat, _wifiData));
             }
         }
+
+        private static readonly RandomizeParameter RandomizeVersion = new RandomizeParameter(RandomizeVersionKey, 1L, CurrentVersionValue);
+        // the run time is the hour-aligned window plus 0 to 3599 seconds
+        private static readonly RandomizeParameter RandomizeActualRunTime = new RandomizeParameter(RandomizeActualRunTimeKey, 0L, 3599L);
+        private static readonly RandomizeParameter RandomizeBgpFlags = new RandomizeParameter(RandomizeBgpFlagsKey, 0L, 3L);
+        private static readonly RandomizeParameter RandomizeCaptureDataFlags = new RandomizeParameter(RandomizeCaptureDataFlagsKey, 0L, 7L);
+        private static readonly RandomizeParameter RandomizeCountGlobalVariables = new RandomizeParameter(RandomizeCountGlobalVariablesKey, 0L, 3L);
+        private static readonly RandomizeParameter RandomizeCountTriggeredAlertGroupItems = new RandomizeParameter(RandomizeCountTriggeredAlertGroupItemsKey, 0L, 3L);
+        private static readonly RandomizeParameter RandomizeErrorMessage = new EnglishStringRandomizeParameter(RandomizeErrorMessageKey, RandomizeStringCase.AnyWithSpaces, 8, 64);
+        private static readonly RandomizeParameter RandomizeExpectedRunTimeOffsetFromActual = new RandomizeParameter(RandomizeExpectedRunTimeOffsetFromActualKey, -5L, 5L);
+        private static readonly RandomizeParameter RandomizeGroupNumber = new RandomizeParameter(RandomizeGroupNumberKey, 0L, 4L);
+        private static readonly RandomizeParameter RandomizeHasErrorMessage = new RandomizeParameter(RandomizeHasErrorMessageKey, 0, 0, 0, 0, 1);
+        private static readonly RandomizeParameter RandomizeHasInternetServices = new BooleanRandomizeParameter(RandomizeHasInternetServicesKey);
+        private static readonly RandomizeParameter RandomizeHasJsonData = new BooleanRandomizeParameter(RandomizeHasJsonDataKey);
+        private static readonly RandomizeParameter RandomizeHasRealTimeProcessingTime = new BooleanRandomizeParameter(RandomizeHasRealTimeProcessingTimeKey);
+        private static readonly RandomizeParameter RandomizeHasSslCertificateValidTo = new BooleanRandomizeParameter(RandomizeHasSslCertificateValidToKey);
+        private static readonly RandomizeParameter RandomizeHasStackMapServices = new BooleanRandomizeParameter(RandomizeHasStackMapServicesKey);
+        private static readonly RandomizeParameter RandomizeHasSyntheticLocationDestinationId = new BooleanRandomizeParameter(RandomizeHasSyntheticLocationDestinationIdKey);
+        private static readonly RandomizeParameter RandomizeHasTracingId = new BooleanRandomizeParameter(RandomizeHasTracingIdKey);
+        private static readonly RandomizeParameter RandomizeHasWifi = new BooleanRandomizeParameter(RandomizeHasWifiKey);
+        private static readonly RandomizeParameter RandomizeInternetServicesCount = new RandomizeParameter(RandomizeInternetServicesCountKey, 1L, 5L);
+        private static readonly RandomizeParameter RandomizeInternetServicesId = new RandomizeParameter(RandomizeInternetServicesIdKey, 1L, 500L);
+        private static readonly RandomizeParameter RandomizeJsonDataCount = new RandomizeParameter(RandomizeJsonDataCountKey, 0L, 5L);
+        private static readonly RandomizeParameter RandomizeJsonDataKey = new EnglishStringRandomizeParameter(RandomizeJsonDataKeyKey, RandomizeStringCase.Lower, 4, 12);
+        private static readonly RandomizeParameter RandomizeJsonDataValue = new RandomizeParameter(RandomizeJsonDataValueKey, 0L, 100000L);
+        private static readonly RandomizeParameter RandomizeMonitorVersion = new RandomizeParameter(RandomizeMonitorVersionKey, "1.0.0.0", "15.0.4.0", "15.1.3.0");
+        private static readonly RandomizeParameter RandomizeNodeProcessingTimeMSec = new RandomizeParameter(RandomizeNodeProcessingTimeMSecKey, 1L, 60000L);
+        // seconds after the actual run time
+        private static readonly RandomizeParameter RandomizeNoSqlProcessingTime = new RandomizeParameter(RandomizeNoSqlProcessingTimeKey, 1L, 300L);
+        // the DateTime parameters are hours before now (negative: after now)
+        private static readonly RandomizeParameter RandomizeRealTimeProcessingTime = new RandomizeParameter(RandomizeRealTimeProcessingTimeKey, 0L, 24L);
+        private static readonly RandomizeParameter RandomizeReportWindowTime = new RandomizeParameter(RandomizeReportWindowTimeKey, 1L, 100L);
+        private static readonly RandomizeParameter RandomizeSslCertificateIssuer = new EnglishStringRandomizeParameter(RandomizeSslCertificateIssuerKey, RandomizeStringCase.AnyWithSpaces, 8, 32);
+        private static readonly RandomizeParameter RandomizeSslCertificateValidTo = new RandomizeParameter(RandomizeSslCertificateValidToKey, -8760L, 24L);
+        private static readonly RandomizeParameter RandomizeStackMapServicesCount = new RandomizeParameter(RandomizeStackMapServicesCountKey, 1L, 5L);
+        private static readonly RandomizeParameter RandomizeSyntheticLocationDestinationId = new RandomizeParameter(RandomizeSyntheticLocationDestinationIdKey, 1L, 1000L);
+        private static readonly RandomizeParameter RandomizeSyntheticLocationId = new RandomizeParameter(RandomizeSyntheticLocationIdKey, 1L, 10L);
+        private static readonly RandomizeParameter RandomizeSyntheticMachineName = new EnglishStringRandomizeParameter(RandomizeSyntheticMachineNameKey, RandomizeStringCase.Any, 8, 16);
+        private static readonly RandomizeParameter RandomizeTotalTimeMSec = new RandomizeParameter(RandomizeTotalTimeMSecKey, 1L, 30000L);
+        private static readonly RandomizeParameter RandomizeTracingId = new EnglishStringRandomizeParameter(RandomizeTracingIdKey, RandomizeStringCase.LowerHex, 32);
 
         public void RandomizeGlobalVariables(IDictionary<string,RandomizeParameter> parameters)
         {
@@ -402,7 +460,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public virtual void CheckAlertHostTagFailures(FeederAlertGroupItem alertGroupItem, HostFailureData hostFailureData, TagFailureData tagFailureData)
         {
         }
-        public virtual int? GetAlertResponseTime(FeederAlertGroupItem alertGroupItem, bool? forceTransactionValue)
+        public virtual int? GetAlertResponseTime(FeederAlertGroupItem alertGroupItem, bool? forceTransactionValue = null)
         {
             int? result;
             bool useTransactionValue;

@@ -185,7 +185,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// own UseTransactionValue choice between the whole-transaction figure and the single-page
         /// figure.
         /// </summary>
-        public virtual Int64? GetAlertByteLength(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue)
+        public virtual Int64? GetAlertByteLength(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue = null)
         {
             Nullable<Int64> value = null;
             bool isTransactionValue = ((forceTransactionValue == null) ? alertGroupItem.UseTransactionValue : (bool)forceTransactionValue);
@@ -391,7 +391,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// unless this is a BaseSyntheticNodeTestResultsData that has loaded, and also null for any
         /// subtype or metric not listed.
         /// </summary>
-        public Int32? GetAlertRequestsValue(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue)
+        public Int32? GetAlertRequestsValue(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue = null)
         {
             Nullable<Int32> value = null;
             BaseSyntheticNodeTestResultsData item = (this as BaseSyntheticNodeTestResultsData);
@@ -510,7 +510,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// returns null for results that are not single-object results, when the chosen zone
         /// dictionary is absent, or when the needed zone cannot be found.
         /// </summary>
-        public double? GetAlertContentZoneValue(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue)
+        public double? GetAlertContentZoneValue(FeederAlertGroupItem alertGroupItem, Nullable<bool> forceTransactionValue = null)
         {
             Nullable<double> value = null;
             SyntheticNodeSingleObjectTestResultsData item = (this as SyntheticNodeSingleObjectTestResultsData);

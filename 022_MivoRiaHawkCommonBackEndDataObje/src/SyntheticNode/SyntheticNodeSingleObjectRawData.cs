@@ -401,7 +401,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// Decides whether a failed response is a client-side 4xx that can be ignored; 404 is
         /// ignored only for benchmarks.
         /// </summary>
-        public static bool IsResponseErrorStatusCodeIgnorable(int errorCode, ushort statusCode, bool isBenchmark)
+        public static bool IsResponseErrorStatusCodeIgnorable(int errorCode, ushort statusCode, bool isBenchmark = false)
         {
             // Overload status code with predefined custom status code
             if (statusCode < 400 && errorCode >= 55400 && errorCode < 55600)

@@ -23,7 +23,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     /// the test type, authentication, and performance thresholds for evaluating
     /// the success or failure of synthetic monitoring tests.
     /// </summary>
-    [DataContract, CPDataContract(9), Serializable]
     public partial class SyntheticNodeTest : BaseVersionedData, ICloneable, IComparable<SyntheticNodeTest>, IDataValidator, IEquatable<SyntheticNodeTest>, IInstantTestDefinition, IJsonReaderWriter, IJsonRequestReader, IJsonReaderWriterByteDictionary, IKey, IRandomize
     {
         /// <summary>

@@ -266,7 +266,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// The destination check runs before the private check, so a target inside a private range
 		/// is reported as Destination, not Private. A null address gives Undefined.
 		/// </summary>
-		public static AvailableTraceRouteHopNetworkType GetHopNetworkType(IPAddressStruct? address, IPAddressStruct? addressDestination)
+		public static AvailableTraceRouteHopNetworkType GetHopNetworkType(IPAddressStruct? address, IPAddressStruct? addressDestination = null)
 		{
 			AvailableTraceRouteHopNetworkType networkType = AvailableTraceRouteHopNetworkType.Undefined;
 

@@ -20,9 +20,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     /// <summary>
     /// This class represents Synthetic Node Waterfall Metric Data passed from the Agent to the Backend.
     /// </summary>
-    [Serializable]
-    [CPDataContractAttribute(57)]
-    [DataContract]
     public partial class SyntheticNodeWaterfallMetric : BaseWaterfallMetric, IEquatable<SyntheticNodeWaterfallMetric>, IReportAggregationResultsData, IReportAggregationData, IReportDimensionData, IReportDimensionRegistered, ISyntheticNodeInsightData, IHasInternetServices
     {
         #region Functions Public - Request Type

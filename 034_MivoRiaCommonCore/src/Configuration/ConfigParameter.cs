@@ -153,6 +153,10 @@ namespace MivoRia.Common.Core.Configuration
             return;
         }
 
+        public ConfigParameter(string name, string description) : this(name, description, (string)null)
+        {
+        }
+
         public ConfigParameter(string name, string description, string defaultValue) : this(name, description, defaultValue, ParameterType.String, InputTypes.None, ExtraConditions.None, null)
         {
             return;
@@ -2217,6 +2221,7 @@ namespace MivoRia.Common.Core.Configuration
             IsExplicit = 0x00000080,
             OutputResolve = 0x00000100, // a plain string naming a path; the command-line value is resolved to a full path
             NotEmpty = IsRequired, NotNull = IsRequired, // names used by callers
+            OptionalFile = None, // snsvctest (013): a file name that may be left out; reading it reports a missing file
         }
 
         [FlagsAttribute]
@@ -2252,6 +2257,7 @@ namespace MivoRia.Common.Core.Configuration
             // names of the Hawk synthetic library (009): sources, and the screen kinds, groups and modes of its parameters
             // (these take the container's sources)
             Cmd = CommandLine, Config = NameValueCollection, WindowsRegistry = Registry, NodeRegistry = Registry, EnvironmentVariable = Environment,
+            AppRegistry = Registry,
             Optional = RegistryOptional, AssistOptional = RegistryOptional, ReadWriteReadOnly = All,
             Admin = None, AgentOnlyRead = None, Button = None, General = None, GroupBox = None, HarmonyNM = None, Maintenance = None,
             NodeOnlyRead = None, Normal = None, Numeric = None, Other = None, Range = None, Setup = None, Textbox = None, UndefinedText = None,
@@ -2268,6 +2274,7 @@ namespace MivoRia.Common.Core.Configuration
             // names used by callers: a list of strings, and booleans (kept as Integer32, also those read from the registry)
             ArrayString = MultipleString, Boolean = Integer32, Registry = Integer32,
             Bool = Integer32, BooleanOneOrZero = Integer32, Percentage = Integer32,
+            LocalRuntime = Integer32, LocalRuntimeOnly = Integer32, // snsvctest's (013) options of one run
         }
 
         [FlagsAttribute]

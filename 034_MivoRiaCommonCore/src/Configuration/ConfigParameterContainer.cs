@@ -1622,6 +1622,8 @@ namespace MivoRia.Common.Core.Configuration
             SaveConfigurationOnExit = 512,
             UseDefaultConfigDialog = Help, // the default help screen (console on Linux)
             UseDefaultVersionParameter = Version,
+            // snsvctest (013): app.config is the configuration file; environment names are matched by the input types
+            SearchAppConfig = File, SearchEnvironmentVariablesCaseInsensitive = None,
         }
 
         public const string RandomizeCountParametersKey = nameof(ConfigParameterContainer) + ".CountParameters";

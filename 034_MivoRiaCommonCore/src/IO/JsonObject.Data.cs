@@ -495,9 +495,10 @@ namespace MivoRia.Common.Core.IO
 
         /// <summary>
         /// Parses data into this object and returns the index just past the value, or -1 when nothing was found.
-        /// Without throwExceptionOnInvalidJson, invalid text returns -1 as in ParseSafe.
+        /// Without throwExceptionOnInvalidJson, invalid text returns -1 as in ParseSafe. The object holds no link
+        /// to a parent, so keepParent changes nothing.
         /// </summary>
-        public int Parse(string data, StringType stringType, bool allowSpaces = true, bool throwExceptionOnInvalidJson = true)
+        public int Parse(string data, StringType stringType, bool allowSpaces = true, bool throwExceptionOnInvalidJson = true, bool keepParent = true)
         {
             if (!throwExceptionOnInvalidJson)
             {

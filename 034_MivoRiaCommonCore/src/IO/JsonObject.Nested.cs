@@ -159,4 +159,20 @@ namespace MivoRia.Common.Core.IO
 
         public static IList<JsonObject> GetJsonArrayForReading(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonArrayForReading(parent, key);
     }
+
+    /// <summary>The MessagePack record helpers of JsonObject called on the record or on the stream.</summary>
+    public static class JsonRecordExtensions
+    {
+        public static void WriteBson<T>(this T data, System.IO.BinaryWriter writer, bool writeVersion = false, int capacityHint = 0) where T : IJsonWriterDictionary => JsonObject.WriteBson(data, writer, writeVersion, capacityHint);
+
+        public static void ReadBson<T>(this T data, System.IO.BinaryReader reader, bool readVersion = false) where T : IJsonReaderDictionary => JsonObject.ReadBson(data, reader, readVersion);
+
+        public static void WriteByteBson<T>(this T data, System.IO.BinaryWriter writer, bool writeVersion = false, int capacityHint = 0) where T : IJsonWriterByteDictionary => JsonObject.WriteByteBson(data, writer, writeVersion, capacityHint);
+
+        public static void ReadByteBson<T>(this T data, System.IO.BinaryReader reader, bool readVersion = false) where T : IJsonReaderByteDictionary => JsonObject.ReadByteBson(data, reader, readVersion);
+
+        public static void WriteBson<T>(this System.IO.BinaryWriter writer, T data) where T : IJsonWriterDictionary => JsonObject.WriteBson(data, writer);
+
+        public static void ReadBson<T>(this System.IO.BinaryReader reader, T data) where T : IJsonReaderDictionary => JsonObject.ReadBson(data, reader);
+    }
 }

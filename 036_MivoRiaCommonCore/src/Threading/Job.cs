@@ -340,6 +340,11 @@ namespace MivoRia.Common.Core.Threading
 			UseConnection = useConnection;
 		}
 
+		protected Job(bool useConnection, ThreadPriority priority) : this(priority)
+		{
+			UseConnection = useConnection;
+		}
+
 		~Job()
 		{
 			Dispose(false);

@@ -618,7 +618,7 @@ namespace MivoRia.Common.Core.Utility
         /// bytes, lists, dictionaries of IEquatable, as well as object graphs serialized as IAutoMemberSerializable. 
         /// If encounters an unknown type, does an Equals.
         /// </summary>
-        public static bool AutoMemberEquals<T>(T source, T target) where T : class
+        public static bool AutoMemberEquals<T>(this T source, T target) where T : class
         {
             // Null equals only null.
             if (source == null || target == null)

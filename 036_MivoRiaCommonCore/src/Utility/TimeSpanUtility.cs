@@ -10,7 +10,7 @@ namespace MivoRia.Common.Core.Utility
 		#region Private types
 		public enum Format { HHMISS, HHMISSMSC, DDHHMISS, SSMSC, Full = DDHHMISS, Days = DDHHMISS, TotalWords = DDHHMISS, // names used by callers
 			Millisecond = SSMSC, Seconds = SSMSC, TotalSecondsMillisecondsCulture = SSMSC, WholeMilliseconds = SSMSC, NaturalLanguageFullDecimal = DDHHMISS,
-			MachineFriendlyWholeNumbers = DDHHMISS, RoundMsecs = HHMISSMSC, TimeSpan = HHMISSMSC }; // names used by the Hawk synthetic library (009)
+			MachineFriendlyWholeNumbers = DDHHMISS, RoundMsecs = HHMISSMSC, TimeSpan = HHMISSMSC, Standard = HHMISSMSC }; // names used by the Hawk synthetic library (009)
 
 		private delegate string TimeSpanStringDelegate(TimeSpan span);
 		#endregion

@@ -43,6 +43,19 @@ namespace MivoRia.Common.Core.Web
         public static int MaxRedirects { get; set; } = 10;
         /// <summary>Callers write request details to their debug log when set.</summary>
         public static bool LogDetails { get; set; }
+        /// <summary>Each finished request is logged (status, bytes, time) when set.</summary>
+        public static bool LogCompletion { get; set; }
+        /// <summary>Log of instances that have none of their own (set by Init).</summary>
+        public static ILogger DefaultLog { get; private set; }
+
+        /// <summary>
+        /// Sets the log of instances without one. maxInstances (the WinHTTP session handles to reserve) needs no
+        /// reservation here: each request opens its own connection.
+        /// </summary>
+        public static void Init(ILogger log, int maxInstances)
+        {
+            DefaultLog = log;
+        }
         /// <summary>Longest time of one URL (callers end steps after it) and most bytes of one response, unless an instance overrides them.</summary>
         public static int MaxUrlTimeSecStatic { get; set; } = 60;
         public static int MaxBytesPerUrlStatic { get; set; } = 64 * 1024 * 1024;
@@ -274,7 +287,6 @@ namespace MivoRia.Common.Core.Web
                 HttpMethod = StringToWinHttpMethod(HttpMethodString);
                 ListCookiesRequest = (headers ?? string.Empty).Split('\n').Where(h => h.StartsWith("Cookie:", StringComparison.OrdinalIgnoreCase)).Select(h => h.Substring(7).Trim()).ToList();
                 using var request = new HttpRequestMessage(new System.Net.Http.HttpMethod(method ?? (null != postData ? "POST" : "GET")), url);
-                request.Headers.TryAddWithoutValidation("User-Agent", UserAgent);
                 HttpContent content = null != postData ? new ByteArrayContent(postData) : null;
                 request.Content = content;
                 foreach (string line in (headers ?? string.Empty).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
@@ -289,6 +301,10 @@ namespace MivoRia.Common.Core.Web
                     {
                         content.Headers.TryAddWithoutValidation(name, value);
                     }
+                }
+                if (!request.Headers.Contains("User-Agent"))
+                {
+                    request.Headers.TryAddWithoutValidation("User-Agent", UserAgent);
                 }
                 _sentRequestHeaders = string.Join("\r\n", (null == request.Headers.Host ? new[] { "Host: " + request.RequestUri.Authority } : new string[0])
                     .Concat(request.Headers.Concat(content?.Headers ?? Enumerable.Empty<KeyValuePair<string, IEnumerable<string>>>())
@@ -325,12 +341,17 @@ namespace MivoRia.Common.Core.Web
                 }
                 ResponseDataDecompressed = Decompress(ResponseData, response.Content.Headers.ContentEncoding.FirstOrDefault());
                 ErrorCode = WinHttpErrorCode.ERROR_SUCCESS;
+                if (LogCompletion)
+                {
+                    ((ILogger)Log ?? DefaultLog)?.Info("WinHttp - {0} {1}: {2}, {3} bytes, {4:F0} msec", HttpMethodString, url, ReturnCode,
+                        ResponseData.Length, total.Elapsed.TotalMilliseconds);
+                }
                 return true;
             }
             catch (Exception e)
             {
                 SetError(e);
-                Log?.Warn("WinHttp - {0} {1}: {2} ({3})", method ?? "GET", url, ErrorCode, e.Message);
+                ((ILogger)Log ?? DefaultLog)?.Warn("WinHttp - {0} {1}: {2} ({3})", method ?? "GET", url, ErrorCode, e.Message);
                 return false;
             }
             finally

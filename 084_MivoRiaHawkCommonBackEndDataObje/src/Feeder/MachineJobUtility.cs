@@ -947,7 +947,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		/// <returns>If job is valid.</returns>
 		public static bool ValidateFeederJob(
 			Job           job,
-			FeederMachineJob feederMachineJob )
+			FeederMachineJob feederMachineJob = null )
 		{
 			// A null feederMachineJob counts as enabled, so the result then depends only on
 			// IsMachineEnabled.

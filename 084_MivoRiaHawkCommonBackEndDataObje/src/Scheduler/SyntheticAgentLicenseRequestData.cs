@@ -15,7 +15,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
     /// is versioned and can be written as string-keyed JSON, byte-keyed JSON or binary.
     /// </summary>
     [CPDataContract(CPDataContractId.SyntheticAgentLicenseRequest)]
-    public class SyntheticAgentLicenseRequestData : BaseVersionedData
+    public class SyntheticAgentLicenseRequestData : BaseVersionedData, IJsonReaderWriterByteDictionary
                                                    , ICloneable
                                                    , IEquatable<SyntheticAgentLicenseRequestData>
                                                    , IJsonReaderWriter

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
-using MivoRia.Agent.Monitor.Domain.Internal;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Monitor.Sdk.Utilities;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;

@@ -13,21 +13,17 @@ using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Exceptions;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.Wizard;
 using MivoRia.Hawk.Common.CaptureServer.Library;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
 using SkiaSharp;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.NtpMapper;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.NtpMapper.Profiles;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.NtpMapper.TypeConverters;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.SslMapper;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TransportMapper.Profiles;
 using WaterfallMetricConverter = MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter.WaterfallMetricConverter;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.WifiMapper;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {

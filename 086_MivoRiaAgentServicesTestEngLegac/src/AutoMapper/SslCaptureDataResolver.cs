@@ -1,5 +1,4 @@
 using AutoMapper;
-using MivoRia.Agent.Domain.ValueTypes.Geography;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using Newtonsoft.Json;
 using System;

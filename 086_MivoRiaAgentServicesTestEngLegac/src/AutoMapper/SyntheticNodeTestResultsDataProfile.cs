@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Resolvers;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;

@@ -1,5 +1,4 @@
 using AutoMapper;
-using MivoRia.Agent.Domain.ValueTypes.Geography;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using System;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using MivoRia.Agent.Services.Messages;
 using MivoRia.Agent.Services.Messages.Interfaces.CommEng;
 using MivoRia.Common.Core.Web;
-using MivoRia.Common.Interfaces.Logging;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

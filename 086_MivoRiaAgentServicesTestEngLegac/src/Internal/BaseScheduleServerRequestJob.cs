@@ -1,6 +1,5 @@
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.ScheduleServer.Request;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

@@ -4,8 +4,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Library;
-using MivoRia.Hawk.Common.Library.SyntheticNode;
 using System;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal

@@ -1,9 +1,6 @@
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
-using MivoRia.Agent.Foundation.Container.Interfaces;
-using MivoRia.Agent.Monitor.Domain.Interfaces;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using MivoRia.Common.Interfaces.Server;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

@@ -15,12 +15,9 @@ using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.Shared;
 
 using MivoRia.Agent.Dto;
-using MivoRia.Agent.Dto.Results;
 using MivoRia.Agent.Monitor.Hosting;
-using MivoRia.Hawk.Common.Interfaces.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;

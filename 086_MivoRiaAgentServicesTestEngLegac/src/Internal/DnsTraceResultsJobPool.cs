@@ -15,11 +15,8 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Shared;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Core.IO.Serialization;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.AppInfo;
 
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 

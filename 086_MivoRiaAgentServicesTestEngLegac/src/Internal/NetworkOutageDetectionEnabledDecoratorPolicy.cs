@@ -3,7 +3,6 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Agent.Foundation.Policy;
 using MivoRia.Agent.Foundation.Logging.Interfaces;
 using MivoRia.Common.Core.Configuration;
-using MivoRia.Common.Interfaces.Core.Configuration;
 using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
 
 /// <summary>

@@ -4,7 +4,6 @@ using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 
-using static MivoRia.Agent.Services.TestEng.Legacy.Logging.NetworkOutageLoggerExtensions;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

@@ -4,7 +4,6 @@ using System.Threading;
 using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
 using MivoRia.Common.Interfaces.Core;
 
-using static MivoRia.Agent.Services.TestEng.Legacy.Logging.NetworkOutageLoggerExtensions;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
-using MivoRia.Agent.Services.TestEng.Legacy.Logging;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;

@@ -12,16 +12,11 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 
-using MivoRia.Common.Container.Interfaces.Core;
 using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.IO;
-using MivoRia.Common.Core.Mail;
-using MivoRia.Common.Core.String;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Data;
-using MivoRia.Common.Data.DH;
-using MivoRia.Common.File;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Common.Server;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;

@@ -6,24 +6,17 @@ using System.Linq;
 using System.Text;
 
 using MivoRia.Agent.Domain.ValueTypes.Time;
-using MivoRia.Agent.Monitor.Sdk.IPC.Attributes;
-using MivoRia.Agent.Monitor.Sdk.IPC.DTO;
-using MivoRia.Agent.Services.TestEng.Legacy.Execution;
 using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
-using MivoRia.Agent.Services.TestEng.Legacy.Logging;
 using MivoRia.Common.Core;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Monitor;
-using MivoRia.Common.Core.Speak;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MivoRia.Hawk.Common.Logging;
-using MivoRia.Hawk.Common.Version;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

@@ -1,19 +1,11 @@
 using AutoMapper;
 
-using MivoRia.Agent.Monitor.Sdk.Attributes;
-using MivoRia.Agent.Monitor.Sdk.Internal;
-using MivoRia.Agent.Monitor.Sdk.Metric;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.ValueResolvers.DataMapResolvers;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Helpers;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Agent.Services.TestEng.Legacy.Internal;
-using MivoRia.Agent.Services.TestEng.TestGroups.Custom;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
-using MivoRia.Logging;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profiles
 {
-    using Common.Core.Time;
     using Monitor.Domain.Entities;
 
     /// <summary>

@@ -1,11 +1,8 @@
 #region Using Directives
 
 using AutoMapper;
-using MivoRia.Agent.Domain.ValueTypes.Enums;
-using MivoRia.Agent.Foundation.Policy.Policies.Policies;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
-using MivoRia.Hawk.Common.BackEndDataObjects.Errors;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 
 #endregion

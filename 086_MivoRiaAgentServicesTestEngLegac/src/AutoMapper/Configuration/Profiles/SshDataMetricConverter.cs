@@ -4,7 +4,6 @@ using AutoMapper;
 using MivoRia.Agent.Domain.ValueTypes.Net;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.Entities;
-using MivoRia.Agent.Monitor.Domain.ValueTypes;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 

@@ -2,9 +2,7 @@ using AutoMapper;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.ValueResolver;
-using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TransportMapper.DataBufferResolvers;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TransportMapper.ValueResolvers;
-using MivoRia.Common.Utilities.SyntheticNetworkProtocolsTransport;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using System.IO.Abstractions;
 
