@@ -123,7 +123,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 ClientSubnetAddress = scopeAddress,
                 ClientSubnetMask = scopeBitLength,
             };
-            if (string.IsNullOrEmpty(host) || Uri.CheckHostName(host) == UriHostNameType.Unknown)
+            if (string.IsNullOrEmpty(host) || host.Any(char.IsWhiteSpace))
             {
                 dnsTraceData.ErrorCode = AvailableDnsTraceErrorCode.InvalidHost;
                 return dnsTraceData;

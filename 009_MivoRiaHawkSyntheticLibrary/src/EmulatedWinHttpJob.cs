@@ -782,7 +782,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       SyntheticNodeEmulatedTestResultsData nodeTestResultsData = new SyntheticNodeEmulatedTestResultsData(true);
       if (null != _currentTransactionStep)
         nodeTestResultsData.IsLogable = _currentTransactionStep.LogData;
-      _syntheticNodeSingleObjectTestResultsData = (PrimaryBaseSyntheticNodeTestResultsData) nodeTestResultsData;
+      _syntheticNodeSingleObjectTestResultsData = (SyntheticNodeSingleObjectTestResultsData) nodeTestResultsData;
       if (HasMiniHarLog)
         nodeTestResultsData.EmulatedPlusUserAgentTypeId = (byte) _test.EmulatedPlusUserAgentType;
       return _syntheticNodeSingleObjectTestResultsData;
@@ -1815,7 +1815,7 @@ namespace MivoRia.Hawk.Synthetic.Library
               nodeTestResultsDataPrev.TransactionCommandFailure = ex.TransactionCommandFailure;
             nodeTestResultsDataPrev.NextStep = (SyntheticNodeEmulatedTestResultsData) null;
             this._primaryBaseSyntheticNodeTestResultsData = (PrimaryBaseSyntheticNodeTestResultsData) nodeTestResultsDataPrev;
-            this._syntheticNodeSingleObjectTestResultsData = (PrimaryBaseSyntheticNodeTestResultsData) nodeTestResultsDataPrev;
+            this._syntheticNodeSingleObjectTestResultsData = (SyntheticNodeSingleObjectTestResultsData) nodeTestResultsDataPrev;
             transactionStepIndexPrevPrev = nodeTestResultsDataPrev.TransactionStepIndex;
             this._transaction.ListSteps.RemoveAt(this._transaction.CurrentStepIndex);
             this._transaction.CurrentStepIndex = (int) transactionStepIndexPrevPrev;

@@ -2018,7 +2018,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                             location = UrlUtility.ConvertRelativeToAbsoluteUrl(urlParent, location);
                         }
 
-                        redirection = new MiniHarEntry(null, location);
+                        redirection = new MiniHarEntry(null, location, MiniHarEntryFlags.None);
                     }
                 }
             }

@@ -593,7 +593,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 // send/receive step, but the finally blocks still close the socket.
                 if( !tcpPingData.WaitForIsDone( _timeoutMSec ) )
                 {
-                  retVal.AddRoundTripTime();
+                  retVal.AddRoundTripTime(null);
 
                   if( !retVal.HasError )
                   {
@@ -613,7 +613,7 @@ namespace MivoRia.Hawk.Synthetic.Library
               }
               catch( Exception)
               {
-                retVal.AddRoundTripTime();
+                retVal.AddRoundTripTime(null);
 
                 if( !retVal.HasError )
                 {
@@ -652,7 +652,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         /* ======================= CATCH-BLOCK ======================= */
         catch( Exception ex )
         {
-          retVal.AddRoundTripTime();  // adding 'null' entry
+          retVal.AddRoundTripTime(null);  // adding 'null' entry
 
           if( !retVal.HasError )
           {

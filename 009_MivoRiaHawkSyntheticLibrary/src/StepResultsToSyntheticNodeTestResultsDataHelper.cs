@@ -239,7 +239,7 @@ namespace MivoRia.Hawk.Synthetic.Library {
                     // Transaction tests use their own mapping from error code to WinHttp code.
                     if(curStepResultsIdx == monitorTestResults.StepResults.Count - 1 && curStepResults.OtherData.TryGetValue("common.results.error-code", out errorCode)) {
                         WinHttpErrorCode winHttpErrorCode;
-                        if(testInfo.TestTypeId == (byte) TestType.Transaction) {
+                        if(testInfo.TestTypeId == (byte) AvailableTestType.Transactional) {
                             winHttpErrorCode = AutoMapperUtility.GetTransactionTestWinHttpErrorCode(errorCode);
                         }
                         else {

@@ -66,7 +66,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             IMapData iMapData = new IMapData();
             // The step timeframe is read from OtherData, and every other value from MetricData.
             IReadOnlyDictionary<string, object> settings = results.MonitorResults.First().StepResults.First().OtherData;
-            IReadOnlyDictionary<string, object> metrics = results.MonitorResults.First().StepResults.First().Metrics.MetricData;
+            IReadOnlyDictionary<string, object> metrics = results.MonitorResults.First().StepResults.First().Metrics.First().MetricData;
 
             if (TemporaryGetResultData<string>(metrics, "common.results.host.name", out string value))
             {

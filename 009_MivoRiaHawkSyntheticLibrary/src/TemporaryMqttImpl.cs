@@ -262,7 +262,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
                 // Written straight into the base class dictionary, replacing any value the base
                 // constructor set for this key.
-                _capabilities["cp-mqtt.client-identifier"] = new MivoRia.Agent.Domain.ValueTypes.Tests.Mqtt.ClientIdentifier(test.AdditionalConfigurationData);
+                _capabilities["cp-mqtt.client-identifier"] = new MivoRia.Agent.Monitor.Domain.DataTypes.ClientIdentifier(test.AdditionalConfigurationData);
             }
         }
 

@@ -62,7 +62,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             // The step timeframe is read from OtherData, and every other value from MetricData.
             // Keep each key with the dictionary it is looked up in.
             IReadOnlyDictionary<string, object> settings = results.MonitorResults.First().StepResults.First().OtherData;
-            IReadOnlyDictionary<string, object> metrics = results.MonitorResults.First().StepResults.First().Metrics.MetricData;
+            IReadOnlyDictionary<string, object> metrics = results.MonitorResults.First().StepResults.First().Metrics.First().MetricData;
 
             // Each field is assigned only when its key is present, so absent metrics keep the
             // NtpData defaults.

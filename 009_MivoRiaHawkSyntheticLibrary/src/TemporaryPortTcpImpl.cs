@@ -241,7 +241,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             return new PortTlanbeRaCapabilities(test);
         }
 
-        class PortTlanbeRaCapabilities : MivoRia.Agent.Monitor.Implementation.Capabilities.TestMonitorCapabilities
+        class PortTlanbeRaCapabilities : TestMonitorCapabilities
         {
             public PortTlanbeRaCapabilities(SyntheticNodeTest test)
                 :

@@ -28,8 +28,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         UTF8 = 6,
         Undefined = 7,
         Unknown = 8,
-    // names used by the Hawk synthetic library (009)
-    NotApplicable = Text, Hexadecimal = Hex
+        // names used by the Hawk synthetic library (009)
+        NotApplicable = Text, Hexadecimal = Hex
     }
 
   /// <summary>
@@ -257,15 +257,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Other = 132,
         PingTimeout = 133,
         PingUnPingableHost = 134,
-    // names used by the Hawk synthetic library (009)
-    All_Attempts_Timed_Out = Timeout, BadHost = ResolveFailure, CannotBeParsed = 135,
-    CannotConnectToRemote = ConnectionFailure, CouldNotGetToLocation = DestinationUnreachable, Error = Other,
-    Failed_To_Reach_Destination = DestinationUnreachable, FallbackIsForbidden = FallbackForbidden,
-    HostNameTooLong = MissingHost, Host_Unreachable = DestinationUnreachable, InvalidHost = ResolveFailure,
-    Loop = LoopFailure, Network_Unreachable = DestinationUnreachable,
-    Next_Hop_Identified_Multiple_Times = LoopFailure, NoError = None, ScriptRuntimeError = 136, Success = None,
-    TooManyFailures = TooManyHopFailures, TracerouteTimeOut = Timeout,
-    TracerouteTooManyFailures = TooManyHopFailures, TracerouteTooManyHops = TooManyHops
+        // names used by the Hawk synthetic library (009)
+        All_Attempts_Timed_Out = Timeout, BadHost = ResolveFailure, CannotBeParsed = 135,
+        CannotConnectToRemote = ConnectionFailure, CouldNotGetToLocation = DestinationUnreachable, Error = Other,
+        Failed_To_Reach_Destination = DestinationUnreachable, FallbackIsForbidden = FallbackForbidden,
+        HostNameTooLong = MissingHost, Host_Unreachable = DestinationUnreachable, InvalidHost = ResolveFailure,
+        Loop = LoopFailure, Network_Unreachable = DestinationUnreachable,
+        Next_Hop_Identified_Multiple_Times = LoopFailure, NoError = None, ScriptRuntimeError = 136, Success = None,
+        TooManyFailures = TooManyHopFailures, TracerouteTimeOut = Timeout,
+        TracerouteTooManyFailures = TooManyHopFailures, TracerouteTooManyHops = TooManyHops, UnknownError = Unknown
     }
 
   /// <summary>
@@ -980,12 +980,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TransactionFailure = 70,
         TransferFailure = 71,
         UnknownState = 72,
-    // names used by the Hawk synthetic library (009)
-    WebSocketAssertionFailed = TransactionVerbFailure, WebSocketConnectResetOrRefused = ConnectionFailure,
-    WebSocketDnsFailure = DnsFailure, WebSocketError = Unknown, WebSocketInvalidRedirect = TooManyRedirections,
-    WebSocketInvalidUrl = TransactionInvalidUrl, WebSocketReplyNotMatched = 73, WebSocketReplyNotReceived = 74,
-    WebSocketTlsError = SslFailure, WebSocketTransactionTimedOut = TimeoutTransaction,
-    WebSocketUnknownError = Unknown
+        // names used by the Hawk synthetic library (009)
+        WebSocketAssertionFailed = TransactionVerbFailure, WebSocketConnectResetOrRefused = ConnectionFailure,
+        WebSocketDnsFailure = DnsFailure, WebSocketError = Unknown, WebSocketInvalidRedirect = TooManyRedirections,
+        WebSocketInvalidUrl = TransactionInvalidUrl, WebSocketReplyNotMatched = 73, WebSocketReplyNotReceived = 74,
+        WebSocketTlsError = SslFailure, WebSocketTransactionTimedOut = TimeoutTransaction,
+        WebSocketUnknownError = Unknown
     }
 
   /// <summary>
@@ -1070,10 +1070,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         ConnectionFailed = 6,
         ContentMismatch = 7,
         SystemLimitFailed = 8,
-    // names used by the Hawk synthetic library (009)
-    FailedToReadWifiAdaptorData = UnknownInternalFailure, UnknownAgentHostPlatform = UnknownHostPlatformError,
-    WifiAdaptationNotPresent = 9, WifiAdaptorNotPresent = AdaptorNotPresent, WifiConnected = 10, WifiEnabled = 11,
-    WifiMetricNotFound = MetricNotFound, WifiNotConnected = 12
+        // names used by the Hawk synthetic library (009)
+        FailedToReadWifiAdaptorData = UnknownInternalFailure, UnknownAgentHostPlatform = UnknownHostPlatformError,
+        WifiAdaptationNotPresent = 9, WifiAdaptorNotPresent = AdaptorNotPresent, WifiConnected = 10, WifiEnabled = 11,
+        WifiMetricNotFound = MetricNotFound, WifiNotConnected = 12
     }
 
   /// <summary>

@@ -190,6 +190,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Wpt = 50,
         XMLReport = 51,
         // names used by the Hawk synthetic library (009)
-        MivoriaChromeLinux = MivoriaChrome, TypeGoogleChromeCpInternalWebDriver = 52
+        MivoriaChromeLinux = MivoriaChrome, TypeGoogleChromeCpInternalWebDriver = 52,
+        // name used by the Hawk synthetic node service (099)
+        HawkSyntheticNode = SyntheticNodeService
     }
 }

@@ -9,6 +9,10 @@ None = 0,
 Host = 1, 
 IP = 2, 
 HostPath = 3, 
-Url=4
+Url=4,
+// names the BackEndDataObjects code (022) uses for the same rule types
+Domain = Host,
+IpRange = IP,
+DomainAndPath = HostPath
 }
 }

@@ -94,20 +94,20 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // members the BackEndDataObjects code (022/084) uses
         CustomDnsTraceServerAddress = 247,
         CustomServerRecord = 248,
-		// names used by the Hawk synthetic library (009)
-		DnssecUnknownFailure = DnssecUnknown, ErrCannotReachHost = NameServerUnreachable,
-		ErrCannotResolveHost = NameServerResolutionFailure, ErrInvalidLevel = TooManyLevels, Exception = Unknown,
-		FailedInternetConnection = 249, FormErr = ReturnCodeFormErr, GeneralFailure = Unknown, Invalid = InvalidHost,
-		InvalidNameserverHostnameDomain = 250, InvalidServerOverride = 251, InvalidUrl = InvalidHost,
-		MissingHost = 252, NXDomain = ReturnCodeNXDomain, NXRRSet = ReturnCodeNXRRSet,
-		NamServerResolutionFailed = NameServerResolutionFailure,
-		NameserverResolutionFailure = NameServerResolutionFailure,
-		NameserverResolutionTimeout = NameServerResolutionTimeout, NameserverUnreachable = NameServerUnreachable,
-		NonExistentDomain = ReturnCodeNXDomain, NotAuth = ReturnCodeNotAuth, NotImp = ReturnCodeNotImp,
-		NotZone = ReturnCodeNotZone, NxDomain = ReturnCodeNXDomain, NxrrSet = ReturnCodeNXRRSet,
-		Refused = ReturnCodeRefused, ResolveFailed = NameServerResolutionFailure, SendTimeout = Timeout,
-		ServFail = ReturnCodeServFail, SpecsFailureMaxCnameLevelsExceeded = TooManyCNameTraversals,
-		TooManyCnameTraversal = TooManyCNameTraversals, WanIncomplete = 253, YXDomain = ReturnCodeYXDomain,
-		YXRRSet = ReturnCodeYXRRSet, YxDomain = ReturnCodeYXDomain, YxrrSet = ReturnCodeYXRRSet
+        // names used by the Hawk synthetic library (009)
+        DnssecUnknownFailure = DnssecUnknown, ErrCannotReachHost = NameServerUnreachable,
+        ErrCannotResolveHost = NameServerResolutionFailure, ErrInvalidLevel = TooManyLevels, Exception = Unknown,
+        FailedInternetConnection = 249, FormErr = ReturnCodeFormErr, GeneralFailure = Unknown, Invalid = InvalidHost,
+        InvalidNameserverHostnameDomain = 250, InvalidServerOverride = 251, InvalidUrl = InvalidHost,
+        MissingHost = 252, NXDomain = ReturnCodeNXDomain, NXRRSet = ReturnCodeNXRRSet,
+        NamServerResolutionFailed = NameServerResolutionFailure,
+        NameserverResolutionFailure = NameServerResolutionFailure,
+        NameserverResolutionTimeout = NameServerResolutionTimeout, NameserverUnreachable = NameServerUnreachable,
+        NonExistentDomain = ReturnCodeNXDomain, NotAuth = ReturnCodeNotAuth, NotImp = ReturnCodeNotImp,
+        NotZone = ReturnCodeNotZone, NxDomain = ReturnCodeNXDomain, NxrrSet = ReturnCodeNXRRSet,
+        Refused = ReturnCodeRefused, ResolveFailed = NameServerResolutionFailure, SendTimeout = Timeout,
+        ServFail = ReturnCodeServFail, SpecsFailureMaxCnameLevelsExceeded = TooManyCNameTraversals,
+        TooManyCnameTraversal = TooManyCNameTraversals, WanIncomplete = 253, YXDomain = ReturnCodeYXDomain,
+        YXRRSet = ReturnCodeYXRRSet, YxDomain = ReturnCodeYXDomain, YxrrSet = ReturnCodeYXRRSet
     }
 }

@@ -181,10 +181,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SocketError = 8,
         General = 9,
         Max = 10,
-		// names used by the Hawk synthetic library (009)
-		CouldNotResolveHostName = DnsFailure, DnsResolutionFailure = DnsFailure,
-		FailedToConnectSocket = ConnectionFailure, Generic = General, OtherNetworkError = SocketError,
-		OtherUnhandledFailure = Unknown, Socket = SocketError, SyntheicNodeJobInvalidUrl = 11
+        // names used by the Hawk synthetic library (009)
+        CouldNotResolveHostName = DnsFailure, DnsResolutionFailure = DnsFailure,
+        FailedToConnectSocket = ConnectionFailure, Generic = General, OtherNetworkError = SocketError,
+        OtherUnhandledFailure = Unknown, Socket = SocketError, SyntheicNodeJobInvalidUrl = 11
     }
 
 	/// <summary>
@@ -625,8 +625,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         NotEqual = 21,
         NotInRange = 22,
         Range = 23,
-		// names used by the Hawk synthetic library (009)
-		Equality = Equals
+        // names used by the Hawk synthetic library (009)
+        Equality = Equals
     }
 
 	[Flags]

@@ -9,5 +9,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         InvalidSourceSameAsDestination  = 1,
         InvalidCreatesCycle             = 2,
         InvalidTooManyAssociations      = 3,
+        Unknown                         = 4,
+        New                             = 5,
+        Conflict                        = 6,
     }
 }

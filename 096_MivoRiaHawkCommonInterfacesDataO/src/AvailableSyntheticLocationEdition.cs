@@ -7,6 +7,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     {
         Standard = 1,
         Light = 2,
+        Free = 3,
         Unknown = 255
     }
 }

@@ -26,5 +26,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         InstantTestResultsInvalidVersion = 18,
         ServerShutdown = 19,
         InvalidSyntheticLocationDestination = 20,
+        // rejections the BackEndDataObjects log-server response (022) treats as final
+        StoredDataIsCorrupt = 21,
+        RejectedPublishIdInvalid = 22,
+        RejectedPublishCompanyUnauthorized = 23,
+        RejectedPublishIdMissing = 24,
+        UnknownError = Unknown,
     }
 }

@@ -7,5 +7,6 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     {
         Synthetic,
         Bgp,
+        RouteViewRAI,
     }
 }

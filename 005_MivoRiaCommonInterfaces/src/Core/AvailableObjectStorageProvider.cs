@@ -8,5 +8,6 @@ public enum AvailableObjectStorageProvider
     S3 = 1,
     MinIO = 2,
     GoogleCloud = 3,
-    AzureBlob = 4
+    AzureBlob = 4,
+    WhiteAmazonS3 = 5 // an S3-compatible store under its own name (the feeder's local default)
 }

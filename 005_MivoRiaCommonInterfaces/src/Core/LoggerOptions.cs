@@ -43,5 +43,8 @@ namespace MivoRia.Common.Interfaces.Core
         none = None, Level2 = None, DiagnosticMask = None, Layer512 = None,
         DebugCommands = Debug, TestMode = Console, InfoFile = File, LogFileAndEventLog = File | EventLog,
         Encode = None, // snsvctest (013) removes it; entries are written as they are
+        // names of the Hawk synthetic node service (099): its pre-start-up logger writes no file, its entries carry
+        // timestamp and level on the console (the Windows event log is not used), the caller label is the module-name prefix
+        FileName = File, ConsoleEventStandard = Console | Timestamp | Level, FileAddCallerLabelPrefix = PrependFullyQualifiedModuleName,
     }
 }

@@ -91,7 +91,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
             sb.AppendFormat(CultureInfo.InvariantCulture,
                 "TEST-START:  {0}{1}", test.ToStringOverride(monitorTypeIdOverride), extraInfo ?? string.Empty);
 
-            if (SyntheticNodeUtility.ShowDetails)
+            if (MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility.ShowDetails)
             {
                 var testDetail = test.GetDetails() ?? string.Empty;
 
@@ -337,7 +337,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                                 timeIntervalMetricJob
                                     .AddMetric($"{timeIntervalMetricPrefix}{AvailableSyntheticNodeTimeIntervalKey.TriggerValue}",
                                                testTimestamp, keyValuePair.Key, true,
-                                               keyValuePair.Value.TriggerValue, false);
+                                               (long)keyValuePair.Value.TriggerValue, false);
                             }
                         }
 
@@ -357,7 +357,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                                         timeIntervalMetricJob
                                             .AddMetric($"{timeIntervalMetricPrefix}{AvailableSyntheticNodeTimeIntervalKey.TriggerValue}",
                                                        testTimestamp, keyValuePair.Key, true,
-                                                       keyValuePair.Value.TriggerValue, false);
+                                                       (long)keyValuePair.Value.TriggerValue, false);
                                     }
                                 }
                             }

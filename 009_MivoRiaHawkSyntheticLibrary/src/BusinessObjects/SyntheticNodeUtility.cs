@@ -253,7 +253,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
             }
             catch (Exception ex)
             {
-                log?.From().Warn(ex, null);
+                log?.From().Warn(ex, (string)null);
             }
 
             // The duration is recorded even when starting the process threw, and timeOut is then

@@ -650,7 +650,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             else
             {
                 updateResultsHtml.Hr();
-                GetMonitorContentCachedMetrics(format, updateResultsHtml);
+                GetMonitorContentCachedMetrics(format, updateResultsHtml, null);
             }
 
             updateResultsHtml.BodyEndHtmlEnd();

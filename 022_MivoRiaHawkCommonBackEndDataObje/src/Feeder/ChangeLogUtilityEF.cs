@@ -12,6 +12,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
     public static class ChangeLogUtilityEF
     {
+        /// <summary>CHANGE_LOG change types: 1 is an update, 2 a deletion.</summary>
+        public enum ChangeType : byte { DeleteObject = 2 }
         private const string ClassName = "ChangeLogUtilityEF";
         private const string ParameterMaxDeletedAgeSec = "ChangeLogUtilityEFMaxDeleteAgeSec";
         private const string ParameterMaxDeletedAgeSecDescription = "Specifies the max age old (in seconds) for looking up any deleted records from the CHANGE_LOG table." +
@@ -70,7 +72,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // Both ends of the range are exclusive, so a record dated exactly dateFromUtcToUse or
             // dateToUtc is skipped.
             IQueryable<ChangeLog> changeLogDeleted = changeLog.Where(c => c.ChangeDate > dateFromUtcToUse && c.ChangeDate < dateToUtc
-                && c.ObjectTypeId == (int)objectType && c.ChangeTypeId == ((int)DeleteFlagTypes.Deleted));
+                && c.ObjectTypeId == (int)objectType && c.ChangeTypeId == ((int)ChangeType.DeleteObject));
             foreach (var c in changeLogDeleted)
             {
                 result.Add((long)c.ObjectId);

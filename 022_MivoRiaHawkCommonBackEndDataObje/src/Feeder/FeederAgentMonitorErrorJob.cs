@@ -118,7 +118,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             if (doWorkWritingResult && _feederMachineJob != null)
             {
                 // Send to partition writer
-                _feederMachineJob.SendFileToServers(DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.PartitionUpdaterServicesSynthetic, null);
+                _feederMachineJob.SendFileToServers(DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.PartitionUpdaterServicesSynthetic);
             }
 
             // Update errors dictionary (only if have written any variants - i.e. some changes - for the previous step)

@@ -333,7 +333,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// </summary>
         public bool IsAlertDivisionWide { get { return _isActive && (_alertTypeId == (byte)AvailableAlertType.DivisionWide || _alertTypeId == (byte)AvailableAlertType.DivisionWideAggregatedV8); } }
         public bool IsAlertDivisionWideBgpPeerStatus { get { return IsAlertDivisionWide && _alertSubtypeId == 253; } }
-        public bool IsAlertDivisionWideComplex { get { return IsAlertDivisionWide && _alertSubtypeId == (byte)AvailableAlertSubtypeDivisionWide.Complex; } }
+        public bool IsAlertDivisionWideComplex { get { return IsAlertDivisionWide && _alertSubtypeId == (ushort)AvailableAlertSubtype.DivisionWideComplex; } }
         public bool IsAlertTracing { get { return _isActive && _alertTypeId == (byte)AvailableAlertType.Tracing; } }
 
 
@@ -471,7 +471,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _dnsRecordTypeBitFlags = data.DnsRecordTypeBitFlags.GetValueOrDefault();
             _dnsTtl = data.DnsTtl;
             DnsNameFilter = data.DnsNameFilter;
-            _metricTypeId = data.MetricTypeId.HasValue ? (AvailableMetricType?)data.MetricTypeId.Value : null;
+            _metricTypeId = data.MetricTypeId.HasValue ? (short?)data.MetricTypeId.Value : null;
             _scheduleId = data.ScheduleId;
             _reportTypeId = data.ReportTypeId;
             IntervalTypeId = data.IntervalTypeId;

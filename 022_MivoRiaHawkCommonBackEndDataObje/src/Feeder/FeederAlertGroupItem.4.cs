@@ -292,7 +292,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // DNS entries are written only for DnsRecordChanges items. Read always asks for them,
             // so for other types the DNS fields come back empty or as the reader's defaults.
-            if (_alertTypeId == (byte)AvailableAlertGroupItemType.DnsRecordChanges)
+            if (_alertTypeId == (byte)AvailableAlertType.Dns)
             {
                 jsonBuilder.AddEntry(JsonKeyDnsNameFilter, _dnsNameFilter) // optional
                            .AddEntry(JsonKeyDnsRecordTypeId, _dnsRecordTypeId)

@@ -530,7 +530,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // DNS fields are added only for DNS lookup alerts. Every other alert type leaves these
             // keys out entirely.
-            if (_alertTypeId == (byte)AlertTypeId.DnsLookup)
+            if (_alertTypeId == (byte)AvailableAlertType.Dns)
             {
                 builder.AddEntry(JsonKeyDnsNameFilter, _dnsNameFilter)
                 .AddEntry(JsonKeyDnsRecordTypeId, _dnsRecordTypeId)
@@ -587,7 +587,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 .AddEntry(JsonKeyMetricTypeIdB, _metricTypeId);
 
             // As in the string-keyed writer, DNS keys appear only for DNS lookup alerts.
-            if (_alertTypeId == (byte)AlertTypeId.DnsLookup)
+            if (_alertTypeId == (byte)AvailableAlertType.Dns)
             {
                 builder.AddEntry(JsonKeyDnsNameFilterB, _dnsNameFilter)
                 .AddEntry(JsonKeyDnsRecordTypeIdB, _dnsRecordTypeId)

@@ -30,10 +30,6 @@ using System.Web;
 using System.Xml.Serialization;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using ProtoBuf;
-using static MivoRia.Common.Core.ConstShared;
-using static MivoRia.Common.Core.ConstShared.DataObjectProtobufUtility;
-using static MivoRia.Hawk.Common.Interfaces.ConstShared;
-using static MivoRia.Hawk.Common.Interfaces.DataObjects.Const;
 
 #endregion
 

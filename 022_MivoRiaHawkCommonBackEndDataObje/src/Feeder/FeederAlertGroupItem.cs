@@ -131,6 +131,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     #endregion
 
     public const byte DefaultThresholdSeverity = 1;
+    /// <summary>One day in minutes: the reminder frequency of informational alerts and of negative stored reminders.</summary>
+    private const short MinutesPerDayAsShort = 24 * 60;
     public const double DerivativeTrendShiftTriggerDefault = 0.6;
     public const double DerivativeMedianTrendShiftTriggerDefault = 0.4;
     public const int DerivativeMedianTrendShiftHistoricalWindowDefault = 24;

@@ -920,7 +920,7 @@ Alert Name: ${AlertName}" +
             {
                 // A full run reads only active templates. A delta reads by change date whatever
                 // the status, so the rows it returns can include inactive ones.
-                query = source.Where(c => c.StatusTypeId == (byte)StatusesAvailable.Active);
+                query = source.Where(c => c.StatusTypeId == (byte)AvailableStatusType.Active);
             }
 
             foreach (AlertTemplate value in query)

@@ -456,7 +456,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// Builds the check from its Entity Framework row. Email, Message and Name go through their
         /// setters, so ArrayEmails is built and a null Name becomes an empty string.
         /// </summary>
-        public FeederApplicationCheck(Common.DataObjectsEF.ApplicationCheck data)
+        public FeederApplicationCheck(MivoRia.Hawk.Common.DataObjectsEF.ApplicationCheck data)
         {
             _applicationCheckNotificationFlags = AvailableApplicationCheckNotification.Email;
             _applicationCheckFlags = (AvailableApplicationCheck) data.ApplicationCheckFlags;
@@ -467,7 +467,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             Email = data.Email;
             _id = data.Id;
             // Only the Active status counts as active. Every other status value gives false.
-            _isActive = data.StatusTypeId == (byte)AvailableActiveStatusType.Active;
+            _isActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
             _maxHistoryMinutes = data.MaxHistoryMinutes;
             _minHistoryMinutes = data.MinHistoryMinutes;
             _maxObservations = data.MaxObservations;

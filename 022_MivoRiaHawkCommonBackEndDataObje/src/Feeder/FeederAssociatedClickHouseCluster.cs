@@ -132,7 +132,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			ChangeDate = data.ChangeDate;
 			// Any status other than Active, including closed or pending ones, becomes false; the
 			// status detail is lost in the feeder object.
-			IsActive = data.StatusTypeId == StatusTypeAutoClosed.Active;
+			IsActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
 		}
 
 		/// <summary>

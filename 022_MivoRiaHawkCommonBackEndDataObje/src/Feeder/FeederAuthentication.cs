@@ -283,7 +283,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		/// Gives the randomize parameters suited to the requested version, checked against
 		/// CurrentVersionValue under RandomizeVersionKey.
 		/// </summary>
-		public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
+		public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters = null)
 		{
 			return RandomizeUtility.GetVersionParameters(version, parameters, CurrentVersionValue, RandomizeVersionKey);
 		}

@@ -107,7 +107,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // job may be null.
             if (didWork && _feederMachineJob != null)
             {
-                _feederMachineJob.SendFileToServers(DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.ScheduleServers, null, false);
+                _feederMachineJob.SendFileToServers(DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.ScheduleServers);
             }
             return (didWork);
         }

@@ -260,7 +260,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _id = data.Id;
             IPAddressStruct.TryParse(data.IpAddress, out _ipAddress);
             // Only the Active status counts as active; every other status id gives false.
-            _isActive = AvailableDatabaseStatusType.Active == (AvailableDatabaseStatusType)data.StatusTypeId;
+            _isActive = AvailableStatusType.Active == (AvailableStatusType)data.StatusTypeId;
             // Assigned through the property. A zero bit mask from the database reads back as
             // DefaultPeerFlags.
             PeerFlags = (AvailableBgpPeerFlags)data.BgpPeerBitFlags;

@@ -315,7 +315,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _id = data.Id;
             // Only the Active status maps to true. Every other status id, including unknown ones,
             // reads as inactive.
-            IsActive = data.StatusTypeId == (int)AvailableStatusType.Active;
+            IsActive = data.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active;
             _startTime = data.StartTime;
             _endTime = data.EndTime;
             _changeDate = data.ChangeDate;
@@ -330,7 +330,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             : base()
         {
             _id = data.Id;
-            IsActive = data.StatusTypeId == (int)AvailableStatusType.Active;
+            IsActive = data.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active;
             _startTime = data.StartTime;
             _endTime = data.EndTime;
             _changeDate = data.ChangeDate;
@@ -354,7 +354,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             : base()
         {
             _id = data.Id;
-            IsActive = data.StatusTypeId == (int)AvailableStatusType.Active;
+            IsActive = data.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active;
             _startTime = data.StartTime;
             _endTime = data.EndTime;
             _changeDate = data.ChangeDate;

@@ -172,7 +172,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public FeederCaptureServerSyntheticPopulation(CaptureServerSyntheticPopulation data)
         {
             // Any status other than Active reads as inactive.
-            _isActive              = data.StatusTypeId == (int)AvailableStatusType.Active;
+            _isActive              = data.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active;
             _changeDate            = data.ChangeDate;
             _id                    = data.Id;
             _machineId             = data.MachineId;

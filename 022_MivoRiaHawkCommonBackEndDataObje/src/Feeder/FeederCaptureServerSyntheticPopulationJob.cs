@@ -314,7 +314,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // A full run loads only ACTIVE rows, so inactive rows are left out of the full
                 // file rather than sent as removals.
-                capSynPopIter = capSynPops.Where(c => c.StatusTypeId == (int)AvailableSystemStatusType.ACTIVE);
+                capSynPopIter = capSynPops.Where(c => c.StatusTypeId == (int)AvailableStatusType.Active);
             }
             foreach (CaptureServerSyntheticPopulation capSynPop in capSynPopIter)
             {

@@ -193,7 +193,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			HostName = cluster.HostName;
 			Id = cluster.Id;
 			// Only the Active status maps to true.
-			IsActive = cluster.StatusTypeId == StatusTypeAutoClosed.Active;
+			IsActive = cluster.StatusTypeId == (byte)AvailableStatusType.Active;
 		}
 
 		/// <summary>

@@ -215,7 +215,7 @@ public class FeederContactJob : DictionaryDeltaFullFeederJob<int, FeederContact>
 
     #region --Protected (Non-Static)--
 
-    protected override IBinaryReaderWriter CreateHeader() { return new DeltaFullFeederFileHeader((byte)FeederMachineDatabaseOperation.Contact); }
+    protected override IBinaryReaderWriter CreateHeader() { return new DeltaFullFeederFileHeader(FeederContact.CurrentVersionValue); }
 
     protected override bool DoWorkWriting()
     {

@@ -186,7 +186,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 		protected override IBinaryReaderWriter CreateHeader()
 		{
-			return new BaseFileHeader(BaseFileHeader.BaseFileHeaderType.FeederCountryStateCities);
+			return new BaseFileHeader(FeederCountryStateCity.CurrentVersionValue);
 		}
 
 		protected override bool DoWorkWriting()

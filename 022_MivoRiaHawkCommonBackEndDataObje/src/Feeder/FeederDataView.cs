@@ -418,7 +418,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // Only the Active status maps to true; every other status id, including unknown ones,
             // gives an inactive view.
-            _isActive = data.StatusTypeId == (byte)AvailableDataViewStatusType.Active;
+            _isActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
             _flags = (AvailableDataViewFlags)(data.Flags ?? 0);
             _changeDate = data.ChangeDate;
             _additionalMetricDataType = (AvailablePartitionTestReportMetricDataType)(data.AdditionalMetricDataTypeId ?? 0);

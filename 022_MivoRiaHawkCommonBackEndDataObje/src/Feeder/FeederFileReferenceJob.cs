@@ -294,7 +294,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			}
 			else
 			{
-				results = results.Where(x => x.StatusTypeId == (int)HawkStatusType.Active && x.ObjectTypeId == (int)AvailableObjectType.JsonSlaAlarm && x.ObjectId != null);
+				results = results.Where(x => x.StatusTypeId == (int)AvailableStatusType.Active && x.ObjectTypeId == (int)AvailableObjectType.JsonSlaAlarm && x.ObjectId != null);
 			}
 			DateTime maxChangeDateReceived = DateTime.MinValue;
 			FeederFileReference value;

@@ -224,7 +224,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			Id = id;
 			}
 
-		public FeederGeographyIpAddressOverride(Common.DataObjectsEF.GeographyIpAddressOverride copyFrom)
+		public FeederGeographyIpAddressOverride(MivoRia.Hawk.Common.DataObjectsEF.GeographyIpAddressOverride copyFrom)
 			{
 			Id = copyFrom.Id;
 			// A status type of 0 maps to active; every other status value, including any unknown

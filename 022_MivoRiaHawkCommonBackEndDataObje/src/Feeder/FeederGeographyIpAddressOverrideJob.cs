@@ -471,7 +471,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			{
 				// A full feed carries only active overrides. A delta carries every changed row,
 				// whatever its status.
-				queryResults = geographyIpAddressOverridesQuery.Where(c => c.StatusTypeId == (int)AvailableObjectState.Active);
+				queryResults = geographyIpAddressOverridesQuery.Where(c => c.StatusTypeId == (int)AvailableStatusType.Active);
 			}
 
 			foreach (var item in queryResults)

@@ -291,7 +291,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IDbConnection con = this.Connection;
 
             // The data context is created with a value of 300 passed alongside the connection.
-            Common.DataObjectsEF.IHawkDataContext dataContext = FeederUtilityEF.GetHawkDataContextEF(this.Connection, 300);
+            MivoRia.Hawk.Common.DataObjectsEF.IHawkDataContext dataContext = FeederUtilityEF.GetHawkDataContextEF(this.Connection, 300);
             var query = dataContext.GlimpseSiteBlacklistEntry;
 
 

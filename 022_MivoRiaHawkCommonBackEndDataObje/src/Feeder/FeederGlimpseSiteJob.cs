@@ -448,7 +448,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         protected override IBinaryReaderWriter CreateHeader()
         {
-            return new DeltaFullFeederFileHeader((byte) DeltaFullFeederFileHeader.OptionTypes.UseCompression);
+            return new DeltaFullFeederFileHeader(FeederGlimpseSite.CurrentVersionValue);
         }
 
         protected override bool DoWorkWriting()

@@ -162,7 +162,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         protected override IBinaryReaderWriter CreateHeader()
         {
             // The header version tells readers of the file which format to expect.
-            return new BaseFileHeader((byte) VersionType.Cluster);
+            return new BaseFileHeader(FeederGlimpseSitePackage.CurrentVersionValue);
         }
 
         /// <summary>

@@ -213,7 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             Id = data.Id;
             // Only the Active status maps to true. Every other status type makes the group
             // inactive.
-            IsActive = data.StatusTypeId == (int) AvailableStatusTypeId.Active;
+            IsActive = data.StatusTypeId == (int) AvailableStatusType.Active;
             LicenseKey = data.LicenseKey;
             Name = data.Name;
         }

@@ -663,7 +663,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// <summary>
         /// DetailName and RegexPattern go through their setters so that the length limits apply and
         /// the regex groups get built. Active means the status equals
-        /// AvailableListingStatus.Active. Missing optional values become 0.
+        /// AvailableStatusType.Active. Missing optional values become 0.
         /// </summary>
         public FeederGlimpseUserAgentDetailType(DataObjects.GlimpseUserAgentDetailType data)
         {
@@ -672,7 +672,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _detailId = data.DetailId;
             DetailName = data.DetailName;
             _id = data.Id;
-            _isActive = (data.StatusTypeId == (byte)AvailableListingStatus.Active);
+            _isActive = (data.StatusTypeId == (byte)AvailableStatusType.Active);
             _orderNumber = data.OrderNumber;
             _parentCategoryId = data.ParentDetailCategoryId.GetValueOrDefault();
             _parentDetailId = data.ParentDetailId.GetValueOrDefault();

@@ -357,7 +357,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         // **
         protected override IBinaryReaderWriter CreateHeader()
         {
-            return new BaseFileHeader((byte)FeederDataType.GlimpseUserAgentDetailType);
+            return new BaseFileHeader(FeederGlimpseUserAgentDetailType.CurrentVersionValue);
         }
 
         protected override bool DoWorkWriting()

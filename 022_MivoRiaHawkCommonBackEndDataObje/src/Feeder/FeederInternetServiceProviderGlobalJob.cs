@@ -105,7 +105,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 		protected override IBinaryReaderWriter CreateHeader()
 		{
-			return new BaseFileHeader(BaseFileHeader.BaseFileHeaderType.FeederInternetServiceProviderGlobals);
+			return new BaseFileHeader(FeederInternetServiceProviderGlobal.CurrentVersionValue);
 		}
 
 		protected override bool DoWorkWriting()

@@ -240,7 +240,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             var hasChanges = false;
 
-            IQueryable<Common.DataObjectsEF.Model> queryDelta;
+            IQueryable<MivoRia.Hawk.Common.DataObjectsEF.Model> queryDelta;
             // Half-open window: the next run starts near utcQueryEnd, so a boundary row is covered
             // again by the backwards buffer.
             if (currentIsDelta)
@@ -345,7 +345,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
 
-        protected abstract T CreateFeederModel(Common.DataObjectsEF.Model item);
+        protected abstract T CreateFeederModel(MivoRia.Hawk.Common.DataObjectsEF.Model item);
 
         protected abstract T CreateFeederModel(short id);
 

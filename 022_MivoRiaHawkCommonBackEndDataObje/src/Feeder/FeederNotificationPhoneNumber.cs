@@ -105,7 +105,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             this.Id = data.Id;
             // Active only when StatusTypeId equals the Active status type; every other status maps
             // to inactive.
-            this.IsActive = data.StatusTypeId == (int)BaseData.Enums.StatusType.Active;
+            this.IsActive = data.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active;
             this.ChangeDate = data.ChangeDate;
         }
         #endregion

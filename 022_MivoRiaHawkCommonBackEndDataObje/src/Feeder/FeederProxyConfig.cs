@@ -187,7 +187,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			Description = proxyConfig.Description;
 			DivisionId = proxyConfig.DivisionId;
 			// Only the Active status maps to true.
-			IsActive = proxyConfig.StatusTypeId == StatusTypeAutoClosed.Active;
+			IsActive = proxyConfig.StatusTypeId == (byte)AvailableStatusType.Active;
 			ProxyType = (AvailableProxyConfigType)proxyConfig.ProxyTypeId;
 			ProxyUrl = proxyConfig.ProxyUrl;
 			ProxyBypassUrl = proxyConfig.ProxyBypassUrl;

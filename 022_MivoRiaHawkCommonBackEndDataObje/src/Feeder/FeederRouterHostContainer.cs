@@ -598,7 +598,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // Ask feeder-machine-job to start the send
             if( result && null != _feederMachineJob )
-                _feederMachineJob.SendFileToServers( DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.ScheduleServers, null, false );
+                _feederMachineJob.SendFileToServers( DirectoryOutputFileName, FileName, FeederMachineJob.SendToMachineFlags.ScheduleServers );
 
             return result;
         }

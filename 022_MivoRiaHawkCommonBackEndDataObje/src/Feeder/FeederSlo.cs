@@ -145,7 +145,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       this.ChangeDate = data.ChangeDate;
       // The status is set through IsActive, so it lands in IsActiveActual; any status other than
       // Active counts as inactive.
-      IsActive = data.StatusTypeId == (byte)DataObjectsEF.AvailableStatusType.Active;
+      IsActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
     }
     
     #endregion Public Methods

@@ -79,7 +79,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             var notificationPhoneNumbers =
                 context.NotificationPhoneNumber.Where(n =>
-                    n.StatusTypeId == (int)BaseData.Enums.StatusType.Active);
+                    n.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active);
 
             // Every active phone number is added to every SMS configuration. Example: 3 numbers
             // and 2 configurations make 6 AddPhoneNumber calls.

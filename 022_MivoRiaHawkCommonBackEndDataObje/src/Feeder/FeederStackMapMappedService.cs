@@ -235,7 +235,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             this.Id = stackMapMappedService.Id;
             // Any status other than Active, including suspended or deleted states, maps to
             // inactive.
-            this.IsActive = stackMapMappedService.StatusTypeId == (int)AvailableActiveStatus.Active;
+            this.IsActive = stackMapMappedService.StatusTypeId == (int)AvailableStatusType.Active;
             this.LayerId = stackMapMappedService.LayerId;
             this.AssociatedInternetServiceId = stackMapMappedService.AssociatedInternetServiceId;
             this.ServiceObjectId = stackMapMappedService.ServiceObjectId;

@@ -376,11 +376,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
           applyCertificate(test, certificateData);
           loggerTimer.Counter++;
 
-          if (certificateData.CertificateTypeId == (int)CertificateTypes.Client)
+          if (certificateData.CertificateTypeId == (int)CertificateDataTypes.SSLAgentAuthCertificate)
           {
             clientCertionCount ++;
           }
-          if (certificateData.CertificateTypeId == (int)CertificateTypes.RootCA)
+          if (certificateData.CertificateTypeId == (int)CertificateDataTypes.SSLProxyRootCertificate)
           {
             rootCertificationCount++;
           }

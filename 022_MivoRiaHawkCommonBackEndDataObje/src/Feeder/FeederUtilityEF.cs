@@ -837,7 +837,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                           // following row.
                           if (item.CertificateIsActive && (item.CertificateData != null)) return;
                           item.CertificateData = data.BinaryData;
-                          item.CertificateIsActive = data.StatusTypeId == (byte)CertificateDataStatus.Active;
+                          item.CertificateIsActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
                       }, testJob.Log, extraWhere);
         }
 

@@ -122,7 +122,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             ChangedDate = browserType.ChangeDate;
             // The cast to sbyte matters because StatusTypeId on the row is compared as a signed
             // byte; comparing against the raw enum value would not match.
-            IsActive = (browserType.StatusTypeId == (sbyte)StatusTypeId.Active);
+            IsActive = (browserType.StatusTypeId == (sbyte)AvailableStatusType.Active);
         }
 
         /// <summary>

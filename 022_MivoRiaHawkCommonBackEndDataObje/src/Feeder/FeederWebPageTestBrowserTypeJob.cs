@@ -401,7 +401,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             { // If it isn't a delta, need to only query active browser type.
                 // A full run reads active rows only, so inactive types are absent from a full file
                 // rather than marked inactive.
-                query = objects.Where(x => x.StatusTypeId == (sbyte)StatusTypeId.Active);
+                query = objects.Where(x => x.StatusTypeId == (sbyte)AvailableStatusType.Active);
             }
 
             // Read the data from the data source appropriately. If the data set is an append, then only read the latest data set:

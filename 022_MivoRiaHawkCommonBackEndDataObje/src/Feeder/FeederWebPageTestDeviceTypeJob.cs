@@ -236,7 +236,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         protected override IBinaryReaderWriter CreateHeader()
         {
-            return new DeltaFullFeederFileHeader((byte) EnumsEF.MachineFileTypes.WptTestDeviceTypeHawk4x);
+            return new DeltaFullFeederFileHeader(FeederWebPageTestDeviceType.CurrentVersionValue);
         }
 
         protected override bool DoWorkReading()

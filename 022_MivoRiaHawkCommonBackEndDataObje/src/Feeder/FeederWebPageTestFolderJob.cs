@@ -354,7 +354,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // A full feed loads only active folders and ignores change dates. Inactive folders
                 // are therefore absent after a full run.
-                queryWptTestFolders = wptTestFolders.Where(c => c.StatusTypeId == (byte)WebPageTestFolderStatusType.Active);
+                queryWptTestFolders = wptTestFolders.Where(c => c.StatusTypeId == (byte)AvailableStatusType.Active);
             }
 
             foreach (var feederWebPageTestFoldersTemp in queryWptTestFolders)

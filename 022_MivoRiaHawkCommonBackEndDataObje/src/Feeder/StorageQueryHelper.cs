@@ -67,7 +67,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             var dataContext = FeederUtilityEF.GetHawkDataContextEF(connection, 60);
             // The query and the build run outside the lock, so readers are not blocked. Two
             // callers can both refresh at once, and the last one to assign wins.
-            var storages = dataContext.Storage.Where(c => c.StatusTypeId == (int)AvailableStatusType.Active);
+            var storages = dataContext.Storage.Where(c => c.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active);
 
             var dictionary = new Dictionary<short, FeederStorage>();
             foreach (var storage in storages) {

@@ -178,7 +178,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                     // A script counts as blocking when the next request starts only after it
                     // finished; the next kept request decides whether that holds.
                     if (waterfallMetric.StartTimeMSec >= waterfallMetricPrevious.TotalTimeMSecFull
-                        && TagType.Script == TagUtility.GetTagTypeFromContentType(waterfallMetricPrevious.ContentType))
+                        && (byte)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableTagType.Script == TagUtility.GetTagTypeFromContentType(waterfallMetricPrevious.ContentType))
                     {
                         miniHarEntryPrevious.IsBlockingScript = true;
                         isNextWaterfallMetricNewDomain = true;

@@ -31,6 +31,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TypeSoaRecord = SOA,
         TypeARecord = A,
         TypeAaaaRecord = AAAA,
-        TypeA6Record = AAAA
+        TypeA6Record = AAAA,
+        DNS_TYPE_A = A,
+        DNS_TYPE_AAAA = AAAA,
+        DNS_TYPE_PTR = PTR
     }
 }

@@ -73,6 +73,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         HTML = Html,
         SCRIPT = Script,
         XML = Xml,
-        UNKNOWN = Unknown
+        UNKNOWN = Unknown,
+        HtmlPage = Html,
+        HtmlFrame = IFrame
     }
 }

@@ -342,20 +342,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)
         {
-            Version = RandomByte(parameters, RandomizeVersion);
-            Threshold = RandomFloat(parameters, RandomizeThreshold);
-            _counter = RandomInt(parameters, RandomizeCounter);
-            _score = RandomByte(parameters, RandomizeScore);
+            Version = parameters.RandomByte(RandomizeVersion);
+            Threshold = parameters.RandomFloat(RandomizeThreshold);
+            _counter = parameters.RandomInt(RandomizeCounter);
+            _score = parameters.RandomByte(RandomizeScore);
             byte v = Version;
             _countSatisfied = 0;
             _countTolerating = 0;
             if (1 < v)
             {
-                FrustrationRatio = RandomFloat(parameters, RandomizeFrustrationRatio);
+                FrustrationRatio = parameters.RandomFloat(RandomizeFrustrationRatio);
                 if (2 < v)
                 {
-                    _countSatisfied = RandomInt(parameters, RandomizeCountSatisfied);
-                    _countTolerating = RandomInt(parameters, RandomizeCountTolerating);
+                    _countSatisfied = parameters.RandomInt(RandomizeCountSatisfied);
+                    _countTolerating = parameters.RandomInt(RandomizeCountTolerating);
                     // Clamps the counts so satisfied plus tolerating never exceeds the counter,
                     // keeping CountFrustrated non-negative.
                     if (_countSatisfied > _counter)

@@ -10,7 +10,6 @@ using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces;
-using DataObjectIdentity = MivoRia.Hawk.Common.Interfaces.Core.DataObjectIdentity;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

@@ -8,7 +8,6 @@ using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
-using DataObjectIdentity = MivoRia.Hawk.Common.Interfaces.Core.DataObjectIdentity;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 {

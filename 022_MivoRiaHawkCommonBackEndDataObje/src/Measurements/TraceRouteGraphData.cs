@@ -1215,7 +1215,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
          var isFirstPublicPrioritized = AvailableLightCustomReportNonDateKey.SyntheticMonitorResponderIpInternetServiceKeyAndContinentKey == dimensionType;
          bool isLastHop;
          bool isNewPath;
-         var isDestinationSuccess = errorCode == (int)AvailablePingError.None;
+         var isDestinationSuccess = errorCode == (int)AvailablePingErrorCode.Success;
          bool? lastHopStatus = null;
          byte countHopsDead = 0;
          byte countHopsPlaceholder = 0;

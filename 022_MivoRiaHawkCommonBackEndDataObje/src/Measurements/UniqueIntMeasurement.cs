@@ -32,7 +32,7 @@ public byte VersionUniqueInt
 
             private set
                 {
-                _versionUniqueInt = Common.Core.IO.BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueUniqueInt);
+                _versionUniqueInt = MivoRia.Common.Core.IO.BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueUniqueInt);
                 }
         }
 private byte _versionUniqueInt = CurrentVersionValueUniqueInt;
@@ -129,7 +129,7 @@ public override void WriteNoEndOfRecord(BinaryWriter writer)
    base.WriteNoEndOfRecord(writer);
    // Keys are written after the version byte as an int count followed by one Int32 per key, and
    // ReadNoEndOfRecord must read them back in the same order.
-   writer.Write(Common.Core.IO.BaseVersionedData.ValidateVersionForWriting(ref _versionUniqueInt, CurrentVersionValueUniqueInt));
+   writer.Write(MivoRia.Common.Core.IO.BaseVersionedData.ValidateVersionForWriting(ref _versionUniqueInt, CurrentVersionValueUniqueInt));
 
    int size = _dictionary.Count;
    writer.Write(size);

@@ -32,7 +32,7 @@ public byte VersionUniqueLong
 
             private set
                 {
-                _versionUniqueLong = Common.Core.IO.BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueUniqueLong);
+                _versionUniqueLong = MivoRia.Common.Core.IO.BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueUniqueLong);
                 }
         }
 private byte _versionUniqueLong = CurrentVersionValueUniqueLong;
@@ -129,7 +129,7 @@ public override void WriteNoEndOfRecord(BinaryWriter writer)
    base.WriteNoEndOfRecord(writer);
    // Keys are written after the version byte as an int count followed by one Int64 per key, and
    // ReadNoEndOfRecord must read them back in the same order.
-   writer.Write(Common.Core.IO.BaseVersionedData.ValidateVersionForWriting(ref _versionUniqueLong, CurrentVersionValueUniqueLong));
+   writer.Write(MivoRia.Common.Core.IO.BaseVersionedData.ValidateVersionForWriting(ref _versionUniqueLong, CurrentVersionValueUniqueLong));
 
    int size = _dictionary.Count;
    writer.Write(size);

@@ -707,7 +707,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
 			_responseBody = metric.HttpResponseContentBinary;
 			if (null == _responseBody)
 			{
-				if (TagType.Html == TagUtility.GetTagTypeFromContentType(metric.ContentType))
+				if ((byte)AvailableTagType.Html == TagUtility.GetTagTypeFromContentType(metric.ContentType))
 				{
 					try
 					{

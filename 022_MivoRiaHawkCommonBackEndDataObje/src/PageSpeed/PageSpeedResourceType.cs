@@ -15,5 +15,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
 		Redirect,
 		Flash,
 		Other,
+		Unknown,
 	}
 }

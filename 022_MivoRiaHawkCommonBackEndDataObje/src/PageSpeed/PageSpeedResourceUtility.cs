@@ -104,7 +104,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                     result = true;
                     break;
                 case PageSpeedResourceType.Image:
-                    if (resource.GetImageType() == Common.Interfaces.DataObjects.PageSpeedImageType.Svg)
+                    if (resource.GetImageType() == MivoRia.Hawk.Common.Interfaces.DataObjects.PageSpeedImageType.Svg)
                     {
                         result = true;
                     }

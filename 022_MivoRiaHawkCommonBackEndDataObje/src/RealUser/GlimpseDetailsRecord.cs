@@ -1662,6 +1662,41 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
             return GetKeyRecordString(userId, sessionId, pageViewId, viewCountId, date);
         }
 
+        /// <summary>
+        /// The five-part record key that TryGetKeyComponents and GetDateTimeFromKey read back:
+        /// user, session, page view, view count (or monitor type) and the timestamp ticks.
+        /// </summary>
+        public static string GetKeyRecordString(long userId, int sessionId, ushort pageViewId, ushort viewCountOrMonitorType,
+            DateTime timestampUtc) {
+            return string.Join(KeySeparator, userId, sessionId, pageViewId, viewCountOrMonitorType, timestampUtc.Ticks);
+        }
+
+        public static string GetKeySessionString(long userId, int sessionId, int pageGroupIndex, int variationIndex) {
+            return string.Join(KeySeparator, userId, sessionId, pageGroupIndex, variationIndex);
+        }
+
+        public static string GetKeyUserSessionString(long userId, int sessionId) {
+            return string.Join(KeySeparator, userId, sessionId);
+        }
+
+        public static string GetSiteViewString(int siteId, long userId, int sessionId, ushort pageViewId, ushort viewCount) {
+            return string.Join(KeySeparator, siteId, userId, sessionId, pageViewId, viewCount);
+        }
+
+        public static string GetViewString(long userId, int sessionId, ushort pageViewId, ushort viewCount) {
+            return string.Join(KeySeparator, userId, sessionId, pageViewId, viewCount);
+        }
+
+        /// <summary>"width" x "height", at most KeyScreenDimensionsMaxLength characters.</summary>
+        public static string GetKeyScreenDimensions(int width, int height) {
+            return width + "x" + height;
+        }
+
+        /// <summary>Error code dimension: monitor type and error code, as codes mean different things per monitor.</summary>
+        public static string GetErrorCodeDimensionString(AvailableMonitorType monitorType, int errorCode) {
+            return string.Join(KeySeparator, (int) monitorType, errorCode);
+        }
+
         public static object GetKeyRecord(long userId, int sessionId, ushort pageViewId, ushort viewCountOrMonitorType,
             DateTime timestampUtc) {
             return (userId, sessionId, pageViewId, viewCountOrMonitorType, timestampUtc);

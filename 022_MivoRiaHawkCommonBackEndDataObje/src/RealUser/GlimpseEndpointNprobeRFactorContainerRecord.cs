@@ -16,7 +16,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using ManualEpochEvent = MivoRia.Common.Core.Utility.ManualEpochEvent;
 using ProtoBuf;
 #endregion
 

@@ -12,7 +12,6 @@ using MivoRia.Common.Core.Web;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
-using ManualEpochEvent = MivoRia.Common.Core.Utility.ManualEpochEvent;
 using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;

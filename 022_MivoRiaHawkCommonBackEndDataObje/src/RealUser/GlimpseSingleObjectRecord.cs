@@ -616,7 +616,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         case AvailableLightCustomReportNonDateKey.ErrorType:
           return (byte)ErrorType;
         case AvailableLightCustomReportNonDateKey.ErrorCode:
-          return ErrorCodeValue;
+          return GlimpseDetailsRecord.GetErrorCodeDimensionString(MonitorType, ErrorCodeValue);
         case AvailableLightCustomReportNonDateKey.InstantaneousId:
           long instantaneousId = InstantaneousId;
           return 0 < instantaneousId ? instantaneousId : null;

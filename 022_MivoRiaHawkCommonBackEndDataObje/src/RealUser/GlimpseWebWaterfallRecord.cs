@@ -15,7 +15,6 @@ using MivoRia.Common.Interfaces.Core;
 
 using System.Linq;
 
-using Encoder = MivoRia.Common.Core.Utility.Encoder;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
     /// <summary>
@@ -525,9 +524,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
             // Exactly one special zone is always appended, marking whether the host belongs to the
             // site or not.
             if (site.IsHostMatch(url)) {
-                zones.Add((int)ContentZone.SpecialInclude);
+                zones.Add((int)AvailableContentZoneExceptionHandling.IncludeTag);
             } else {
-                zones.Add((int)ContentZone.SpecialExclude);
+                zones.Add((int)AvailableContentZoneExceptionHandling.ExcludeTag);
             }
 
             return zones;

@@ -671,7 +671,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				feederSyntheticLocation?.InternetServiceProviderId ?? 0,
 				true,
 				false,
-				feederSyntheticLocation?.SyntheticNetworkTypeId != null ? (AvailableSyntheticNetworkType)feederSyntheticLocation.SyntheticNetworkTypeId.GetValueOrDefault() : (AvailableSyntheticNetworkType?)null,
+				feederSyntheticLocation?.SyntheticNetworkTypeId != null ? (AvailableSyntheticNetworkType)feederSyntheticLocation.SyntheticNetworkTypeId : (AvailableSyntheticNetworkType?)null,
 				true);
 
 			return synthTest;
@@ -925,7 +925,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 		/// <param name="syntheticNetworkType">The optional <see cref="AvailableSyntheticNetworkType"/>, which if null, will pull the network type from the node's associated network type Id.</param>
 		/// <param name="stripFeoAdditionalMonitor">[Default = true] The optional boolean to determine if we should drop the synthetic/FEO desktop.</param>
 		/// <returns>The resulting <see cref="SyntheticNodeTest"/> object.</returns>
-		internal static SyntheticNodeTest GetSyntheticNodeTest(DateTime utcNow, ScheduleServerFeederTest test, DateTime reportWindowTime, DateTime expectedRunTime, byte groupNumber, short syntheticLocationId, string syntheticLocationIpAddress, int geographyCityId, int ispId, bool allowMiniHarLog, bool ignoreAlertGroups, AvailableSyntheticNetworkType? syntheticNetworkType = default, bool stripFeoAdditionalMonitor = true) {
+		internal static SyntheticNodeTest GetSyntheticNodeTest(DateTime utcNow, ScheduleServerFeederTest test, DateTime reportWindowTime, DateTime expectedRunTime, byte groupNumber, short syntheticLocationId, string syntheticLocationIpAddress, int geographyCityId, int ispId, bool allowMiniHarLog = false, bool ignoreAlertGroups = false, AvailableSyntheticNetworkType? syntheticNetworkType = default, bool stripFeoAdditionalMonitor = true) {
 
 			test.GetCurrentReadyMembers(reportWindowTime, syntheticLocationId, geographyCityId, ispId, out FeederAlertGroup feederAlertGroup, out FeederAlertGroup apiAlertGroup,
 				out FeederDivision feederDivision, out FeederClient feederClient, out IList<FeederAssociatedRequestHeaderFlyweight> listRequestHeadersActual,

@@ -429,6 +429,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 yield return ((byte)ErrorType).ToString(CultureInfo.InvariantCulture) + ":" + id.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>"errorType:serviceId" pairs of an error-type-to-services dictionary.</summary>
+        protected static IEnumerable<string> GetErrorTypeToInternetServicesPairs(IDictionary<AvailableSyntheticErrorType, HashSet<short>> dictionary)
+        {
+            foreach (KeyValuePair<AvailableSyntheticErrorType, HashSet<short>> pair in dictionary)
+                foreach (short id in pair.Value ?? Enumerable.Empty<short>())
+                    yield return ((byte)pair.Key).ToString(CultureInfo.InvariantCulture) + ":" + id.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The services of every error type of an error-type-to-services dictionary.</summary>
+        protected static HashSet<short> GetInternetServicesUsedDimensionValue(IDictionary<AvailableSyntheticErrorType, HashSet<short>> dictionary)
+        {
+            var result = new HashSet<short>();
+            foreach (HashSet<short> services in dictionary.Values)
+                if (services != null) result.UnionWith(services);
+            return result;
+        }
+
         public virtual object GetDimensionKey(FeederAlertGroupItemFilter filter, FeederAlertGroupItemFilter.GenerateObjectDelegate delGenerateObject)
         {
             return null;
@@ -686,6 +703,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             SetFlags((RawFlags)int.Parse(raw.Attributes[JsonKeyFlags]?.Value ?? "0", CultureInfo.InvariantCulture));
             Url = raw.Attributes[JsonKeyUrl]?.Value;
             _sslCertificateIssuer = raw.Attributes[JsonKeySslCertificateIssuer]?.Value;
+        }
+
+        /// <summary>Order of runs: actual run time, then location, then transaction step.</summary>
+        public virtual int CompareTo(BaseSyntheticNodeRawData other)
+        {
+            if (other == null) return 1;
+            int result = ActualRuntimeUtc.CompareTo(other.ActualRuntimeUtc);
+            if (0 == result) result = SyntheticLocationId.CompareTo(other.SyntheticLocationId);
+            return 0 == result ? TransactionStepIndex.CompareTo(other.TransactionStepIndex) : result;
         }
 
         public virtual bool Equals(BaseSyntheticNodeRawData other)

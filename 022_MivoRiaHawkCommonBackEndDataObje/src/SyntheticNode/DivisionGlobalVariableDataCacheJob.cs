@@ -542,7 +542,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         protected override IBinaryReaderWriter CreateHeader()
         {
-            return new DeltaFullFeederFileHeader((byte)DeltaFullFeederFileHeader.DeltaFullFeederType.FullSync);
+            return new DeltaFullFeederFileHeader(DivisionGlobalVariableData.CurrentVersionValue);
         }
 
         private void DeserializeJson(byte[] data)

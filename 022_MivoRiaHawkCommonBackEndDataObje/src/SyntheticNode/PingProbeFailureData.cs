@@ -12,7 +12,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {
 	[CPDataContract(75)]
 	[DataContract]
-	public class PingProbeFailureData : BaseVersionedDataAutoMember, IEquatable<PingProbeFailureData>
+	public class PingProbeFailureData : BaseVersionedDataAutoMember, IEquatable<PingProbeFailureData>, IJsonReaderWriter
 	{
 		[CPMember((byte) 1, Min = 0, JsonKey = JsonKeyIndexAbbr)]
 		[DataMember]

@@ -469,7 +469,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // transaction value is forced.
             if (!alertGroupItem.MetricTypeId.HasValue
                 ? (int)AvailableAlertSubtype.DnsResolveOverall == alertGroupItem.AlertSubtypeId
-                : (int)AvailableAlertMetricType.DnsTotalTimeMsec == alertGroupItem.MetricTypeId)
+                : (int)AvailablePartitionTestReportMetricType.DnsTime == alertGroupItem.MetricTypeId)
             {
                 return forceTransactionValue.HasValue ? default(int?) : ExpirationTimeInDays;
             }

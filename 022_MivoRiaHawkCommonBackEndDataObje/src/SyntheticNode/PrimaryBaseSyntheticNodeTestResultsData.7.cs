@@ -38,9 +38,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			String errorValue,
 			HostFailureData hostFailureData,
 			Byte transactionStepIndex,
-			String transactionStepName,
-			IPAddress errorAddress, 
-			List<SyntheticNodeTriggeredAlertBottleneckData> listBottleneckData
+			String transactionStepName = null,
+			IPAddress errorAddress = null, 
+			List<SyntheticNodeTriggeredAlertBottleneckData> listBottleneckData = null
 			)
 		{
 			if (_dictionaryTriggeredAlertGroupItems == null)

@@ -11,7 +11,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Bgp;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using MiscUtility=MivoRia.Common.Core.Utility.MiscUtility;
 
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
@@ -297,7 +296,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // Stops at the first item whose alert type is PageFailure.
                     foreach (var kvp in _dictionaryTriggeredAlertGroupItems)
                     {
-                        if (kvp.Value.AlertTypeId == (int)AlertTypeEnum.PageFailure)
+                        if (kvp.Value.AlertTypeId == (int)AvailableAlertType.PageFailure)
                         {
                             ret = true;
                             break;

@@ -18,6 +18,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     using MivoRia.Common.Interfaces.Core;
     using MivoRia.Hawk.Common.BackEndDataObjects.Common;
     using MivoRia.Hawk.Common.Interfaces.DataObjects;
+    using Diagnostics = MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStreamingErrorCode;
 
     [DataContract]
     [Serializable]

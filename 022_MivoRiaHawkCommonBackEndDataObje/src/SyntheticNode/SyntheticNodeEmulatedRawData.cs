@@ -286,7 +286,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			set
 			{
 				_stepName = value;
-				if (!_stepName.IsNullOrEmpty())
+				if (!string.IsNullOrEmpty(_stepName))
 				{
 					_stepName = ValidatePathOrStepName(_stepName);
 					// Step names are cut to 64 characters before hashing, so two names that agree
@@ -637,7 +637,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			}
 
 			if (_requestStatsData != null) _requestStatsData.Write(dictionary);
-			if (!_transactionCommandFailure.IsNullOrEmpty()) dictionary[JsonSubKeyTransactionCommandFailure] = new JsonObject(_transactionCommandFailure!);
+			if (!string.IsNullOrEmpty(_transactionCommandFailure)) dictionary[JsonSubKeyTransactionCommandFailure] = new JsonObject(_transactionCommandFailure!);
 			if (_nextStepRawData != null)
 			{
 				_nextStepRawData.Write(out JsonObject jsonNext);
@@ -695,7 +695,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				nodeScore.GetXmlNodeForWritingValue(document, JsonSubKeyPageSpeedScore, _pageSpeedScore.Value);
 			}
 
-			if (!_transactionCommandFailure.IsNullOrEmpty()) parent.GetXmlNodeForWritingValue(document, JsonSubKeyTransactionCommandFailure, _transactionCommandFailure!);
+			if (!string.IsNullOrEmpty(_transactionCommandFailure)) parent.GetXmlNodeForWritingValue(document, JsonSubKeyTransactionCommandFailure, _transactionCommandFailure!);
 			if (_requestStatsData != null) _requestStatsData.Write(parent, document);
 			if (_nextStepRawData != null)
 			{

@@ -11,7 +11,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using AvailablePartitionTestReportMetricType = MivoRia.Hawk.Common.Interfaces.DataObjects.AvailablePartitionTestReportMetricType;
-using MeasurementType = MivoRia.Common.Interfaces.Core.MeasurementType;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

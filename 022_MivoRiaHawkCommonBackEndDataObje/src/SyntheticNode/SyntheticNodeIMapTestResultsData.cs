@@ -7,7 +7,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
-using BER = MivoRia.Common.Interfaces.Core.BinaryExceptionReason;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Core.Monitor;

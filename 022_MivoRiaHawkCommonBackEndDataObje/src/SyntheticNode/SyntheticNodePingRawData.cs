@@ -15,7 +15,6 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using ProtoBuf;
 using static MivoRia.Hawk.Common.Interfaces.Calculations.Formulas;
-using static MivoRia.Hawk.Common.Interfaces.DataObjects.AvailablePartitionTestReportMetricTypeUtility;
 
 #endregion
 

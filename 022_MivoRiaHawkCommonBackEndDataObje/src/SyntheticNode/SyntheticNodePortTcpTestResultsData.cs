@@ -31,7 +31,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         public SyntheticNodePortTcpTestResultsData() {
         }
 
-        public SyntheticNodePortTcpTestResultsData(bool applySyntheticNodeMachineName) : base(applySyntheticNodeMachineName) {
+        public SyntheticNodePortTcpTestResultsData(bool isFrameworkData) : base(isFrameworkData) {
         }
 
         /// <summary>

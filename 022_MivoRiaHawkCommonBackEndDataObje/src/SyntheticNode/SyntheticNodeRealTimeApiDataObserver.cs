@@ -31,6 +31,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// CurrentVersionValue.
 		/// </summary>
 		public const byte CurrentVersionValueRealTime = 7;
+		/// <summary>
+		/// ApiMonitorType: the monitor type of the results posted for the observed API data.
+		/// </summary>
+		public const AvailableMonitorType ApiMonitorType = AvailableMonitorType.SyntheticNodeApiRealTimeSummary;
 		private const string ClassName = "SyntheticNodeRealTimeApiDataObserver";
 		/// <summary>
 		/// RandomizeVersionRealTimeKey.

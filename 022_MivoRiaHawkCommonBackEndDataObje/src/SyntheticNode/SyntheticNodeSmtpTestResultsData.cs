@@ -27,8 +27,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
         }
 
-        public SyntheticNodeSmtpTestResultsData(bool applySyntheticNodeMachineName)
-            : base(applySyntheticNodeMachineName)
+        public SyntheticNodeSmtpTestResultsData(bool isFrameworkData)
+            : base(isFrameworkData)
         {
         }
 

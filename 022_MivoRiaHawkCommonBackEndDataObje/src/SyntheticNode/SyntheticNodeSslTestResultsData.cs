@@ -17,7 +17,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
     using System.Linq;
     using System.Net;
     using System.Runtime.Serialization;
-    using Utility = MivoRia.Common.Core.Utility.Utility;
+    using Utility = System.Object;
     #endregion
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Utility.")]

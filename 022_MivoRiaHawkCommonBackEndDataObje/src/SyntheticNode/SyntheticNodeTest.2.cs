@@ -15,7 +15,6 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 using MivoRia.Hawk.Common.Interfaces;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
-using ValidationHelper = MivoRia.Common.Core.Utilities.ValidationHelper;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 {

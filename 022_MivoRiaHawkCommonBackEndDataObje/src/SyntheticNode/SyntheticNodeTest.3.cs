@@ -1003,7 +1003,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 // This needs all three of the following: real time summaries turned on, a post URL
                 // that is not empty, and a format type other than NoFullPostUrl.
-                return DoApiRealTimeSummary && !String.IsNullOrEmpty(_apiPostUrlRealTime) && _apiPostUrlRealTimeFormatType != AvailableApiRealTimeFormatType.NoFullPostUrl;
+                return DoApiRealTimeSummary && !String.IsNullOrEmpty(_apiPostUrlRealTime) && _apiPostUrlRealTimeFormatType != AvailableApiPostFormatType.None;
             }
         }
         #endregion

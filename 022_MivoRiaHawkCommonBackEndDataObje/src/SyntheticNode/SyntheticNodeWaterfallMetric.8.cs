@@ -375,6 +375,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         /// <summary>
+        /// Same as AddCookie(cookieData, addToDictionary), optionally trimming a trailing ';' name-value separator first.
+        /// </summary>
+        public bool AddCookie(string cookieData, bool trimTrailingNameValueSeparator, bool addToDictionary = true)
+        {
+            return AddCookie(trimTrailingNameValueSeparator ? cookieData?.TrimEnd().TrimEnd(';') : cookieData, addToDictionary);
+        }
+
+        /// <summary>
         /// Adds a support internet service used.
         /// </summary>
         /// <param name="foundInternetServiceId">Internet service id to add.</param>
@@ -479,6 +487,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
 
             return _cookieDictionaryRequest.Add(cookieData, addToDictionary);
+        }
+
+        /// <summary>
+        /// Same as AddCookieRequest(cookieData, addToDictionary), optionally trimming a trailing ';' name-value separator first.
+        /// </summary>
+        public bool AddCookieRequest(string cookieData, bool trimTrailingNameValueSeparator, bool addToDictionary = true)
+        {
+            return AddCookieRequest(trimTrailingNameValueSeparator ? cookieData?.TrimEnd().TrimEnd(';') : cookieData, addToDictionary);
         }
 
         /// <summary>

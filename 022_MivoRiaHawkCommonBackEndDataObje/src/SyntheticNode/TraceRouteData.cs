@@ -33,7 +33,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			UnexpectedIntervalOverlap,
 			CannotCompleteHandshake,
 			MissingSackOption,
-			Unknown = 255
+			Unknown = 255,
+			// names the node's traceroute result converters use for the same reasons
+			CannotCompleteInitialTcpHandshakeCode = CannotCompleteHandshake,
+			MalformedSackOptionCode = MalformedSackOption,
+			MissingSackOptionCode = MissingSackOption,
+			TcpSackNotPermittedCode = SackNotPermitted,
+			UnexpectedOverlapOfSackIntervalsCode = UnexpectedIntervalOverlap,
+			UnknownCode = Unknown,
+			TcpHandshakeError = CannotCompleteHandshake,
+			OverlapOfSackIntervals = UnexpectedIntervalOverlap
 		}
 
 		[Flags]

@@ -3623,7 +3623,7 @@ namespace MivoRia.Common.Core.IO
 		}
 
 		// The 'doDecompression' argument allows for lazy decompression
-		public static int ReadVarBinary4Compressed(this BinaryReader reader, ref byte[] data, bool doDecompression)
+		public static int ReadVarBinary4Compressed(this BinaryReader reader, ref byte[] data, bool doDecompression = true)
 		{
 			var doCompression = reader.ReadBoolean();
 			var len = reader.ReadInt32();
@@ -3665,7 +3665,7 @@ namespace MivoRia.Common.Core.IO
 			return (data.Length >= MinLengthToApplyCompression);
 		}
 
-		public static void ValidateVersion(object o, string versionVariable, byte version, byte maxVersion)
+		public static void ValidateVersion(this object o, string versionVariable, byte version, byte maxVersion)
 		{
 			// This throws for data from a newer format than this code supports. Equal and lower
 			// versions pass.

@@ -517,7 +517,7 @@ namespace MivoRia.Common.Core.IO
         /// Like Parse, but a format error is logged (when a logger is given) and returns -1 instead of throwing.
         /// The text is Unicode-normalized first when normalizeUnicode is set (form C unless normalizeType says otherwise).
         /// </summary>
-        public int ParseSafe(string data, StringType stringType, bool normalizeUnicode = false, ILogger log = null, NormalizationForm? normalizeType = null)
+        public int ParseSafe(string data, StringType stringType = StringType.Any, bool normalizeUnicode = false, ILogger log = null, NormalizationForm? normalizeType = null)
         {
             try
             {

@@ -146,6 +146,44 @@ namespace MivoRia.Common.Core.IO
             }
             return output.ToString();
         }
+
+        /// <summary>
+        /// With asJson the JSON text; without it a string value is given bare (no quotes or
+        /// escapes) and any other value as its JSON text.
+        /// </summary>
+        public string ToString(bool asJson)
+        {
+            return !asJson && IsString ? StringObject : ToString();
+        }
+
+        /// <summary>Each item as a dictionary with upper- or lower-case keys (its WriteWithKeyCasing).</summary>
+        public static JsonObject ConvertListToJsonObject<T>(IList<T> list, bool upperCase) where T : BaseVersionedData
+        {
+            if (null == list || 0 == list.Count) return new JsonObject();
+            var jsonList = new List<JsonObject>(list.Count);
+            foreach (T item in list)
+            {
+                var dictionary = new Dictionary<string, JsonObject>();
+                item.WriteWithKeyCasing(dictionary, upperCase);
+                jsonList.Add(new JsonObject(dictionary));
+            }
+            return new JsonObject(jsonList);
+        }
+
+        /// <summary>The reverse of ConvertListToJsonObject(list, upperCase); an existing list is cleared first.</summary>
+        public static void ConvertJsonObjectToList<T>(JsonObject json, ref List<T> list, bool upperCase) where T : BaseVersionedData, new()
+        {
+            list?.Clear();
+            IList<JsonObject> jsonList = json?.ArrayObject;
+            if (null == jsonList || 0 == jsonList.Count) return;
+            list ??= new List<T>(jsonList.Count);
+            foreach (JsonObject item in jsonList)
+            {
+                var t = new T();
+                t.ReadWithKeyCasing(item.DictionaryObject ?? new Dictionary<string, JsonObject>(), upperCase);
+                list.Add(t);
+            }
+        }
     }
 
     /// <summary>The nested-dictionary helpers of JsonObject called on a dictionary.</summary>
@@ -174,5 +212,7 @@ namespace MivoRia.Common.Core.IO
         public static void WriteBson<T>(this System.IO.BinaryWriter writer, T data) where T : IJsonWriterDictionary => JsonObject.WriteBson(data, writer);
 
         public static void ReadBson<T>(this System.IO.BinaryReader reader, T data) where T : IJsonReaderDictionary => JsonObject.ReadBson(data, reader);
+
+        public static void ConvertJsonObjectToList<T>(this JsonObject json, ref List<T> list) where T : class, IJsonReader, new() => JsonObject.ConvertJsonObjectToList(json, ref list);
     }
 }

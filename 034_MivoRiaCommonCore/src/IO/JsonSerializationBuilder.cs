@@ -50,6 +50,26 @@ namespace MivoRia.Common.Core.IO
         {
             _preferStringSerialization = true;
         }
+
+        public static JsonSerializationBuilder Create(IDictionary<string, JsonObject> dictionary)
+        {
+            return new JsonSerializationBuilder(dictionary);
+        }
+
+        /// <summary>A builder with a dictionary of its own; ToString gives its JSON text.</summary>
+        public JsonSerializationBuilder() : this(new Dictionary<string, JsonObject>())
+        {
+        }
+
+        public static JsonSerializationBuilder Create()
+        {
+            return new JsonSerializationBuilder();
+        }
+
+        public override string ToString()
+        {
+            return JsonObject.ToString();
+        }
     }
 
     /// <summary>
@@ -870,6 +890,14 @@ namespace MivoRia.Common.Core.IO
                 _dictionary.Add(key, new JsonObject(value));
             }
             return this;
+        }
+
+        /// <summary>
+        /// A DateTime as text in the given format, added only if that text differs from defaultValue.
+        /// </summary>
+        public JsonSerializationBuilderGeneric<Key> AddEntry(Key key, DateTime value, string defaultValue, DateTimeUtility.Format format)
+        {
+            return AddEntry(key, value.GetString(format), defaultValue);
         }
 
         /// <summary>

@@ -63,6 +63,11 @@ namespace MivoRia.Common.Core.Randomize
             : base(name, GetChars(stringCase, true), stringLengthRangeStart, stringLengthRangeEnd)
         {
         }
+
+        public AlphaNumericStringRandomizeParameter(string name, int stringLengthRangeStart, int stringLengthRangeEnd)
+            : this(name, RandomizeStringCase.Any, stringLengthRangeStart, stringLengthRangeEnd)
+        {
+        }
     }
 
     /// <summary>

@@ -176,7 +176,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// A compiled Regex for the pattern, shared between callers (cached per pattern and options).
         /// </summary>
-        public static SafeRegex.Regex OptimizeRegularExpression(this string pattern, RegexOptions options, bool useCache = true)
+        public static SafeRegex.Regex OptimizeRegularExpression(this string pattern, RegexOptions options = RegexOptions.None, bool useCache = true)
         {
             return useCache
                 ? RegexCache.GetOrAdd((pattern, options), key => new SafeRegex.Regex(key.Item1, key.Item2 | RegexOptions.Compiled))

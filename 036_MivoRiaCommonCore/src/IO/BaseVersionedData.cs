@@ -216,7 +216,7 @@ namespace MivoRia.Common.Core.IO
         /// <summary>
         /// WriteVersion.
         /// </summary>
-        protected void WriteVersionWithKeyCasing(IDictionary<string, JsonObject> writer, bool upperCase)
+        protected void WriteVersionWithKeyCasing(IDictionary<string, JsonObject> writer, bool upperCase = true)
         {
             writer[GetJsonKey(JsonKeyVersion, upperCase)] = new JsonObject((long)_version);
         }
@@ -240,7 +240,7 @@ namespace MivoRia.Common.Core.IO
         /// <summary>
         /// Read.
         /// </summary>
-        public virtual void ReadWithKeyCasing(IDictionary<string, JsonObject> reader, bool upperCase)
+        public virtual void ReadWithKeyCasing(IDictionary<string, JsonObject> reader, bool upperCase = true)
         {
             // Defaults to 1, not CurrentVersion, so that JSON written without a version key reads
             // back as version 1.

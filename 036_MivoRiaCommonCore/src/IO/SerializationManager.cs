@@ -420,7 +420,7 @@ namespace MivoRia.Common.Core.IO
       /// manager per type, which also lists every concrete, non-interface type assignable to it
       /// from assemblies whose full name starts with "MivoRia.".
       /// </summary>
-      public static SerializationManager CreateFromCPContractType(Type type, bool generateSchema, Type declaringType = null)
+      public static SerializationManager CreateFromCPContractType(Type type, bool generateSchema = true, Type declaringType = null)
       {
          var cpContractAttribute = GetCPContractAttribute(type);
          SerializationManager list = null;
@@ -929,7 +929,7 @@ namespace MivoRia.Common.Core.IO
       }
 
       //before calling this method make sure the interface IJsonSerializer recommends the serializer
-      public JsonObject GetDataDefinition(bool useList)
+      public JsonObject GetDataDefinition(bool useList = false)
       {
          if (_nonNullableType.IsEnum)
             return GetDataDefinitionForEnum();

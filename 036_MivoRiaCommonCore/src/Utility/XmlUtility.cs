@@ -76,6 +76,14 @@ namespace MivoRia.Common.Core.Utility
         public static bool GetXmlNodeBool(this XmlNode node) => bool.Parse(Text(node));
         public static DateTime GetXmlNodeDateTime(this XmlNode node) => DateTime.Parse(Text(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 
+        // throwOnError false: 0 when the text is missing or does not parse
+        public static byte GetXmlNodeByte(this XmlNode node, bool throwOnError) => throwOnError ? node.GetXmlNodeByte() : byte.TryParse(Text(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : (byte)0;
+        public static short GetXmlNodeShort(this XmlNode node, bool throwOnError) => throwOnError ? node.GetXmlNodeShort() : short.TryParse(Text(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : (short)0;
+        public static int GetXmlNodeInt(this XmlNode node, bool throwOnError) => throwOnError ? node.GetXmlNodeInt() : int.TryParse(Text(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : 0;
+        public static long GetXmlNodeLong(this XmlNode node, bool throwOnError) => throwOnError ? node.GetXmlNodeLong() : long.TryParse(Text(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : 0L;
+        // defaultValue when the text is missing or does not parse
+        public static float GetXmlNodeFloat(this XmlNode node, float defaultValue) => float.TryParse(Text(node), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
+
         /// <summary>Writes obj to fileName with the XmlSerializer (see CreateSerializer).</summary>
         public static void Serialize<T>(T obj, string fileName)
         {

@@ -297,7 +297,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             {
                 // A full feed loads only active tests and ignores change dates. It never reads
                 // deletions, so removed tests are simply absent from the result.
-                test = array.Where(c => c.StatusTypeId == (short)EntityStatus.Active);
+                test = array.Where(c => c.StatusTypeId == (short)AvailableStatusType.Active);
             }
 
             foreach (Test data in test)

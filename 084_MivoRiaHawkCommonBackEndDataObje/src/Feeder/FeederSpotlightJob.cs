@@ -192,7 +192,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		}
 
 		protected override IBinaryReaderWriter CreateHeader() =>
-			new DeltaFullFeederFileHeader((byte)FeederFileManager.IOFormat.compressed);
+			new DeltaFullFeederFileHeader(FeederSpotlight.CurrentVersionValue);
 
 		protected override bool DoWorkWriting()
 		{

@@ -67,7 +67,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			Id = data.Id;
 			// Only the Active status maps to IsActive true; every other status is treated as
 			// inactive.
-			IsActive = data.StatusTypeId == (byte)WebPageTestingStatusType.Active;
+			IsActive = data.StatusTypeId == (byte)AvailableStatusType.Active;
 			CreateDate = data.CreateDate;
 			DivisionId = data.DivisionId;
 			SyntheticLocationId = data.SyntheticLocationId;

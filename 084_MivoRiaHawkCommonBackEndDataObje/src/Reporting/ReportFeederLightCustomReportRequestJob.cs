@@ -714,7 +714,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
             var connection = FeederUtilityEF.GetHawkDataContextEF(Connection, 60);
 
             var query = connection.PushApiEndpointAssociation;
-            var endpoints = query.Where(a => a.ObjectTypeId == (int)ObjectTypes.LightCustomReportRequest);
+            var endpoints = query.Where(a => a.ObjectTypeId == (int)AvailableObjectType.LightCustomReportRequest);
 
             //faster to just dump all to memory
             var dictionary = _list

@@ -71,7 +71,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities
 
                     // The entry is deleted even after a failed read, so cached content can be read
                     // only once.
-                    cacheFileEntry?.Delete();
+                    (cacheFileEntry as MivoRia.Agent.Monitor.Hosting.Net.DataFileCacheEntry)?.Delete();
                     cacheFileEntry?.Dispose();
                     cacheFileEntry = null;
                 }

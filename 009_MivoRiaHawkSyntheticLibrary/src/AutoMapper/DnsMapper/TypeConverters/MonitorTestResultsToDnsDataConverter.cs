@@ -258,8 +258,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.DnsMapper.TypeConverters
             // Populate Direct servers information
             IReadOnlyDictionary<string, object> lastStepResultsOtherData = monitorTestResults.StepResults.Last().OtherData;
 
-            if (lastStepResultsOtherData.TryGetValue<Agent.Domain.ValueTypes.Time.Milliseconds>(
-                "cp-dns.results.server.duration.ms", out Agent.Domain.ValueTypes.Time.Milliseconds dnsDurationMS))
+            if (lastStepResultsOtherData.TryGetValue<MivoRia.Agent.Domain.ValueTypes.Time.Milliseconds>(
+                "cp-dns.results.server.duration.ms", out MivoRia.Agent.Domain.ValueTypes.Time.Milliseconds dnsDurationMS))
             {
                 // The cast to ushort keeps only the low 16 bits, so durations above 65535 ms wrap.
                 destination.DirectInnerResolveTimeMSec = (ushort)dnsDurationMS;

@@ -38,7 +38,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.PingMapper.TypeConverters
             
             if (context.TryGetItems(out var items))
             {
-                items.TryGetValue("IsPingMonitor", out isPingMonitor);
+                ((IDictionary<string, object>)items).TryGetValue("IsPingMonitor", out isPingMonitor);
             }
 
             var metricNotFound = source.Metrics == null || source.Metrics.Count <= 0;

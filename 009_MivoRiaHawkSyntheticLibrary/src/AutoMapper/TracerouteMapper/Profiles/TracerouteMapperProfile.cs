@@ -23,7 +23,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.TracerouteMapper.Profiles
                 .IgnoreAllMembers()
                 .ForMember(dst => dst.DscpValue, opt => opt.MapFrom(src => src.DscpValue == 255 ? null : (byte?)src.DscpValue))
                 .ForMember(dst => dst.EcnValue, opt => opt.MapFrom(src => src.EcnValue ?? null))
-                .ForMember(dst => dst.IsSackUsed, opt => opt.MapFrom(src => src.MonitorTypeId == SyntheticMonitorType.TracerouteSack));
+                .ForMember(dst => dst.IsSackUsed, opt => opt.MapFrom(src => src.MonitorTypeId == (byte)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableMonitorType.SyntheticNodeTraceRouteSack));
 
             // map monitor to data object
             CreateMap<IMonitorTestResults, TraceRouteData>()
