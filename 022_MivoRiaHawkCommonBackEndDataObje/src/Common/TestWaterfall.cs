@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
+using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 {
@@ -45,6 +49,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         public void Insert(int index, TestWaterfallItem item) => _listWaterfallItems.Insert(index, item);
 
         public void Sort() => _listWaterfallItems.Sort();
+
+        /// <summary>
+        /// Logs a test's (or step's) waterfall when showWaterfall is on, with the triggered alerts when
+        /// addAlertPerformance is set and the final results when given; in test mode outputCsvFile also
+        /// receives one row per waterfall item.
+        /// </summary>
+        public static void LogWaterfallResults(TestWaterfall testWaterfall, AvailableMonitorType monitorType, PrimaryBaseSyntheticNodeTestResultsData resultsData,
+            bool showWaterfall, string outputCsvFile, bool addAlertPerformance, ILogger log, LoggerOptions loggerOptions, byte transactionStepIndex, bool isStep, Results resultsPostWaterfalls)
+        {
+            if (testWaterfall == null) return;
+            var items = testWaterfall.ListWaterfallItems.Select(item => item.WaterfallMetric?.ToString() ?? item.WaterfallTypeValue.ToString());
+            if (showWaterfall && log != null)
+            {
+                var text = new StringBuilder($"<< {monitorType.GetMonitorTypeAcronym()}{(isStep ? $" STEP {transactionStepIndex + 1}" : null)} WATERFALL >>");
+                foreach (var item in items) text.Append("\r\n").Append(item);
+                if (addAlertPerformance && resultsData != null && 0 < resultsData.CountTriggeredAlertGroupItems)
+                    text.Append("\r\n<< ALERTS >>\r\n").Append(resultsData.GetTriggeredAlertGroupItemsString());
+                if (resultsPostWaterfalls != null) text.Append("\r\n<< RESULTS >>\r\n").Append(resultsPostWaterfalls);
+                log.Info(text.ToString());
+            }
+            if (!string.IsNullOrEmpty(outputCsvFile))
+                File.AppendAllLines(outputCsvFile, items.Select(item => $"{monitorType},{transactionStepIndex},\"{item.Replace("\"", "\"\"")}\""));
+        }
 
         public override void Write(BinaryWriter writer)
         {

@@ -27,7 +27,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         [SuppressMessage("Microsoft.Design", "CA1034")]
         public enum WaterfallType
         {
-            SyntheticNode
+            SyntheticNode,
+            // names the node's jobs use for items that hold a SyntheticNodeWaterfallMetric
+            HttpMetric = SyntheticNode,
+            SyntheticWaterfallObjectType = SyntheticNode,
+            Metric = SyntheticNode
         };
         #endregion
 

@@ -167,6 +167,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         DoContentZoneLevel = ContentZone,
         DoCustomReports = CustomReports,
         // snsvctest's (013) names
-        CollectCookieData = CollectCookies, PageSpeed = RunPageSpeed, TraceLoggingAll = 95UL, BlackListIgnore = 96UL
+        CollectCookieData = CollectCookies, PageSpeed = RunPageSpeed, TraceLoggingAll = 95UL, BlackListIgnore = 96UL,
+        // the Hawk synthetic library's (009) test kinds that get trace-context headers
+        FetchRequest = 97UL, FetchDownload = 98UL, WebPage = 99UL
     }
 }

@@ -17,7 +17,7 @@ using ProtoBuf;
 namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
     [Serializable]
     [DataContract]
-    public class SyntheticNodeStreamingTestResultsData : DebugOnErrorBaseSyntheticNodeTestResultsData, IEquatable<SyntheticNodeStreamingTestResultsData> {
+    public class SyntheticNodeStreamingTestResultsData : DebugOnErrorBaseSyntheticNodeTestResultsData, IEquatable<SyntheticNodeStreamingTestResultsData>, MivoRia.Hawk.Common.BackEndDataObjects.Common.IScreenShotResultsData {
         public const byte CurrentVersionValueStreaming = 2;
 
         private byte _versionStreaming = CurrentVersionValueStreaming;
