@@ -68,18 +68,18 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         [ProtoEnum]BgpPeerStatus=44,
 
         // Names of the retired monitor types that the transaction parser still tells apart. They
-        // take negative values so they never collide with a current type, its bit flag or
-        // MaxMonitorType.
-        None=-1,
-        Udp=-2,
+        // take values unused by any current type; those written as a byte id (None, Udp, Dns,
+        // WebSocket, Streaming) take free values below 256, the others negative ones.
+        None=77,
+        Udp=190,
         Socket=-3,
-        Dns=-4,
+        Dns=250,
         WebTransactionBrowser=-5,
         WebTransactionEmulated=-6,
-        WebSocket=-7,
+        WebSocket=251,
         GenericPlugIn=-8,
         SyntheticTransaction=-9,
-        Streaming=-10,
+        Streaming=252,
         DataTransaction=-11,
         LegacyWebRecorderBrowserReplay=-12,
         LegacyHtmlReplay319=-13,
@@ -292,9 +292,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Unknown = 247,
         UploadLogFileGlimpse = 248,
         UserPageLoad = 249,
-        Video = 250,
-        Voice = 251,
-        Web = 252,
+        Video = 259,
+        Voice = 260,
+        Web = 261,
         WebAll = 253,
         WebBrowserProxy = 254,
         WebOrb = 255,

@@ -97,7 +97,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             return RandomizeUtility.GetVersionParameters(version, local, CurrentVersionValueSyntheticLocation, RandomizeVersionSyntheticLocationKey);
             }
 
-        public static (DateTime, int, int) GetKey(DateTime reportDate, short syntheticLocationId, int divisionId)
+        public static (DateTime, int, int) GetKey(DateTime reportDate, int syntheticLocationId, int divisionId)
             {
             return (DateTimeUtility.TruncateToMinute(reportDate, DateTimeUtility.Range.Day), syntheticLocationId, divisionId);
             }

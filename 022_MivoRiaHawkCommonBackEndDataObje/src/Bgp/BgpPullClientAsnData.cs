@@ -24,7 +24,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
     /// * Add monitor display
     /// * Add Json serialization/deserialization
     /// </summary>
-    public class BgpPullClientAsnData : BaseVersionedData, ICloneable, IComparable<BgpPullClientAsnData>, IDataValidator, IEquatable<BgpPullClientAsnData>, IJsonReaderWriterByteDictionary
+    public class BgpPullClientAsnData : BaseVersionedData, ICloneable, IComparable<BgpPullClientAsnData>, IDataValidator, IEquatable<BgpPullClientAsnData>, IJsonReaderWriterByteDictionary, IRandomize
     {
         public const byte CurrentVersionValue = 1;
         public override byte CurrentVersion { get { return CurrentVersionValue; } }

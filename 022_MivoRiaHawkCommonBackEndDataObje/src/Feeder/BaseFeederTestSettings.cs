@@ -13,7 +13,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// request (headers, authentication, certificate, proxies) and targeting (locations, groups,
     /// custom test data), plus the advanced settings the feeder attaches after the query.
     /// </summary>
-    public abstract class BaseFeederTestSettings : BaseVersionedData, IKey, ITestRunSettings, ITestAuthenticationSettings
+    public abstract class BaseFeederTestSettings : BaseVersionedData, IKey, IName, IIsActive, ITestRunSettings, ITestAuthenticationSettings, IHasRequestHeaders, IHasSyntheticLocations, IHasCustomTestDataElement
     {
         private readonly List<FeederAssociatedRequestHeaderFlyweight> _listRequestHeaders = new List<FeederAssociatedRequestHeaderFlyweight>();
         private readonly List<int> _listSyntheticLocationGroupIds = new List<int>();
@@ -50,6 +50,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public IList<int> ListSyntheticLocationGroupIds => _listSyntheticLocationGroupIds;
         public IList<int> ListCustomTestDataElementIds => _listCustomTestDataElementIds;
         public IDictionary<short, bool> DictionarySyntheticLocationIds => _dictionarySyntheticLocationIds;
+        public int CountRequestHeaders => _listRequestHeaders.Count;
+
+        // A product's own settings always apply; a folder says per group whether it takes its own.
+        public virtual bool UtilizeRequestSettingSpecific => true;
+        public virtual bool UtilizeScheduleSettingSpecific => true;
+        public virtual bool UtilizeCustomTestDataSettingSpecific => true;
 
         public long ObjectId => Id;
         public object Key => Id;

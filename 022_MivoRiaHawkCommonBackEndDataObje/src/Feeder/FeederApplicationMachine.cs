@@ -91,7 +91,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // Returns 0 for a null list; a count above short.MaxValue would wrap, though
                 // AddParameter caps the list at 500.
-                return (((0 < CollectionUtility.GetSafeCount(_listParameters))) ? (short)(_listParameters.Count) : (short)0);
+                return (((0 < _listParameters.SafeCount())) ? (short)(_listParameters.Count) : (short)0);
             }
         }
 
@@ -250,7 +250,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // A source with no parameters leaves this list null rather than empty, which
             // CountParameters and Equals both treat as zero.
-            int count = CollectionUtility.GetSafeCount(copyFrom.ListParameters);
+            int count = copyFrom.ListParameters.SafeCount();
 
             if (0 < count)
             {

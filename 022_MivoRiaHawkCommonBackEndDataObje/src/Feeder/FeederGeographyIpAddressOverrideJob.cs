@@ -24,6 +24,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		public const string FeederJobType = "GeographyIpAddressOverride";
 
 		private static readonly IPAddressStruct ZeroAddress = new IPAddressStruct(0L);
+		/// <summary>Caller file named in this job's log lines.</summary>
+		private const string LoggerFile = nameof(FeederGeographyIpAddressOverrideJob) + ".cs";
 
 		/// <summary>The additional table headers for the monitor query.</summary>
 		private static readonly string AdditionalHeaders = HtmlUtility.Th("Client-ID") + HtmlUtility.Th("Division-ID") +

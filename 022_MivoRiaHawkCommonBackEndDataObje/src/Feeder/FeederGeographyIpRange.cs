@@ -19,7 +19,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// </summary>
     [DataContract]
     [Serializable]
-    public class FeederGeographyIpRange : FeederGeographyIpRangeFlyweight, ICloneable, IComparable<FeederGeographyIpRange>, IEquatable<FeederGeographyIpRange>
+    public class FeederGeographyIpRange : FeederGeographyIpRangeFlyweight, ICloneable, IComparable<FeederGeographyIpRange>, IEquatable<FeederGeographyIpRange>, IKey
     {
         #region Constants
 

@@ -21,6 +21,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     public class FeederGlimpseSonarDevice : BaseVersionedData, ICloneable, IEquatable<FeederGlimpseSonarDevice>, IIsActive, IJsonReaderWriterByteDictionary, IJsonReaderByteDictionary, IJsonWriterByteDictionary, IKey, ILabelContainer, IMonitorContent, IName, IRandomize
     {
         public const byte CurrentVersionValue = 5;
+        /// <summary>Versions that added parameters (3), labels (4) and the alias (5).</summary>
+        private const byte VersionTwo = 2, VersionThree = 3, VersionFour = 4;
         public const string ClassName = "FeederGlimpseSonarDevice";
         public const string RandomizeVersionKey = "FeederGlimpseSonarDevice.Version";
         public const string RandomizeIdKey = "FeederGlimpseSonarDevice.Id";

@@ -51,6 +51,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         private const string JsonKeyName            = "N";
         private const string JsonKeyNetworkDeviceType = "ND";
         private const string JsonKeySonarGroupId    = "SG";
+        /// <summary>One above the number of keys written (capacity hint for the writer).</summary>
+        private const byte DictionaryMaxSize = 9;
 
         /// <summary>
         /// Cap enforced both by the list setter, which trims, and by

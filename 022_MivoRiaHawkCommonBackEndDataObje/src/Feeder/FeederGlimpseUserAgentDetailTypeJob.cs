@@ -255,14 +255,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 }
             }
 
-            resultsBody.Append(GetMonitorResultsTitle(fmt,
+            resultsBody.Append(MonitorQuerySingleton.GetMonitorResultsTitle(fmt,
                 string.Format(CultureInfo.InvariantCulture, "{0}{1}",
                     monitorItem != null || userAgent != null || !string.IsNullOrEmpty(titleParameter) ? MonitorQuerySingleton.GetMonitorAnchor(this) : MonitorName,
                     monitorItem != null ? string.Format(CultureInfo.InvariantCulture, ":{0}", id) : (userAgent != null ? string.Format(CultureInfo.InvariantCulture, ":ua={0}", userAgent) : titleParameter ?? string.Empty))));
 
             if (monitorItem != null)
             {
-                resultsBody.Append(GetMonitorHeaderContentFooter(fmt, monitorItem));
+                resultsBody.Append(MonitorQuerySingleton.GetMonitorHeaderContentFooter(fmt, monitorItem));
             }
             else if (userAgent != null)
             {

@@ -41,6 +41,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// </summary>
         private const byte ByteKeyId = 1;
         private const byte ByteKeyName = 2;
+        /// <summary>One above the highest byte key.</summary>
+        private const byte DictionaryMaxSize = ByteKeyName + 1;
         /// <summary>
         /// String keys appear in stored JSON, so renaming one breaks reading of existing data.
         /// </summary>

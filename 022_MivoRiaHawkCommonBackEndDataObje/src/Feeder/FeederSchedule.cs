@@ -13,7 +13,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// A test or maintenance schedule of a division: its items say when it is open. An item-less
     /// entry made from an id alone marks a deleted schedule in a delta feed.
     /// </summary>
-    public class FeederSchedule : BaseVersionedData, IKey, IName
+    public class FeederSchedule : BaseVersionedData, IKey, IName, IEquatable<FeederSchedule>
     {
         public const byte CurrentVersionValue = 1;
 
@@ -43,6 +43,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IsActive = row.StatusTypeId == (byte)AvailableStatusType.Live;
             ChangeDate = row.ChangeDate;
         }
+
+        /// <summary>Same schedule in the same edit: the feeder replaces a schedule whenever it changes.</summary>
+        public bool Equals(FeederSchedule other) => other != null && Id == other.Id && ChangeDate == other.ChangeDate
+            && IsActive == other.IsActive && _listScheduleItems.Count == other._listScheduleItems.Count;
 
         public void AddScheduleItem(FeederScheduleItem item) => _listScheduleItems.Add(item);
 

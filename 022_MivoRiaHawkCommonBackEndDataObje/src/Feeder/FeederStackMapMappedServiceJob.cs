@@ -252,6 +252,36 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			}
 		}
 
+		/// <summary>
+		/// Walks the inbound (or outbound) links from a service, adding each service met to
+		/// visitedServices. The first walk starts from one end of a new link, the second from the
+		/// other: if the second walk's start was already reached, the link would close a cycle.
+		/// True (with status set) when the link must be rejected.
+		/// </summary>
+		private bool CheckAssociations(FeederStackMapMappedService service, bool inbound, int depth, ref AvailableStackMapServiceAssociationStatus status, ref HashSet<int> visitedServices)
+		{
+			if (depth > MaxAssociationsChain)
+			{
+				status = AvailableStackMapServiceAssociationStatus.InvalidTooManyAssociations;
+				return true;
+			}
+			if (!visitedServices.Add(service.Id))
+			{
+				if (depth > 0) return false; // reached before through another branch
+				status = AvailableStackMapServiceAssociationStatus.InvalidCreatesCycle;
+				return true;
+			}
+			var next = inbound ? service.ListInboundAssociations : service.ListOutboundAssociations;
+			if (next != null)
+			{
+				foreach (var each in next)
+				{
+					if (CheckAssociations(each, inbound, depth + 1, ref status, ref visitedServices)) return true;
+				}
+			}
+			return false;
+		}
+
 		public FeederStackMapMappedService FindPrimaryService(List<FeederStackMapMappedService> listStackMapServicesUsed)
 		{
 			FeederStackMapMappedService resultService = null;

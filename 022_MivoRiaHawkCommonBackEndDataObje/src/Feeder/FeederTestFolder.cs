@@ -23,10 +23,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public bool UtilizeAdvancedSettingParent => UtilizeAdvancedSettingTypeId == (byte)AvailableUtilizeParentSettingType.SameAsParent;
         public bool UtilizeRequestSettingParent => UtilizeRequestSettingTypeId == (byte)AvailableUtilizeParentSettingType.SameAsParent;
-        public bool UtilizeRequestSettingSpecific => UtilizeRequestSettingTypeId == (byte)AvailableUtilizeParentSettingType.SpecificSetting;
+        public override bool UtilizeRequestSettingSpecific => UtilizeRequestSettingTypeId == (byte)AvailableUtilizeParentSettingType.SpecificSetting;
         public bool UtilizeScheduleSettingParent => UtilizeScheduleSettingTypeId == (byte)AvailableUtilizeParentSettingType.SameAsParent;
+        public override bool UtilizeScheduleSettingSpecific => UtilizeScheduleSettingTypeId == (byte)AvailableUtilizeParentSettingType.SpecificSetting;
         public bool UtilizeCustomTestDataSettingParent => UtilizeCustomTestDataSettingTypeId == (byte)AvailableUtilizeParentSettingType.SameAsParent;
-        public bool UtilizeCustomTestDataSettingSpecific => UtilizeCustomTestDataSettingTypeId == (byte)AvailableUtilizeParentSettingType.SpecificSetting;
+        public override bool UtilizeCustomTestDataSettingSpecific => UtilizeCustomTestDataSettingTypeId == (byte)AvailableUtilizeParentSettingType.SpecificSetting;
         public bool UtilizeAlertSettingParent => UtilizeAlertSettingTypeId == (byte)AvailableUtilizeSettingType.Parent;
         public bool UtilizeAlertSettingParentAndSpecific => UtilizeAlertSettingTypeId == (byte)AvailableUtilizeSettingType.ParentAndSpecific;
 

@@ -408,6 +408,40 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             }
         }
 
+        /// <summary>
+        /// Loads the labels of the objects of a type: each associated label value with its label
+        /// key, one FeederLabel per key on each object, then puts the labels in a stable order.
+        /// Below maxItemsForFullScan objects only their own associations are queried.
+        /// </summary>
+        public static void GetAssociatedLabels<T>(ILogger log, AvailableObjectType objectType, List<T> items, IHawkDataContext context, int maxItemsForFullScan) where T : ILabelContainer, IKey
+        {
+            if (items.SafeCount() == 0) return;
+            var timer = new LoggerTimer(log);
+            var byId = new Dictionary<long, T>(items.Count);
+            foreach (var item in items) byId[Convert.ToInt64(item.Key)] = item;
+            var associations = context.AssociatedLabelValue.Where(a => a.ObjectTypeId == (byte)objectType);
+            if (byId.Count <= maxItemsForFullScan)
+            {
+                var ids = byId.Keys.ToList();
+                associations = associations.Where(a => ids.Contains(a.ObjectId));
+            }
+            var rows = from a in associations
+                       join v in context.LabelValue on a.LabelValueId equals v.Id
+                       join k in context.LabelKey on v.LabelKeyId equals k.Id
+                       select new { a.ObjectId, Value = v, KeyName = k.Name };
+            foreach (var group in rows.AsEnumerable().GroupBy(r => (r.ObjectId, r.Value.LabelKeyId)))
+            {
+                if (!byId.TryGetValue(group.Key.ObjectId, out T item)) continue;
+                var label = new FeederLabel { LabelKeyId = group.Key.LabelKeyId, LabelKeyName = group.First().KeyName };
+                foreach (var row in group) label.AddValue(new FeederLabelValue(row.Value));
+                item.AddLabel(label);
+                timer.Counter++;
+            }
+            EnsureConsistentLabelOrder(items);
+            timer.Suffix = $"type={objectType}";
+            timer.Stop();
+        }
+
         public static void DoOptimizedQueryFolderProductOrTestAssociatedObjects<TFeeder>(ILogger log, IHawkDataContext hawkDataContext, List<TFeeder> listItemsToBeFed
             , AvailableObjectType objectType, int maxItemsForFullScan)
             where TFeeder : class, IKey, IIsActive, IHasRequestHeaders, IHasSyntheticLocations, IHasCustomTestDataElement, new()

@@ -28,6 +28,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Error_BufferCount = 16,
         Error_PlayTime = 17,
         Error_PageContent = 18,
-        Error_StreamingTimeout = 19
+        Error_StreamingTimeout = 19,
+        // set by the node before the player starts: the stream's host does not resolve, the URL does not parse
+        HostNotFound = 20,
+        InvalidRequestUrl = 21
     }
 }

@@ -16,7 +16,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
     /// Contains the HistogramDataItem class
     /// </summary>
     [Serializable, DataContract]
-    public class HistogramDataItem : BaseVersionedData, IBinaryReaderWriterNoEndOfRecord, IEquatable<HistogramDataItem>
+    public class HistogramDataItem : BaseVersionedData, IBinaryReaderWriterNoEndOfRecord, IEquatable<HistogramDataItem>, IJsonReader, IJsonWriter, IRandomize
     {
         #region constants
         /// <summary>

@@ -22,7 +22,7 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 {
    [Serializable, DataContract]
-   public class GlimpseFlexRecord : BaseVersionedData, ICloneable, IComparable<GlimpseFlexRecord>, IEquatable<GlimpseFlexRecord>, IGlimpseRecord
+   public class GlimpseFlexRecord : BaseVersionedData, ICloneable, IComparable<GlimpseFlexRecord>, IEquatable<GlimpseFlexRecord>, IGlimpseRecord, IRandomize
    {
       #region Parameters
 
@@ -1473,10 +1473,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 CountFlexData.Equals(other.CountFlexData) &&
                 CountInternalTagTypes.Equals(other.CountInternalTagTypes) &&
                 (!((identical || CountFlexData.Equals(other.CountFlexData)) && (0 < CountFlexData)) ||
-                 CompareArrays.DoEquals(_listFlexData, other._listFlexData)) &&
+                 ObjectUtility.Equals(_listFlexData, other._listFlexData)) &&
                 (0 == CountInternalTagTypes ||
                  _dictionaryInternalTags.All(kv => other._dictionaryInternalTags.ContainsKey(kv.Key) &&
-                                                   CompareArrays.DoEquals(kv.Value, other._dictionaryInternalTags[kv.Key])));
+                                                   ObjectUtility.Equals(kv.Value, other._dictionaryInternalTags[kv.Key])));
       }
 
       /// <summary>

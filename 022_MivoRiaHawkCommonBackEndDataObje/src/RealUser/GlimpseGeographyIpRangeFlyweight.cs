@@ -11,8 +11,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
     /// geography dimensions (ids, or names through the caller's delegate) and the geography macros.
     /// </summary>
     [Serializable]
-    public class GlimpseGeographyIpRangeFlyweight : FeederGeographyIpRangeFlyweight
+    public class GlimpseGeographyIpRangeFlyweight : FeederGeographyIpRangeFlyweight, IEquatable<GlimpseGeographyIpRangeFlyweight>
     {
+        public bool Equals(GlimpseGeographyIpRangeFlyweight other) => base.Equals(other);
+
         /// <summary>
         /// Dimensions answered by GetDimensionKey.
         /// </summary>

@@ -11,6 +11,7 @@ using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
+using JetBrains.Annotations;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 {

@@ -53,6 +53,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             AddKey(SynchronizerRequestJob.SyncType.AgentToken, machineName, true);
         }
 
+        public void AddEmulatedPlusKey(string testKey)
+        {
+            AddKey(SynchronizerRequestJob.SyncType.EmulatedPlus, testKey, true);
+        }
+
+        public void AddFeoTestKey(string testKey)
+        {
+            AddKey(SynchronizerRequestJob.SyncType.Feo, testKey, true);
+        }
+
         /// <summary>
         /// isChanged false withdraws a pending key.
         /// </summary>

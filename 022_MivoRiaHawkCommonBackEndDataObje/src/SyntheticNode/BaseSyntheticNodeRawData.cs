@@ -150,7 +150,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// <summary>The results the record is being built from; set only during Update/FinalizeRawData.</summary>
         public Results ResultsObject { get; set; }
         public SyntheticNodeMonitorRawData MonitorRawData { get; set; }
-        public SyntheticNodeMonitorRawData AdditionalMonitorRawData { get; set; }
+        /// <summary>The raw data of the test's additional monitor (e.g. the ping beside a page load).</summary>
+        public BaseSyntheticNodeRawData AdditionalMonitorRawData { get; set; }
         public SyntheticNodeSummaryDataSettings SummaryDataSettings { get; private set; }
 
         public virtual HashSet<short> SetInternetServicesUsed
@@ -186,6 +187,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// <summary>The page did not load: any error other than content and object errors.</summary>
         public bool HasErrorLoad { get => _hasErrorLoad ?? (HasErrorAny && !HasErrorPageContent && !HasErrorObjectContentSystem); set => _hasErrorLoad = value; }
         public bool HasErrorLoadObjects { get => _hasErrorLoadObjects ?? (HasErrorObjectContentSystem); set => _hasErrorLoadObjects = value; }
+        /// <summary>Which kind of error the page's objects (not the page itself) failed with; set by the subclasses that load objects.</summary>
+        public bool HasErrorLoadObjectsDns { get; set; }
+        public bool HasErrorLoadObjectsConnection { get; set; }
+        public bool HasErrorLoadObjectsSsl { get; set; }
+        public bool HasErrorLoadObjectsNoResponse { get; set; }
+        public bool HasErrorLoadObjectsResponse { get; set; }
+        public bool HasErrorLoadObjectsTimeout { get; set; }
+        public bool HasErrorLoadObjectsSystemLimit { get; set; }
+        public bool HasErrorLoadObjectsOther { get; set; }
+        public bool HasCapturedHeaders { get; set; }
+        public bool HasCapturedResponseContent { get; set; }
+        public bool HasCapturedImageFinal { get; set; }
+        public bool HasDebugOnError { get; set; }
 
         public virtual bool IsPageAvailable => !HasErrorLoad;
         public virtual bool IsLastRecord => NextStepObject == null;
@@ -196,7 +210,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public virtual int? TotalLoadTimePageMSec => TotalTimeMSec;
         public virtual int TotalPageLoadTimeMSec => TotalTimeMSec;
         public virtual int DocumentCompleteOrTotalTimeMSec => TotalTimeMSec;
-        public virtual byte CountScriptErrors => 0;
+        public virtual byte CountScriptErrors { get; set; }
         public virtual bool AllowChildRequestData => false;
         public virtual double? ExpirationTimeInDays => null;
 

@@ -89,6 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             ClientSubnetMask = copyFrom.ClientSubnetMask;
             DnssecData = copyFrom.DnssecData;
             IsDnssecDataAvailable = copyFrom.IsDnssecDataAvailable;
+            IsFromDebugOnFailure = copyFrom.IsFromDebugOnFailure;
             foreach (DnsTraceDataLevel level in copyFrom._listLevels)
             {
                 Add(new DnsTraceDataLevel(level));
@@ -123,6 +124,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public string DnssecData { get; set; }
 
         public bool IsDnssecDataAvailable { get; set; }
+
+        /// <summary>Set when the trace was run as the debug-on-failure data of another test's results (kept in memory only).</summary>
+        public bool IsFromDebugOnFailure { get; set; }
 
         [DataMember]
         [CPMember(7, JsonKey = JsonKeyLevels, Max = MaxLevels)]

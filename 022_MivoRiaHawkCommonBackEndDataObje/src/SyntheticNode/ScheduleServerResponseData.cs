@@ -322,6 +322,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             return RandomizeUtility.GetVersionParameters(version, parameters, CurrentVersionValue, RandomizeVersionKey);
         }
 
+        /// <summary>All the results, from the first, in the binary format.</summary>
+        public static byte[] ConvertToByteArray(IList<Results> listResults) => ConvertToByteArray(listResults, 0);
+
         public static byte[] ConvertToByteArray(IList<Results> listResults, int index, bool isMessagePack = false)
         {
             return ConvertToByteArray(listResults, index, isMessagePack ? BinarySerializationFormat.MessagePack : BinarySerializationFormat.Binary);

@@ -254,6 +254,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			return this.GetRequestHeadersStringAndUrl(1U, ref host, ref url, out didHostChange);
 		}
 
+		/// <summary>
+		/// Root-page headers for url of a non-browser (WinHTTP) request.
+		/// </summary>
+		public string GetRequestHeadersStringAndUrlForRoot(ref string url)
+		{
+			return this.GetRequestHeadersStringAndUrlForRoot(ref url, false);
+		}
+
 		public string GetRequestHeadersStringAndUrlForRoot(ref string url, bool isFullBrowser)
 		{
 			bool flag;

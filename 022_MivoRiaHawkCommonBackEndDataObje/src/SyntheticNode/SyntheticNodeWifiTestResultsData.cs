@@ -21,7 +21,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     /// </summary>
     [Serializable]
     [DataContract]
-    public class SyntheticNodeWifiTestResultsData : PrimaryBaseSyntheticNodeTestResultsData, ITestResultsStepData
+    public class SyntheticNodeWifiTestResultsData : PrimaryBaseSyntheticNodeTestResultsData, ITestResultsStepData, IEquatable<SyntheticNodeWifiTestResultsData>
     {
         #region Constants
 

@@ -36,6 +36,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             Receive=1,
             Ping=2,
             Pong=3,
+            OutgoingPing=Ping,
+            IncomingPong=Pong,
         }
 
         /// <summary>

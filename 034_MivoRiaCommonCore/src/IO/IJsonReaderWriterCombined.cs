@@ -7,6 +7,10 @@ namespace MivoRia.Common.Core.IO
     {
     }
 
+    public interface IJsonReaderWriterInherited : IJsonReaderInherited, IJsonWriter
+    {
+    }
+
     public interface IJsonReaderWriterDictionary : IJsonReaderDictionary, IJsonWriterDictionary
     {
     }

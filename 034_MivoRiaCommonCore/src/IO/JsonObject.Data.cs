@@ -961,6 +961,16 @@ namespace MivoRia.Common.Core.IO
             return sb.Append(']').ToString();
         }
 
+        /// <summary>
+        /// JSON text of one item; converter overrides the default conversion, formatted indents the text for reading.
+        /// </summary>
+        public static string ToJson<T>(T item, Func<T, JsonObject> converter, bool formatted)
+        {
+            JsonObject json = null != converter ? converter(item) : ToJsonObject(item);
+            string text = null != json ? json.ToString() : ConvertObjectToJson(item);
+            return formatted ? Newtonsoft.Json.Linq.JToken.Parse(text).ToString(Newtonsoft.Json.Formatting.Indented) : text;
+        }
+
         private static JsonObject ToJsonObject(object item)
         {
             switch (item)

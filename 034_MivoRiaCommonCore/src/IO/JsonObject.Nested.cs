@@ -31,6 +31,11 @@ namespace MivoRia.Common.Core.IO
 
         public MivoRia.Common.Core.Web.IPAddressStruct IPAddressStruct => BinaryObject is byte[] bytes ? new MivoRia.Common.Core.Web.IPAddressStruct(bytes) : default;
 
+        /// <summary>A JSON array of the numbers; an empty or null input gives a Null JsonObject, as for lists.</summary>
+        public static JsonObject ConvertArrayToJsonObject(int[] array) => 0 < (array?.Length ?? 0) ? new JsonObject(System.Array.ConvertAll(array, v => new JsonObject((long)v))) : new JsonObject();
+
+        public static JsonObject ConvertArrayToJsonObject(double[] array) => 0 < (array?.Length ?? 0) ? new JsonObject(System.Array.ConvertAll(array, v => new JsonObject(v))) : new JsonObject();
+
         /// <summary>Adds a new dictionary under the key and returns it for filling.</summary>
         public static IDictionary<string, JsonObject> GetJsonDictionaryForWriting(IDictionary<string, JsonObject> parent, string key)
         {

@@ -282,6 +282,10 @@ namespace MivoRia.Common.Core.Threading
 			}
 		}
 
+		/// <summary>False for jobs that set their own RunFrequencySec, which pool settings must not override.</summary>
+		[XmlIgnore]
+		public  bool                              AllowJobPoolControlOverRunFrequencySec { get; set; } = true;
+
 		[XmlIgnore]
 		public  int                               RunFrequencySecPrevious
 		{

@@ -303,7 +303,7 @@ namespace MivoRia.Common.Core.Utility
         /// 
         /// Set the treatNullAsEmpty to make it compare equal if one of them is null but the other is not null but empty.
         /// </summary>
-        public static bool Equals<T>(HashSet<T> a, HashSet<T> b, bool treatNullAsEmpty) where T : IEquatable<T>
+        public static bool Equals<T>(HashSet<T> a, HashSet<T> b, bool treatNullAsEmpty = false) where T : IEquatable<T>
         {
             // With treatNullAsEmpty, null and empty sets are both empty and compare equal; without
             // it only null counts, so null differs from an empty set. SetEquals ignores order.

@@ -33,6 +33,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         private const string FeederFileName = "feeder_inactive_deleted_data.dat.gz";
 
         /// <summary>
+        /// Run frequency: twice a day.
+        /// </summary>
+        private const int HalfDayInSec = 12 * 60 * 60;
+
+        /// <summary>
         /// Any period of looking back for any purpose here is the max inactive change date/deleted age, plus this add value (to allow for extending).
         /// </summary>
         private const int MaxLookbackDaysExtentOffset = 7;

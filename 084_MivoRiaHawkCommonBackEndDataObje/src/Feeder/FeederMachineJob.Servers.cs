@@ -5,6 +5,8 @@ using System.Linq;
 using MivoRia.Common.Core.Configuration;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Log;
+using MivoRia.Common.Core.Monitor;
+using MivoRia.Common.Core.Utility;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.DataObjectsEF;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
@@ -60,7 +62,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// <summary>Sub-directory of each role's directory that receives feed files.</summary>
         public const string RemoteFeederSubdirectory = "feeder";
 
-        private static readonly object _lockFeederObject = new object();
+        protected static readonly object _lockFeederObject = new object();
         private static readonly ConfigParameterIntegerLimits RunFrequencySecLimits = new ConfigParameterIntegerLimits(60, 5, 3600);
         private static readonly ConfigParameterIntegerLimits ParameterProxyGenerationFrequencyMinutesLimits = new ConfigParameterIntegerLimits(60, 1, 1440);
         private static int _runFreqSec = RunFrequencySecLimits.DefaultInt;
@@ -82,6 +84,94 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 driveLetter = char.ToLowerInvariant(value[0]);
             }
+        }
+
+        /// <summary>
+        /// Creates the single instance and registers it with the monitor; a second call throws
+        /// instead of replacing the instance.
+        /// </summary>
+        public static FeederMachineJob Init(bool useConnection, bool useConnectionWithDictionary, AvailableApplicationType applicationType)
+        {
+            lock (_lockFeederObject)
+            {
+                if (_instance != null)
+                    throw new SingletonAlreadyInitializedException(ClassName);
+                _instance = new FeederMachineJob(useConnection, useConnectionWithDictionary, applicationType);
+                MonitorQuerySingleton.Instance.Add(_instance);
+                return _instance;
+            }
+        }
+
+        public FeederMachine GetMachine(int machineId) => GetMonitorItem(machineId) as FeederMachine;
+
+        /// <summary>
+        /// The machine of that name (any case). A name found only on machines that also carry a
+        /// MAC address gives the first of those when includeMACAddressMachines is set.
+        /// </summary>
+        public FeederMachine FindByMachineName(string machineName, bool includeMACAddressMachines = true)
+        {
+            if (string.IsNullOrEmpty(machineName))
+                return null;
+            lock (_lockFeederObject)
+            {
+                BuildLookups();
+                if (_dictionaryNamesWithoutMACAddress.TryGetValue(machineName, out FeederMachine machine))
+                    return machine;
+                return includeMACAddressMachines ? _dictionaryNamesWithMACAddress.Values.FirstOrDefault(m => string.Equals(m.Name, machineName, StringComparison.OrdinalIgnoreCase)) : null;
+            }
+        }
+
+        /// <summary>
+        /// The machine of a "name:MAC" key (FeederMachine.NameMACAddressKey, any case). With
+        /// fallBackToName, a key whose MAC is not known finds the machine by its name part.
+        /// </summary>
+        public FeederMachine FindByMachineNameFull(string machineNameMACAddressKey, bool fallBackToName)
+        {
+            if (string.IsNullOrEmpty(machineNameMACAddressKey))
+                return null;
+            lock (_lockFeederObject)
+            {
+                BuildLookups();
+                if (_dictionaryNamesWithMACAddress.TryGetValue(machineNameMACAddressKey, out FeederMachine machine))
+                    return machine;
+            }
+            int colon = machineNameMACAddressKey.IndexOf(':');
+            return fallBackToName ? FindByMachineName(colon < 0 ? machineNameMACAddressKey : machineNameMACAddressKey.Substring(0, colon)) : null;
+        }
+
+        /// <summary>The external address of an agent machine of the synthetic location.</summary>
+        public bool TryGetAgentMachineIpAddressExternal(int syntheticLocationId, out string ipAddress)
+        {
+            lock (_lockFeederObject)
+            {
+                BuildLookups();
+                return _dictionarySyntheticLocationToAgentMachineIpAddressExternal.TryGetValue(syntheticLocationId, out ipAddress);
+            }
+        }
+
+        private Dictionary<int, FeederMachine> _lookupsSource;
+
+        /// <summary>Rebuilds the name and location lookups when the dictionary was replaced (call under the lock).</summary>
+        private void BuildLookups()
+        {
+            if (_lookupsSource != null && ReferenceEquals(_lookupsSource, _dictionary))
+                return;
+            _dictionaryNamesWithMACAddress = new Dictionary<string, FeederMachine>(StringComparer.OrdinalIgnoreCase);
+            _dictionaryNamesWithoutMACAddress = new Dictionary<string, FeederMachine>(StringComparer.OrdinalIgnoreCase);
+            _dictionarySyntheticLocationToAgentMachineIpAddressExternal = new Dictionary<int, string>();
+            foreach (FeederMachine machine in (IEnumerable<FeederMachine>)_dictionary?.Values ?? Array.Empty<FeederMachine>())
+            {
+                if (string.IsNullOrEmpty(machine.Name))
+                    continue;
+                if (machine.HasMACAddress)
+                    _dictionaryNamesWithMACAddress[machine.NameMACAddressKey] = machine;
+                else
+                    _dictionaryNamesWithoutMACAddress[machine.Name] = machine;
+                string external = machine.NodeIPAddressExternal ?? machine.IPAddressExternal;
+                if (machine.SyntheticLocationId != 0 && !string.IsNullOrEmpty(external))
+                    _dictionarySyntheticLocationToAgentMachineIpAddressExternal.TryAdd(machine.SyntheticLocationId, external);
+            }
+            _lookupsSource = _dictionary ?? new Dictionary<int, FeederMachine>();
         }
 
         /// <summary>Pushes DirectoryOutputFileName-style full paths: the file name is taken from the path.</summary>
