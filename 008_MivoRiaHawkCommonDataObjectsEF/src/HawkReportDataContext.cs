@@ -26,6 +26,7 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
         public DbSet<ReportEndpointGroupBillingMonth> ReportEndpointGroupBillingMonth { get; set; }
         public DbSet<ReportGlimpseSiteDay> ReportGlimpseSiteDay { get; set; }
         public DbSet<ReportSyntheticLocationCapacityStats> ReportSyntheticLocationCapacityStats { get; set; }
+        public DbSet<ReportSyntheticLocationDivisionStats> ReportSyntheticLocationDivisionStats { get; set; }
         public DbSet<ReportSyntheticLocationMachineHealth> ReportSyntheticLocationMachineHealth { get; set; }
         public DbSet<ReportSyntheticLocationMachineOnlineStatus> ReportSyntheticLocationMachineOnlineStatus { get; set; }
         public DbSet<ReportSyntheticLocationMachineStats> ReportSyntheticLocationMachineStats { get; set; }

@@ -42,6 +42,12 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
             set;
         }
 
+        DbSet<ReportSyntheticLocationDivisionStats> ReportSyntheticLocationDivisionStats
+        {
+            get;
+            set;
+        }
+
         DbSet<ReportSyntheticLocationMachineHealth> ReportSyntheticLocationMachineHealth
         {
             get;

@@ -695,7 +695,7 @@ namespace MivoRia.Common.Data
         /** \brief Constructor. */
         public DataField(string name, DataType dataTypeValue, ModifyFlags modify, UpdateType update,
                          bool isKey, bool isNullable, int maxLength, bool isStringFixedLength,
-                         string fixedModifyStatement, int referentialFieldIndex)
+                         string fixedModifyStatement, int referentialFieldIndex = -1)
         {
             // DataTypeValue is set through its setter so the type name is filled in as well.
             // Update and Modify also go through their setters so their string forms match.

@@ -808,6 +808,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
   public enum AvailableWaterfallDataRequestType
   {
     /// <summary>
+    /// No specific initiator (0, which the binary form writes for none): the default of the
+    /// BackEndDataObjects RUM waterfall records.
+    /// </summary>
+    SparseAndGlimpse = 0,
+
+    /// <summary>
     /// An XMLHTTPRequest.
     /// </summary>
     XMLHttpRequest = 1,

@@ -192,6 +192,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // names used by the Hawk synthetic library (009)
         MivoriaChromeLinux = MivoriaChrome, TypeGoogleChromeCpInternalWebDriver = 52,
         // name used by the Hawk synthetic node service (099)
-        HawkSyntheticNode = SyntheticNodeService
+        HawkSyntheticNode = SyntheticNodeService,
+        // the Glimpse Sonar devices' application parameters (BackEndDataObjects FeederGlimpseSonarDeviceJob)
+        Sonar = 53
     }
 }

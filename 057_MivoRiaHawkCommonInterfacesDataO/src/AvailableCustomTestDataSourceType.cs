@@ -27,6 +27,8 @@ PerformanceMark = 2,
         HttpHeadersResponse = 6,
         InsightModuleData = 7,
         // names used by the Hawk synthetic library (009)
-        Content = HttpContent
+        Content = HttpContent,
+        // names used by BackEndDataObjects' DebugOnErrorBaseSyntheticNodeTestResultsData
+        Headers = HttpHeader, Response = HttpContent
     }
 }

@@ -4,7 +4,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 {
 	/// <summary>
 	/// Members of the same name in AvailableDivisionFeatures3 share these bits. New features take
-	/// the next free bit, which is currently 2^23 = 8388608.
+	/// the next free bit, which is currently 2^25 = 33554432.
 	/// </summary>
 	[Flags]
 	public enum AvailableFeatures3 : long
@@ -32,6 +32,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 		CopilotEnabled = 524288L,
 		EdwinEnabled = 1048576L,
 		InfrastructureEnabled = 2097152L,
-		EdwinNavEnabled = 4194304L
+		EdwinNavEnabled = 4194304L,
+		// AvailableFeatures2 is full: features the schedule server checks for the Hyperfiber network and the UDP monitor
+		NetworkSyntheticHyperfiber = 8388608L,
+		MonitorTypeUdp = 16777216L
 	}
 }

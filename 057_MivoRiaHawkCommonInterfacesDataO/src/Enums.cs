@@ -1234,7 +1234,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         HttpInsightProcessUserName = 26,
         HttpInsightProcessVersion = 27,
         WebBuilderElement = 28,
-        WebBuilderVariable = 29
+        WebBuilderVariable = 29,
+        // plain HTTP elements (header or content of the response) carry no insight module type
+        HTTP = None
     }
 
     #endregion

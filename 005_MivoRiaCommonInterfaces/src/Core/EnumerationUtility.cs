@@ -27,6 +27,12 @@ namespace MivoRia.Common.Interfaces.Core
             return (GetBitFlagsString<T>(bitFlags, false, false));
         }
 
+        /// <summary>The names of the flags set in an enum value of a [Flags]-style enum.</summary>
+        public static String GetBitFlagsString<T>(T bitFlags) where T : struct, Enum
+        {
+            return GetBitFlagsString<T>(Convert.ToInt64(bitFlags), false, false);
+        }
+
         public static String GetBitFlagsString<T>(
                     long bitFlags,
                     bool startFromZero)

@@ -20,6 +20,8 @@ namespace MivoRia.Common.Interfaces.Core
         void Debug(string msg, params object[] args);
         void Error(string msg);
         void Error(string msg, params object[] args);
+        /// <summary>An error with its exception (logged as Exception does).</summary>
+        void Error(Exception ex, string msg, params object[] args) => Exception(ex, msg, args);
         void Exception(Exception ex, string msg = null, params object[] args);
         void Exception(Exception ex, LoggerOptions options, LoggerLevel level, string msg = null, params object[] args);
         void Fatal(string msg);

@@ -11,5 +11,7 @@ namespace MivoRia.Common.Interfaces.Core
         void SetContentType(string mimeType, string charset = "utf-8");
         void SetStatusCode(int statusCode);
         void Redirect(string url);
+        /// <summary>The format of the answer; HTML unless the context says otherwise.</summary>
+        MonitorFormat Format => MonitorFormat.Html;
     }
 }

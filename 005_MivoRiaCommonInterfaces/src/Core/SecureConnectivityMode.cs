@@ -8,6 +8,7 @@ namespace MivoRia.Common.Interfaces.Core
         NonSecure = 0,
         Secure = 1,
         Both = 2,
-        SecureWithFallback = 3 // secure first, non-secure when that fails
+        SecureWithFallback = 3, // secure first, non-secure when that fails
+        HttpOnly = NonSecure // the name the schedule-server jobs (084) use
     }
 }

@@ -495,7 +495,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             base.Write(w);
             // The byte key passed here must stay the one whose entry is forced in the byte-keyed
             // writer; changing either side alone breaks the binary round trip.
-            JsonObject.WriteByteBson(this, w, ByteKeyIsActive);
+            JsonObject.WriteByteBson(this, w, false, ByteKeyIsActive);
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 		{
 			base.Write(writer);
 
-			JsonObject.WriteBson(this, writer, true, false);
+			JsonObject.WriteBson(this, writer); // Read reads no version in front of the record
 		}
 
 		public override void Read(BinaryReader reader)

@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                 // A file is sent on only when the close succeeded and produced a file path.
                 if ((isOK) && (file != null))
                 {
-                    string remoteMachine = DbBulk.RemoteMachine;
+                    string remoteMachine = MivoRia.Common.Data.DbBulk.RemoteMachine;
                     // No transfer happens when no remote machine is configured or when it matches
                     // this machine's own address.
                     if (

@@ -69,7 +69,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         /// Dictionary of <see cref="HostFailureDataItem">HostFailureDataItems</see>.
         /// </summary>
         [MivoRia.Common.Core.IO.CPMember(ByteKeyHosts, JsonKey = JsonKeyHosts,
-            SerializeDictionaryValues = HostFailureDataItem.KeyString, Max = byte.MaxValue)]
+            SerializeDictionaryValues = nameof(HostFailureDataItem.KeyString), Max = byte.MaxValue)]
         [System.Runtime.Serialization.DataMember]
         public System.Collections.Generic.Dictionary<string, HostFailureDataItem> DictionaryHosts
         {

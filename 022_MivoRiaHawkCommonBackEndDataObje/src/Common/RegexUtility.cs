@@ -27,7 +27,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             {
                 return false;
             }
-            return RegularExpressionUtility.HasRegexFlag(regexFlags.Value, flag);
+            return RegularExpressionUtility.HasRegexFlag(regexFlags.Value, (RegularExpressionUtility.RegexFlags)flag);
         }
 
 
@@ -62,7 +62,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             AvailableReplacementFilterFlag replacementFilterFlag = AvailableReplacementFilterFlag.None
         )
         {
-            return RegularExpressionUtility.IsMatch(ref data, regex, pattern, flags, replacementFilterFlag);
+            return RegularExpressionUtility.IsMatch(ref data, regex, pattern, flags, (RegularExpressionUtility.ReplacementFilterType)replacementFilterFlag);
         }
 
 

@@ -44,7 +44,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             return result != 0 ? result : x.WaterfallIndex.CompareTo(y.WaterfallIndex);
         }
 
-        public void Add(TestWaterfallItem item) => _listWaterfallItems.Add(item);
+        /// <summary>Adds the item; false (nothing added) for a null item.</summary>
+        public bool Add(TestWaterfallItem item)
+        {
+            if (item == null) return false;
+            _listWaterfallItems.Add(item);
+            return true;
+        }
 
         public void Insert(int index, TestWaterfallItem item) => _listWaterfallItems.Insert(index, item);
 

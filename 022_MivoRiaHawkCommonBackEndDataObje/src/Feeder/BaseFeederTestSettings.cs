@@ -44,7 +44,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public IList<int> ListAuthenticationIds { get; } = new List<int>();
         public IList<int> ListProxyConfigIds { get; set; } = new List<int>();
         public List<short> ListTargetedPopulationIds { get; set; } = new List<short>();
-        public IAssociatedAdvancedSettingsLight AssociatedAdvancedSettings { get; set; }
+        public IAssociatedAdvancedSettings AssociatedAdvancedSettings { get; set; }
 
         public IList<FeederAssociatedRequestHeaderFlyweight> ListRequestHeaders => _listRequestHeaders;
         public IList<int> ListSyntheticLocationGroupIds => _listSyntheticLocationGroupIds;

@@ -713,7 +713,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             writer.TableKeyValueRecord("ID", _id);
             // Falls back to the report feeder division job when no feeder division job instance
             // exists.
-            if (_divisionId.HasValue) writer.TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor(FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId.Value));
+            if (_divisionId.HasValue) writer.TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor((IMonitorQuery)FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId.Value));
             writer.TableKeyValueRecord("Name", _name);
             if (_notificationGroupId.HasValue) writer.TableKeyValueRecord("Notification-Group", MonitorQuerySingleton.GetMonitorAnchor(FeederNotificationGroupJob.Instance, _notificationGroupId.Value));
             if (_endpointId.HasValue) writer.TableKeyValueRecord("Endpoint", MonitorQuerySingleton.GetMonitorAnchor(FeederPushApiEndpointJob.Instance, _endpointId.Value));

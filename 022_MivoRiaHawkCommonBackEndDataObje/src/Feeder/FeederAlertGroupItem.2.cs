@@ -513,7 +513,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // Only dimension types from 1 through SyntheticUtility.MaxReportDimensionType
                 // count. A value of 0 means no dimension type.
-                return 0 < _dimensionTypeId && _dimensionTypeId <= SyntheticUtility.MaxReportDimensionType;
+                return 0 < _dimensionTypeId && _dimensionTypeId <= (ushort)SyntheticUtility.MaxReportDimensionType;
             }
         }
 

@@ -545,6 +545,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     [CPMember(ByteKeyAlertSubtypeId, TypeOverride = typeof(AvailableAlertSubtype))]
     [DataMember]
     public ushort AlertSubtypeId { get { return _alertSubtypeId; } set { _alertSubtypeId = value; } }
+    public AvailableAlertSubtype AvailableAlertSubtype => (AvailableAlertSubtype)_alertSubtypeId;
 
     [CPMember(5, TypeOverride = typeof(AvailableAlertTriggerLevel))]
     [DataMember]

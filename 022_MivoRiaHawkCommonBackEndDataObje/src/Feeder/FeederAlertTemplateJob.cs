@@ -1007,6 +1007,9 @@ Alert Name: ${AlertName}" +
         }
         #endregion
 
+        /// <summary>The object id under which the database-wide templates are indexed.</summary>
+        private static class AlertTemplateStaticInt { public const int A2DefaultId = 0; }
+
         #region Specialized Methods  
 
         /// <summary>
@@ -1062,7 +1065,7 @@ Alert Name: ${AlertName}" +
             // standard one. Callers therefore never receive null.
             if (feederAlertTemplate == null)
             {
-                feederAlertTemplate = (alertTypeId == (byte)A2CommonEF.AlertTypeStaticInt.DivisionWideAlert)
+                feederAlertTemplate = (alertTypeId == (byte)AvailableAlertType.DivisionWide)
                     ? _defaultAlertTemplateDivisionWide : _defaultAlertTemplate;
             }
 
@@ -1319,7 +1322,7 @@ Alert Name: ${AlertName}" +
                             objectId,
                             feederAlertTemplate.MonitorTypeBitFlags,
                             feederAlertTemplate.AlertObjectId,
-                            feederAlertTemplate.AlertObjectTypeId != (byte)A2CommonEF.AlertObjectTypeStaticInt.AlertSubtype,
+                            feederAlertTemplate.AlertObjectTypeId != (byte)AvailableObjectType.AlertSubtype,
                             feederAlertTemplate.Id);
                     }
                 }

@@ -456,7 +456,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       else
       {
         // Get data for Full feed.
-        queryData = query.Where(c => AvailableStatusType.Active == c.StatusTypeId && c.Threshold > 0 );
+        queryData = query.Where(c => (byte)AvailableStatusType.Active == c.StatusTypeId && c.Threshold > 0 );
       }
 
       foreach (ApdexThreshold entity in queryData)

@@ -516,7 +516,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 .Td(_id)
                 .Td(_applicationType)
                 .Td(_machineId)
-                .Td((0 < PartitionTypeBitFlags) ? PartitionTypeBitFlags.GetBitFlagsString<AvailablePartitionType>() : "0x0 (ALL)")
+                .Td((0 < PartitionTypeBitFlags) ? ((long)PartitionTypeBitFlags).GetBitFlagsString<AvailablePartitionType>() : "0x0 (ALL)")
                 .Td(_rootDirectoryDriveLetter.HasValue ? _rootDirectoryDriveLetter.Value.ToString(CultureInfo.InvariantCulture) : "&nbsp;")
                 .Td(_changeDate.GetString(DateTimeUtility.Format.DateTimeFile))
                 .Td((_listParameters != null) ? MonitorQuerySingleton.GetMonitorHeaderContentFooter(format, _listParameters) : "&nbsp;")

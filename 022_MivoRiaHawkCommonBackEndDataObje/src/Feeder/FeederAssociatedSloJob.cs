@@ -253,7 +253,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // A full feed keeps every active row, plus inactive rows changed within the
                 // inactive-age window. Older inactive rows drop out of the cache.
-                associatedSlos = mostRecentAssociatedSlos.Where(c => c.StatusTypeId == (int)AssociatedSlo.TestStatuses.ACTIVE || c.ChangeDate >= minInactiveChangeDate);
+                associatedSlos = mostRecentAssociatedSlos.Where(c => c.StatusTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active || c.ChangeDate >= minInactiveChangeDate);
             }
 
             foreach (AssociatedSlo associatedSlo in associatedSlos)

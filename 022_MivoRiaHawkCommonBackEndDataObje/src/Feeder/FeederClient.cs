@@ -29,6 +29,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public string Name { get; set; }
         public bool IsActive { get; set; }
         public long SettingsBitFlags { get; set; }
+        public long SettingsBitFlags2 { get; set; }
+        public long SettingsBitFlags3 { get; set; }
         public short TestSizePriceThreshold { get; set; }
         public byte? PricingModelId { get; set; }
         public FeederStorage Storage { get; set; }
@@ -38,6 +40,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public object Key => Id;
         public int TestSizePriceThresholdBytes => TestSizePriceThreshold * BytesPerMegabyte;
         public bool IsOptedOutOfResearchAndDevelopment => HasFeature(AvailableFeatures.OptOutOfResearchAndDevelopment);
+        public bool IsNodeToNodePublicEnabled => HasFeature(AvailableFeatures2.NodeToNodePublicNodesEnabled);
         public IList<FeederGlimpseSonarLicenseContract> ListGlimpseSonarLicenseContracts => _listGlimpseSonarLicenseContracts;
         public IList<FeederBusinessLicenseContract> ListInternetWeatherContracts => _listInternetWeatherContracts;
 
@@ -52,11 +55,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             Name = row.Name;
             IsActive = row.StatusTypeId == (byte)AvailableStatusType.Live;
             SettingsBitFlags = row.SettingsBitFlags;
+            SettingsBitFlags2 = row.SettingsBitFlags2;
+            SettingsBitFlags3 = row.SettingsBitFlags3;
             TestSizePriceThreshold = row.TestSizePriceThreshold;
             ChangeDate = row.ChangeDate;
         }
 
         public bool HasFeature(AvailableFeatures feature) => 0 != (SettingsBitFlags & (long)feature);
+
+        public bool HasFeature(AvailableFeatures2 feature) => 0 != (SettingsBitFlags2 & (long)feature);
+
+        public bool HasFeature(AvailableFeatures3 feature) => 0 != (SettingsBitFlags3 & (long)feature);
 
         /// <summary>Endpoint (Sonar) site types take Sonar contracts; all other site types take web contracts.</summary>
         public static bool IsSonarSiteType(AvailableGlimpseSiteType siteType) =>
@@ -112,6 +121,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             BinaryFileUtility.WriteVarString1(writer, Name);
             writer.Write(IsActive);
             writer.Write(SettingsBitFlags);
+            writer.Write(SettingsBitFlags2);
+            writer.Write(SettingsBitFlags3);
             writer.Write(TestSizePriceThreshold);
             writer.Write(PricingModelId ?? byte.MaxValue);
             writer.Write(ChangeDate.Ticks);
@@ -127,6 +138,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             Name = name;
             IsActive = reader.ReadBoolean();
             SettingsBitFlags = reader.ReadInt64();
+            SettingsBitFlags2 = reader.ReadInt64();
+            SettingsBitFlags3 = reader.ReadInt64();
             TestSizePriceThreshold = reader.ReadInt16();
             var pricingModelId = reader.ReadByte();
             PricingModelId = pricingModelId == byte.MaxValue ? null : pricingModelId;

@@ -136,7 +136,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// The record is active only when the source status is Enabled.
     /// </summary>
     public FeederCountryState(CountryState data)
-      : this(data.Id, data.CountryId, data.Abbreviation, data.FipsRegionCode, data.IsoRegionCode, data.Name, data.StatusTypeId == StatusType.Id.Enabled)
+      : this(data.Id, data.CountryId, data.Abbreviation, data.FipsRegionCode, data.IsoRegionCode, data.Name, data.StatusTypeId == (byte)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active)
     {
     }
 

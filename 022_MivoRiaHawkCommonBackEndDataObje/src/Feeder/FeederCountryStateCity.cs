@@ -139,7 +139,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     /// Enabled.
     /// </summary>
     public FeederCountryStateCity(CountryStateCity data)
-      : this(data.Id, data.CountryId, data.StateId.GetValueOrDefault(), data.GeographyCityId.GetValueOrDefault(), data.Name, data.Latitude, data.Longitude, data.StatusTypeId == StatusType.Id.Enabled)
+      : this(data.Id, data.CountryId, data.StateId.GetValueOrDefault(), data.GeographyCityId.GetValueOrDefault(), data.Name, data.Latitude, data.Longitude, data.StatusTypeId == (byte)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableStatusType.Active)
     {
     }
 

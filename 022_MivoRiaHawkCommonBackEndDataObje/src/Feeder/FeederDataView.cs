@@ -818,7 +818,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // Keyed by Id: a second dimension with the same id replaces the first and still
                 // returns true, so the count does not grow.
-                _listDimensionsSorted[item.Id] = item;
+                _listDimensionsSorted[(int)item.Id] = item;
             }
 
             return retVal;
@@ -853,7 +853,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             if (retVal)
             {
-                _listMetricsSorted[item.Id] = item;
+                _listMetricsSorted[(int)item.Id] = item;
             }
 
             return retVal;

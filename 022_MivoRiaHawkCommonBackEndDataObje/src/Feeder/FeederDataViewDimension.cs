@@ -1011,7 +1011,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		/// <param name="writer">The writer.</param>
 		public override void Write(IDictionary<string, JsonObject> writer)
 		{
-			JsonSerializationBuilder builder = new JsonSerializationBuilder(writer)
+			var builder = new JsonSerializationBuilder(writer)
 				.AddEntry(JsonKeyAssociatedId, _associatedId)
 				.AddEntry(JsonKeyAssociatedKey, _associatedKey)
 				.AddEntry(JsonKeyChangeDate, _changeDate)

@@ -42,6 +42,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public bool IsDefaultDivision { get; set; }
         public int DivisionBitFlags { get; set; }
         public long SettingsBitFlags { get; set; }
+        public long SettingsBitFlags2 { get; set; }
+        public long SettingsBitFlags3 { get; set; }
         public DateTime ChangeDate { get; set; }
         public Dictionary<string, int> DictionaryInsightIndicators { get; private set; }
         public Dictionary<string, int> DictionaryInsightTracepoints { get; private set; }
@@ -73,6 +75,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IsDefaultDivision = row.IsDefaultForObject;
             DivisionBitFlags = row.DivisionBitFlags ?? 0;
             SettingsBitFlags = row.SettingsBitFlags;
+            SettingsBitFlags2 = row.SettingsBitFlags2;
+            SettingsBitFlags3 = row.SettingsBitFlags3;
             ChangeDate = row.ChangeDate;
         }
 
@@ -85,6 +89,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
         public bool HasFeature(AvailableFeatures feature) => 0 != (SettingsBitFlags & (long)feature);
+
+        public bool HasFeature(AvailableFeatures2 feature) => 0 != (SettingsBitFlags2 & (long)feature);
+
+        public bool HasFeature(AvailableFeatures3 feature) => 0 != (SettingsBitFlags3 & (long)feature);
 
         public bool HasFlag(AvailableDivisionFlag flag) => 0 != (DivisionBitFlags & (1 << (int)flag));
 
@@ -146,6 +154,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             writer.Write(IsDefaultDivision);
             writer.Write(DivisionBitFlags);
             writer.Write(SettingsBitFlags);
+            writer.Write(SettingsBitFlags2);
+            writer.Write(SettingsBitFlags3);
             writer.Write(ChangeDate.Ticks);
             WriteDictionary(writer, DictionaryInsightIndicators);
             WriteDictionary(writer, DictionaryInsightTracepoints);
@@ -168,6 +178,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IsDefaultDivision = reader.ReadBoolean();
             DivisionBitFlags = reader.ReadInt32();
             SettingsBitFlags = reader.ReadInt64();
+            SettingsBitFlags2 = reader.ReadInt64();
+            SettingsBitFlags3 = reader.ReadInt64();
             ChangeDate = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
             DictionaryInsightIndicators = ReadDictionary(reader);
             DictionaryInsightTracepoints = ReadDictionary(reader);
@@ -203,7 +215,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             return other != null && Id == other.Id && ObjectTypeId == other.ObjectTypeId && ObjectId == other.ObjectId &&
                    PartitionId == other.PartitionId && Name == other.Name && IsActive == other.IsActive && TimeZoneId == other.TimeZoneId &&
                    IsDefaultDivision == other.IsDefaultDivision && DivisionBitFlags == other.DivisionBitFlags &&
-                   SettingsBitFlags == other.SettingsBitFlags && ChangeDate == other.ChangeDate;
+                   SettingsBitFlags == other.SettingsBitFlags && SettingsBitFlags2 == other.SettingsBitFlags2 && SettingsBitFlags3 == other.SettingsBitFlags3 && ChangeDate == other.ChangeDate;
         }
 
         public override string GetMonitorContent(MonitorFormat format)

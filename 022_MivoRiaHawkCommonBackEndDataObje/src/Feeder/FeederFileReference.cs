@@ -898,7 +898,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             web.TableKeyValueRecord( "Version", Version );
             web.TableKeyValueRecord( "ID", _id );
             // Links the division to whichever division job instance exists, the feeder one first.
-            web.TableKeyValueRecord( "Division-ID", MonitorQuerySingleton.GetMonitorAnchor( FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId ) );
+            web.TableKeyValueRecord( "Division-ID", MonitorQuerySingleton.GetMonitorAnchor( (IMonitorQuery)FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId ) );
             web.TableKeyValueRecord( "Is-Active?", _isActive );
             web.TableKeyValueRecord( "Reference-Name", _referenceName );
             web.TableKeyValueRecord( "File-Name", _fileName );

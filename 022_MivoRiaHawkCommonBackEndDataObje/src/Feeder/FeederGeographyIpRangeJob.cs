@@ -746,7 +746,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
           else { geographyIpRange = FindByCachedListFilePositions(addressBytes); }
         }
         catch (Exception e) { if (null != log) { log.Exception(e, LoggerOptions.None, LoggerLevel.Fatal); } }
-        diffMsec = _watchFindGeoByIp.Stop(true);
+        diffMsec = (long)_watchFindGeoByIp.Stop(true);
       }
       _timeIntervalMetricJob?.AddMetric(TimeIntervalKeyFindGeoByIp, utcNow, 0L, null != geographyIpRange, diffMsec, false,
         null, null, TimeIntervalKeyFindGeoByIpDescription);

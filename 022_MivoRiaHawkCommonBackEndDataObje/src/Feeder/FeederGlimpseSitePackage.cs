@@ -64,6 +64,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public FeederGlimpseSitePackage(EF.GlimpseSitePackage row) : this(row, false) { }
 
+        /// <summary>A row of the LINQ to SQL context: the same columns as the EF row.</summary>
+        public FeederGlimpseSitePackage(MivoRia.Hawk.Common.DataObjects.GlimpseSitePackage r) : this(r == null ? null : new EF.GlimpseSitePackage
+        {
+            Id = r.Id, Name = r.Name, StatusTypeId = r.StatusTypeId, MaxPageViewsPerDay = r.MaxPageViewsPerDay, WaterfallSampleRate = r.WaterfallSampleRate,
+            MaxTracepoints = r.MaxTracepoints, MaxIndicators = r.MaxIndicators, GlimpseSitePackageBitFlags = r.GlimpseSitePackageBitFlags,
+            EndpointMonitorTypeBitFlags = r.EndpointMonitorTypeBitFlags, FreqSecDiagnostics = r.FreqSecDiagnostics, ChangeDate = r.ChangeDate,
+            GlimpsePricingModelId = r.GlimpsePricingModelId, MaxPageViewsYear = r.MaxPageViewsYear,
+            MaxPageViewsMonthJan = r.MaxPageViewsMonthJan, MaxPageViewsMonthFeb = r.MaxPageViewsMonthFeb, MaxPageViewsMonthMar = r.MaxPageViewsMonthMar,
+            MaxPageViewsMonthApr = r.MaxPageViewsMonthApr, MaxPageViewsMonthMay = r.MaxPageViewsMonthMay, MaxPageViewsMonthJun = r.MaxPageViewsMonthJun,
+            MaxPageViewsMonthJul = r.MaxPageViewsMonthJul, MaxPageViewsMonthAug = r.MaxPageViewsMonthAug, MaxPageViewsMonthSep = r.MaxPageViewsMonthSep,
+            MaxPageViewsMonthOct = r.MaxPageViewsMonthOct, MaxPageViewsMonthNov = r.MaxPageViewsMonthNov, MaxPageViewsMonthDec = r.MaxPageViewsMonthDec,
+        }, false) { }
+
         public FeederGlimpseSitePackage(EF.GlimpseSitePackage row, bool hasHardLimitBeenReached)
         {
             if (row == null) return;

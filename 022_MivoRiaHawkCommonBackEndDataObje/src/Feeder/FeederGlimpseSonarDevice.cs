@@ -495,7 +495,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             HtmlWriter Writer = new HtmlWriter()
                 .TableKeyValueRecord("Version", Version)
                 .TableKeyValueRecord("ID", _id)
-                .TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor(FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId))
+                .TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor((IMonitorQuery)FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId))
                 .TableKeyValueRecord("User-ID", _userId)
                 .TableKeyValueRecord("Device-Name", _deviceName)
                 ;

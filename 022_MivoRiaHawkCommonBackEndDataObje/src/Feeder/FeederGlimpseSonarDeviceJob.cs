@@ -408,8 +408,8 @@ protected override void DoWorkWritingQuery()
 		// A full load keeps every active and suspended device, but inactive ones only if they
 		// changed within the inactive-age window, so long-dead devices never enter the cache.
 		items = items.Where(item =>
-			item.StatusTypeId == (int)StatusTypes.Active
-			|| item.StatusTypeId == (int)StatusTypes.Suspended
+			item.StatusTypeId == (int)AvailableStatusType.Active
+			|| item.StatusTypeId == (int)AvailableStatusType.Suspended
 			|| item.ChangeDate >= minInactiveChangeDate);
 	}
 
@@ -494,8 +494,8 @@ private bool DoQueryApplicationParameters()
 {
 	var loggerTimer = new LoggerTimer(Log);
 	IQueryable<ApplicationParameter> results = _context.ApplicationParameter
-		.Where(c => c.StatusTypeId == (int)StatusTypes.Active
-			&& c.ApplicationTypeId == (int)ApplicationType.Sonar);
+		.Where(c => c.StatusTypeId == (int)AvailableStatusType.Active
+			&& c.ApplicationTypeId == (int)AvailableApplicationType.Sonar);
 	_dictionaryApplicationParameters.Clear();
 	_dictionaryApplicationParametersByParameter.Clear();
 	foreach (var apm in results)
@@ -521,7 +521,7 @@ private bool DoQueryAssociatedApplicationParameters()
 	string key;
 	int invalidated = 0;
 	IQueryable<AssociatedApplicationParameter> results = _context.AssociatedApplicationParameter
-		.Where(c => c.StatusTypeId == (int)StatusTypes.Active);
+		.Where(c => c.StatusTypeId == (int)AvailableStatusType.Active);
 	foreach (var aap in results)
 	{
 		if (_dictionaryApplicationParameters.TryGetValue(aap.ApplicationParameterId, out item))

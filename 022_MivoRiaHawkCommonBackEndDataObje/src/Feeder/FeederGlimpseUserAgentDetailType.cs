@@ -665,7 +665,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// the regex groups get built. Active means the status equals
         /// AvailableStatusType.Active. Missing optional values become 0.
         /// </summary>
-        public FeederGlimpseUserAgentDetailType(DataObjects.GlimpseUserAgentDetailType data)
+        public FeederGlimpseUserAgentDetailType(DataObjectsEF.GlimpseUserAgentDetailType data)
         {
             _categoryId = data.DetailCategoryId;
             _changeDate = data.ChangeDate;

@@ -301,7 +301,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			var context = GetHawkDataContext();
 
 			// Continue with the datacontext approach.
-			PushApiEndpoint apiEndpointEf;
+			FeederPushApiEndpoint apiEndpointEf;
 			IQueryable<PushApiEndpoint> queryableData;
 
 			var currentFeedTime = loggerTimer.UtcStartTime;

@@ -210,7 +210,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
                     // Only active groups enter the feed. Inactive rows count only for the change
                     // date.
-                    if (view.StatusTypeId == AvailableStatusType.Active)
+                    if (view.StatusTypeId == (byte)AvailableStatusType.Active)
                     {
                         feederSyntheticLocationGroup = new FeederSyntheticLocationGroup(view);
                         Add(feederSyntheticLocationGroup);
@@ -640,7 +640,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             if (dictionaryFeeder.Count == 0)
                 return;
 
-            var select = results.Where(c => c.StatusTypeId == AvailableStatusType.Active);
+            var select = results.Where(c => c.StatusTypeId == (byte)AvailableStatusType.Active);
             // For small group lists the membership filter is sent to the database. Above
             // MaxItemsForFullScan all active items are read and filtered in memory by the
             // TryGetValue below.

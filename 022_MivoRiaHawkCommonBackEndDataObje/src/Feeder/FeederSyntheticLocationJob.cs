@@ -3791,7 +3791,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 syntheticLocationId = machine.SyntheticLocationId ?? 0;
                 if (d.TryGetValue(syntheticLocationId, out sl))
                 {
-                    bool b = sl.AddRestrictedMachineData(new RestrictedIPData(RestrictedIPData.RestrictedType.MachineName, machine.Name, machine.MACAddress));
+                    bool b = sl.AddRestrictedMachineData(new RestrictedIPData(RestrictedIPData.RestrictedType.Machine, machine.Name, machine.MACAddress));
                     if (b)
                     {
                         lt.Counter++;

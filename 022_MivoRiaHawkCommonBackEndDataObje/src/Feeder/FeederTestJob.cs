@@ -123,6 +123,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 .ToList();
         }
 
+        /// <summary>The file as stored (the table's bytes): text, UTF-8 unless a byte order mark says otherwise.</summary>
+        public static List<string> ParseBulkUrlsFile(byte[] urls) => urls == null ? null : ParseBulkUrlsFile(new System.IO.StreamReader(new System.IO.MemoryStream(urls)).ReadToEnd());
+
         /// <summary>
         /// True when the test is fed, active and runs a BGP monitor.
         /// </summary>

@@ -402,8 +402,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     {
       // Only the first certificate applied to a test is kept, and later ones are ignored. Because
       // the query orders by certificate Id, that is the one with the lowest Id.
-      DoQueryAssociatedCertificateData(testJob.GetHawkDataContext(), testJob.ListItemsToBeFed, testJob.ObjectType, test => test.ObjectId, (test, data) => { if (test.CertificateData == null) { test.CertificateData = data.BinaryData; } },
-        testJob.Log, extraWhere);
+      // The job hands out the EF context, so the EF query does the work.
+      FeederUtilityEF.DoQueryAssociatedCertificateData(testJob, extraWhere);
     }
 
     #endregion

@@ -164,6 +164,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 		public FeederWebPageTestFolder(int id) => Id = id;
 
+		/// <summary>A row of the wpt_folder table (as in 084's copy); StatusTypeId 0 alone marks it active.</summary>
+		public FeederWebPageTestFolder(MivoRia.Hawk.Common.DataObjectsEF.WptFolder folder)
+		{
+			Id = folder.Id;
+			IsActive = folder.StatusTypeId == 0;
+			FolderId = folder.FolderId;
+			ScheduleDayIntervalGranularity = folder.ScheduleDayIntervalGranularity;
+			TimeZoneId = folder.TimeZoneId ?? FeederTimeZone.DefaultTimeZone.Id;
+			TestVersion = folder.Version;
+			RunRepetitions = folder.RunRepetitions;
+			StartTime = folder.StartTime;
+			EndTime = folder.EndTime;
+			ChangeDate = folder.ChangeDate;
+			TestOptionBitFlags = (AvailableWptTestOptionBitFlags)folder.TestOptionBitFlags;
+		}
+
 		/// <summary>
 		/// The zone is copied explicitly so the copy uses the same resolved zone as the source.
 		/// </summary>

@@ -119,7 +119,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public override void Read(IDictionary<string, JsonObject> reader)
         {
-            SerializationLinker<FeederWebPageTestScheduleInterval>.DeserializeJson(reader, ref AdvancedMemberExtension.GetReference(this));
+            var self = this;
+            SerializationLinker<FeederWebPageTestScheduleInterval>.DeserializeJson(reader, ref self);
         }
 
         public bool Equals(FeederWebPageTestScheduleInterval other)

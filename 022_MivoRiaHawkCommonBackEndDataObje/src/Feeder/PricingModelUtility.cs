@@ -11,7 +11,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// scan below can stop at the first contract that starts after the date.
         /// </summary>
         public static byte? GetPricingModel(IQueryable<BusinessContract> businessContracts, long clientId, DateTime utcDate, out int counter, out short? storageId) {
-            var query = businessContracts.Where(c => c.ObjectTypeId == (int)Bll2.Entities.AvailableObjectType.Client && c.ObjectId.GetValueOrDefault() == clientId)
+            var query = businessContracts.Where(c => c.ObjectTypeId == (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableObjectType.Client && c.ObjectId.GetValueOrDefault() == clientId)
                 .OrderBy(c => c.StartTime)
                 .ThenByDescending(c => c.EndTime)
                 .ThenBy(c => c.Id);

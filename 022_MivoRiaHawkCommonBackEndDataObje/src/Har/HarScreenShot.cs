@@ -222,8 +222,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                     try
                     {
                         image = (Image)bitmacp_;
-                        var imageWidth_ = test.Width;
-                        var imageHeight_ = test.Height;
+                        int imageWidth_ = test.Width;
+                        int imageHeight_ = test.Height;
 
                         // A zero or negative test size falls back to the view port size.
                         if (0 >= imageWidth_)

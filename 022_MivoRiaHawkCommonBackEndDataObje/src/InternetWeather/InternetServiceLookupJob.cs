@@ -1043,9 +1043,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
             // The caller must ensure CurrentIpAddress has a value. No ASN metric is recorded when
             // the geography feeder is absent or has no range for the address.
             var asn = FeederGeographyIpRangeJob.Instance?.Find(testLookupData.CurrentIpAddress.Value);
-            if (asn == null) return;
+            if (asn?.Asn == null) return;
 
-            var internetServicesFoundByAsn = AddMatchingServicesByAsn(asn.Asn, testLookupData, skipSystemServices, useIpAddressCache, ref servicesToAddToCache, useSystemServicesOnly);
+            var internetServicesFoundByAsn = AddMatchingServicesByAsn(asn.Asn.Value, testLookupData, skipSystemServices, useIpAddressCache, ref servicesToAddToCache, useSystemServicesOnly);
             var spanMSecs = (int)Math.Round(testLookupData.StopWatch.Stop(true));
             TimeIntervalMetricJob.Instance?.AddMetric(
                 TimeIntervalKeyFindByAsn, utcNow, 0, internetServicesFoundByAsn, spanMSecs, false, null, null, TimeIntervalMonitorAsnLookupSpanDescription);

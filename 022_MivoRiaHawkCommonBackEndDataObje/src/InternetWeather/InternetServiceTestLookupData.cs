@@ -92,16 +92,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 
         /// <summary>
         /// Clears the maps in place instead of replacing them. Seen-before entries are kept across
-        /// resets so later tests can reuse them.
+        /// resets so later tests can reuse them. Returns which of host, address and URL differ
+        /// from the previous values; when none does, the services found for them are kept.
         /// </summary>
-        public void Reset(string host = null, IPAddressStruct? addressStruct = null, string url = null)
+        public (bool hostNameChanged, bool ipAddressChanged, bool urlChanged) Reset(string host = null, IPAddressStruct? addressStruct = null, string url = null)
         {
+            var changed = (CurrentHostName != host, !System.Nullable.Equals(CurrentIpAddress, addressStruct), CurrentUrl != url);
             CurrentHostName = host;
             CurrentIpAddress = addressStruct;
             CurrentUrl = url;
 
+            if (!changed.Item1 && !changed.Item2 && !changed.Item3) return changed;
             SystemServices?.Clear();
             StackMapServices?.Clear();
+            return changed;
         }
 
         public void ApplyReplacementOverrides()

@@ -1275,7 +1275,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 case AvailablePartitionTestReportMetricDataElementType.BoxPlotData:
                     if (ValueBoxPlot is { } boxPlot)
                     {
-                        if (dataType is AvailablePartitionTestReportMetricDataType.BoxPlotData)
+                        if (dataType is AvailablePartitionTestReportMetricDataType.BoxPlot)
                             ret = boxPlot;
                         else
                             ret = new DoubleAverageMeasurement(boxPlot.Count, boxPlot.Total, boxPlot.Min, boxPlot.Max,

@@ -210,10 +210,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 		/// </summary>
 		private static readonly ConfigParameterIntegerLimits ParameterMonitorTypeBitFlagsLimits
 			= new ConfigParameterIntegerLimits(
-				defaultInt: SyntheticUtility.ConvertMonitorTypesToMonitorTypeBitFlags(AvailableMonitorType.SyntheticPing,
+				defaultInt: (int)SyntheticUtility.ConvertMonitorTypesToMonitorTypeBitFlags(AvailableMonitorType.SyntheticPing,
 					AvailableMonitorType.SyntheticTransaction, AvailableMonitorType.SyntheticCyberTeam),
 				minInt: 0,
-				maxInt: SyntheticUtility.ConvertMonitorTypesToMonitorTypeBitFlags(AvailableMonitorType.SyntheticPing,
+				maxInt: (int)SyntheticUtility.ConvertMonitorTypesToMonitorTypeBitFlags(AvailableMonitorType.SyntheticPing,
 					AvailableMonitorType.SyntheticTransaction, AvailableMonitorType.SyntheticTraceRoute,
 					AvailableMonitorType.SyntheticCyberTeam));
 

@@ -119,7 +119,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         [DataMember]
-        public List<ValueTuple<long, long, long>> ListAdditionalKeys { get; set; }
+        public List<(long EpochMS, long HashCode, long Value)> ListAdditionalKeys { get; set; }
 
         public DateTime LoggerTimestamp
         {

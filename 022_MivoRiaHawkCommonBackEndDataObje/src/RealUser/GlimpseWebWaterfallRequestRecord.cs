@@ -754,7 +754,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                         typeof(AvailableWaterfallDataRequestType), GlimpseDetailsRecord.ValidateIntNullable
                         (
                             valueJson, "available-waterfall-data-request-type", this
-                        ) ?? (int)AvailableWaterfallDataRequestType.SparseAndGlimpse
+                        ) ?? (int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableWaterfallDataRequestType.SparseAndGlimpse
                     );
             if (content.TryGetValue(JsonKeyZoneIds, out valueJson) && valueJson.IsArray)
                 _zoneIds = valueJson.ArrayObject.Select(x => (int)x.IntegerObject).ToList();

@@ -468,7 +468,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 {
                     // Each array item is expected to be a JSON object. The result for any other
                     // item depends on DictionaryObject.
-                    payLoad.Add(val.DictionaryObject);
+                    payLoad.Add(val.DictionaryObject as Dictionary<string, JsonObject>);
                 }
             }
             else
@@ -481,7 +481,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                         // whole dictionary becomes that payload, and any child nodes already added
                         // for earlier keys stay as they are.
                         payLoad = new List<Dictionary<string, JsonObject>>();
-                        payLoad.Add(reader.DictionaryObject);
+                        payLoad.Add(reader.DictionaryObject as Dictionary<string, JsonObject>);
                         break;
                     }
                     else

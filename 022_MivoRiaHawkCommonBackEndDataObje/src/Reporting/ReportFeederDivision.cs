@@ -86,6 +86,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
         /// </summary>
         public IList<long> ListTestIds { get => _listTestIds; }
 
+        /// <summary>Days the division's 5-minute report data are kept (division table; not in the feed file, so 100, the table default, after a read).</summary>
+        public short MaxTestReportDays5Min { get; set; } = 100;
+
         public override int DictionaryCapacity
         {
             get
@@ -111,6 +114,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
         public ReportFeederDivision(Division data)
             : base(data)
         {
+            MaxTestReportDays5Min = data.MaxTestReportDays5Min;
         }
 
         public ReportFeederDivision(ReportFeederDivision copyFrom)

@@ -1453,6 +1453,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 		internal static bool IsNetworkTypeEnabledOnDivisionAndClient(FeederClient feederClient, FeederDivision feederDivision, byte syntheticNetworkTypeId) {
 			var network1 = AvailableFeatures.None;
 			var network2 = AvailableFeatures2.None;
+			var network3 = AvailableFeatures3.None;
 
 			switch ((AvailableSyntheticNetworkType)syntheticNetworkTypeId) {
 				case AvailableSyntheticNetworkType.Wireless1G:
@@ -1475,7 +1476,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 					network1 = AvailableFeatures.NetworkSyntheticIpv6;
 					break;
 				case AvailableSyntheticNetworkType.Hyperfiber:
-					network2 = AvailableFeatures2.NetworkSyntheticHyperfiber;
+					network3 = AvailableFeatures3.NetworkSyntheticHyperfiber;
 					break;
 				// Broadband-only and representative wireless need no feature, so they always pass.
 				// Any network type not listed falls through and returns false.
@@ -1493,6 +1494,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, network1);
 			} else if (network2 != AvailableFeatures2.None) {
 				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, network2);
+			} else if (network3 != AvailableFeatures3.None) {
+				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, network3);
 			}
 
 			return false;
@@ -1508,6 +1511,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 		internal static bool IsMonitorTypeEnabledOnDivisionAndClient(FeederClient feederClient, FeederDivision feederDivision, long testMonitorTypeBitFlags) {
 			var monitor1 = AvailableFeatures.None;
 			var monitor2 = AvailableFeatures2.None;
+			var monitor3 = AvailableFeatures3.None;
 
 			switch (SyntheticUtility.GetMonitorTypeFromMonitorTypeBitFlags(testMonitorTypeBitFlags, false)) {
 				case AvailableMonitorType.FtpDownLoad:
@@ -1529,7 +1533,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 					monitor1 = AvailableFeatures.MonitorTypeDnsSoa;
 					break;
 				case AvailableMonitorType.UdpInOut:
-					monitor2 = AvailableFeatures2.MonitorTypeUdp;
+					monitor3 = AvailableFeatures3.MonitorTypeUdp;
 					break;
 				// Monitor types not listed need no feature, so they always pass.
 				default:
@@ -1538,6 +1542,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 
 			if (monitor1 != AvailableFeatures.None) {
 				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, monitor1);
+			} else if (monitor3 != AvailableFeatures3.None) {
+				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, monitor3);
 			} else {
 				return DoClientAndDivisionHaveFeature(feederClient, feederDivision, monitor2);
 			}
@@ -1589,6 +1595,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 
 			return isParentActive;
 		}
+
+		/// <summary>The same rule for the features of the third set.</summary>
+		private static bool DoClientAndDivisionHaveFeature(FeederClient feederClient, FeederDivision feederDivision, AvailableFeatures3 feature) =>
+			feederDivision != null && (feederDivision.IsParentSystem || (feederDivision.IsParentClient
+				? feederClient?.HasFeature(feature) == true && (feederDivision.IsDefaultDivision || feederDivision.HasFeature(feature))
+				: feederDivision.HasFeature(feature)));
 
 		internal void CopyDictionaryToScheduleServerDictionaryForUnitTests() {
 			Dictionary<long, ScheduleServerFeederTest> dictionary;

@@ -55,7 +55,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
         #region Construction
         public SynchronizerRequestJob()
-            : base(HttpClientForUnitTesing ?? SiblingHttpClient, "test-queue-sync")
+            : base(HttpClientForUnitTesing ?? SiblingHttpClient, "test-queue-sync", null) // the URL comes from GetNextWebRequestUrl
         {
             HttpMethod = HttpMethod.Post;
             _handlerPathFormat = string.Format(CultureInfo.InvariantCulture, HandlerPathPreFormat, MachineJobUtility.MachineName);

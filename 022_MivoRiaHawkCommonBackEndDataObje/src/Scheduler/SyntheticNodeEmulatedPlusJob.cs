@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using MivoRia.Common.Core.Configuration;
+using MivoRia.Common.Core.Har;
 using MivoRia.Common.Core.Log;
 using MivoRia.Common.Core.Monitor;
 using MivoRia.Common.Core.Utility;

@@ -319,6 +319,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         public static string MakeTdString(int? value) => value?.ToString(CultureInfo.InvariantCulture) ?? "-";
+        public static string MakeTdString(long? value) => value?.ToString(CultureInfo.InvariantCulture) ?? "-";
 
         public static string HandleMacroValue(int? value) => value?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
         public static string HandleMacroValue(long? value) => value?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
@@ -336,6 +337,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             if (measurement == null)
                 return false;
             measurement.Aggregate(success ? 1L : 0L);
+            return true;
+        }
+
+        /// <summary>Counts a number (packets sent, answers, ...) into a measurement; nothing when it is missing.</summary>
+        public static bool IncrementMeasurement(IMeasurement measurement, long? value)
+        {
+            if (measurement == null || !value.HasValue)
+                return false;
+            measurement.Aggregate(value.Value);
             return true;
         }
 
@@ -674,6 +684,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _setInternetServicesUsed = ParseSet(GetJson(raw, JsonKeyInternetServices)?.StringObject)?.Select(x => (short)x).ToHashSet();
             SetStackMapServicesUsed = ParseSet(GetJson(raw, JsonKeyStackMapServices)?.StringObject);
         }
+
+        /// <summary>The record's dictionary as one JSON object (how a step writes its next step).</summary>
+        public void Write(out JsonObject writer)
+        {
+            var dictionary = new Dictionary<string, JsonObject>();
+            Write(dictionary);
+            writer = new JsonObject(dictionary);
+        }
+
+        public void Read(JsonObject reader) => Read(reader?.DictionaryObject ?? new Dictionary<string, JsonObject>());
 
         private static bool SetEquals<T>(HashSet<T> a, HashSet<T> b)
         {

@@ -757,7 +757,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			base.Write(writer);
 			// The short keys are always written, whatever the version. The matching Read takes
 			// missing keys through the deserializer's defaults.
-			JsonSerializationBuilder serializer = new JsonSerializationBuilder(writer)
+			var serializer = new JsonSerializationBuilder(writer)
 				.AddEntry(JsonKeyGroupsAbbr, _listGroups)
 				.AddEntry(JsonKeyCNameDnsTraceAbbr, _cnameDnsTrace)
 				.AddEntry(JsonKeyIndexAbbr, _index)

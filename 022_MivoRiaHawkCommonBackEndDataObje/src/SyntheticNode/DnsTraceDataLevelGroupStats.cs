@@ -27,7 +27,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     // Hawk Monitoring - Synthetic Node - DnsTraceData
     [Serializable]
     [CPDataContract((UInt16)52)]
-    [@DataContract]
+    [DataContract]
     public class DnsTraceDataLevelGroupStats : BaseVersionedData, ICloneable, IEquatable<DnsTraceDataLevelGroupStats>, IJsonReaderWriter, IJsonReader, IJsonWriter, IRandomize, ITextWriter, IHasInternetServices
     {
         #region Miscellaneous Constants

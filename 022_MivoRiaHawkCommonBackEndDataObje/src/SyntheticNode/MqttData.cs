@@ -19,6 +19,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 	public class MqttData : BaseMonitorData, IEquatable<MqttData>
 	{
 		public const byte CurrentVersionValueMqtt = 1;
+		/// <summary>The two page-content codes (see IsErrorPageContent) set when an alert is treated as a page failure.</summary>
+		public const int ErrorCodePageContentTreatError = (int)AvailableMqttErrorCode.MqttInternal;
+		public const int ErrorCodePageContentTreatServerUnavailable = (int)AvailableMqttErrorCode.MqttUnknown;
 
 		public const string ClassName = "MqttData";
 

@@ -876,6 +876,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             return data == null ? null : GetEncryptionStringHashMD5(encoding.GetBytes(data));
         }
 
+        /// <summary>One MD5 hasher per thread (the hash object is not thread-safe).</summary>
+        [ThreadStatic] private static EncryptUtility _encryptUtilityHashMD5;
+        private static EncryptUtility EncryptUtilityHashMD5 => _encryptUtilityHashMD5 ??= new EncryptUtility(EncryptUtility.Choice.HashMD5);
+
         public static string GetEncryptionStringHashMD5(byte[] data)
         {
             return data == null ? null : StringUtility.ConvertByteArrayToHexString(EncryptUtilityHashMD5.Encrypt(data));

@@ -22,8 +22,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     [KnownType(typeof(SyntheticNodePingTestResultsData))]
     [KnownType(typeof(SyntheticNodeTraceRouteTestResultsData))]
     [KnownType(typeof(SyntheticNodeWifiTestResultsData))]
-    [ProtoBuf.ProtoInclude(79, typeof(SyntheticNodePingTestResultsData))]
-    [ProtoBuf.ProtoInclude(80, typeof(SyntheticNodeTraceRouteTestResultsData))]
+    // the two ProtoInclude attributes stand on the main piece (PrimaryBaseSyntheticNodeTestResultsData.cs) only
     public abstract partial class PrimaryBaseSyntheticNodeTestResultsData : BaseVersionedData, IComparable<PrimaryBaseSyntheticNodeTestResultsData>, IDataValidator, IEquatable<PrimaryBaseSyntheticNodeTestResultsData>, IIsSsl, IKey, IRandomize, ITestResultsGlobalVariableData, ITestResultsData, IResultsData, IBinaryReaderWriter, IBinaryReader, IBinaryWriter, IJsonReaderWriterDictionary, IJsonReaderDictionary, IJsonWriterDictionary, IMonitorContent, ICloneable, IVersionValidator, IWifiData
     {
         public virtual bool Equals(PrimaryBaseSyntheticNodeTestResultsData other)

@@ -528,7 +528,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			switch (alertSubtype)
 			{
 				case AvailableAlertSubtype.DNSIPVersion:
-					triggered = base.CheckAlertAddress(alertGroupItem, this.Address, Host, ref errorKey, ref errorValue);
+					triggered = CheckAlertAddress(alertGroupItem, this.Address, Host, ref errorKey, ref errorValue);
 					break;
 			}
 			return triggered;

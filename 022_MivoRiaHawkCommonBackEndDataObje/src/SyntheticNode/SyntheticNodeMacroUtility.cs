@@ -280,7 +280,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         [SuppressMessage("Microsoft.Design", "CA1034")]
-        public enum TimeType { Time = 0, TimeFormat, TimeTrim }
+        public enum TimeType { Time = 0, TimeFormat, TimeTrim, None = Time, Format = TimeFormat, Trim = TimeTrim }
 
         [SuppressMessage("Microsoft.Globalization", "CA1308")]
         public static string ConvertMacroKeywordToData(MacroKeyword macroKeyword, DateTime utcNow, SyntheticNodeTest test, short syntheticLocationId, string[] parameters)

@@ -147,7 +147,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public static new IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
 		{
-			IDictionary<string, RandomizeParameter> versionParameters = BaseSyntheticNodeCustomRawData.GetVersionParameters(SyntheticNodeNodeType.SyntheticNodeMqtt, parameters);
+			IDictionary<string, RandomizeParameter> versionParameters = BaseSyntheticNodeCustomRawData.GetVersionParameters(BaseSyntheticNodeCustomRawData.CurrentVersionValueCustom, parameters);
 			return RandomizeUtility.GetVersionParameters(version, versionParameters, CurrentVersionValueMqtt, RandomizeVersionMqttKey);
 		}
 

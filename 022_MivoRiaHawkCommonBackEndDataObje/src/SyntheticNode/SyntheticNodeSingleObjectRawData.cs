@@ -1096,7 +1096,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             // Ignorable 4xx responses are paired as no error. Example: pair strings look like
             // "errorType:service".
-            byte errorType = (byte)(IsResponseErrorStatusCodeIgnorable(ErrorCode, ReturnCode, false) ? UserErrorType.NoError : ErrorType);
+            byte errorType = (byte)(IsResponseErrorStatusCodeIgnorable(ErrorCode, ReturnCode, false) ? AvailableSyntheticErrorType.None : ErrorType);
             return SetInternetServicesUsed.Select(s => $"{errorType}{':'}{s}");
         }
 

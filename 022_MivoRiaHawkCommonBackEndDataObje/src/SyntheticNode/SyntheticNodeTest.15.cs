@@ -123,7 +123,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			a.TableKeyValueRecord("Synthetic-Location-ID", MonitorQuerySingleton.GetMonitorAnchor(FeederSyntheticLocationJob.Instance, _syntheticLocationId, null));
 			a.TableKeyValueRecord("Synthetic-Location-Machine-IP", _syntheticLocationIpAddress);
-			a.TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor(FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId, null));
+			a.TableKeyValueRecord("Division-ID", MonitorQuerySingleton.GetMonitorAnchor((IMonitorQuery)FeederDivisionJob.Instance ?? ReportFeederDivisionJob.Instance, _divisionId, null));
 
 			if (_divisionParentType != AvailableObjectType.None)
 			{

@@ -1073,7 +1073,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			catch (Exception ex)
 			{
 				string text2 = this.IsInstantaneousTest ? "inst_" : string.Empty;
-				string text3 = this.IsInstantaneousTest ? this._instantaneousId : this._testId;
+				long text3 = this.IsInstantaneousTest ? this._instantaneousId : this._testId;
 				log.Error("{0}.PrepareSelfZoneRegexes - {1}id={2}, unable to generate a list of self-zone regex(es),", new object[]
 				{
 					base.GetType().Name,

@@ -379,7 +379,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // it was.
             for (byte n = 0; n < nCount; n++) {
                 requestHeader = _listRequestHeaders[n];
-                if (AvailableRequestHeaderType.HTTP_COOKIE != requestHeader.RequestHeaderTypeId) {
+                if ((byte)AvailableRequestHeaderType.HTTP_COOKIE != requestHeader.RequestHeaderTypeId) {
                     listRequestHeaders.Add(requestHeader);
                     continue;
                 }

@@ -332,6 +332,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			return listWrite;
 		}
 
+		/// <summary>The single-object readers matching WriteForSyntheticNodeTest and WriteByteDictionaryForSyntheticNodeTest.</summary>
+		private T ReadForSyntheticNodeTest <T> (JsonObject json) where T : IJsonReaderWriterDictionary, new() {
+			T data = new T ();
+			data.Read (json.DictionaryObject);
+			return data;
+		}
+
+		private T ReadByteDictionaryForSyntheticNodeTest <T> (JsonObject json) where T : IJsonReaderWriterByteDictionary, new() {
+			T data = new T ();
+			data.Read (json.ByteDictionaryObject);
+			return data;
+		}
+
 		/// <summary>
 		/// Unlike the write helpers, this does not accept a null list. An empty list gives null.
 		/// </summary>

@@ -1139,7 +1139,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         #region > HttpMethodTypeId <
 
-        [CPMember((byte)30, TypeOverride = typeof(AvailableTestHttpMethod)), DataMember]
+        [CPMember((byte)30, TypeOverride = typeof(WinHttpMethod)), DataMember]
         public byte HttpMethodTypeId
         {
             get

@@ -874,7 +874,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 byte? ecnValue = _ecnValue;
                 // Null stays null; only a set ECN byte is converted.
-                return ecnValue?.ToIpEcn();
+                return (AvailableIpEcn?)ecnValue;
             }
         }
 

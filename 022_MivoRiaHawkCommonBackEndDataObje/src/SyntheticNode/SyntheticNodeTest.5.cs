@@ -29,7 +29,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         private static readonly ConfigParameterIntegerLimits SnapshotFilmStripFreqLimits =
             new ConfigParameterIntegerLimits("CaptureSnapshotFilmStripFreq", 0, 30, 0);
 
-        private readonly short DefaultCaptureSnapshotFilmStripFreq  = (short) SnapshotFilmStripFreqLimits.DefaultInt;
+        private static readonly short DefaultCaptureSnapshotFilmStripFreq  = (short) SnapshotFilmStripFreqLimits.DefaultInt;
         private short _captureSnapshotFilmStripFreq                 = (short) SnapshotFilmStripFreqLimits.DefaultInt;
 
         private object _lockRequestHeaders = new object();

@@ -275,7 +275,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             byte version = Version;
             if (version > 30)
             {
-                writer = JsonObject.ToJsonDictionary(this);
+                writer = new JsonObject(JsonObject.ToJsonDictionary(this));
                 return;
             }
 

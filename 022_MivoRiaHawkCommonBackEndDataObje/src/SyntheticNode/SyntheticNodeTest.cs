@@ -34,6 +34,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public const byte CheetahVersion = 56;
         public const byte ProtocolBufferExplicitNullsVersion = 57;
         public const byte EuropaVersion = 61;
+        /// <summary>Handshake (structure) versions that added fields; HANDSHAKE_VERSION_n is version n.</summary>
+        private const byte HANDSHAKE_VERSION_9 = 9, HANDSHAKE_VERSION_10 = 10, HANDSHAKE_VERSION_12 = 12, HANDSHAKE_VERSION_13 = 13,
+            HANDSHAKE_VERSION_14 = 14, HANDSHAKE_VERSION_16 = 16, HANDSHAKE_VERSION_17 = 17, HANDSHAKE_VERSION_20 = 20,
+            HANDSHAKE_VERSION_21 = 21, HANDSHAKE_VERSION_29 = 29, HANDSHAKE_VERSION_42 = 42;
+        /// <summary>Byte lengths of the encrypted password, its key and the certificate thumbprint.</summary>
+        private const int MaxAuthenticationPassword = 64, MaxAuthenticationPasswordKey = 64, MaxCertificateThumbprint = 255;
         public const string ClassName = "SyntheticNodeTest";
         /// <summary>
         /// Every randomize key shares the "SyntheticNodeTest." prefix, and the keys must stay

@@ -155,7 +155,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // The encoder writes version into test.Version, so after a fallback the test is
                 // left holding the older version.
                 byte[] postData = getPostData(version, isBinaryFormat, test);
-                var postResult = winHttp.Run(url, headerIdentifier, null, postData, ignoreSslErrors: ignoreSslErrors);
+                var postResult = winHttp.Run(url, headerIdentifier, null, postData, IgnoreSslFailures: ignoreSslErrors);
                 if (postResult)
                     saveFetchedAttachment = handleResponse(test, winHttp, url, headerIdentifier, ref version, isBinaryFormat, retryPreviousVersionUponFailure, typeName, getPostData, handleStatusCodeError, ignoreSslErrors, postData, ref statusCode);
                 else

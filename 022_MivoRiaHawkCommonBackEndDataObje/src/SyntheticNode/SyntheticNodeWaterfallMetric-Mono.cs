@@ -198,7 +198,7 @@ public partial class SyntheticNodeWaterfallMetric
 	/// <summary>
 	/// Shares _returnCode with ReturnCode and is the only one of the two carrying a CPMember tag.
 	/// </summary>
-	[CPMember(21, JsonKey = "RC", Name = "ReturnCode", TypeOverride = typeof(AvailableSyntheticNodeReturnCode))]
+	[CPMember(21, JsonKey = "RC", Name = "ReturnCode", TypeOverride = typeof(WinHttpReturnCode))]
 	public ushort ReturnCodeForSerialization
 	{
 		get

@@ -285,7 +285,7 @@ namespace MivoRia.Common.Core.Configuration
 
         #region Public Static Utility Methods
         /// <summary>Sets a binary member; input longer than maxLength bytes throws.</summary>
-        public static void SetMember(ref byte[] member, byte[] input, int maxLength, string propertyName)
+        public static void SetMember(ref byte[] member, byte[] input, int maxLength, string propertyName = null)
         {
             if (null != input && input.Length > maxLength)
             {

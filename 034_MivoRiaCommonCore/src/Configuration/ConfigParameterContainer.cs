@@ -1620,6 +1620,7 @@ namespace MivoRia.Common.Core.Configuration
             File = 128, // values may come from the configuration file
             UseAlternatePrecedence = 256, // same as the UseAlternatePrecedence property
             SaveConfigurationOnExit = 512,
+            DisableAllowAllParameters = 1024, // the feeder (022) sets it: only registered parameters are taken
             UseDefaultConfigDialog = Help, // the default help screen (console on Linux)
             UseDefaultVersionParameter = Version,
             // snsvctest (013): app.config is the configuration file; environment names are matched by the input types

@@ -22,7 +22,7 @@ namespace MivoRia.Common.Core.Har
     [Serializable]
     [CPDataContract((ushort)29)]
     [System.Runtime.Serialization.DataContract]
-    public class MiniHarLog : BaseVersionedData, ICloneable, IEquatable<MiniHarLog>, IJsonReaderWriterByteDictionary, IRandomize
+    public class MiniHarLog : BaseVersionedData, ICloneable, IEquatable<MiniHarLog>, IJsonReaderWriterByteDictionary, IJsonReaderWriter, IRandomize
     {
         private List<MiniHarEntry> _listEntries = new List<MiniHarEntry>();
         private int _errorCode;

@@ -3675,7 +3675,7 @@ namespace MivoRia.Common.Core.IO
 			}
 		}
 
-		public static void ValidateListVersion<T>(List<T> list) where T : IVersionValidator
+		public static void ValidateListVersion<T>(this List<T> list) where T : IVersionValidator
 		{
 			if (list != null)
 			{

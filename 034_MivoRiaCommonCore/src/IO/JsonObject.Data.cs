@@ -855,6 +855,16 @@ namespace MivoRia.Common.Core.IO
             ReadMessagePack(reader);
         }
 
+        /// <summary>Writes the MessagePack form; with writeVersion a leading version number 0 goes first, which Read(reader, true) skips.</summary>
+        public void Write(BinaryWriter writer, bool writeVersion)
+        {
+            if (writeVersion)
+            {
+                WriteMessagePack(writer, (byte)0);
+            }
+            WriteMessagePack(writer);
+        }
+
         /// <summary>Reads the MessagePack form; with readVersion a leading version number (as ReadBson reads it) comes first.</summary>
         public void Read(BinaryReader reader, bool readVersion)
         {

@@ -24,6 +24,12 @@ namespace MivoRia.Common.Core.IO
             _objectType = value.HasValue ? ObjectType.Float : ObjectType.Null;
         }
 
+        public JsonObject(double? value)
+        {
+            _object = value;
+            _objectType = value.HasValue ? ObjectType.Float : ObjectType.Null;
+        }
+
         public bool IsStringAndHasLength => IsString && !string.IsNullOrEmpty(StringObject);
 
         /// <summary>The address written as 4 or 16 bytes; null when the value is not binary.</summary>
@@ -35,6 +41,31 @@ namespace MivoRia.Common.Core.IO
         public static JsonObject ConvertArrayToJsonObject(int[] array) => 0 < (array?.Length ?? 0) ? new JsonObject(System.Array.ConvertAll(array, v => new JsonObject((long)v))) : new JsonObject();
 
         public static JsonObject ConvertArrayToJsonObject(double[] array) => 0 < (array?.Length ?? 0) ? new JsonObject(System.Array.ConvertAll(array, v => new JsonObject(v))) : new JsonObject();
+
+        /// <summary>Like ParseSafe, handing the format error to the caller (null when the text parsed).</summary>
+        public int ParseSafe(string data, out System.Exception exception)
+        {
+            exception = null;
+            try { return Parse(data, StringType.Any, true); }
+            catch (System.Exception e) when (e is JsonObjectException || e is System.FormatException || e is System.OverflowException || e is System.ArgumentException)
+            {
+                exception = e;
+                SetNullObjectType();
+                return -1;
+            }
+        }
+
+        /// <summary>Reads each entry into a new TValue stored under the value's own Key, merged into the given dictionary (not cleared).</summary>
+        public static void ConvertJsonObjectToDictionary<TKey, TValue>(JsonObject json, IDictionary<TKey, TValue> dictionary) where TValue : class, IJsonReader, MivoRia.Common.Interfaces.Core.IKey, new()
+        {
+            if (json?.DictionaryObject == null || dictionary == null) return;
+            foreach (var kvp in json.DictionaryObject)
+            {
+                var value = new TValue();
+                value.Read(kvp.Value);
+                dictionary[(TKey)value.Key] = value;
+            }
+        }
 
         /// <summary>Adds a new dictionary under the key and returns it for filling.</summary>
         public static IDictionary<string, JsonObject> GetJsonDictionaryForWriting(IDictionary<string, JsonObject> parent, string key)
@@ -201,6 +232,11 @@ namespace MivoRia.Common.Core.IO
         public static IList<JsonObject> GetJsonArrayForWriting(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonArrayForWriting(parent, key);
 
         public static IList<JsonObject> GetJsonArrayForReading(this IDictionary<string, JsonObject> parent, string key) => JsonObject.GetJsonArrayForReading(parent, key);
+
+        /// <summary>The record's generated (SerializationLinker) JSON written into / read from the dictionary.</summary>
+        public static void SerializeJson<T>(this IDictionary<string, JsonObject> writer, T instance) => SerializationLinker<T>.SerializeJson(instance, writer);
+
+        public static T DeserializeJson<T>(this IDictionary<string, JsonObject> reader, ref T instance) => SerializationLinker<T>.DeserializeJson(reader, ref instance);
     }
 
     /// <summary>The MessagePack record helpers of JsonObject called on the record or on the stream.</summary>
@@ -219,5 +255,7 @@ namespace MivoRia.Common.Core.IO
         public static void ReadBson<T>(this System.IO.BinaryReader reader, T data) where T : IJsonReaderDictionary => JsonObject.ReadBson(data, reader);
 
         public static void ConvertJsonObjectToList<T>(this JsonObject json, ref List<T> list) where T : class, IJsonReader, new() => JsonObject.ConvertJsonObjectToList(json, ref list);
+
+        public static void ConvertJsonObjectToList<T>(this JsonObject json, ref List<T> list, bool upperCase) where T : BaseVersionedData, new() => JsonObject.ConvertJsonObjectToList(json, ref list, upperCase);
     }
 }

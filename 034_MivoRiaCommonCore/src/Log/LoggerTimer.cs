@@ -12,8 +12,11 @@ namespace MivoRia.Common.Core.Log
     /// Times an operation and logs "File.Member Title (counter) (span) (suffix)" at the chosen
     /// level when stopped.
     /// </summary>
-    public class LoggerTimer
+    public class LoggerTimer : IDisposable
     {
+        /// <summary>A timer in a using block logs when the block ends.</summary>
+        public void Dispose() => Stop();
+
         #region Fields, Static Fields and Properties
 
         DateTime _utcStartTime;

@@ -726,7 +726,7 @@ namespace MivoRia.Common.Core.Randomize
 		/// <param name="maxValue">The max value.</param>
 		/// <param name="isMaxInclusive">if set to <c>true</c> [is max inclusive].</param>
 		/// <returns>System.Int32.</returns>
-		public static int RandomInt(int minValue, int maxValue, bool isMaxInclusive)
+		public static int RandomInt(int minValue, int maxValue, bool isMaxInclusive = false)
       {
          // Bounds given in the wrong order are swapped rather than rejected, so RandomInt(10, 3,
          // true) draws from 3 to 10.

@@ -49,6 +49,28 @@ namespace MivoRia.Common.Core.Utility
         }
 
         /// <summary>
+        /// The reverse of Split: values joined by separator, each quoted by escaper when quoteAlways
+        /// or when it holds the separator or escaper; a quote inside a value is doubled, or
+        /// backslashed with useBackslash. Null values count as empty.
+        /// </summary>
+        public static string Join(string[] values, char separator, char escaper, bool quoteAlways, bool useBackslash)
+        {
+            var sb = new StringBuilder();
+            for (int index = 0; index < (values?.Length ?? 0); index++)
+            {
+                string value = values[index] ?? string.Empty;
+                if (0 < index) sb.Append(separator);
+                if (!quoteAlways && value.IndexOf(separator) < 0 && value.IndexOf(escaper) < 0)
+                {
+                    sb.Append(value);
+                    continue;
+                }
+                sb.Append(escaper).Append(value.Replace(escaper.ToString(), (useBackslash ? "\\" : escaper.ToString()) + escaper)).Append(escaper);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
         /// Splits at separator outside quoted values. A value may be quoted by escaper1 or escaper2 (the one that opens it closes it);
         /// inside quotes a doubled quote or (with checkForBackslash) a backslashed quote is literal. Unquoted values are trimmed;
         /// empty values are kept only when allowEmpty. Null when nothing is found.

@@ -69,6 +69,11 @@ public class ConfigParameterIntegerLimits : BaseVersionedData, IRandomize, IEqua
     {
     }
     /// <summary>Int and capitalized parameter names used by callers; same limits as the long constructor.</summary>
+    /// <summary>Limits given with the parameter's name, minimum first (as the Hawk test settings declare them); a trailing step value is not kept.</summary>
+    public ConfigParameterIntegerLimits(string name, long minValue, long maxValue, long defaultValue, int step = 0) : this(defaultValue, minValue, maxValue)
+    {
+    }
+
     public ConfigParameterIntegerLimits(int defaultInt, int minInt, int maxInt) : this((long)defaultInt, minInt, maxInt)
     {
     }

@@ -159,9 +159,9 @@ namespace MivoRia.Common.Core.Monitor
                 : id.ToString(CultureInfo.InvariantCulture);
         }
 
-        public static string GetMonitorAnchor(IMonitorQuery monitorQuery, long id, string text)
+        public static string GetMonitorAnchor(IMonitorQuery monitorQuery, long id, object text)
         {
-            return (null != monitorQuery) ? GetMonitorAnchor(monitorQuery.MonitorName, id, text) : text;
+            return (null != monitorQuery) ? GetMonitorAnchor(monitorQuery.MonitorName, id, text) : text?.ToString();
         }
 
         public static string GetMonitorHeaderKeyValue(MonitorFormat format)
@@ -627,7 +627,7 @@ namespace MivoRia.Common.Core.Monitor
     /// <summary>A query's anchor to one of its records, called on the query (e.g. a feeder job's Instance).</summary>
     public static class MonitorQueryExtensions
     {
-        public static string GetMonitorAnchor(this IMonitorQuery monitorQuery, long id, string text = null)
+        public static string GetMonitorAnchor(this IMonitorQuery monitorQuery, long id, object text = null)
         {
             return null == text ? MonitorQuerySingleton.GetMonitorAnchor(monitorQuery, id, (IDictionary<string, string>)null) : MonitorQuerySingleton.GetMonitorAnchor(monitorQuery, id, text);
         }

@@ -11,6 +11,9 @@ namespace MivoRia.Common.Core.Randomize {
 	/// the name.
 	/// </summary>
 	public class RandomizeParameter : IKey {
+		/// <summary>The name part of a class's version parameter ("ClassName.Version").</summary>
+		public const string NameVersion = "Version";
+
 		private char _charRangeEnd;
 		private char _charRangeStart;
 		private char[] _charArray;

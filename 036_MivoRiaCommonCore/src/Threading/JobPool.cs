@@ -41,7 +41,7 @@ namespace MivoRia.Common.Core.Threading
 
         public string Name { get; protected set; }
         public int MaxParallelJobs { get; set; }
-        public string ConnectionString { get; protected set; }
+        public string ConnectionString { get; set; }
         public DatabaseKind DatabaseKind { get; protected set; }
         public ILogger Log { get; set; }
         public int RunFrequencySec { get; set; } = 10;

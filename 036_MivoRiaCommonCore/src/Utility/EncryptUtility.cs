@@ -327,6 +327,17 @@ namespace MivoRia.Common.Core.Utility
         /// <param name="choice">The encryption algoritm choice you'd like to use</param>
         /// <param name="keySize">The key size you'd like to use</param>
         /// <param name="outputKeyFiles">Whether the utility should create and save key files</param>
+        /// <summary>
+        /// Symmetric (Rijndael/AES) encryption set up like the given algorithm object: its key
+        /// size, cipher mode and padding apply. No key files are written.
+        /// </summary>
+        public EncryptUtility(SymmetricAlgorithm algorithm)
+            : this(Choice.SymmetricRijndael, algorithm.KeySize, false)
+        {
+            _algSymmetric.Mode = algorithm.Mode;
+            _algSymmetric.Padding = algorithm.Padding;
+        }
+
         public EncryptUtility(EncryptUtility.Choice choice, int keySize, bool outputKeyFiles)
         {
             // assign member variables

@@ -194,6 +194,14 @@ namespace MivoRia.Common.Core.Utility
       }
     }
     /// <summary>
+    /// As PrepareRegex above, building the time-limited regular expression of MivoRia.Common.Shared.SafeRegex.
+    /// </summary>
+    public static void PrepareRegex(ref string regexPattern, int? flags, out MivoRia.Common.Shared.SafeRegex.Regex regex, bool enforceEndOfStringInRegex = false)
+    {
+      PrepareRegex(ref regexPattern, flags, out Regex plain, enforceEndOfStringInRegex);
+      regex = plain == null ? null : new MivoRia.Common.Shared.SafeRegex.Regex(plain.ToString(), plain.Options, plain.MatchTimeout);
+    }
+    /// <summary>
     /// This method generates a regular expression that can match any combination of the supplied string and it's HTTP corrected encoding.  For example:  'a&amp;b' could be 'a%26b' or 'a&amp;b'.  This method could generate a large amount of regular expression matching characters based on the size of the input string.
     /// </summary>
     /// <param name="source">The input string to convert into a regular expression that can match to any combination of uppercase HTTP encoding.</param>

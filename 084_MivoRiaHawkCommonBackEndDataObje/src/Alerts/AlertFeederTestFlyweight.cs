@@ -22,7 +22,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
     /// </summary>
     [Serializable]
     [Obsolete("With the 'AlertNotificationService' being deprecated in the 2021 Cassiopeia release, we can remove the use of this class.")]
-    public class AlertFeederTestFlyweight : FeederTestFlyweight, IEquatable<AlertFeederTestFlyweight>
+    public class AlertFeederTestFlyweight : FeederTestFlyweight, IEquatable<AlertFeederTestFlyweight>, IFeederTest
     {
         /// <summary>
         /// Raising this means adding a new "_versionAlert &gt; N" branch in WriteNoEndOfRecord,

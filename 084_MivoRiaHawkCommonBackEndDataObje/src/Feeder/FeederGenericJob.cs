@@ -208,7 +208,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // base. An override therefore skips the check and never needs the reflected member.
             if (AllowDeltaItemFeeds && type.GetMethod(nameof(GetDeltaFeederQuery)).DeclaringType == genericParent)
             {
-                _changeDateFromDataObjectPropertyInfo = typeof(TDataObject).GetProperty(nameof(IChangeDateEF.ChangeDate), BindingFlags.Public | BindingFlags.Instance);
+                _changeDateFromDataObjectPropertyInfo = typeof(TDataObject).GetProperty("ChangeDate", BindingFlags.Public | BindingFlags.Instance);
                 if (null == _changeDateFromDataObjectPropertyInfo)
                 {
                     throw new NotImplementedException($"Error initializing {feederName}: The data object does not have a ChangeDate. " +
@@ -221,7 +221,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 if (properties.Length == 1)
                 {
                     _tableProperty = properties[0];
-                    PropertyInfo statusTypeProperty = typeof(TDataObject).GetProperty(nameof(IStatusTypeEF.StatusTypeId), BindingFlags.Public | BindingFlags.Instance);
+                    PropertyInfo statusTypeProperty = typeof(TDataObject).GetProperty("StatusTypeId", BindingFlags.Public | BindingFlags.Instance);
                     if (null != statusTypeProperty)
                     {
                         ParameterExpression parameter = Expression.Parameter(typeof(TDataObject), "instance");

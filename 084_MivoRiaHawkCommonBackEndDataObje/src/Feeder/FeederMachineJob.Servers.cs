@@ -102,6 +102,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             }
         }
 
+        /// <summary>Initializes the job now, on the caller's thread (test setup, without starting the job).</summary>
+        public void InitializePublic()
+        {
+            Initialize();
+        }
+
         public FeederMachine GetMachine(int machineId) => GetMonitorItem(machineId) as FeederMachine;
 
         /// <summary>

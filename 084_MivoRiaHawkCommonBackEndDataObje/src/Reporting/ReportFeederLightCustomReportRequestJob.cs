@@ -571,7 +571,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                             continue;
 
                         //add specific record to cache mapping
-                        if (record.DataViewDisplayTypeId == (int)ReportSelectColumnDataViewDisplayType.SonarEndpointDeviceBillingReport_v1
+                        if (record.DataViewDisplayTypeId == (int)AvailableDataViewDisplayType.EndpointDeviceBilling
                             && record.ListObjectIds?.Count == 1)
                         {
                             cacheSonarGroupToBillingReport[record.ListObjectIds[0]] = item.Key;
@@ -631,6 +631,42 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Reads the report requests: a delta takes the rows changed in the buffered window plus the
+        /// deleted ids from the change log, a full feed the live rows (every row when inactive
+        /// requests are allowed), as the template job does.
+        /// </summary>
+        protected override void DoWorkWritingQuery()
+        {
+            var isDelta = CurrentIsDelta;
+            var timer = new LoggerTimer(Log, isDelta ? "(delta)" : "(full)");
+            var connection = Connection;
+            IQueryable<LightCustomReportRequest> query = FeederUtilityEF.GetHawkDataContextEF(connection, 300).LightCustomReportRequest;
+            var utcQueryEnd = timer.UtcStartTime.AddSeconds(DeltaFeedFutureBufferSec);
+            var windowStartUtc = MaxChangeDatePrevUtc.AddSeconds(-DeltaFeedBackwardsBufferSec);
+            query = isDelta ? query.Where(c => c.ChangeDate >= windowStartUtc && c.ChangeDate < utcQueryEnd)
+                : AllowInactiveRequests ? query : query.Where(c => c.StatusTypeId == 0);
+            var maxChangeDateUtc = DateTime.MinValue;
+            foreach (var row in query)
+            {
+                Add(new ReportFeederLightCustomReportRequestBase(row));
+                if (maxChangeDateUtc < row.ChangeDate) maxChangeDateUtc = row.ChangeDate;
+            }
+            if (isDelta)
+            {
+                var maxDeletedDateUtc = DateTime.MinValue;
+                foreach (var id in ChangeLogUtilityEF.GetMostRecentDeletedObjects(windowStartUtc, utcQueryEnd, AvailableObjectType.LightCustomReportRequest, connection, Log, ref maxDeletedDateUtc, true) ?? new List<long>())
+                    Add(new ReportFeederLightCustomReportRequestBase(id));
+            }
+            if (0 < CountList)
+            {
+                if (maxChangeDateUtc != DateTime.MinValue) UpdateMaxChangeDatePrevUtc(DateTimeUtility.Min(timer.UtcStartTime, maxChangeDateUtc));
+                UpdateLastFeedUtc(isDelta);
+                timer.Counter = CountList;
+            }
+            timer.Stop();
         }
 
         /// <summary>When overridden in a derived class, this method returns the change date for the specified value.</summary>

@@ -226,7 +226,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 			// gives zero locations and publishes an empty dictionary.
 			List<short> listSyntheticLocationIds = _syntheticLocationJob?.GetListEnterpriseAndPrivateSyntheticLocationIds();
 			int totalCountLocationIds = listSyntheticLocationIds?.Count ?? 0;
-			var resultsDictionary = new Dictionary<short, EnterpriseNodeExecutingAgents>(totalCountLocationIds);
+			IDictionary<short, EnterpriseNodeExecutingAgents> resultsDictionary = new Dictionary<short, EnterpriseNodeExecutingAgents>(totalCountLocationIds);
 			for (int i = 0; i < totalCountLocationIds; ++i)
 			{
 				short syntheticLocationId = listSyntheticLocationIds[i];

@@ -389,7 +389,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 writer.Table()
                       .TableKeyValueHeader()
                       .TableKeyValueRecord("Count", totalCount)
-                      .TableKeyValueRecord("Last-Sync (UTC)", GetString(_lastSyncUtc, Format.DateTimeSortableExtendedWithBreakMilliseconds))
+                      .TableKeyValueRecord("Last-Sync (UTC)", DateTimeUtility.GetString(_lastSyncUtc, Format.DateTimeSortableExtendedWithBreakMilliseconds))
                       .TableEnd();
                 if (totalCount > 0)
                 {
@@ -422,7 +422,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 writer.Table()
                       .TableKeyValueHeader()
                       .TableKeyValueRecord("Count", countSyntheticLocations)
-                      .TableKeyValueRecord("Last-Sync (UTC)", GetString(_lastSyncUtc, Format.DateTimeSortableExtendedWithBreakMilliseconds))
+                      .TableKeyValueRecord("Last-Sync (UTC)", DateTimeUtility.GetString(_lastSyncUtc, Format.DateTimeSortableExtendedWithBreakMilliseconds))
                       .TableEnd();
                 if (countSyntheticLocations > 0)
                 {

@@ -164,9 +164,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 		public override void Write(BinaryWriter writer) {
 			base.Write(writer);
 			_query.Write(writer);
-			BinaryFileUtility.WriteCollection(writer, _listAnswers);
-			BinaryFileUtility.WriteCollection(writer, _listAuthorities);
-			BinaryFileUtility.WriteCollection(writer, _listAdditionals);
+			BinaryFileUtility.WriteCollection2(writer, _listAnswers);
+			BinaryFileUtility.WriteCollection2(writer, _listAuthorities);
+			BinaryFileUtility.WriteCollection2(writer, _listAdditionals);
 			BinaryFileUtility.WriteEndOfRecord(writer);
 		}
 
@@ -178,9 +178,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			// The lists are read back in the order Write wrote them: answers, authorities, then
 			// additionals. Changing this order in one method and not the other breaks every stored
 			// record.
-			BinaryFileUtility.ReadList(reader, ref _listAnswers);
-			BinaryFileUtility.ReadList(reader, ref _listAuthorities);
-			BinaryFileUtility.ReadList(reader, ref _listAdditionals);
+			BinaryFileUtility.ReadList2(reader, ref _listAnswers);
+			BinaryFileUtility.ReadList2(reader, ref _listAuthorities);
+			BinaryFileUtility.ReadList2(reader, ref _listAdditionals);
 			BinaryFileUtility.ReadEndOfRecord(reader);
 		}
 

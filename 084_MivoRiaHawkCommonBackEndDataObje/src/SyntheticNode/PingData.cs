@@ -1511,7 +1511,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                   }
 
                   if (needsAsn)
-                     asn = feederGeographyIpRange.Asn;
+                     asn = feederGeographyIpRange.Asn ?? 0;
                }
             }
          }
@@ -3328,7 +3328,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             var geoIpRange = geoIpRangeJob.Find(_address, utcNow);
             if (geoIpRange != null)
             {
-               int asn = geoIpRange.Asn;
+               int asn = geoIpRange.Asn ?? 0;
                if (asn != 0)
                   AsnValues = $"{asn}";
             }
