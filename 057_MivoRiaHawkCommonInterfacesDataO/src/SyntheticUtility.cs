@@ -1263,12 +1263,12 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// Test keys carry a one-letter prefix so scheduled and instantaneous tests with the same
         /// id do not collide. Example: id 42 gives "S42" scheduled or "I42" instantaneous.
         /// </summary>
-        public static string GetTestKey(long id, bool isInstantaneous)
+        public static string GetTestKey(this long id, bool isInstantaneous = false)
         {
             return !isInstantaneous ? GetTestKeyScheduled(id) : GetTestKeyInstantaneous(id);
         }
 
-        public static string GetTestKeyScheduled(long id)
+        public static string GetTestKeyScheduled(this long id)
         {
             return $"S{id}";
         }

@@ -95,7 +95,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public static new IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
         {
-            return RandomizeUtility.GetVersionParameters<byte>(version, parameters, CurrentVersionValue, RandomizeVersionKey);
+            return RandomizeUtility.GetVersionParameters(version, parameters, CurrentVersionValue, RandomizeVersionKey);
         }
         public override object Clone()
         {

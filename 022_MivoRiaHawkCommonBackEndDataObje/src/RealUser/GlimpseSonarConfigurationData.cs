@@ -491,9 +491,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 						package = site.PackageFromContract;
 						if (package != null)
 						{
-							var bitFlags = package.EndpointMonitorTypeBitFlags;
+							var bitFlags = package.EndpointMonitorTypeBitFlags ?? 0;
 							if (0 < bitFlags) _monitorTypeBitFlags = bitFlags;
-							var freq = package.FreqSecDiagnostics;
+							var freq = package.FreqSecDiagnostics ?? 0;
 							if (0 < freq) FreqSecDiagnostics = freq;
 						}
 					}
@@ -648,7 +648,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			// Entities go through a temporary list and the ListEntities setter so that the
 			// MaxEntities cap is applied and InstantTestEntity is recomputed. The test lists are
 			// read directly because they have no derived state.
-			deserializer.GetListWithObjects(JsonKeyEntities, out var tempList);
+			deserializer.GetListWithObjects(JsonKeyEntities, out List<GlimpseSonarGroupEntityData> tempList);
 			ListEntities = tempList;
 			deserializer.GetListWithObjects(JsonKeyTestsInstant, out _listTestsInstant);
 			deserializer.GetListWithObjects(JsonKeyTestsScheduled, out _listTestsScheduled);

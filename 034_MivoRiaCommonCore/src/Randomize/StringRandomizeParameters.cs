@@ -7,6 +7,12 @@ namespace MivoRia.Common.Core.Randomize
     /// </summary>
     public class EnglishStringRandomizeParameter : RandomizeParameter
     {
+        /// <summary>Strings of 1 to 32 letters.</summary>
+        public EnglishStringRandomizeParameter(string name)
+            : this(name, 1, 32)
+        {
+        }
+
         public EnglishStringRandomizeParameter(string name, int fixedStringLength)
             : this(name, RandomizeStringCase.Any, fixedStringLength, fixedStringLength)
         {

@@ -510,12 +510,13 @@ namespace MivoRia.Common.Core.IO
             PopulateDictionaryFromDictionary(key, out dictionary, (string jsonKey) => long.Parse(jsonKey), (JsonObject jsonValue) => jsonValue.StringObject);
         }
 
-        public void GetListWithObjects<Value>(Key key, out List<Value> list, List<Value> defaultValue = null, int? maxCount = null, bool useNullListIfEmpty = true) where Value : class, new()
+        /// <summary>Reads the list of objects under the key; false when the key held no list (the default was taken).</summary>
+        public bool GetListWithObjects<Value>(Key key, out List<Value> list, List<Value> defaultValue = null, int? maxCount = null, bool useNullListIfEmpty = true) where Value : class, new()
         {
             IList<JsonObject> jsonList;
             if (PrepareList(key, out list, defaultValue, out jsonList, useNullListIfEmpty))
             {
-                return;
+                return false;
             }
 
             int count = jsonList.Count;
@@ -529,6 +530,7 @@ namespace MivoRia.Common.Core.IO
             {
                 list.Add(DeserializeObject<Value>(jsonList[i]));
             }
+            return true;
         }
 
         public void GetStringList(Key key, out List<string> list, List<string> defaultValue = null, int? maxCount = null, bool useNullListIfEmpty = true)

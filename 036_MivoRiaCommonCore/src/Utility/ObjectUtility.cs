@@ -366,7 +366,7 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>
         /// Clones all the items in an SerializableIList into a List
         /// </summary>
-        public static void Clone<T>(List<T> copyFrom, out List<T> copyTo) where T : class, ICloneable
+        public static void Clone<T>(this List<T> copyFrom, out List<T> copyTo) where T : class, ICloneable
         {
             int count = copyFrom?.Count ?? 0;
             if (0 < count)
