@@ -51,10 +51,10 @@ public class CommEngTests
         failing.StopStandIn();
 
         string json = "";
+        // The backup switch and the failed health check are reported separately, so both are awaited.
         Assert.True(CommEngRun.WaitFor(() => File.Exists(failing.Socket)
-            && (json = failing.AgentCtl("server_status").Item2).Contains("\"isUsingBackup\":true")), failing.Output + json);
-        var scheduler = Family(json, "scheduler");
-        Assert.Contains(scheduler["healthChecks"]!.AsArray(), c => c!["error"] != null && c["httpStatusCode"] == null);
+            && (json = failing.AgentCtl("server_status").Item2).Contains("\"isUsingBackup\":true")
+            && Family(json, "scheduler")["healthChecks"]!.AsArray().Any(c => c!["error"] != null && c["httpStatusCode"] == null)), failing.Output + json);
     }
 
     [Fact]
