@@ -41,10 +41,10 @@ namespace MivoRia.Hawk.Synthetic.Library
 		/// These statics start from the limits' defaults and change only through the OnSetValue
 		/// handlers registered in AddParameters.
 		/// </summary>
-		private static int										_maxCacheAgeSec					= ParameterMaxCacheAgeSecLimits.DefaultInt;
-		private static int										_port							= ParameterPortLimits.DefaultInt;
+		private static int										_maxCacheAgeSec					= 3600;	// ParameterMaxCacheAgeSecLimits default; the limits are declared below, so not yet set here
+		private static int										_port							= 43;	// ParameterPortLimits default; the limits are declared below, so not yet set here
 		private static string									_whoisServer					= "riswhois.ripe.net";
-		private static int										_timeoutMSec					= ParameterTimeoutMSecLimits.DefaultInt;
+		private static int										_timeoutMSec					= 10000;	// ParameterTimeoutMSecLimits default; the limits are declared below, so not yet set here
 
 		private static readonly IReadOnlyList<AvailableDnsTraceType> SupportedDnsTraceTypes	= new List<AvailableDnsTraceType>
 		{

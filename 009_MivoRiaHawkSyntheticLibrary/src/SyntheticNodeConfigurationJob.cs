@@ -374,6 +374,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			: base(AvailableSyntheticNodeTimeIntervalKey.ScheduleServer.ToString(), SyntheticNodeUtility.SyntheticNodeConfigurationUrl)
 		{
 			_applicationIndex = applicationIndex;
+			_statsFileName = -1 == applicationIndex ? StatsFileNameDefault : string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.{1}{2}", StatsFilePrefix, applicationIndex, StatsFileSuffix);
 			RunFrequencySec = _runFreqSec;
 		}
 
@@ -1431,10 +1432,10 @@ namespace MivoRia.Hawk.Synthetic.Library
 		private bool _haveConfigurationMonitorSetsBeenUpdated;
 		private bool _isInitialized;
 		private DateTime _lastHttpRequestTimeUtc;
-		private List<SyntheticNodeConfigurationData> _listStats;
-		private object _lockObject;
+		private List<SyntheticNodeConfigurationData> _listStats = new List<SyntheticNodeConfigurationData>();
+		private object _lockObject = new object();
 		private string _statsFileName;
-		private WinHttp _winHttp;
+		private WinHttp _winHttp = new WinHttp();
 
 		#endregion
 	}

@@ -265,7 +265,24 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Loop = LoopFailure, Network_Unreachable = DestinationUnreachable,
         Next_Hop_Identified_Multiple_Times = LoopFailure, NoError = None, ScriptRuntimeError = 136, Success = None,
         TooManyFailures = TooManyHopFailures, TracerouteTimeOut = Timeout,
-        TracerouteTooManyFailures = TooManyHopFailures, TracerouteTooManyHops = TooManyHops, UnknownError = Unknown
+        TracerouteTooManyFailures = TooManyHopFailures, TracerouteTooManyHops = TooManyHops, UnknownError = Unknown,
+    ConnectionFailed = 137,
+    DomainNotFound = 138,
+    FallbackRequiredButDisabled = 139,
+    INVALID_INPUT = 140,
+    INVALID_URL = 141,
+    MAX_FAILED_HOPS = 142,
+    MAX_HOP = 143,
+    OtherError = 144,
+    ProtocolNotSupported = 145,
+    ProxyInvalidUrl = 146,
+    SACK_TRACEROUTE_NOT_LOADED = 147,
+    TIMEOUT = 148,
+    TimeOut = 149,
+    TooManyHopTimedOut = 150,
+    TooManyHopsUsed = 151,
+    UNKNOWN_DNS_ERROR = 152,
+    UNKNOWN_ERROR = 153
     }
 
   /// <summary>
@@ -585,7 +602,17 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     AccEcnBleachedPath = 8,
     // names used by the Hawk synthetic library (009)
     AccBleachedPath = AccEcnBleachedPath, AccBleachingDetected = AccEcnBleachingDetected,
-    AccCongestionDetected = AccEcnCongestionDetected, AccECN = AccEcnSupported, PassedTheEcnTest = Supported
+    AccCongestionDetected = AccEcnCongestionDetected, AccECN = AccEcnSupported, PassedTheEcnTest = Supported,
+    ACC_ECN_SUPPORTED = 9,
+    ASSUMED_ACC_ECN_PATH_BLEACHING = 10,
+    ASSUMED_CONGESTION = 11,
+    ASSUMED_PATH_BLEACHING = 12,
+    AccEcnBleaching = 13,
+    END_TO_END_CONGESTION = 14,
+    PATH_BLEACHING = 15,
+    QUIC_VERSION_NOT_SUPPORTED = 16,
+    SUPPORTED = 17,
+    UNSUPPORTED = 18
   }
   /// <summary>
   /// Defines the flags available for selection.
@@ -1079,7 +1106,11 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // names used by the Hawk synthetic library (009)
         FailedToReadWifiAdaptorData = UnknownInternalFailure, UnknownAgentHostPlatform = UnknownHostPlatformError,
         WifiAdaptationNotPresent = 9, WifiAdaptorNotPresent = AdaptorNotPresent, WifiConnected = 10, WifiEnabled = 11,
-        WifiMetricNotFound = MetricNotFound, WifiNotConnected = 12
+        WifiMetricNotFound = MetricNotFound, WifiNotConnected = 12,
+    Client = 13,
+    NoAdapter = 14,
+    NoNetwork = 15,
+    Stale = 16
     }
 
   /// <summary>

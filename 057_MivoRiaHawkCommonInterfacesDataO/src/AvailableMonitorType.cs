@@ -191,7 +191,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         NodePing = 148,
         NodePingTcp = 149,
         NodePingUdp = 150,
-        NodePortTcp = 151,
+        NodePortTcp = SyntheticNodePortTcp, // the test's port-TCP bit (SyntheticNodeTest.DoPortTcp)
         NodePortUdp = 152,
         NodeSSHInsight = 153,
         NodeSftp = 154,
@@ -339,7 +339,41 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         FtpVerify = -101, SyntheticNodeExplicitTLSHTTP = -102, SyntheticNodeImplicitTLSHTTP = -103, SyntheticNodeSMTPSecured = -104,
         // snsvctest's (013) names: -monitor numbers, and the DNS queue of the node's monitor-type-to-queue table
         WinHttp = SyntheticNode, PingTcp = SyntheticNodePingTcp, PingUdp = SyntheticNodePingUdp, WebSockets = SyntheticNodeWebSocket,
-        EmulatedApi = SyntheticNodeEmulatedApi, DnsTraversal = DnsTrace
+        EmulatedApi = SyntheticNodeEmulatedApi, DnsTraversal = DnsTrace,
+        // members the legacy TestEng code (086) uses
+        DataIntelligence = 262,
+        DnsEnum = 263,
+        FlashTrace = 264,
+        FtpSecure = 265,
+        Grpc = 266,
+        HttpSynthetic = 267,
+        ICMPPing = 268,
+        NewContentMetrics = 269,
+        NtpTime = 270,
+        PingMs = 271,
+        PingRange = 272,
+        Port = 273,
+        PortUdp = 274,
+        PortWebSocket = 275,
+        RecursiveDns = 276,
+        Sap = 277,
+        Shell = 278,
+        Sip = 279,
+        SpotSingleObject = 280,
+        SyntheticApiRealTime = 281,
+        TCPPing = 282,
+        TracerouteGre = 283,
+        TracerouteIcmpParisTraceroute = 284,
+        TracerouteTcp = 285,
+        TracerouteTcpParisTraceroute = 286,
+        TracerouteUdpParisTraceroute = 287,
+        TracertDns = 288,
+        UDPPing = 289,
+        Voip = 290,
+        WEB = 291,
+        WebBrowserEmulation = 292,
+        Imap = 293,
+        Mqtt = 294
     }
 
     /// <summary>

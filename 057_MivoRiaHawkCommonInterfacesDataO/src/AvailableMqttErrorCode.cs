@@ -92,6 +92,16 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         Connection = ConnectionFailure, ConnectionRefused = ConnectionFailure, DnsResolutionFailure = DnsFailure,
         Generic = Unknown, InvalidHostNameFormat = InvalidRequest, OtherSocketFailure = MqttNetwork,
         PublishRefused = PublishFailure, SubscribeReceiveTimeout = Timeout, SubscribeRefused = SubscribeFailure,
-        SubscribeTimeout = Timeout, SyntheicNodeJobInvalidUrl = TransactionInvalidUrl
+        SubscribeTimeout = Timeout, SyntheicNodeJobInvalidUrl = TransactionInvalidUrl,
+        ConnectionTimeOut = 17,
+        DNSResolutionFailure = 18,
+        InvalidUrl = 19,
+        MqttConnectionError = 20,
+        MqttDnsResolutionFailureError = 21,
+        MqttPublishError = 22,
+        MqttSubscribeError = 23,
+        MqttSubscribeTimedOutError = 24,
+        MqttUnContactableHostError = 25,
+        MqttUnknownFailureError = 26
     }
 }

@@ -69,6 +69,18 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         HostNameInvalid = ResolveFailure, HostNameTooLong = MissingHost, InvalidUrl = MissingHost,
         OtherEndTransactionError = 11056, PingCannotBeParsed = 11057,
         PingDestinationUnreachable = DestinationUnreachable, PingTimeOut = TimedOut, UnableToConnect = 11058,
-        UnknownHost = ResolveFailure, UnknownProblem = PingErrorUnknown, WaitingForProbeAttemptsTimedOut = TimedOut
+        UnknownHost = ResolveFailure, UnknownProblem = PingErrorUnknown, WaitingForProbeAttemptsTimedOut = TimedOut,
+        ConnectFailure = 11059,
+        Default = 11060,
+        DnsFailure = 11061,
+        ERROR_HOST_UNREACHABLE = 11062,
+        ERROR_INVALID_HOST = 11063,
+        ERROR_MISSING_HOST = 11064,
+        ERROR_TIME_EXCEEDED = 11065,
+        ERROR_UNKNOWN = 11066,
+        Host_Not_Found = 11067,
+        NoRecordsReceived = 11068,
+        Other = 11069,
+        UrlFailure = 11070
     }
 }

@@ -61,6 +61,25 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         InvalidHostNameFormat = InvalidUrl, MonitorProblem = 94, NoError = None,
         OtherConnectionProblem = ConnectionFailure, OtherException = Unknown, OtherSocketFailure = SocketError,
         ReceiveDataExceeded = TooMuchReceiveData, ReceiveException = ReceiveFailure, RecvFailure = ReceiveFailure,
-        RecvTimeout = ReceiveTimeout, ScriptRuntimeError = 95, SendException = SendFailure
+        RecvTimeout = ReceiveTimeout, ScriptRuntimeError = 95, SendException = SendFailure,
+        ErrorConnect = 96,
+        ErrorDns = 97,
+        ErrorHostName = 98,
+        ErrorInvalidUrl = 99,
+        ErrorMimicTc = 100,
+        ErrorNone = 101,
+        ErrorPayload = 102,
+        ErrorSocketRecv = 103,
+        ErrorSocketSend = 104,
+        ErrorTimeoutConnect = 105,
+        ErrorTimeoutSocketRecv = 106,
+        ErrorTimeoutSocketSend = 107,
+        ErrorTimeoutTls = 108,
+        ErrorTls = 109,
+        ErrorUnknown = 110,
+        InvalidHostOrMissingHostname = 111,
+        MissingHostnameOrIpAddress = 112,
+        UnknownConnectError = 113,
+        UnknownError = 114
     }
 }

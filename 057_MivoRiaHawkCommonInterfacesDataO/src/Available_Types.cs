@@ -184,7 +184,16 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // names used by the Hawk synthetic library (009)
         CouldNotResolveHostName = DnsFailure, DnsResolutionFailure = DnsFailure,
         FailedToConnectSocket = ConnectionFailure, Generic = General, OtherNetworkError = SocketError,
-        OtherUnhandledFailure = Unknown, Socket = SocketError, SyntheicNodeJobInvalidUrl = 11
+        OtherUnhandledFailure = Unknown, Socket = SocketError, SyntheicNodeJobInvalidUrl = 11,
+		AddressResolutionFailure = 12,
+		InvalidHostnameOrAddress = 13,
+		InvalidPacketReceived = 14,
+		KissOfDeath = 15,
+		NtpDnsResolutionFailureError = 16,
+		NtpSocketError = 17,
+		NtpUnContactableHostError = 18,
+		NtpUnknownFailureError = 19,
+		Other = 20
     }
 
 	/// <summary>

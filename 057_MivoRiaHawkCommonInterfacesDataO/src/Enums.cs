@@ -226,7 +226,34 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SftpPathNotFoundUploadFile = UploadFilePathNotFound, Success = None, UnhandledException = Unknown,
         UnknownError = Unknown, UploadFileGenericFailure = UploadFileOther,
         UploadFileIllegalFileName = UploadFilenameNotAllowed, UploadFileInvalidFile = UploadFileUnavailableOrBusy,
-        UploadFileTooLarge = UploadFileInsufficientDiskSpace
+        UploadFileTooLarge = UploadFileInsufficientDiskSpace,
+        AuthenticationFailure = 78,
+        ConnectionTimeOut = 79,
+        DNSResolutionFailure = 80,
+        DeleteConnectionFailure = 81,
+        DeleteFailure = 82,
+        DeleteFileNotAllowed = 83,
+        DeleteFileNotFound = 84,
+        DownloadConnectionFailure = 85,
+        DownloadFailure = 86,
+        DownloadFileNotFound = 87,
+        DownloadSizeTooBig = 88,
+        DownloadTimeOut = 89,
+        FileSizeConnectionFailure = 90,
+        FileSizeFailure = 91,
+        FileSizeFileNotFound = 92,
+        FileSizeFileUnavailable = 93,
+        FileSizeTimeOut = 94,
+        InvalidArguments = 95,
+        NoError = 96,
+        NotClassified = 97,
+        UploadAccessDeniedOrFileUnavailable = 98,
+        UploadConnectionFailure = 99,
+        UploadFailure = 100,
+        UploadFileNotFound = 101,
+        UploadFileUnavailable = 102,
+        UploadStorageQuota = 103,
+        UploadTimeOut = 104
     }
     #endregion
 
@@ -1165,7 +1192,15 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         IncorrectProtocolCommand = SearchFailure, LostConnectionAfterListCommand = SendFailure,
         MailBoxNotFound = NotFoundError, NoMessages = NotFoundError, OperationNotSupported = 14,
         OperationTimeoutFailure = Timeout, OtherUnhandledFailure = Unknown, ProtocolLevelError = 15,
-        SearchFailed = SearchFailure, SendEmailFailed = SendFailure, UnknownFailure = Unknown
+        SearchFailed = SearchFailure, SendEmailFailed = SendFailure, UnknownFailure = Unknown,
+        ConnectionReset = 16,
+        ConnectionTimeout = 17,
+        FetchOperationFailed = 18,
+        HostNameNotResolved = 19,
+        InvalidHostName = 20,
+        MailBoxNotExists = 21,
+        SearchOperationFailed = 22,
+        SendEmailOperationFailed = 23
     }
 
     #endregion

@@ -96,7 +96,7 @@ internal static class NodeSchedule
         if (due.Count == 0)
             return Encoding.ASCII.GetBytes("0");
         using var stream = new MemoryStream();
-        new JsonObject(due).Write(new BinaryWriter(stream));
+        new JsonObject(due).Write(new BinaryWriter(stream), true);
         return stream.ToArray();
     }
 

@@ -10,9 +10,12 @@
 //   feed           feeder data         /hawkscheduleserver/snfeed.ashx
 //   fileref/<id>   referenced files    /hawkscheduleserver/fileref.ashx?id=<id>
 //   locator.json   locator script      /autoinstallpublishingserver/autoinstall.ashx
+//   node.json      a Hawk synthetic node and its tests: the node configuration (sncfg.ashx, instead of
+//                  the file sncfg) and the due tests (sn.ashx?a=q), see NodeSchedule.cs
 // /<server>/health answers 200 "OK". Every request is logged to <store-dir>/requests.log
 // ("METHOD /path?query CPM=.. CPID=.. bytes=N") and every request body is stored as
-// <store-dir>/<n>-<server>-<file>.bin. Replies carry CPS: 0 and version: 1.
+// <store-dir>/<n>-<server>-<file>.bin; a node's results post also as <n>-hawklogserver-sn.txt (readable).
+// Replies carry CPS: 0 and version: 1.
 using System.Net;
 using System.Text;
 
@@ -47,8 +50,16 @@ void Handle(HttpListenerContext context)
     request.InputStream.CopyTo(body);
     var number = Interlocked.Increment(ref sequence);
     var segments = path.Trim('/').Split('/');
+    var stored = Path.Combine(storeDir, $"{number}-{segments[0]}-{segments[^1].Replace(".ashx", "")}");
     if (body.Length > 0)
-        File.WriteAllBytes(Path.Combine(storeDir, $"{number}-{segments[0]}-{segments[^1].Replace(".ashx", "")}.bin"), body.ToArray());
+        File.WriteAllBytes(stored + ".bin", body.ToArray());
+    if (body.Length > 0 && path == "/hawklogserver/sn.ashx" && request.QueryString["a"] == "l")
+    {
+        string text;
+        try { text = NodeSchedule.DescribeResults(body.ToArray(), request.QueryString); }
+        catch (Exception e) { text = "unreadable results: " + e.Message; }
+        File.WriteAllText(stored + ".txt", text);
+    }
     lock (logLock)
         File.AppendAllText(Path.Combine(storeDir, "requests.log"),
             $"{request.HttpMethod} {request.Url.PathAndQuery} CPM={request.Headers["CPM"]} CPID={request.Headers["CPID"]} bytes={body.Length}\n");
@@ -66,6 +77,14 @@ void Handle(HttpListenerContext context)
 {
     if (path.EndsWith("/health"))
         return (200, Encoding.ASCII.GetBytes("OK"));
+    var node = path switch
+    {
+        "/hawkscheduleserver/sncfg.ashx" => NodeSchedule.Configuration(dataDir, $"http://127.0.0.1:{port}"),
+        "/hawkscheduleserver/sn.ashx" when query["a"] == "q" => NodeSchedule.DueTests(dataDir, query) ?? Encoding.ASCII.GetBytes("0"),
+        _ => null,
+    };
+    if (node != null)
+        return (200, node);
     var file = path switch
     {
         "/hawkscheduleserver/sncfg.ashx" => "sncfg",

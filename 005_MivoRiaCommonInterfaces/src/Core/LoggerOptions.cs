@@ -46,5 +46,14 @@ namespace MivoRia.Common.Interfaces.Core
         // names of the Hawk synthetic node service (099): its pre-start-up logger writes no file, its entries carry
         // timestamp and level on the console (the Windows event log is not used), the caller label is the module-name prefix
         FileName = File, ConsoleEventStandard = Console | Timestamp | Level, FileAddCallerLabelPrefix = PrependFullyQualifiedModuleName,
+        DbLog = 16384,
+        Environment = 32768,
+        LogTimeStamp = 65536,
+        LogTimeStampUtc = 131072,
+        LogToConsole = 262144,
+        Skip = 524288,
+        SkipFile = 1048576,
+        StackTrace = 2097152,
+        Subject = 4194304
     }
 }

@@ -34,5 +34,6 @@ namespace MivoRia.Common.Interfaces.Core
         Compressed = BinaryGzip,
         Null = None, UNKNOWN = None, unknown = None,
         Native = Html, WalkerBrowser = Html, // the Hawk synthetic library's (009) monitor pages
+        Unknown = None
     }
 }

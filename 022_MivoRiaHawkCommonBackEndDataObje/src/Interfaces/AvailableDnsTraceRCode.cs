@@ -23,6 +23,17 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // names used by the Hawk synthetic library (009)
         FORMERR = FormErr, NOERROR = NoError, NONE = NoError, NOTAUTH = NotAuth, NOTIMP = NotImp, NOTIMPL = NotImp,
         NOTZONE = NotZone, NXDOMAIN = NxDomain, NXRRSET = NxRrSet, REFUSED = Refused, SERVFAIL = ServFail,
-        TIMEOUT = Timeout, YXDOMAIN = YxDomain, YXRRSET = YxRrSet
+        TIMEOUT = Timeout, YXDOMAIN = YxDomain, YXRRSET = YxRrSet,
+        ExistingDomain = 11,
+        ExistingRrSet = 12,
+        FormatError = 13,
+        NameNotZone = 14,
+        NonexistentDomain = 15,
+        NonexistentRrSet = 16,
+        NotAuthoritative = 17,
+        NotImplementedError = 18,
+        NxRr = 19,
+        ServerError = 20,
+        YxRr = 21
     }
 }

@@ -34,6 +34,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         TypeA6Record = AAAA,
         DNS_TYPE_A = A,
         DNS_TYPE_AAAA = AAAA,
-        DNS_TYPE_PTR = PTR
+        DNS_TYPE_PTR = PTR,
+        DnsA = 3,
+        DnsAaaa = 4,
+        DnsNs = 7
     }
 }

@@ -75,6 +75,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         XML = Xml,
         UNKNOWN = Unknown,
         HtmlPage = Html,
-        HtmlFrame = IFrame
+        HtmlFrame = IFrame,
+        IsDocument = 56,
+        IsDocumentEvenError = 57
     }
 }

@@ -161,6 +161,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodeFile:
         case AvailableMonitorType.SyntheticNodeHttpWebRequest:
         case AvailableMonitorType.SyntheticNodeUrl:
+        case AvailableMonitorType.SyntheticNodeSingleObject: // the type the node writes (snsvctest -monitor=2)
           resultsData = new SyntheticNodeSingleObjectTestResultsData();
           break;
 
@@ -201,6 +202,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
         case AvailableMonitorType.SyntheticNodeTelnet:
         case AvailableMonitorType.SyntheticNodeTelnetNoLogin:
+        case AvailableMonitorType.SyntheticNodePortTcp: // the type the node writes (snsvctest -monitor=15)
           resultsData = new SyntheticNodePortTcpTestResultsData();
           break;
 
@@ -317,12 +319,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
         case AvailableMonitorType.SyntheticNodeTelnet:
         case AvailableMonitorType.SyntheticNodeTelnetNoLogin:
+        case AvailableMonitorType.SyntheticNodePortTcp: // the type the node writes (snsvctest -monitor=15)
           rawData = new SyntheticNodePortTcpRawData();
           break;
 
         case AvailableMonitorType.SyntheticNodeFile:
         case AvailableMonitorType.SyntheticNodeHttpWebRequest:
         case AvailableMonitorType.SyntheticNodeUrl:
+        case AvailableMonitorType.SyntheticNodeSingleObject: // the type the node writes (snsvctest -monitor=2)
           rawData = new SyntheticNodeSingleObjectRawData();
           break;
 

@@ -250,7 +250,8 @@ namespace MivoRia.Common.Core.Configuration
                     defaultValue = defaultValueOrIntegerLimits;
             }
 
-            _paramType = parameterType;
+            // an integer option given no limits (snsvctest's upload_file_name/_path) holds a plain string
+            _paramType = (parameterType == ParameterType.Integer32 && _integerLimits == null && defaultValueOrIntegerLimits == null && extraCondition == ExtraConditions.None) ? ParameterType.String : parameterType;
             _inputTypeFlags = inputType;
             _extraConditionFlags = extraCondition;
 

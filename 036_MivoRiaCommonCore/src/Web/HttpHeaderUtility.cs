@@ -552,13 +552,13 @@ namespace MivoRia.Common.Core.Web
         #region Config File
         private static void InternalGetMachineId(ref string machineId)
         {
-            var registry = new RegistryUtility(MachineIdRegistryPath);
-            machineId = (string)registry.GetValueSafe(MachineIdRegistryKey);
+            var registry = OperatingSystem.IsWindows() ? new RegistryUtility(MachineIdRegistryPath) : null; // no registry off Windows: the NIC's MAC each time
+            machineId = (string)registry?.GetValueSafe(MachineIdRegistryKey);
 
             if (String.IsNullOrEmpty(machineId))
             {
                 machineId = NetworkUtility.GetMacFromNic(null) ?? String.Empty;  // get the named nic or the first with an IPv4 OperationalStatus.Up
-                registry.SetValue(MachineIdRegistryKey, machineId);
+                registry?.SetValue(MachineIdRegistryKey, machineId);
             }
         }
 

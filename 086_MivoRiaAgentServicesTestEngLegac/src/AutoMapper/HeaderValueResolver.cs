@@ -9,6 +9,8 @@ using MivoRia.Agent.Monitor.Sdk.DataTypes;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 #endregion
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {
 	/// <summary>
@@ -98,7 +100,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 			var version = AutoMapperUtility.GetValueObjectFromDictionary<HttpProtocolVersion>(contextItems, VersionKey);
 			// The version indexes HttpVersionsTable. Versions past Ver20 have no entry there, so
 			// no line is synthesized for them.
-			if (version > HttpProtocolVersion.Ver20)
+			if (version > HttpProtocolVersion.Http2)
 				return;
 
 			var httpVersionString = HttpVersionsTable[(int)version];

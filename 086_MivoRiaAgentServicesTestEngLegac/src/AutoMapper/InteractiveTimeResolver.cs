@@ -9,6 +9,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 #endregion
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {
 	/// <summary>

@@ -8,6 +8,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 #endregion
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {
 	/// <summary>

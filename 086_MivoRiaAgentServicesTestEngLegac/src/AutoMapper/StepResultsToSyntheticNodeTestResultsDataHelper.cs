@@ -20,6 +20,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Factories;
 using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using SkiaSharp;
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper;
 
 public static class StepResultsToSyntheticNodeTestResultsDataHelper
@@ -617,7 +619,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                      {
                          if (legacyTest.FindDivisionInsightIndicator(
                                  keyListRelIndicators[i],
-                                 ref indicatorOverride))
+                                 out indicatorOverride))
                          {
                              legacyStepResultsMetric.AddCustomDataMetric(indicatorOverride, valueListRelIndicators[i]);
                          }
@@ -644,7 +646,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                      {
                          if (legacyTest.FindDivisionInsightTracepoint(
                                  keyListRelTracepoints[i],
-                                 ref tracepointOverride))
+                                 out tracepointOverride))
                          {
                              legacyStepResultsMetric.AddCustomDataDimension(tracepointOverride, valueListRelTracepoints[i]);
                          }
@@ -665,7 +667,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
              {
                  if (legacyTest.FindDivisionInsightIndicator(
                      keyOverride.Key,
-                     ref indicatorOverride))
+                     out indicatorOverride))
                  {
                      legacyStepResultsMetric.AddCustomDataMetric(indicatorOverride, keyOverride.Value);
                  }
@@ -681,7 +683,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
              {
                  if (legacyTest.FindDivisionInsightTracepoint(
                          keyOverride.Key,
-                         ref tracepointOverride))
+                         out tracepointOverride))
                  {
                     legacyStepResultsMetric.AddCustomDataDimension(tracepointOverride, keyOverride.Value);
                 }

@@ -5,6 +5,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using System.Collections.Generic;
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {
     /// <summary>

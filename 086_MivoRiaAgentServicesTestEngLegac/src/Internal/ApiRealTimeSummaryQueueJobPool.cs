@@ -16,6 +16,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Common.Interfaces.Core;
 
+using MivoRia.Hawk.Synthetic.Library;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal {
     /// <summary>
     ///  <para>

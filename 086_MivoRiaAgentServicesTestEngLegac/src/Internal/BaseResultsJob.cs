@@ -10,6 +10,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 
+using MivoRia.Hawk.Synthetic.Library;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     /// <summary>

@@ -26,6 +26,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 
 #endregion
 
+using MivoRia.Hawk.Synthetic.Library;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
    /// <summary>
@@ -37,6 +39,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
        #region Constants/Fields
        
        private DnsTraceData _dnsTraceData;
+       private readonly DnsTraceResultsJobPool _dnsTraceResultsJobPool = DnsTraceResultsJobPool.Instance;
        
        #endregion
 

@@ -24,6 +24,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.BackEndDataObjects;
 #endregion
 
+using MivoRia.Hawk.Synthetic.Library;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using MivoRia.Hawk.Synthetic.Library;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal;
 
 using MivoRia.Agent.Foundation.Logging.Interfaces;

@@ -47,7 +47,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
         {
         }
 
-        protected override (bool success, object convertedValue, string reason) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
+        protected override (bool Success, object ConvertedValue, string FailureDetails) TryConvertConfigSettingToPolicyPropertyType(string propName, Type propType, string value)
         {
             // List-typed properties are parsed as comma-separated text; all others use the base
             // conversion.

@@ -5,6 +5,8 @@ using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 
 
+using MivoRia.Hawk.Synthetic.Library.Logging;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     internal class NetworkOutageNotificationDecorator : ITestResultsFilter, IDisposable

@@ -5,6 +5,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.Interfaces;
 using MivoRia.Common.Interfaces.Core;
 
 
+using MivoRia.Hawk.Synthetic.Library.Logging;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     /// <summary>

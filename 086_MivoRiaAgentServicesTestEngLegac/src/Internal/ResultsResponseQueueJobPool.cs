@@ -7,6 +7,8 @@ using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 
+using MivoRia.Hawk.Synthetic.Library.Logging;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
   /// <summary>

@@ -29,6 +29,8 @@ using MivoRia.Hawk.Common.Synthetic.Transaction;
 
 using Newtonsoft.Json.Linq;
 
+using ErrorCodeDictionary = MivoRia.Hawk.Synthetic.Library.ErrorCodeDictionary;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
 	internal static class SyntheticNodeCheckUtility

@@ -19,7 +19,6 @@ using MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 using ILogger = MivoRia.Common.Interfaces.Core.ILogger;
-using INodeInformation = MivoRia.Agent.Business.GlobalPolicies.Interfaces.INodeInformation;
 
 #endregion
 

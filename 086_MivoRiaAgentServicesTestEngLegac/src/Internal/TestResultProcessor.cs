@@ -28,6 +28,8 @@ using TestInfo = MivoRia.Agent.Monitor.Domain.Entities.TestInfo;
 using MivoRia.Agent.Monitor.Domain.Entities;
 using System.Web;
 
+using SyntheticNodeUtility = MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     /// <summary>

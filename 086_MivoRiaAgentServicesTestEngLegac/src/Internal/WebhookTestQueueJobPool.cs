@@ -18,6 +18,10 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
+using MivoRia.Hawk.Synthetic.Library;
+
+using MivoRia.Hawk.Synthetic.Library.Logging;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {
     internal class WebhookTestQueueJobPool : QueueJobPool<SyntheticNodeTest, WebhookTestJob>, MivoRia.Common.Interfaces.Core.IMonitorQuery

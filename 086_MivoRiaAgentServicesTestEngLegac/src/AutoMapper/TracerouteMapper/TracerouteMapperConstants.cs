@@ -40,11 +40,11 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TracerouteMapper
         /// </summary>
         public static readonly IReadOnlyDictionary<string, TraceRouteData.TraceRouteFallbackReason> TraceRouteFallbackReasonsTable = new Dictionary<string, TraceRouteData.TraceRouteFallbackReason>()
         {
-            { "cp-traceroute.results.fall-back-reason.cannot-complete-initial-tcp-handshake", TraceRouteData.TraceRouteFallbackReason.NoHandshake },
-            { "cp-traceroute.results.fall-back-reason.malformed-sack-option", TraceRouteData.TraceRouteFallbackReason.NoSackMalformedOptions },
-            { "cp-traceroute.results.fall-back-reason.missing-sack-option", TraceRouteData.TraceRouteFallbackReason.NoSackOption },
-            { "cp-traceroute.results.fall-back-reason.tcp-sack-not-permitted", TraceRouteData.TraceRouteFallbackReason.NoSackNotPermitted },
-            { "cp-traceroute.results.fall-back-reason.unexpected-overlap-of-sack-intervals", TraceRouteData.TraceRouteFallbackReason.NoSackUnexpectedOverlap },
+            { "cp-traceroute.results.fall-back-reason.cannot-complete-initial-tcp-handshake", TraceRouteData.TraceRouteFallbackReason.CannotCompleteHandshake },
+            { "cp-traceroute.results.fall-back-reason.malformed-sack-option", TraceRouteData.TraceRouteFallbackReason.MalformedSackOption },
+            { "cp-traceroute.results.fall-back-reason.missing-sack-option", TraceRouteData.TraceRouteFallbackReason.MissingSackOption },
+            { "cp-traceroute.results.fall-back-reason.tcp-sack-not-permitted", TraceRouteData.TraceRouteFallbackReason.SackNotPermitted },
+            { "cp-traceroute.results.fall-back-reason.unexpected-overlap-of-sack-intervals", TraceRouteData.TraceRouteFallbackReason.UnexpectedIntervalOverlap },
             { "cp-traceroute.results.fall-back-reason.unknown", TraceRouteData.TraceRouteFallbackReason.Unknown }
         };
 

@@ -12,7 +12,7 @@ namespace  MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter
     /// </summary>
     public class HttpMethodConverter : ITypeConverter<HttpMethod, WinHttpMethod>
     {
-        public const WinHttpMethod DefaultWinHttpMethod = WinHttpMethod.GET;
+        public const WinHttpMethod DefaultWinHttpMethod = WinHttpMethod.Get;
 
         /// <summary>
         /// HttpMethod offers static instances only for common methods, so the extended ones are
@@ -76,7 +76,7 @@ namespace  MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter
                 { HttpMethodEx.Connect, WinHttpMethod.Connect },
                 { HttpMethodEx.Copy, WinHttpMethod.Copy },
                 { HttpMethod.Delete, WinHttpMethod.Delete },
-                { HttpMethod.Get, WinHttpMethod.GET },
+                { HttpMethod.Get, WinHttpMethod.Get },
                 { HttpMethod.Head, WinHttpMethod.Head },
                 { HttpMethodEx.Label, WinHttpMethod.Label },
                 { HttpMethodEx.Link, WinHttpMethod.Link },
@@ -91,11 +91,11 @@ namespace  MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter
                 { HttpMethod.Options, WinHttpMethod.Options },
                 { HttpMethodEx.Orderpatch, WinHttpMethod.Orderpatch },
                 { HttpMethodEx.Patch, WinHttpMethod.Patch },
-                { HttpMethod.Post, WinHttpMethod.POST },
+                { HttpMethod.Post, WinHttpMethod.Post },
                 { HttpMethodEx.Pri, WinHttpMethod.Pri },
                 { HttpMethodEx.Propfind, WinHttpMethod.Propfind },
                 { HttpMethodEx.Proppatch, WinHttpMethod.Proppatch },
-                { HttpMethod.Put, WinHttpMethod.PUT },
+                { HttpMethod.Put, WinHttpMethod.Put },
                 { HttpMethodEx.Rebind, WinHttpMethod.Rebind },
                 { HttpMethodEx.Report, WinHttpMethod.Report },
                 { HttpMethodEx.Search, WinHttpMethod.Search },

@@ -18,6 +18,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using System.Net;
 using System.Net.Http;
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter
 {
     public class WaterfallMetricConverter : ITypeConverter<IMetricItem, SyntheticNodeWaterfallMetric>
@@ -146,9 +148,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter
             {
                 if (httpProtocolVersion == HttpProtocolVersion.Version11)
                     destination.IsHttpVersion1Point1 = true;
-                else if (httpProtocolVersion == HttpProtocolVersion.Version2)
+                else if (httpProtocolVersion == HttpProtocolVersion.Http2)
                     destination.IsHttpVersion2 = true;
-                else if (httpProtocolVersion == HttpProtocolVersion.Version3)
+                else if (httpProtocolVersion == HttpProtocolVersion.Http3)
                     destination.IsHttpVersion3 = true;
             }
 

@@ -9,6 +9,8 @@ using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities;
 using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profiles
 {
     using Domain.ValueTypes.Time;

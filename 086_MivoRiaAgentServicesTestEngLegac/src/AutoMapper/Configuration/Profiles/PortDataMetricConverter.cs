@@ -74,7 +74,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
             portTestResultsData.Address = address;
 
           if (metricData.TryGetValue("common.results.host.address.port", out InternetPort port))
-            portTestResultsData.Port = (ushort?)port;
+            portTestResultsData.Port = ((ushort?)port).GetValueOrDefault();
 
           if (metricData.TryGetValue("cp-tcp.results.metrics.send-size", out int sendSize))
             portTestResultsData.SendSize = sendSize;

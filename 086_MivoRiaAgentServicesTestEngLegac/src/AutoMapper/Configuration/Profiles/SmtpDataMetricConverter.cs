@@ -116,7 +116,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
         smtpTestResultsData.Address = address;
       
       if (GetResultData(metricData, "common.results.host.address.port", out InternetPort port))
-        smtpTestResultsData.Port = (ushort?)port;
+        smtpTestResultsData.Port = ((ushort?)port).GetValueOrDefault();
 
       if (GetResultData(metricData, "cp-smtp.results.mail-bytes", out int mailBytes))
         smtpTestResultsData.MailBytes = mailBytes;

@@ -10,6 +10,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 #endregion
 
 
+using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profiles
 {
     /// <summary>

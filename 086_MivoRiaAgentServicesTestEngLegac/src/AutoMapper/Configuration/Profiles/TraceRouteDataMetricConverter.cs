@@ -41,12 +41,12 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
         private static readonly IReadOnlyDictionary<string, TraceRouteData.TraceRouteFallbackReason> TraceRouteFallbackReasonsTable =
             new Dictionary<string, TraceRouteData.TraceRouteFallbackReason>
             {
-                {"cp-traceroute.results.fall-back-reason.cannot-complete-initial-tcp-handshake", TraceRouteData.TraceRouteFallbackReason.CAN_NOT_COMPLETE_INITIAL_TCP_HANDSHAKE},
-                {"cp-traceroute.results.fall-back-reason.malformed-sack-option", TraceRouteData.TraceRouteFallbackReason.INVALID_SACK_OPTION},
-                {"cp-traceroute.results.fall-back-reason.missing-sack-option", TraceRouteData.TraceRouteFallbackReason.MISSING_SACK_OPTION},
-                {"cp-traceroute.results.fall-back-reason.tcp-sack-not-permitted", TraceRouteData.TraceRouteFallbackReason.TCP_SACK_NOT_PERMITTED },
-                {"cp-traceroute.results.fall-back-reason.unexpected-overlap-of-sack-intervals", TraceRouteData.TraceRouteFallbackReason.UNEXPECTED_OVERLAP_OF_SACK_INTERVALS },
-                {"cp-traceroute.results.fall-back-reason.unknown", TraceRouteData.TraceRouteFallbackReason.UNKNOWN },
+                {"cp-traceroute.results.fall-back-reason.cannot-complete-initial-tcp-handshake", TraceRouteData.TraceRouteFallbackReason.CannotCompleteHandshake},
+                {"cp-traceroute.results.fall-back-reason.malformed-sack-option", TraceRouteData.TraceRouteFallbackReason.MalformedSackOption},
+                {"cp-traceroute.results.fall-back-reason.missing-sack-option", TraceRouteData.TraceRouteFallbackReason.MissingSackOption},
+                {"cp-traceroute.results.fall-back-reason.tcp-sack-not-permitted", TraceRouteData.TraceRouteFallbackReason.SackNotPermitted },
+                {"cp-traceroute.results.fall-back-reason.unexpected-overlap-of-sack-intervals", TraceRouteData.TraceRouteFallbackReason.UnexpectedIntervalOverlap },
+                {"cp-traceroute.results.fall-back-reason.unknown", TraceRouteData.TraceRouteFallbackReason.Unknown },
             };
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
                 // A fallback reason only matters when SACK was requested. Otherwise the key is
                 // ignored and IsSackUsed stays false.
                 destinationTraceRoute.IsSackUsed = false;
-                destinationTraceRoute.FallbackReason = TraceRouteData.TraceRouteFallbackReason.UNKNOWN;
+                destinationTraceRoute.FallbackReason = TraceRouteData.TraceRouteFallbackReason.Unknown;
 
                 if (TraceRouteFallbackReasonsTable.TryGetValue(fallbackReason, out var converted))
                 {

@@ -9,6 +9,8 @@ using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using AutoMapper;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
+
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.PingMapper.TypeConverters;
 
 /// <summary>
