@@ -78,9 +78,9 @@ internal class LogServerResponseQueueJobPool : ResultsResponseQueueJobPool<LogSe
     /// Wait for a CommEng response, in seconds: default 45, accepted range 5 to 300.
     /// </summary>
     private static readonly ConfigParameterIntegerLimits ParameterMaxCommEngResponseWaitSecLimits = new ConfigParameterIntegerLimits(
-        @default: 45,
-        minInc: 5,
-        maxInc: 300
+        defaultValue: 45,
+        minValue: 5,
+        maxValue: 300
     );
     /// <summary>
     /// Settable directly as well as through its config parameter; the last write wins.
@@ -91,31 +91,31 @@ internal class LogServerResponseQueueJobPool : ResultsResponseQueueJobPool<LogSe
     /// otherwise.
     /// </summary>
     private static readonly ConfigParameterIntegerLimits ParameterMaxParallelJobsLimits = new ConfigParameterIntegerLimits(
-        @default: 1,
-        minInc: 1,
-        maxInc: 10
+        defaultValue: 1,
+        minValue: 1,
+        maxValue: 10
     );
     /// <summary>
     /// Results older than this are no longer sent: default 3600 seconds, range 300 to 86400.
     /// </summary>
     private static readonly ConfigParameterIntegerLimits ParameterMaxTestResultsAgeSecLimits = new ConfigParameterIntegerLimits(
-        @default: 3600,      // 1 hour.
-        minInc: 300,        // 5 minutes.
-        maxInc: 86400       // 1 day.
+        defaultValue: 3600,      // 1 hour.
+        minValue: 300,        // 5 minutes.
+        maxValue: 86400       // 1 day.
     );
     /// <summary>
     /// Once the queue holds this many results the oldest start being dropped: default 10000, range
     /// 1000 to 100000.
     /// </summary>
     private static readonly ConfigParameterIntegerLimits ParameterMaxTestResultsCacheSizeLimits = new ConfigParameterIntegerLimits(
-        @default: 10000,
-        minInc: 1000,
-        maxInc: 100000
+        defaultValue: 10000,
+        minValue: 1000,
+        maxValue: 100000
     );
     private static readonly ConfigParameterIntegerLimits ParameterMaxWaterfallsLimits = new ConfigParameterIntegerLimits(
-        @default: 20,
-        minInc: 1,
-        maxInc: 100
+        defaultValue: 20,
+        minValue: 1,
+        maxValue: 100
     );
 
     /// <summary>
