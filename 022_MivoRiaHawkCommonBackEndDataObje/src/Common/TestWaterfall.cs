@@ -23,13 +23,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 
         private static readonly RandomizeParameter RandomizeCountItems = new RandomizeParameter(RandomizeCountItemsKey, 0, 3);
 
-        private readonly List<TestWaterfallItem> _listWaterfallItems = new List<TestWaterfallItem>();
+        private List<TestWaterfallItem> _listWaterfallItems = new List<TestWaterfallItem>();
 
         public override byte CurrentVersion => CurrentVersionValue;
 
         public int Count => _listWaterfallItems.Count;
 
-        public List<TestWaterfallItem> ListWaterfallItems => _listWaterfallItems;
+        public List<TestWaterfallItem> ListWaterfallItems { get => _listWaterfallItems; set => _listWaterfallItems = value; }
 
         /// <summary>
         /// Orders by start time, then by load time, then by waterfall index; nulls sort first.

@@ -31,7 +31,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             // names the node's jobs use for items that hold a SyntheticNodeWaterfallMetric
             HttpMetric = SyntheticNode,
             SyntheticWaterfallObjectType = SyntheticNode,
-            Metric = SyntheticNode
+            Metric = SyntheticNode, Page = SyntheticNode
         };
         #endregion
 

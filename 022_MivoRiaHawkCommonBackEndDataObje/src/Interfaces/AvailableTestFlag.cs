@@ -169,6 +169,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // snsvctest's (013) names
         CollectCookieData = CollectCookies, PageSpeed = RunPageSpeed, TraceLoggingAll = 95UL, BlackListIgnore = 96UL,
         // the Hawk synthetic library's (009) test kinds that get trace-context headers
-        FetchRequest = 97UL, FetchDownload = 98UL, WebPage = 99UL
+        FetchRequest = 97UL, FetchDownload = 98UL, WebPage = 99UL,
+        // TestEng's (086) tests that get trace-context headers
+        Tracing = AllowTracing, HybridTesting = 100UL
     }
 }

@@ -2262,6 +2262,9 @@ namespace MivoRia.Common.Core.Configuration
             Optional = RegistryOptional, AssistOptional = RegistryOptional, ReadWriteReadOnly = All,
             Admin = None, AgentOnlyRead = None, Button = None, General = None, GroupBox = None, HarmonyNM = None, Maintenance = None,
             NodeOnlyRead = None, Normal = None, Numeric = None, Other = None, Range = None, Setup = None, Textbox = None, UndefinedText = None,
+            // TestEng (086): sources of the gateway URL, and a screen position
+            AllowEmpty = None, AllowDefaultWithName = None, AllowEnvironmentVariableWithName = Environment, AllowCommandLineNameValue = NameValueCollectionCommandLine,
+            Page_1_Column_4 = None,
         }
 
         public enum ParameterType
@@ -2276,6 +2279,7 @@ namespace MivoRia.Common.Core.Configuration
             ArrayString = MultipleString, Boolean = Integer32, Registry = Integer32,
             Bool = Integer32, BooleanOneOrZero = Integer32, Percentage = Integer32,
             LocalRuntime = Integer32, LocalRuntimeOnly = Integer32, // snsvctest's (013) options of one run
+            SERVICE = Integer32, // a service switch (086)
         }
 
         [FlagsAttribute]

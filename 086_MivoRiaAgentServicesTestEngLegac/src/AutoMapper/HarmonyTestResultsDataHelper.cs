@@ -695,7 +695,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = PingTestResultsMapper.Value;
 
-            var results = new SyntheticNodePingTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodePingTestResultsData(applySyntheticNodeMachineName: true);
 
             // Map StepResults to SyntheticNodePingTestResultsData
             mapper.Map(stepResults, results);
@@ -766,7 +766,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = TransportTestResultsMapper.Value;
 
-            var results = new SyntheticNodePortTcpTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodePortTcpTestResultsData(true);
 
             if (stepResults != null && stepResults.Metrics?.Count > 0 && stepResults?.Metrics[0].MetricData != null)
             {
@@ -825,7 +825,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = TraceRouteTestResultsMapper.Value;
 
-            var results = new SyntheticNodeTraceRouteTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeTraceRouteTestResultsData(applySyntheticNodeMachineName: true);
 
             // Map MonitorTestResults to SyntheticNodeTraceRouteTestResultsData
             mapper.Map(monitorTestResults, results);
@@ -973,7 +973,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = SshTestResultsMapper.Value;
 
-            var results = new SyntheticNodeSshTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeSshTestResultsData(applySyntheticNodeMachineName: true);
 
             if (source != null && source.Metrics?.Count > 0 && source?.Metrics[0].MetricData != null)
             {
@@ -1024,7 +1024,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = NtpCtmTestResultsMapper.Value;
 
-            var results = new SyntheticNodeNtpTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeNtpTestResultsData(applySyntheticNodeMachineName: true);
 
             // Only the first metric is used. The step-level NTP mapping always runs last, even
             // when there are no metrics.
@@ -1086,7 +1086,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = MqttCtmTestResultsMapper.Value;
 
-            var results = new SyntheticNodeMqttTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeMqttTestResultsData(applySyntheticNodeMachineName: true);
 
             if (source != null && source.Metrics?.Count > 0 && source?.Metrics[0].MetricData != null)
             {
@@ -1132,7 +1132,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 
         public static SyntheticNodeDnsTraceTestResultsData ResolveDns(IMonitorTestResults monitorTestResults)
         {
-            var results = new SyntheticNodeDnsTraceTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeDnsTraceTestResultsData(applySyntheticNodeMachineName: true);
 
             var mapper = DnsTestResultsMapper.Value;
 
@@ -1182,7 +1182,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = FtpTestResultsMapper.Value;
 
-            var results = new SyntheticNodeFtpTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeFtpTestResultsData(applySyntheticNodeMachineName: true);
 
             // When there is no metric data, the error code comes from the step's error-code
             // string. This applies only if the FTP result still shows NoError, and unknown codes
@@ -1220,7 +1220,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = FtpCtmTestResultsMapper.Value;
 
-            var results = new SyntheticNodeFtpTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeFtpTestResultsData(applySyntheticNodeMachineName: true);
 
             if (source != null && source.Metrics?.Count > 0 && source?.Metrics[0].MetricData != null)
             {
@@ -1362,7 +1362,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         {
             var mapper = SslTestResultsMapper.Value;
 
-            var results = new SyntheticNodeSslTestResultsData(initializeCustomTestData: true);
+            var results = new SyntheticNodeSslTestResultsData(applySyntheticNodeMachineName: true);
 
             // The second map of Ssl onto itself derives fields from the values just mapped, before
             // they are copied onto the outer result.

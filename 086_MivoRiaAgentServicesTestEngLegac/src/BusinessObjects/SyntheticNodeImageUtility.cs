@@ -67,7 +67,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects
                         stream.Read(tempPicture, 0, tempPicture.Length);
 
                         imageCaptureData = new ImageCaptureData();
-                        imageCaptureData.FormatType = CaptureServerUtility.ImageFormatType.JPEG;
+                        imageCaptureData.FormatType = CaptureServerUtility.ImageFormatType.Jpeg;
                         // Width and height are stored as ushort, so sizes above 65535 wrap around.
                         imageCaptureData.Width = (ushort)image.Width;
                         imageCaptureData.Height = (ushort)image.Height;

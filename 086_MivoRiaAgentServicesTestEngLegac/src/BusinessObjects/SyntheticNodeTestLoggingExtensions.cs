@@ -54,7 +54,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects
             _testStartDateTimes[GetUniqueIdentifierForTest(test)] = DateTime.UtcNow;
             var msgBuilder = new StringBuilder();
             msgBuilder.AppendFormat(CultureInfo.InvariantCulture, "TEST-START:  {0}{1}", test.ToStringOverride(monitorTypeIdOverride), extraInfo ?? string.Empty);
-            if (SyntheticNodeUtility.ShowDetails)
+            if (MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility.ShowDetails)
             {
                 string details = test.GetDetails() ?? string.Empty;
                 if (0 < details.Length) msgBuilder.AppendFormat(CultureInfo.InvariantCulture, "\r\n{0}", details);
@@ -245,7 +245,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects
                             foreach (var pair in insightTriggers)
                             {
                                 timeIntervalMetricJob.AddMetric(timeIntervalMetricPrefix + AvailableSyntheticNodeTimeIntervalKey.InsightTriggersByObjectId.ToString(),
-                                    recordTime, pair.Key, true, pair.Value.TriggerValue);
+                                    recordTime, pair.Key, true, (long)pair.Value.TriggerValue);
                             }
                         }
                         if (emulatedResults is not null)
@@ -261,7 +261,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects
                                     foreach (var pair in insightTriggers)
                                     {
                                         timeIntervalMetricJob.AddMetric(timeIntervalMetricPrefix + AvailableSyntheticNodeTimeIntervalKey.InsightTriggersByObjectId.ToString(),
-                                            recordTime, pair.Key, true, pair.Value.TriggerValue);
+                                            recordTime, pair.Key, true, (long)pair.Value.TriggerValue);
                                     }
                                 }
                             }

@@ -45,7 +45,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.BusinessObjects
             {
                 ChildHostPattern = childHostPattern,
                 HeaderName = Default.TraceHeaderKey,
-                RequestHeaderTypeId = (byte)RequestHeaderType.SystemDefined,
+                RequestHeaderTypeId = (byte)AvailableTestRequestHeaderType.WebEntity,
                 RequestValue = traceHeaderValue
             };
             return traceIdRequestHeader;

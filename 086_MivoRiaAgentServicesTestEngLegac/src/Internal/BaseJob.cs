@@ -268,14 +268,14 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 			// without locking.
 			if (!IsInTestMode) {
 				TestWaterfall.LogWaterfallResults(testWaterfall, monitorType, syntheticNodeSingleObjectTestResultsData, SyntheticNodeUtility.ShowWaterfall, null, addAlertPerformance: false, log: log, loggerOptions: loggerOptions, transactionStepIndex: transactionStepIndex, isStep: isTransactionalTest,
-					resultsNextStep: resultsNextStep);
+					resultsPostWaterfalls: resultsNextStep);
 			} else {
 				// In test mode the output also gets Skip, includes alert performance, and is
 				// serialized across jobs by the shared waterfall lock.
 				loggerOptions |= LoggerOptions.Skip;
 				lock (_lockWaterfall)
 					TestWaterfall.LogWaterfallResults(testWaterfall, monitorType, syntheticNodeSingleObjectTestResultsData, SyntheticNodeUtility.ShowWaterfall, null, addAlertPerformance: true, log: log, loggerOptions: loggerOptions, transactionStepIndex: transactionStepIndex, isStep: isTransactionalTest,
-						resultsNextStep: resultsNextStep);
+						resultsPostWaterfalls: resultsNextStep);
 			}
 
 			// Recurse into the next step with the step index plus one. For a three-step chain the
@@ -307,7 +307,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 				// text capture
 				if (checkTextCapture && (results != null) && ((monitorType == AvailableMonitorType.Ftp) || (monitorType == AvailableMonitorType.Voip)))
 					SyntheticNodeCheckUtility.CheckTextCaptureData(monitorType, test, results, transactionStepIndex, primaryBaseSyntheticNodeTestResultsData.ActualRuntime,
-						hasError: false, hasErrorPage: false, dictionaryCaptureFileData, log, isResponseContentJsonEscaped);
+						hasErrorsAny: false, hasErrorPage: false, dictionaryCaptureFileData, log, isResponseContentJsonEscaped);
 			} else
 				primaryBaseSyntheticNodeTestResultsData.ResetCapturedData();
 
@@ -630,7 +630,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 					scheduleServerRequestData.RemoveFromInQueueDictionary(_test);
 
 					// do not want to wait until synthetic child node is loaded, so pass last parameter
-					scheduleServerRequestData.MakeRequest(lastTestId: 0, doRunImmediately: true);
+					scheduleServerRequestData.MakeRequest(testId: 0, doResume: true);
 				}
 			}
 		} // EnqueueForServers

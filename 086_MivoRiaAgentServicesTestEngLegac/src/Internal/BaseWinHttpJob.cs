@@ -101,7 +101,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             // from the wire size.
             metric.ContentBytesDecompressed = (winHttp.ResponseDataDecompressedLength != winHttp.ResponseDataLength)
                 ? winHttp.ResponseDataDecompressedLength : 0;
-            metric.ErrorCode = winHttp.ErrorCode;
+            metric.ErrorCode = (ushort)winHttp.ErrorCode;
             // HeaderBytes is a short, so lengths above 32767 are clamped to 32767 instead of
             // wrapping negative on the cast.
             metric.HeaderBytes = (0x7fff >= headerBytes) ? (short)headerBytes : (Int16)0x7fff;
@@ -342,7 +342,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                     $"all Core servers will be overridden to the gateway, gateway url='{gatewayUrl}'");
                 // Dynamic data is left in place and the override starts inactive.
                 CaptureServerUtility.UpdateCaptureServerUrlOverride(gatewayUrl.AbsoluteUri,
-                    clearExistingDynamicData: false, isActivated: false);
+                    saveConfiguration: false);
                 _logger?.Info($"{ClassName}.{nameof(InitGatewayServerOverrides)} - capture server URL overridden to " +
                     $"'{CaptureServerUtility.UploadUrl}'");
             }

@@ -113,7 +113,7 @@ public class DivisionGlobalVariableDataCacheWithExtraLoggingJob : DivisionGlobal
     /// </summary>
     protected virtual long EnforceSnapshotRetention(string location, long maxRetentionBytes)
     {
-        var locationDirectory = FileSystem.DirectoryInfo.FromDirectoryName(location);
+        var locationDirectory = FileSystem.DirectoryInfo.New(location);
         if (!locationDirectory.Exists)
         {
             return 0L;
@@ -169,7 +169,7 @@ public class DivisionGlobalVariableDataCacheWithExtraLoggingJob : DivisionGlobal
             FileSystem.Directory.CreateDirectory(GlobalVariablesSnapshotPolicy.Location);
             FileSystem.File.Copy(sourceFilePath, destinationFilePath);
 
-            var bytesWritten = FileSystem.FileInfo.FromFileName(destinationFilePath).Length;
+            var bytesWritten = FileSystem.FileInfo.New(destinationFilePath).Length;
             Log?.From().Info($"global variables snapshot file written: path={destinationFilePath}, bytes={bytesWritten}");
         }
         catch (DirectoryNotFoundException ex)

@@ -48,7 +48,7 @@ internal class DnsExperienceNameServerCacheData : BaseVersionedData,
     public string? NameServer
     {
         get => _nameServer;
-        set => ConfigParameter.SetMember(ref _nameServer, value, maxLength:255);
+        set => ConfigParameter.SetMember(ref _nameServer, value, maxLength:255, propertyName: nameof(NameServer));
     }
 
     public DateTime UtcTimestamp

@@ -185,7 +185,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 
           LogResultsStart(logger);
 
-          _dnsTraceData = DnsTraceUtility.DnsTrace(testHostForDebugOnError, isMivoRia, numberOfAttempts, 0, logger, AvailableMonitorType.HttpSynthetic, setFirstHopToDnsServer: true);
+          _dnsTraceData = DnsTraceUtility.DnsTrace(testHostForDebugOnError, isMivoRia, numberOfAttempts, 0, logger as Logger, AvailableMonitorType.HttpSynthetic);
 
           //Add the results to its parent..
           if (null != _dnsTraceData)

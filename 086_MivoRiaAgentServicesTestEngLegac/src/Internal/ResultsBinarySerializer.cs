@@ -29,7 +29,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             ArgumentNullException.ThrowIfNull(output, nameof(output));
             // This must read what ConvertToByteArray wrote, so both directions have to keep using
             // the same extension pair.
-            return output.ConvertFromByteArray<Results>();
+            return BinaryFileUtility.ConvertFromByteArray<Results>(output);
         }
     }
 }

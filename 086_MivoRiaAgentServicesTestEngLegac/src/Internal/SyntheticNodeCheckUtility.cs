@@ -160,7 +160,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 			{
 				foreach (KeyValuePair<string, double> kvp in dictionaryIndicators!)
 				{
-					if (test.FindDivisionInsightIndicator(kvp.Key, ref divisionId))
+					if (test.FindDivisionInsightIndicator(kvp.Key, out divisionId))
 					{
 						// Page tests store insight values on the final metric. WebSocket results
 						// store them on the results object itself.
@@ -177,7 +177,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 			{
 				foreach (KeyValuePair<string, string> kvp in dictionaryTraceros!)
 				{
-					if (test.FindDivisionInsightTracepoint(kvp.Key, ref divisionId))
+					if (test.FindDivisionInsightTracepoint(kvp.Key, out divisionId))
 					{
 						if (finalMetric != null)
 							finalMetric.AddCustomDataDimension(divisionId, kvp.Value);
@@ -1078,7 +1078,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 			// that is not found does it fall back to a regex covering every mix of encoded and
 			// plain characters.
 			string encodedSensitiveValue = Uri.EscapeDataString(needle);
-			haystack = StringUtility.Replace(haystack, encodedSensitiveValue, MaskedData, ref successfulScrub);
+			haystack = StringUtility.Replace(haystack, encodedSensitiveValue, MaskedData, out successfulScrub);
 
 			if (!successfulScrub)
 			{
@@ -1089,7 +1089,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 					// Only the text of the first regex match is passed to Replace, so only that
 					// one spelling of the encoded value is masked.
 					string strEncoded = matchEncoded.Groups[0].ToString();
-					haystack = StringUtility.Replace(haystack, strEncoded, MaskedData, ref successfulScrub);
+					haystack = StringUtility.Replace(haystack, strEncoded, MaskedData, out successfulScrub);
 				}
 			}
 
@@ -1158,7 +1158,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 			{
 				// The replace reports through successfulScrub whether it matched. The encoded
 				// forms are only tried when it reports no match.
-				data = StringUtility.Replace(data, sensitiveData, MaskedData, ref successfulScrub);
+				data = StringUtility.Replace(data, sensitiveData, MaskedData, out successfulScrub);
 
 				if (!successfulScrub)
 				{
@@ -1562,7 +1562,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 				string sourceTypeLower = sourceType!.ToLowerInvariant();
 				bool isBase64 = sourceTypeLower.Equals(MacroExtractSourceResponseContentBinary);
 				string? json = null;
-				Regex? regexPattern = null;
+				MivoRia.Common.Shared.SafeRegex.Regex? regexPattern = null;
 				bool isMultiline = false;
 				int length = int.MinValue;
 				string? format = null;
@@ -1716,14 +1716,14 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 				if (_listChildMetrics == null)
 					return true;
 
-				Regex? ternaryFalsePattern = null;
+				MivoRia.Common.Shared.SafeRegex.Regex? ternaryFalsePattern = null;
 				string? sourceType = ComposeMacroParameter(parameters![0]);
 				string escapedPattern = ComposeMacroParameter(StringUtility.UnescapeViaBackslash(parameters[1], '\"', '\''))!;
 				// Parameter layout: 0 source, 1 pattern, 2 sub-macros, 3 ternary condition source,
 				// 4 false-branch pattern, 5 false-branch sub-macros.
 				string escapedTernaryFalsePattern = (countParameters >= 5 ? ComposeMacroParameter(StringUtility.UnescapeViaBackslash(parameters[4], '\"', '\''))! : null);
 
-				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out Regex regexPattern))
+				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out var regexPattern))
 					return false;
 
 				if ((escapedTernaryFalsePattern != null) && !SeleniumUtility.GetRegularExpressionFromPattern(escapedTernaryFalsePattern, out ternaryFalsePattern))
@@ -2028,7 +2028,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 							// Needs a cipher, a secret and data. An optional fourth parameter is
 							// the IV. Any exception is logged and leaves the result null, while
 							// the macro still counts as handled.
-							result = AgentEncryptionUtility.DoEncryptionDecryptionWithBouncyCastle(isEncryption, cipher, secret, encdecData, iv);
+							result = MivoRia.Hawk.Synthetic.Library.AgentEncryptionUtility.DoEncryptionDecryptionWithBouncyCastle(isEncryption, cipher, secret, encdecData, iv);
 						}
 						catch (Exception ex)
 						{

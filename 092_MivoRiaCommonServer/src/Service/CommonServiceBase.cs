@@ -494,6 +494,7 @@ namespace MivoRia.Common.Server.Service
             {
                 throw new InvalidOperationException($"The '{nameof(AddParameters)}' method can only be called once.");
             }
+            WebMonitor.WebMonitorService.AddParameters(_parameters); // WebMonitorServicePort etc. of the monitor host StartMonitorService starts
 
             _parameters
                 .Add(

@@ -31,6 +31,8 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         Sc2012Consolidation = 17,
         Satellite = 18,
         FixedWireless = 19,
-        Cellular = 20
+        Cellular = 20,
+        // node kinds TestEng's (086) outage detection leaves off; values not known from the tree
+        CloudSynthetic = 21, Gooners = 22, SatelliteNetwork = 23
     }
 }

@@ -15,7 +15,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.ValueRe
             // Fetch the metric data if exists
             if (source?.MetricData != null && source.MetricData.TryGetValue(key, out object value))
             {
-                TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
+                System.ComponentModel.TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
                 // A null metric value leaves the member untouched; a string that T cannot parse
                 // makes ConvertFromString throw.
                 if (converter != null && value != null)

@@ -8,6 +8,7 @@ using JetBrains.Annotations;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.FtpMapper.Profiles
 {
+    using TimeFrameResolver = MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.FtpMapper.ValueResolvers.TimeFrameResolver;
     /// <summary>
     /// Registers the two mappings used to turn raw file transfer metrics into the older report
     /// result object.

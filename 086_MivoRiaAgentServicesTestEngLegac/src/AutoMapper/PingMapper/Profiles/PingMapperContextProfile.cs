@@ -18,7 +18,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.PingMapper.Profiles
 			{
 				// Sets the flag before any member mapping, so later mapping code reading this
 				// context sees it as a ping monitor.
-				cxt.Options.Items["IsPingMonitor"] = true;
+				cxt.Items["IsPingMonitor"] = true;
 			}).ForAllMembers(opt => opt.Ignore());
 		}
 	}
