@@ -15,7 +15,8 @@
 // /<server>/health answers 200 "OK". Every request is logged to <store-dir>/requests.log
 // ("METHOD /path?query CPM=.. CPID=.. bytes=N") and every request body is stored as
 // <store-dir>/<n>-<server>-<file>.bin; a node's results post also as <n>-hawklogserver-sn.txt (readable).
-// Replies carry CPS: 0 and version: 1.
+// Replies carry CPS: 0 and version: the version named in a locator script's package file name
+// (..._<version>.prod...), else 1.
 using System.Net;
 using System.Text;
 
@@ -67,7 +68,10 @@ void Handle(HttpListenerContext context)
     var (status, reply) = Answer(path, request.QueryString);
     context.Response.StatusCode = status;
     context.Response.Headers["CPS"] = "0";
-    context.Response.Headers["version"] = "1";
+    var version = path == "/autoinstallpublishingserver/autoinstall.ashx"
+        ? System.Text.RegularExpressions.Regex.Match(Encoding.UTF8.GetString(reply), @"_(\d+(?:\.\d+)+)\.prod").Groups[1].Value
+        : "";
+    context.Response.Headers["version"] = version.Length > 0 ? version : "1";
     context.Response.ContentType = "application/octet-stream";
     context.Response.OutputStream.Write(reply);
     context.Response.Close();
