@@ -920,7 +920,9 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
                 // _webhookTestQueueJobPool is set only by VerifyJobPoolQueues. It must have run
                 // and found the pool before this call.
-                var wasEnqueued = _webhookTestQueueJobPool.Enqueue(_test);
+                // snsvctest (test mode, -api_url) has no webhook pool: the results go straight to the real-time summary pool.
+                var wasEnqueued = _webhookTestQueueJobPool != null ? _webhookTestQueueJobPool.Enqueue(_test)
+                    : _apiRealTimeSummaryQueueJobPool != null && _apiRealTimeSummaryQueueJobPool.Enqueue(_results, _test);
 
                 if (wasEnqueued)
                 {

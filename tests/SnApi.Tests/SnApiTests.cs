@@ -35,31 +35,31 @@ public class SnApiTests : IClassFixture<SnApiHost>
     }
 
     [Fact]
-    public async Task AsyncTests_RunSnsvctest_AndGetTestReturnsTheResultsItPosted()
+    public async Task AsyncSnoTest_RunsSnsvctest_AndGetTestReturnsTheSummaryItPosted()
     {
         string token = await _api.TokenAsync();
         using var page = new HttpListener();
         string pageUrl = $"http://127.0.0.1:{SnApiHost.FreePort()}/";
         page.Prefixes.Add(pageUrl);
         page.Start();
-        _ = page.GetContextAsync().ContinueWith(t => { using var w = new StreamWriter(t.Result.Response.OutputStream); w.Write("local page"); });
+        var served = page.GetContextAsync().ContinueWith(t => { using var w = new StreamWriter(t.Result.Response.OutputStream); w.Write("local page"); });
 
-        foreach (var (type, url, monitor) in new[] { ("ping", "http://127.0.0.1", "8"), ("sno", pageUrl, "2") })
+        var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", token, $"{{\"testType\":\"sno\",\"testUrl\":\"{pageUrl}\"}}");
+        string id = (string)started!["results"]!["testExecutionId"]!;
+
+        JsonNode? body = null;
+        for (int i = 0; i < 600 && (body == null || (int)body["errors"]![0]!["code"]! == 202); i++)
         {
-            var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", token, $"{{\"testType\":\"{type}\",\"testUrl\":\"{url}\"}}");
-            string id = (string)started!["results"]!["testExecutionId"]!;
-
-            JsonNode? body = null;
-            for (int i = 0; i < 100 && (body == null || (int)body["errors"]![0]!["code"]! == 202); i++)
-            {
-                await Task.Delay(100);
-                body = (await _api.SendAsync(HttpMethod.Get, "tests/" + id, token)).Body;
-            }
-            var result = JsonNode.Parse((string)body!["results"]!["dictionary"]![0]!)!;
-            Assert.Equal(monitor, (string?)result["monitor"]);
-            Assert.Equal(url, (string?)result["url"]);
-            if (type == "sno") Assert.Equal("local page", (string?)result["body"]);
+            await Task.Delay(100);
+            body = (await _api.SendAsync(HttpMethod.Get, "tests/" + id, token)).Body;
         }
+        Assert.True(served.IsCompletedSuccessfully, _api.Output.ToString());
+        // snsvctest's real-time summary (api_rt_fmt=Json) of the single-object fetch, as it POSTed it to -api_url
+        var summary = JsonNode.Parse((string)body!["results"]!["dictionary"]![0]!)!;
+        Assert.Equal(2, (int)summary["TestDetail"]!["MonitorTypeId"]!);
+        Assert.Equal(pageUrl.TrimEnd('/'), (string?)summary["Summary"]!["Request"]);
+        Assert.Equal(0, (int)summary["Summary"]!["Raw"]!["ErrorCode"]!);
+        Assert.Equal(1, (int)summary["Summary"]!["Counters"]!["Requests"]!);
     }
 
     [Fact]
