@@ -144,11 +144,11 @@ namespace MivoRia.Hawk.Synthetic.Library
 			[FieldOffset(0)]
 			public IntPtr Next;
 			/// <summary>
-			/// A string overlaps a pointer slot here, so the marshaller converts the native name
-			/// into a managed copy on every read.
+			/// The native name pointer (char*). Kept as IntPtr: a string (object) field at offset 4
+			/// makes the type unloadable in a 64-bit process, and reflection over the assembly fails.
 			/// </summary>
 			[FieldOffset(4)]
-			public string Name;
+			public IntPtr Name;
 			[FieldOffset(8)]
 			public UInt16 Type;
 			[FieldOffset(10)]

@@ -411,7 +411,6 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                         }
 
                         case AvailableMonitorType.Ping:
-                        case AvailableMonitorType.Ping6:
                         {
                             var castObject = testResults as SyntheticNodePingTestResultsData;
                             // Ping round-trip time is not reported separately for ping tests.
@@ -428,7 +427,6 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                         }
 
                         case AvailableMonitorType.Ftp:
-                        case AvailableMonitorType.FtpGet:
                         {
                             var castObject = testResults as SyntheticNodeFtpTestResultsData;
                             isTestRunSuccessful = (null != castObject) && !castObject.HasError;

@@ -37,6 +37,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         DNS_TYPE_PTR = PTR,
         DnsA = 3,
         DnsAaaa = 4,
-        DnsNs = 7
+        DnsNs = 7,
+        /// <summary>A name server the test's user supplied (not a record type on the wire).</summary>
+        DnsFromUser = 254
     }
 }

@@ -280,7 +280,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         [SuppressMessage("Microsoft.Design", "CA1034")]
-        public enum TimeType { Time = 0, TimeFormat, TimeTrim, None = Time, Format = TimeFormat, Trim = TimeTrim }
+        public enum TimeType { Time = 0, TimeFormat, TimeTrim, UtcTime, None = Time, Format = TimeFormat, Trim = TimeTrim }
 
         [SuppressMessage("Microsoft.Globalization", "CA1308")]
         public static string ConvertMacroKeywordToData(MacroKeyword macroKeyword, DateTime utcNow, SyntheticNodeTest test, short syntheticLocationId, string[] parameters)
@@ -448,6 +448,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             int i = 0, j = 0;
 
             bool trim = timeType == TimeType.TimeTrim;
+
+            // UtcTime prints the UTC clock: a Local time is converted, any other is taken as UTC.
+            if (timeType == TimeType.UtcTime)
+                timestamp = timestamp.Kind == DateTimeKind.Local ? timestamp.ToUniversalTime() : DateTime.SpecifyKind(timestamp, DateTimeKind.Utc);
 
             // Scanner rule: after reading one character, j marks the position just past it. If no
             // token consumed further characters, i still equals j and that single original

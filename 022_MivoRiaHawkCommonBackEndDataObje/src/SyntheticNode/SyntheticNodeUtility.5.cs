@@ -155,6 +155,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodeEmulatedScript:
         case AvailableMonitorType.SyntheticNodeJst:
         case AvailableMonitorType.SyntheticNodeTracePath:
+        case AvailableMonitorType.SyntheticNodeEmulated: // the type the node writes (snsvctest -monitor=3)
           resultsData = new SyntheticNodeEmulatedTestResultsData();
           break;
 
@@ -178,12 +179,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodePing:
         case AvailableMonitorType.SyntheticNodeIcmpPing:
         case AvailableMonitorType.SyntheticNodeCurlPing:
+        case AvailableMonitorType.SyntheticNodePingTcp: // the type the node writes (snsvctest -monitor=11)
           resultsData = new SyntheticNodePingTestResultsData();
           break;
 
         case AvailableMonitorType.SyntheticNodeDnsTraceResolveUntilSuccess:
         case AvailableMonitorType.SyntheticNodeRoute:
-        case AvailableMonitorType.TraceRoute:
         case AvailableMonitorType.SyntheticNodeTraceRoute:
         case AvailableMonitorType.SyntheticNodeIcmpTraceRoute:
           resultsData = new SyntheticNodeTraceRouteTestResultsData();
@@ -192,6 +193,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodeDnsTrace:
         case AvailableMonitorType.DNS:
         case AvailableMonitorType.SyntheticNodeDns:
+        case AvailableMonitorType.SyntheticNodeDnsDirect: // the type the node writes (snsvctest -monitor=13)
           resultsData = new SyntheticNodeDnsTraceTestResultsData();
           break;
 
@@ -287,6 +289,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
         case AvailableMonitorType.DNS:
         case AvailableMonitorType.SyntheticNodeDns:
+        case AvailableMonitorType.SyntheticNodeDnsDirect: // the type the node writes (snsvctest -monitor=13)
         case AvailableMonitorType.SyntheticNodeDnsTrace:
           rawData = new SyntheticNodeDnsTraceRawData();
           break;
@@ -295,6 +298,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodeEmulatedScript:
         case AvailableMonitorType.SyntheticNodeJst:
         case AvailableMonitorType.SyntheticNodeTracePath:
+        case AvailableMonitorType.SyntheticNodeEmulated: // the type the node writes (snsvctest -monitor=3)
           rawData = new SyntheticNodeEmulatedRawData();
           break;
 
@@ -314,6 +318,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodePing:
         case AvailableMonitorType.SyntheticNodeIcmpPing:
         case AvailableMonitorType.SyntheticNodeCurlPing:
+        case AvailableMonitorType.SyntheticNodePingTcp: // the type the node writes (snsvctest -monitor=11)
           rawData = new SyntheticNodePingRawData();
           break;
 
@@ -332,7 +337,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
         case AvailableMonitorType.SyntheticNodeDnsTraceResolveUntilSuccess:
         case AvailableMonitorType.SyntheticNodeRoute:
-        case AvailableMonitorType.TraceRoute:
         case AvailableMonitorType.SyntheticNodeTraceRoute:
         case AvailableMonitorType.SyntheticNodeIcmpTraceRoute:
           rawData = new SyntheticNodeTraceRouteRawData();

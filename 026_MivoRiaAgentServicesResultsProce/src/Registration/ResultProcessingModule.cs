@@ -44,6 +44,7 @@ namespace MivoRia.Agent.Services.ResultsProcessing.Library.Registration
 
       builder.RegisterType<WfTestResultsProcessChildTestResultsPolicy>().As<IWfTestResultsProcessChildTestResultsPolicy>().SingleInstance();
       
+      builder.RegisterType<ResultsProcessingRouteSelector>().As<IResultsProcessingRouteSelector>().InstancePerDependency();
       builder.RegisterType<ResultsProcessorFactory>().As<IResultsProcessorFactory>().InstancePerLifetimeScope();
       
       RegisterWorkflow( builder, LegacyWorkflowStepsTypeList );

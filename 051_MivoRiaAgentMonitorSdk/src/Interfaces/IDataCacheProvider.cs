@@ -28,5 +28,7 @@ namespace MivoRia.Agent.Monitor.Sdk.Interfaces
         CacheStatus Status { get; }
 
         IStream Stream { get; }
+
+        void Delete();
     }
 }

@@ -13,6 +13,7 @@ using MivoRia.Common.Interfaces.Core;
 using CoreIO = MivoRia.Common.Core.IO;
 using UtilityFile = MivoRia.Common.Core.IO.FileUtility;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal;
 

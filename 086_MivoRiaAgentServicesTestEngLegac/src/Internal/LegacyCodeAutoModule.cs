@@ -16,6 +16,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
         {
             builder.RegisterType<TestResultProcessor>().As<ITestResultProcessor>()
                 .InstancePerLifetimeScope();   //registered to one test, one owner, and different owner have different TestResultProcessor.
+            builder.RegisterType<AgentLogAdapter>().As<MivoRia.Common.Interfaces.Core.ILogger>().SingleInstance();
         }
 
         private void RegisterNetworkOutageComponents(ContainerBuilder builder)

@@ -9,14 +9,15 @@ namespace MivoRia.Agent.Foundation.Object
     public static class ReflectionUtility
     {
         /// <summary>
-        /// Loads only project-reference style libraries of the running app, skipping NuGet packages
-        /// and entries carrying a path. The query is lazy, so Assembly.Load runs, and may throw,
-        /// during enumeration.
+        /// Loads only project-reference style libraries of the running app, skipping NuGet packages,
+        /// plain file references (System.Data.Linq, the "X.Reference" twin of a project whose
+        /// assembly name differs from its file name) and entries carrying a path. The query is lazy,
+        /// so Assembly.Load runs, and may throw, during enumeration.
         /// </summary>
         public static IEnumerable<Assembly> GetEntryAssemblyDependentAssemblies()
         {
             var dependentAsms = from runtimeLibrary in DependencyContext.Default.RuntimeLibraries
-                where runtimeLibrary.Path == null && runtimeLibrary.Type != "package"
+                where runtimeLibrary.Path == null && runtimeLibrary.Type == "project"
                 select new { runtimeLibrary, asmName = new AssemblyName(runtimeLibrary.Name)}
                 into e
                 select Assembly.Load(e.asmName);
