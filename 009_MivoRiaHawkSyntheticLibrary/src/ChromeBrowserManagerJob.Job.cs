@@ -17,9 +17,10 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// <summary>
     /// Runs the browser tests in Chrome (Debian's chromium, or the versions installed by
     /// <see cref="ChromeBrowserAutoInstall"/> under the Chrome program directory). Each test gets
-    /// its own Chrome process with the node's extension loaded; the extension takes the test from,
-    /// and hands the results to, the node's local web socket. At most MaxProcessesActual processes
-    /// run at a time.
+    /// its own headless Chrome process with a fresh profile; <see cref="ChromeDevToolsSession"/>
+    /// drives it over the DevTools web socket in the extension's place and the results go to the
+    /// tester's web socket or the <see cref="BrowserResultsQueueJobPool"/>. At most
+    /// MaxProcessesActual processes run at a time.
     /// </summary>
     public class ChromeBrowserManagerJob : Job
     {
@@ -32,8 +33,14 @@ namespace MivoRia.Hawk.Synthetic.Library
         private const string ParameterChromeExecutableDescription = "The Chrome executable used when no Chrome version is installed in the Chrome program directory.";
         private const string ParameterChromeExecutableDefault = "/usr/bin/chromium";
 
-        private const string ExtensionDirectoryName = "extension";
         private const string ChromeBinaryName = "chrome";
+        private const string MessageCodeTestResults = "TEST_RESULTS";
+
+        /// <summary>
+        /// Headless, no sandbox (the service runs as root) and no GPU, no traffic of Chrome's own,
+        /// the DevTools web socket on a free port.
+        /// </summary>
+        private static readonly string[] ChromeFlags = { "--headless", "--no-sandbox", "--disable-gpu", "--disable-background-networking", "--disable-component-update", "--no-first-run", "--no-default-browser-check", "--remote-debugging-port=0" };
 
         private static int _maxProcesses = ParameterMaxProcessesLimits.DefaultInt;
         private static string _chromeExecutable = ParameterChromeExecutableDefault;
@@ -48,6 +55,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         private readonly int _maxProcessesActual;
         private readonly ConcurrentDictionary<int, Process> _dictionaryProcesses = new ConcurrentDictionary<int, Process>();
         private IDictionary<string, ChromeInstanceInfo> _chromeInstances = new Dictionary<string, ChromeInstanceInfo>();
+        private WebSocketSharp.WebSocket _testDistributor;
 
         #endregion
 
@@ -84,6 +92,12 @@ namespace MivoRia.Hawk.Synthetic.Library
                 return 0 < versions.Count ? string.Join(",", versions.Keys) : null;
             }
         }
+
+        /// <summary>
+        /// The web socket of the tester's test distributor (ChromeTestWebsocketBehavior) that takes the
+        /// results, or null when they go into the BrowserResultsQueueJobPool.
+        /// </summary>
+        public string TestDistributorUrl { get; set; }
 
         public int MaxProcessesActual
         {
@@ -310,52 +324,79 @@ namespace MivoRia.Hawk.Synthetic.Library
                 return false;
             }
 
+            // A fresh profile per test; Chrome writes its DevTools port into it (DevToolsActivePort).
             string userDataDirectory = Path.Combine(Path.GetTempPath(), "mivoria-chrome-" + Guid.NewGuid().ToString("N"));
             var startInfo = new ProcessStartInfo(instance.ChromePath) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            startInfo.ArgumentList.Add("--headless=new");
-            startInfo.ArgumentList.Add("--no-first-run");
-            startInfo.ArgumentList.Add("--no-default-browser-check");
-            startInfo.ArgumentList.Add("--disable-gpu");
+            foreach (string flag in ChromeFlags)
+            {
+                startInfo.ArgumentList.Add(flag);
+            }
             startInfo.ArgumentList.Add("--user-data-dir=" + userDataDirectory);
             startInfo.ArgumentList.Add("--user-agent=" + instance.UserAgent);
-            string extensionDirectory = Path.Combine(GetChromeProgramFilesDirectory(), ExtensionDirectoryName);
-            if (Directory.Exists(extensionDirectory))
+            if (ProxyConfig != null && ProxyConfig.use_proxy)
             {
-                startInfo.ArgumentList.Add("--load-extension=" + extensionDirectory);
+                startInfo.ArgumentList.Add(ProxyConfig.use_pac ? "--proxy-pac-url=" + ProxyConfig.pac_url : "--proxy-server=" + ProxyConfig.GenerateFixedProxyConfig());
             }
             startInfo.ArgumentList.Add("about:blank");
+
+            if (TestDistributorUrl != null)
+            {
+                lock (_lockObject)
+                {
+                    ConnectTestDistributor();
+                }
+            }
 
             Process process = Process.Start(startInfo);
             _dictionaryProcesses[process.Id] = process;
             Log?.Info("ChromeBrowserManagerJob.StartChrome - pid={0}, version={1}, test_id={2}", process.Id, instance.Version, test.TestKey);
 
             int maxTestTimeMSec = SyntheticNodeUtility.GetMaxTestTimeSec(test) * 1000;
-            Task.Run(() => WaitForChrome(process, maxTestTimeMSec, userDataDirectory));
+            Task.Run(() => RunTest(process, instance, test, maxTestTimeMSec, userDataDirectory));
             return true;
         }
 
-        private void WaitForChrome(Process process, int maxTestTimeMSec, string userDataDirectory)
+        /// <summary>
+        /// One connection to the tester for all tests, opened when Chrome starts as the extension's is:
+        /// the tester drops the messages it has not handled when a connection closes, and fails on
+        /// one that comes in while it still opens the connection.
+        /// </summary>
+        private WebSocketSharp.WebSocket ConnectTestDistributor()
+        {
+            if (_testDistributor == null || _testDistributor.ReadyState != WebSocketSharp.WebSocketState.Open)
+            {
+                _testDistributor = new WebSocketSharp.WebSocket(TestDistributorUrl);
+                _testDistributor.Connect();
+            }
+
+            return _testDistributor;
+        }
+
+        /// <summary>
+        /// Runs the test in the started Chrome, ends Chrome and hands the payload on as the extension
+        /// does: as a TEST_RESULTS message to the tester's web socket when there is one, else into the
+        /// <see cref="BrowserResultsQueueJobPool"/>.
+        /// </summary>
+        private void RunTest(Process process, ChromeInstanceInfo instance, SyntheticNodeTest test, int maxTestTimeMSec, string userDataDirectory)
         {
             int pid = process.Id;
+            DateTime testStartTime = DateTime.UtcNow;
             string logDirectory = ChromeLogDirectoryOverride ?? FileUtility.DirectoryLog;
+            Task<string> output = process.StandardError.ReadToEndAsync();
+            process.StandardOutput.ReadToEndAsync();
+            string payload = ChromeDevToolsSession.Run(userDataDirectory, test.Url, maxTestTimeMSec, Log);
             try
             {
-                Task<string> output = process.StandardError.ReadToEndAsync();
-                process.StandardOutput.ReadToEndAsync();
-                if (!process.WaitForExit(maxTestTimeMSec))
-                {
-                    process.Kill(true);
-                    process.WaitForExit(5000);
-                }
-
+                process.Kill(true);
+                process.WaitForExit(5000);
                 if (Directory.Exists(logDirectory) && output.Wait(1000))
                 {
-                    File.AppendAllText(Path.Combine(logDirectory, "chrome.log"), string.Format(CultureInfo.InvariantCulture, "--- pid={0}, exit={1}\n{2}", pid, process.ExitCode, output.Result));
+                    File.AppendAllText(Path.Combine(logDirectory, "chrome.log"), string.Format(CultureInfo.InvariantCulture, "--- pid={0}, test_id={1}\n{2}", pid, test.TestKey, output.Result));
                 }
             }
             catch (Exception ex)
             {
-                Log?.Warn("ChromeBrowserManagerJob.WaitForChrome - pid={0}, message=\"{1}\"", pid, ex.Message);
+                Log?.Warn("ChromeBrowserManagerJob.RunTest - pid={0}, message=\"{1}\"", pid, ex.Message);
             }
             finally
             {
@@ -368,12 +409,24 @@ namespace MivoRia.Hawk.Synthetic.Library
                 catch (Exception)
                 {
                 }
+            }
 
-                // A freed process takes the next pending test.
-                if (IsInitialized && !HasStopped)
+            if (TestDistributorUrl != null)
+            {
+                lock (_lockObject)
                 {
-                    Resume();
+                    ConnectTestDistributor().Send(MessageCodeTestResults + " " + payload);
                 }
+            }
+            else
+            {
+                BrowserResultsQueueJobPool.Instance?.Enqueue(new BrowserResultsData(test, payload, instance.Version, testStartTime), true);
+            }
+
+            // A freed process takes the next pending test.
+            if (IsInitialized && !HasStopped)
+            {
+                Resume();
             }
         }
 
@@ -390,6 +443,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 }
             }
 
+            ((IDisposable)_testDistributor)?.Dispose();
             base.Terminate();
         }
 

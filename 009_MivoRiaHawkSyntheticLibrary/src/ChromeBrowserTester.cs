@@ -42,6 +42,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             ChromeTestWebsocketBehavior.SetChromeTesterInstance(this);
 
             _chromeBrowserManagerJob = ChromeBrowserManagerJob.Init(1);
+            _chromeBrowserManagerJob.Log = _log;
             _chromeBrowserManagerJob.UpdateChromeFileInfo();
         }
 
@@ -57,6 +58,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
             _wsServer.AddWebSocketService<ChromeTestWebsocketBehavior>("/chromeTests");
             _wsServer.Start();
+            _chromeBrowserManagerJob.TestDistributorUrl = "ws://" + IPAddress.Loopback + ":" + wsPort + "/chromeTests";
 
             _log?.Info($"Chrome monitor test distributor started listening on port {wsPort}");
         }
