@@ -86,7 +86,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
             byte[] buf = 1 == _listResults.Count
                 ? _listResults[0].ConvertToByteArray()
-                : ScheduleServerResponseData.ConvertToByteArray(_listResults, 0);
+                : MivoRia.Common.Core.IO.BinaryFileUtility.ConvertToByteArray(_listResults, 8192); // count + each Results, as the log server reads a list (n > 1)
 
             _isGzipped = LogServerResponseQueueJobPool.GzipScheduledTestResults && buf != null;
             if (_isGzipped)

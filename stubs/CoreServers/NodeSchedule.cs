@@ -11,11 +11,15 @@
 //                                    an on-prem ("Enterprise") node with these monitor sets;
 //   /hawkscheduleserver/sn.ashx?a=q  the tests that are due (each test every everySec seconds), as the binary
 //                                    array of SyntheticNodeTest byte dictionaries, at most as many per monitor
-//                                    group as the request's "mgd" asks; "0" when none is due;
+//                                    group as the request's "mgd" asks; "0" when none is due; a readable
+//                                    copy (test, key, expected runtime) as <n>-hawkscheduleserver-sn.txt;
 // and it keeps a readable copy of each results post to /hawklogserver/sn.ashx?a=l (Results, gzipped when z=1)
-// as <n>-hawklogserver-sn.txt beside the stored body.
+// as <n>-hawklogserver-sn.txt beside the stored body: one line per result with its error code, total time
+// and the results data's own monitor content (the measured values) as text.
 using System.Collections.Specialized;
 using System.IO.Compression;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Text;
 using System.Text.Json;
 using MivoRia.Common.Core.IO;
@@ -63,7 +67,7 @@ internal static class NodeSchedule
     }
 
     /// <summary>The due tests for a node's test request, or null when the data directory has no node.json.</summary>
-    public static byte[]? DueTests(string dataDir, NameValueCollection query)
+    public static byte[]? DueTests(string dataDir, NameValueCollection query, string readableCopy)
     {
         var node = Read(dataDir);
         if (node == null)
@@ -88,6 +92,7 @@ internal static class NodeSchedule
                     TestId = t.Id, TestName = "test " + t.Id, Url = t.Url, GroupNumber = t.Group, MonitorTypeBitFlags = BitFlags(t.MonitorType),
                     ExpectedRuntime = now, ActualRuntime = now, ReportWindowTime = now, RunMinutesFrequency = Math.Max(1, t.EverySec / 60),
                 };
+                File.AppendAllText(readableCopy, $"test={t.Id} key={test.TestKey} expected-runtime={now:o}\n");
                 var fields = new Dictionary<byte, JsonObject>();
                 test.Write(fields);
                 due.Add(new JsonObject(fields));
@@ -115,7 +120,18 @@ internal static class NodeSchedule
             : BinaryFileUtility.ConvertFromByteArrayToList<Results>(body) ?? new List<Results>();
         var text = new StringBuilder();
         foreach (var r in list)
-            text.AppendLine($"test={r.TestId} monitor={r.MonitorTypeValue} error={r.ErrorCode} total-ms={r.TotalTimeMSec} url={r.TestUrl} data={r.ResultsDataFinal}");
+            text.AppendLine($"test={r.TestId} monitor={r.MonitorTypeValue} error={r.ErrorCode} total-ms={r.TotalTimeMSec} url={r.TestUrl} data={Content(r.ResultsDataFinal)}");
         return text.ToString();
+    }
+
+    /// <summary>The results data's own monitor page (its measured values), as one line of text.</summary>
+    private static string Content(object data)
+    {
+        if (data is not BaseVersionedData versioned)
+            return data?.ToString() ?? "";
+        string html;
+        try { html = versioned.GetMonitorContent(MivoRia.Common.Interfaces.Core.MonitorFormat.Text); }
+        catch (NotImplementedException) { return data.GetType().Name; }
+        return Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
     }
 }

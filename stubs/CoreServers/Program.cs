@@ -11,7 +11,8 @@
 //   fileref/<id>   referenced files    /hawkscheduleserver/fileref.ashx?id=<id>
 //   locator.json   locator script      /autoinstallpublishingserver/autoinstall.ashx
 //   node.json      a Hawk synthetic node and its tests: the node configuration (sncfg.ashx, instead of
-//                  the file sncfg) and the due tests (sn.ashx?a=q), see NodeSchedule.cs
+//                  the file sncfg) and the due tests (sn.ashx?a=q), see NodeSchedule.cs; a node's notice that
+//                  tests ran (sn.ashx?a=s&n=<count>) is answered with the count
 // /<server>/health answers 200 "OK". Every request is logged to <store-dir>/requests.log
 // ("METHOD /path?query CPM=.. CPID=.. bytes=N") and every request body is stored as
 // <store-dir>/<n>-<server>-<file>.bin; a node's results post also as <n>-hawklogserver-sn.txt (readable).
@@ -65,7 +66,7 @@ void Handle(HttpListenerContext context)
         File.AppendAllText(Path.Combine(storeDir, "requests.log"),
             $"{request.HttpMethod} {request.Url.PathAndQuery} CPM={request.Headers["CPM"]} CPID={request.Headers["CPID"]} bytes={body.Length}\n");
 
-    var (status, reply) = Answer(path, request.QueryString);
+    var (status, reply) = Answer(path, request.QueryString, stored + ".txt");
     context.Response.StatusCode = status;
     context.Response.Headers["CPS"] = "0";
     var version = path == "/autoinstallpublishingserver/autoinstall.ashx"
@@ -77,14 +78,16 @@ void Handle(HttpListenerContext context)
     context.Response.Close();
 }
 
-(int, byte[]) Answer(string path, System.Collections.Specialized.NameValueCollection query)
+(int, byte[]) Answer(string path, System.Collections.Specialized.NameValueCollection query, string readableCopy)
 {
     if (path.EndsWith("/health"))
         return (200, Encoding.ASCII.GetBytes("OK"));
     var node = path switch
     {
         "/hawkscheduleserver/sncfg.ashx" => NodeSchedule.Configuration(dataDir, $"http://127.0.0.1:{port}"),
-        "/hawkscheduleserver/sn.ashx" when query["a"] == "q" => NodeSchedule.DueTests(dataDir, query) ?? Encoding.ASCII.GetBytes("0"),
+        "/hawkscheduleserver/sn.ashx" when query["a"] == "q" => NodeSchedule.DueTests(dataDir, query, readableCopy) ?? Encoding.ASCII.GetBytes("0"),
+        // a node's "test ran" notice (ScheduleServerResponseJob): the count of results taken, which the node checks is > 0
+        "/hawkscheduleserver/sn.ashx" when query["a"] == "s" => Encoding.ASCII.GetBytes(query["n"] ?? "1"),
         _ => null,
     };
     if (node != null)

@@ -1,11 +1,14 @@
 using MivoRia.Common.Core.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
+using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
+using MivoRia.Hawk.Common.DataObjectsEF;
+using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using Xunit;
 
 namespace BackEnd.Tests;
 
-// Issue 18 jobs: the test definition handed to agents and a result the node writes for the log server.
+// Issue 18 jobs: the test definition handed to agents, the results the node writes for the log server, a feeder job's feed file.
 public class BackEndDataObjectsTests
 {
     static T BinaryRoundTrip<T>(Action<BinaryWriter> write, Func<BinaryReader, T> read)
@@ -39,12 +42,121 @@ public class BackEndDataObjectsTests
     }
 
     [Fact]
+    public void SyntheticNodeTest_round_trips_through_protobuf_and_prints_its_monitor_content()
+    {
+        // protobuf reads through the property setters, which hold these four to their limits (a zero becomes the default)
+        var test = new SyntheticNodeTest { Url = "http://127.0.0.1:8080/index.html", MonitorTypeId = 8, MaxDownloadBytes = 5000000,
+            Width = 1024, Height = 768, FtpTestUploadFileSize = 102400, ApiPostUrlRealTimeNumOfAttemptsBeforeAlert = 3, TestName = "home page" };
+
+        byte[] bytes = SyntheticNodeTest.ConvertToByteArray(new List<SyntheticNodeTest> { test }, BinarySerializationFormat.ProtoBuf);
+        var read = ProtoBufSerializer.Deserialize<List<SyntheticNodeTest>>(new MemoryStream(bytes));
+        Assert.Single(read);
+        Assert.Equal(test.Url, read[0].Url);
+        Assert.True(test.Equals(read[0]));
+
+        string html = read[0].GetMonitorContent(MivoRia.Common.Interfaces.Core.MonitorFormat.Html);
+        Assert.Contains("127.0.0.1:8080", html);
+        Assert.Contains("home page", html);
+        Assert.Contains("1024 x 768", html);
+    }
+
+    [Fact]
     public void Ping_results_round_trip_as_the_node_writes_them()
     {
-        var results = new Results { MonitorTypeValue = MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableMonitorType.SyntheticNodePing, ResultsData = new SyntheticNodePingTestResultsData() };
+        var results = new Results { MonitorTypeValue = AvailableMonitorType.SyntheticNodePing, ResultsData = new SyntheticNodePingTestResultsData() };
 
         var read = BinaryRoundTrip(results.Write, r => { var x = new Results(); x.Read(r); return x; });
         Assert.IsType<SyntheticNodePingTestResultsData>(read.ResultsData);
         Assert.True(read.Equals(results));
+    }
+
+    // As 009's NonBrowserMonitorJob/SingleObjectWinHttpJob fill results and LogServerResponseJob posts them:
+    // one result as Results.ConvertToByteArray, several as BinaryFileUtility.ConvertToByteArray (count + each); the log server reads them back.
+    static SyntheticNodeTest NodeTest(string url) => new SyntheticNodeTest { TestId = 42, DivisionId = 7, Url = url };
+    static readonly DateTime Start = new DateTime(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+
+    [Fact]
+    public void Ssl_result_posted_alone_reads_back_on_the_log_server()
+    {
+        var test = NodeTest("https://127.0.0.1:8443/");
+        var data = new SyntheticNodeSslTestResultsData(true)
+        {
+            Ssl = new SslData { Port = 8443, Issuer = "CN=MivoRia Test CA", Subject = "CN=127.0.0.1", CertificateVersionNumber = 3, SerialNumber = new byte[] { 1, 2, 3 },
+                SignatureAlgorithm = "sha256RSA", ValidFrom = new DateTime(2025, 1, 1), ValidTo = new DateTime(2027, 1, 1), IsValid = true, DnsTimeMSec = 1, ConnectTimeMSec = 2, KeyExchangeTimeMSec = 5 }
+        };
+        data.AssignSyntheticNodeTestMembers(test, true, Start);
+        var results = new Results(test, Start, AvailableMonitorType.TestTypeSsl, data);
+
+        var read = BinaryFileUtility.ConvertFromByteArray<Results>(results.ConvertToByteArray());
+        var ssl = Assert.IsType<SyntheticNodeSslTestResultsData>(read.ResultsData).Ssl;
+        Assert.Equal(42, read.TestId);
+        Assert.Equal("CN=MivoRia Test CA", ssl.Issuer);
+        Assert.Equal(new byte[] { 1, 2, 3 }, ssl.SerialNumber);
+        Assert.Equal(new DateTime(2027, 1, 1), ssl.ValidTo);
+        Assert.True(read.Equals(results));
+    }
+
+    [Fact]
+    public void Http_waterfall_results_posted_together_read_back_on_the_log_server()
+    {
+        var list = new List<Results>();
+        foreach (int code in new[] { 200, 404 })
+        {
+            var test = NodeTest($"http://127.0.0.1:8080/{code}");
+            var data = new SyntheticNodeSingleObjectTestResultsData(true);
+            data.AssignSyntheticNodeTestMembers(test, true, Start);
+            data.PageMetric = new SyntheticNodeWaterfallMetric(test.Url, 0) { ReturnCode = (ushort)code, DnsTimeMSec = 3, ConnectTimeMSec = 4, WaitTimeMSec = 20, ReceiveTimeMSec = 6, ContentBytes = 1500 };
+            list.Add(new Results(test, Start, AvailableMonitorType.Synthetic, data));
+        }
+
+        var read = BinaryFileUtility.ConvertFromByteArrayToList<Results>(BinaryFileUtility.ConvertToByteArray(list, 8192));
+        Assert.Equal(2, read.Count);
+        var metric = Assert.IsType<SyntheticNodeSingleObjectTestResultsData>(read[1].ResultsData).PageMetric;
+        Assert.Equal("http://127.0.0.1:8080/404", metric.Name);
+        Assert.Equal(404, metric.ReturnCode);
+        Assert.Equal(20, metric.WaitTimeMSec);
+        Assert.True(read[0].Equals(list[0]) && read[1].Equals(list[1]));
+    }
+}
+
+// A feeder job writes its dictionary from HawkDataContextFake, whose tables a test assigns (a list standing in for the table).
+public class FeederJobTests
+{
+    sealed class ListDbSet<T> : Microsoft.EntityFrameworkCore.DbSet<T>, IQueryable<T> where T : class
+    {
+        readonly IQueryable<T> _rows;
+        public ListDbSet(params T[] rows) => _rows = rows.AsQueryable();
+        public override Microsoft.EntityFrameworkCore.Metadata.IEntityType EntityType => null;
+        Type IQueryable.ElementType => _rows.ElementType;
+        System.Linq.Expressions.Expression IQueryable.Expression => _rows.Expression;
+        IQueryProvider IQueryable.Provider => _rows.Provider;
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => _rows.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => _rows.GetEnumerator();
+    }
+
+    [Fact]
+    public void Product_feeder_loads_active_products_and_writes_its_feed_file()
+    {
+        var context = FeederGenericJobUtility.InitializeContextForFeederTestingEF();
+        // the EF fake's tables stay null until assigned: give every one an empty list
+        foreach (var p in typeof(HawkDataContextFake).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(Microsoft.EntityFrameworkCore.DbSet<>)))
+            p.SetValue(context, Activator.CreateInstance(typeof(ListDbSet<>).MakeGenericType(p.PropertyType.GetGenericArguments()), new object[] { Array.CreateInstance(p.PropertyType.GetGenericArguments()[0], 0) }));
+        context.Product = new ListDbSet<Product>(
+            new Product { Id = 5, DivisionId = 7, Name = "web shop", StatusTypeId = 0, ChangeDate = DateTime.UtcNow },
+            new Product { Id = 6, DivisionId = 7, Name = "retired", StatusTypeId = 1, ChangeDate = DateTime.UtcNow });
+
+        FeederProductJob.AddParameters(new MivoRia.Common.Core.Configuration.ConfigParameterContainer(), false); // the writer's settings, as the feeder registers them
+        var job = FeederProductJob.Instance;
+        job.DirectoryName = Directory.CreateTempSubdirectory("backend-feeder").FullName;
+        job.RunOnlyOnce = true;
+        job.RunAsync().Wait(); // one pass of the job's loop: initialize, full write, terminate
+
+        Assert.Equal(1, job.Count); // the full feed takes the active product only (StatusTypeId 0)
+        var header = new MivoRia.Common.Server.Feeder.DeltaFullFeederFileHeader();
+        var feed = new List<FeederProduct>();
+        BinaryFile.Deserialize(job.DirectoryOutputFileName, header, feed, true, null);
+        Assert.True(header.IsFullFeed);
+        Assert.Equal("web shop", Assert.Single(feed).Name);
+        Assert.True(feed[0].IsActive); // the schedule server hands out only tests of active products
     }
 }

@@ -52,7 +52,7 @@ public class ChromeTests
     {
         var files = new Dictionary<string, (string type, string body)>
         {
-            ["/"] = ("text/html", "<html><head><link rel=\"stylesheet\" href=\"a.css\"><script src=\"b.js\"></script></head><body><img src=\"c.svg\">hello</body></html>"),
+            ["/"] = ("text/html", "<html><head><link rel=\"icon\" href=\"data:,\"><link rel=\"stylesheet\" href=\"a.css\"><script src=\"b.js\"></script></head><body><img src=\"c.svg\">hello</body></html>"),
             ["/a.css"] = ("text/css", "body { color: red; }"),
             ["/b.js"] = ("application/javascript", "var x = 1;"),
             ["/c.svg"] = ("image/svg+xml", "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"1\" height=\"1\"/>"),

@@ -26,7 +26,12 @@ public sealed class NodeRun : IDisposable
     private readonly HttpListener _httpPeer = new();
     private readonly TcpListener _tcpPeer;
 
-    public NodeRun(bool startStandIn = true, int? monitorPort = null)
+    /// <summary>The CommEng gateway's HTTP port (0: no CommEng).</summary>
+    public int CommEngPort { get; }
+
+    /// <param name="config">settings written into the node's HawkSyntheticNodeService.dll.config (those its code reads from the file only)</param>
+    /// <param name="nodeArgs">more settings of the node's command line; "{tmp}" stands for the run's folder</param>
+    public NodeRun(bool startStandIn = true, int? monitorPort = null, bool viaCommEng = false, Dictionary<string, string>? config = null, params string[] nodeArgs)
     {
         MonitorPort = monitorPort ?? FreePort();
         Directory.CreateDirectory(Data);
@@ -46,6 +51,7 @@ public sealed class NodeRun : IDisposable
             while (_httpPeer.IsListening)
             {
                 var context = await _httpPeer.GetContextAsync();
+                context.Response.ContentType = "text/html";
                 context.Response.OutputStream.Write("<html><body>hawk node peer</body></html>"u8);
                 context.Response.Close();
             }
@@ -56,13 +62,58 @@ public sealed class NodeRun : IDisposable
 
         if (startStandIn)
             StartStandIn();
+        Dictionary<string, string>? gateway = null;
+        if (viaCommEng)
+        {
+            CommEngPort = FreePort();
+            StartCommEng();
+            // read from the environment, the config file or the registry only
+            gateway = new() { ["CommonGatewayServerBaseUrl"] = $"http://127.0.0.1:{CommEngPort}" };
+        }
 
         var dir = Path.Combine(Tmp, "bin");
         CopyDirectory(BinDir("099_MivoRiaHawkSyntheticService"), dir);
+        var configFile = Path.Combine(dir, "HawkSyntheticNodeService.dll.config");
+        File.WriteAllText(configFile, File.ReadAllText(configFile).Replace("</appSettings>",
+            string.Concat((config ?? new()).Select(kv => $"<add key=\"{kv.Key}\" value=\"{kv.Value}\" />")) + "</appSettings>"));
+        // the newer test types (port TCP) run through the monitor plug-ins, loaded from <its folder>/Plugins
+        Directory.CreateSymbolicLink(Path.Combine(dir, "Plugins"), Path.Combine(RepoRoot, "bin", "Plugins"));
         var server = $"http://127.0.0.1:{StandInPort}";
-        _node = Start(Path.Combine(dir, "HawkSyntheticNodeService.dll"), "-c", $"-RootDirectory={Path.Combine(Tmp, "node")}",
+        _node = Start(Path.Combine(dir, "HawkSyntheticNodeService.dll"), gateway, ["-c", $"-RootDirectory={Path.Combine(Tmp, "node")}",
             $"-WebMonitorServicePort={MonitorPort}", $"-ScheduleServerUrl={server}/hawkscheduleserver/sn.ashx",
-            $"-LogServerUrl={server}/hawklogserver/sn.ashx", $"-CaptureServerUrl={server}/hawkcaptureserver/up.ashx");
+            $"-LogServerUrl={server}/hawklogserver/sn.ashx", $"-CaptureServerUrl={server}/hawkcaptureserver/up.ashx", .. nodeArgs.Select(a => a.Replace("{tmp}", Tmp))]);
+    }
+
+    /// <summary>
+    /// CommEng (095) as tests/CommEng.Tests starts it, its core servers the stand-in, its forwarder on plain
+    /// HTTP at 127.0.0.1:CommEngPort, its control socket in the run's folder.
+    /// </summary>
+    private void StartCommEng()
+    {
+        var dir = Path.Combine(Tmp, "commeng");
+        CopyDirectory(BinDir("095_MivoRiaAgentServicesCommEngInter"), dir);
+        var configFile = Path.Combine(dir, "CommEng.config.json");
+        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(configFile))!;
+        config["modules"]!.AsArray().Add(new System.Text.Json.Nodes.JsonObject
+        {
+            ["type"] = "MivoRia.Agent.Foundation.IPC.Internal.IpcAutoModule, MivoRia.Agent.Foundation.IPC",
+            ["parameters"] = new System.Text.Json.Nodes.JsonObject { ["endpointName"] = Path.Combine(Tmp, "commeng-ctl.sock") },
+        });
+        File.WriteAllText(configFile, config.ToJsonString());
+        var env = new Dictionary<string, string>
+        {
+            ["SocketTransport_EndpointPathPrefix"] = Tmp + "/",
+            ["KestrelWebHost_HttpsListenPort"] = "0",
+            ["KestrelWebHost_HttpListenPort"] = CommEngPort.ToString(),
+            ["KestrelWebHost_ListenLocalHostOnly"] = "true",
+            ["ApplicationDirectories_ServiceDataDirectory"] = Path.Combine(Tmp, "commeng-var"),
+        };
+        foreach (var family in new[] { "Schedule", "Log", "Capture", "DataCenterCapture" })
+        {
+            env[$"CoreServersLists_{family}ServersList"] = $"http://127.0.0.1:{StandInPort}";
+            env[$"CoreServersLists_Current{family}Server"] = $"http://127.0.0.1:{StandInPort}";
+        }
+        Start(Path.Combine(dir, "CommEng.dll"), env);
     }
 
     public string Output { get { lock (_output) return _output.ToString(); } }
@@ -76,8 +127,13 @@ public sealed class NodeRun : IDisposable
 
     public bool NodeExited => _node.HasExited;
 
+    /// <summary>The node's own log files (under RootDirectory/log; the node lower-cases its data paths).</summary>
+    public string NodeLog => Directory.Exists(Path.Combine(Tmp.ToLowerInvariant(), "node", "log"))
+        ? string.Concat(Directory.GetFiles(Path.Combine(Tmp.ToLowerInvariant(), "node", "log"), "*.log").Select(f => { using var r = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)); return r.ReadToEnd(); }))
+        : "";
+
     public void StartStandIn() =>
-        _ = Start(Path.Combine(BinDir("stubs/CoreServers"), "CoreServers.dll"), StandInPort.ToString(), Data, Store);
+        _ = Start(Path.Combine(BinDir("stubs/CoreServers"), "CoreServers.dll"), null, StandInPort.ToString(), Data, Store);
 
     public string MonitorPage(string name)
     {
@@ -85,12 +141,20 @@ public sealed class NodeRun : IDisposable
         return client.GetStringAsync($"http://127.0.0.1:{MonitorPort}/monitorservice/web/query?name={name}&parameters=").Result;
     }
 
+    public static string RepoRoot
+    {
+        get
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "MivoRia.sln"))) dir = dir.Parent;
+            return dir!.FullName;
+        }
+    }
+
     public static string BinDir(string projectFolder)
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "MivoRia.sln"))) dir = dir.Parent;
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
-        return Path.Combine(dir!.FullName, projectFolder, "bin", configuration, "net10.0");
+        return Path.Combine(RepoRoot, projectFolder, "bin", configuration, "net10.0");
     }
 
     public static bool WaitFor(Func<bool> condition, int seconds = 90)
@@ -113,11 +177,12 @@ public sealed class NodeRun : IDisposable
         return port;
     }
 
-    private Process Start(string dll, params string[] args)
+    private Process Start(string dll, Dictionary<string, string>? env, params string[] args)
     {
         var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetDirectoryName(dll)! };
         psi.ArgumentList.Add(dll);
         foreach (var a in args) psi.ArgumentList.Add(a);
+        foreach (var kv in env ?? new()) psi.Environment[kv.Key] = kv.Value;
         var p = new Process { StartInfo = psi };
         p.OutputDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
         p.ErrorDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
@@ -142,6 +207,7 @@ public sealed class NodeRun : IDisposable
         foreach (var p in _processes) { if (!p.HasExited) p.Kill(true); p.Dispose(); }
         _httpPeer.Close();
         _tcpPeer.Stop();
-        try { Directory.Delete(Tmp, true); } catch (IOException) { }
+        foreach (var dir in new[] { Tmp, Tmp.ToLowerInvariant() })
+            try { Directory.Delete(dir, true); } catch (IOException) { }
     }
 }

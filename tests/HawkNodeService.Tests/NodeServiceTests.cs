@@ -17,8 +17,52 @@ public class NodeServiceTests
         Assert.True(NodeRun.WaitFor(() => new[] { "test=101", "test=102", "test=103" }.All(run.StoredResults.Contains), 120),
             run.Output + run.RequestsLog + run.StoredResults);
         // the ping (102) is posted, but measured by the traceroute helper exe (PingUtility), not built here: its error is not asserted
-        foreach (var line in run.StoredResults.Split('\n', StringSplitOptions.RemoveEmptyEntries).Where(l => !l.StartsWith("test=102")))
+        var lines = run.StoredResults.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        foreach (var line in lines.Where(l => !l.StartsWith("test=102")))
             Assert.Matches(@"error=0 total-ms=\d+", line);
+        // the measured values: the page's status, bytes and content type; the port's host and times
+        Assert.Contains(" 200 ", lines.First(l => l.StartsWith("test=101")));
+        Assert.Contains("text/html", lines.First(l => l.StartsWith("test=101")));
+        Assert.Matches($@"Span \(msec\) 127\.0\.0\.1:{run.TcpPeerPort} \d+", lines.First(l => l.StartsWith("test=103")));
+    }
+
+    [Fact]
+    public void WithCommEngAsGateway_WaitsForItsStatus_AndSendsTheCoreServerTrafficThroughIt()
+    {
+        using var run = new NodeRun(viaCommEng: true);
+        Assert.True(NodeRun.WaitFor(() => run.NodeLog.Contains("CommEng startup confirmed")), run.Output);
+        // the core-server URLs now point at CommEng, which forwards to the stand-in: the test requests and results arrive there
+        Assert.True(NodeRun.WaitFor(() => run.NodeLog.Contains($"rewritten to 'http://127.0.0.1:{run.CommEngPort}/hawkscheduleserver/sn.ashx'")), run.NodeLog);
+        Assert.True(NodeRun.WaitFor(() => run.RequestsLog.Contains("/hawkscheduleserver/sn.ashx?a=q") && run.StoredResults.Contains("test=101"), 120),
+            run.Output + run.RequestsLog);
+    }
+
+    [Fact]
+    public void FreeStandingHarmony_ATestPushedOnTheLegacySocket_RunsAndItsResultIsPosted()
+    {
+        using var run = new NodeRun(config: new() { ["FreeStandingHarmonyEnabled"] = "1" }, nodeArgs: "-LegacySocket_EndpointPathPrefix={tmp}/");
+        var socket = Path.Combine(run.Tmp, "directlegacytest.sock");
+        Assert.True(NodeRun.WaitFor(() => File.Exists(socket) && run.NodeLog.Contains("Starting Harmony test listener")), run.Output);
+        // a test as TestEng hands it on (WfDispatchLegacyMonoTest): the schedule server's binary test list, with the
+        // test's key and expected runtime (the stand-in's readable copy of its answer)
+        using var client = new HttpClient();
+        var payload = client.GetByteArrayAsync($"http://127.0.0.1:{run.StandInPort}/hawkscheduleserver/sn.ashx?a=q&mgd=1-1").Result;
+        var due = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Directory.GetFiles(run.Store, "*-hawkscheduleserver-sn.txt").Single()),
+            @"test=101 key=(\S+) expected-runtime=(\S+)");
+        var message = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(new
+        {
+            ExpectedRuntime = due.Groups[2].Value, MessageTimeStamp = DateTime.UtcNow.ToString("o"), MonitorSetId = 1,
+            Payload = payload, TestId = due.Groups[1].Value, WorkFlowId = "wf-1",
+        });
+        using (var sender = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.Unix, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Unspecified))
+        {
+            sender.Connect(new System.Net.Sockets.UnixDomainSocketEndPoint(socket));
+            sender.Send(message);
+        }
+        Assert.True(NodeRun.WaitFor(() => run.StoredResults.Contains("test=101"), 60), run.NodeLog + run.RequestsLog);
+        Assert.Matches(@"test=101 \S+ error=0 total-ms=\d+", run.StoredResults);
+        // in this mode the node itself asks the schedule server for no tests (its requests carry "&f=<format>")
+        Assert.DoesNotContain(run.RequestsLog.Split('\n'), l => l.Contains("sn.ashx?a=q") && l.Contains("&f="));
     }
 
     [Fact]

@@ -7,7 +7,6 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using MivoRia.Common.Interfaces.Core;
-using Mono.Posix;
 using MivoRia.Hawk.Synthetic.Library.Policies;
 
 namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
@@ -154,7 +153,8 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
             {
                 using (var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.IP))
                 {
-                    var endpoint = new UnixEndPoint(completeEndPoint);
+                    // .NET's own Unix endpoint: Mono.Posix's UnixEndPoint throws on accepting a client whose socket has no file name
+                    var endpoint = new UnixDomainSocketEndPoint(completeEndPoint);
 
                     // On cancellation the listening socket is shut down so the pending AcceptAsync
                     // stops waiting; the log line is written whether or not the socket was

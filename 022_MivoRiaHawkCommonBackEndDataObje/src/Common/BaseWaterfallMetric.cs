@@ -344,7 +344,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 
             // Load time is not compared, so two metrics that differ only in load time are equal at
             // this level.
-            var lReturnValue = base.Equals(other) && _startTimeMSec.Equals(other._startTimeMSec) && UrlCompact.Equals(_urlCompact, other._urlCompact);
+            var lReturnValue = base.Equals(other) && _startTimeMSec.Equals(other._startTimeMSec) && ObjectUtility.Equals(_urlCompact, other._urlCompact); // by value (UrlCompact has no Equals(object)), as 084 compares it
 
             return lReturnValue;
         }

@@ -30,7 +30,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             Id = row.Id;
             DivisionId = row.DivisionId;
             Name = row.Name;
-            IsActive = row.StatusTypeId == (byte)AvailableStatusType.Live;
+            IsActive = row.StatusTypeId == 0; // active is 0: the rows FeederProductJob's full feed selects (the schedule server runs only active products)
             ChangeDate = row.ChangeDate;
             TestScheduleId = row.TestScheduleId ?? 0;
             MaintenanceScheduleId = row.MaintenanceScheduleId ?? 0;

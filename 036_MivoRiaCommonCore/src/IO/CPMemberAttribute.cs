@@ -20,7 +20,7 @@ namespace MivoRia.Common.Core.IO {
             ProtoBuf = 4,
             DoNotSpecify = 0, // no usage given: every format
             ByteKey = MsgPack, // spelling used by callers
-            J0 = Json, J1 = Json, Proto = ProtoBuf, ReadWrite = DoNotSpecify, // spellings used by the back-end data objects
+            J0 = ProtoBuf, J1 = Json, Proto = ProtoBuf, ReadWrite = DoNotSpecify, // spellings used by the back-end data objects (022 marks its protobuf-only twin J0, where 084 says ProtoBuf)
         }
 
         /// <summary>

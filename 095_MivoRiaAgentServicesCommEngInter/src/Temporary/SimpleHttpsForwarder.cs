@@ -33,6 +33,13 @@ namespace MivoRia.Agent.Services.CommEng.Internal.Temporary
 
         public async Task FilterAndForwardRequestsAsync(HttpContext context)
         {
+            // the legacy Hawk node (099 WaitForCommEngStartup) polls "{gateway}/status" before it sends its core-server traffic here
+            if (context.Request.Path.Equals("/status", StringComparison.OrdinalIgnoreCase))
+            {
+                await context.Response.WriteAsync("OK");
+                return;
+            }
+
             var serverBaseUrl = FindServer(context.Request.Path);
             if (serverBaseUrl == null)
             {
