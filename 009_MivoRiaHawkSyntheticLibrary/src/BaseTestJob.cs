@@ -1,3 +1,4 @@
+using System.Threading;
 using MivoRia.Common.Core.Log;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
@@ -35,6 +36,23 @@ namespace MivoRia.Hawk.Synthetic.Library
         protected virtual bool CheckAlerts(Logger log)
         {
             return SyntheticNodeCheckUtility.CheckAlerts(_results, _test, log);
+        }
+
+        private static int _activeJobs;
+
+        /// <summary>
+        /// As the single-object and non-browser jobs: in test mode the last test job to finish
+        /// signals the tester that the queue is empty.
+        /// </summary>
+        public override bool DoWork()
+        {
+            Interlocked.Increment(ref _activeJobs);
+            bool result = base.DoWork();
+            if (0 == Interlocked.Decrement(ref _activeJobs) && IsInTestMode)
+            {
+                SetEventTestModeQueueEmpty();
+            }
+            return result;
         }
 
         protected override void Initialize()

@@ -161,9 +161,9 @@ namespace MivoRia.Hawk.Synthetic.Library
                 SetServer(stats, response.NameServer);
                 stats.CountBytes = response.MessageSize;
                 stats.ReturnCode = (AvailableDnsTraceRCode)(int)response.Header.ResponseCode;
-                AddRecords(group.ResponseData.ListAnswers, response.Answers);
-                AddRecords(group.ResponseData.ListAuthorities, response.Authorities);
-                AddRecords(group.ResponseData.ListAdditionals, response.Additionals);
+                group.ResponseData.ListAnswers = AddRecords(group.ResponseData.ListAnswers, response.Answers);
+                group.ResponseData.ListAuthorities = AddRecords(group.ResponseData.ListAuthorities, response.Authorities);
+                group.ResponseData.ListAdditionals = AddRecords(group.ResponseData.ListAdditionals, response.Additionals);
                 group.CreateItemsFromResponseData(MonitorNetworkData.IsIPv6Enabled);
                 stats.HasItems = group.CountItems > 0;
                 dnsTraceData.ErrorCode = GetErrorCode(response);
@@ -355,11 +355,13 @@ namespace MivoRia.Hawk.Synthetic.Library
             }
         }
 
-        private static void AddRecords(List<DnsTraceResponseRecordAnswer> list, IEnumerable<DnsResourceRecord> records)
+        /// <summary>Adds the records to list, made when null; an empty result stays null, as the data objects read it back.</summary>
+        private static List<DnsTraceResponseRecordAnswer> AddRecords(List<DnsTraceResponseRecordAnswer> list, IEnumerable<DnsResourceRecord> records)
         {
-            foreach (DnsResourceRecord record in records)
+            // The EDNS OPT pseudo-record is no answer data
+            foreach (DnsResourceRecord record in records.Where(r => r.RecordType != ResourceRecordType.OPT))
             {
-                list.Add(new DnsTraceResponseRecordAnswer
+                (list ??= new List<DnsTraceResponseRecordAnswer>()).Add(new DnsTraceResponseRecordAnswer
                 {
                     Name = DnsTraceData.FilterTrailingDot(record.DomainName.Value),
                     DnsType = (AvailableDnsTraceType)(int)record.RecordType,
@@ -368,6 +370,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                     Info = GetInfo(record),
                 });
             }
+            return list;
         }
 
         /// <summary>The record data: address, target name (trailing dot removed) or text.</summary>

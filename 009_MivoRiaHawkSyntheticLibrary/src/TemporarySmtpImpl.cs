@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using MivoRia.Agent.Monitor.Domain.Entities;
+using MivoRia.Agent.Monitor.Sdk.Interfaces;
 using MivoRia.Common.Core.Log;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
@@ -16,7 +17,7 @@ namespace MivoRia.Hawk.Synthetic.Library
     public static class TemporarySmtpImpl
     {
         private static readonly Lazy<SmtpDataMetricConverter> MetricConverter =
-            new Lazy<SmtpDataMetricConverter>(() => new SmtpDataMetricConverter(new TimeFrameResolver()));
+            new Lazy<SmtpDataMetricConverter>(() => new SmtpDataMetricConverter(new PlugInTimeFrameResolver()));
 
         public static SmtpData RunSmtp(Logger log, SyntheticNodeTest test)
         {
@@ -73,6 +74,15 @@ namespace MivoRia.Hawk.Synthetic.Library
             bool isSecure = scheme.EndsWith("s", StringComparison.OrdinalIgnoreCase);
 
             return new Uri((isSecure ? "cp-smtps://" : "cp-smtp://") + rest);
+        }
+
+        /// <summary>
+        /// The plug-in's time frames come from the container's timing provider, as the MQTT and
+        /// NTP paths read them.
+        /// </summary>
+        private class PlugInTimeFrameResolver : TimeFrameResolver
+        {
+            protected override ITimingProvider _TimeConversionProvider => TemporaryManualContainerSingleton.Instance.TimingProvider;
         }
 
         private class SmtpTestMonitorCapabilities : TestMonitorCapabilities

@@ -235,7 +235,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SmtpMonitor = 192,
         Ssl = 193,
         StreamingTest = 194,
-        SummaryWebGet = 195,
+        SummaryWebGet = SyntheticNodeApiRealTimeSummary,
         SynthMqtt = 196,
         SyntheticCyberTeam = 197,
         SyntheticDNS = 198,

@@ -61,9 +61,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         // members the BackEndDataObjects code (022/084) uses
         ERROR_SYNTH_LOADBALANCING = 11051,
         Error_Probe_Failure = 11052,
-        None = 11053,
+        None = Success,
         PingErrorUnknown = 11054,
-        Timeout = 11055,
+        Timeout = TimedOut,
         // names used by the Hawk synthetic library (009)
         DestinationHostUnreachableTemporary = DestinationHostUnreachable, FailedOtherReason = PingErrorUnknown,
         HostNameInvalid = ResolveFailure, HostNameTooLong = MissingHost, InvalidUrl = MissingHost,

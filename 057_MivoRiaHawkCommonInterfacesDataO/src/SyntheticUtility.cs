@@ -1186,7 +1186,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
                 {
                     // The real time summary type is never chosen. RealUser is chosen only when
                     // allowGlimpse is set.
-                    if (monitor == AvailableMonitorType.SyntheticNodeApiRealTimeSummary || (monitor == AvailableMonitorType.RealUser && !allowGlimpse))
+                    // Only the monitor types that own a bit (0..BgpPeerStatus); the other names of the enum would wrap onto their bits.
+                    if (monitor < 0 || monitor > AvailableMonitorType.BgpPeerStatus || monitor == AvailableMonitorType.SyntheticNodeApiRealTimeSummary || (monitor == AvailableMonitorType.RealUser && !allowGlimpse))
                     {
                         continue;
                     }
