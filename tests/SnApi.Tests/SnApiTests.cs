@@ -44,7 +44,29 @@ public class SnApiTests : IClassFixture<SnApiHost>
         page.Start();
         var served = page.GetContextAsync().ContinueWith(t => { using var w = new StreamWriter(t.Result.Response.OutputStream); w.Write("local page"); });
 
-        var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", token, $"{{\"testType\":\"sno\",\"testUrl\":\"{pageUrl}\"}}");
+        var summary = await RunAsyncTest(token, $"{{\"testType\":\"sno\",\"testUrl\":\"{pageUrl}\"}}");
+        Assert.True(served.IsCompletedSuccessfully, _api.Output.ToString());
+        // snsvctest's real-time summary (api_rt_fmt=Json) of the single-object fetch, as it POSTed it to -api_url
+        Assert.Equal(2, (int)summary["TestDetail"]!["MonitorTypeId"]!);
+        Assert.Equal(pageUrl.TrimEnd('/'), (string?)summary["Summary"]!["Request"]);
+        Assert.Equal(0, (int)summary["Summary"]!["Raw"]!["ErrorCode"]!);
+        Assert.Equal(1, (int)summary["Summary"]!["Counters"]!["Requests"]!);
+    }
+
+    [Fact]
+    public async Task AsyncPingTest_RunsSnsvctestsPing_AndGetTestReturnsItsSummary()
+    {
+        SnApiHost.InstallTraceRouteUdp();
+        var summary = await RunAsyncTest(await _api.TokenAsync(), "{\"testType\":\"ping\",\"testUrl\":\"http://127.0.0.1\"}");
+
+        Assert.Equal(8, (int)summary["TestDetail"]!["MonitorTypeId"]!);
+        Assert.Equal(0, (int)summary["Summary"]!["Raw"]!["ErrorCode"]!);
+    }
+
+    /// <summary>POST /tests/async, then GET /tests/{id} until it is no longer 202; the summary snsvctest posted back.</summary>
+    async Task<JsonNode> RunAsyncTest(string token, string request)
+    {
+        var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", token, request);
         string id = (string)started!["results"]!["testExecutionId"]!;
 
         JsonNode? body = null;
@@ -53,13 +75,7 @@ public class SnApiTests : IClassFixture<SnApiHost>
             await Task.Delay(100);
             body = (await _api.SendAsync(HttpMethod.Get, "tests/" + id, token)).Body;
         }
-        Assert.True(served.IsCompletedSuccessfully, _api.Output.ToString());
-        // snsvctest's real-time summary (api_rt_fmt=Json) of the single-object fetch, as it POSTed it to -api_url
-        var summary = JsonNode.Parse((string)body!["results"]!["dictionary"]![0]!)!;
-        Assert.Equal(2, (int)summary["TestDetail"]!["MonitorTypeId"]!);
-        Assert.Equal(pageUrl.TrimEnd('/'), (string?)summary["Summary"]!["Request"]);
-        Assert.Equal(0, (int)summary["Summary"]!["Raw"]!["ErrorCode"]!);
-        Assert.Equal(1, (int)summary["Summary"]!["Counters"]!["Requests"]!);
+        return JsonNode.Parse((string)body!["results"]!["dictionary"]![0]!)!;
     }
 
     [Fact]
