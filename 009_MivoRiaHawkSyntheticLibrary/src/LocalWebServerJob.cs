@@ -43,7 +43,8 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         private LocalWebServerJob()
         {
-            _rootDirectory = new DirectoryInfo(CommonConfiguration.ApplicationDirectory).FullName;
+            // the program's own folder when the configured application directory does not exist (null)
+            _rootDirectory = new DirectoryInfo(CommonConfiguration.ApplicationDirectory ?? AppContext.BaseDirectory).FullName;
 
             _timeIntervalMetricJob = TimeIntervalMetricJob.Instance;
         }

@@ -4,14 +4,16 @@
 // <data-dir>/node.json describes the node and its tests in readable form:
 //   { "coresPerMachine": 2,
 //     "monitorSets": [ { "group": 1, "jobsPerCore": 2,
-//                        "monitorTypes": [ "SyntheticNodeSingleObject", "SyntheticNodePing", "SyntheticNodePortTcp" ] } ],
+//                        "monitorTypes": [ "SyntheticNodeSingleObject", "SyntheticNodePing", "SyntheticNodePortTcp" ] },
+//                      { "group": 2, "jobsPerCore": 1, "heavy": true, "monitorTypes": [ "SyntheticNodeBrowserChrome" ] } ],
 //     "tests": [ { "id": 101, "group": 1, "monitorType": "SyntheticNodePing", "url": "127.0.0.1", "everySec": 60 } ] }
-// (monitor types are AvailableMonitorType names). From it the stand-in answers
+// (monitor types are AvailableMonitorType names; a "heavy" set is the node's browser monitor set). From it the stand-in answers
 //   /hawkscheduleserver/sncfg.ashx   the node configuration (SyntheticNodeConfigurationData, JSON array form),
 //                                    an on-prem ("Enterprise") node with these monitor sets;
 //   /hawkscheduleserver/sn.ashx?a=q  the tests that are due (each test every everySec seconds), as the binary
 //                                    array of SyntheticNodeTest byte dictionaries, at most as many per monitor
-//                                    group as the request's "mgd" asks; "0" when none is due; a readable
+//                                    group as the request's "mgd" asks (without "mgd": of monitor type "m", at
+//                                    most "n", as a browser scheduler asks); "0" when none is due; a readable
 //                                    copy (test, key, expected runtime) as <n>-hawkscheduleserver-sn.txt;
 // and it keeps a readable copy of each results post to /hawklogserver/sn.ashx?a=l (Results, gzipped when z=1)
 // as <n>-hawklogserver-sn.txt beside the stored body: one line per result with its error code, total time
@@ -30,7 +32,7 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 
 internal static class NodeSchedule
 {
-    private sealed record MonitorSetDefinition(byte Group, byte JobsPerCore, string[] MonitorTypes);
+    private sealed record MonitorSetDefinition(byte Group, byte JobsPerCore, string[] MonitorTypes, bool Heavy = false);
     private sealed record TestDefinition(long Id, byte Group, string MonitorType, string Url, int EverySec);
     private sealed record NodeDefinition(byte CoresPerMachine, MonitorSetDefinition[] MonitorSets, TestDefinition[] Tests);
 
@@ -54,7 +56,7 @@ internal static class NodeSchedule
         if (node == null)
             return null;
         var sets = node.MonitorSets.Select(s => new FeederSyntheticMonitorSet(s.Group, s.MonitorTypes.Aggregate(0L, (flags, t) => flags | BitFlags(t)),
-            AvailableSyntheticMonitorSetFlags.None, s.JobsPerCore) { Id = s.Group, IsActive = true, Name = "group " + s.Group }).ToArray();
+            AvailableSyntheticMonitorSetFlags.None, s.JobsPerCore) { Id = s.Group, IsActive = true, IsHeavy = s.Heavy, Name = "group " + s.Group }).ToArray();
         var config = new SyntheticNodeConfigurationData(baseUrl + "/hawkscheduleserver/sn.ashx", baseUrl + "/hawklogserver/sn.ashx",
             baseUrl + "/hawkcaptureserver/up.ashx", 1, null, DateTime.UtcNow, sets, null)
         {
@@ -83,6 +85,8 @@ internal static class NodeSchedule
                 if (NextDue.TryGetValue(t.Id, out var next) && now < next)
                     continue;
                 if (hasGroups && !(maxTestsPerGroup.TryGetValue(t.Group, out var max) && 0 < max))
+                    continue;
+                if (!hasGroups && query["m"] != null && (query["m"] != ((byte)Enum.Parse<AvailableMonitorType>(t.MonitorType)).ToString() || due.Count >= int.Parse(query["n"] ?? "1")))
                     continue;
                 if (hasGroups)
                     maxTestsPerGroup[t.Group]--;

@@ -31,17 +31,22 @@ public sealed class NodeRun : IDisposable
 
     /// <param name="config">settings written into the node's HawkSyntheticNodeService.dll.config (those its code reads from the file only)</param>
     /// <param name="nodeArgs">more settings of the node's command line; "{tmp}" stands for the run's folder</param>
-    public NodeRun(bool startStandIn = true, int? monitorPort = null, bool viaCommEng = false, Dictionary<string, string>? config = null, params string[] nodeArgs)
+    /// <param name="chromeTest">the configuration also has a browser (heavy) monitor set with a Chrome test (104) of the peer's page</param>
+    public NodeRun(bool startStandIn = true, int? monitorPort = null, bool viaCommEng = false, Dictionary<string, string>? config = null, bool chromeTest = false, params string[] nodeArgs)
     {
         MonitorPort = monitorPort ?? FreePort();
         Directory.CreateDirectory(Data);
+        var chromeSet = !chromeTest ? "" : """, { "group": 2, "jobsPerCore": 1, "heavy": true, "monitorTypes": [ "SyntheticNodeBrowserChrome" ] }""";
+        var chromeTestDefinition = !chromeTest ? "" : $$""", { "id": 104, "group": 2, "monitorType": "SyntheticNodeBrowserChrome", "url": "http://127.0.0.1:{{HttpPeerPort}}/", "everySec": 60 }""";
         File.WriteAllText(Path.Combine(Data, "node.json"), $$"""
             { "coresPerMachine": 2,
               "monitorSets": [ { "group": 1, "jobsPerCore": 2,
-                                 "monitorTypes": [ "SyntheticNodeSingleObject", "SyntheticNodePing", "SyntheticNodePortTcp" ] } ],
+                                 "monitorTypes": [ "SyntheticNodeSingleObject", "SyntheticNodePing", "SyntheticNodePortTcp" ] }
+                               {{chromeSet}} ],
               "tests": [ { "id": 101, "group": 1, "monitorType": "SyntheticNodeSingleObject", "url": "http://127.0.0.1:{{HttpPeerPort}}/", "everySec": 60 },
                          { "id": 102, "group": 1, "monitorType": "SyntheticNodePing", "url": "127.0.0.1", "everySec": 60 },
-                         { "id": 103, "group": 1, "monitorType": "SyntheticNodePortTcp", "url": "127.0.0.1:{{TcpPeerPort}}", "everySec": 60 } ] }
+                         { "id": 103, "group": 1, "monitorType": "SyntheticNodePortTcp", "url": "127.0.0.1:{{TcpPeerPort}}", "everySec": 60 }
+                         {{chromeTestDefinition}} ] }
             """);
 
         _httpPeer.Prefixes.Add($"http://127.0.0.1:{HttpPeerPort}/");
@@ -51,8 +56,11 @@ public sealed class NodeRun : IDisposable
             while (_httpPeer.IsListening)
             {
                 var context = await _httpPeer.GetContextAsync();
-                context.Response.ContentType = "text/html";
-                context.Response.OutputStream.Write("<html><body>hawk node peer</body></html>"u8);
+                // the page and its one object, a style sheet (no favicon request: the icon is inline)
+                var css = context.Request.Url!.AbsolutePath == "/s.css";
+                context.Response.ContentType = css ? "text/css" : "text/html";
+                context.Response.OutputStream.Write(css ? "body { color: red; }"u8
+                    : "<html><head><link rel=\"icon\" href=\"data:,\"><link rel=\"stylesheet\" href=\"s.css\"></head><body>hawk node peer</body></html>"u8);
                 context.Response.Close();
             }
         });

@@ -66,6 +66,20 @@ public class NodeServiceTests
     }
 
     [Fact]
+    public void BrowserMonitorSet_StartsTheChromeManager_AndAScheduledChromeTestOfTheLocalPageIsPosted()
+    {
+        // apt: chromium (Debian's, at /usr/bin/chromium)
+        using var run = new NodeRun(chromeTest: true);
+        Assert.True(NodeRun.WaitFor(() => run.NodeLog.Contains("initialized SNB-CHROME jobs")), run.Output + run.NodeLog);
+        Assert.True(NodeRun.WaitFor(() => run.StoredResults.Contains("test=104"), 120), run.NodeLog + run.RequestsLog + run.StoredResults);
+        var result = run.StoredResults.Split('\n').First(l => l.StartsWith("test=104"));
+        // the page's waterfall: the page and its style sheet, each with status, bytes and content type
+        Assert.Matches(@"monitor=\S+ error=0 total-ms=\d+", result);
+        Assert.Matches($@"127\.0\.0\.1:{run.HttpPeerPort} 0 0 200 \d+ \d+ text/html", result);
+        Assert.Matches(@"s\.css \d+ 1 200 \d+ 20 text/css", result);
+    }
+
+    [Fact]
     public void MonitorPages_OnTheShippedPort_ShowTheSettingsAndTheNodeConfiguration()
     {
         using var run = new NodeRun(monitorPort: 50120);

@@ -148,6 +148,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         case AvailableMonitorType.SyntheticNodeBrowserBGPrioritized:
         case AvailableMonitorType.SyntheticNodeCurlCommand:
         case AvailableMonitorType.SyntheticNodeHAR:
+        case AvailableMonitorType.SyntheticNodeBrowserChrome: // the type the node writes for a Chrome test (BrowserResultsJob)
           resultsData = new SyntheticNodeTestResultsData();
           break;
 
