@@ -231,7 +231,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         SecureSocket = 188,
         Sftp = SyntheticNodeSftp,
         SingleObject = SyntheticNodeSingleObject, // as Emulated
-        Smtp = 191,
+        Smtp = SyntheticNodeSmtp, // the legacy TestEng code (086) reports SMTP results under this name
         SmtpMonitor = 192,
         Ssl = 193,
         StreamingTest = 194,
@@ -352,8 +352,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         NtpTime = 270,
         PingMs = 271,
         PingRange = 272,
-        Port = 273,
-        PortUdp = 274,
+        Port = SyntheticNodePortTcp, // the legacy TestEng code (086) reports TCP port results under this name
+        PortUdp = SyntheticNodePortUdp,
         PortWebSocket = 275,
         RecursiveDns = 276,
         Sap = 277,

@@ -62,7 +62,7 @@ namespace MivoRia.Agent.Services
             public static HawkFlags DnsExperience => HawkFlags.SyntheticNodeDnsExperience;
             public static HawkFlags DnsDirect => HawkFlags.SyntheticNodeDnsDirect;
             public static HawkFlags Dns => HawkFlags.SyntheticNodeDnsDirect;
-            public static HawkFlags RecursiveDns => HawkFlags.SyntheticNodeDnsDirect;
+            public static HawkFlags RecursiveDns => HawkFlags.SyntheticNodeDnsExperience;
             public static HawkFlags RumTest => HawkFlags.RealUser;
 
             public static HawkFlags Url => (HawkFlags)(1L << 44);

@@ -734,7 +734,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
                     ?? StepResultsToSyntheticNodeTestResultsDataHelper.ResolveSyntheticNodeTestFromTestInfo(testInfo);
 
                 //since port monitor uses transport monitor as it's backend
-                legacyBaseResults = ResolveTransport(stepResults);
+                // (the port plug-in here writes cp-tcp.* metrics, which ResolvePort reads)
+                legacyBaseResults = stepResults.Metrics.Any(m => m.MetricData.ContainsKey("cp-tcp.results.metrics.recv-size"))
+                    ? ResolvePort(stepResults) : ResolveTransport(stepResults);
 
                 portTcpData = legacyBaseResults as SyntheticNodePortTcpTestResultsData;
 

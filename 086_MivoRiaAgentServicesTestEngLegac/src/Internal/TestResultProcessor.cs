@@ -789,7 +789,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 
             // Dictionary-style Add here will throw if the same envelope is processed twice with
             // these keys already present.
-            testEnvelopeMutable.ContextSettings.Add(MonitorTypeContextKey, monitorType.ToString());
+            // read back (WfDispatchTestMonitorStats) as the agent's AvailableMonitorType, whose ids are the Hawk ones
+            testEnvelopeMutable.ContextSettings.Add(MonitorTypeContextKey, ((MivoRia.Agent.Domain.Entities.Hawk.Enumerations.AvailableMonitorType)(int)monitorType).ToString());
             testEnvelopeMutable.ContextSettings.Add(TestTimeContextKey, syntheticResults.TotalTimeMSecTransaction.ToString());
             testEnvelopeMutable.ContextSettings.Add(HasFailureContextKey, syntheticResults.HasError.ToString());
             testEnvelopeMutable.ContextSettings.Add(HasPageFailureContextKey, isMultiStep ? results.SyntheticNodeSingleObjectTestResults.HasErrorPage.ToString() : bool.FalseString);

@@ -19,7 +19,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities
                 return false;
             }
             object value1;
-            if (dict.TryGetValue(key, out value1) == false)
+            // a value of another type counts as not found (as in the .2 copy): the resolvers try Uri, then string
+            if (dict.TryGetValue(key, out value1) == false || (value1 != null && !(value1 is T)))
             {
                 value = default(T);
                 return false;

@@ -44,6 +44,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
         { "common.results.error.send-timeout", AvailablePortTcpErrorCode.SendTimeout },
         { "common.results.error.unknown-internal-failure", AvailablePortTcpErrorCode.UnknownError },
         { "cp-transport.results.error.socket-failure", AvailablePortTcpErrorCode.SocketError },
+        // the port plug-in's own socket failure (047 PortTestErrors.ErrorSocketFailure, e.g. a refused connection)
+        { "cp-port.results.error.socket-failure", AvailablePortTcpErrorCode.SocketError },
       };
 
     public PortDataMetricConverter(TimeFrameResolver timeFrameResolver)

@@ -1,0 +1,146 @@
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
+using MivoRia.Agent.Serializer.Interfaces;
+using Services.Tests;
+using Xunit;
+
+namespace TestEng.Tests;
+
+/// <summary>
+/// TestEng and TxEng run as a user runs them (dotnet TestEng.dll / TxEng.dll, settings as environment
+/// variables, sockets in a temporary directory, plug-ins from bin/Plugins). The test plays CommEng: it
+/// listens on CommEng.Operations and hands test lists to TestEng.Operations as CommEng does.
+/// </summary>
+public sealed class TestEngRun : IDisposable
+{
+    public string Dir { get; } = Directory.CreateTempSubdirectory("testeng-").FullName;
+    private readonly List<byte[]> _received = new();
+    private readonly Socket _commEng;
+    private readonly List<ServiceProcess> _services = new();
+    public ServiceProcess TestEng { get; private set; }
+
+    public TestEngRun()
+    {
+        _commEng = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+        _commEng.Bind(new UnixDomainSocketEndPoint(Path.Combine(Dir, "CommEng.Operations.sock")));
+        _commEng.Listen();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                using var client = await _commEng.AcceptAsync();
+                using var stream = new NetworkStream(client);
+                var body = new MemoryStream();
+                await stream.CopyToAsync(body);
+                lock (_received) _received.Add(body.ToArray());
+            }
+        });
+    }
+
+    /// <summary>The settings a node gets from its configuration: location, cores, capacity profile of sets 1 and 254.</summary>
+    public Dictionary<string, string> Settings(params (string Key, string Value)[] extra)
+    {
+        var settings = new Dictionary<string, string>
+        {
+            ["SocketTransport_EndpointPathPrefix"] = Dir + "/",
+            ["ApplicationDirectories_ServiceDataDirectory"] = Path.Combine(Dir, "var"),
+            // the legacy components' root (job pool caches), default /var/MivoRia/Agent/Services/TestEng/Legacy
+            ["Legacy_RootDirectory"] = Path.Combine(Dir, "legacy"),
+            ["Node_Location"] = "1", ["Node_LocationName"] = "Loopback", ["Node_CoresAllowed"] = "2",
+            ["TickBasedCapacityManager_MonitorSetsMaxPercentageTable"] = "1=0.5,254=0.2",
+            ["TickBasedCapacityManager_MonitorSetsGuaranteedPercentageTable"] = "1=0.1,254=0.05",
+            ["TickBasedCapacityManager_MonitorSetsAverageIntensityTicksPerSecTable"] = "1=10,254=10",
+            ["TestEngModel_TestsSubscriptionRefresherInterval"] = "1",
+            // monitor set 1 of this node: 2 tests per core (the default capacity manager's table)
+            ["TestMonitors_MonitorSetsObjectTable"] = "1={ChangeDate=2026-01-01T00:00:00.0000000Z, Flags=None, SetId=1, IsActive=True, " +
+                "JobsPerCore=2, MonitorsList=[SyntheticNodePortTcp,SyntheticNodeSmtp], Name=Loopback}",
+            ["TestMonitorHosting_PluginsRootDirectoryLinux"] = Path.Combine(ServiceProcess.RepoRoot, "bin", "Plugins"),
+        };
+        foreach (var (key, value) in extra) settings[key] = value;
+        return settings;
+    }
+
+    /// <summary>Starts TestEng and waits for its first test subscription.</summary>
+    public void StartTestEng(params (string Key, string Value)[] extra)
+    {
+        TestEng = Start("020_MivoRiaAgentServicesTestEng", "TestEng.dll", Settings(extra));
+        Assert.True(WaitFor(() => Received().Any(m => m.Contains("SubscribeToTestsMessage")), 60), "no subscription: " + TestEng.Output);
+    }
+
+    /// <summary>Starts TxEng with its interpreter (node TxInterp.js), which runs the tests TestEng dispatches.</summary>
+    public void StartTxEng()
+    {
+        var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
+        var txEng = Start("044_MivoRiaAgentServicesTxEng", "TxEng.dll", Settings(("TxTestContext_InterpreterPathLinux", Path.Combine(bin, "TxInterp"))));
+        Assert.True(WaitFor(() => File.Exists(Path.Combine(Dir, "TxEng.Operations.sock")), 60), "TxEng did not start: " + txEng.Output);
+    }
+
+    private ServiceProcess Start(string folder, string dll, Dictionary<string, string> settings)
+    {
+        var service = new ServiceProcess(Path.Combine(ServiceProcess.BinDir(folder), dll), settings);
+        _services.Add(service);
+        return service;
+    }
+
+    /// <summary>Every message batch posted to CommEng.Operations, as text and as sent.</summary>
+    public List<string> Received() => ReceivedBytes().Select(Encoding.UTF8.GetString).ToList();
+
+    public List<byte[]> ReceivedBytes() { lock (_received) return _received.ToList(); }
+
+    /// <summary>
+    /// One Hawk test as the core servers list it: a SyntheticNodeTest entity by its MessagePack keys
+    /// (071 SyntheticNodeTestConverter), in monitor set 1.
+    /// </summary>
+    public static Dictionary<int, object> HawkTest(long testId, AvailableMonitorTypeFlags monitorType, string url, AvailableTestFlag flags = 0) => new()
+    {
+        [79] = testId, [59] = "test " + testId, [60] = (int)AvailableTestType.SingleUrl, [62] = url,
+        [43] = (long)monitorType, [57] = (long)flags, [28] = (byte)1, [20] = 7, [56] = (short)1,
+        [52] = 5, [25] = DateTime.UtcNow, [49] = DateTime.UtcNow, [40] = 1000000,
+    };
+
+    /// <summary>
+    /// Posts CommEng's ITestsAvailableMessage to TestEng.Operations; the test list is serialized by the
+    /// project's own Core entity serializer (071), as CommEng hands on the core server's list.
+    /// </summary>
+    public void PostTestsAvailable(params Dictionary<int, object>[] tests)
+    {
+        var message = new Dictionary<string, object>
+        {
+            ["TypeId"] = new { Value = "CommEng:TestsAvailableMessage" }, ["MessageId"] = new { Value = Guid.NewGuid() },
+            ["Destination"] = new { Value = "TestEng" }, ["Source"] = new { Value = "CommEng" },
+            ["Context"] = new Dictionary<string, string>(), ["MonitorSet"] = "1",
+            ["RawTestsData"] = Serialize(tests),
+        };
+        using var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+        socket.Connect(new UnixDomainSocketEndPoint(Path.Combine(Dir, "TestEng.Operations.sock")));
+        socket.Send(JsonSerializer.SerializeToUtf8Bytes(new[] { message }));
+    }
+
+    private static byte[] Serialize(Dictionary<int, object>[] tests)
+    {
+        var serializer = (ISerializer)Activator.CreateInstance(
+            typeof(ISerializer).Assembly.GetType("MivoRia.Agent.Serializer.Internal.MessagePack.CoreEntitySerializer")!, true)!;
+        return serializer.Serialize(tests.Select(t => (IReadOnlyDictionary<int, object>)t));
+    }
+
+    public static bool WaitFor(Func<bool> condition, int seconds)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (sw.Elapsed.TotalSeconds > seconds) return false;
+            Thread.Sleep(200);
+        }
+        return true;
+    }
+
+    public void Dispose()
+    {
+        foreach (var service in _services) service.Dispose();
+        _commEng.Dispose();
+        try { Directory.Delete(Dir, true); } catch (IOException) { }
+    }
+}
