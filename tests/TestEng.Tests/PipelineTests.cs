@@ -125,6 +125,20 @@ public class PipelineTests
             "encountered an error condition and terminated the workflow: the test has expired and will be dropped", TimeSpan.FromSeconds(60)), run.TestEng.Output);
         Assert.DoesNotContain(run.Received(), m => m.Contains("S9004"));
     }
+
+    [Fact]
+    public void TestOfADeactivatedMonitor_IsDroppedByTheMonitorEnabledFilter()
+    {
+        using var run = new TestEngRun();
+        // port tests run as cp-transport-tcp:// (080 MonitorTypeSchemeIdTable); the list is comma-separated
+        run.StartTestEng(("SubmitTestWorkflow_DeactivatedTestMonitorIdsList", "cp-ftp, cp-transport-tcp"));
+
+        run.PostTestsAvailable(TestEngRun.HawkTest(9005, AvailableMonitorTypeFlags.SyntheticNodePortTcp, "tcp://127.0.0.1:9"));
+
+        Assert.True(run.TestEng.WaitForOutput("Test S9005 of monitor set 1 was not submitted: Workflow step WfTestMonitorEnabledFilter " +
+            "encountered an error condition and terminated the workflow: filter step does not allow processing", TimeSpan.FromSeconds(60)), run.TestEng.Output);
+        Assert.DoesNotContain(run.Received(), m => m.Contains("S9005"));
+    }
 }
 
 /// <summary>python3-aiosmtpd on 127.0.0.1 that answers a multi-line EHLO in one write, as postfix does.</summary>

@@ -22,8 +22,10 @@ public sealed class TestEngRun : IDisposable
     private readonly List<ServiceProcess> _services = new();
     public ServiceProcess TestEng { get; private set; }
 
-    public TestEngRun()
+    /// <param name="playCommEng">false when a real CommEng runs (StartCommEngAndCoreServers)</param>
+    public TestEngRun(bool playCommEng = true)
     {
+        if (!playCommEng) return;
         _commEng = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
         _commEng.Bind(new UnixDomainSocketEndPoint(Path.Combine(Dir, "CommEng.Operations.sock")));
         _commEng.Listen();
@@ -67,7 +69,8 @@ public sealed class TestEngRun : IDisposable
     public void StartTestEng(params (string Key, string Value)[] extra)
     {
         TestEng = Start("020_MivoRiaAgentServicesTestEng", "TestEng.dll", Settings(extra));
-        Assert.True(WaitFor(() => Received().Any(m => m.Contains("SubscribeToTestsMessage")), 60), "no subscription: " + TestEng.Output);
+        if (_commEng != null)
+            Assert.True(WaitFor(() => Received().Any(m => m.Contains("SubscribeToTestsMessage")), 60), "no subscription: " + TestEng.Output);
     }
 
     /// <summary>Starts TxEng with its interpreter (node TxInterp.js), which runs the tests TestEng dispatches.</summary>
@@ -76,6 +79,49 @@ public sealed class TestEngRun : IDisposable
         var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
         var txEng = Start("044_MivoRiaAgentServicesTxEng", "TxEng.dll", Settings(("TxTestContext_InterpreterPathLinux", Path.Combine(bin, "TxInterp"))));
         Assert.True(WaitFor(() => File.Exists(Path.Combine(Dir, "TxEng.Operations.sock")), 60), "TxEng did not start: " + txEng.Output);
+    }
+
+    /// <summary>
+    /// The core servers stand-in (stubs/CoreServers) handing out the test list (written with the Core
+    /// entity serializer) and keeping what it receives in Dir/store, and CommEng pointed at it (from a
+    /// copy of its output whose config puts the control socket in Dir).
+    /// </summary>
+    public ServiceProcess StartCommEngAndCoreServers(params Dictionary<int, object>[] tests)
+    {
+        var data = Directory.CreateDirectory(Path.Combine(Dir, "data")).FullName;
+        File.WriteAllBytes(Path.Combine(data, "tests"), Serialize(tests));
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        _services.Add(new ServiceProcess(Path.Combine(ServiceProcess.BinDir("stubs/CoreServers"), "CoreServers.dll"), new Dictionary<string, string>(),
+            port.ToString(), data, Path.Combine(Dir, "store")));
+
+        var bin = Path.Combine(Dir, "commeng");
+        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter"), "*", SearchOption.AllDirectories))
+        {
+            var to = Path.Combine(bin, Path.GetRelativePath(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter"), f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+            File.Copy(f, to);
+        }
+        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(bin, "CommEng.config.json")))!;
+        config["modules"]!.AsArray().Add(new System.Text.Json.Nodes.JsonObject
+        {
+            ["type"] = "MivoRia.Agent.Foundation.IPC.Internal.IpcAutoModule, MivoRia.Agent.Foundation.IPC",
+            ["parameters"] = new System.Text.Json.Nodes.JsonObject { ["endpointName"] = Path.Combine(Dir, "commeng-ctl.sock") },
+        });
+        File.WriteAllText(Path.Combine(bin, "CommEng.config.json"), config.ToJsonString());
+        // TestEng's legacy results post goes to the Hawk default http://localhost/hawklogserver/sn.ashx; CommEng's
+        // forwarder on localhost:80 hands it on to the current log server (the stand-in)
+        var settings = Settings(("KestrelWebHost_HttpsListenPort", "0"), ("KestrelWebHost_HttpListenPort", "80"), ("KestrelWebHost_ListenLocalHostOnly", "true"));
+        foreach (var family in new[] { "Schedule", "Log", "Capture", "DataCenterCapture" })
+        {
+            settings[$"CoreServersLists_{family}ServersList"] = $"http://127.0.0.1:{port}";
+            settings[$"CoreServersLists_Current{family}Server"] = $"http://127.0.0.1:{port}";
+        }
+        var commEng = new ServiceProcess(Path.Combine(bin, "CommEng.dll"), settings);
+        _services.Add(commEng);
+        return commEng;
     }
 
     private ServiceProcess Start(string folder, string dll, Dictionary<string, string> settings)
@@ -140,7 +186,7 @@ public sealed class TestEngRun : IDisposable
     public void Dispose()
     {
         foreach (var service in _services) service.Dispose();
-        _commEng.Dispose();
+        _commEng?.Dispose();
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
 }

@@ -51,17 +51,18 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal
             if (endpoints == null) throw new ArgumentNullException(nameof(endpoints));
             if (State != WorkerState.NotRunning) throw new ArgumentException("The worker has already been started.");
             var endpointList = endpoints.ToList();
-            if (endpointHeaders != null && endpointHeaders.Length > 0 && endpointHeaders.Length != endpointList.Count)
+            // One header set or buffer serves every endpoint (075 IRequestContentMessage); otherwise one per endpoint.
+            if (endpointHeaders != null && endpointHeaders.Length > 1 && endpointHeaders.Length != endpointList.Count)
                 throw new ArgumentException("One header set per endpoint is required.", nameof(endpointHeaders));
-            if (endpointSendData != null && endpointSendData.Count > 0 && endpointSendData.Count != endpointList.Count)
+            if (endpointSendData != null && endpointSendData.Count > 1 && endpointSendData.Count != endpointList.Count)
                 throw new ArgumentException("One data buffer per endpoint is required.", nameof(endpointSendData));
 
             State = WorkerState.Running;
             IContentAvailableMessage reply = null;
             for (var index = 0; index < endpointList.Count && !CancellationToken.Token.IsCancellationRequested; index++)
             {
-                var headers = endpointHeaders != null && endpointHeaders.Length > 0 ? endpointHeaders[index] : null;
-                var data = endpointSendData != null && endpointSendData.Count > 0 ? endpointSendData[index] : null;
+                var headers = endpointHeaders != null && endpointHeaders.Length > 0 ? endpointHeaders[Math.Min(index, endpointHeaders.Length - 1)] : null;
+                var data = endpointSendData != null && endpointSendData.Count > 0 ? endpointSendData[Math.Min(index, endpointSendData.Count - 1)] : null;
                 reply = Request(replyAddress, senderId, endpointList[index], headers, data, requestContext);
                 if (reply.StatusMessage == null) break;
             }

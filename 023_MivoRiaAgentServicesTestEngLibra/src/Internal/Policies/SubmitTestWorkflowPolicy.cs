@@ -51,6 +51,10 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Policies
             Type propType,
             string value)
         {
+            // comma-separated monitor ids (URI schemes), read the way CoreServersListsPolicy reads its lists
+            if (propName == nameof(DeactivatedTestMonitorIdsList))
+                return (true, value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), null);
+
             if (propName ==
                 nameof(MonitorSetsCapacityTable))
             {

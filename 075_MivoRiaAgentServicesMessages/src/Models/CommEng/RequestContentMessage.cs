@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using MivoRia.Agent.Services.Messages.Interfaces.CommEng;
+using Newtonsoft.Json;
 
 namespace MivoRia.Agent.Services.Messages.Models.CommEng
 {
@@ -57,6 +58,9 @@ namespace MivoRia.Agent.Services.Messages.Models.CommEng
         /// of all of the endpoint URIs, otherwise the number of data must equal the number of endpoint URIs
         /// specified. If supplied, this vector must match one or one ProviderEndpoints entries.
         /// </summary>
+        // Replace: for deserializing, the container builds this message through the 4-argument constructor, where
+        // Autofac's implicit collections put a list of one empty buffer here; Json.NET appended the received ones to it.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public IReadOnlyList<IReadOnlyList<byte>> ProviderEndpointSendData { get; set; }
 
         /// <summary>
