@@ -161,7 +161,18 @@ namespace MivoRia.Common.Core.IO
 
         public DateTime DateTimeObject
         {
-            get { return new DateTime(IntegerObject, DateTimeKind.Utc); }
+            // ticks, or the MessagePack timestamp extension (type -1) that the agent's entity serializer (071) writes
+            get { return IsBinary && _extensionType == 0xff ? ReadMessagePackTimestamp(BinaryObject) : new DateTime(IntegerObject, DateTimeKind.Utc); }
+        }
+
+        private static DateTime ReadMessagePackTimestamp(byte[] b)
+        {
+            // 4 bytes: seconds; 8 bytes: nanoseconds (30 bits) and seconds (34 bits); 12 bytes: nanoseconds, then seconds
+            ulong v = b.Length == 8 ? System.Buffers.Binary.BinaryPrimitives.ReadUInt64BigEndian(b) : 0;
+            long seconds = b.Length == 4 ? System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(b)
+                : b.Length == 8 ? (long)(v & 0x3FFFFFFFFUL) : System.Buffers.Binary.BinaryPrimitives.ReadInt64BigEndian(b.AsSpan(4));
+            long nanoseconds = b.Length == 8 ? (long)(v >> 34) : b.Length == 12 ? System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(b) : 0;
+            return DateTime.UnixEpoch.AddTicks(seconds * TimeSpan.TicksPerSecond + nanoseconds / 100);
         }
 
         public IDictionary<string, JsonObject> DictionaryObject
@@ -870,7 +881,11 @@ namespace MivoRia.Common.Core.IO
         {
             if (readVersion)
             {
-                ReadMessagePackByte(reader);
+                // the version is optional: the agent's entity lists (071, e.g. a legacy test's payload from TestEng) start with the array
+                int code = reader.BaseStream.ReadByte();
+                reader.BaseStream.Position--;
+                if (code < 0x80 || code == 0xcc)
+                    ReadMessagePackByte(reader);
             }
             ReadMessagePack(reader);
         }
