@@ -173,7 +173,7 @@ public sealed class NodeRun : IDisposable
             try { if (condition()) return true; } catch (Exception) { }
             Thread.Sleep(500);
         }
-        return condition();
+        try { return condition(); } catch (Exception) { return false; }
     }
 
     public static int FreePort()
