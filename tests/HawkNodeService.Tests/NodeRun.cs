@@ -165,6 +165,18 @@ public sealed class NodeRun : IDisposable
         return Path.Combine(RepoRoot, projectFolder, "bin", configuration, "net10.0");
     }
 
+    /// <summary>The node pings through /opt/mivoria/bin/TraceRouteUdp: the stand-in built in stubs/TraceRouteUdp.</summary>
+    public static void InstallTraceRouteUdp()
+    {
+        const string tool = "/opt/mivoria/bin/TraceRouteUdp";
+        string target = Path.Combine(BinDir("stubs/TraceRouteUdp"), "TraceRouteUdp");
+        var link = new FileInfo(tool);
+        if (link.LinkTarget == target || (link.Exists && link.LinkTarget == null)) return;   // ours, or an installed tool
+        Directory.CreateDirectory(link.DirectoryName!);
+        if (link.LinkTarget != null) link.Delete();
+        File.CreateSymbolicLink(tool, target);
+    }
+
     public static bool WaitFor(Func<bool> condition, int seconds = 90)
     {
         var sw = Stopwatch.StartNew();

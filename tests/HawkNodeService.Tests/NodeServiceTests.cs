@@ -11,14 +11,14 @@ public class NodeServiceTests
     [Fact]
     public void Starts_FetchesConfiguration_RunsHttpPingAndPortTests_AndPostsTheirResults()
     {
+        NodeRun.InstallTraceRouteUdp();
         using var run = new NodeRun();
         Assert.True(NodeRun.WaitFor(() => run.RequestsLog.Contains("/hawkscheduleserver/sncfg.ashx")), run.Output);
         Assert.True(NodeRun.WaitFor(() => run.RequestsLog.Contains("/hawkscheduleserver/sn.ashx?a=q")), run.Output + run.RequestsLog);
         Assert.True(NodeRun.WaitFor(() => new[] { "test=101", "test=102", "test=103" }.All(run.StoredResults.Contains), 120),
             run.Output + run.RequestsLog + run.StoredResults);
-        // the ping (102) is posted, but measured by the traceroute helper exe (PingUtility), not built here: its error is not asserted
         var lines = run.StoredResults.Split('\n', StringSplitOptions.RemoveEmptyEntries);
-        foreach (var line in lines.Where(l => !l.StartsWith("test=102")))
+        foreach (var line in lines)
             Assert.Matches(@"error=0 total-ms=\d+", line);
         // the measured values: the page's status, bytes and content type; the port's host and times
         Assert.Contains(" 200 ", lines.First(l => l.StartsWith("test=101")));
