@@ -40,10 +40,12 @@ public class CommEngPipelineTests
         var store = Path.Combine(run.Dir, "store");
         string Upload() => Directory.Exists(store)
             ? Directory.GetFiles(store, "*-hawklogserver-sn.bin").OrderBy(f => int.Parse(Path.GetFileName(f).Split('-')[0])).FirstOrDefault() : null;
-        Assert.True(TestEngRun.WaitFor(() => Upload() != null, 120), "no upload: " + commEng.Output + run.TestEng.Output);
+        // the stand-in stores the body before it logs the request line
+        string Post() => Upload() == null || !File.Exists(Path.Combine(store, "requests.log")) ? null : File.ReadLines(Path.Combine(store, "requests.log")).FirstOrDefault(l => l.StartsWith("POST /hawklogserver/sn.ashx?a=l"));
+        Assert.True(TestEngRun.WaitFor(() => Post() != null, 120), "no upload: " + commEng.Output + run.TestEng.Output);
 
         // the stored body: gzipped Results (z=1), one or a list (n), as TestEng's legacy log-server job posts it
-        var post = File.ReadLines(Path.Combine(store, "requests.log")).First(l => l.StartsWith("POST /hawklogserver/sn.ashx?a=l"));
+        var post = Post();
         using var gzip = new GZipStream(File.OpenRead(Upload()), CompressionMode.Decompress);
         using var body = new MemoryStream();
         gzip.CopyTo(body);
