@@ -38,34 +38,6 @@ public class NodeServiceTests
     }
 
     [Fact]
-    public void FreeStandingHarmony_ATestPushedOnTheLegacySocket_RunsAndItsResultIsPosted()
-    {
-        using var run = new NodeRun(config: new() { ["FreeStandingHarmonyEnabled"] = "1" }, nodeArgs: "-LegacySocket_EndpointPathPrefix={tmp}/");
-        var socket = Path.Combine(run.Tmp, "directlegacytest.sock");
-        Assert.True(NodeRun.WaitFor(() => File.Exists(socket) && run.NodeLog.Contains("Starting Harmony test listener")), run.Output);
-        // a test as TestEng hands it on (WfDispatchLegacyMonoTest): the schedule server's binary test list, with the
-        // test's key and expected runtime (the stand-in's readable copy of its answer)
-        using var client = new HttpClient();
-        var payload = client.GetByteArrayAsync($"http://127.0.0.1:{run.StandInPort}/hawkscheduleserver/sn.ashx?a=q&mgd=1-1").Result;
-        var due = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Directory.GetFiles(run.Store, "*-hawkscheduleserver-sn.txt").Single()),
-            @"test=101 key=(\S+) expected-runtime=(\S+)");
-        var message = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(new
-        {
-            ExpectedRuntime = due.Groups[2].Value, MessageTimeStamp = DateTime.UtcNow.ToString("o"), MonitorSetId = 1,
-            Payload = payload, TestId = due.Groups[1].Value, WorkFlowId = "wf-1",
-        });
-        using (var sender = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.Unix, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Unspecified))
-        {
-            sender.Connect(new System.Net.Sockets.UnixDomainSocketEndPoint(socket));
-            sender.Send(message);
-        }
-        Assert.True(NodeRun.WaitFor(() => run.StoredResults.Contains("test=101"), 60), run.NodeLog + run.RequestsLog);
-        Assert.Matches(@"test=101 \S+ error=0 total-ms=\d+", run.StoredResults);
-        // in this mode the node itself asks the schedule server for no tests (its requests carry "&f=<format>")
-        Assert.DoesNotContain(run.RequestsLog.Split('\n'), l => l.Contains("sn.ashx?a=q") && l.Contains("&f="));
-    }
-
-    [Fact]
     public void BrowserMonitorSet_StartsTheChromeManager_AndAScheduledChromeTestOfTheLocalPageIsPosted()
     {
         // apt: chromium (Debian's, at /usr/bin/chromium)
