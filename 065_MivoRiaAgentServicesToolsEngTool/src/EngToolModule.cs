@@ -1,7 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autofac;
 using MivoRia.Agent.Foundation.Container;
 using MivoRia.Agent.Foundation.Policy.Internal.PolicySources;
+using MivoRia.Agent.Services.Messages;
 using MivoRia.Agent.Services.MicroserviceProcess;
+using MivoRia.Agent.Services.MicroserviceProcess.Extensions;
 using MivoRia.Agent.Services.Tools.EngTool.Library.Formatter;
 using MivoRia.Agent.Services.Tools.EngTool.Library.Internal;
 using MivoRia.Agent.Services.Tools.EngTool.Library.Internal.Entities;
@@ -12,7 +17,7 @@ namespace MivoRia.Agent.Services.Tools.EngTool.Library
 {
     /// <summary>
     /// Registration order: formatter entities, formatters, internal dependencies, then message
-    /// modules.
+    /// modules, whose message types join the serializer's tables once the container is built.
     /// </summary>
     public class EngToolModule : AutoRegisterModule
     {
@@ -22,6 +27,7 @@ namespace MivoRia.Agent.Services.Tools.EngTool.Library
             RegisterFormatters(builder);
             RegisterEngToolInternalDependencies(builder);
             RegisterMessageModules(builder);
+            JoinMessageTypesToSerializerTables(builder);
         }
 
         private static void RegisterEngToolInternalDependencies(ContainerBuilder builder)
@@ -77,6 +83,32 @@ namespace MivoRia.Agent.Services.Tools.EngTool.Library
             builder.RegisterModule(new CommEngMessagesModule());
             builder.RegisterModule(new TestEngMessagesModule());
             builder.RegisterModule(new TxEngMessagesModule());
+        }
+
+        /// <summary>
+        /// The serializer's tables (MicroserviceAutoModule) hold only the messages that handlers in
+        /// the loaded assemblies take, and EngTool handles two. Every other service message joins
+        /// them, owned by the service its interface's namespace names, as in that service's own
+        /// tables, so that send can build it and the reply to it is read. Control messages are in
+        /// the tables already.
+        /// </summary>
+        private static void JoinMessageTypesToSerializerTables(ContainerBuilder builder)
+        {
+            var controlNamespace = typeof(Messages.Interfaces.IMessage).Namespace;
+            var messageTypes = typeof(Messages.Interfaces.IMessage).Assembly.GetTypes()
+                .Where(t => t.IsClass && typeof(Messages.Interfaces.IMessage).IsAssignableFrom(t))
+                .Select(t => (Type: t, Interface: t.GetInterface("I" + t.Name)))
+                .Where(m => m.Interface != null && m.Interface.Namespace != controlNamespace)
+                .ToList();
+            builder.RegisterBuildCallback(scope =>
+            {
+                var typeToInterface = (IDictionary<Type, Type>)scope.ResolveNamed<IReadOnlyDictionary<Type, Type>>("MessageTypeToInterfaceTypeTable");
+                var typeIdToType = (IDictionary<string, Type>)scope.ResolveNamed<IReadOnlyDictionary<string, Type>>("MessageTypeIdToTypeTable");
+                typeToInterface.Merge(messageTypes.ToDictionary(m => m.Type, m => m.Interface));
+                typeIdToType.Merge(messageTypes.ToDictionary(
+                    m => new MessageTypeId(new MicroserviceAddress(m.Interface.Namespace.Split('.').Last()), m.Type).Value,
+                    m => m.Type));
+            });
         }
     }
 }

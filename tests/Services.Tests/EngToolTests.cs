@@ -71,6 +71,27 @@ public class EngToolTests : IDisposable
     }
 
     [Fact]
+    public void Send_TransactionExecuteScript_RunsInTxEngAndItsResultComesBackToEngTool()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}";
+        free.Stop();
+        using var pages = new System.Net.HttpListener { Prefixes = { url + "/" } };
+        pages.Start();
+        _ = Task.Run(() => { while (true) using (var r = pages.GetContext().Response) r.OutputStream.Write("<html>page</html>"u8); });
+        var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
+        var env = Env(0);
+        env["TxTestContext_InterpreterPathLinux"] = Path.Combine(bin, "TxInterp");
+        env["TestMonitorHosting_PluginsRootDirectoryLinux"] = Path.Combine(ServiceProcess.RepoRoot, "bin", "Plugins", "MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor");
+        using var txEng = new ServiceProcess(Path.Combine(bin, "TxEng.dll"), env);
+        var body = """{"TestEnvelope":{"ContextSettings":{},"Test":{"Test":{"Urls":["cp-sno-URL/one.html"],"TransactionScript":"open(\"cp-sno-URL/one.html\");\nopen(\"cp-sno-URL/two.html\");"},"TestManagement":{"TestTypeId":"Transactional","ApiTransactionScriptType":"JavaScript","MultiTestInfo":[]}}}}""".Replace("URL", url);
+        // TxEng sends the result to the message's Source, EngTool, which waits for it and prints it
+        var output = RunEngTool(45000, "TxEng", "send", "TransactionExecuteScript", body);
+        Assert.Contains($"\"{url}/two.html\"", output);
+    }
+
+    [Fact]
     public void Stop_StopsRunningServiceThroughItsControlChannel()
     {
         using var receiver = StartFakeTestEng(60000);
