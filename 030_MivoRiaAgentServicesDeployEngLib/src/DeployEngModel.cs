@@ -129,7 +129,12 @@ internal class DeployEngModel : IDeployEngModel, IDisposable
             Task.Run(() =>
                      {
                          LocatorExecutor.Execute(locator);
-                     });
+                     }).ContinueWith(task =>
+                     {
+                         // a script that cannot be run is reported and ends its install
+                         Console.WriteLine($"DeployEng: locator script {fileName} failed: {task.Exception.InnerException.Message}");
+                         InstallEnded();
+                     }, TaskContinuationOptions.OnlyOnFaulted);
 
             if(Timer == null)
                 Timer = new System.Threading.Timer(WatchForDownloadTimeout);
@@ -157,7 +162,7 @@ internal class DeployEngModel : IDeployEngModel, IDisposable
     public virtual void DoDownloadAvailableMessage(UniqueMessageId senderId, string filename, DateTime fileTimestamp, byte[] content)
     {
         // Runs off the calling thread and is not awaited, so an exception thrown inside never
-        // reaches the caller.
+        // reaches the caller; it is reported.
         Task.Run(async () => 
                  {
                      string? destinationPath = await AgentInstallStorage.Write(filename, fileTimestamp, content);
@@ -172,9 +177,17 @@ internal class DeployEngModel : IDeployEngModel, IDisposable
                      {
                          // The installer is resolved with the name of the file that completed the
                          // set, passed as a typed string parameter.
-                         ContainerProvider.GlobalScope.Resolve<IWindowsInstallAgentExecutor>(new TypedParameter(filename.GetType(), filename)).Execute();
+                         try
+                         {
+                             ContainerProvider.GlobalScope.Resolve<IWindowsInstallAgentExecutor>(new TypedParameter(filename.GetType(), filename)).Execute();
+                         }
+                         finally
+                         {
+                             InstallEnded();
+                         }
                      }
-                 });
+                 }).ContinueWith(task => Console.WriteLine($"DeployEng: install of {filename} failed: {task.Exception.InnerException.Message}"),
+                     TaskContinuationOptions.OnlyOnFaulted);
     }
 
     #endregion
@@ -215,6 +228,15 @@ internal class DeployEngModel : IDeployEngModel, IDisposable
             content = content.Remove(0, 1);
         }
         return content;
+    }
+
+    /// <summary>
+    /// an install has ended, done or failed: stop the download timer and take the next locator script
+    /// </summary>
+    protected virtual void InstallEnded()
+    {
+        Timer?.Change(-1, -1);
+        WatchForDownloadTimeout(null);
     }
 
     /// <summary>

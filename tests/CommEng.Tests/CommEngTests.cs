@@ -21,7 +21,17 @@ public class CommEngTests
         Assert.True(CommEngRun.WaitFor(() => run.RequestsLog.Contains("POST /hawkscheduleserver/sncfg.ashx")), run.Output + run.RequestsLog);
         Assert.True(CommEngRun.WaitFor(() => run.RequestsLog.Contains("GET /hawklogserver/health")), run.RequestsLog);
         var configRequest = run.RequestsLog.Split('\n').First(l => l.Contains("sncfg.ashx"));
-        Assert.Matches("CPM=\\S+ CPID=\\S+ bytes=[1-9]", configRequest);
+        // the project's own encrypted identifiers: "c;<MAC>;<token>;<hash>" and "m;<MACHINE>;<hash>"
+        Assert.Matches("CPM=c;[^;]+;[^;]*;\\S+ CPID=m;[^;]+;\\S+ bytes=[1-9]", configRequest);
+    }
+
+    [Fact]
+    public void MalformedDynamicConfig_IsLogged_AndNotCached()
+    {
+        using var run = new CommEngRun(new() { ["DynamicConfigWorker_PollingInterval"] = "1000" });
+        File.WriteAllText(Path.Combine(run.Data, "sncfg"), "SNCFG-data");
+        Assert.True(CommEngRun.WaitFor(() => run.Output.Contains("Dynamic configuration not processed")), run.Output);
+        Assert.False(File.Exists(Path.Combine(run.Tmp, "var", "DynamicConfig.dta")));
     }
 
     [Fact]

@@ -46,11 +46,11 @@ public class DeployEngTests : IDisposable
     });
 
     /// <summary>A locator script whose install_agent action names the package at a URL (CommEng fetches it).</summary>
-    private static byte[] LocatorScript(string packageBaseUrl = "http://127.0.0.1:8081/autoinstallpublishingserver") => Encoding.UTF8.GetBytes($$"""
+    private static byte[] LocatorScript(string packageBaseUrl = "http://127.0.0.1:8081/autoinstallpublishingserver", string package = PackageName, string moreParameters = "") => Encoding.UTF8.GetBytes($$"""
         {"signature": "", "directives": {
           "nodes": {"include": ["{{Environment.MachineName}}"]},
           "platforms": {"Linux": {"actions": [{"id": "install_agent", "name": "install node",
-            "parameters": [{"urls": ["{{packageBaseUrl}}/{{PackageName}}"]}]}]} } } }
+            "parameters": [{"urls": ["{{packageBaseUrl}}/{{package}}"]{{moreParameters}}}]}]} } } }
         """);
 
     /// <summary>Builds the node package: an .rpm holding node/snsvctest, which prints the version.</summary>
@@ -98,6 +98,27 @@ public class DeployEngTests : IDisposable
         Assert.True(File.Exists(Path.Combine(Dir("scripts"), ScriptName)));
         Assert.Equal(package, File.ReadAllBytes(Path.Combine(Dir("versions"), PackageName)));
         Assert.True(File.Exists(Path.Combine(Dir("node"), "snsvctest")));
+    }
+
+    [Fact]
+    public void LaterLocatorScript_IsTakenOnceInstallEnds_AndItsFailedDownloadIsNotStored()
+    {
+        var package = BuildPackage();
+        using var deployEng = StartDeployEng();
+        _commEng.Receive("SubscribeToLocatorScriptsMessage", Wait);
+
+        // a script carries each parameter as a list, the package signature too
+        _commEng.SendLocatorScript(ScriptName, LocatorScript(moreParameters: ", \"packagesignature\": [\"3f2a9c\"]"));
+        var request = _commEng.Receive("RequestContentMessage", Wait);
+        _commEng.SendContent(request["MessageId"]!["Value"]!.GetValue<string>(), PackageName, package);
+        Assert.True(deployEng.WaitForOutput($"installed version {Version}", Wait), deployEng.Output);
+
+        const string later = "meldaLor_HawkSyntheticNodeService_1.2.3.5.prod.Release";
+        _commEng.SendLocatorScript(later + ".json", LocatorScript(package: later + ".rpm"));
+        request = _commEng.Receive("RequestContentMessage", Wait);
+        _commEng.SendContent(request["MessageId"]!["Value"]!.GetValue<string>(), later + ".rpm", Encoding.UTF8.GetBytes("<html>Error response</html>"), "404 File not found");
+        Assert.True(deployEng.WaitForOutput($"download {later}.rpm failed: 404 File not found", Wait), deployEng.Output);
+        Assert.False(File.Exists(Path.Combine(Dir("versions"), later + ".rpm")));
     }
 
     [Fact]

@@ -56,8 +56,9 @@ public sealed class FakeCommEng : IDisposable
     public void SendLocatorScript(string fileName, byte[] script) =>
         Send(new JsonObject { ["Filename"] = fileName }, "LocatorScriptAvailableMessage", script);
 
-    public void SendContent(string requestId, string fileName, byte[] content) =>
-        Send(new JsonObject { ["Filename"] = fileName, ["SenderId"] = new JsonObject { ["Value"] = requestId } }, "ContentAvailableMessage", content);
+    /// <summary>A download for the request; a status message (e.g. "404 File not found") tells of a failed one.</summary>
+    public void SendContent(string requestId, string fileName, byte[] content, string? statusMessage = null) =>
+        Send(new JsonObject { ["Filename"] = fileName, ["SenderId"] = new JsonObject { ["Value"] = requestId }, ["StatusMessage"] = statusMessage }, "ContentAvailableMessage", content);
 
     private void Send(JsonObject body, string messageType, byte[] content)
     {

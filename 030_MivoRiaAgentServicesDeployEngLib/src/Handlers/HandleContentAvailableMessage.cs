@@ -25,7 +25,8 @@ namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Handlers
 
             // without a Content-Disposition name the file is named as the requested URL names it
             var filename = message.Filename ?? Path.GetFileName(message.RequestedEndpoint?.AbsolutePath);
-            if (message.Content == null || message.Content.Length == 0 || string.IsNullOrEmpty(filename))
+            // a status message tells of a failed request: its content is the server's error page, not the installer
+            if (message.StatusMessage != null || message.Content == null || message.Content.Length == 0 || string.IsNullOrEmpty(filename))
             {
                 Console.WriteLine($"DeployEng: download {filename} failed: {message.StatusMessage}");
                 return;

@@ -76,7 +76,8 @@ namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Locator
                     throw new KeyNotFoundException(kvp.Key);
                 }
                 var propInfo = type.GetProperty(propertyName);
-                propInfo?.SetValue(instance, kvp.Value);
+                // The script carries every parameter as a list of strings; a string property takes its first one.
+                propInfo?.SetValue(instance, propInfo.PropertyType == typeof(string) ? kvp.Value.FirstOrDefault() : kvp.Value);
             }
 
             return (IT)(dynamic)instance;

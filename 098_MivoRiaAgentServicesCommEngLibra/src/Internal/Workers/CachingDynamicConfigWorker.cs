@@ -1,4 +1,5 @@
 using System.IO.Abstractions;
+using MivoRia.Agent.Foundation.Logging.Interfaces;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces;
 using MivoRia.Agent.Services.CommEng.Library.Interfaces.Entities;
 using MivoRia.Agent.Services.CommEng.Library.Internal.BusinessObjects;
@@ -38,6 +39,11 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.Workers
         /// Turns each answer into policy settings; without one, answers are only kept.
         /// </summary>
         public IDynamicConfigProcessor Processor { get; set; }
+
+        /// <summary>
+        /// Logs the answers that could not be processed; set by the container like the Processor.
+        /// </summary>
+        public IAgentLoggerFactory LoggerFactory { get; set; }
 
         public WorkerState State { get; protected set; }
 
@@ -98,16 +104,16 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.Workers
             Interlocked.Exchange(ref _requestOutstanding, 0);
             if (response.StatusMessage != null || response.Content == null || response.Content.Length == 0) return;
 
-            // One byte is a status code ("no changes"); only a full configuration replaces the cache.
-            if (response.Content.Length > 1)
-            {
-                FileSystem.Directory.CreateDirectory(ApplicationDirectoriesPolicy.ServiceDataDirectory);
-                FileSystem.File.WriteAllBytes(CacheFilePath, response.Content);
-            }
-
             try
             {
                 ProcessResponse(response.Content, response.Metadata);
+
+                // One byte is a status code ("no changes"); only a full configuration that was read replaces the cache.
+                if (response.Content.Length > 1)
+                {
+                    FileSystem.Directory.CreateDirectory(ApplicationDirectoriesPolicy.ServiceDataDirectory);
+                    FileSystem.File.WriteAllBytes(CacheFilePath, response.Content);
+                }
             }
             catch (Exception exception) when (exception is not OperationCanceledException)
             {
@@ -117,6 +123,7 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.Workers
 
         protected virtual void HandleProcessingFailed(Exception exception)
         {
+            LoggerFactory?.CreateLogger<CachingDynamicConfigWorker>().Error("Dynamic configuration not processed; it is not cached.", exception);
         }
 
         protected virtual void ProcessResponse(byte[] content, IReadOnlyList<KeyValuePair<string, string>> headers)
