@@ -58,7 +58,9 @@ public class NodeServiceTests
         string page = "";
         Assert.True(NodeRun.WaitFor(() => (page = run.MonitorPage("configuration")).Contains("ScheduleServerUrl")), run.Output);
         Assert.Contains($"http://127.0.0.1:{run.StandInPort}/hawklogserver/sn.ashx", page);
-        Assert.True(NodeRun.WaitFor(() => run.MonitorPage("synthetic-node-configuration").Contains("stand-in")), run.Output);
+        Assert.True(NodeRun.WaitFor(() => (page = run.MonitorPage("synthetic-node-configuration")).Contains("stand-in")), run.Output);
+        // the monitor set's types as configured
+        Assert.Contains("0x8104 (SyntheticNodeSingleObject, SyntheticNodePing, SyntheticNodePortTcp)", page);
     }
 
     [Fact]

@@ -283,7 +283,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
             a.TableKeyValueRecord (nameof (Name), _name ?? "&nbsp;");
             a.TableKeyValueRecord ("Is-Active", _isActive);
             a.TableKeyValueRecord ("Jobs-per-Core", _jobsPerCore);
-            a.TableKeyValueRecord ("Monitor-Type-Bit-Flags", EnumerationUtility.GetBitFlagsString<AvailableMonitorTypeFlags> (_monitorTypeBitFlags));
+            a.TableKeyValueRecord ("Monitor-Type-Bit-Flags", EnumerationUtility.GetBitFlagsString<AvailableMonitorTypeFlags> (_monitorTypeBitFlags, false, true));
             a.TableKeyValueRecord ("Monitor-Set-Bit-Flags", EnumerationUtility.GetBitFlagsString<AvailableSyntheticMonitorSetFlags> ((Int64) _flags));
             a.TableKeyValueRecord ("Group-Number", _groupNumber);
             // A DateTime.MinValue change date counts as unset, so the row is omitted.
@@ -297,7 +297,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
             a.Tr ();
             // A null name renders as a non-breaking space so the cell keeps its shape.
             a.Td (_id, "right").Td (_name ?? ("&nbsp;")).Td (_isActive);
-            a.Td (_jobsPerCore, "right").Td (EnumerationUtility.GetBitFlagsString<AvailableMonitorTypeFlags> (_monitorTypeBitFlags));
+            a.Td (_jobsPerCore, "right").Td (EnumerationUtility.GetBitFlagsString<AvailableMonitorTypeFlags> (_monitorTypeBitFlags, false, true));
             a.Td (EnumerationUtility.GetBitFlagsString<AvailableSyntheticMonitorSetFlags> ((Int64) _flags));
             a.Td (_groupNumber, "right");
             // An unset (MinValue) date shows as a blank cell, which keeps the column count aligned
