@@ -135,6 +135,13 @@ public sealed class NodeRun : IDisposable
 
     public bool NodeExited => _node.HasExited;
 
+    /// <summary>Sends the node a signal as systemd (TERM) or Ctrl+C (INT) do; true when it then exits with code 0 in time.</summary>
+    public bool SignalAndWaitForExit(string signal, int seconds)
+    {
+        Process.Start("kill", $"-{signal} {_node.Id}")!.WaitForExit();
+        return _node.WaitForExit(seconds * 1000) && _node.ExitCode == 0;
+    }
+
     /// <summary>The node's own log files (under RootDirectory/log; the node lower-cases its data paths).</summary>
     public string NodeLog => Directory.Exists(Path.Combine(Tmp.ToLowerInvariant(), "node", "log"))
         ? string.Concat(Directory.GetFiles(Path.Combine(Tmp.ToLowerInvariant(), "node", "log"), "*.log").Select(f => { using var r = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)); return r.ReadToEnd(); }))

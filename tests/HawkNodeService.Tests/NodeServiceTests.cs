@@ -52,6 +52,15 @@ public class NodeServiceTests
     }
 
     [Fact]
+    public void InConsoleMode_SigtermStopsTheNodeThroughItsOwnStopPath()
+    {
+        using var run = new NodeRun();
+        Assert.True(NodeRun.WaitFor(() => run.RequestsLog.Contains("/hawkscheduleserver/sn.ashx?a=q")), run.Output + run.RequestsLog);
+        Assert.True(run.SignalAndWaitForExit("TERM", 60), run.Output);
+        Assert.Contains("Stopping \"cpsns", run.NodeLog);
+    }
+
+    [Fact]
     public void MonitorPages_OnTheShippedPort_ShowTheSettingsAndTheNodeConfiguration()
     {
         using var run = new NodeRun(monitorPort: 50120);

@@ -184,6 +184,7 @@ namespace MivoRia.Common.Server.WebMonitor
                                 options.Limits.MaxRequestBodySize = _maxReceivedMessageSize;
                             })
                             .ConfigureServices(services => services
+                                .AddSingleton<IHostLifetime, HostLifetime>()
                                 .AddSingleton<IWhitelistConfiguration>(_whitelistConfiguration)
                                 .AddSingleton(Core.Monitor.MonitorQuerySingleton.Instance))
                             .UseStartup<WebMonitorServiceStartup>())
@@ -198,6 +199,17 @@ namespace MivoRia.Common.Server.WebMonitor
                     return false;
                 }
             }
+        }
+
+        /// <summary>
+        /// The host runs inside a service that stops it (StopHost): unlike .NET's console lifetime it
+        /// takes none of the process's signals (Ctrl+C, SIGTERM), which stop the service.
+        /// </summary>
+        private sealed class HostLifetime : IHostLifetime
+        {
+            public System.Threading.Tasks.Task WaitForStartAsync(System.Threading.CancellationToken cancellationToken) => System.Threading.Tasks.Task.CompletedTask;
+
+            public System.Threading.Tasks.Task StopAsync(System.Threading.CancellationToken cancellationToken) => System.Threading.Tasks.Task.CompletedTask;
         }
 
         public static void StopHost()

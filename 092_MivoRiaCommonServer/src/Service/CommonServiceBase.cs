@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
@@ -355,9 +356,9 @@ namespace MivoRia.Common.Server.Service
             }
         }
         /// <summary>
-        /// When running as a console program, the service starts and then blocks forever by
-        /// default. Because RunOnlyOnceSleep sleeps with an infinite timeout, StopService is only
-        /// reached if a derived class overrides RunOnlyOnceSleep to return.
+        /// When running as a console program, the service starts and then blocks until Ctrl+C
+        /// (SIGINT) or SIGTERM, or until a derived class's RunOnlyOnceSleep returns; then
+        /// StopService stops it.
         /// </summary>
         protected virtual void RunOnlyOnce()
         {
@@ -367,8 +368,12 @@ namespace MivoRia.Common.Server.Service
         }
         protected virtual void RunOnlyOnceSleep()
         {
-            Thread.Sleep(
-                Timeout.Infinite);
+            using (var stop = new ManualResetEventSlim())
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, context => { context.Cancel = true; stop.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); }))
+            {
+                stop.Wait();
+            }
         }
         protected override void OnStart(string[] args)
         {
