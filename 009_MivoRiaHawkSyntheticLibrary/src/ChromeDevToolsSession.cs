@@ -25,6 +25,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         private readonly object _lock = new object();
         private readonly ManualResetEventSlim _done = new ManualResetEventSlim(false);
+        private readonly AutoResetEvent _reply = new AutoResetEvent(false);
         private readonly List<Entry> _entries = new List<Entry>();
         private readonly Dictionary<string, Entry> _current = new Dictionary<string, Entry>();
         private readonly string _url;
@@ -62,9 +63,17 @@ namespace MivoRia.Hawk.Synthetic.Library
                 {
                     webSocket.OnMessage += (sender, e) => session.OnMessage(e.Data);
                     webSocket.Connect();
-                    webSocket.Send("{\"id\":1,\"method\":\"Network.enable\"}");
-                    webSocket.Send("{\"id\":2,\"method\":\"Page.enable\"}");
-                    webSocket.Send("{\"id\":3,\"method\":\"Network.setCacheDisabled\",\"params\":{\"cacheDisabled\":true}}");
+                    // Chrome has applied a command once it answers it: the page is loaded only after
+                    // the network and page events are on.
+                    foreach (string command in new[] { "{\"id\":1,\"method\":\"Network.enable\"}", "{\"id\":2,\"method\":\"Page.enable\"}",
+                                                       "{\"id\":3,\"method\":\"Network.setCacheDisabled\",\"params\":{\"cacheDisabled\":true}}" })
+                    {
+                        webSocket.Send(command);
+                        if (!session._reply.WaitOne(maxTestTimeMSec))
+                        {
+                            throw new TimeoutException("Chrome did not answer " + command);
+                        }
+                    }
                     webSocket.Send(new JObject { ["id"] = NavigateId, ["method"] = "Page.navigate", ["params"] = new JObject { ["url"] = url } }.ToString(Formatting.None));
                     if (!session._done.Wait(maxTestTimeMSec))
                     {
@@ -188,6 +197,10 @@ namespace MivoRia.Hawk.Synthetic.Library
                         if ((int?)message["id"] == NavigateId)
                         {
                             _navigateError = (string)message["result"]?["errorText"] ?? (string)message["error"]?["message"];
+                        }
+                        else
+                        {
+                            _reply.Set();
                         }
                         break;
                 }

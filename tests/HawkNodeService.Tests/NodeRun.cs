@@ -31,13 +31,14 @@ public sealed class NodeRun : IDisposable
 
     /// <param name="config">settings written into the node's HawkSyntheticNodeService.dll.config (those its code reads from the file only)</param>
     /// <param name="nodeArgs">more settings of the node's command line; "{tmp}" stands for the run's folder</param>
-    /// <param name="chromeTest">the configuration also has a browser (heavy) monitor set with a Chrome test (104) of the peer's page</param>
-    public NodeRun(bool startStandIn = true, int? monitorPort = null, bool viaCommEng = false, Dictionary<string, string>? config = null, bool chromeTest = false, params string[] nodeArgs)
+    /// <param name="chromeTests">the configuration also has a browser (heavy) monitor set with this many Chrome tests (104, 105, ...) of the peer's page</param>
+    public NodeRun(bool startStandIn = true, int? monitorPort = null, bool viaCommEng = false, Dictionary<string, string>? config = null, int chromeTests = 0, params string[] nodeArgs)
     {
         MonitorPort = monitorPort ?? FreePort();
         Directory.CreateDirectory(Data);
-        var chromeSet = !chromeTest ? "" : """, { "group": 2, "jobsPerCore": 1, "heavy": true, "monitorTypes": [ "SyntheticNodeBrowserChrome" ] }""";
-        var chromeTestDefinition = !chromeTest ? "" : $$""", { "id": 104, "group": 2, "monitorType": "SyntheticNodeBrowserChrome", "url": "http://127.0.0.1:{{HttpPeerPort}}/", "everySec": 60 }""";
+        var chromeSet = chromeTests == 0 ? "" : """, { "group": 2, "jobsPerCore": 1, "heavy": true, "monitorTypes": [ "SyntheticNodeBrowserChrome" ] }""";
+        var chromeTestDefinition = string.Concat(Enumerable.Range(104, chromeTests).Select(id =>
+            $$""", { "id": {{id}}, "group": 2, "monitorType": "SyntheticNodeBrowserChrome", "url": "http://127.0.0.1:{{HttpPeerPort}}/", "everySec": 60 }"""));
         File.WriteAllText(Path.Combine(Data, "node.json"), $$"""
             { "coresPerMachine": 2,
               "monitorSets": [ { "group": 1, "jobsPerCore": 2,

@@ -38,17 +38,21 @@ public class NodeServiceTests
     }
 
     [Fact]
-    public void BrowserMonitorSet_StartsTheChromeManager_AndAScheduledChromeTestOfTheLocalPageIsPosted()
+    public void BrowserMonitorSet_StartsTheChromeManager_AndEachScheduledChromeTestOfTheLocalPageIsPostedWhole()
     {
-        // apt: chromium (Debian's, at /usr/bin/chromium)
-        using var run = new NodeRun(chromeTest: true);
+        // apt: chromium (Debian's, at /usr/bin/chromium). Six runs: a page loaded before Chrome had
+        // turned on its network events came back without its objects (about one run in three).
+        using var run = new NodeRun(chromeTests: 6);
         Assert.True(NodeRun.WaitFor(() => run.NodeLog.Contains("initialized SNB-CHROME jobs")), run.Output + run.NodeLog);
-        Assert.True(NodeRun.WaitFor(() => run.StoredResults.Contains("test=104"), 120), run.NodeLog + run.RequestsLog + run.StoredResults);
-        var result = run.StoredResults.Split('\n').First(l => l.StartsWith("test=104"));
-        // the page's waterfall: the page and its style sheet, each with status, bytes and content type
-        Assert.Matches(@"monitor=\S+ error=0 total-ms=\d+", result);
-        Assert.Matches($@"127\.0\.0\.1:{run.HttpPeerPort} 0 0 200 \d+ \d+ text/html", result);
-        Assert.Matches(@"s\.css \d+ 1 200 \d+ 20 text/css", result);
+        var ids = Enumerable.Range(104, 6).Select(id => $"test={id} ").ToArray();
+        Assert.True(NodeRun.WaitFor(() => ids.All(run.StoredResults.Contains), 180), run.NodeLog + run.RequestsLog + run.StoredResults);
+        foreach (var result in run.StoredResults.Split('\n').Where(l => ids.Any(l.StartsWith)))
+        {
+            // the page's waterfall: the page and its style sheet, each with status, bytes and content type
+            Assert.Matches(@"monitor=\S+ error=0 total-ms=\d+", result);
+            Assert.Matches($@"127\.0\.0\.1:{run.HttpPeerPort} 0 0 200 \d+ \d+ text/html", result);
+            Assert.Matches(@"s\.css \d+ 1 200 \d+ 20 text/css", result);
+        }
     }
 
     [Fact]
