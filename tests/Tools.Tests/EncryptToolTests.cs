@@ -28,13 +28,14 @@ public class EncryptToolTests
         return dir;
     }
 
-    [Fact]
-    public void HashWritesTheSha256Digest()
+    [Theory]
+    [InlineData("sha256", "b94d27b9934d3e08a52e52d7da7dabfac484efe37a5380ee9088f7ace2efcde9")]
+    [InlineData("ripemd160", "98c615784ccb5fe5936fbc0cbe9dfdb408d92f0f")] // openssl dgst -rmd160; BouncyCastle's digest
+    public void HashWritesTheDigest(string type, string digest)
     {
         var dir = NewDir();
-        var result = Run(dir, "-Type=sha256", "-Infile=in.bin", "-Outfile=in.sha256");
-        Assert.Equal(0, result.Code);
-        Assert.Equal(SHA256.HashData(File.ReadAllBytes(Path.Combine(dir, "in.bin"))), File.ReadAllBytes(Path.Combine(dir, "in.sha256")));
+        Assert.Equal(0, Run(dir, "-Type=" + type, "-In=hello world", "-Outfile=out.hash").Code);
+        Assert.Equal(digest, Convert.ToHexStringLower(File.ReadAllBytes(Path.Combine(dir, "out.hash"))));
     }
 
     [Theory]

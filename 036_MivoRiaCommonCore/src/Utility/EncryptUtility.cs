@@ -908,6 +908,15 @@ namespace MivoRia.Common.Core.Utility
 
                         break;
 
+                    case Choice.HashRIPEMD160:
+
+                        // .NET has no RIPEMD-160 on Linux, so BouncyCastle's digest (or its HMAC) serves
+                        _algHash = new RipeMD160Hash(isUsingHmac ? _keyHmac : null);
+
+                        // output key size based on number of bytes returned by hash algorithm
+                        _keySize = _algHash.HashSize;
+                        break;
+
                     case Choice.HashSHA1:
 
                         if (!isUsingHmac)
@@ -1284,7 +1293,7 @@ namespace MivoRia.Common.Core.Utility
 
         /// <summary>
         /// Encrypts data using a hash algorithm. At this point the only hash algorithms available are
-        /// MD5, SHA1, SHA256, SHA384 and SHA512
+        /// MD5, RIPEMD160, SHA1, SHA256, SHA384 and SHA512
         /// </summary>
         /// <param name="input">The variable to hash</param>
         /// <returns>Returns hashed string</returns>
@@ -1696,6 +1705,42 @@ namespace MivoRia.Common.Core.Utility
         }
 
         #endregion Decrypting Helper Functions
+
+        /// <summary>
+        /// RIPEMD-160 (or HMAC-RIPEMD160 when a key is given) of BouncyCastle as a HashAlgorithm
+        /// </summary>
+        private sealed class RipeMD160Hash : HashAlgorithm
+        {
+            private readonly Org.BouncyCastle.Crypto.IDigest _digest = new Org.BouncyCastle.Crypto.Digests.RipeMD160Digest();
+            private readonly Org.BouncyCastle.Crypto.Macs.HMac _hmac;
+
+            public RipeMD160Hash(byte[] keyHmac)
+            {
+                HashSizeValue = 160;
+                if (keyHmac != null)
+                {
+                    _hmac = new Org.BouncyCastle.Crypto.Macs.HMac(_digest);
+                    _hmac.Init(new Org.BouncyCastle.Crypto.Parameters.KeyParameter(keyHmac));
+                }
+            }
+
+            public override void Initialize()
+            {
+                if (_hmac != null) _hmac.Reset(); else _digest.Reset();
+            }
+
+            protected override void HashCore(byte[] array, int ibStart, int cbSize)
+            {
+                if (_hmac != null) _hmac.BlockUpdate(array, ibStart, cbSize); else _digest.BlockUpdate(array, ibStart, cbSize);
+            }
+
+            protected override byte[] HashFinal()
+            {
+                byte[] hash = new byte[HashSizeValue / 8];
+                if (_hmac != null) _hmac.DoFinal(hash, 0); else _digest.DoFinal(hash, 0);
+                return hash;
+            }
+        }
 
     }
 }
