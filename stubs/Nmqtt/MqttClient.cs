@@ -18,7 +18,9 @@ namespace Nmqtt
     {
         AtMostOnce = 0,
         AtLeastOnce = 1,
-        ExactlyOnce = 2
+        ExactlyOnce = 2,
+        /// <summary>The SUBACK return code of a subscription that was not granted (MQTT 3.1.1, 3.9.3).</summary>
+        Failure = 0x80
     }
 
     public enum ConnectionState
@@ -115,13 +117,13 @@ namespace Nmqtt
 
         /// <summary>
         /// Subscribes and waits up to SubscribeAckTimOutMSec for the SUBACK. Returns the granted QoS
-        /// and the time taken (the full wait when the SUBACK did not come).
+        /// (Failure when the SUBACK did not come) and the time taken (then the full wait).
         /// </summary>
         public Tuple<MqttQos, TimeFrame> ListenTo(string topic, MqttQos qos)
         {
             ValidateTopic(topic, isSubscription: true);
             EnsureConnected();
-            var granted = qos;
+            var granted = MqttQos.Failure;
             var frame = _timing.TimeExecution(() =>
             {
                 using var timeout = new CancellationTokenSource(SubscribeAckTimOutMSec);
@@ -134,7 +136,7 @@ namespace Nmqtt
                         throw new ConnectionException($"Subscription refused: {code}");
                     granted = (MqttQos)(int)code;
                 }
-                catch (OperationCanceledException)
+                catch (Exception ex) when (ex is OperationCanceledException || ex is MQTTnet.Exceptions.MqttCommunicationTimedOutException)
                 {
                     _log?.Debug($"MQTT SUBACK for '{topic}' not received within {SubscribeAckTimOutMSec} ms");
                 }

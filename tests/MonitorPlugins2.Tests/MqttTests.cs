@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.DataTypes;
 using Xunit;
@@ -32,6 +34,25 @@ public class MqttTests
         Assert.False(metric.ContainsKey("cp-mqtt.results.error-code"), metric.GetValueOrDefault("cp-mqtt.results.error-code") as string);
         Hosting.AssertPhases(metric, "common.results.metrics.timeframe.connect", "cp-mqtt.results.metrics.time.subscribe", "cp-mqtt.results.metrics.time.publish");
         Assert.True((int)metric["cp-mqtt.results.metric.size.publish.message"] > 0);
+    }
+
+    [Fact]
+    public void SubscribeWithoutSuback_IsSubscribeTimeOut()
+    {
+        // a broker that accepts the connection (CONNACK) and never acknowledges the subscription
+        using var broker = new TcpListener(IPAddress.Loopback, 0);
+        broker.Start();
+        _ = Task.Run(async () =>
+        {
+            using var client = await broker.AcceptTcpClientAsync();
+            var stream = client.GetStream();
+            await stream.ReadAsync(new byte[1024]);
+            await stream.WriteAsync(new byte[] { 0x20, 2, 0, 0 });
+            while (0 < await stream.ReadAsync(new byte[1024])) { }
+        });
+        var metric = Run(((IPEndPoint)broker.LocalEndpoint).Port, "requesttype: subscribe\ntopic: mivoria/test");
+
+        Assert.Equal("cp-mqtt.results.error.subscribe-time-out", metric["cp-mqtt.results.error-code"]);
     }
 
     [Fact]
