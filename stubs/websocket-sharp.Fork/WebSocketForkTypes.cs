@@ -18,9 +18,9 @@ namespace WebSocketSharp
     }
 
     /// <summary>
-    /// One opening handshake. Times are in milliseconds; the stock library connects in one call, so the whole
-    /// connect is counted as handshake time and the TCP and TLS parts stay 0; it follows redirects itself, so
-    /// _redirection stays null.
+    /// One opening handshake, measured on the connection (see WebSocketForkExtensions). Times are in milliseconds.
+    /// The stock library follows redirects itself and OnConnect is raised for each response, so _redirection stays
+    /// null.
     /// </summary>
     public class ConnectEventArgs : EventArgs
     {
