@@ -1,33 +1,20 @@
-using System.Text;
 using Autofac;
 using MivoRia.Agent.Domain.Entities.Hawk.Enumerations;
 using MivoRia.Agent.Domain.Entities.Hawk.Interfaces;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
 using MivoRia.Agent.Domain.ValueTypes.Tests;
 using MivoRia.Agent.Dto.Interfaces;
-using MivoRia.Agent.Foundation.Security;
+using MivoRia.Common.Core.Utility;
 using Xunit;
 
 namespace AgentDomain.Tests;
 
-/// <summary>Test secrets are stored in plain text here; the services register the real provider.</summary>
-public class PlainEncryptionProvider : IEncryptionProvider
-{
-    public (byte[], byte[]) Encrypt(string plainText) => (Encoding.UTF8.GetBytes(plainText), Array.Empty<byte>());
-    public void Encrypt(string plainText, string outputDatFile, string keyFile) => throw new NotSupportedException();
-    public string Decrypt(byte[] encryptedData, byte[] key) => Encoding.UTF8.GetString(encryptedData);
-    public string Decrypt(string inputDatFile, string keyFile) => throw new NotSupportedException();
-}
-
-/// <summary>Hawk test definitions mapped to the agent's typed test models (IDto / IEntityDataMapper).</summary>
+/// <summary>
+/// Hawk test definitions mapped to the agent's typed test models (IDto / IEntityDataMapper), with the
+/// encryption provider the services register (MicroserviceProcess's module).
+/// </summary>
 public class DtoTests
 {
-    private const string Config = """
-        { "components": [ {
-            "type": "AgentDomain.Tests.PlainEncryptionProvider, AgentDomain.Tests",
-            "services": [ { "type": "MivoRia.Agent.Foundation.Security.IEncryptionProvider, MivoRia.Agent.Dto" } ] } ] }
-        """;
-
     private static ISyntheticNodeTest HawkTest(ILifetimeScope scope, long id, AvailableMonitorTypeFlags monitor, string url)
     {
         var test = scope.Resolve<ISyntheticNodeTest>();
@@ -48,13 +35,21 @@ public class DtoTests
         {
             var dto = scope.Resolve<IDto>();
 
-            var (port, portError) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(
-                HawkTest(scope, 101, AvailableMonitorTypeFlags.SyntheticNodePortTcp, "tcp://127.0.0.1:22"));
+            // credentials come encrypted the way the Hawk side stores them (Rijndael, one key for both)
+            var portTest = HawkTest(scope, 101, AvailableMonitorTypeFlags.SyntheticNodePortTcp, "tcp://127.0.0.1:22");
+            var credentials = (ISyntheticNodeTestMutable)portTest;
+            var encrypter = new EncryptUtility(EncryptUtility.Choice.SymmetricRijndael, 256, false);
+            credentials.AuthenticationUserNameEncrypted = encrypter.Encrypt("monitor", out byte[] key);
+            credentials.AuthenticationPasswordKey = key;
+            credentials.AuthenticationPassword = encrypter.EncryptWithExistingKey("s3cret", key);
+            var (port, portError) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(portTest);
             Assert.Null(portError);
             Assert.IsAssignableFrom<IPortTest>(port);
             Assert.Equal(new TestId(101, 0), port.Test.TestId);
             Assert.Equal(9, port.TestManagement.GroupNumber);
             Assert.Equal(new LocationId(12), port.TestManagement.NodeLocationId);
+            Assert.Equal("monitor", port.Test.AuthenticationUserName);
+            Assert.Equal("s3cret", port.Test.AuthenticationPassword);
 
             var (http, httpError) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(
                 HawkTest(scope, 102, AvailableMonitorTypeFlags.SyntheticNodeSingleObject, "http://127.0.0.1:8080/index.html"));
@@ -62,7 +57,7 @@ public class DtoTests
             Assert.IsAssignableFrom<ISingleObjectTest>(http);
             Assert.Equal(TestIdType.Scheduled, http.Test.TestId.IdType);
             Assert.Contains(http.Test.Urls, u => u.Host == "127.0.0.1" && u.Port == 8080);
-        }, Config);
+        });
     }
 
     [Fact]
@@ -73,6 +68,6 @@ public class DtoTests
             var dto = scope.Resolve<IDto>();
             var test = HawkTest(scope, 103, AvailableMonitorTypeFlags.Nprobe, "http://127.0.0.1/");
             Assert.ThrowsAny<Exception>(() => dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(test));
-        }, Config);
+        });
     }
 }

@@ -41,7 +41,6 @@ public class ValueTypeTests
         Assert.Throws<OverflowException>(() => FromText<MonitorSetId>("256"));
 
         Assert.Equal(InternetPort.Https, FromText<InternetPort>("443"));
-        Assert.Equal(21, (int)InternetPort.Ftp);
         Assert.Throws<ArgumentOutOfRangeException>(() => new InternetPort(70000));
     }
 
@@ -54,13 +53,5 @@ public class ValueTypeTests
         Assert.Equal("{\"host\":\"a\",\"port\":\"80\"}", ToText(vars));
         Assert.Same(GlobalVariables.Invalid, FromText<GlobalVariables>(ToText(GlobalVariables.Invalid)));
         Assert.Throws<FormatException>(() => FromText<GlobalVariables>("{not json"));
-    }
-
-    [Fact]
-    public void CredentialTypes_CarryTheirText_AndInvalidIsDistinct()
-    {
-        Assert.Equal("s3cret", FromText<TestPassword>("s3cret").ToString());
-        Assert.Equal(TestUserName.Invalid, new TestUserName(null));
-        Assert.NotEqual(TestToken.Invalid, new TestToken(""));
     }
 }

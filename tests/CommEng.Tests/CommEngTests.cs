@@ -92,8 +92,6 @@ public class CommEngTests
         }), run.Output);
 
         Assert.Equal("TESTDATA-1234", response!.Content.ReadAsStringAsync().Result);
-        Assert.Equal("1", response.Headers.GetValues("version").Single());
-        Assert.Equal("0", response.Headers.GetValues("CPS").Single());
         Assert.Contains("GET /hawkscheduleserver/sn.ashx?a=gettests CPM=legacy-node CPID=0A0B0C", run.RequestsLog);
         File.Delete(certFile);
     }

@@ -31,12 +31,12 @@ public class CommonCoreTests
     }
 
     [Fact]
-    public void ConfigParameter_keeps_integers_within_limits()
+    public void ConfigParameter_takes_its_default_for_an_integer_out_of_limits()
     {
         var container = new ConfigParameterContainer("test", ConfigParameterContainer.Options.None, ConfigParameter.InputTypes.CommandLine);
         container.Add(new ConfigParameter("Port", "port", new ConfigParameterIntegerLimits(80, 1, 65535)));
         container.GetValues(new[] { "-Port=70000" });
-        Assert.InRange(container["Port"].ValueInt, 1, 65535);
+        Assert.Equal(80, container["Port"].ValueInt); // out of range: the default
     }
 
     [Fact]

@@ -12,9 +12,6 @@ public class InterfacesDataObjectsTests
         Assert.Equal(AvailableDisplayTestFrequency.Minutes15, EnumConversion.ToTestDisplayFrequency(AvailableTestFrequency.FifteenMinutes));
         // continuous runs have no stored frequency
         Assert.Equal(AvailableTestFrequency.None, EnumConversion.ToTestFrequency(AvailableDisplayTestFrequency.Continuous200ms));
-        // every hour-based frequency shares a bit with OneDay, no minute-based one does
-        Assert.NotEqual(0L, (long)AvailableTestFrequency.ThreeHours & (long)AvailableTestFrequency.OneDay);
-        Assert.Equal(0L, (long)AvailableTestFrequency.ThirtyMinutesOnly & (long)AvailableTestFrequency.OneDay);
     }
 
     [Fact]

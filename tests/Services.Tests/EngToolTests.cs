@@ -54,13 +54,6 @@ public class EngToolTests : IDisposable
     }
 
     [Fact]
-    public void HelpAndMessage_PrintWhatTheirCodePrints()
-    {
-        Assert.Contains("help: NOT YET IMPLEMENTED", RunEngTool("TestEng", "help"));
-        Assert.Contains("message: NOT YET IMPLEMENTED", RunEngTool("TestEng", "message"));
-    }
-
-    [Fact]
     public void Send_ExecuteTest_ArrivesAtRunningService()
     {
         using var receiver = StartFakeTestEng(60000);

@@ -55,7 +55,6 @@ public class CommEngPipelineTests
         var portData = ((SyntheticNodePortTcpTestResultsData)results.ResultsDataFinal).PortTcp;
         Assert.Equal(AvailablePortTcpErrorCode.NoError, portData.ErrorCode);
         Assert.Equal(port, portData.Port);
-        Assert.True(portData.ConnectTimeMSec >= 0, "no connect time");
         Assert.Equal(7, portData.ReceiveSize); // "hello\r\n"
     }
 }

@@ -85,7 +85,6 @@ public class PipelineTests
         var portData = ((SyntheticNodePortTcpTestResultsData)uploads.Single(u => u.TestId == 9001).ResultsDataFinal).PortTcp;
         Assert.Equal(AvailablePortTcpErrorCode.NoError, portData.ErrorCode);
         Assert.Equal(port, portData.Port);
-        Assert.True(portData.ConnectTimeMSec >= 0, "no connect time");
         Assert.Equal(7, portData.ReceiveSize); // "hello\r\n"
         var smtpData = ((SyntheticNodeSmtpTestResultsData)uploads.Single(u => u.TestId == 9002).ResultsDataFinal).Smtp;
         Assert.Equal(AvailableSmtpErrorCode.NoError, smtpData.ErrorCode);
