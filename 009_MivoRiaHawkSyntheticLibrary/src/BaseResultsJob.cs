@@ -4,8 +4,13 @@ using MivoRia.Hawk.Common.BackEndDataObjects.Common;
 using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
+using System.Net.Http;
 using System.Text;
+
+using MivoRia.Hawk.Synthetic.Library;
 
 namespace MivoRia.Hawk.Synthetic.Library
 {

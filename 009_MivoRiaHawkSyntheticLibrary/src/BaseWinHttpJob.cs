@@ -1,3 +1,4 @@
+using MivoRia.Agent.Business.GlobalPolicies.Interfaces;
 using MivoRia.Common.Core.Web;
 using MivoRia.Common.Interfaces.Core;
 using MivoRia.Hawk.Common.BackEndDataObjects.Common;
@@ -6,7 +7,7 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
-using MivoRia.Common.Core.Log;
+using System.Text;
 using MivoRia.Hawk.Synthetic.Library.BusinessObjects;
 
 namespace MivoRia.Hawk.Synthetic.Library
@@ -276,7 +277,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
             // The log is handed to WinHttp before base initialization; if this Log is not a
             // Common.Core Logger, WinHttp gets null.
-            this._winHttp.Log = this.Log as Logger;
+            this._winHttp.Log = this.Log as MivoRia.Common.Core.Log.Logger;
             base.Initialize();
         }
 
@@ -312,5 +313,216 @@ namespace MivoRia.Hawk.Synthetic.Library
             ConvertWinHttpToSyntheticNodeWaterfallMetric(winHttp, metric, startTimeOffsetMSec,
                 test.DoCollectCookies, storeResponseContent);
         }
+    }
+}
+namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Text;
+    using System.Text.RegularExpressions;
+    using MivoRia.Agent.Domain.ValueTypes.Tests;
+    using MivoRia.Agent.Monitor.Sdk.Interfaces;
+    using MivoRia.Common.Core.Configuration;
+    using MivoRia.Common.Core.Web;
+    using MivoRia.Common.Interfaces.Core;
+    using MivoRia.Hawk.Common.CaptureServer.Library;
+
+    /// <summary>
+    /// Process-wide proxy and gateway settings; state is static, so the last call wins for every
+    /// job.
+    /// </summary>
+    public static class CommonConfiguration
+    {
+        private const string BypassListSeparator = ",";
+        private const string ClassName = @"CommonConfiguration";
+        private const string ProxyHostsDelimiter = ";";
+
+        private static ILogger _logger;
+
+        #region Common Config Parameterization
+
+        /// <summary>
+        /// Root parameter (folder/section name) for this module's parameters
+        /// </summary>
+        private const string ParamRootName = @"Common";
+
+        public static Uri GatewayServerBaseUrl { get; private set; }
+
+        public static bool GatewayServerBaseUrlSupplied
+        {
+            get => null != GatewayServerBaseUrl;
+        }
+
+        public static void AddParameters(ConfigParameterContainer parameters)
+        {
+            ConfigParameter parameter = new ConfigParameter(ParameterGatewayServerBaseUrl,
+                ParameterGatewayServerBaseUrlDescription, ParameterGatewayServerBaseUrlDefault,
+                ConfigParameter.InputTypes.AllowEmpty | ConfigParameter.InputTypes.AllowDefaultWithName
+                | ConfigParameter.InputTypes.AllowEnvironmentVariableWithName
+                | ConfigParameter.InputTypes.AllowCommandLineNameValue);
+            // The value is validated each time it is set, so an empty or non-absolute URL throws
+            // rather than being stored.
+            parameter.OnSetValue += (sender_, e_) => GatewayServerBaseUrl =
+                ValidateGatewayServerBaseUrl(((ConfigParameter)sender_).ValueString, ((ConfigParameter)sender_).Name);
+            parameters.Add(parameter);
+        }
+
+        #endregion // Common Config Parameterization
+
+        public static void SetOverrideProxySettings(IProxySettings proxySettings)
+        {
+            // A null settings object leaves any existing proxy override untouched.
+            if (null == proxySettings) return;
+
+            /*
+             * Determine proxy-server host(s), username, and password
+             */
+            string proxyServerHosts = GetProxyServerHosts(proxySettings);
+            TestUserName username = proxySettings.Username;
+            string password = null;
+            string proxyUsername = null;
+            // Domain and password are only used when a valid user name is present; otherwise both
+            // stay null.
+            if (username != TestUserName.Invalid)
+            {
+                string proxyDomain = proxySettings.Domain;
+                proxyUsername = String.IsNullOrWhiteSpace(proxyDomain)
+                    ? username.ToString() : proxyDomain + @"\" + username;
+
+                password = proxySettings.Password != TestPassword.Invalid
+                    ? proxySettings.Password.ToString() : null;
+            }
+
+            // bypass hosts as comma separated list
+            string proxyBypassList = proxySettings.BypassList != null
+                ? string.Join(CommonConfiguration.BypassListSeparator,
+                proxySettings.BypassList) : null;
+
+            string pacUrl = proxySettings.PacUrl?.AbsoluteUri;
+
+            // user info (user and optional password) of the proxy urls is kept out of the log
+            string proxyServerHostsForLog = Regex.Replace(proxyServerHosts, "=[^=;]*@", "=");
+
+            // Logging is skipped when there is no logger or debug level is not allowed.
+            _logger?.Allow(LoggerLevel.Debug)?.Info("Setting Proxy details: " +
+                $"proxy={proxyServerHostsForLog}, user={proxyUsername}, bypass={proxyBypassList}, pacUrl={pacUrl}");
+
+            // Note that we still supply the username and password even if they're empty
+            WinHttp.SetOverrideProxySettings(_logger, proxyServerHosts, password: password,
+                username: proxyUsername, bypassList: proxyBypassList, pacUrl: pacUrl);
+
+            // disable bypass
+            WinHttp.IsBypassedFunctor = (url) => false;
+        }
+
+        #region Core server override overloads
+
+        /// <summary>
+        /// Initializes the Gateway Server override(s) if GatewayServerBaseUrlSupplied is true; this is implemented
+        /// by calling the CaptureServerUtility.UpdateCaptureServerUrlOverride(url, false, false) on the
+        /// GatewayServerBaseUrl Uri
+        /// </summary>
+        /// <param name="log">
+        /// Logger object on which any diagnostic and error output is to be written, if not null.
+        /// </param>
+        public static void InitGatewayServerOverrides(ILogger log)
+        {
+            // The logger is stored even when no gateway is configured, because
+            // SetOverrideProxySettings uses it later.
+            _logger = log;
+            if (GatewayServerBaseUrlSupplied)
+            {
+                Uri gatewayUrl = GatewayServerBaseUrl;
+                _logger?.Info($"{ClassName}.{nameof(InitGatewayServerOverrides)} - gateway override URL specified, " +
+                    $"all Core servers will be overridden to the gateway, gateway url='{gatewayUrl}'");
+                // Dynamic data is left in place and the override starts inactive.
+                CaptureServerUtility.UpdateCaptureServerUrlOverride(gatewayUrl.AbsoluteUri,
+                    saveConfiguration: false);
+                _logger?.Info($"{ClassName}.{nameof(InitGatewayServerOverrides)} - capture server URL overridden to " +
+                    $"'{CaptureServerUtility.UploadUrl}'");
+            }
+        }
+
+        #endregion // Core server override overloads
+
+        #region Private methods
+
+        /// <summary>
+        /// Builds the WinHttp proxy string, e.g. "http=host:8080;https=host:8443"; it is empty when
+        /// neither fixed proxy is set.
+        /// </summary>
+        private static string GetProxyServerHosts(IProxySettings proxySettings)
+        {
+            StringBuilder proxyServerHosts = new StringBuilder();
+            string httpsUrlWithoutHttpScheme;
+
+            if (proxySettings.FixedProxyHttp != null)
+                proxyServerHosts.Append(
+                    $"{Uri.UriSchemeHttp}={GetUrlWithoutScheme(proxySettings.FixedProxyHttp)}");
+
+            if (proxySettings.FixedProxyHttps != null)
+            {
+                // A delimiter is only added when an http entry came first, so there is never a
+                // leading ";".
+                if (0 < proxyServerHosts.Length) proxyServerHosts.Append(ProxyHostsDelimiter);
+
+                httpsUrlWithoutHttpScheme = GetUrlWithoutScheme(proxySettings.FixedProxyHttps);
+                proxyServerHosts.Append($"{Uri.UriSchemeHttps}={httpsUrlWithoutHttpScheme}");
+            }
+
+            return proxyServerHosts.ToString();
+        }
+
+        private static string GetUrlWithoutScheme(Uri url)
+        {
+            // Build url without the HTTP scheme (the port is optional) preceded by the username info (i.e.
+            // user and optional password), if any.
+            return url.GetComponents(UriComponents.UserInfo | UriComponents.Host | UriComponents.Port |
+                UriComponents.Path | UriComponents.Query | UriComponents.Fragment, UriFormat.UriEscaped);
+        }
+
+        /// <summary>
+        /// Utility method for checking if a string properly "parses" as an absolute URI; throws appropriate
+        /// exceptions if not
+        /// </summary>
+        /// <param name="baseUrlString">
+        ///     The URL (expected to be an absolute URL) to validate as parseable
+        /// </param>
+        /// <param name="paramName">The parameter name (for exceptions)</param>
+        /// <returns>The parsed absolute <see cref="Uri" /></returns>
+        /// <exception cref="ArgumentException">Thrown if the string is empty</exception>
+        /// <exception cref="ArgumentException">
+        /// Thrown if the string does not parse as an absolute URI
+        /// </exception>
+        private static Uri ValidateGatewayServerBaseUrl(string baseUrlString, string paramName)
+        {
+            if (String.IsNullOrEmpty(baseUrlString))
+                throw new ArgumentException($"parameter {paramName} cannot be an empty string", nameof(baseUrlString));
+            Uri baseUrl = null;
+            if (!Uri.TryCreate(baseUrlString, UriKind.Absolute, out baseUrl))
+                throw new ArgumentException($"parameter {paramName} is not a valid URL", nameof(baseUrlString));
+            return baseUrl;
+        }
+
+        #endregion Private methods
+
+        #region Common Config Parameterization
+
+        private const string ParameterGatewayServerBaseUrl = "CommonGatewayServerBaseUrl";
+
+        private const string ParameterGatewayServerBaseUrlDescription = "If specified, this is the base URL (i.e. " +
+            "without path or query string) to the Mivoria Agent 2.0 Communications Engine acting as a Gateway " +
+            "Server for all internal communications traffic to Mivoria's Core servers. All Core server URLs " +
+            "will be rewritten using this Gateway Server base URL. Note that overriding of the Core servers via " +
+            "the dynamic config data will be disabled when this setting is enabled. Also note that this config " +
+            "setting can be also supplied as an environment variable or registry value to enable persistent between " +
+            "Agent software updates.";
+
+        private const string ParameterGatewayServerBaseUrlDefault = null;
+
+        private static readonly Uri ParameterGatewayServerBaseUrlDefaultUrl = null;
+
+        #endregion // Common Config Parameterization
     }
 }

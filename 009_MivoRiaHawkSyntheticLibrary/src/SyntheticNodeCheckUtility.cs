@@ -30,6 +30,8 @@ using Mivoria.Hawk.Agent.Common.Utility;
 
 using Newtonsoft.Json.Linq;
 
+using ErrorCodeDictionary = MivoRia.Hawk.Synthetic.Library.ErrorCodeDictionary;
+
 namespace MivoRia.Hawk.Synthetic.Library
 {
 	public static partial class SyntheticNodeCheckUtility
@@ -1724,7 +1726,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 				// 4 false-branch pattern, 5 false-branch sub-macros.
 				string escapedTernaryFalsePattern = (countParameters >= 5 ? ComposeMacroParameter(StringUtility.UnescapeViaBackslash(parameters[4], '\"', '\''))! : null);
 
-				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out MivoRia.Common.Shared.SafeRegex.Regex regexPattern))
+				if (!SeleniumUtility.GetRegularExpressionFromPattern(escapedPattern, out var regexPattern))
 					return false;
 
 				if ((escapedTernaryFalsePattern != null) && !SeleniumUtility.GetRegularExpressionFromPattern(escapedTernaryFalsePattern, out ternaryFalsePattern))
@@ -2029,7 +2031,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 							// Needs a cipher, a secret and data. An optional fourth parameter is
 							// the IV. Any exception is logged and leaves the result null, while
 							// the macro still counts as handled.
-							result = AgentEncryptionUtility.DoEncryptionDecryptionWithBouncyCastle(isEncryption, cipher, secret, encdecData, iv);
+							result = MivoRia.Hawk.Synthetic.Library.AgentEncryptionUtility.DoEncryptionDecryptionWithBouncyCastle(isEncryption, cipher, secret, encdecData, iv);
 						}
 						catch (Exception ex)
 						{
@@ -2265,7 +2267,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 									{
 										// A custom format that yields nothing falls back to the
 										// standard M4Z string.
-										result = SyntheticNodeMacroUtility.FormatTimeViaCustom(dateTime, parameters!, SyntheticNodeMacroUtility.TimeType.TimeFormat);
+										result = SyntheticNodeMacroUtility.FormatTimeViaCustom(dateTime, parameters!, SyntheticNodeMacroUtility.TimeType.UtcTime);
 										if (string.IsNullOrEmpty(result))
 											result = DateTimeUtility.GetString(dateTime, DateTimeUtility.Format.M4Z);
 									}

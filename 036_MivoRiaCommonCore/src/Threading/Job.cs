@@ -1,4 +1,3 @@
-// Base class Job of MivoRia.Common.Core.Threading, joined from the MivoRia.Api.Insight copy (038 src/Core/Job.cs).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

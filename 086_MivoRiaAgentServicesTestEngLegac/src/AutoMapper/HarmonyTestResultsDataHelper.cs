@@ -24,6 +24,7 @@ using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.NtpMapper.Profiles;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.SslMapper;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TransportMapper.Profiles;
 using WaterfallMetricConverter = MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TypeConverter.WaterfallMetricConverter;
+using SyntheticNodeCheckUtility = MivoRia.Hawk.Synthetic.Library.SyntheticNodeCheckUtility;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 {

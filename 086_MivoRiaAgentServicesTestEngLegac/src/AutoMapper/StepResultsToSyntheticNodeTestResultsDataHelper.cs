@@ -21,6 +21,7 @@ using MivoRia.Agent.Services.TestEng.Legacy.Internal;
 using SkiaSharp;
 
 using AutoMapperUtility = MivoRia.Hawk.Synthetic.Library.AutoMapper.AutoMapperUtility;
+using SyntheticNodeCheckUtility = MivoRia.Hawk.Synthetic.Library.SyntheticNodeCheckUtility;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper;
 

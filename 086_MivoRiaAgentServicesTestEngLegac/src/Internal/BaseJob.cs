@@ -22,6 +22,7 @@ using MivoRia.Agent.Monitor.Sdk;
 using MivoRia.Hawk.Common.Synthetic.Transaction;
 
 using SkiaSharp;
+using SyntheticNodeCheckUtility = MivoRia.Hawk.Synthetic.Library.SyntheticNodeCheckUtility;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

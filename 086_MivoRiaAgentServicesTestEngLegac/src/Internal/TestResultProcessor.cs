@@ -29,6 +29,7 @@ using MivoRia.Agent.Monitor.Domain.Entities;
 using System.Web;
 
 using SyntheticNodeUtility = MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeUtility;
+using SyntheticNodeCheckUtility = MivoRia.Hawk.Synthetic.Library.SyntheticNodeCheckUtility;
 
 namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 {

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using MivoRia.Agent.Foundation.Object.ReflectionExtensions;
 using Microsoft.Extensions.DependencyModel;
 
 namespace MivoRia.Agent.Foundation.Object

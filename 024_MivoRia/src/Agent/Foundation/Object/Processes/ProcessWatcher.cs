@@ -51,7 +51,7 @@ namespace MivoRia.Agent.Foundation.Object.Processes {
         /// through FatalErrorOccurred; otherwise it blocks until exit.
         /// </summary>
         public virtual void StartProcess(string processName, string commandLine, string workingDirectory, System.Threading.CancellationToken cancellationToken,
-            IReadOnlyDictionary<string, string> environmentVars = null, bool runAsync = true) {
+            IReadOnlyDictionary<string, string> environmentVars, bool runAsync = true) {
             if(processName == null) {
                 throw new ArgumentNullException(nameof(processName));
             }
@@ -177,8 +177,8 @@ namespace MivoRia.Agent.Foundation.Object.Processes {
                     if(started && !p.HasExited)
                         p.WaitForExit();
                     else
-                        this.FatalErrorOccurred?.Invoke(this, new FatalErrorEventArgs(processName, commandLine, workingDirectory, $"Unable to start process: {processName}! " +
-                            $"exit-code={p.ExitCode}{Environment.NewLine}" + this._stdOutString.ToString(), null, p.ExitCode));
+                        this.FatalErrorOccurred?.Invoke(this, new FatalErrorEventArgs($"Unable to start process: {processName}! " +
+                            $"exit-code={p.ExitCode}{Environment.NewLine}" + this._stdOutString.ToString(), null));
                     return;
                 }
                 catch(ObjectDisposedException ode) {
@@ -197,7 +197,7 @@ namespace MivoRia.Agent.Foundation.Object.Processes {
                     // Runs only for the three caught exception types; others propagate, and on the
                     // async path they are lost in the task.
                     if(eThrown != null) {
-                        this.FatalErrorOccurred?.Invoke(this, new FatalErrorEventArgs(processName, commandLine, workingDirectory, $"Unable to start process: {processName}!", eThrown));
+                        this.FatalErrorOccurred?.Invoke(this, new FatalErrorEventArgs($"Unable to start process: {processName}!", eThrown));
                     }
                 }
             }
