@@ -27,7 +27,10 @@ namespace MivoRia.Common.FileSystem
     {
         None = 0,
         Wcf = 1,
-        NetBios = 2
+        NetBios = 2,
+        // the range 052's FileCopyParameters randomizes over
+        IfRequired = 3,
+        IfSecure = 4
     }
 
     /// <summary>

@@ -446,7 +446,7 @@ namespace MivoRia.Common.FileSystem
         #region RandomParameters
 
         private static readonly RandomizeParameter RandomizeAttemptCount = new RandomizeParameter(RandomizeAttemptCountKey, FileCopyQueueJobPool.ParameterMaxRetryLimits.Min, FileCopyQueueJobPool.ParameterMaxRetryLimits.MaxInt);
-        private static readonly RandomizeParameter RandomizeConnectionState = new RandomizeParameter(RandomizeConnectionStateKey, (long)FileSystemConnectionState.None, (long)FileSystemConnectionState.NetBios, (long)FileSystemConnectionState.None);
+        private static readonly RandomizeParameter RandomizeConnectionState = new RandomizeParameter(RandomizeConnectionStateKey, (long)FileSystemConnectionState.IfRequired, (long)FileSystemConnectionState.IfSecure, (long)FileSystemConnectionState.None);
         private static readonly RandomizeParameter RandomizeCreateTimeUtc = new RandomizeParameter(RandomizeCreateTimeUtcKey, 1, 100);
         private static readonly RandomizeParameter RandomizeDeleteSourceAfterCopyToRemote = new BooleanRandomizeParameter(RandomizeDeleteSourceAfterCopyToRemoteKey);
         private static readonly RandomizeParameter RandomizeFilePathLocal = new EnglishStringRandomizeParameter(RandomizeFilePathLocalKey, RandomizeStringCase.AsIs, 8, 24);

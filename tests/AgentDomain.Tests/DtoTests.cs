@@ -52,6 +52,7 @@ public class DtoTests
                 HawkTest(scope, 101, AvailableMonitorTypeFlags.SyntheticNodePortTcp, "tcp://127.0.0.1:22"));
             Assert.Null(portError);
             Assert.IsAssignableFrom<IPortTest>(port);
+            Assert.Equal("cp-transport-tcp", port.Test.Urls.Single().Scheme);
             Assert.Equal(new TestId(101, 0), port.Test.TestId);
             Assert.Equal(9, port.TestManagement.GroupNumber);
             Assert.Equal(new LocationId(12), port.TestManagement.NodeLocationId);

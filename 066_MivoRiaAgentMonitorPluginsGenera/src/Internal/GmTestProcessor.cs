@@ -19,7 +19,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
     /// Runs one test under a timeout, parses its results (from stdout or a named result file), and
     /// validates them. Failures are reported as fatal plugin exceptions.
     /// </summary>
-    internal partial class GmTestProcessor : IGmTestProcessor
+    internal class GmTestProcessor : IGmTestProcessor
     {
         private readonly ITestDataSerializer _dataSerializer;
 

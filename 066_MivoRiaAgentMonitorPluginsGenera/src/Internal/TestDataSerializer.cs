@@ -12,7 +12,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
     /// Policy goes out through JsonConvert; results come back through the type converter with the
     /// injected settings.
     /// </summary>
-    internal partial class TestDataSerializer : ITestDataSerializer
+    internal class TestDataSerializer : ITestDataSerializer
     {
         private readonly IGmHarmonyTypeConverter _gmHarmonyTypeConverter;
 

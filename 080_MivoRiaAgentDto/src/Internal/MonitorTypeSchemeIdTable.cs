@@ -51,9 +51,9 @@ namespace MivoRia.Agent.Dto.Internal
         /// </summary>
         private readonly IReadOnlyDictionary<AvailableMonitorTypeFlags, (Type, string)> TypeSchemeIdTable = new Dictionary<AvailableMonitorTypeFlags, (Type, string)>()
         {
-            { AvailableMonitorTypeFlags.RealUser, (default, default) },  // <=== Should not receive this value  cp_three_tier_http
-            { AvailableMonitorTypeFlags.SyntheticNodeApiRealTimeSummary, (default, default) },  // <=== Should not receive this value  cp_two_tier_http
-            { AvailableMonitorTypeFlags.BandwidthTest, (default, default) },  // <=== Should not receive this value  cp_two_tier_standalone_http
+            { AvailableMonitorTypeFlags.cp_three_tier_http, (default, default) },  // <=== Should not receive this value
+            { AvailableMonitorTypeFlags.cp_two_tier_http, (default, default) },  // <=== Should not receive this value
+            { AvailableMonitorTypeFlags.cp_two_tier_standalone_http, (default, default) },  // <=== Should not receive this value
             { AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "puppeteer-") },  // core scheme cp_bs_html
             { AvailableMonitorTypeFlags.SyntheticNode, (typeof(IWebBrowserTest), null) },  // core scheme cp_bs_http
             { AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "mobile-") },  // core scheme cp_bs_webrum
@@ -61,7 +61,7 @@ namespace MivoRia.Agent.Dto.Internal
             { AvailableMonitorTypeFlags.SyntheticNodeDnsExperience, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-exp") },  // core scheme cp_dns_experimental
             { AvailableMonitorTypeFlags.SyntheticNodeDnsTrace, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-trace") },  // core scheme cp_dns_tracelist
             { AvailableMonitorTypeFlags.SyntheticNodeEmulated, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sne-") },  // core scheme cp_sne
-            { AvailableMonitorTypeFlags.SyntheticNodeEdge, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sno-") },  // core scheme cp_sno_sw
+            { AvailableMonitorTypeFlags.cp_sno_sw, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sno-") },
             { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlus, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_https
             { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlusMobile, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_sssl
             { AvailableMonitorTypeFlags.SyntheticNodeFtp, (typeof(IFtpTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_ftp
@@ -72,7 +72,8 @@ namespace MivoRia.Agent.Dto.Internal
             { AvailableMonitorTypeFlags.SyntheticNodePingTcp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-tcp") },  // core scheme cp_ping_experimental_tcp
             { AvailableMonitorTypeFlags.SyntheticNodePingUdp, (typeof(IPingTest), TempMonitorSchemeIdPrefix + "ping-udp") },  // core scheme cp_ping_experimental_udp
             { AvailableMonitorTypeFlags.SyntheticNodePortUdp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },  // core scheme cp_transport_experimental_udp
-            { AvailableMonitorTypeFlags.SyntheticNodePortTcp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },  // core scheme cp_transport_quic
+            { AvailableMonitorTypeFlags.cp_transport_quic, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },
+            { AvailableMonitorTypeFlags.SyntheticNodePortTcp, (typeof(IPortTest), TempMonitorSchemeIdPrefix + "transport-") },  // the TCP port test CommEng sends
             { AvailableMonitorTypeFlags.SyntheticNodeEmulatedApi, ( typeof(IFtpTest), null) },  // core scheme cp_rest_api
             { AvailableMonitorTypeFlags.SyntheticNodeSingleObject, (typeof(ISingleObjectTest), TempMonitorSchemeIdPrefix + "sno-") },  // core scheme cp_sno_wa
             { AvailableMonitorTypeFlags.SyntheticNodeSmtp, (typeof(ISmtpTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_smtp
@@ -87,7 +88,7 @@ namespace MivoRia.Agent.Dto.Internal
             { AvailableMonitorTypeFlags.SyntheticNodeTraceRouteQuic, (typeof(ITraceRouteTest), TempMonitorSchemeIdPrefix + "traceroute-quic") },  // core scheme cp_experimental_traceroute_quic
             { AvailableMonitorTypeFlags.SyntheticNodeWebSocket, (typeof(IWebSocketTest), TempMonitorSchemeIdPrefix + "ws-") },  // core scheme cp_ws
             { AvailableMonitorTypeFlags.SyntheticNodeWifi, (typeof(IWifiTest), TempMonitorSchemeIdPrefix + "wifi") },  // core scheme cp_wifi
-            { AvailableMonitorTypeFlags.SyntheticNodeBrowserFeoDesktop, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "playwright-") }  // core scheme cp_playwright
+            { AvailableMonitorTypeFlags.SyntheticNodeEdge, (typeof(IWebBrowserTest), TempMonitorSchemeIdPrefix + "playwright-") }  // core scheme cp_playwright
         };
 
         #endregion Attributes

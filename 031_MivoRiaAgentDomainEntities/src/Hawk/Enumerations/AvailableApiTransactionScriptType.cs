@@ -8,6 +8,8 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
 		Playwright = 3,
 		Puppeteer = 4,
 		JSON = 5,
-		JavaScriptV2 = 6
+		JavaScriptV2 = 6,
+		// the Playwright multi-step import that 076's capabilities run as Playwright
+		playwrightravemultistepimport = 8
 	}
 }

@@ -9,6 +9,8 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         EnforceHttp1 = 1,
         EnableHttp2 = 2,
         EnforceHttp3 = 3,
-        EnableHttp3 = 4
+        EnableHttp3 = 4,
+        // HTTP/1.0, which 076's capabilities read; the Hawk settings have no value for it
+        http10 = 5
     }
 }

@@ -60,5 +60,15 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations {
 		/// the AvailableMonitorType order.
 		/// </summary>
 		NprobeRFactor = 8796093022208,
+		// Monitor types that 080's scheme table and 076's capabilities name but AvailableMonitorType does not
+		// list (no test from CommEng carries them); bit 44 stays with BgpPeerStatus.
+		cp_three_tier_http = 35184372088832,
+		cp_two_tier_http = 70368744177664,
+		cp_two_tier_standalone_http = 140737488355328,
+		cp_sno_sw = 281474976710656,
+		cp_transport_quic = 562949953421312,
+		scriptedWebBrowserGroup = 1125899906842624,
+		playwrightLoginFormGroup = 2251799813685248,
+		Monitor_RDP = 4503599627370496,
 	}
 }

@@ -86,6 +86,9 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Enumerations
         DnsExperience                           = 58UL,
         DeepTrace                               = 59UL,
         ShowRequests                            = 60UL,
+        // flags 076's capabilities read that have no counterpart above
+        useHttp11                               = 61UL,
+        customFilmstrip                         = 62UL,
         // the workflow's names for flags above
         Verify                                  = VerifyOnError,
         DebugOnErrorChild                       = DebugOnErrorFirstChild,

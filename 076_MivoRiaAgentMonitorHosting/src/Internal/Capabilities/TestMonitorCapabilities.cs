@@ -279,10 +279,15 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
             case AvailableHttpTestSettings.EnforceHttp1:
                 Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H11;
                 break;
+            case AvailableHttpTestSettings.http10:
+                Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H10;
+                break;
             // With no explicit setting, HTTP/1.1 is chosen only when the useHttp11 flag is set;
             // otherwise the key is left absent.
             case AvailableHttpTestSettings.None:
             {
+                if (HasTestFlag(flags, AvailableTestFlag.useHttp11))
+                    Caps["test.web.flags.http-protocol-version"] = HttpProtocolVersion.H11;
             }
 
                 break;
@@ -317,7 +322,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
             HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFinalOnError))
             Caps["test.web.flags.capture-screenshot"] = true;
         // The frequency is copied only when custom filmstrip is flagged, whatever its value.
-        if (HasTestFlag(flags, AvailableTestFlag.CaptureSnapshotFilmStrip))
+        if (HasTestFlag(flags, AvailableTestFlag.customFilmstrip))
             Caps["test.web-browser.filmstrip-capture-frequency"] = webBrowserTest.FilmStripSnapshotCaptureFrequency;
         // Width and height are written together, and only for a non-empty viewport.
         if (!webBrowserTest.ViewportSize.IsEmpty)
@@ -356,7 +361,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // Scripted-browser settings are filled only for these three monitor groups.
         if (monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeEdge) ||
             monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome) ||
-            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile))
+            monitTypeBitFlags.HasFlag(AvailableMonitorTypeFlags.scriptedWebBrowserGroup))
         {
             TemporaryPopulatePlaywrightTestSetting(webBrowserTest, nodePolicy);
         }
@@ -376,6 +381,7 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
                 Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePuppeteer;
                 break;
             case AvailableApiTransactionScriptType.Playwright:
+            case AvailableApiTransactionScriptType.playwrightravemultistepimport:
                 // Inside the Playwright case, the scripted group takes precedence and selects
                 // Edge. The other listed groups select Chrome, and a monitor in none of them gets
                 // no browser or engine.
@@ -385,8 +391,8 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
                     Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePlaywright;
                 }
                 else if (monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserChrome) ||
-                         monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeBrowserMobile) ||
-                         monitorType.HasFlag(AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlus))
+                         monitorType.HasFlag(AvailableMonitorTypeFlags.scriptedWebBrowserGroup) ||
+                         monitorType.HasFlag(AvailableMonitorTypeFlags.playwrightLoginFormGroup))
                 {
                     Caps["test.scripted-web-browser.browser-type"] = BrowserChrome;
                     Caps["test.scripted-web-browser.script-engine-type"] = ScriptEnginePlaywright;

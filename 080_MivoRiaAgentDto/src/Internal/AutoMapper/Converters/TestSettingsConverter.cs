@@ -588,8 +588,7 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
 
         private readonly ISet<AvailableMonitorTypeFlags> NonWebTransactionalMonitors = new HashSet<AvailableMonitorTypeFlags>()
         {
-            // the RDP monitor has no flag in AvailableMonitorTypeFlags; None is never a listed monitor
-            AvailableMonitorTypeFlags.None
+            AvailableMonitorTypeFlags.Monitor_RDP
         };
     }
 }
