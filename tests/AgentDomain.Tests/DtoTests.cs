@@ -45,6 +45,7 @@ public class DtoTests
             var (port, portError) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(portTest);
             Assert.Null(portError);
             Assert.IsAssignableFrom<IPortTest>(port);
+            Assert.Equal("cp-transport-tcp", port.Test.Urls.Single().Scheme);
             Assert.Equal(new TestId(101, 0), port.Test.TestId);
             Assert.Equal(9, port.TestManagement.GroupNumber);
             Assert.Equal(new LocationId(12), port.TestManagement.NodeLocationId);
