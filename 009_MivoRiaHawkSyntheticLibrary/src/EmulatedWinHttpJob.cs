@@ -1027,7 +1027,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                     ++_indexUrls;
                     // Moves the start index past taken entries; if entry 2 is handed out while
                     // entries 3 and 4 were already taken, the scan starts at 5 next time.
-                    while (_indexUrls < _listUrls.Count && !_listUrls[_indexUrls].IsInUse)
+                    while (_indexUrls < _listUrls.Count && _listUrls[_indexUrls].IsInUse)
                       ++_indexUrls;
                   }
                   if (IsBlocking(parsedUrlData1))

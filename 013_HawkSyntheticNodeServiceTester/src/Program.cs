@@ -1401,6 +1401,8 @@ namespace HawkSyntheticNodeServiceTester
 
             if (jobPoolApi != null)
             {
+                // The API jobs set their event only on a pass that sees the tests done: one more pass now
+                jobPoolApi.Resume();
                 ApiRealTimeSummaryJob.WaitForEventTestModeQueueEmpty();
                 jobPoolApi.Stop(1000);
             }

@@ -140,7 +140,7 @@ public class SnsvctestTests
     }
 
     [Fact]
-    public void Emulated_test_loads_the_page_and_its_objects_from_a_local_web_server()
+    public void Emulated_test_loads_the_page_and_every_object_from_a_local_web_server()
     {
         int port = FreePort();
         using var http = new HttpListener();
@@ -155,7 +155,8 @@ public class SnsvctestTests
                 try { context = http.GetContext(); } catch (HttpListenerException) { return; }
                 paths.Add(context.Request.Url.AbsolutePath);
                 var body = Encoding.ASCII.GetBytes(context.Request.Url.AbsolutePath == "/"
-                    ? "<html><head><link rel=\"stylesheet\" href=\"/site.css\"><script src=\"/app.js\"></script></head><body>page</body></html>" : "/* object */");
+                    ? "<html><head><link rel=\"stylesheet\" href=\"/site.css\"><link rel=\"stylesheet\" href=\"/print.css\"><script src=\"/app.js\"></script></head>" +
+                      "<body><img src=\"/1.png\"><img src=\"/2.png\"><img src=\"/3.png\">page</body></html>" : "/* object */");
                 context.Response.ContentType = context.Request.Url.AbsolutePath.EndsWith(".css") ? "text/css" : context.Request.Url.AbsolutePath.EndsWith(".js") ? "text/javascript" : "text/html";
                 context.Response.OutputStream.Write(body);
                 context.Response.Close();
@@ -166,10 +167,23 @@ public class SnsvctestTests
         http.Stop();
 
         Assert.True(code == 0, output);
-        Assert.Equal(new[] { "/", "/app.js", "/site.css" }, paths.OrderBy(p => p));
+        Assert.Equal(new[] { "/", "/1.png", "/2.png", "/3.png", "/app.js", "/print.css", "/site.css" }, paths.OrderBy(p => p, StringComparer.Ordinal));
         Assert.Contains("<< SNE WATERFALL >>", output);
         Assert.Matches($@"name=""http://127\.0\.0\.1:{port}/site\.css"".*ret-code=200", output);
-        Assert.Matches(@"TEST-END:\s+id=S0, SNE, manual.*urls=3", output);
+        Assert.Matches(@"TEST-END:\s+id=S0, SNE, manual.*urls=7", output);
+    }
+
+    [Fact]
+    public void Emulated_test_of_a_refused_port_reports_the_connect_error()
+    {
+        int port = FreePort();   // nothing listens there
+
+        var (code, output) = Run($"-url=http://127.0.0.1:{port}/", "-monitor=3");
+
+        Assert.True(code == 0, output);
+        Assert.Matches($@"name=""http://127\.0\.0\.1:{port}/"", idx=0, conn \(code=12029\)", output);
+        Assert.Matches(@"TEST-END:\s+id=S0, SNE, manual.*url-errors=1", output);
+        Assert.DoesNotContain("NullReferenceException", output);
     }
 
     [Fact]
@@ -318,5 +332,35 @@ public class SnsvctestTests
         Assert.Matches("\"Raw\":\\{\"ErrorCode\":0,", json);
         Assert.Contains("\"Ping\":{\"PacketLossPct\":0", json);
         Assert.Matches(@"TEST-START:\s+id=S0, PING, manual", output);
+    }
+
+    [Fact]
+    public void Api_url_run_ends_once_the_summary_is_posted()
+    {
+        int port = FreePort();
+        using var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        var posts = new System.Collections.Concurrent.ConcurrentBag<string>();
+        var server = Task.Run(() =>
+        {
+            while (http.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = http.GetContext(); } catch (HttpListenerException) { return; }
+                if (context.Request.HttpMethod == "POST") posts.Add(context.Request.Url.AbsolutePath);
+                context.Response.StatusCode = context.Request.HttpMethod == "POST" ? 200 : 404;   // the page is missing
+                context.Response.Close();
+            }
+        });
+
+        var watch = Stopwatch.StartNew();
+        var (code, output) = Run($"-url=http://127.0.0.1:{port}/missing.html", "-monitor=3", $"-api_url=http://127.0.0.1:{port}/api/v1/tests/result/t1/0");
+        watch.Stop();
+        http.Stop();
+
+        Assert.True(code == 0, output);
+        Assert.Equal(new[] { "/api/v1/tests/result/t1/0" }, posts);
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), $"{watch.Elapsed}: {output}");   // the API pool's next pass is a minute away
     }
 }

@@ -400,7 +400,7 @@ namespace MivoRia.Common.Core.Web
             ResponseData = ResponseDataDecompressed = null;
             Url = RequestHeaders = ContentType = null;
             PostData = null;
-            ListCookies = ListCookiesRequest = null;
+            ListCookies = new List<string>(); ListCookiesRequest = new List<string>();
             HttpMethodString = RedirectLocation = _sentRequestHeaders = null;
             ConnectionIndex = 0;
             HttpVersion = 0;
