@@ -52,8 +52,7 @@ namespace MivoRia.Agent.Monitor.Plugins.PortTestMonitor
         }
         
         /// <summary>
-        /// The "cp-transport-*" schemes are accepted here, but the session maps only the three
-        /// short forms and sends everything else to "tcp".
+        /// The "cp-transport-*" schemes are the ones TestEng builds; the session maps them like the short forms.
         /// </summary>
         private static readonly string[] MonitorSchemeIds = { "cp-tcp", "cp-tcps", "cp-udp", "cp-transport-tcp", "cp-transport-tcps", "cp-transport-udp"};
         

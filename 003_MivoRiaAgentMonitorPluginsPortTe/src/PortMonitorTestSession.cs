@@ -118,7 +118,11 @@ namespace MivoRia.Agent.Monitor.Plugins.PortTestMonitor
         {
             {"cp-tcp", "tcp"}, 
             {"cp-tcps", "tcps"}, 
-            {"cp-udp", "udp"}
+            {"cp-udp", "udp"},
+            // the schemes TestEng builds for port tests (080's "cp-transport-" plus the test URL's tcp, tcps or udp)
+            {"cp-transport-tcp", "tcp"},
+            {"cp-transport-tcps", "tcps"},
+            {"cp-transport-udp", "udp"}
         };
     }
 }

@@ -263,6 +263,13 @@ namespace MivoRia.Hawk.Synthetic.Library
                 // Written straight into the base class dictionary, replacing any value the base
                 // constructor set for this key.
                 _capabilities["cp-mqtt.client-identifier"] = new MivoRia.Agent.Monitor.Domain.DataTypes.ClientIdentifier(test.AdditionalConfigurationData);
+                // The plug-in reads its subscribe and publish requests as text under this name: the test's post
+                // data, or else the requests its topics name.
+                var requests = !string.IsNullOrEmpty(test.RequestPostData) ? test.RequestPostData
+                    : (string.IsNullOrEmpty(test.SubscribeTopic) ? "" : $"requesttype: subscribe\ntopic: {test.SubscribeTopic}\n") +
+                      (string.IsNullOrEmpty(test.PublishTopic) ? "" : $"requesttype: publish\ntopic: {test.PublishTopic}\nmessage: {test.PublishMessage}\n");
+                if (requests.Length > 0)
+                    _capabilities["common.test.request-post-data"] = new MivoRia.Agent.Monitor.Domain.DataTypes.RequestPostData(requests);
             }
         }
 

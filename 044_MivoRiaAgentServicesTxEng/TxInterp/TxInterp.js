@@ -89,7 +89,8 @@ function scriptApi(context) {
     context,
     open: q((url) => command('POST', 'url', { url })),
     navigate: q((url) => command('POST', 'url', { url })),
-    startStep: q((stepName) => command('POST', 'cp/startstep', { stepName, skipStepCreation: false })),
+    // names the step that the next navigation creates (a step of its own would stay empty)
+    startStep: q((stepName) => command('POST', 'cp/startstep', { stepName, skipStepCreation: true })),
     setStepName: q((value) => command('POST', 'cp/setstepname', { value })),
     setOption: q((name, value) => command('POST', 'cp/setoption', { name, value: String(value) })),
     setHeader: q((name, value) => command('POST', 'cp/setheader', { name, value: String(value) })),
@@ -115,8 +116,10 @@ async function run(message) {
     let code;
     try { code = new vm.Script('(async () => {\n' + (envelope.Script || '') + '\n})()'); }
     catch (e) { throw new CommandError('common.results.error.tx.error.syntax-error', e.message); }
-    await Promise.race([code.runInNewContext(api), stopped()]);
-    await done();
+    let failure = null;
+    try { await Promise.race([code.runInNewContext(api), stopped()]); } catch (e) { failure = e; }
+    await done();           // commands queued before a runtime error still run, then the error is reported
+    if (failure) throw failure;
   } catch (e) {
     statusCode = e instanceof CommandError ? e.code : 'common.results.error.tx.error.script-error';
     statusMessage = e.message;

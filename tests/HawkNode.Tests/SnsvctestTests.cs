@@ -278,18 +278,20 @@ public class SnsvctestTests
     }
 
     [Fact]
-    public void Mqtt_test_connects_through_the_plug_in_to_mosquitto()
+    public void Mqtt_test_subscribes_and_publishes_its_post_data_through_the_plug_in_to_mosquitto()
     {
         int port = FreePort();
         var dir = TempDir("mosquitto");
         File.WriteAllText(Path.Combine(dir, "mosquitto.conf"), $"listener {port} 127.0.0.1\nallow_anonymous true\n");
+        File.WriteAllText(Path.Combine(dir, "post.txt"), "requesttype: subscribe\ntopic: node/t\nrequesttype: publish\ntopic: node/t\nmessage: hello\n");
         using var mosquitto = new Peer(port, "/usr/sbin/mosquitto", $"-c {dir}/mosquitto.conf");
 
-        var (code, output) = Run($"-url=127.0.0.1:{port}", "-monitor=5");
+        var (code, output) = Run($"-url=127.0.0.1:{port}", "-monitor=5", $"-post_data_file={dir}/post.txt");
 
         Assert.True(code == 0, output);
-        Assert.Matches(@"<< MQTT >>\r?\nhost=""127\.0\.0\.1"", span=\S+, dns_time=\S+, connect_time=\d", output);
+        Assert.Matches(@"<< MQTT >>\r?\nhost=""127\.0\.0\.1"", span=\S+, dns_time=\S+, connect_time=\d.*, pub_size=[1-9]\d*, sub_time=\S+, sub_size=[1-9]", output);
         Assert.DoesNotContain("error=", output);
+        Assert.DoesNotContain("'Equals' failed", output);
     }
 
     [Fact]

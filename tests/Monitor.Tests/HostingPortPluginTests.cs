@@ -72,6 +72,27 @@ public class HostingPortPluginTests
     }
 
     [Fact]
+    public void TransportUdpScheme_AsTestEngBuildsIt_RunsOverUdp()
+    {
+        using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var echo = Task.Run(() =>
+        {
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            var datagram = peer.Receive(ref from);
+            peer.Send(datagram, datagram.Length, from);
+        });
+        var port = ((IPEndPoint)peer.Client.LocalEndPoint!).Port;
+
+        using var director = CreateDirector();
+        var results = director.TemporaryDirectDispatchTest(new Uri($"cp-transport-udp://127.0.0.1:{port}"), Caps("hello"));
+        echo.Wait(5000);
+
+        var data = Metric(results);
+        Assert.False(data.ContainsKey("common.results.error-code"), data.GetValueOrDefault("common.results.error-code")?.ToString());
+        Assert.Equal(5, data["cp-tcp.results.metrics.recv-size"]);
+    }
+
+    [Fact]
     public void UnknownScheme_IsNotSupported()
     {
         using var director = CreateDirector();

@@ -9,10 +9,11 @@ using Xunit;
 namespace TxEng.Tests;
 
 /// <summary>
-/// TxEng (044 + 039 on the 074 host) run as a user runs it, with its interpreter TxInterp.js under node and the
-/// HTTP plug-in from bin/Plugins. The test stands in for TestEng: it posts an ITransactionExecuteScriptMessage
+/// TxEng (044 + 039 on the 074 host) run as a user runs it, with its interpreter TxInterp.js under node and every
+/// plug-in of bin/Plugins. The test stands in for TestEng: it posts an ITransactionExecuteScriptMessage
 /// to TxEng.Operations and reads the ITransactionResultAvailableMessage that TxEng sends to TestEng.Operations.
-/// Peers: nginx on 127.0.0.1 (pages one.html and two.html), node (Debian nodejs).
+/// Peers: nginx on 127.0.0.1 (pages one.html and two.html), mosquitto, node (Debian nodejs); the custom-script
+/// plug-in's sandbox (its own policy's data directory) holds probe.sh.
 /// </summary>
 public sealed class TxEngHost : IDisposable
 {
@@ -26,6 +27,10 @@ public sealed class TxEngHost : IDisposable
         var www = Directory.CreateDirectory(Path.Combine(Dir, "www")).FullName;
         File.WriteAllText(Path.Combine(www, "one.html"), "<html>page one</html>");
         File.WriteAllText(Path.Combine(www, "two.html"), "<html>page two</html>");
+        var sandbox = Directory.CreateDirectory(Path.Combine(Dir, "custom", "sandbox")).FullName;
+        File.WriteAllText(Path.Combine(sandbox, "probe.sh"), "#!/bin/sh\necho probe ran\n");
+        File.SetUnixFileMode(Path.Combine(sandbox, "probe.sh"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        File.SetUnixFileMode(sandbox, UnixFileMode.UserRead | UnixFileMode.UserExecute);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -41,8 +46,8 @@ public sealed class TxEngHost : IDisposable
         {
             ["SocketTransport_EndpointPathPrefix"] = Dir + "/",
             ["TxTestContext_InterpreterPathLinux"] = Path.Combine(bin, "TxInterp"),
-            ["TestMonitorHosting_PluginsRootDirectoryLinux"] =
-                Path.Combine(ServiceProcess.RepoRoot, "bin", "Plugins", "MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor"),
+            ["TestMonitorHosting_PluginsRootDirectoryLinux"] = Path.Combine(ServiceProcess.RepoRoot, "bin", "Plugins"),
+            ["CustomTestMonitor_DataDirectory"] = Path.Combine(Dir, "custom"),
         });
         Assert.True(WaitFor(() => File.Exists(Path.Combine(Dir, "TxEng.Operations.sock")), 60), "TxEng did not start: " + TxEng.Output);
     }
@@ -78,7 +83,21 @@ public sealed class TxEngHost : IDisposable
     /// Sends the script as a transaction test to TxEng and returns the result message TxEng sends back to
     /// TestEng.Operations (Int32 length, then the JSON body). whileRunning runs once the request is out.
     /// </summary>
-    public JsonElement RunScript(string script, Action? whileRunning = null)
+    public JsonElement RunScript(string script, Action? whileRunning = null) =>
+        RunTest(new Dictionary<string, object> { ["Test"] = new { Urls = new[] { Url("one.html") }, TransactionScript = script } }, whileRunning);
+
+    /// <summary>A test of the first URL's kind (its fields as TestEng sends them), run as the script open(url).</summary>
+    public JsonElement RunTest(string url, object? settings = null, IDictionary<string, object>? fields = null)
+    {
+        var test = new Dictionary<string, object>(fields ?? new Dictionary<string, object>());
+        var testSettings = JsonSerializer.SerializeToNode(settings ?? new { })!.AsObject();
+        testSettings["Urls"] = new System.Text.Json.Nodes.JsonArray(url);
+        testSettings["TransactionScript"] = $"open('{url}');";
+        test["Test"] = testSettings;
+        return RunTest(test, null);
+    }
+
+    private JsonElement RunTest(Dictionary<string, object> test, Action? whileRunning)
     {
         var path = Path.Combine(Dir, "TestEng.Operations.sock");
         File.Delete(path);
@@ -90,10 +109,9 @@ public sealed class TxEngHost : IDisposable
             TestEnvelope = new
             {
                 ContextSettings = new { },
-                Test = new
+                Test = new Dictionary<string, object>(test)
                 {
-                    Test = new { Urls = new[] { Url("one.html") }, TransactionScript = script },
-                    TestManagement = new { TestTypeId = "Transactional", ApiTransactionScriptType = "JavaScript", MultiTestInfo = Array.Empty<object>() },
+                    ["TestManagement"] = new { TestTypeId = "Transactional", ApiTransactionScriptType = "JavaScript", MultiTestInfo = Array.Empty<object>() },
                 },
             },
         });
@@ -104,7 +122,8 @@ public sealed class TxEngHost : IDisposable
         using var data = new MemoryStream();
         stream.CopyTo(data);
         var bytes = data.ToArray();
-        var root = JsonDocument.Parse(bytes.AsMemory(4)).RootElement;
+        // the JSON body (binary buffers may follow it)
+        var root = JsonDocument.Parse(bytes.AsMemory(4, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(bytes))).RootElement;
         Assert.Equal("TxEng:TransactionResultAvailableMessage", root.GetProperty("TypeId").GetProperty("Value").GetString());
         return root;
     }
@@ -177,6 +196,63 @@ public class TxEngTests(TxEngHost host) : IClassFixture<TxEngHost>
         var steps = Steps(result);
         Assert.Single(steps);
         Assert.Equal("common.results.error.tx.stopped", Other(steps[0], "common.results.error-code"));
+    }
+
+    [Fact]
+    public void StartStep_NamesTheStepOfTheNextPage()
+    {
+        var result = host.RunScript($"startStep('first');\nopen('{host.Url("one.html")}');\nstartStep('second');\nopen('{host.Url("two.html")}');");
+
+        var steps = Steps(result);
+        Assert.Equal(2, steps.Length);
+        Assert.Equal(new[] { "first", "second" }, steps.Select(s => Other(s, "common.results.tx.step-name")));
+        Assert.All(steps, s => Assert.Equal(200, Metric(s, "common.results.waterfall.protocol.http-status-code").GetInt32()));
+    }
+
+    [Fact]
+    public void RuntimeError_RunsTheCommandsQueuedBeforeIt()
+    {
+        var result = host.RunScript($"open('{host.Url("one.html?queued")}');\nnoSuchFunction();");
+
+        Assert.Equal("noSuchFunction is not defined", result.GetProperty("Status").GetString());
+        Assert.Equal(200, Metric(Steps(result).Single(), "common.results.waterfall.protocol.http-status-code").GetInt32());
+    }
+
+    [Fact]
+    public void CustomScript_RunsFromItsOwnPolicysSandbox()
+    {
+        var result = host.RunTest("cp-shell://localhost", new { RequestSendData = Encoding.UTF8.GetBytes("{\"shell_command_file_name\":\"probe.sh\"}").Select(b => (int)b) });
+
+        Assert.Equal("probe ran\n", Metric(Steps(result).Single(), "cp-shell.results.command-execution-output").GetString());
+    }
+
+    [Fact]
+    public void Mqtt_SubscribesAndPublishesTheTestsTopics()
+    {
+        var port = FreePort();
+        File.WriteAllText(Path.Combine(host.Dir, "mosquitto.conf"), $"listener {port} 127.0.0.1\nallow_anonymous true\nlog_type all\n");
+        using var mosquitto = Process.Start(new ProcessStartInfo("/usr/sbin/mosquitto", $"-c {host.Dir}/mosquitto.conf") { RedirectStandardError = true, RedirectStandardOutput = true })!;
+        Assert.True(TxEngHost.WaitFor(() => { try { using var c = new TcpClient("127.0.0.1", port); return true; } catch (SocketException) { return false; } }, 10));
+        try
+        {
+            var result = host.RunTest($"cp-mqtt://127.0.0.1:{port}", null,
+                new Dictionary<string, object> { ["SubscribeTopic"] = "mivoria/t", ["PublishTopic"] = "mivoria/t", ["PublishMessage"] = "hello" });
+
+            var step = Steps(result).Single();
+            Assert.True(Metric(step, "cp-mqtt.results.metric.size.subscribe.message").GetInt32() > 0);
+            Assert.True(Metric(step, "cp-mqtt.results.metric.size.publish.message").GetInt32() > 0);
+        }
+        finally { mosquitto.Kill(); }
+        Assert.Contains("Received PUBLISH from", mosquitto.StandardError.ReadToEnd() + mosquitto.StandardOutput.ReadToEnd());
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     [Fact]

@@ -460,15 +460,15 @@ namespace MivoRia.Common.Core.IO
         }
 
         /// <summary>
-        /// An IP address as its 4 or 16 address bytes (as WriteMessagePack writes it).
+        /// An IP address as its text, which JsonDeserializer's GetIPAddress (and the MessagePack reader) read back.
         /// </summary>
         public JsonObject(System.Net.IPAddress value)
-            : this(value?.GetAddressBytes())
+            : this(value?.ToString())
         {
         }
 
         public JsonObject(MivoRia.Common.Core.Web.IPAddressStruct value)
-            : this(value.GetAddressBytes())
+            : this(value.ToString())
         {
         }
 

@@ -20,8 +20,8 @@ namespace MivoRia.Agent.Monitor.Sdk.Entities
         #region ISerializable methods
 
         /// <summary>
-        /// Starts with empty collections, unlike the copy constructor, which leaves a field null
-        /// when the source member is null.
+        /// Starts with empty collections; the copy constructor keeps them where the source member is null
+        /// (a plug-in's results without other data), so TxEng can add its totals to the copy.
         /// </summary>
         public SerializableMonitorTestResults()
         {
@@ -30,6 +30,7 @@ namespace MivoRia.Agent.Monitor.Sdk.Entities
         }
 
         public SerializableMonitorTestResults(IStepResultsFactory stepResultsFactory, IMonitorTestResults other)
+            : this()
         {
             if (stepResultsFactory == null)
                 throw new ArgumentNullException(nameof(stepResultsFactory));

@@ -112,7 +112,12 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
                     );
                     foreach (Type p in types)
                     {
-                        builder.RegisterType(p).AsImplementedInterfaces().SingleInstance();
+                        // A policy made for the name its caller passes (each plug-in's TestMonitorPolicy) is
+                        // built per request; one shared instance would hand the first name's policy to all.
+                        if (p.GetConstructors().Any(c => c.GetParameters().Any(a => a.ParameterType == typeof(string) && !a.IsOptional)))
+                            builder.RegisterType(p).AsImplementedInterfaces();
+                        else
+                            builder.RegisterType(p).AsImplementedInterfaces().SingleInstance();
                     }   // end foreach
                 }   // end foreach
             }   // end try

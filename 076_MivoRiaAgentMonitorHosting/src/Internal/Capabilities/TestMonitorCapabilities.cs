@@ -548,6 +548,15 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // An empty string means no client identifier is sent.
         if (!string.IsNullOrEmpty(mqttTest.AdditionalConfigurationData))
             Caps["cp-mqtt.client-identifier"] = new Monitor.Domain.DataTypes.ClientIdentifier(mqttTest.AdditionalConfigurationData);
+
+        // The plug-in reads its subscribe and publish requests as text under this name: the test's request
+        // data, or else the requests its topics name.
+        var requests = testSettings.RequestSendData?.Count > 0
+            ? System.Text.Encoding.UTF8.GetString(testSettings.RequestSendData.ToArray())
+            : (string.IsNullOrEmpty(mqttTest.SubscribeTopic) ? "" : $"requesttype: subscribe\ntopic: {mqttTest.SubscribeTopic}\n") +
+              (string.IsNullOrEmpty(mqttTest.PublishTopic) ? "" : $"requesttype: publish\ntopic: {mqttTest.PublishTopic}\nmessage: {mqttTest.PublishMessage}\n");
+        if (requests.Length > 0)
+            Caps["common.test.request-post-data"] = new Monitor.Domain.DataTypes.RequestPostData(requests);
     }
 
     protected void TemporaryPopulatePortSettings(IPortTest portTest)
