@@ -69,15 +69,16 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 
         // Names of the retired monitor types that the transaction parser still tells apart. They
         // take values unused by any current type; those written as a byte id (None, Udp, Dns,
-        // WebSocket, Streaming) take free values below 256, the others negative ones.
+        // Streaming) take free values below 256, the others negative ones. WebSocket and
+        // GenericPlugIn (the parser's WebSocket verb lists) are the node's WebSocket type.
         None=77,
         Udp=190,
         Socket=-3,
         Dns=250,
         WebTransactionBrowser=-5,
         WebTransactionEmulated=-6,
-        WebSocket=251,
-        GenericPlugIn=-8,
+        WebSocket=SyntheticNodeWebSocket,
+        GenericPlugIn=SyntheticNodeWebSocket,
         SyntheticTransaction=-9,
         Streaming=252,
         DataTransaction=-11,

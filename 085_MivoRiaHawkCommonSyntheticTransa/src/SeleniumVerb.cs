@@ -174,6 +174,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         WaitForNotPrompt,
         // names used by the Hawk synthetic library (009)
         Assert = 161, AssertContent = 162, ScreenShot = 163, SelenPause = 164, SelenUnknown = Unknown, Verify = 165,
-        VerifyContent = 166, WebSocketOpen = 167, WebSocketPause = 168
+        VerifyContent = 166,
+        // the WebSocket monitor's open and pause (WebSocketUtility) are these verbs
+        WebSocketOpen = Open, WebSocketPause = Pause
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -116,30 +117,31 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         /// <summary>
         /// Builds the name lookup tables from the enums. Names are stored with a lowercase first
         /// letter for display and fully lowercased as lookup keys. Example: ClickAt is displayed as
-        /// "clickAt" and looked up as "clickat".
+        /// "clickAt" and looked up as "clickat". A verb with two names (the Hawk library's WebSocket
+        /// names) is looked up under both and displayed under the one declared first.
         /// </summary>
         static SyntheticTransactionUtility()
         {
             SeleniumVerb seleniumVerb;
             String verbString;
 
-            foreach (Object valueVerb in Enum.GetValues(typeof(SeleniumVerb)))
+            foreach (FieldInfo fieldVerb in typeof(SeleniumVerb).GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                seleniumVerb = (SeleniumVerb)valueVerb;
+                seleniumVerb = (SeleniumVerb)fieldVerb.GetValue(null);
                 if (seleniumVerb != SeleniumVerb.Unknown)
                 {
-                    verbString = valueVerb.ToString();
+                    verbString = fieldVerb.Name;
                     verbString = String.Format(CultureInfo.InvariantCulture, "{0}{1}", Char.ToLowerInvariant(verbString[0]), verbString.Substring(1));
-                    DictionarySeleniumVerbEnumToString[seleniumVerb] = verbString;
+                    DictionarySeleniumVerbEnumToString.TryAdd(seleniumVerb, verbString);
                     DictionarySeleniumVerbStringToEnum[verbString.ToLowerInvariant()] = seleniumVerb;
                 }
             }
 
             SyntheticTransactionVerb syntheticTransactionVerb;
 
-            foreach (Object valueVerb in Enum.GetValues(typeof(SyntheticTransactionVerb)))
+            foreach (FieldInfo fieldVerb in typeof(SyntheticTransactionVerb).GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                syntheticTransactionVerb = (SyntheticTransactionVerb)valueVerb;
+                syntheticTransactionVerb = (SyntheticTransactionVerb)fieldVerb.GetValue(null);
                 switch (syntheticTransactionVerb)
                 {
                     case SyntheticTransactionVerb.Unknown:
@@ -150,12 +152,12 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                         verbString = "//";
                         break;
                     default:
-                        verbString = valueVerb.ToString();
+                        verbString = fieldVerb.Name;
                         verbString = String.Format(CultureInfo.InvariantCulture, "{0}{1}", Char.ToLowerInvariant(verbString[0]), verbString.Substring(1));
                         break;
                 }
 
-                DictionarySyntheticTransactionVerbEnumToString[syntheticTransactionVerb] = verbString;
+                DictionarySyntheticTransactionVerbEnumToString.TryAdd(syntheticTransactionVerb, verbString);
                 DictionarySyntheticTransactionVerbStringToEnum[verbString.ToLowerInvariant()] = syntheticTransactionVerb;
             }
         }

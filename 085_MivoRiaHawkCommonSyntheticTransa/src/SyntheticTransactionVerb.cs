@@ -85,7 +85,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         Load = 79, LoadVerb = 80, OpenWhileBeginVerb = 81, Snapshot = 82, StoreInVariable = 83,
         VerifyHttpResponseHeaderExists = 84, VerifyHttpResponseHeaderNotExists = 85,
         VerifyHttpResponseStatusCodeContains = 86, VerifyHttpResponseStatusCodeNotContains = 87, WebSocketAssert = 88,
-        WebSocketAssertData = 89, WebSocketAssertDataNot = 90, WebSocketAssertNot = 91, WebSocketPing = 92,
-        WebSocketSend = 93, WebSocketSendWaitResponse = 94
+        WebSocketAssertDataNot = 90, WebSocketAssertNot = 91,
+        // the WebSocket monitor's verbs (WebSocketUtility) are those the parser allows it; not Assert,
+        // as 009's checks tell assert from verify by the enum's name
+        WebSocketAssertData = AssertData, WebSocketPing = SendPing, WebSocketSend = SendData, WebSocketSendWaitResponse = SendDataAndWait
     }
 }

@@ -290,7 +290,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             base.Write(writer);
             new JsonSerializationBuilder(writer)
                 .AddEntry(JsonKeyVersionWebSocket, _versionWebSocket, (byte)1)
-                .AddEntry(JsonKeyWebSocketData, _webSocketData)
+                .AddEntry(JsonKeyWebSocketData, JsonObject.ConvertObjectToJsonObject(_webSocketData))
                 .AddEntry(JsonKeyStepName, _stepName)
                 .AddEntry(JsonKeyTransactionCommandFailure, _transactionCommandFailure)
                 .AddEntry(JsonKeyClientTimeMSec, _clientTimeMSec)

@@ -1591,10 +1591,16 @@ namespace MivoRia.Common.Core.IO
         }
 
         /// <summary>
-        /// The JSON form of obj through its IJsonWriter or IJsonWriterDictionary (an empty object for null).
+        /// The JSON form of obj through its IJsonWriter (the form its IJsonReader reads), else its
+        /// IJsonWriterDictionary (an empty object for null).
         /// </summary>
         public static JsonObject ConvertObjectToJsonObject<T>(T obj)
         {
+            if (obj is IJsonWriter writer)
+            {
+                writer.Write(out JsonObject json);
+                return json;
+            }
             return ToJsonObject(obj) ?? throw new JsonObjectException(string.Format(CultureInfo.InvariantCulture,
                 "Type '{0}' has no JSON writer.", obj.GetType().Name));
         }
