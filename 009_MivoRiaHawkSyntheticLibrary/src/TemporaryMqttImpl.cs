@@ -266,8 +266,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 // The plug-in reads its subscribe and publish requests as text under this name: the test's post
                 // data, or else the requests its topics name.
                 var requests = !string.IsNullOrEmpty(test.RequestPostData) ? test.RequestPostData
-                    : (string.IsNullOrEmpty(test.SubscribeTopic) ? "" : $"requesttype: subscribe\ntopic: {test.SubscribeTopic}\n") +
-                      (string.IsNullOrEmpty(test.PublishTopic) ? "" : $"requesttype: publish\ntopic: {test.PublishTopic}\nmessage: {test.PublishMessage}\n");
+                    : MivoRia.Agent.Monitor.Hosting.Internal.Capabilities.TestMonitorCapabilities.MqttRequests(test.SubscribeTopic, test.PublishTopic, test.PublishMessage);
                 if (requests.Length > 0)
                     _capabilities["common.test.request-post-data"] = new MivoRia.Agent.Monitor.Domain.DataTypes.RequestPostData(requests);
             }

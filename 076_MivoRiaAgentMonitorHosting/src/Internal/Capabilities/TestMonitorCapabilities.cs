@@ -553,11 +553,15 @@ public class TestMonitorCapabilities : ITestMonitorCapabilities
         // data, or else the requests its topics name.
         var requests = testSettings.RequestSendData?.Count > 0
             ? System.Text.Encoding.UTF8.GetString(testSettings.RequestSendData.ToArray())
-            : (string.IsNullOrEmpty(mqttTest.SubscribeTopic) ? "" : $"requesttype: subscribe\ntopic: {mqttTest.SubscribeTopic}\n") +
-              (string.IsNullOrEmpty(mqttTest.PublishTopic) ? "" : $"requesttype: publish\ntopic: {mqttTest.PublishTopic}\nmessage: {mqttTest.PublishMessage}\n");
+            : MqttRequests(mqttTest.SubscribeTopic, mqttTest.PublishTopic, mqttTest.PublishMessage);
         if (requests.Length > 0)
             Caps["common.test.request-post-data"] = new Monitor.Domain.DataTypes.RequestPostData(requests);
     }
+
+    /// <summary>The MQTT plug-in's request text for a test's topics: subscribe, then publish with its message.</summary>
+    public static string MqttRequests(string subscribeTopic, string publishTopic, string publishMessage) =>
+        (string.IsNullOrEmpty(subscribeTopic) ? "" : $"requesttype: subscribe\ntopic: {subscribeTopic}\n") +
+        (string.IsNullOrEmpty(publishTopic) ? "" : $"requesttype: publish\ntopic: {publishTopic}\nmessage: {publishMessage}\n");
 
     protected void TemporaryPopulatePortSettings(IPortTest portTest)
     {
