@@ -126,6 +126,7 @@ namespace Nmqtt
             var granted = MqttQos.Failure;
             var frame = _timing.TimeExecution(() =>
             {
+                var begin = _timing.GetTimestamp();
                 using var timeout = new CancellationTokenSource(SubscribeAckTimOutMSec);
                 try
                 {
@@ -138,6 +139,10 @@ namespace Nmqtt
                 }
                 catch (Exception ex) when (ex is OperationCanceledException || ex is MQTTnet.Exceptions.MqttCommunicationTimedOutException)
                 {
+                    // The token's timer may fire a little early; the wait ends only once the full timeout has passed by _timing's clock.
+                    double remaining;
+                    while ((remaining = SubscribeAckTimOutMSec - (_timing.ToTimeMetric(new TimeFrame(begin, _timing.GetTimestamp())).ToMilliseconds() ?? 0)) > 0)
+                        Thread.Sleep(TimeSpan.FromMilliseconds(Math.Max(remaining, 1)));
                     _log?.Debug($"MQTT SUBACK for '{topic}' not received within {SubscribeAckTimOutMSec} ms");
                 }
             });
