@@ -19,7 +19,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         BulkUrlTest = 10,
         Snmp = 11,
         Track = 12,
-        Transaction = 13,
+        Transaction = Transactional,
         TransactionalWeb = 14,
         Unknown = 15,
         WebPageMulti = 16,
