@@ -10,8 +10,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 
-using MivoRia.Hawk.Synthetic.Library;
-
 namespace MivoRia.Hawk.Synthetic.Library
 {
     /// <summary>
