@@ -62,6 +62,8 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.BusinessObjects
             notifiable.PropertyChanged += PolicyDictionary_PropertyChanged;
         }
 
+        // Core server families change their policies from several threads at once: one change at a time restarts the timer.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         protected virtual void PolicyDictionary_PropertyChanged(Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // the polcies that will be directly added to the dictionary will be the separated policy e.g SessionEngPolicyHttpRequestRetryThreadInterval
