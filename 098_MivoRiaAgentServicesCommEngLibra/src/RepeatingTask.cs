@@ -12,7 +12,7 @@ namespace MivoRia.Agent.Services.CommEng.Library
         private Task _Task { get; set; }
 
         public int IntervalTimeMsec { get; private set; }
-        public bool IsRunning { get { return _Task != null && _Task.Status == TaskStatus.Running; } }
+        public bool IsRunning { get { return _Task != null && !_Task.IsCompleted; } }
 
         public RepeatingTask(TaskCreationOptions creationOptions)
         {
@@ -26,11 +26,11 @@ namespace MivoRia.Agent.Services.CommEng.Library
             _CancellationToken = cancellationToken;
 
             // The creation options come from the constructor; the container supplies LongRunning.
-            _Task = Task.Factory.StartNew(TaskProcAsync, cancellationToken, _CreationOptions, TaskScheduler.Default);
+            _Task = Task.Factory.StartNew(TaskProcAsync, cancellationToken, _CreationOptions, TaskScheduler.Default).Unwrap();
             await _Task;
         }
 
-        protected virtual async void TaskProcAsync()
+        protected virtual async Task TaskProcAsync()
         {
             bool bCanceled = false;
 

@@ -25,7 +25,7 @@ namespace MivoRia.Agent.Foundation.Tasks.Internal
         }
 
         public int IntervalTimeMsec { get; private set; }
-        public bool IsRunning => _Task != null && _Task.Status == TaskStatus.Running;
+        public bool IsRunning => _Task != null && !_Task.IsCompleted;
         #endregion
         #region Private members
 
@@ -36,7 +36,7 @@ namespace MivoRia.Agent.Foundation.Tasks.Internal
         private Func<CancellationToken, Task> _RepeatingFunctionAsync { get; set; }
         private Task _Task { get; set; }
 
-        protected virtual async void TaskProcAsync()
+        protected virtual async Task TaskProcAsync()
         {
             var done = false;
             do
