@@ -21,10 +21,9 @@ namespace MivoRia.Agent.Monitor.Plugins.PortTestMonitor.Entities {
         private const Int32 DefaultReadBufferSize = 4096;
         private const Boolean DefaultSecureCheckCertificateRevocationSetting = true;
         /// <summary>
-        /// Allows TLS 1.1 and 1.2 together with the framework's Default flags, which on .NET
-        /// Framework are SSL 3 and TLS 1.0.
+        /// Allows TLS 1.1 and 1.2.
         /// </summary>
-        private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
+        private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12;
         
         /// <summary>
         ///     A collection of certificates to use for authentication when SSL is used and a certificate is required.
