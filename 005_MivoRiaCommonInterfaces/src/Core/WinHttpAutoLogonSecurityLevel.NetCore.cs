@@ -9,9 +9,9 @@ namespace MivoRia.Common.Interfaces.Core
         /// Ordered from least to most restrictive; the numeric values are passed to the native
         /// auto-logon policy option.
         /// </summary>
-        Low = 0,
+        Low = 1,
 
-        Medium = 1,
+        Medium = 0,
 
         High = 2
     }

@@ -2,8 +2,8 @@ namespace MivoRia.Common.Interfaces.Core
 {
    public enum WinHttpAutoLogonSecurityLevel
    {
-      Low = 0x00000000,
-      Medium = 0x00000001,
+      Low = 0x00000001,
+      Medium = 0x00000000,
       High = 0x00000002,
    }
 }
