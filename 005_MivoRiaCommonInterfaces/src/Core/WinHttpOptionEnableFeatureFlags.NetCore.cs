@@ -6,10 +6,9 @@ namespace MivoRia.Common.Interfaces.Core
     public enum WinHttpOptionEnableFeatureFlags
     {
         /// <summary>
-        /// Zero is not a bit, so HasFlag on this member is always true; test it with equality
-        /// instead.
+        /// Native flag bit for reverting impersonation during SSL certificate authentication.
         /// </summary>
-        WinHttpEnableSslRevertImpersonation = 0x00000000,
+        WinHttpEnableSslRevertImpersonation = 0x00000002,
         WinHttpEnableSslRevocation = 0x00000001
     }
 }

@@ -6,10 +6,9 @@ namespace MivoRia.Common.Interfaces.Core
     public enum WinHttpOptionEnableFeatureFlags
     {
         /// <summary>
-        /// This member is zero, so it can never be tested as a bit, and HasFlag on it is always
-        /// true.
+        /// Native flag bit for reverting impersonation during SSL certificate authentication.
         /// </summary>
-        WinHttpEnableSslRevertImpersonation = 0x00000000,
+        WinHttpEnableSslRevertImpersonation = 0x00000002,
         WinHttpEnableSslRevocation = 0x00000001
     }
 }
