@@ -100,13 +100,16 @@ namespace MivoRia.Common.Interfaces.Orchestra
         }
 
         /// <summary>
-        /// Copies only DefaultFilterType beyond the base fields; Flags, FilterFlags and
-        /// FilteredDimensionValueOverride stay at defaults in the copy.
+        /// Copies DefaultFilterType, Flags, FilterFlags and FilteredDimensionValueOverride
+        /// beyond the base fields.
         /// </summary>
         public OrchestraDimensionRegistry(OrchestraDimensionRegistry copyFrom)
             : base(copyFrom)
         {
             DefaultFilterType = copyFrom.DefaultFilterType;
+            Flags = copyFrom.Flags;
+            FilterFlags = copyFrom.FilterFlags;
+            FilteredDimensionValueOverride = copyFrom.FilteredDimensionValueOverride;
         }
 
         /// <summary>
