@@ -146,12 +146,12 @@ namespace MivoRia.Common.Interfaces.Orchestra
         }
 
         /// <summary>
-        /// Formula, IsSortableAscending and the helper members are not copied, so a copied registry
-        /// built from a formula gets a different unique key.
+        /// IsSortableAscending and the helper members are not copied.
         /// </summary>
         protected OrchestraExtractorRegistry(OrchestraExtractorRegistry copyFrom)
         {
             Description = copyFrom.Description;
+            Formula = copyFrom.Formula;
             Name = copyFrom.Name;
             LookupId = copyFrom.LookupId;
             LookupIdSecondary = copyFrom.LookupIdSecondary;
