@@ -688,7 +688,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             MaxLogItems = ParameterMaxLogItemsLimits.DefaultInt;
             // The static constructor does not apply the post-interactive clamping. The two
             // defaults here are stored as declared, and they are only adjusted once the inactivity
-            // parameter is set.
+            // or post-interactive parameter is set.
             MaxTestInactivityTimeMSecDefault = ParameterMaxTestInactivityTimeMSecLimits.DefaultInt;
             MaxTestInactivityTimeMSecPostCompleteInteractive = ParameterMaxTestInactivityTimeMSecPostCompleteInteractiveLimits.DefaultInt;
             MaxTestMetaRefreshSecDefault = ParameterMaxTestMetaRefreshTimeSecLimits.DefaultInt;
@@ -961,6 +961,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         private static void param_OnSetValueMaxTestPostInteractiveTimeMSec(object sender, EventArgs e) {
             MaxTestPostInteractiveTimeMSecDefault = ((ConfigParameter) sender).ValueInt;
+            ValidatePostInteractiveTimeSettings();
         }
 
         private static void param_OnSetValueMaxWaitForNavToBlankSec(object sender, EventArgs e) {
