@@ -507,9 +507,9 @@ namespace MivoRia.Hawk.Synthetic.Library
 				return dictionaryAddressTuple;
 			}
 
-			// Local time is captured here while DoCleanup compares against a UTC start time. The
-			// cache age of an entry therefore depends on the host's UTC offset.
-			DateTime											localStart						= DateTime.Now;
+			// UTC time is captured here, matching the UTC start time DoCleanup compares against.
+			// The cache age of an entry therefore does not depend on the host's UTC offset.
+			DateTime											localStart						= DateTime.UtcNow;
 			string												responseString					= QueryAsnData(remainingAddresses);
 
 			if (!string.IsNullOrWhiteSpace(responseString))
