@@ -18,8 +18,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
         private const string Space = " ";
 
         /// <summary>
-        /// Returns null when the step results or their OtherData are null. When Metrics is null it
-        /// returns an empty WifiData, and the error code is not read then either.
+        /// Returns null when the step results or their OtherData are null. When Metrics is null or
+        /// empty it returns an empty WifiData, and the error code is not read then either.
         /// </summary>
         public static WifiData Convert(IStepResults stepResults)
         {
@@ -31,10 +31,10 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 
             var wifiData = new WifiData();
 
-            if (stepResults.Metrics is not null)
+            if (stepResults.Metrics is not null && stepResults.Metrics.Count > 0)
             {
-                // Only the first metric entry is read. An empty Metrics collection throws here
-                // rather than being treated as absent.
+                // Only the first metric entry is read. An empty Metrics collection is treated as
+                // absent.
                 var metricData = stepResults.Metrics[0].MetricData;
 
                 // Scan duration comes from OtherData rather than from the metric data. The other

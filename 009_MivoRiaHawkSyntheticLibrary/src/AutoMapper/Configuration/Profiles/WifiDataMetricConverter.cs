@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using MivoRia.Agent.Domain.ValueTypes.Time;
 using MivoRia.Agent.Monitor.Domain.DataTypes.Wifi;
@@ -70,10 +71,10 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             // error code included.
             var testResultsData = new WifiData();
             
-            if (stepResults.Metrics != null)
+            if (stepResults.Metrics != null && stepResults.Metrics.Any())
             {
-                // Only the first metric item is read; an empty Metrics list throws here rather
-                // than being skipped.
+                // Only the first metric item is read; an empty Metrics list is skipped like a
+                // null one.
                 var wifiMetricData = stepResults.Metrics[0].MetricData;
                 
                 if (stepResults.OtherData.TryGetValue("cp-wifi.results.duration.ms", out Milliseconds duration))
