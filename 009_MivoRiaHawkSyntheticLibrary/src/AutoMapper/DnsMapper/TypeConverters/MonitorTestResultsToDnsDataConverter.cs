@@ -25,7 +25,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.DnsMapper.TypeConverters
         {
             // StepResults must be non-empty as well as non-null, because First and Last are called
             // on it.
-            if (monitorTestResults == null || monitorTestResults.StepResults == null)
+            if (monitorTestResults == null || monitorTestResults.StepResults == null || !monitorTestResults.StepResults.Any())
             {
                 return null;
             }

@@ -27,7 +27,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.DnsMapper.TypeConvert
         /// </summary>
         public DnsTraceData Convert(IMonitorTestResults monitorTestResults, DnsTraceData destination, ResolutionContext context)
         {
-            if (monitorTestResults == null || monitorTestResults.StepResults == null)
+            if (monitorTestResults == null || monitorTestResults.StepResults == null || !monitorTestResults.StepResults.Any())
             {
                 return null;
             }
