@@ -77,10 +77,10 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
                     if (int.TryParse(offsetList[i], out int time))
                     {
                         Image obAsImage = null;
-                        // The stream is disposed right after decoding; GDI+ images usually expect
+                        // The stream is left open after decoding; GDI+ images usually expect
                         // their source stream to stay open for the image's life.
-                        using (var ms = new MemoryStream(imgArr))
-                            obAsImage = Image.FromStream(ms);
+                        var ms = new MemoryStream(imgArr);
+                        obAsImage = Image.FromStream(ms);
                         
                         list.Add(Tuple.Create<Image, int>(obAsImage, time));
                     }
