@@ -51,7 +51,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
                 Image image = null;
                 // Image.FromStream expects its stream to stay open for the image's lifetime;
                 // disposing it here can make later saves or redraws fail.
-                using (MemoryStream ms = new MemoryStream(imageData)) { image = Image.FromStream(ms); }
+                MemoryStream ms = new MemoryStream(imageData);
+                image = Image.FromStream(ms);
 
                 return image;
             }
