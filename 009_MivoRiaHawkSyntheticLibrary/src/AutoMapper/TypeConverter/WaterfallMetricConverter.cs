@@ -576,7 +576,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter
         }
 
         /// <summary>
-        /// Splits on CRLF only, and the key match is case-sensitive and by prefix, so any line
+        /// Splits on CRLF only, and the key match is case-insensitive and by prefix, so any line
         /// beginning with Authorization is removed. Null or whitespace input is returned unchanged.
         /// </summary>
         private string RemoveAuthorizationRequestHeader(string requestHeaders)
@@ -585,7 +585,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter
                 return requestHeaders;
 
             IEnumerable<string> headerSplit = requestHeaders.Split(new string[] { WaterfallMetricConverter.CarriageReturn }, StringSplitOptions.None);
-            return string.Join(WaterfallMetricConverter.CarriageReturn, headerSplit.Where(header => !header.StartsWith(WaterfallMetricConverter.AuthorizationHeaderKey)));
+            return string.Join(WaterfallMetricConverter.CarriageReturn, headerSplit.Where(header => !header.StartsWith(WaterfallMetricConverter.AuthorizationHeaderKey, StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>
