@@ -22,7 +22,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities
             // A key whose value is null counts as found, so value gets default(T) and the method
             // returns true; a value of another type returns false.
             var valueOfT = dictionary.TryGetValue(key, out var valueObj) && (valueObj == null || valueObj is T);
-            value = !valueOfT
+            value = !valueOfT || valueObj == null
                 ? default
                 : (T)valueObj;
             return valueOfT;
@@ -36,7 +36,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Utilities
             // Same rule as the read-only overload: a null value counts as a match, a mismatched
             // type does not.
             var valueOfT = dictionary.TryGetValue(key, out var valueObj) && (valueObj == null || valueObj is T);
-            value = !valueOfT
+            value = !valueOfT || valueObj == null
                 ? default
                 : (T)valueObj;
             return valueOfT;

@@ -20,7 +20,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities
             // default and the result is false. A stored null counts as found for any T, so callers
             // can get true with a null or default value.
             var wasSet = dictionary.TryGetValue(key, out var foundValue) && (foundValue == null || foundValue is T);
-            value = !wasSet ? default : (T)foundValue;
+            value = !wasSet || foundValue == null ? default : (T)foundValue;
             return wasSet;
         }
         
@@ -38,7 +38,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities
             if (dictionary == null) throw new ArgumentNullException(nameof(dictionary));
 
             var wasSet = dictionary.TryGetValue(key, out var foundValue) && (foundValue == null || foundValue is T);
-            value = !wasSet ? default : (T)foundValue;
+            value = !wasSet || foundValue == null ? default : (T)foundValue;
             return wasSet;
         }
     }

@@ -26,7 +26,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Utilities
                 return false;
             }
 
-            value = (T)value1;
+            value = value1 == null ? default(T) : (T)value1;
             return true;
         }
     }
