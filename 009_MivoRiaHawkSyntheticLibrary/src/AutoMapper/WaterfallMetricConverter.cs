@@ -18,7 +18,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
 {
     /// <summary>
     /// Converts one agent metric item into a waterfall record. It returns null when the item has no
-    /// metric data, or when its URI is present but null or names apple-app-site-association.
+    /// metric data, or when its URI is absent, null or names apple-app-site-association.
     /// </summary>
     public class WaterfallMetricConverter : ITypeConverter<IMetricItem, SyntheticNodeWaterfallMetric>
     {
@@ -39,7 +39,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
         private static readonly Regex RegexConnection = new Regex(@"^\s*connection:\s*(keep-alive|close)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
         private static readonly Regex RegexConnectFail = new Regex(@"^\s*connect_fail", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
         private static readonly Regex RegexConnectTime = new Regex(@"^\s*conn:\s*(\d+\.\d+)", RegexOptions.Compiled);
-        private static readonly Regex RegexContentEncoding = new Regex(@"^\s*accept-encoding:\s*(\S.+)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
+        private static readonly Regex RegexContentEncoding = new Regex(@"^\s*content-encoding:\s*(\S.+)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
         private static readonly Regex RegexContentLength = new Regex(@"^\s*content-length:\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
         private static readonly Regex RegexContentType = new Regex(@"^\s*content-type:\s*(\S.+)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
         private static readonly Regex RegexCookie = new Regex(@"^\s*cookie:\s*(\S+=.+)", RegexOptions.IgnoreCase | RegexOptions.Compiled, RegexTimeOut);
@@ -77,6 +77,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
                 else
                     return null;
             }
+            else
+                return null;
             destination = new SyntheticNodeWaterfallMetric();
             destination.Name = uri.ToString();
             IPAddress address; if (sourceMember.TryGetValue<IPAddress>("common.results.host.address", out address))
