@@ -48,8 +48,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
             string agent20key="web-browser.results.page.metrics.cumulative-layout-shift.float";
             if (sourceMember.TryGetValue<double?>(agent20key, out clsValue))
             {
-                // The key can be present with a null value, in which case reading Value throws.
-                cls = (float)clsValue.Value;
+                // The key can be present with a null value, in which case the result stays null.
+                cls = (float?)clsValue;
             }
 
             return cls;

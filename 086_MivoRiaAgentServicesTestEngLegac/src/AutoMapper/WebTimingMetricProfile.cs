@@ -239,9 +239,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 
             if (sourceMember.TryGetValue("web-browser.results.page.metrics.cumulative-layout-shift.float", out double? clsOptional))
             {
-                // Calling .Value throws if the key exists but holds a null double?. Narrowing to
-                // float may lose precision.
-                value = (float)clsOptional.Value;    // float to mapper
+                // A key that holds a null double? leaves the value null. Narrowing to float may
+                // lose precision.
+                value = (float?)clsOptional;    // float to mapper
             }
 
             return value;
