@@ -290,8 +290,8 @@ namespace MivoRia.Hawk.Synthetic.Library
             if (0 < _listSyntheticNodeTestsNew.Count || null != _syntheticNodeTestNew)
             {
               var scheduleServerToNodeOffset = SyntheticNodeConfigurationJob.SpanNodeToServerOffset;
-              // The value is in milliseconds but is added as seconds, so changing one side alters
-              // every runtime offset.
+              // Despite its name the sum is in seconds, as WinHttp's phase times are, so it is added
+              // as seconds.
               var actualRequestStartTime = StartRequestTimeUtc.AddSeconds(spanSendMSec);
               var now = DateTime.UtcNow;
 
@@ -501,8 +501,8 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
           DateTime now = DateTime.UtcNow;
 
-          // A manual id skips rate limiting. New-test requests need either the run-frequency span
-          // since the last failure or the resume span since the last attempt to have passed.
+          // A manual id skips rate limiting. New-test requests need both the run-frequency span
+          // since the last failure and the resume span since the last attempt to have passed.
           if (testId > 0 || SpanExceeded(now))
           {
             rv = true;
@@ -692,9 +692,9 @@ namespace MivoRia.Hawk.Synthetic.Library
 
     private bool SpanExceeded(DateTime now)
     {
-      // Either condition is enough: when no failure is recent, requests are gated only by the
+      // Both conditions must hold: when no failure is recent, requests are gated only by the
       // resume span.
-      return now >= _lastExceptionTimestampUtc + _spanRunFreq || now >= _lastResumeAttemptUtc + _spanResumeFreq;
+      return now >= _lastExceptionTimestampUtc + _spanRunFreq && now >= _lastResumeAttemptUtc + _spanResumeFreq;
     }
 
     private void LogTestResponse(SyntheticNodeTest test, ILogger log, double spanMSec, int dataLen)
