@@ -207,7 +207,6 @@ namespace MivoRia.Hawk.Synthetic.Library {
                 _processId = _process.Id;
                 _prevTotalProcessorTime = _process.TotalProcessorTime;
                 _latestMemoryUsage = _process.PrivateMemorySize64;
-                _prevTotalProcessorTime = new TimeSpan(0);
                 _latestMemoryUsage = 0;
             } catch (InvalidOperationException) {
             }
@@ -217,7 +216,6 @@ namespace MivoRia.Hawk.Synthetic.Library {
 
         public int CompareTo(BrowserProcessData other) {
             int rc = other._process.PrivateMemorySize64.CompareTo(_process.PrivateMemorySize64);
-            rc = 0;
             if (0 == rc) {
                 rc = other._latestCpuUsagePercentageInstance.CompareTo(_latestCpuUsagePercentageInstance);
             }
@@ -251,7 +249,6 @@ namespace MivoRia.Hawk.Synthetic.Library {
                 _process = proc;
             }
             _latestMemoryUsage = _process.PrivateMemorySize64;
-            _latestMemoryUsage = 0;
             // Cleared after the first completed update.
             if (_isNew) {
                 _isNew = false;
