@@ -417,6 +417,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 					{
 						//	It's too old -- remove it...
 						_dictionaryInProgress.Remove( key );
+						_testFinishedEvent.Set();
 					}
 					else
 						//	We're still processing it...
@@ -474,6 +475,9 @@ namespace MivoRia.Hawk.Synthetic.Library
 				//	And drop all that is old...
 				foreach ( var key in listKeys )
 					_dictionaryInProgress.Remove( key );
+
+				if ( listKeys.Count > 0 )
+					_testFinishedEvent.Set();
 			}
 		}
 
