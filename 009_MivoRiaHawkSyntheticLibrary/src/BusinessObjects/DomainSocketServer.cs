@@ -156,7 +156,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                     // .NET's own Unix endpoint: Mono.Posix's UnixEndPoint throws on accepting a client whose socket has no file name
                     var endpoint = new UnixDomainSocketEndPoint(completeEndPoint);
 
-                    // On cancellation the listening socket is shut down so the pending AcceptAsync
+                    // On cancellation the listening socket is closed so the pending AcceptAsync
                     // stops waiting; the log line is written whether or not the socket was
                     // connected.
                     cancellationToken.Register(() =>
@@ -164,8 +164,9 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                         if (socket != null && socket.Connected)
                         {
                             socket.Shutdown(SocketShutdown.Both);
-                            socket.Close();
                         }
+
+                        socket?.Close();
 
                         Log.From().Info("Shutting down socket endpoint " + completeEndPoint);
                     });
