@@ -343,12 +343,11 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
 
                         if (null != emulatedTestResultData)
                         {
-                            // Walks every following step, but each pass reads the same
-                            // transaction-level dictionary, so its trigger values are added once
-                            // per extra step.
+                            // Walks every following step and adds the trigger values from that
+                            // step's own dictionary.
                             for (var nextStep = emulatedTestResultData.NextStep; null != nextStep; nextStep = nextStep.NextStep)
                             {
-                                triggeredAlertGroupItemDictionary = testResults.DictionaryTriggeredAlertGroupItems;
+                                triggeredAlertGroupItemDictionary = nextStep.DictionaryTriggeredAlertGroupItems;
 
                                 if (null != triggeredAlertGroupItemDictionary)
                                 {
