@@ -808,6 +808,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 {
                     if (_isFirstIteration)
                     {
+                        _isFirstIteration = false;
                         // Is a chrome browser package downloaded but not un-tar'd/installed due to a restart before the install could be completed?
                         var isPendingInstalled = this.CheckForPendingChromeInstallation();
                         if (isPendingInstalled != null)
@@ -819,8 +820,6 @@ namespace MivoRia.Hawk.Synthetic.Library
                             }
                             UnarchivePendingChromePackageAndInstall(isPendingInstalled.Item2, chromePendingInstallVersion);
                         }
-
-                        _isFirstIteration = false;
                     }
 
                     var isExactVersionStampCheck = true;
@@ -1139,10 +1138,15 @@ namespace MivoRia.Hawk.Synthetic.Library
                 // performing some kind of correction to the download outside of the knowledge of this downloading service, causing false
                 // positive checks.
                 var responseHeaders  = responseHdrTup.Item2;
-                var responseHdrValidationResult = this.ValidateResponseHeaders(responseHeaders);
+                var responseHdrValidationResult = this.ValidateResponseHeaders(responseHeaders, isExactVersion);
                 var responseVersionStampStr = responseHdrValidationResult.Item1;
                 statsErrorDetail = responseHdrValidationResult.Item2;
                 var downloadTimestampUtc = responseHdrValidationResult.Item3;
+
+                if (!string.IsNullOrEmpty(statsErrorDetail))
+                {
+                    throw new InvalidOperationException(statsErrorDetail);
+                }
 
                 // It is important that some validation was found to protect for bogus responses or race conditions with endpoints downloading against this to early.
                 if (downloadTimestampUtc == DateTime.MinValue)
@@ -1443,10 +1447,13 @@ namespace MivoRia.Hawk.Synthetic.Library
         /// <param name="responseHeaders">
         /// Reponse headers from HTTP.
         /// </param>
+        /// <param name="isExactVersion">
+        /// An exact version was asked for; its timestamp may be older than the last install.
+        /// </param>
         /// <returns>
         /// Item1 version, Item2 - Validation errors (if not an empty sting validation is NOT successful), Item3 - Utc timestamp of archive download/creation.
         /// </returns>
-        private Tuple<string, string, DateTime> ValidateResponseHeaders(WebHeaderCollection responseHeaders)
+        private Tuple<string, string, DateTime> ValidateResponseHeaders(WebHeaderCollection responseHeaders, bool isExactVersion)
         {
             string responseTimeStampStr = responseHeaders.Get("timestamp"), responseVersionStampStr = responseHeaders.Get("version");
             string validation = null;
@@ -1470,7 +1477,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
                 validation = string.Format(CultureInfo.InvariantCulture, "The version returned by the publishing-server \"{0}\" matches the currently installed version.", responseVersionStampStr);
             }
-            else if (downloadTimestampUtc <= _lastInstallTimeUtc)
+            else if (!isExactVersion && downloadTimestampUtc <= _lastInstallTimeUtc)
             {
                 const DateTimeUtility.Format fileTagTimeFormat = DateTimeUtility.Format.YearMonthDayHourMinuteSec;
 
@@ -1565,6 +1572,8 @@ namespace MivoRia.Hawk.Synthetic.Library
                 {
                     logger.From(LogLocation).Error(ex);
                 }
+
+                throw;
             }
             finally
             {
