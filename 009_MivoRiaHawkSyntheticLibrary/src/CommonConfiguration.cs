@@ -245,7 +245,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                     // The fallback path is worked out only on the first read. After that,
                     // _applicationDirectoryOther is non-null and the stored directory is returned
                     // unchanged.
-                    if (_applicationDirectoryOther == null)
+                    if (_applicationDirectoryOther == null && _applicationDirectory != null)
                     {
                         int posProgramFiles = _applicationDirectory.IndexOf(ProgramFilesDirectory,
                                                                     StringComparison.OrdinalIgnoreCase);
