@@ -178,10 +178,10 @@ namespace MivoRia.Hawk.Synthetic.Library
 			[FieldOffset(44)]
 			public UInt32 Expire;
 			/// <summary>
-			/// This offset lies far past every other member, so it widens the struct that
+			/// This offset follows Expire and closes the SOA members of the union that
 			/// PtrToStructure reads from native memory.
 			/// </summary>
-			[FieldOffset(248)]
+			[FieldOffset(48)]
 			public UInt32 DefaultTimeToLive;
 			[FieldOffset(24)]
 			public IntPtr NameHost;
