@@ -147,7 +147,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         private DateTime _utcNow = DateTime.MinValue;
         private DnsCmdClearCacheJobStats _stats = null;
-        private string _dnsCmdExeFilePath = "/bin/true";
+        private string _dnsCmdExeFilePath = Path.Combine (_dnsCmdExePath, FileDnsCmdExe);
 
         private AutoResetEvent _eventForceDnsCmdClearCache = new AutoResetEvent(false);
         private AutoResetEvent _eventForceDnsCmdIPv6Deletions = new AutoResetEvent(false);
@@ -532,7 +532,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
                 if (this._eventForceDnsCmdIPv6Deletions.WaitOne(1000) == false)
                 {
-                    if ((_utcNow - lastRunTimeIPv6DeletionsUtc).TotalSeconds < _runFreqSecStatic)
+                    if ((_utcNow - lastRunTimeIPv6DeletionsUtc).TotalSeconds < _runFreqSecIPv6DeletionsStatic)
                     {
                         return;
                     }
