@@ -87,9 +87,9 @@ namespace MivoRia.Hawk.Synthetic.Library {
         /// </summary>
         /// <value>See member.</value>
         public bool? IsFullClearCacheSuccess {
-            // An unset (null) result reads back as false here, so callers cannot tell "unknown"
-            // from "failed" through this getter; only the stored byte keeps that difference.
-            get { return (_isFullClearCacheSuccess.HasValue && (1 == _isFullClearCacheSuccess.Value)); }
+            // An unset (null) result reads back as null here, so callers can tell "unknown"
+            // from "failed" through this getter.
+            get { return (_isFullClearCacheSuccess.HasValue ? (1 == _isFullClearCacheSuccess.Value) : (bool?)null); }
             // Stored as a byte: 1 means success, 0 means failure, null means unknown. The monitor
             // and equality code read this byte directly.
             set { _isFullClearCacheSuccess = (value.HasValue ? ((value.Value) ? ((byte)1) : ((byte)0)) : (byte?)null); }
