@@ -606,9 +606,9 @@ namespace MivoRia.Hawk.Synthetic.Library
 
             var isError = dnsTraceTestResult.HasDnsFailure || dnsTraceTestResult.HasTimeoutFailure;
             // This must match the trace route decision in CheckAlerts. If it differs, results
-            // would be queued twice or not at all. Unlike CheckAlerts, it ignores configuration
-            // error alerts.
-            var doTraceRouteAlways = test.DoTraceRouteAny || (test.DoDebugOnError && isError);
+            // would be queued twice or not at all. A trace route that CheckAlerts queued, for
+            // example after a configuration error alert, also counts.
+            var doTraceRouteAlways = test.DoTraceRouteAny || (test.DoDebugOnError && isError) || result;
             if (!doTraceRouteAlways)
             {
                 // Only send results to the queues if we're not doing the trace route, otherwise the
