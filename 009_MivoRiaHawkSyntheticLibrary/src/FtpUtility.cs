@@ -251,7 +251,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                                 password = AnonymousPassword;
                             }
 
-                            string ftpUrlString = GetFtpUrl(ftpScheme, hostIP.ToString(), port, path);
+                            string ftpUrlString = GetFtpUrl(ftpScheme, hostIP.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + hostIP + "]" : hostIP.ToString(), port, path);
 
                             if (Uri.TryCreate(ftpUrlString, UriKind.Absolute, out ftpUrl))
                             {
@@ -373,7 +373,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
                     if (!ftpData.HasError && SyntheticNodeTest.HasFtpTestFlag(ftpTestBitFlags, AvailableFtpTestFlag.DeleteFile))
                     {
-                        if (reqNeedsClosed)
+                        if (reqNeedsClosed || (!isSFTP && (actionsPassed > 0)))
                         {
                             // Need to close this down
                             req = CreateRequest(ftpScheme, ftpUrl, cred, usePassive, useSSL);
