@@ -457,7 +457,6 @@ namespace MivoRia.Hawk.Synthetic.Library {
             if (monitorTestResults.StepResults.Any())
             {
                 var stepResults = monitorTestResults.StepResults.First();
-                StepResultsToSyntheticNodeTestResultsDataHelper.FinalStepResultsProcessing(legacySyntheticTestResultsObj, testInfo);
                 syntheticNodeTest = syntheticNodeTest ?? StepResultsToSyntheticNodeTestResultsDataHelper.ResolveSyntheticNodeTestFromTestInfo(testInfo);
                 legacySyntheticTestResultsObj = ResolveFtp(stepResults);
                 legacySyntheticTestResultsObjFtp = legacySyntheticTestResultsObj as SyntheticNodeFtpTestResultsData;
