@@ -1326,8 +1326,11 @@ namespace MivoRia.Hawk.Synthetic.Library
                     // The process is started directly unless launching through the interactive
                     // user applies. That path is taken only when the setting is on, the OS is
                     // Windows 2012 or later, and the service runs non-interactively.
+                    proc = null;
                     if (!_launchWithInteractiveUser || !OsDetectionUtility.IsWindows2012OrLater || Environment.UserInteractive)
                         proc = Process.Start(startInfo);
+                    if (proc == null)
+                        break;
 
                     version = null;
                     found = false;
