@@ -176,7 +176,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
                         string replaceKey = string.Format(System.Globalization.CultureInfo.InvariantCulture, "%%{0}%%", keyUpper);
 
-                        stringContent = stringContent.Replace(replaceKey, value);
+                        stringContent = stringContent.Replace(replaceKey, System.Net.WebUtility.HtmlEncode(value));
                     }
 
                     content = Encoding.UTF8.GetBytes(stringContent);
