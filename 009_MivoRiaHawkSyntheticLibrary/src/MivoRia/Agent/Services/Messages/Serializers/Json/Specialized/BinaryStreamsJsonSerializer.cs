@@ -68,6 +68,7 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Specialized
 
                     var obj = ConvertToObject(jsonSerializer, jObject);
                     objectList.Add(obj);
+                    binaryStreamsConverter.DataBuffers.Clear();
                 }
             }
             
@@ -109,6 +110,7 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Specialized
                     outputBuffer.AddRange(lengthBuffer);
                     outputBuffer.AddRange(buffer);
                 }
+                binaryStreamsConverter.DataBuffers.Clear();
 
                 WriteTerminator(outputBuffer);
             }
