@@ -823,8 +823,8 @@ namespace MivoRia.Hawk.Synthetic.Library
                         // and a recomputed 4000 ms gives 30500 ms.
                         if (MonitorType != AvailableMonitorType.TestTypeSimpleBrowser
                             && _syntheticNodeSingleObjectTestResultsData.HasError
-                            && totalTimeMSecNoTimeout >= _maxStepTimeSec
-                            && totalTestTimeMSec < _maxStepTimeSec)
+                            && totalTimeMSecNoTimeout >= _maxStepTimeSec * 1000
+                            && totalTestTimeMSec < _maxStepTimeSec * 1000)
                         {
                             totalTestTimeMSec = Math.Max(Math.Max(Math.Max(0, totalTimeMSecNoTimeout - _pageBlockedTimeMSec), pageMetric.LoadTimeMSecNormalizedFull), totalTestTimeMSec);
                         }
@@ -3981,9 +3981,9 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
                 _maxStepTimeSec = SyntheticNodeUtility.GetMaxTransactionStepTimeSec(_test);
             }
-            // The transaction limit starts out as the step limit, in seconds. RunWinHttp later
+            // The transaction limit starts out as the step limit, in milliseconds. RunWinHttp later
             // sets it in milliseconds.
-            _maxTransactionTimeMSec = _maxStepTimeSec;
+            _maxTransactionTimeMSec = _maxStepTimeSec * 1000;
             return _maxStepTimeSec;
         }
 

@@ -1157,7 +1157,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 // when the timeout elapsed time (in milliseconds) is equal to or greater than the maximum length (msec) of timeout.
                 if (MonitorType != AvailableMonitorType.Synthetic
                     && _syntheticNodeSingleObjectTestResultsData.HasError
-                    && origSpanMSec >= _maxStepTimeSec && spanMSec < _maxStepTimeSec)
+                    && origSpanMSec >= _maxStepTimeSec * 1000 && spanMSec < _maxStepTimeSec * 1000)
                 {
                     spanMSec = Math.Max(Math.Max(Math.Max(0, origSpanMSec - _pageBlockedTimeMSec),
                         pageMetric.LoadTimeMSecNormalizedFull), spanMSec);
