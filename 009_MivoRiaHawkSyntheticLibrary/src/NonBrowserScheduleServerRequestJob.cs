@@ -603,7 +603,8 @@ namespace MivoRia.Hawk.Synthetic.Library
                             _listTestsBrowser.Add(test);
                             RemoveFromInQueueDictionary(test);
                         }
-                        else if (_isNonBrowserIdleEnough || _isNonBrowserResume)
+                        else if ((_allowNonBrowserTestsToResumeWhenNoBrowserTestsActive && !_hasPendingBrowserTests)
+                            || _isNonBrowserIdleEnough || _isNonBrowserResume)
                         {
                             // A test needs both a pool for its group and an overlapping monitor
                             // type; anything else is not enqueued.
