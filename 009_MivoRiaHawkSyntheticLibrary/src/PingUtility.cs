@@ -586,7 +586,7 @@ namespace MivoRia.Hawk.Synthetic.Library
               stopWatchBleq.Start();
               try
               {
-                s.BeginConnect( address, port, new AsyncCallback( tcpPingData.ConnectCallback ), null );
+                s.BeginConnect( address, port, new AsyncCallback( tcpPingData.ConnectCallback ), s );
 
                 // A false result means a timeout or a connect error from the callback. Only the
                 // first failure status is kept because HasError is checked. continue skips the
@@ -867,11 +867,12 @@ namespace MivoRia.Hawk.Synthetic.Library
       public void ConnectCallback( IAsyncResult ar )
       {
         SocketError se = SocketError.Success;
+        Socket s = ar.AsyncState as Socket ?? _socket;
 
         try
         {
-          // Ends the connect on whichever socket is current when the callback runs.
-          _socket.EndConnect( ar );
+          // Ends the connect on the socket that started it.
+          s.EndConnect( ar );
         }
         catch( SocketException ex )
         {
@@ -887,8 +888,11 @@ namespace MivoRia.Hawk.Synthetic.Library
           // code.
           lock( _lockObject )
           {
-            _error = se;
-            _isDoneEvent.Set();
+            if( s == _socket )
+            {
+              _error = se;
+              _isDoneEvent.Set();
+            }
           }
         }
       }
