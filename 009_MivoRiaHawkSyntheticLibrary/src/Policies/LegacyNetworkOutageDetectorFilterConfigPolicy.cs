@@ -27,8 +27,8 @@ namespace MivoRia.Hawk.Synthetic.Library.Policies
             public const int DnsTraceTldServerMinimumFailureCount = 3;
 
             /// <summary>
-            /// This list instance is the same object the setting holder starts with, so hosts added
-            /// later also appear in the defaults.
+            /// This list instance is the same object the setting holder starts with; applying the
+            /// setting replaces the holder's list rather than adding to this one.
             /// </summary>
             public static readonly List<string> DnsTraceTldHostIgnoreList = new List<string>();
         }
@@ -72,16 +72,18 @@ namespace MivoRia.Hawk.Synthetic.Library.Policies
                     }
 
                     var hostItems = val.Split(',');
+                    var hosts = new List<string>();
                     foreach (var t in hostItems)
                     {
                         // Blank entries between commas are dropped, and kept entries are trimmed.
                         if (!string.IsNullOrWhiteSpace(t))
                         {
-                            // Entries are appended and never removed, so applying the setting
-                            // twice leaves duplicate hosts in the list.
-                            ConfigSettings.DnsTraceTldHostIgnoreList.Add(t.Trim());
+                            // Entries go into a fresh list that replaces the previous one, so
+                            // applying the setting again does not keep old hosts.
+                            hosts.Add(t.Trim());
                         }
                     }
+                    ConfigSettings.DnsTraceTldHostIgnoreList = hosts;
                 }).AddTo(parameters);
         }
 
