@@ -262,7 +262,8 @@ namespace MivoRia.Hawk.Synthetic.Library
         #region implementation methods
 
         /// <summary>
-        /// Blocking variant of the test. Timeouts come from the socket options set in CreateSocket.
+        /// Blocking variant of the test. Send and receive timeouts come from the socket options set in
+        /// CreateSocket; the connect step waits for the configured connect timeout.
         /// </summary>
         private static void PortTcpSync(
             PortTcpData portTcpData, bool isUdp,
@@ -407,7 +408,13 @@ namespace MivoRia.Hawk.Synthetic.Library
         private static void ReceiveCallback(IAsyncResult ar)
         {
             PortTcpDataAsync pta = (PortTcpDataAsync)ar.AsyncState;
-            pta.NotifyReceiveComplete(ar);
+            lock (pta)
+            {
+                if (!pta.AsyncEvent.WaitOne(0))
+                {
+                    pta.NotifyReceiveComplete(ar);
+                }
+            }
         }
         #endregion
 
@@ -440,7 +447,13 @@ namespace MivoRia.Hawk.Synthetic.Library
             portTcpDataAsync.ResetWatch();
             try
             {
-                portTcpDataAsync.SocketObject.Connect(portTcpDataAsync.Address, portTcpDataAsync.Port);
+                var connectTimeout = portTcpDataAsync.TimeoutMSecOverride > 0 ? portTcpDataAsync.TimeoutMSecOverride : _connectTimeoutMSec;
+                IAsyncResult connectResult = portTcpDataAsync.SocketObject.BeginConnect(portTcpDataAsync.Address, portTcpDataAsync.Port, null, null);
+                if (!connectResult.AsyncWaitHandle.WaitOne(connectTimeout))
+                {
+                    throw new SocketException((int)SocketError.TimedOut);
+                }
+                portTcpDataAsync.SocketObject.EndConnect(connectResult);
             }
             catch (Exception ex)
             {
@@ -538,10 +551,9 @@ namespace MivoRia.Hawk.Synthetic.Library
             // BeginReceive resets the watch and event before the first read is issued.
             portTcpDataAsync.BeginReceive();
             // The wait covers the whole receive chain, not just the first chunk.
-            if (!portTcpDataAsync.AsyncEvent.WaitOne(_receiveTimeoutMSec) && !portTcpData.HasError)
+            if (!portTcpDataAsync.AsyncEvent.WaitOne(_receiveTimeoutMSec))
             {
-                portTcpData.ErrorCode = AvailablePortTcpErrorCode.ReceiveTimeout;
-                portTcpData.WaitTimeMSec = BaseWaterfallMetric.GetTimingMSec(portTcpDataAsync.StopWatch());
+                portTcpDataAsync.EndReceiveWait();
             }
             return !portTcpData.HasError;
         }
@@ -909,6 +921,32 @@ namespace MivoRia.Hawk.Synthetic.Library
                             _data.ReceiveTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
                         }
 
+                        if (null != _receiveData)
+                        {
+                            _data.ReceiveData = _receiveData.ToString();
+                        }
+                        _asyncEvent.Set();
+                    }
+                }
+            }
+            public void EndReceiveWait()
+            {
+                lock (this)
+                {
+                    if (!_asyncEvent.WaitOne(0))
+                    {
+                        if (!_data.HasError)
+                        {
+                            _data.ErrorCode = AvailablePortTcpErrorCode.ReceiveTimeout;
+                        }
+                        if (0 == _data.WaitTimeMSec)
+                        {
+                            _data.WaitTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
+                        }
+                        else
+                        {
+                            _data.ReceiveTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
+                        }
                         if (null != _receiveData)
                         {
                             _data.ReceiveData = _receiveData.ToString();
