@@ -159,8 +159,8 @@ namespace MivoRia.Hawk.Synthetic.Library.Proxy
         
         /// <summary>
         /// Turns a ';'-separated wildcard list into one regex. For example "*.corp.com;10.*"
-        /// becomes ".*\.corp\.com|10\..*". The regex is not anchored, so an entry matches anywhere
-        /// inside the tested text.
+        /// becomes ".*\.corp\.com|10\..*". The regex is anchored, so an entry must match the whole
+        /// tested text.
         /// </summary>
         private bool IsMatchInBypassList(Uri uri, string bypass)
         {
@@ -173,7 +173,7 @@ namespace MivoRia.Hawk.Synthetic.Library.Proxy
                 .Replace("[", @"\[")
                 .Replace("]", @"\]");
 
-            var regex = new SafeRegex(regStr, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            var regex = new SafeRegex("^(?:" + regStr + ")$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
             return
                 regex.IsMatch(uri.Host + ":" + uri.Port.ToString()) ||
