@@ -96,6 +96,10 @@ namespace MivoRia.Hawk.Synthetic.Library
                             || _listResults.Count == 0) //< if it's an emulated-results, be sure to only add it if it's the first results in the list. Emulated-results are a POST call with a single result per POST. I.e. POST is not pooled like schedule responses are.
                         {
                             _listResults.Add(results);
+                            if (isNextEmulatedResults)
+                            {
+                                break;
+                            }
                         }
                         else
                         {
