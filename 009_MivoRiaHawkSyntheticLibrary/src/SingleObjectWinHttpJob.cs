@@ -252,12 +252,12 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
             _maxStepTimeSec = SyntheticNodeUtility.GetMaxTestTimeSec(_test);
             // Transactional tests use the per-step limit instead of the whole-test limit. The
-            // transaction limit is set to that same value.
+            // transaction limit is set to that same value, in milliseconds.
             if (_test != null && _test.IsTransactionalTest)
             {
                 _maxStepTimeSec = SyntheticNodeUtility.GetMaxTransactionStepTimeSec(_test);
             }
-            _maxTransactionTimeMSec = _maxStepTimeSec;
+            _maxTransactionTimeMSec = _maxStepTimeSec * 1000;
             return _maxStepTimeSec;
         }
 
