@@ -468,7 +468,16 @@ namespace MivoRia.Hawk.Synthetic.Library
 			watch.Start();
 			try
 				{
-				client.Connect(addr, port);
+				var result = client.BeginConnect(addr, port, null, null);
+				if (!result.AsyncWaitHandle.WaitOne(_connectTimeoutMSec))
+					{
+					client.Close();
+					smtpData.ErrorCode = AvailableSmtpErrorCode.ConnectTimeout;
+					}
+				else
+					{
+					client.EndConnect(result);
+					}
 
 				}
 			catch (SocketException e)
@@ -807,14 +816,16 @@ namespace MivoRia.Hawk.Synthetic.Library
 				var encPassword = EncryptCramMD5(passwordBytes, challengeBytes);
 
 				// The final result:  Encode the username (in UTF8) with the encoded password as prepared (above)
-				var finalBytes = new byte[usernameBytes.Length + encPassword.Length];
+				var hexBytes = Encoding.ASCII.GetBytes(BitConverter.ToString(encPassword).Replace("-", string.Empty).ToLowerInvariant());
+				var finalBytes = new byte[usernameBytes.Length + 1 + hexBytes.Length];
 				Array.Copy(usernameBytes, finalBytes, usernameBytes.Length);
-				Array.Copy(encPassword, 0, finalBytes, usernameBytes.Length, encPassword.Length);
+				finalBytes[usernameBytes.Length] = (byte)' ';
+				Array.Copy(hexBytes, 0, finalBytes, usernameBytes.Length + 1, hexBytes.Length);
 
 				// Send <crammd5>, then await response
 				var finalCommand = string.Format(CultureInfo.InvariantCulture, "{0}\r\n", Convert.ToBase64String(finalBytes));
 				transactionData.Append(finalCommand);
-				isSuccess = MailSyncCommand(smtpData, stream, finalCommand, receiveBuffer, serverData, transactionData, AvailableSmtpErrorCode.AuthenticationSendFailure, AvailableSmtpErrorCode.AuthenticationReceiveTimeout, ValidResponseCodesAuthCommand);
+				isSuccess = MailSyncCommand(smtpData, stream, finalCommand, receiveBuffer, serverData, transactionData, AvailableSmtpErrorCode.AuthenticationSendFailure, AvailableSmtpErrorCode.AuthenticationReceiveTimeout, ValidResponseCodesAuthCommandFinal);
 				}
 
 			return isSuccess;

@@ -507,14 +507,16 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                 byte[] passwordStringBytes_ = Encoding.UTF8.GetBytes(passwordString);
                 byte[] userNameBytes = Encoding.UTF8.GetBytes(userNameString);
                 byte[] result = EncryptCramMD5(passwordStringBytes_, receivedBytes);
-                // Sends the user name followed by the raw digest bytes, base64-encoded together.
-                byte[] arrayToSend = new byte[userNameBytes.Length + result.Length];
+                // Sends the user name, a space and the digest in lowercase hex, base64-encoded together.
+                byte[] hexBytes = Encoding.ASCII.GetBytes(Convert.ToHexString(result).ToLowerInvariant());
+                byte[] arrayToSend = new byte[userNameBytes.Length + 1 + hexBytes.Length];
                 Array.Copy(userNameBytes, arrayToSend, userNameBytes.Length);
-                Array.Copy(result, 0, arrayToSend, userNameBytes.Length, result.Length);
+                arrayToSend[userNameBytes.Length] = (byte)' ';
+                Array.Copy(hexBytes, 0, arrayToSend, userNameBytes.Length + 1, hexBytes.Length);
                 string command_ = string.Format(CultureInfo.InvariantCulture, "{0}\r\n", Convert.ToBase64String(arrayToSend));
                 TransactionData.Append(command_);
                 // Marked confidential so that the digest is masked in the log.
-                success_ = MailSyncCommand(Encoding.UTF8.GetBytes(command_), "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommand, true);
+                success_ = MailSyncCommand(Encoding.UTF8.GetBytes(command_), "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommandFinal, true);
             }
             return success_;
         }

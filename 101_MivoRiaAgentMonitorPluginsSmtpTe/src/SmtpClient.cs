@@ -417,14 +417,16 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                 var passwordBytes = Encoding.UTF8.GetBytes(passWordText);
                 var userNameBytes = Encoding.UTF8.GetBytes(userNameText);
                 var response = EncryptCramMD5(passwordBytes, cipherBytes);
-                var blobBytes = new byte[userNameBytes.Length + response.Length];
+                var hexBytes = Encoding.ASCII.GetBytes(Convert.ToHexString(response).ToLowerInvariant());
+                var blobBytes = new byte[userNameBytes.Length + 1 + hexBytes.Length];
                 Array.Copy(userNameBytes, blobBytes, userNameBytes.Length);
-                Array.Copy(response, 0, blobBytes, userNameBytes.Length, response.Length);
+                blobBytes[userNameBytes.Length] = (byte)' ';
+                Array.Copy(hexBytes, 0, blobBytes, userNameBytes.Length + 1, hexBytes.Length);
                 var userNamePassWordText = string.Format(CultureInfo.InvariantCulture, "{0}\r\n", Convert.ToBase64String(blobBytes));
 
                 TransactionData.Append(userNamePassWordText);
 
-                success = MailSyncCommand(Encoding.UTF8.GetBytes(userNamePassWordText), "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommand, true);
+                success = MailSyncCommand(Encoding.UTF8.GetBytes(userNamePassWordText), "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommandFinal, true);
             }
             return success;
         }
