@@ -354,7 +354,7 @@ namespace MivoRia.Hawk.Synthetic.Library {
                     // none are added.
                     if(GlobalVariableKeys.Count == GlobalVariableValues.Count) {
                         for(int idx = 0; idx < GlobalVariableKeys.Count; idx++) {
-                            resultsDataPrimary.AddGlobalVariable(GlobalVariableValues[idx], GlobalVariableKeys[idx]);
+                            resultsDataPrimary.AddGlobalVariable(GlobalVariableKeys[idx], GlobalVariableValues[idx]);
                         }
                     }
                     else {
@@ -389,7 +389,7 @@ namespace MivoRia.Hawk.Synthetic.Library {
 
                 // The trace id is copied onto every chained step, not only the first.
                 if(monitorTestResults.OtherData.TryGetValue("results.otel-trace-id", out string traceId)) {
-                    AssignTracingId(resultsDataPrimary, traceId);
+                    AssignTracingId((PrimaryBaseSyntheticNodeTestResultsData) resultsDataPrimary, traceId);
                 }
             }
 
@@ -741,7 +741,7 @@ namespace MivoRia.Hawk.Synthetic.Library {
                     dictionaryUrlsRedirecting.Remove(metricNameFull);
                     metric.MetricParent = resultMetric;
                     resultMetric.MetricRedirect = metric;
-                    int endMsec = resultMetric.TotalTimeMSec;
+                    int endMsec = resultMetric.StartTimeMSec + resultMetric.TotalTimeMSec;
                     // The redirect target cannot start before its parent ends. For example, a
                     // parent ending at 120 ms and a child starting at 100 ms gives the child a
                     // start of 120 ms.
