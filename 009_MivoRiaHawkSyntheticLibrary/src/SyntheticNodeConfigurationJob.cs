@@ -1177,9 +1177,9 @@ namespace MivoRia.Hawk.Synthetic.Library
 			}
 			else
 			{
-				// Back on the primary, the non-primary cycle count restarts; the success streak is
-				// left as it is.
+				// Back on the primary, the non-primary cycle count and the success streak restart.
 				CountLogServerNonPrimaryIterations = 0;
+				CountLogServerPrimaryCheckConsecutiveSuccesses = 0;
 			}
 		}
 
@@ -1277,6 +1277,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			else
 			{
 				CountScheduleServerNonPrimaryIterations = 0;
+				CountScheduleServerPrimaryCheckConsecutiveSuccesses = 0;
 			}
 		}
 
