@@ -96,7 +96,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 			// An absolute address is used as given; otherwise the scheme prefix is added and
 			// parsing retried. Either way the result must also pass IsWellFormedOriginalString, or
 			// the method throws.
-			if (Uri.TryCreate(urlStr, UriKind.Absolute, out url) || Uri.TryCreate($"cp-safari-ios-http:\\" + urlStr, UriKind.Absolute, out url))
+			if (Uri.TryCreate(urlStr, UriKind.Absolute, out url) || Uri.TryCreate($"cp-safari-ios-http://" + urlStr, UriKind.Absolute, out url))
 			{
 				if (url.IsWellFormedOriginalString())
 				{
