@@ -451,7 +451,12 @@ namespace MivoRia.Hawk.Synthetic.Library
                 List<AvailableSslErrorCode> errorCodeList = new List<AvailableSslErrorCode>();
                 foreach (string value in pair.Value)
                 {
-                    errorCodeList.Add(TemporarySslErrorsTable[value]);
+                    AvailableSslErrorCode code;
+                    if (!TemporarySslErrorsTable.TryGetValue(value, out code))
+                    {
+                        code = AvailableSslErrorCode.UnknownError;
+                    }
+                    errorCodeList.Add(code);
                 }
 
                 statusCodes.Add(pair.Key, errorCodeList);
