@@ -235,11 +235,12 @@ namespace MivoRia.Hawk.Synthetic.Library
 					var errors = new List<string>();
 					if ( GetResultData( wifiMetricData, "cp-wifi.results.status-codes", out errors ) )
 					{
-						// Only the first status code is mapped, and the table indexer throws
-						// KeyNotFoundException for an unlisted code or for an empty list; that
-						// exception escapes to RunWifi, which replaces the whole result with error
-						// code 255.
-						retData.ErrorCode = ( int )( TemporaryWifiErrorsTable[ errors[0] ] );
+						// Only the first status code is mapped; an unlisted code or an empty list
+						// falls back to Unknown.
+						AvailableWifiErrorCode backEndErrorCode;
+						if ( errors.Count == 0 || !TemporaryWifiErrorsTable.TryGetValue( errors[0], out backEndErrorCode ) )
+							backEndErrorCode = AvailableWifiErrorCode.Unknown;
+						retData.ErrorCode = ( int )backEndErrorCode;
 					}
 				}
 			}
