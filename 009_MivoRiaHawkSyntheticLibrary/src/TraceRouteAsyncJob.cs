@@ -232,11 +232,11 @@ namespace MivoRia.Hawk.Synthetic.Library
                         SignalHopIsFinished(pingData);
                         }
 
-                    // The elapsed time since 'Prepare()' is subtracted on each pass, so the
-                    // remaining budget falls faster as time goes on; once it reaches zero or
-                    // below, the next pass reports a timeout.
+                    // The remaining budget is the timeout less the elapsed time since
+                    // 'Prepare()'; once it reaches zero or below, the next pass reports a
+                    // timeout.
                     lock(_lockStopWatch)
-                        { timeoutMSec -= (int) _stopWatch.SpanMSec; }
+                        { timeoutMSec = TraceRouteUtility.TimeoutMSec - (int) _stopWatch.SpanMSec; }
                     }
 
                 // Waits for hop threads and then resolver threads that are still running. Each
