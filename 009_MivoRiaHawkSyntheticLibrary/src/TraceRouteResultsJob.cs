@@ -61,7 +61,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                 _traceRouteAsyncJob.Log = Log;
                 _traceRouteAsyncJob.Start();
                 }
-            else if (ReverseIPAddressLookupJob.IsActive && null == _reverseIPAddressLookupJob)
+            else if (null == _traceRouteAsyncJob && ReverseIPAddressLookupJob.IsActive && null == _reverseIPAddressLookupJob)
                 {
                 _reverseIPAddressLookupJob = new ReverseIPAddressLookupJob();
                 _reverseIPAddressLookupJob.Log = Log;
@@ -83,9 +83,9 @@ namespace MivoRia.Hawk.Synthetic.Library
             {
             base.Stop(timeoutMSec);
 
-            // Stops only the helper that 'DoWork()' would have created.
+            // Stops each helper that 'DoWork()' created.
             if (null != _traceRouteAsyncJob) { _traceRouteAsyncJob.Stop(timeoutMSec); }
-            else if (null != _reverseIPAddressLookupJob) { _reverseIPAddressLookupJob.Stop(timeoutMSec); }
+            if (null != _reverseIPAddressLookupJob) { _reverseIPAddressLookupJob.Stop(timeoutMSec); }
             }
         #endregion
 
