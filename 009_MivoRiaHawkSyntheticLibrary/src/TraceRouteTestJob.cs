@@ -72,13 +72,13 @@ namespace MivoRia.Hawk.Synthetic.Library
             // Stops the base loop before the helper jobs it may still be using.
             base.Stop(timeoutMSec);
 
-            // The else-if means the reverse-lookup job is stopped here only when no async job was
-            // created.
+            // Each helper job that was created is stopped here.
             if (_traceRouteAsyncJob != null)
             {
                 _traceRouteAsyncJob.Stop(timeoutMSec);
             }
-            else if (_reverseIPAddressLookupJob != null)
+
+            if (_reverseIPAddressLookupJob != null)
             {
                 _reverseIPAddressLookupJob.Stop(timeoutMSec);
             }
