@@ -241,7 +241,8 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         #region TraceRouteUdp.exe
         private static string _traceRouteUdpPath = null;
-        private static string _traceRouteUdpPathName = @"/opt/mivoria/bin/TraceRouteUdp";
+        private static string _traceRouteUdpPathName = null;
+        private const string DefaultTraceRouteUdpPathName = @"/opt/mivoria/bin/TraceRouteUdp";
         private static object _lockTraceRouteUdp = new object();
 
         public enum TraceRouteUpdMode
@@ -736,9 +737,8 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         /// <summary>
         /// The resolved path is cached once found. A configured directory is tried first, then the
-        /// service's Program Files folder, and the file must exist in either place. While the field
-        /// keeps its initial non-null value, this lookup is never reached and the configured path
-        /// is ignored.
+        /// service's Program Files folder, and the file must exist in either place. Until a path
+        /// is found, the lookup runs again on each call and the fixed default path is used.
         /// </summary>
         internal static string GetTraceRouteUdpPathName()
         {
@@ -771,7 +771,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                         }
                     }
                 }
-                return _traceRouteUdpPathName;
+                return _traceRouteUdpPathName ?? DefaultTraceRouteUdpPathName;
             }
         }
 
