@@ -142,7 +142,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       // no new DNS lookup runs.
       if (prevData != null && _transaction.CurrentStep.CurrentItem.VerbSelenium != SeleniumVerb.WebSocketOpen)
       {
-        _currentWebSocketData.Address = prevData.Address;
+        _currentWebSocketResultsData.WebSocket.Address = prevData.Address;
       }
     }
 
@@ -548,11 +548,11 @@ namespace MivoRia.Hawk.Synthetic.Library
       // frame having been binary.
       if (format == AvailableTextFormatType.Hex)
       {
-        transferData = StringUtility.ConvertByteArrayToHexString(targetItem.TransferDataBinary);
+        transferData = targetItem.TransferDataBinary == null ? null : StringUtility.ConvertByteArrayToHexString(targetItem.TransferDataBinary);
       }
       else if (format == AvailableTextFormatType.Base64)
       {
-        transferData = System.Convert.ToBase64String(targetItem.TransferDataBinary);
+        transferData = targetItem.TransferDataBinary == null ? null : System.Convert.ToBase64String(targetItem.TransferDataBinary);
       }
       else
       {
