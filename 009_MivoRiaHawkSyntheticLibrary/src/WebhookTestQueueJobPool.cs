@@ -322,7 +322,8 @@ namespace MivoRia.Hawk.Synthetic.Library
 
                 // Re-queue all the pending items from the webhook queue; But if item has exceeded the 'MaxAge', drop such an item...
                 // NOTE:  The queue count can only decrease while we are in this loop, hence we can do it this way...
-                for (int i = 0; i < (_queueData.Count); i++)
+                int count = _queueData.Count;
+                for (int i = 0; i < count; i++)
                 {
                     // Each pass removes one item from the front; kept items go to the back, so the
                     // order of kept items is preserved.
