@@ -513,7 +513,8 @@ namespace MivoRia.Hawk.Synthetic.Library
             if (hostLen >= domainLen)
             {
                 int index = host.LastIndexOf(domain, StringComparison.OrdinalIgnoreCase);
-                isMatch = index == hostLen - domainLen;
+                isMatch = index == hostLen - domainLen &&
+                    (index == 0 || domain[0] == '.' || host[index - 1] == '.');
             }
             else if (hostLen == domainLen - 1)
             {
@@ -976,13 +977,16 @@ namespace MivoRia.Hawk.Synthetic.Library
 
                 // Cookies without a domain apply only to their own host, so they are never shared.
                 // An existing cookie with the same name wins, because cookies are added and never
-                // overwritten. _dictionaryCookies is changed here without _lockOther.
+                // overwritten. _dictionaryCookies is changed here under _lockOther.
                 if (!string.IsNullOrEmpty(cookieDomain) && DoesHostMatchDomain(_host, hostLen, cookieDomain))
                 {
                     // Only add if we don't already have the cookie
-                    if (!_dictionaryCookies.TryGetValue(cookieName, out existingCookie))
+                    lock (_lockOther)
                     {
-                        _dictionaryCookies.Add(cookieName, cookie);
+                        if (!_dictionaryCookies.TryGetValue(cookieName, out existingCookie))
+                        {
+                            _dictionaryCookies.Add(cookieName, cookie);
+                        }
                     }
                 }
             }
