@@ -60,6 +60,17 @@ namespace MivoRia.Agent.Monitor.Plugins.WifiTestMonitor
                     {
                         process.WaitForExit();
                     }
+                    else
+                    {
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // The process exited between the timed wait and Kill.
+                        }
+                    }
                 }
             }
             catch (Exception exp)
