@@ -817,12 +817,15 @@ namespace MivoRia.Common.Data
 			{
 				// The stream position is recorded only for uncompressed input, matching the seek
 				// rule in PrepareInput.
-				if (false == _isCompressedInput)
+				if (null != _dataFileInput)
 				{
-					_filePosition = _dataFileInput.FileObject.ReaderStream.Position;
-				}
+					if (false == _isCompressedInput && null != _dataFileInput.FileObject && null != _dataFileInput.FileObject.ReaderStream)
+					{
+						_filePosition = _dataFileInput.FileObject.ReaderStream.Position;
+					}
 
-				_dataFileInput.Close();
+					_dataFileInput.Close();
+				}
 
 				if (null != _fileOutput)
 				{

@@ -514,8 +514,11 @@ namespace MivoRia.Common.Data
             {
                 // Taken before Close, and only for uncompressed input, where FilePositionStart can
                 // seek the same stream.
-                if (!this._isCompressedInput) this._filePosition = this._dataFileInput.FileObject.ReaderStream.Position;
-                this._dataFileInput.Close();
+                if (null != this._dataFileInput)
+                {
+                    if (!this._isCompressedInput && null != this._dataFileInput.FileObject.ReaderStream) this._filePosition = this._dataFileInput.FileObject.ReaderStream.Position;
+                    this._dataFileInput.Close();
+                }
 
                 if (null != this._fileOutput)
                 {
