@@ -139,7 +139,7 @@ namespace MivoRia.Common.Data
 			}
 
 			Boolean ret = true;
-			String dataFile = @"c:\test\" + GetType().Name + ".dat";
+			String dataFile = Path.Combine(Path.GetTempPath(), GetType().Name + ".dat");
 			FileStream fs = null;
 
 			try
