@@ -46,8 +46,8 @@ namespace MivoRia.Common.Data
                 var v = (Byte)value;
                 // Clamps in int like ByteData: 250 + 10 gives 255, and 5 - 10 gives 0. Values that
                 // are not a Byte are ignored.
-                if (increment) _value = (Byte)Math.Min(Byte.MaxValue, (Byte)_value + v);
-                else _value = (Byte)Math.Max(0, (Byte)_value - v);
+                if (increment) _value = (Byte)Math.Min(Byte.MaxValue, ((Byte?)_value ?? 0) + v);
+                else _value = (Byte)Math.Max(0, ((Byte?)_value ?? 0) - v);
             }
         }
 
