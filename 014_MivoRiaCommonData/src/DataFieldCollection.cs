@@ -214,6 +214,7 @@ namespace MivoRia.Common.Data
 			get
 			{
 				DataField field;
+				SyncLookup();
 				// An unknown name returns null instead of throwing.
 				_hashFields.TryGetValue( name, out field );
 
@@ -245,9 +246,9 @@ namespace MivoRia.Common.Data
 		public override void Read( BinaryReader reader )
 		{
 			base.Read( reader );
-			// Reads straight into the list without updating the name lookup, so name lookups,
-			// Remove and the duplicate check in Add do not see fields loaded this way.
+			// Reads straight into the list, then rebuilds the name lookup from it.
 			BinaryFileUtility.ReadCollection1( reader, _listFields );
+			this.Fields = new List<DataField>( _listFields );
 		}
 
 		/// <summary>
@@ -283,7 +284,7 @@ namespace MivoRia.Common.Data
 		public void Randomize( System.Collections.Generic.IDictionary<string, Core.Randomize.RandomizeParameter> parameters )
 		{
 			this.Version = parameters.RandomByte( RandomizeVersion );
-			// Fills the list directly, bypassing the name lookup as Read does.
+			// Fills the list directly, bypassing the name lookup.
 			RandomizeUtility.RandomizeList( ref _listFields, parameters, parameters.RandomInt( RandomizeCountFields ) );
 		}
 
@@ -293,6 +294,7 @@ namespace MivoRia.Common.Data
 		/// <param name="field"></param>
 		public void Add( DataField field )
 		{
+			SyncLookup();
 			DataField existingField;
 			// Adding a name that already exists removes the old field first, so the new field goes
 			// to the end of the order instead of taking the old position.
@@ -316,6 +318,15 @@ namespace MivoRia.Common.Data
 		}
 
 		/// <summary>
+		/// Rebuilds the name lookup when fields were added to the list directly
+		/// </summary>
+		private void SyncLookup()
+		{
+			if ( _hashFields.Count != _listFields.Count )
+				this.Fields = new List<DataField>( _listFields );
+		}
+
+		/// <summary>
 		/// Removes a field by its name
 		/// </summary>
 		/// <param name="fieldName"></param>
@@ -324,6 +335,7 @@ namespace MivoRia.Common.Data
 		{
 			bool result = false;
 			DataField field;
+			SyncLookup();
 			if ( _hashFields.TryGetValue( fieldName, out field ) )
 			{
 				_listFields.Remove( field );
