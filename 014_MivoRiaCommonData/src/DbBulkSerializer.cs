@@ -312,7 +312,7 @@ namespace MivoRia.Common.Data
                     }
                     else if (underlyingNullableType == typeof(byte[]))
                     {
-                        readMethod = binRType.GetMethod(
+                        readMethod = binRwType.GetMethod(
                             string.Format("ReadVarBinary{0}", maxLen > ushort.MaxValue ? 4 : maxLen > 255 ? 2 : 1),
                             new Type[] { binRType });
                         e = Expression.Call(readMethod, rParam);
@@ -537,10 +537,11 @@ namespace MivoRia.Common.Data
                     }
                     else if (underlyingNullableType == typeof(byte[]))
                     {
-                        writeMethod = binWType.GetMethod(
+                        writeMethod = binRwType.GetMethod(
                             string.Format("WriteVarBinary{0}", maxLen > ushort.MaxValue ? 4 : maxLen > 255 ? 2 : 1),
-                            new Type[] { binWType, typeof(byte[]) });
-                        e = Expression.Call(writeMethod, wParam, Expression.MakeMemberAccess(dataVar, property));
+                            new Type[] { binWType, typeof(byte[]), typeof(int?) });
+                        e = Expression.Call(writeMethod, wParam, Expression.MakeMemberAccess(dataVar, property),
+                            Expression.Constant(null, typeof(int?)));
                         block.Add(e);
                     }
                     else if (attr.IsContainer && typeCode == TypeCode.Object)
