@@ -38,11 +38,11 @@ namespace MivoRia.Common.Data
                 decimal newValue = (decimal)value;
                 if (increment)
                 {
-                    this._value = (decimal)this._value + newValue;
+                    this._value = ((decimal?)this._value).GetValueOrDefault() + newValue;
                 }
                 else
                 {
-                    this._value = (decimal)this._value - newValue;
+                    this._value = ((decimal?)this._value).GetValueOrDefault() - newValue;
                 }
             }
         }

@@ -50,12 +50,11 @@ namespace MivoRia.Common.Data
 
             if (isValueIncrementor)
             {
-                // Casting a null value to decimal throws, so a running total must be given a value
-                // before it can be incremented.
+                // A null value counts as 0.
                 if (increment)
-                    _value = ((decimal)_value) + incrementor;
+                    _value = ((decimal?)_value).GetValueOrDefault() + incrementor;
                 else
-                    _value = ((decimal)_value) - incrementor;
+                    _value = ((decimal?)_value).GetValueOrDefault() - incrementor;
             }
         }
         /// <summary>

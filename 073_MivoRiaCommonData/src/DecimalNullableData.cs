@@ -37,9 +37,9 @@ namespace MivoRia.Common.Data
             if (value is decimal param)
             {
                 if (increment)
-                    _value = (decimal)_value + param;
+                    _value = ((decimal?)_value).GetValueOrDefault() + param;
                 else
-                    _value = (decimal)_value - param;
+                    _value = ((decimal?)_value).GetValueOrDefault() - param;
             }
         }
 
