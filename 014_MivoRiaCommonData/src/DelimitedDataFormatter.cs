@@ -82,6 +82,7 @@ namespace MivoRia.Common.Data
             if (!dataFormatterParameters.FilterProperties && data is ITextReaderWriter)
             {
                 ((ITextReaderWriter) data).Write(this._textFile);
+                if (level > 0) this._textWriter.Write("}");
                 return;
             }
 

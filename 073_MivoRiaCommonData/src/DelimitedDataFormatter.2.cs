@@ -115,6 +115,8 @@ namespace MivoRia.Common.Data
                 data is ITextReaderWriter)
             {
                 ((ITextReaderWriter)data).Write(_textFile);
+                if (0 < level)
+                    _textWriter.Write("}");
             }
 
             else

@@ -78,8 +78,8 @@ namespace MivoRia.Common.Data
             }
 
             // If properties are not filtered, an ITextReaderWriter writes itself to the text file,
-            // and no record separator or '}' is added here.
-            if (!dataFormatterParameters.FilterProperties && data is ITextReaderWriter data2) { data2.Write(_textFile); }
+            // and no record separator is added here; a nested level still gets its closing '}'.
+            if (!dataFormatterParameters.FilterProperties && data is ITextReaderWriter data2) { data2.Write(_textFile); if (0 < level) _textWriter.Write("}"); }
             else
             {
                 String propertyName = String.Empty;
