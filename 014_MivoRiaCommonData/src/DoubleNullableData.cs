@@ -36,11 +36,11 @@ namespace MivoRia.Common.Data
                 double newValue = (double)value;
                 if (increment)
                 {
-                    this._value = (double)this._value + newValue;
+                    this._value = ((double?)this._value ?? 0) + newValue;
                 }
                 else
                 {
-                    this._value = (double)this._value - newValue;
+                    this._value = ((double?)this._value ?? 0) - newValue;
                 }
             }
         }

@@ -51,13 +51,13 @@ namespace MivoRia.Common.Data
                 if (increment)
                 {
                     // Avoid overflow issues.
-                    this._value = (float)Math.Min(float.MaxValue, (float)this._value + (double)newValue);
+                    this._value = (float)Math.Min(float.MaxValue, ((float?)this._value ?? 0) + (double)newValue);
                 }
                 else
                 {
                     // For example, -3e38f minus 3e38f gives -6e38, which is clamped to
                     // float.MinValue.
-                    this._value = (float)Math.Max(float.MinValue, (float)this._value - (double)newValue);
+                    this._value = (float)Math.Max(float.MinValue, ((float?)this._value ?? 0) - (double)newValue);
                 }
             }
         }

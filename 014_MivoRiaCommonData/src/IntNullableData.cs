@@ -37,11 +37,11 @@ namespace MivoRia.Common.Data
                 if (increment)
                 {
                     // The sum is worked out in long, so int.MaxValue + 5 clamps to int.MaxValue.
-                    this._value = (int)Math.Min(int.MaxValue, (int)this._value + (long)newValue);
+                    this._value = (int)Math.Min(int.MaxValue, ((int?)this._value ?? 0) + (long)newValue);
                 }
                 else
                 {
-                    this._value = (int)Math.Max(int.MinValue, (int)this._value - (long)newValue);
+                    this._value = (int)Math.Max(int.MinValue, ((int?)this._value ?? 0) - (long)newValue);
                 }
             }
         }

@@ -43,13 +43,12 @@ namespace MivoRia.Common.Data
 				long v = ( long )value;
 				if( increment )
 				{
-					// Adding to or subtracting from a null value throws, because unboxing null
-					// into long fails. Condense therefore needs a non-null value first.
-					_value = (long)_value + v;
+					// A null value counts as 0.
+					_value = ((long?)_value ?? 0) + v;
 				}
 				else
 				{
-					_value = (long)_value - v;
+					_value = ((long?)_value ?? 0) - v;
 				}
 			}
 		}

@@ -64,18 +64,18 @@ namespace MivoRia.Common.Data
     , Boolean increment
     )
     {
-      // Only a boxed Int16 delta is applied; a null current value makes the cast throw.
+      // Only a boxed Int16 delta is applied; a null current value is treated as 0.
       if (value is Int16)
       {
         Int16 valueDelta = (Int16)value;
         if (increment)
         {
           // Int32 sum clamped, e.g. 32000 + 1000 becomes 32767.
-          _value = (Int16)Math.Min(Int16.MaxValue, (Int16)_value + valueDelta);
+          _value = (Int16)Math.Min(Int16.MaxValue, ((Int16?)_value ?? 0) + valueDelta);
         }
         else
         {
-          _value = (Int16)Math.Max(Int16.MinValue, (Int16)_value - valueDelta);
+          _value = (Int16)Math.Max(Int16.MinValue, ((Int16?)_value ?? 0) - valueDelta);
         } // End if
       } // End if
     } // End Condense

@@ -49,12 +49,11 @@ namespace MivoRia.Common.Data
 
             if (isValueIncrementor)
             {
-                // Casting a null value to double throws, so the value must be set before a total
-                // can run.
+                // A null value counts as 0.
                 if (increment)
-                    _value = ((double)_value) + incrementor;
+                    _value = ((double?)_value ?? 0) + incrementor;
                 else
-                    _value = ((double)_value) - incrementor;
+                    _value = ((double?)_value ?? 0) - incrementor;
             }
         }
         /// <summary>

@@ -37,9 +37,9 @@ namespace MivoRia.Common.Data
             if (value is double param)
             {
                 if (increment)
-                    _value = (double)_value + param;
+                    _value = ((double?)_value ?? 0) + param;
                 else
-                    _value = (double)_value - param;
+                    _value = ((double?)_value ?? 0) - param;
             }
         }
 

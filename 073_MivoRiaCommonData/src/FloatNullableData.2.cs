@@ -66,12 +66,11 @@ namespace MivoRia.Common.Data
 
             if (isValueIncrementor)
             {
-                // This is clamped to the float range as in FloatData; casting a null value to
-                // float throws, so the value must be set first.
+                // This is clamped to the float range as in FloatData; a null value counts as 0.
                 if (increment)
-                    _value = (float)Math.Min((double)Single.MaxValue, ((float)_value) + (double)incrementor);
+                    _value = (float)Math.Min((double)Single.MaxValue, ((float?)_value ?? 0) + (double)incrementor);
                 else
-                    _value = (float)Math.Max((double)Single.MinValue, ((float)_value) - (double)incrementor);
+                    _value = (float)Math.Max((double)Single.MinValue, ((float?)_value ?? 0) - (double)incrementor);
             }
         }
         /// <summary>

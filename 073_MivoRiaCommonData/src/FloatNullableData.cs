@@ -44,9 +44,9 @@ namespace MivoRia.Common.Data
             if (value is float param)
             {
                 if (increment)
-                    _value = (float)Math.Min(float.MaxValue, (double)(float)_value + param);
+                    _value = (float)Math.Min(float.MaxValue, (double)((float?)_value ?? 0) + param);
                 else
-                    _value = (float)Math.Max(float.MinValue, (double)(float)_value - param);
+                    _value = (float)Math.Max(float.MinValue, (double)((float?)_value ?? 0) - param);
             }
         }
 

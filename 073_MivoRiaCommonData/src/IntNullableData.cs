@@ -49,12 +49,11 @@ namespace MivoRia.Common.Data
 
             if (isValueIncrementor)
             {
-                // This is clamped to the int range via long; casting a null value to int throws,
-                // so the value must be set first.
+                // This is clamped to the int range via long; a null value counts as 0.
                 if (increment)
-                    _value = (int)Math.Min((long)Int32.MaxValue, ((int)_value) + (long)incrementor);
+                    _value = (int)Math.Min((long)Int32.MaxValue, ((int?)_value ?? 0) + (long)incrementor);
                 else
-                    _value = (int)Math.Max((long)Int32.MinValue, ((int)_value) - (long)incrementor);
+                    _value = (int)Math.Max((long)Int32.MinValue, ((int?)_value ?? 0) - (long)incrementor);
             }
         }
         /// <summary>
