@@ -26,7 +26,7 @@ namespace MivoRia.Common.Data
             get
             {
                 // A stored zero is also reported as null, just as in FloatData.
-                if (_value.Equals((float)0))
+                if (_value == null || _value.Equals((float)0))
                 {
                     return null;
                 }
