@@ -1026,6 +1026,10 @@ namespace MivoRia.Common.Data
                                 isDone = true;
                             }
                         }
+                        else if (!isContainedAlready && IsOperandTypeFixedStringOrVariableName(operandType))
+                        {
+                            sb.Append(nextChar);
+                        }
                         else
                         {
                             throw new LogicNodeException(GetExceptionMessage(nextChar, index));
@@ -1952,6 +1956,8 @@ namespace MivoRia.Common.Data
                     var child = node._childNodes[index];
 
                     MinimizeOperands(ref child);
+
+                    node._childNodes[index] = child;
                 }
             }
             else if (0 < countChildNodes)
@@ -3110,10 +3116,10 @@ namespace MivoRia.Common.Data
                             break;
 
                         case BinaryOperatorType.MathModulo:
-                            // Modulo needs a positive divisor, and both sides are truncated to
-                            // long first. 7.9 % 3 is 7 % 3, which is 1. The result is a long, not
-                            // a double.
-                            if (0 < double2)
+                            // Modulo needs a divisor that stays positive after truncation, and both
+                            // sides are truncated to long first. 7.9 % 3 is 7 % 3, which is 1. The
+                            // result is a long, not a double.
+                            if (0 < (long)double2)
                             {
                                 value = ((long)double1 % (long)double2);
                             }

@@ -948,6 +948,9 @@ namespace MivoRia.Common.Data {
 							if (NodeType.Root != nodeType && isDoneViaGroup)
 								isDone = true;
 						}
+						else if (!isDoneViaOperand && IsOperandTypeFixedStringOrVariableName(operandType)) {
+							sbOperandString.Append(c);
+						}
 						else {
 							throw new LogicNodeException(GetExceptionMessage(c, index));
 						}
@@ -1708,6 +1711,7 @@ namespace MivoRia.Common.Data {
 				for (int index = 0; index < count; index++) {
 					childNode = node._childNodes[index];
 					MinimizeOperands(ref childNode);
+					node._childNodes[index] = childNode;
 				}
 			}
 			else if (0 == count) {
@@ -3169,9 +3173,9 @@ namespace MivoRia.Common.Data {
 								result = value1Double / value2Double;
 							break;
 						case BinaryOperatorType.MathModulo:
-							// Modulo needs a positive divisor and truncates both sides to long
-							// first. For example, 7.9 % 3 is 7 % 3 = 1.
-							if (0.0 < value2Double)
+							// Modulo needs a divisor that stays positive after truncation to long,
+							// and truncates both sides first. For example, 7.9 % 3 is 7 % 3 = 1.
+							if (0 < (long)value2Double)
 								result = (long)value1Double % (long)value2Double;
 							break;
 						case BinaryOperatorType.MathMultiply:
