@@ -438,9 +438,9 @@ namespace MivoRia.Common.Data
 		/// <param name="reader">The BinaryReader to read from.</param>
 		public void BinaryReadData( VersionedBinaryReader reader )
 		{
-			// The reader is stored on the first call only. Later calls reuse the first reader,
-			// whatever reader is passed in.
-			if( null == _readDataParameters[ 0 ] )
+			// The reader is stored whenever a different reader is passed in, so each call reads
+			// from the reader it was given.
+			if( reader != _readDataParameters[ 0 ] )
 			{
 				_readDataParameters[ 0 ] = reader;
 			}
@@ -535,7 +535,7 @@ namespace MivoRia.Common.Data
 			obj = constructor.Invoke( null );
 
 			// Obtain the properties of the object.
-			ReflectionDataFormatterParameters parameters = GetDataFormatterParameters( type, true );
+			ReflectionDataFormatterParameters parameters = GetDataFormatterParameters( obj, true );
 			properties = parameters.Properties;
 
 			// Obtain the "Read" method for binary reading.
