@@ -72,13 +72,13 @@ namespace MivoRia.Common.Data
         {
           // The sum is computed as Int32, so it is clamped before narrowing. Example: 100 + 50 =
           // 150 becomes 127.
-          _value = (SByte)Math.Min(SByte.MaxValue, (SByte)_value + valueDelta);
+          _value = (SByte)Math.Max(SByte.MinValue, Math.Min(SByte.MaxValue, (SByte)_value + valueDelta));
         }
         else
         {
           // Example: -100 - 50 = -150 becomes -128; a negative delta on subtract can still raise
           // the value.
-          _value = (SByte)Math.Max(SByte.MinValue, (SByte)_value - valueDelta);
+          _value = (SByte)Math.Min(SByte.MaxValue, Math.Max(SByte.MinValue, (SByte)_value - valueDelta));
         } // End if
       } // End if
     } // End Condense
