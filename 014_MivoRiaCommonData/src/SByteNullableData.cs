@@ -64,18 +64,18 @@ namespace MivoRia.Common.Data
     , Boolean increment
     )
     {
-      // A boxed SByte delta only; the cast of _value throws if the current value is null.
+      // A boxed SByte delta only; a null current value is treated as 0.
       if (value is SByte)
       {
         SByte valueDelta = (SByte)value;
         if (increment)
         {
           // Int32 sum is clamped, e.g. 120 + 20 = 140 becomes 127.
-          _value = (SByte)Math.Min(SByte.MaxValue, (SByte)_value + valueDelta);
+          _value = (SByte)Math.Max(SByte.MinValue, Math.Min(SByte.MaxValue, ((SByte?)_value ?? 0) + valueDelta));
         }
         else
         {
-          _value = (SByte)Math.Max(SByte.MinValue, (SByte)_value - valueDelta);
+          _value = (SByte)Math.Min(SByte.MaxValue, Math.Max(SByte.MinValue, ((SByte?)_value ?? 0) - valueDelta));
         } // End if
       } // End if
     } // End Condense
