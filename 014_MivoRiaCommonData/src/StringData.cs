@@ -196,19 +196,21 @@ namespace MivoRia.Common.Data
       else
       {
         // Truncate and formatting of fixed length
-        if (stringValue.Length > _maxLength)
+        byte[] bytes = Encoding.UTF8.GetBytes(stringValue);
+        int count = Math.Min(bytes.Length, _maxLength);
+        while ((count > 0) && (count < bytes.Length) && ((bytes[count] & 0xC0) == 0x80))
         {
-          stringValue = stringValue.Substring(0, _maxLength);
-        } // End if
+          count--;
+        } // End while
 
         // Write fixed length
-        writer.Write(Encoding.UTF8.GetBytes(stringValue));
-        // Pads with spaces up to _maxLength characters, e.g. "ab" with length 5 writes "ab   ".
-        if (stringValue.Length < _maxLength)
+        writer.Write(bytes, 0, count);
+        // Pads with spaces up to _maxLength bytes, e.g. "ab" with length 5 writes "ab   ".
+        if (count < _maxLength)
         {
           writer.Write(
             Encoding.UTF8.GetBytes(
-              new String(' ', (_maxLength - stringValue.Length))
+              new String(' ', (_maxLength - count))
             )
           );
         } // End if
