@@ -68,19 +68,19 @@ namespace MivoRia.Common.Data
     , Boolean increment
     )
     {
-      // Only a boxed UInt32 delta applies; a null current value makes the cast throw.
+      // Only a boxed UInt32 delta applies; a null current value is treated as 0.
       if (value is UInt32)
       {
         UInt32 valueDelta = (UInt32)value;
         if (increment)
         {
           // UInt64 sum clamped, e.g. 4294967290 + 10 becomes 4294967295.
-          _value = (UInt32)Math.Min(UInt32.MaxValue, (UInt64)(UInt32)_value + valueDelta);
+          _value = (UInt32)Math.Min(UInt32.MaxValue, (UInt64)((UInt32?)_value ?? 0) + valueDelta);
         }
         else
         {
           // Floored at 0, e.g. 5 - 10 becomes 0.
-          _value = (UInt32)Math.Max((Int64)UInt32.MinValue, (Int64)(UInt32)_value - valueDelta);
+          _value = (UInt32)Math.Max((Int64)UInt32.MinValue, (Int64)((UInt32?)_value ?? 0) - valueDelta);
         } // End if
       } // End if
     } // End Condense
