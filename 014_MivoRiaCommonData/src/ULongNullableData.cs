@@ -57,9 +57,9 @@ namespace MivoRia.Common.Data
                 // This ulong arithmetic is not clamped the way the ushort classes are. In an
                 // unchecked context, subtracting 5 from 3 wraps around to 18446744073709551614.
                 if (increment)
-                    _value = (ulong) _value + incoming;
+                    _value = ((ulong?) _value ?? 0UL) + incoming;
                 else
-                    _value = (ulong) _value - incoming;
+                    _value = ((ulong?) _value ?? 0UL) - incoming;
             }
         }
         /// <summary>

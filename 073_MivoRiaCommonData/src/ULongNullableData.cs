@@ -43,13 +43,13 @@ namespace MivoRia.Common.Data
 			{
 				if (increment)
 				{
-					// Unchecked ulong arithmetic wraps on overflow or below zero, and casting a
-					// null value throws.
-					_value = (ulong)_value + (ulong)iv;
+					// Unchecked ulong arithmetic wraps on overflow or below zero; a null value
+					// counts as 0.
+					_value = ((ulong?)_value ?? 0UL) + (ulong)iv;
 				}
 				else
 				{
-					_value = (ulong)_value - (ulong)iv;
+					_value = ((ulong?)_value ?? 0UL) - (ulong)iv;
 				}
 			}
 		}
