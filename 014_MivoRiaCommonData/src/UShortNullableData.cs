@@ -57,9 +57,9 @@ namespace MivoRia.Common.Data
                 // The result is computed as int and clamped to 0..65535. For example, 60000 +
                 // 10000 gives 65535, and 3 - 7 gives 0.
                 if (increment)
-                    _value = (ushort)Math.Min(ushort.MaxValue, (ushort)_value + incoming);
+                    _value = (ushort)Math.Min(ushort.MaxValue, ((ushort?)_value ?? 0) + incoming);
                 else
-                    _value = (ushort)Math.Max(ushort.MinValue, (ushort)_value - incoming);
+                    _value = (ushort)Math.Max(ushort.MinValue, ((ushort?)_value ?? 0) - incoming);
             }
         }
         /// <summary>

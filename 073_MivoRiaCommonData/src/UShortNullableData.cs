@@ -42,14 +42,14 @@ namespace MivoRia.Common.Data
 			{
 				if (increment)
 				{
-					// Clamped like UShortData, e.g. 65530 + 10 gives 65535; casting a null value
-					// throws.
-					_value = (ushort)System.Math.Min(ushort.MaxValue, (ushort)_value + iv);
+					// Clamped like UShortData, e.g. 65530 + 10 gives 65535; a null value counts
+					// as 0.
+					_value = (ushort)System.Math.Min(ushort.MaxValue, ((ushort?)_value ?? 0) + iv);
 				}
 				else
 				{
 					// The int difference is clamped at zero, e.g. 5 - 9 gives 0.
-					_value = (ushort)System.Math.Max(ushort.MinValue, (ushort)_value - iv);
+					_value = (ushort)System.Math.Max(ushort.MinValue, ((ushort?)_value ?? 0) - iv);
 				}
 			}
 		}
