@@ -312,15 +312,15 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library {
 								}
 							}
 						}
-					} else {
-						// Also reached when the test folder cannot be read, because GetDirectories
+					} else if (dirDates != null) {
+						// Not reached when the test folder cannot be read, because GetDirectories
 						// then returns null.
 						if (DeleteDirectory (dirTest)) {
 							countDeletedTests ++;
 						}
 					}
 				}
-			} else {
+			} else if (dirTests != null) {
 				if (DeleteDirectory (dirDivision)) {
 					countDeletedDivisions ++;
 				}

@@ -95,8 +95,8 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
         /// <returns>An string array of directories; null on failure.</returns>
         public static string[] GetDirectories(string path)
         {
-            // Callers treat null as an empty listing; every exception, such as a missing path or a
-            // denied access, ends up here.
+            // Callers list nothing for null but delete no folder for it; every exception, such as
+            // a missing path or a denied access, ends up here.
             string[] result = null;
             try
             {
@@ -314,14 +314,14 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                         }
                     }
                     // *IF* no dates remain, delete the test directory...
-                    else if (DeleteDirectory(dirTest))
+                    else if (dirsDates != null && DeleteDirectory(dirTest))
                     {
                         ++countDeletedTests;
                     }
                 }
             }
             // *IF* no sub-directories remain, delete the directory...
-            else if (DeleteDirectory(dirDivision))
+            else if (dirsTest != null && DeleteDirectory(dirDivision))
             {
                 ++countDeletedDivisions;
             }
