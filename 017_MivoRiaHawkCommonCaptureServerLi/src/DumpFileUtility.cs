@@ -170,16 +170,15 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library {
 						if (1 < countInfos)
 							listFileInfo.Sort (delegate (FileInfo file1, FileInfo file2) { return CompareFileInfoTimestamps (file1, file2); });
 
-						FileInfo fi				 = new FileInfo (infos [0].FullName);
-						fi.LastWriteTimeUtc		 = timestamp;
+						List<DateTime> listTimestamps = listFileInfo.ConvertAll (f => f.LastWriteTimeUtc);
 						FileInfoComparator cmp	 = new FileInfoComparator ();
 						// BinarySearch uses the same write-time comparison as the sort above.
 						// Equal times may match any of the equal entries.
-						int nPosition			 = listFileInfo.BinarySearch (fi, cmp);
+						int nPosition			 = listTimestamps.BinarySearch (timestamp);
 						if (nPosition >= 0 && nPosition < countInfos - 1) 
 							fileNameFound		 = listFileInfo [nPosition].FullName;
-						else if (nPosition < 0 && -nPosition < countInfos - 1) /* check if last file.  The second check is guarded for there should be atlead 1 file before latest one */
-							fileNameFound		 = listFileInfo [- nPosition].FullName;
+						else if (nPosition < 0 && ~nPosition < countInfos - 1) /* check if last file.  The second check is guarded for there should be atlead 1 file before latest one */
+							fileNameFound		 = listFileInfo [~nPosition].FullName;
 						else
 							fileNameFound		 = listFileInfo [countInfos - 2].FullName;
 					}

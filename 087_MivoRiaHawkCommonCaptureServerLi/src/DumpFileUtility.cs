@@ -192,25 +192,20 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                         var list = new List<FileInfo>(fInfos);
                         if (1 < len)
                         {
-                            // The list is sorted by last-write time in UTC, the same ordering that
-                            // FileInfoComparator gives BinarySearch.
+                            // The list is sorted by last-write time in UTC, the order that the
+                            // BinarySearch of the write times below needs.
                             list.Sort(CompareFileInfoTimestamps);
                         }
 
-                        // build the search key with the requested timestamp...
-                        var fInfo = fInfos[0];
-                        var fInfo2 = new FileInfo(fInfo.FullName);
-                        fInfo2.LastWriteTimeUtc = timestamp;
-
-                        var comparator = new FileInfoComparator();
-                        var index = list.BinarySearch(fInfo2, comparator);
+                        // search the sorted write times for the requested timestamp...
+                        var index = list.ConvertAll(f => f.LastWriteTimeUtc).BinarySearch(timestamp);
                         if (0 <= index && index < (len - 1))
                         {
                             fileName = list[index].FullName;
                         }
-                        else if (index < 0 && (-index) < (len - 1))
+                        else if (index < 0 && (~index) < (len - 1))
                         {
-                            fileName = list[-index].FullName;
+                            fileName = list[~index].FullName;
                         }
                         else
                         {
