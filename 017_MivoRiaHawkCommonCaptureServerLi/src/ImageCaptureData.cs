@@ -300,7 +300,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
             Clear();
             _isBinaryData = false;
             IDictionary<string, JsonObject> dictionary = reader.DictionaryObject;
-            JsonObject.ValidateDictionary(dictionary, JsonSizeV1, JsonSizeV1);
+            JsonObject.ValidateDictionary(dictionary, JsonSizeV1 - 1, JsonSizeV1);
             JsonObject element;
             if (dictionary.TryGetValue(JsonKeySubId, out element))
                 _subId = (ushort) element.IntegerObject;

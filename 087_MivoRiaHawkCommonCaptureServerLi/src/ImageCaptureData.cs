@@ -265,9 +265,9 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
             Clear();
             _isBinaryData = false;
             var d = reader.DictionaryObject;
-            // The JSON must hold exactly five keys, but Write(JsonObject) omits "b" when
-            // CompletedResponseBytes is 0. That output therefore has four keys.
-            JsonObject.ValidateDictionary(d, JsonSizeV1, JsonSizeV1);
+            // The JSON holds four or five keys, because Write(JsonObject) omits "b" when
+            // CompletedResponseBytes is 0.
+            JsonObject.ValidateDictionary(d, JsonSizeV1 - 1, JsonSizeV1);
             JsonObject value;
             if (d.TryGetValue(JsonKeySubId, out value))
             {
