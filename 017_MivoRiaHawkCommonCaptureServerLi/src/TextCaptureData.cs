@@ -273,6 +273,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 			// Reset first because records older than version 3 carry no flag, and a reused
 			// instance must not keep a previous value.
 			_isResponseContentJsonEscaped = false;
+			_sslCertificateData = null;
 			if (version > 1)
 			{
 				BinaryFileUtility.ReadVarString2Compressed(reader, ref _requestHeaders);

@@ -317,6 +317,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
             // This is reset before the branch, so files older than version 3, which carry no flag,
             // always read as not escaped.
             _isResponseContentJsonEscaped = false;
+            _sslCertificateData = null;
 
             // The reads must mirror Write field for field and version for version, or every later
             // field is taken from the wrong bytes.
@@ -332,7 +333,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                     if (version > 3)
                     {
                         // Only version 4 and later carry certificate text. For older versions the
-                        // field is not touched here and keeps whatever value it held before Read.
+                        // field stays null from the reset above.
                         BinaryFileUtility.ReadVarString4Compressed(reader, ref _sslCertificateData);
                     }
                 }
