@@ -556,7 +556,15 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
         deserializeSuccess = true ;
         success = false ;
         item = new CaptureFileData() ;
-        file.OpenRead( claimFileName ) ;
+        try
+        {
+          file.OpenRead( claimFileName ) ;
+        }
+        catch ( Exception eX )
+        {
+          logger?.Exception( eX, LoggerOptions.None, LoggerLevel.Warning ) ;
+          continue ;
+        }
 
         try
         {

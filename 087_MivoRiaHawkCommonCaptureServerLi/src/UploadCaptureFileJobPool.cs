@@ -595,7 +595,18 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                         fileReadSuccess = false;
 
                         cfd = new CaptureFileData();
-                        binFile.OpenRead(fileName);
+                        try
+                        {
+                            binFile.OpenRead(fileName);
+                        }
+                        catch (Exception ex)
+                        {
+                            if (log != null)
+                            {
+                                log.Exception(ex, LoggerOptions.None, LoggerLevel.Warning);
+                            }
+                            continue;
+                        }
                         try
                         {
                             binFile.ReadData(cfd);
