@@ -169,9 +169,9 @@ namespace MivoRia.Agent.Foundation.IO {
     private void CreateFileStreamAndDumpMemoryStreamData() {
       // Only the first write operation triggers the underlying file stream to be created.
       if (FileStream == null) {
-        // OpenWrite opens an existing file without truncating it, so a longer earlier file keeps
-        // its trailing bytes past the data written here.
-        FileStream = _fileSystem.File.OpenWrite(_cacheFileName);
+        // FileMode.Create truncates an existing file, so no bytes from an earlier, longer file
+        // remain past the data written here.
+        FileStream = _fileSystem.File.Open(_cacheFileName, FileMode.Create, FileAccess.Write);
         ValidateWriteStream(FileStream);
 
         // Reading Length forces the Lazy to allocate the MemoryStream if nothing was buffered yet,

@@ -288,9 +288,9 @@ namespace MivoRia.Agent.Foundation.IO
             // open.
             if (FileStream == null)
             {
-                // OpenWrite opens an existing file or creates one, and does not truncate an
-                // existing file.
-                FileStream = _fileSystem.File.OpenWrite(_cacheFileName);
+                // FileMode.Create truncates an existing file, so no bytes from an earlier, longer
+                // file remain past the data written here.
+                FileStream = _fileSystem.File.Open(_cacheFileName, FileMode.Create, FileAccess.Write);
                 ValidateWriteStream(FileStream);
 
                 if (MemoryStream != null && MemoryStream.Length > 0)
