@@ -45,6 +45,7 @@ namespace MivoRia.Common.Server.Connectivity
         private readonly HttpClient _secureHttpClient;
         private readonly HttpClient _insecureHttpClient;
         private long _countRequestThisSec;
+        private readonly object _rateLimitLock = new object();
         
         public static ConnectivityTestSingleton Instance { get; private set; }
 
@@ -119,19 +120,24 @@ namespace MivoRia.Common.Server.Connectivity
             var rightNow = DateTime.UtcNow;
             responseContext?.SetContentType("application/json", "utf-8");
 
-            var spanSinceLastRequest = (rightNow - _lastRequestTime).TotalSeconds;
-            _lastRequestTime = rightNow;
-            if (spanSinceLastRequest > 1.0)      // reset if we haven't had a request in the last second
-                Interlocked.Exchange(ref _countRequestThisSec, 1);
-            else
+            lock (_rateLimitLock)
             {
-                if (_countRequestThisSec > _maxRequestsPerSec)
+                var spanSinceLastRequest = (rightNow - _lastRequestTime).TotalSeconds;
+                if (spanSinceLastRequest > 1.0)      // reset once the current one-second window has elapsed
                 {
-                    responseContext?.SetStatusCode(429);
-                    responseContext?.SetHeader("Retry-After", "1");
-                    return GetUtf8Stream(GetJsonErrorString("Too many requests."));
+                    _lastRequestTime = rightNow;
+                    Interlocked.Exchange(ref _countRequestThisSec, 1);
                 }
-                Interlocked.Increment(ref _countRequestThisSec);
+                else
+                {
+                    if (_countRequestThisSec > _maxRequestsPerSec)
+                    {
+                        responseContext?.SetStatusCode(429);
+                        responseContext?.SetHeader("Retry-After", "1");
+                        return GetUtf8Stream(GetJsonErrorString("Too many requests."));
+                    }
+                    Interlocked.Increment(ref _countRequestThisSec);
+                }
             }
 
             ConnectivityTestRequest request;
@@ -437,14 +443,14 @@ namespace MivoRia.Common.Server.Connectivity
                 catch (Exception ex)
                 {
                     if (spanSec == -1.0) spanSec = sw.Stop(false);
-                    if (!(ex is OperationCanceledException))
+                    if (!(ex is OperationCanceledException) || !cancellationToken.IsCancellationRequested)
                         errors = GetAllExceptionsMessages(ex);
                 }
 
                 if (randomStream != null)
                 {
                     spanSec -= randomStream.WriteTimeSec;
-                    uploadMiBPerSec = (int)Math.Round(totalBytesRead / spanSec / 1048576.0);
+                    uploadMiBPerSec = (int)Math.Round(HttpUploadTestSize / spanSec / 1048576.0);
                 }
 
                 results.Add(new ConnectivityHttpResult
