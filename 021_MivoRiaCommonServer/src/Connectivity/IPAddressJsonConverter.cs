@@ -24,10 +24,22 @@ namespace MivoRia.Common.Server.Connectivity
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+
             if (typeof(IPAddress) == objectType)
                 return IPAddress.Parse(JToken.Load(reader).ToString());
 
-            return JToken.Load(reader).Select(addr => IPAddress.Parse(addr.ToString())).ToList();
+            var list = JToken.Load(reader).Select(addr => IPAddress.Parse(addr.ToString())).ToList();
+            if (objectType.IsArray)
+                return list.ToArray();
+            if (objectType.IsAssignableFrom(typeof(List<IPAddress>)))
+                return list;
+
+            var coll = (ICollection<IPAddress>)Activator.CreateInstance(objectType);
+            foreach (var item in list)
+                coll.Add(item);
+            return coll;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -25,6 +25,9 @@ namespace MivoRia.Common.Server.Connectivity
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue,
                                         JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+
             // The type is checked before anything is read, since a collection reads as a JSON
             // array of strings.
             if (typeof(IPAddress) == objectType)
@@ -33,11 +36,20 @@ namespace MivoRia.Common.Server.Connectivity
             }
 
 
-            // Always builds a List, so a collection property must accept List<IPAddress>; an
-            // unparsable address throws FormatException.
-            return JToken.Load(reader)
+            // Builds an array, a List or the property's own collection type; an unparsable
+            // address throws FormatException.
+            var list = JToken.Load(reader)
                 .Select(addr => IPAddress.Parse(addr.ToString()))
                 .ToList();
+            if (objectType.IsArray)
+                return list.ToArray();
+            if (objectType.IsAssignableFrom(typeof(System.Collections.Generic.List<IPAddress>)))
+                return list;
+
+            var coll = (System.Collections.Generic.ICollection<IPAddress>)Activator.CreateInstance(objectType);
+            foreach (var item in list)
+                coll.Add(item);
+            return coll;
         }
 
 
