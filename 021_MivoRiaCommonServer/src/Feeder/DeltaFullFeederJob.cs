@@ -758,10 +758,9 @@ namespace MivoRia.Common.Server.Feeder
 
         public string GetFeederFileName(bool isDelta, DateTime timestampUtc)
         {
-            // The stamp is 17 digits (yyyyMMddHHmmssfffff), which the shared regex accepts. The
-            // "??????????????" glob only takes 14 characters, so these names are not matched by
-            // the stamp patterns.
-            return string.Format(CultureInfo.InvariantCulture, isDelta ? _fileFormatDelta : _fileFormatFull, DateTimeUtility.GetString(timestampUtc, DateTimeUtility.Format.yyyyMMddHHmmssfffff));
+            // The stamp is 14 digits (yyyyMMddHHmmss), which the shared regex, the
+            // "??????????????" glob and the per-job regexes all accept.
+            return string.Format(CultureInfo.InvariantCulture, isDelta ? _fileFormatDelta : _fileFormatFull, timestampUtc.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
         }
 
         protected string GetMostRecentFile(bool fromWorkingDir, bool isDelta)
