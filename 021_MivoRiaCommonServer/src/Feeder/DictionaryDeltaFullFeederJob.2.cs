@@ -575,11 +575,13 @@ namespace MivoRia.Common.Server.Feeder
 
                 try
                 {
-                    // The pattern comes from request parameters. An invalid pattern throws inside
-                    // the try and yields an empty or null list, except in unit-test mode.
+                    // The pattern comes from request parameters. An invalid pattern, or a match
+                    // past the one-second timeout, throws inside the try and yields an empty or
+                    // null list, except in unit-test mode.
                     Regex regexExpression = hasNameFilter ?
-                                                new Regex(regexName, RegexOptions.IgnoreCase) : null;
+                                                new Regex(regexName, RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)) : null;
                     listItems = new List<TValue>();
+                    List<TValue> values = null;
                     lock (_lockDictionary)
                     {
                         // Count is checked again under the lock, because the dictionary may have
@@ -588,24 +590,27 @@ namespace MivoRia.Common.Server.Feeder
                         {
                             if (regexExpression != null)
                             {
-                                IName iName;
-                                TValue val;
-                                string name;
-                                foreach (KeyValuePair<TKey, TValue> pair in _dictionary)
-                                {
-                                    val = pair.Value;
-                                    iName = val as IName;
-                                    if (iName != null)
-                                    {
-                                        // A null name is matched as the empty string.
-                                        name = iName.Name ?? string.Empty;
-                                        if (regexExpression.Match(name).Success) listItems.Add(val);
-                                    }
-                                }
+                                // Values are copied so the pattern is matched outside the lock.
+                                values = _dictionary.Values.ToList();
                             }
                             else // all
                             {
                                 listItems.AddRange(_dictionary.Values);
+                            }
+                        }
+                    }
+                    if (values != null)
+                    {
+                        IName iName;
+                        string name;
+                        foreach (TValue val in values)
+                        {
+                            iName = val as IName;
+                            if (iName != null)
+                            {
+                                // A null name is matched as the empty string.
+                                name = iName.Name ?? string.Empty;
+                                if (regexExpression.Match(name).Success) listItems.Add(val);
                             }
                         }
                     }

@@ -602,7 +602,7 @@ private bool _hasNameData = false;
 
                 try
                 {
-                    var regex = useName ? new Regex(name, RegexOptions.IgnoreCase) : null; //http://stackoverflow.com/questions/325527/c-regex-case-insensitive-search     
+                    var regex = useName ? new Regex(name, RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)) : null; //http://stackoverflow.com/questions/325527/c-regex-case-insensitive-search     
 
                     filteredlist = new List<TValue>();
                     lock (_lockDictionary)
