@@ -451,6 +451,8 @@ namespace MivoRia.Common.Server.Feeder
                 }
             }
 
+            PreFinalizeDictionaryFull(dictionary);
+
             // A fully built dictionary is published in one assignment so readers never see it half
             // filled.
             lock (_lockDictionary)

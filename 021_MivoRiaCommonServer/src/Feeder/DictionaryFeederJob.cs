@@ -414,6 +414,8 @@ private bool _hasNameData = false;
                 }
             }
 
+            PreFinalizeDictionaryFull(dictionary);
+
             lock (_lockDictionary)
             {
                 this._dictionary = dictionary;

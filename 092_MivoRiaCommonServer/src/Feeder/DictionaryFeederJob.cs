@@ -535,6 +535,8 @@ namespace MivoRia.Common.Server.Feeder
                 }
             }
 
+            PreFinalizeDictionaryFull(freshDictionary);
+
             lock (_lockDictionary)
             {
                 // The whole replacement dictionary is built outside the lock and swapped in with a
