@@ -388,8 +388,8 @@ namespace MivoRia.Common.Server.Feeder
 
             try
             {
-                // Exceptions are caught so a damaged file degrades to a partial or empty load
-                // instead of failing the job.
+                // Exceptions are caught so a damaged file with a backup degrades to a partial load
+                // instead of failing the job; without a backup the loaded data is kept.
                 BinaryFile.Deserialize(workingFileName, header, ref itemsList, IsCompressed, log, false, SleepMSecWhenAnotherProcessControlsFile);
             }
             catch (Exception e)
@@ -402,6 +402,7 @@ namespace MivoRia.Common.Server.Feeder
                 else
                 {
                     Log?.Error(Logger.GetExceptionMessage(e, " (File corruption detected for \"" + workingFileName + "\" and backup file doesn't exist.)"));
+                    return false;
                 }
             }
 

@@ -370,6 +370,7 @@ private bool _hasNameData = false;
                 else
                 {
                     Log?.Error(Logger.GetExceptionMessage(ex, " (File corruption detected for \"" + fileName + "\" and backup file doesn't exist.)"));
+                    return false;
                 }
             }
             var dictionary = new Dictionary<TKey, TValue>(1 + (int)(2 * list.SafeCount()));

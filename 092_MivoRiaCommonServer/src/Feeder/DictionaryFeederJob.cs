@@ -417,9 +417,9 @@ namespace MivoRia.Common.Server.Feeder
 
         /// <summary>
         /// Loads the data file into a fresh dictionary, recovering missing keys from the ".bak"
-        /// file next to it when the primary file fails to deserialize. Returns false only when no
-        /// readable file exists; a corrupt file still returns true after swapping in what could be
-        /// read.
+        /// file next to it when the primary file fails to deserialize. Returns false when no
+        /// readable file exists or a corrupt file has no backup, keeping the loaded dictionary; a
+        /// corrupt file with a backup returns true after swapping in what could be read.
         /// </summary>
         protected bool DoWorkResilientReading()
         {
@@ -458,8 +458,7 @@ namespace MivoRia.Common.Server.Feeder
             try
             {
                 // A failure here is not rethrown; the backup file is read below only when it
-                // exists, otherwise the dictionary is replaced with whatever survived, possibly
-                // empty.
+                // exists, otherwise the loaded dictionary is kept.
                 BinaryFile.Deserialize<TValue>(fileName, header, ref dataList, this.IsCompressed, logger, false, SleepMSecWhenAnotherProcessControlsFile);
             }
             catch (Exception exc)
@@ -472,6 +471,7 @@ namespace MivoRia.Common.Server.Feeder
                 else
                 {
                     Log?.Error(Logger.GetExceptionMessage(exc, $" (File corruption detected for \"{fileName}\" and backup file doesn't exist.)", true, true));
+                    return false;
                 }
             }
 
