@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using System;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -15,7 +16,7 @@ namespace MivoRia.Common.Server.HttpCompat
 		}
 		public long ContentLength
 		{
-			get => _httpResponse.Body.Length;
+			get => _httpResponse.ContentLength ?? 0;
 		}
 		public string ContentType
 		{
@@ -43,7 +44,7 @@ namespace MivoRia.Common.Server.HttpCompat
 		{
 			var aspNetCoreCookieOptions = new CookieOptions()
 			{
-				Expires = cookie.Expires,
+				Expires = cookie.Expires == default ? (DateTimeOffset?)null : cookie.Expires,
 				Secure = cookie.Secure,
 			};
 			switch (cookie.SameSite)
@@ -79,8 +80,8 @@ namespace MivoRia.Common.Server.HttpCompat
 
 		public void RedirectTemporary(string redirectLocation)
 		{
-			_httpResponse.StatusCode = (int)HttpStatusCode.TemporaryRedirect;
 			_httpResponse.Redirect(redirectLocation);
+			_httpResponse.StatusCode = (int)HttpStatusCode.TemporaryRedirect;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace MivoRia.Common.Server.HttpCompat
         public Stream Body { get { return _httpResponse.Body; } }
 
         ///<inheritdoc />
-        public long ContentLength { get { return _httpResponse.Body.Length; } }
+        public long ContentLength { get { return _httpResponse.ContentLength ?? 0; } }
 
         ///<inheritdoc />
         public string ContentType { get { return _httpResponse.ContentType; } set { _httpResponse.ContentType = value; } }
@@ -65,10 +65,10 @@ namespace MivoRia.Common.Server.HttpCompat
         /// <inheritdoc />
         public void AddCookie(HttpCookie cookie)
         {
-            // The cookie's DateTime is converted to a DateTimeOffset here; Path, Domain and
-            // HttpOnly keep their CookieOptions defaults.
+            // The cookie's DateTime is converted to a DateTimeOffset here, and an unset one gives a
+            // session cookie; Path, Domain and HttpOnly keep their CookieOptions defaults.
             var options = new CookieOptions {
-                    Expires = cookie.Expires,
+                    Expires = cookie.Expires == default ? (DateTimeOffset?)null : cookie.Expires,
                     Secure = cookie.Secure
             };
 
@@ -118,10 +118,10 @@ namespace MivoRia.Common.Server.HttpCompat
         ///<inheritdoc />
         public void RedirectTemporary(string redirectLocation)
         {
-            // Redirect stamps its own status code, so the 307 set just before it may be
-            // overwritten; the Location header comes from Redirect.
-            _httpResponse.StatusCode = 307;
+            // Redirect stamps its own status code and the Location header, so the 307 is set
+            // after it.
             _httpResponse.Redirect(redirectLocation);
+            _httpResponse.StatusCode = 307;
         }
     }
 }
