@@ -65,7 +65,7 @@ namespace MivoRia.Common.Server.Insight
                         // more than 25 ms ahead of it. Example: 0.100 s against 70 ms gives
                         // 100-70=30>25, so 70 ms is used.
                         if((time1 < 0) || ((((time1*1000d)-time2.TotalMilliseconds) > MaxHighToLowPrecisionMSecDifferenceTolerance)))
-                            time1=time2.TotalMilliseconds;
+                            time1=time2.TotalSeconds;
                         // Seconds become milliseconds, clamped to int.MaxValue; anything under 1
                         // ms reports 0.
                         _serverProcessingTimeMSec=((time1 >= .001) ? (int)Math.Min(int.MaxValue,time1*1000d) : 0);
