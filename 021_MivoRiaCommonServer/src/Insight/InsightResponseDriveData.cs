@@ -258,9 +258,11 @@ namespace MivoRia.Common.Server.Insight
             InsightResponseDriveDeviceData data = null;
             if (null != _dictionaryDiskDrives
                 && !string.IsNullOrEmpty(driveName)) {
-                // The name is upper-cased before lookup, so a lookup only succeeds if stored names
-                // are upper-case; names added through AddDevice or Read are stored as given.
-                _dictionaryDiskDrives.TryGetValue(driveName.ToUpperInvariant(), out data);
+                // Like the device Name property, which gives the stored keys, the name is cut at
+                // its first colon and upper-cased before lookup, so "c:\" finds "C".
+                int index = driveName.IndexOf(':');
+                var lookupName = (0 < index) ? driveName.Substring(0, index) : driveName;
+                _dictionaryDiskDrives.TryGetValue(lookupName.ToUpperInvariant(), out data);
             }
             return data;
         }
