@@ -92,6 +92,7 @@ namespace MivoRia.Common.Server.Insight
             _machineName = copyFrom._machineName;
             _osName = copyFrom._osName;
             _processorCount = copyFrom._processorCount;
+            _machineLastBootupTimeUtc = copyFrom._machineLastBootupTimeUtc;
             if (!updateMachineUptimeSec)
             {
                 _machineUptimeSec = copyFrom._machineUptimeSec;
