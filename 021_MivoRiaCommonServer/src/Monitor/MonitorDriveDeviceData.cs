@@ -140,8 +140,8 @@ namespace MivoRia.Common.Server.Monitor
             set
             {
                 // Unlike Update, Read and the copy constructor, which assign _name directly, this
-                // setter applies the limit of 8 characters.
-                SetMember(ref _name, value, maxLength: 8, RandomizeNameKey);
+                // setter goes through SetMember, with no practical length limit.
+                SetMember(ref _name, value, maxLength: int.MaxValue, RandomizeNameKey);
             }
         }
 
@@ -305,8 +305,7 @@ namespace MivoRia.Common.Server.Monitor
 
             // The cast keeps only the low byte, so the version must be 0 to 255.
             Version = (byte)listArray[i++].IntegerObject;
-            // Assigned through the setter, so the name is subject to its length limit, unlike the
-            // binary Read.
+            // Assigned through the setter, unlike the binary Read.
             Name = listArray[i++].StringObject;
 
             _totalFreeSpace = listArray[i++].IntegerObject;
