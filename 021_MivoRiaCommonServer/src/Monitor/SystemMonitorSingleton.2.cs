@@ -52,8 +52,7 @@ namespace MivoRia.Common.Server.Monitor
 		public IDictionary<string, bool> DictionaryTimeIntervalKeys
 		{
 			// The getter always sets "logger-singleton" to true, even when Init was given null.
-			// The stored dictionary is returned as is, so the key also lands in whatever
-			// dictionary the caller supplied.
+			// The key is set in a copy, so the dictionary the caller supplied stays as it was.
 			get
 			{
 				IDictionary<string, bool> d = null;
@@ -61,7 +60,7 @@ namespace MivoRia.Common.Server.Monitor
 				{
 					if (_dictionaryTimeIntervalKeys == null)
 						_dictionaryTimeIntervalKeys = new Dictionary<string, bool>();
-					d = _dictionaryTimeIntervalKeys;
+					d = new Dictionary<string, bool>(_dictionaryTimeIntervalKeys);
 					d["logger-singleton"] = true;
 				}
 				return (d);

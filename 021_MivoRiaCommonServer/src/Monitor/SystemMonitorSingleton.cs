@@ -59,7 +59,7 @@ namespace MivoRia.Common.Server.Monitor
 					if (_dictionaryTimeIntervalKeys == null)
 						_dictionaryTimeIntervalKeys = new Dictionary<string, bool>();
 
-					dictionary = _dictionaryTimeIntervalKeys;
+					dictionary = new Dictionary<string, bool>(_dictionaryTimeIntervalKeys);
                     dictionary["logger-singleton"] = true;
 				}
 
