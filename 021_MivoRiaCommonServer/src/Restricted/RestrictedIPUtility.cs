@@ -149,7 +149,7 @@ namespace MivoRia.Common.Server.Restricted
     {
       bool result = false;
       // Needs more than four characters so a bare four-digit group is not taken as an address.
-      if((address?.Length ?? 0) > IPv6LinkLocalPrefixLength)
+      if((address?.Length ?? 0) > IPv6LinkLocalPrefixLength && ':' == address[IPv6LinkLocalPrefixLength])
       {
         string str = address.Substring(0, IPv6LinkLocalPrefixLength);
         int    val = 0;
