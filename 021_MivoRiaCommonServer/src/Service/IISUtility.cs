@@ -53,7 +53,7 @@ namespace MivoRia.Common.Server.Service
             Directory.CreateDirectory(physicalPath);
 
             var webConfigPath = Path.Combine(physicalPath, "web.config");
-            var webConfigPathTemp = Path.Combine(physicalPath, "web.config.tmp");
+            var webConfigPathTemp = Path.Combine(physicalPath, "web.config." + Guid.NewGuid().ToString("N") + ".tmp");
 
             // Checked before anything is read, but after the physical directory has been created.
             if (!File.Exists(baseConfigPath))
@@ -68,8 +68,14 @@ namespace MivoRia.Common.Server.Service
 
             //write to the output path atomically since multiple machines will be hitting the same config of the same agent at the same time from a RDP share
             File.WriteAllText(webConfigPathTemp, webConfig.ToString());
-            File.Copy(webConfigPathTemp, webConfigPath, true);
-            File.Delete(webConfigPathTemp);
+            try
+            {
+                File.Move(webConfigPathTemp, webConfigPath);
+            }
+            catch (IOException)
+            {
+                File.Replace(webConfigPathTemp, webConfigPath, null);
+            }
 
             log?.Info($"Wrote IIS config for reverse-proxy to physical-directory. (config_path={webConfigPath}; redirect_url={redirectUrl})");
         }
