@@ -433,11 +433,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             _countTestsNew += dataContainer._countTestsNew;
             
             // The report date range widens to cover both containers, and the timestamp takes the
-            // later of the two. A default min date of DateTime.MinValue is never replaced, because
-            // nothing is earlier than it.
+            // later of the two. A default min date of DateTime.MinValue marks the range as unset,
+            // so it takes the other container's min date.
             if (dataContainer._reportDateMaxUtc > _reportDateMaxUtc)
                 _reportDateMaxUtc = dataContainer._reportDateMaxUtc;
-            if (dataContainer._reportDateMinUtc < _reportDateMinUtc)
+            if (_reportDateMinUtc.Equals(DateTime.MinValue) || dataContainer._reportDateMinUtc < _reportDateMinUtc)
                 _reportDateMinUtc = dataContainer._reportDateMinUtc;
             if (dataContainer._utcTimestamp > _utcTimestamp)
                 _utcTimestamp = dataContainer._utcTimestamp;

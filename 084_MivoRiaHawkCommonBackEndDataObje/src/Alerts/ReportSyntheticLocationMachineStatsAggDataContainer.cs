@@ -511,7 +511,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
 			_countTestsModified += dataContainer._countTestsModified;
 			_countTestsNew += dataContainer._countTestsNew;
 			if (dataContainer._reportDateMaxUtc > _reportDateMaxUtc) _reportDateMaxUtc = dataContainer._reportDateMaxUtc;
-			if (dataContainer._reportDateMinUtc < _reportDateMinUtc) _reportDateMinUtc = dataContainer._reportDateMinUtc;
+			if (_reportDateMinUtc.Equals(DateTime.MinValue) || dataContainer._reportDateMinUtc < _reportDateMinUtc) _reportDateMinUtc = dataContainer._reportDateMinUtc;
 			if (dataContainer._utcTimestamp > _utcTimestamp) _utcTimestamp = dataContainer._utcTimestamp;
 
 			var countInitialListAggData = dataContainer._listAggData.Count;
