@@ -228,6 +228,10 @@ public class BgpMostRecentTestData : BaseVersionedData, ICloneable, IComparable<
                         break;
                     }
                 }
+                if (!isEqual)
+                {
+                    break;
+                }
             }
         }
 

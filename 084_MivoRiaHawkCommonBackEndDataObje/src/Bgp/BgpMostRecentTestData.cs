@@ -194,6 +194,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
                             break;
                         }
                     }
+                    if( !equals ) {
+                        break;
+                    }
                 }
             }
 
