@@ -511,9 +511,9 @@ public class BgpPullRequestData : BaseVersionedData, ICloneable, IEquatable<BgpP
     IsRaiRestart = false;
     _macAddress = null;
     _machineName = null;
-    // Reset sets the timestamp to DateTime.MinValue and not null, so after Reset the monitor shows
-    // a timestamp row and Write sends a value.
-    MostRecentBgpTestTimestamp = DateTime.MinValue;
+    // Reset clears the timestamp to null, so after Reset the monitor shows no timestamp row and
+    // Write sends no value.
+    MostRecentBgpTestTimestamp = null;
     PullTypeValue = PullType.BgpTests;
     _raiVersion = null;
     }

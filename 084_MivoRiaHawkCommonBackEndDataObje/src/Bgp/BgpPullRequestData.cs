@@ -415,9 +415,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             IsRaiRestart = false;
             _macAddress = null;
             _machineName = null;
-            // Reset leaves a non-null timestamp of DateTime.MinValue, so Write emits it and the
-            // monitor shows the timestamp row.
-            MostRecentBgpTestTimestamp = DateTime.MinValue;
+            // Reset clears the timestamp to null, so Write emits no value and the monitor shows
+            // no timestamp row.
+            MostRecentBgpTestTimestamp = null;
             PullTypeValue = PullType.BgpTests;
             _raiVersion = null;
         }
