@@ -189,9 +189,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             if (transactionStepIndex >= 1)
             {
                 int countBgpDataItems = _bgpData.CountItems;
-                // This checks only that at least one item exists, not that transactionStepIndex is
-                // at most CountItems.
-                if (1 <= countBgpDataItems)
+                // This checks that transactionStepIndex is at most CountItems.
+                if (transactionStepIndex <= countBgpDataItems)
                 {
                     // The previous item object is reused when its type matches, which saves one
                     // allocation per step while iterating.

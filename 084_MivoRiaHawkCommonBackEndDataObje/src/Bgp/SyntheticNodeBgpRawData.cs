@@ -172,11 +172,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 		{
 			BaseSyntheticNodeRawData result                                         = null;
 
-			// Step indexes start at 1, so index 0 and an empty item list both return null.
+			// Step indexes start at 1, so index 0 and an index past the item list both return null.
 			if (transactionStepIndex > 0)
 			{
 				int count                                                           = _bgpData.CountItems;
-				if (count > 0)
+				if (transactionStepIndex <= count)
 				{
 					// transactionStepIndex in SyntheticTest Run Step starts from 1
 					// but we access the itemData at its index which starts from 0
