@@ -229,9 +229,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
         public override void Clear()
         {
             base.Clear();
-            // This also clears the parent run record, which may be shared with other per-peer
-            // views.
-            _rawData?.Clear();
+            // The parent run record may be shared with other per-peer views, so it is detached
+            // rather than cleared.
+            _rawData = null;
             _itemData?.Clear();
         }
 

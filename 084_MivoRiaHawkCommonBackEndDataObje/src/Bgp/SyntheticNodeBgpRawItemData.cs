@@ -235,9 +235,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 		public override void Clear()
 		{
 			base.Clear();
-			// Clear also clears the shared parent raw data, which affects every other item view on
-			// the same run.
-			_rawData?.Clear();
+			// The shared parent raw data may be used by other item views on the same run, so it
+			// is detached rather than cleared.
+			_rawData = null;
 			_itemData?.Clear();
 		}
 
