@@ -707,7 +707,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     // With DoWaitForImprovement set, an alert goes out only on the first trigger
                     // after a clear state; later reminders are suppressed. Otherwise reminders
                     // repeat every ReminderFrequencyMinutes.
-                    if (isTriggered && (!_applicationCheck.DoWaitForImprovement || hasImproved) && HasEnoughTimeElapsedToNotify(utcNow))
+                    if (isTriggered && !skipSendNotification && (!_applicationCheck.DoWaitForImprovement || hasImproved) && HasEnoughTimeElapsedToNotify(utcNow))
                     {
                         SendNotification(utcNow, false);
                     }
@@ -715,7 +715,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     {
                         // A recovery notice is sent only when the breakdown had been triggered
                         // before this check; resetting _initialTriggerTime then marks it as clear.
-                        if (!hasImproved)
+                        if (!hasImproved && !skipSendNotification)
                         {
                             SendNotification(utcNow, true);
                         }

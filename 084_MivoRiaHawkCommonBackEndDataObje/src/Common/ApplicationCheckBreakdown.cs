@@ -382,7 +382,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     }
 
                     // Manage notification
-                    if (isTriggered && (!_applicationCheck.DoWaitForImprovement || hasImproved) && HasEnoughTimeElapsedToNotify(utcNow))
+                    if (isTriggered && !skipSendNotification && (!_applicationCheck.DoWaitForImprovement || hasImproved) && HasEnoughTimeElapsedToNotify(utcNow))
                     {
                         SendNotification(utcNow, false);
                     }
@@ -391,7 +391,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                         // A recovery notification is sent only if a trigger was active; resetting
                         // _initialTriggerTime afterwards makes the next trigger count as a fresh
                         // one.
-                        if (!hasImproved)
+                        if (!hasImproved && !skipSendNotification)
                         {
                             SendNotification(utcNow, true);
                         }
