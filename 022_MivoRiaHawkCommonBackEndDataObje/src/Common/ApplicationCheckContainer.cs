@@ -232,9 +232,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         /// <returns>Whether they match or not</returns>
         public bool Equals(ApplicationCheckContainer other)
         {
-            // Throws NullReferenceException when this container's check name is null, which the
-            // setter produces for empty or whitespace input.
-            return (base.Equals(other) && _checkName.Equals(other._checkName) && ObjectUtility.Equals(_dictionary, other._dictionary));
+            // This container's check name may be null, which the setter produces for empty or
+            // whitespace input; the static comparison handles that case.
+            return (base.Equals(other) && string.Equals(_checkName, other._checkName) && ObjectUtility.Equals(_dictionary, other._dictionary));
         }
 
         #endregion        
