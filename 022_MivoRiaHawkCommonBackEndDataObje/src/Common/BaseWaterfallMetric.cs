@@ -385,7 +385,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             var lName = Name;
 
             lWriter.Tr().
-                Td(HtmlUtility.Nobr(!string.IsNullOrEmpty(lName) ? lName : "&nbsp;")).
+                Td(HtmlUtility.Nobr(!string.IsNullOrEmpty(lName) ? System.Net.WebUtility.HtmlEncode(lName) : "&nbsp;")).
                 Td(_startTimeMSec.ToString("n0", CultureInfo.InvariantCulture), "right");
             return (lWriter.ToString());
         }

@@ -491,7 +491,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
       var htmlTable = new HtmlWriter();
       var name = Name;
       htmlTable.Tr()
-        .Td(HtmlUtility.Nobr(!string.IsNullOrEmpty(name) ? name : "&nbsp;"))
+        .Td(HtmlUtility.Nobr(!string.IsNullOrEmpty(name) ? System.Net.WebUtility.HtmlEncode(name) : "&nbsp;"))
         .Td(_startTimeMSec.ToString("n0", CultureInfo.InvariantCulture), "right");
       return htmlTable.ToString();
     }
