@@ -270,9 +270,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
       }
 
       public static long? ConvertCityIdToInternetServiceRegionId(long? cityId) {
-         // The city id is narrowed to short and widened back. Ids outside the short range wrap
-         // before the lookup.
-         var item = cityId == null ? null : FeederGeographyCityJob.Instance?[(int)(short)cityId.Value];
+         // The city id is narrowed to int, the key type of the geography city table.
+         var item = cityId == null ? null : FeederGeographyCityJob.Instance?[(int)cityId.Value];
          var countryId = item?.CountryId ?? 0;
          return ConvertCountryIdToInternetServiceRegionId(countryId);
       }
@@ -443,7 +442,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                }
 
             case AvailableLightCustomReportNonDateKey.RpkiStatus: {
-                  result = FormatDisplayAsFullText(intId, ((AvailableBgpRpkiStatus)(byte)intId).ToString(), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, ((AvailableBgpRpkiStatus)(byte)intId).ToString(), displayAsNameText: displayAsNameText);
                   break;
                }
 
@@ -496,7 +495,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                   break;
                }
             case AvailableLightCustomReportNonDateKey.DisplayType: {
-                  result = FormatDisplayAsFullText(intId, ((AvailableDisplayTestType)intId).ToString(), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, ((AvailableDisplayTestType)intId).ToString(), displayAsNameText: displayAsNameText);
                   break;
                }
             case AvailableLightCustomReportNonDateKey.Division: {
@@ -555,7 +554,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                   break;
                }
             case AvailableLightCustomReportNonDateKey.MonitorType: {
-                  result = FormatDisplayAsFullText(intId, SyntheticUtility.GetMonitorTypeAcronym((AvailableMonitorType)intId), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, SyntheticUtility.GetMonitorTypeAcronym((AvailableMonitorType)intId), displayAsNameText: displayAsNameText);
                   break;
                }
             case AvailableLightCustomReportNonDateKey.NetworkHealthIndex: {
@@ -605,7 +604,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                   break;
                }
             case AvailableLightCustomReportNonDateKey.ReportType: {
-                  result = FormatDisplayAsFullText(intId, ((AvailablePartitionTestReportType)intId).ToString(), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, ((AvailablePartitionTestReportType)intId).ToString(), displayAsNameText: displayAsNameText);
                   break;
                }
             case AvailableLightCustomReportNonDateKey.SonarLocation: {
@@ -617,7 +616,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                   break;
                }
             case AvailableLightCustomReportNonDateKey.SonarLocationDeviceType: {
-                  result = FormatDisplayAsFullText(intId, ((AvailableGlimpseSonarNetworkDeviceType)(byte)intId).ToString(), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, ((AvailableGlimpseSonarNetworkDeviceType)(byte)intId).ToString(), displayAsNameText: displayAsNameText);
                   break;
                }
             // For synthetic data the test table is tried first, but only once it has loaded.
@@ -643,7 +642,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
                   break;
                }
             case AvailableLightCustomReportNonDateKey.TraceRouteHopNetworkType: {
-                  result = FormatDisplayAsFullText(intId, ((AvailableTraceRouteHopNetworkType)(byte)intId).ToString(), displayAsNameText);
+                  result = FormatDisplayAsFullText(intId, ((AvailableTraceRouteHopNetworkType)(byte)intId).ToString(), displayAsNameText: displayAsNameText);
                   break;
                }
          }
@@ -1391,7 +1390,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common {
          var mobileApplicationData = data.ApplicationData;
          switch (filter.FilterType) {
             case AvailableLightCustomReportNonDateKey.OperatingSystem: {
-                  customText = GetNamedKeyAndSetDimensionObject(GetGlimpseOperatingSystemName, mobileApplicationData.OperatingSystemTypeId, true, filter.DisplayAsFullText);
+                  if (mobileApplicationData != null) {
+                     customText = GetNamedKeyAndSetDimensionObject(GetGlimpseOperatingSystemName, mobileApplicationData.OperatingSystemTypeId, true, filter.DisplayAsFullText);
+                  }
                   break;
                }
             case AvailableLightCustomReportNonDateKey.OperatingSystemVersion: {

@@ -145,7 +145,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         /// <returns></returns>
         public static long? ConvertCityIdToInternetServiceRegionId(long? cityId)
         {
-            int countryId = cityId.HasValue ? FeederGeographyCityJob.Instance?[(int)(short)cityId.Value]?.CountryId ?? 0 : 0;
+            int countryId = cityId.HasValue ? FeederGeographyCityJob.Instance?[(int)cityId.Value]?.CountryId ?? 0 : 0;
             return ConvertCountryIdToInternetServiceRegionId(countryId);
         }
 
@@ -421,7 +421,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     GetNameFromFeeder(FeederDataViewJob.Instance, ((int)((short)intId)), out feederDataView, ref name, displayAsFullText);
                     break;
                 case AvailableLightCustomReportNonDateKey.DisplayTestType:
-                    result = FormatDisplayAsFullText(intId, ((AvailableDisplayTestType)intId).ToString(), displayAsNameText);
+                    result = FormatDisplayAsFullText(intId, ((AvailableDisplayTestType)intId).ToString(), false, displayAsNameText);
                     break;
                 case AvailableLightCustomReportNonDateKey.Division:
                     ReportFeederDivision feederReportFeederDivision;
@@ -466,7 +466,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     result = GetGlimpseMobileDeviceTechnologyIdOrFullText(intId, true);
                     break;
                 case AvailableLightCustomReportNonDateKey.MonitorTypeId:
-                    result = FormatDisplayAsFullText(intId, SyntheticUtility.GetMonitorTypeAcronym((AvailableMonitorType)intId), displayAsNameText);
+                    result = FormatDisplayAsFullText(intId, SyntheticUtility.GetMonitorTypeAcronym((AvailableMonitorType)intId), false, displayAsNameText);
                     break;
                 case AvailableLightCustomReportNonDateKey.UserNetworkScore:
                     result = FormatDisplayAsFullText(intId, ((AvailableGlimpseUserNetworkScore)intId).ToString(), false, displayAsNameText);
@@ -512,7 +512,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     GetNameFromFeeder(FeederCountryStateJob.Instance, intId, out feederState, ref name, displayAsFullText);
                     break;
                 case AvailableLightCustomReportNonDateKey.Sonar:
-                    result = FormatDisplayAsFullText(intId, ((AvailablePartitionTestReportType)intId).ToString(), displayAsNameText);
+                    result = FormatDisplayAsFullText(intId, ((AvailablePartitionTestReportType)intId).ToString(), false, displayAsNameText);
                     break;
                 case AvailableLightCustomReportNonDateKey.SonarLocationId:
                     FeederGlimpseSonarLocation feederGlimpseSonarLocation;
@@ -523,7 +523,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     GetNameFromFeeder(FeederGlimpseSonarNetworkDeviceJob.Instance, intId, out feederGlimpseSonarNetworkDevice, ref name, displayAsFullText);
                     break;
                 case AvailableLightCustomReportNonDateKey.SonarNetworkDeviceTypeId:
-                    result = FormatDisplayAsFullText(intId, ((AvailableGlimpseSonarNetworkDeviceType)(byte)intId).ToString(), displayAsNameText);
+                    result = FormatDisplayAsFullText(intId, ((AvailableGlimpseSonarNetworkDeviceType)(byte)intId).ToString(), false, displayAsNameText);
                     break;
                 case AvailableLightCustomReportNonDateKey.Test:
                     // Tests are named from the test feed only when the row is not real-user and
@@ -2402,7 +2402,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             switch (filter.FilterType)
             {
                 case AvailableLightCustomReportNonDateKey.OperatingSystem:
-                    result = GetNamedKeyAndSetDimensionObject(GetGlimpseOperatingSystemName, mobileRecord.OperatingSystemTypeId, true, filter.DisplayAsFullText);
+                    if (null != mobileRecord)
+                        result = GetNamedKeyAndSetDimensionObject(GetGlimpseOperatingSystemName, mobileRecord.OperatingSystemTypeId, true, filter.DisplayAsFullText);
                     break;
                 case AvailableLightCustomReportNonDateKey.OperatingSystemVersion:
                     if (null != mobileRecord)
