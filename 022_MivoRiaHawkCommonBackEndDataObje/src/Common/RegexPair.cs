@@ -61,9 +61,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 
       if (!this._isPatternInRegexFormat)
       {
-        // Converts wildcards so that "*.example.com" becomes ".*.example.com"; the dots are not
-        // escaped, so they still match any character.
-        this._pattern = this._pattern.Replace("*", ".*");
+        // Converts wildcards so that "*.example.com" becomes ".*\.example\.com"; all other
+        // characters are escaped, so they match only themselves.
+        this._pattern = System.Text.RegularExpressions.Regex.Escape(this._pattern).Replace("\\*", ".*");
       }
 
       // May rewrite _pattern again, so Pattern can differ from the string passed in.

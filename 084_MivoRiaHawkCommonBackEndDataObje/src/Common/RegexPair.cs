@@ -38,8 +38,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             // IsMatch falls back to plain text comparison or returns false.
             if (string.IsNullOrEmpty(this._pattern) || RegularExpressionUtility.HasRegexFlag(this._regexFlags, RegularExpressionUtility.RegexFlags.RF_PatternIsDirectConstant)) return;
             // Wildcard form is turned into a regex by mapping each "*" to ".*"; other regex
-            // metacharacters in the text are not escaped, so "a.b*" also matches "axb".
-            if (!_isPatternInRegexFormat) _pattern = _pattern.Replace("*", ".*");
+            // metacharacters in the text are escaped, so "a.b*" does not match "axb".
+            if (!_isPatternInRegexFormat) _pattern = System.Text.RegularExpressions.Regex.Escape(_pattern).Replace("\\*", ".*");
             RegularExpressionUtility.PrepareRegex(ref this._pattern, this._regexFlags, out _regex, false);
         }
         public bool IsMatch(string data)
