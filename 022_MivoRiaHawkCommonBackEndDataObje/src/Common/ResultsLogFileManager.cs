@@ -626,7 +626,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		{
 			Boolean tooBig = false;
 			// Only a successful, non-empty record is written; otherwise the metric is still
-			// recorded with the caller's content length and success flag.
+			// recorded with the caller's content length and success flag, unless there is no
+			// record at all.
 			if (success && (results != null && results.ResultsData != null))
 			{
 				success = WriteDataOnly(machineId, results, newPartitionId, isInstantaneous);
@@ -897,7 +898,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		/// <param name="isTooLarge">whether 'Results' record was too large and was rejected.</param>
 		private void AddToTimeIntervalMetricJobOnly(DateTime utcNow, Results results, Boolean success, Int32 contentLength, Int32 newPartitionId, Boolean isTooLarge = false)
 		{
-			if (_timeIntervalMetricJob != null)
+			if (_timeIntervalMetricJob != null && results != null)
 			{
 				// metric based on partitionId, wall-clock-time switch !
 				String rollupMetric = TimeIntervalPartitionKey + (isTooLarge ? TimeIntervalSuffixTooBig : String.Empty);
@@ -988,8 +989,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			{
 				// The file list is copied under the lock and each file is closed outside it, so
 				// slow closes don't block writers waiting on _lockObject. Instantaneous files are
-				// not included here.
+				// included here.
 				logFiles = _dictionaryLogFiles?.Values.ToList();
+				logFiles?.AddRange(_dictionaryInstantaneousLogFiles?.Values ?? Enumerable.Empty<ResultsLogFile>());
 			}
 
 			Int32 logFilesCount = (logFiles?.Count ?? 0);
