@@ -613,6 +613,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects
             SchemeType.Sftp => SchemeSftp,
             SchemeType.Ssh => SchemeSsh,
             SchemeType.Ssl => SchemeSsl,
+            SchemeType.Tcp => SchemeTcp,
+            SchemeType.Tls => SchemeTls,
             SchemeType.Ws => SchemeWs,
             SchemeType.Wss => SchemeWss,
             _ => string.Empty

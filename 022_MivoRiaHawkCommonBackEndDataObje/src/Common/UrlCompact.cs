@@ -425,8 +425,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
             string? schemeString;
 
-            // Tcp and Tls are parsed but have no case here, so their SchemeString is empty and
-            // FullUrl formats them as "://host".
             switch ((SchemeType)scheme)
             {
                 case SchemeType.Http:
@@ -475,6 +473,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 
                 case SchemeType.Ssl:
                     schemeString = SchemeSsl;
+                    break;
+
+                case SchemeType.Tcp:
+                    schemeString = SchemeTcp;
+                    break;
+
+                case SchemeType.Tls:
+                    schemeString = SchemeTls;
                     break;
 
                 case SchemeType.Ws:
