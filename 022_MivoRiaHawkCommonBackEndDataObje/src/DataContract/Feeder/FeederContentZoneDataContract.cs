@@ -102,7 +102,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.Feeder
 					 _data.Name == other.Name &&
 					 _data.ObjectId == other.ObjectId &&
 					 _data.ObjectType == other.ObjectType &&
-					 ConvertListRules(_data)?.SequenceEqual(ConvertListRules(other)) == true;
+					 (_data.ListRules == null ? other.ListRules == null :
+					  other.ListRules != null && ConvertListRules(_data).SequenceEqual(ConvertListRules(other)));
 			return ok;
 		}
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)
