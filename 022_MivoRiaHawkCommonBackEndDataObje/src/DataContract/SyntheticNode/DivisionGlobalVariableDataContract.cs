@@ -75,7 +75,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.SyntheticNode
 		{
 			var ok = _data.DivisionId == other.DivisionId &&
 					 _data.ChangeDateUtc == other.ChangeDateUtc &&
-					 ConvertGlobalVariables(_data)?.SequenceEqual(ConvertGlobalVariables(other)) == true;
+					 (_data.Data == null
+						 ? other.Data == null
+						 : other.Data != null && ConvertGlobalVariables(_data).SequenceEqual(ConvertGlobalVariables(other)));
 			
 			return ok;
 		}

@@ -94,11 +94,13 @@ public class DivisionGlobalVariableDataContract : DataContractAdapter<DivisionGl
 
     public bool Equals(DivisionGlobalVariableData other)
     {
-        // Variable comparison depends on dictionary enumeration order, and it is false whenever
-        // this object's dictionary is null, even if other's is null too.
+        // Variable comparison depends on dictionary enumeration order; two null dictionaries
+        // compare equal.
         return _data.DivisionId        == other.DivisionId 
             && _data.ChangeDateUtc     == other.ChangeDateUtc
-            && ConvertGlobalVariables(_data)?.SequenceEqual(ConvertGlobalVariables(other)) == true;
+            && (_data.Data == null
+                ? other.Data == null
+                : other.Data != null && ConvertGlobalVariables(_data).SequenceEqual(ConvertGlobalVariables(other)));
     }
 
     #endregion
