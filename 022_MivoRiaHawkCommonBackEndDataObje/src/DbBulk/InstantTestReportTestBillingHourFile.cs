@@ -41,10 +41,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DbBulk
             dbBulk.AddField(new DataField("monitor_type_id", DataType.Byte, DataField.ModifyFlags.KeyField, DataField.UpdateType.Ignore, true));
             dbBulk.AddField(new DataField("synthetic_network_type_id", DataType.Byte, DataField.ModifyFlags.KeyField, DataField.UpdateType.Ignore, true));
             dbBulk.AddField(new DataField("unique_nodes_ran", DataType.Short, DataField.ModifyFlags.ValueField, DataField.UpdateType.Replace, false, false));
-            // Counts are key fields that are never updated, so a record with different counts is
-            // not merged into an existing row.
-            dbBulk.AddField(new DataField("count_test_runs", DataType.Int32, DataField.ModifyFlags.KeyField, DataField.UpdateType.Ignore, false, true));
-            dbBulk.AddField(new DataField("count_test_steps", DataType.Int32, DataField.ModifyFlags.KeyField, DataField.UpdateType.Ignore, false, true));
+            // Counts are value fields that are replaced on update, so a later record with different
+            // counts updates the existing row.
+            dbBulk.AddField(new DataField("count_test_runs", DataType.Int32, DataField.ModifyFlags.ValueField, DataField.UpdateType.Replace, false, true));
+            dbBulk.AddField(new DataField("count_test_steps", DataType.Int32, DataField.ModifyFlags.ValueField, DataField.UpdateType.Replace, false, true));
             // Every row from this file gets the constant 1, which keeps these rows apart from
             // others in the shared table.
             dbBulk.AddField(new DataField("is_instant_test", DataType.Bool, DataField.ModifyFlags.KeyField, DataField.UpdateType.Ignore, true, false, 0, false, "1"));
