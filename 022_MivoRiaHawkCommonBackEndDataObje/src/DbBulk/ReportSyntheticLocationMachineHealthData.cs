@@ -193,9 +193,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DbBulk
         private const string FilePrefix = "report_synthetic_location_machine_health";
         
         /// <summary>
-        /// Rows are applied as updates to existing rows.
+        /// Rows are applied as inserts of new rows.
         /// </summary>
-        public override MivoRia.Common.Data.DbBulk.OperationType Operation => MivoRia.Common.Data.DbBulk.OperationType.Update;
+        public override MivoRia.Common.Data.DbBulk.OperationType Operation => MivoRia.Common.Data.DbBulk.OperationType.Insert;
 
         /// <summary>
         /// The machine id suffix gives each machine its own file name.
