@@ -235,14 +235,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     return null;
                 }
                 StringBuilder regexBuilder = new StringBuilder();
-                regexBuilder.Append(_triggerRegexMatch);
+                regexBuilder.Append(System.Web.HttpUtility.HtmlEncode(_triggerRegexMatch));
                 if (_regexMatch != null)
                 {
                     var regexOptimizedString = _regexMatch.ToString();
                     if (!regexOptimizedString.Equals(_triggerRegexMatch))
                     {
-                        // Only the optimized form is HTML-encoded. The entered pattern is appended
-                        // without encoding.
+                        // The optimized form is HTML-encoded, as is the entered pattern appended
+                        // above.
                         regexBuilder.Append("<br/>optimized: " + System.Web.HttpUtility.HtmlEncode(regexOptimizedString));
                     }
                 }
