@@ -196,7 +196,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             if (!string.IsNullOrEmpty(_triggerRegexMatch))
             {
-                editor.TableKeyValueRecord("Trigger-Regex-Match", _triggerRegexMatch);
+                editor.TableKeyValueRecord("Trigger-Regex-Match", HttpUtility.HtmlEncode(_triggerRegexMatch));
             }
 
             // The optimized pattern is listed only when its text differs from the configured one.
