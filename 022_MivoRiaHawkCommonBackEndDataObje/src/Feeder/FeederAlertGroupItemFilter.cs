@@ -432,6 +432,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			_filterType = copyFrom._filterType;
 			_regexFlags = copyFrom._regexFlags;
 			_filterFlags = copyFrom._filterFlags;
+			_replacementFilterType = copyFrom._replacementFilterType;
 			_id = copyFrom._id;
 			_isActive = copyFrom._isActive;
 
@@ -697,8 +698,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		}
 
 		/// <summary>
-		/// The filter text is parsed as soon as it is read, before this version's flags and key are
-		/// set, so it parses with the old flags. _isReadFromBinary turns on the base comparison in
+		/// In versions 0 and 1 the filter text is parsed as soon as it is read, before this version's
+		/// flags and key are set, so it parses with the old flags. _isReadFromBinary turns on the base comparison in
 		/// Equals.
 		/// </summary>
 		public override void Read (BinaryReader reader)
@@ -730,11 +731,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					_filterType = (AvailableLightCustomReportNonDateKey) reader.ReadByte ();
 					filterValuesDenormalized = null;
 					BinaryFileUtility.ReadVarString2 (reader, ref filterValuesDenormalized);
-					FilterValuesDenormalized = filterValuesDenormalized;
 					BinaryFileUtility.ReadNullable (reader, out _filterAssociatedObjectId);
 					BinaryFileUtility.ReadNullable (reader, out _regexFlags);
 					BinaryFileUtility.ReadDateTime (reader, ref _changeDate);
 					_filterFlags = (AvailableDataViewDimensionFlags) reader.ReadInt32 ();
+					FilterValuesDenormalized = filterValuesDenormalized;
 					FilterAssociatedKey = null;
 					break;
 
@@ -744,11 +745,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					_filterType = (AvailableLightCustomReportNonDateKey) reader.ReadByte ();
 					filterValuesDenormalized = null;
 					BinaryFileUtility.ReadVarString2 (reader, ref filterValuesDenormalized);
-					FilterValuesDenormalized = filterValuesDenormalized;
 					BinaryFileUtility.ReadNullable (reader, out _filterAssociatedObjectId);
 					BinaryFileUtility.ReadNullable (reader, out _regexFlags);
 					BinaryFileUtility.ReadDateTime (reader, ref _changeDate);
 					_filterFlags = (AvailableDataViewDimensionFlags) reader.ReadInt32 ();
+					FilterValuesDenormalized = filterValuesDenormalized;
 					var filterAssociatedKey = default (string);
 					BinaryFileUtility.ReadVarString1 (reader, ref filterAssociatedKey);
 					FilterAssociatedKey = filterAssociatedKey;
