@@ -834,8 +834,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 writer.TableEnd().Hr();
 
                 // The division id is passed only when no client id was given. A client-only search
-                // therefore finds no division and returns the system ratio or the default, not the
-                // client entry. The client id is never combined with a division.
+                // therefore finds no division and returns the client entry, else the system ratio
+                // or the default. The client id is never combined with a division.
                 FeederApdexFrustrationRatio fr = GetFrustrationRatio(clientId, divisionId, 
                     apdexId, siteId > 0);
 
@@ -893,13 +893,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     if (0 < divisionId)
                     {
                         _dictionaryDivisionFrustrationRatios?.TryGetValue(divisionId, out ret);
-                            //check client ratio
-                        if (ret == null && 0 < clientId)
-                        {
-                            _dictionaryClientFrustrationRatios?.TryGetValue(clientId, out ret);
-                        }
                     }
-                    else
+                    //check client ratio
+                    if (ret == null && 0 < clientId)
+                    {
+                        _dictionaryClientFrustrationRatios?.TryGetValue(clientId, out ret);
+                    }
+                    if (ret == null)
                     {
                         //check system ratio
                         ret = _systemFrustrationRatio;
