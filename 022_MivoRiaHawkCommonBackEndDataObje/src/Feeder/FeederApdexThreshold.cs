@@ -278,7 +278,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
       _monitorTypeId = monitorTypeId;
       _partitionTestReportMetricTypeId = partitionTestReportMetricTypeId;
       Threshold = threshold;
-      _toleratingThreshold = toleratingThreshold;
+      ToleratingThreshold = toleratingThreshold;
       _reportType = reportType;
       _indicatorId = indicatorId;
       _subObjectTypeId = subObjectTypeId;
