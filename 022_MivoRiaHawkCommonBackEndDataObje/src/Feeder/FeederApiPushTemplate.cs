@@ -530,10 +530,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // non-breaking space so the cell is not empty.
             update.TableKeyValueRecord(_objectType.ToString(), 0L < _objectId ? _objectId.ToString(CultureInfo.InvariantCulture) : "&nbsp;");
             update.TableKeyValueRecord("Is-Active?", _isActive);
-            update.TableKeyValueRecord("Name", _name);
+            update.TableKeyValueRecord("Name", System.Net.WebUtility.HtmlEncode(_name));
             // A null format text shows as empty, and line breaks become HTML breaks so multi-line
             // bodies keep their layout in the monitor.
-            update.TableKeyValueRecord("Format-Data", (_formatData ?? string.Empty).Replace("\n", "<br/>"));
+            update.TableKeyValueRecord("Format-Data", System.Net.WebUtility.HtmlEncode(_formatData ?? string.Empty).Replace("\n", "<br/>"));
             update.TableKeyValueRecord("Format-Type", _formatType);
             update.TableKeyValueRecord("Change-Date (UTC)", DateTimeUtility.GetString(_changeDate, DateTimeUtility.Format.StandardDt1));
             return update.ToString();
