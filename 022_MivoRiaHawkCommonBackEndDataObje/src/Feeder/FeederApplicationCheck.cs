@@ -244,8 +244,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public bool DoCheckOnNoData
         {
-            get => HasFlag(AvailableApplicationCheck.DoNotCheckOnNoData);
-            set => SetFlag(AvailableApplicationCheck.DoNotCheckOnNoData, value);
+            get => !HasFlag(AvailableApplicationCheck.DoNotCheckOnNoData);
+            set => SetFlag(AvailableApplicationCheck.DoNotCheckOnNoData, !value);
         }
 
         public bool DoNotificationApi
@@ -268,8 +268,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         public bool DoWaitForImprovement
         {
-            get => HasFlag(AvailableApplicationCheck.DoNotWaitForImprovement);
-            set => SetFlag(AvailableApplicationCheck.DoNotWaitForImprovement, value);
+            get => !HasFlag(AvailableApplicationCheck.DoNotWaitForImprovement);
+            set => SetFlag(AvailableApplicationCheck.DoNotWaitForImprovement, !value);
         }
 
         /// <summary>
@@ -485,10 +485,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
         /// <summary>
-        /// Copies field by field without running setters.
+        /// Copies the version, then field by field without running this class's setters.
         /// </summary>
         public FeederApplicationCheck(FeederApplicationCheck copyFrom)
         {
+            Version = copyFrom.Version;
             _applicationCheckFlags = copyFrom._applicationCheckFlags;
             _applicationCheckNotificationFlags = copyFrom._applicationCheckNotificationFlags;
             _changeDate = copyFrom._changeDate;
