@@ -219,15 +219,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     {
       FeederAssociatedApplicationVersion version = null;
 
-      // TryGetValue leaves version null on a miss, which lets the next, broader level run.
-      if (syntheticLocationId > 0 && _dictionaryNodeVersion != null)
-        _dictionaryNodeVersion.TryGetValue(GetNodeKey(applicationType, syntheticLocationId), out version);
+      lock (_lockDictionary)
+      {
+        // TryGetValue leaves version null on a miss, which lets the next, broader level run.
+        if (syntheticLocationId > 0 && _dictionaryNodeVersion != null)
+          _dictionaryNodeVersion.TryGetValue(GetNodeKey(applicationType, syntheticLocationId), out version);
 
-      if (version == null && machineId > 0 && _dictionaryMachineVersion != null)
-        _dictionaryMachineVersion.TryGetValue(GetMachineKey(applicationType, machineId), out version);
+        if (version == null && machineId > 0 && _dictionaryMachineVersion != null)
+          _dictionaryMachineVersion.TryGetValue(GetMachineKey(applicationType, machineId), out version);
 
-      if (version == null && _dictionarySystemVersion != null)
-        _dictionarySystemVersion.TryGetValue(GetSystemKey(applicationType), out version);
+        if (version == null && _dictionarySystemVersion != null)
+          _dictionarySystemVersion.TryGetValue(GetSystemKey(applicationType), out version);
+      }
 
       return version;
     }
