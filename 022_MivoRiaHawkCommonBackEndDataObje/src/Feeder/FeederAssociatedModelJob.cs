@@ -688,9 +688,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             lock (_lockDictionary)
             {
                 // A new dictionary is built on every refresh rather than clearing the old one.
-                // Readers that already hold the previous instance are never handed a half-filled
+                // It is published only once complete, so readers are never handed a half-filled
                 // map.
-                _dictionaryAssociations = new Dictionary<string, List<short>>();
+                Dictionary<string, List<short>> dictionaryAssociations = new Dictionary<string, List<short>>();
                 FeederAssociatedModel feederAssociatedModel;
                 List<short> modelIds;
                 string objectTypeAndIdKey;
@@ -698,22 +698,24 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 {
                     feederAssociatedModel = keyValuePair.Value;
                     objectTypeAndIdKey = GetObjectTypeAndIdKey(feederAssociatedModel.ObjectTypeId, feederAssociatedModel.ObjectId);
-                    if (!_dictionaryAssociations.TryGetValue(objectTypeAndIdKey, out modelIds))
+                    if (!dictionaryAssociations.TryGetValue(objectTypeAndIdKey, out modelIds))
                     {
                         modelIds = new List<short>();
-                        _dictionaryAssociations[objectTypeAndIdKey] = modelIds;
+                        dictionaryAssociations[objectTypeAndIdKey] = modelIds;
                     }
                     modelIds.Add(feederAssociatedModel.ModelId);
                 }
 
                 //sort to ensure priority of operations
-                foreach (KeyValuePair<string, List<short>> keyValuePair in _dictionaryAssociations)
+                foreach (KeyValuePair<string, List<short>> keyValuePair in dictionaryAssociations)
                 {
                     // Sorts each object's model IDs in descending order, so callers of
                     // TryGetAssociatedModelIds get the highest model ID first. Anything that walks
                     // these lists in order depends on this ordering.
                     keyValuePair.Value.Sort((int1, int2) => { return -int1.CompareTo(int2); });
                 }
+
+                _dictionaryAssociations = dictionaryAssociations;
             }
         }
 
