@@ -507,13 +507,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
         public void WriteForSyntheticNodeTest(IDictionary<string, JsonObject> writer)
         {
-            // This calls the base string-keyed Write, not this class's override, so this
-            // instance's fields are not written by this path.
+            // This writes the base data, then this instance's fields through this class's
+            // string-keyed Write.
             base.Write(writer);
+            Write(writer);
         }
         public void ReadForSyntheticNodeTest(IDictionary<string, JsonObject> reader, byte versionTest)
         {
             base.Read(reader);
+            Read(reader);
         }
         public void WriteForSyntheticNodeTest(IDictionary<byte, JsonObject> writer)
         {
