@@ -297,12 +297,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         #endregion
         /// <summary>
-        /// Copy constructor used by Clone; it copies the fields of this class only, so the version
-        /// held by the base class is not copied.
+        /// Copy constructor used by Clone; it copies the fields of this class and the version
+        /// held by the base class.
         /// </summary>
         public FeederBandwidthThrottleSettings(FeederBandwidthThrottleSettings copyFrom)
         {
 
+            Version = copyFrom.Version;
             _changeDate = copyFrom._changeDate ;
             _downloadBitsPerSec = copyFrom._downloadBitsPerSec ;
             _id = copyFrom._id ;
