@@ -518,6 +518,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // after base.Equals.
             return base.Equals(other)
                 && _id.Equals(other._id)
+                && IsActive.Equals(other.IsActive)
                 && _startTime.Equals(other._startTime)
                 && _endTime.Equals(other._endTime)
                 && _changeDate.Equals(other._changeDate)
