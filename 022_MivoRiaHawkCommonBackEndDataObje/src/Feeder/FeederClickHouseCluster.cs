@@ -289,9 +289,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		/// </returns>
 		public bool IsSystemCluster()
 		{
-			// Throws if the list is null or empty, and only the first associated entry decides the
-			// result.
-			return ListAssociatedClickHouseCluster.First().ObjectTypeId == AvailableObjectType.SystemDatabase;
+			// Returns false if the list is null or empty, and only the first associated entry decides
+			// the result.
+			return ListAssociatedClickHouseCluster != null
+				&& ListAssociatedClickHouseCluster.Count > 0
+				&& ListAssociatedClickHouseCluster[0].ObjectTypeId == AvailableObjectType.SystemDatabase;
 		}
 
 		/// <summary>
