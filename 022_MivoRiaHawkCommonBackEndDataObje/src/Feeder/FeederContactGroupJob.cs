@@ -371,8 +371,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // Items created no later than the watermark passed in are always skipped,
                 // whichever lower bound the query used. The result is that _maxCreateDateFromItems
-                // can move the query start earlier but never earlier than this.
-                if (contactGroupItem.CreateDate < minCreateDateAllowed)
+                // can move the query start earlier but never earlier than this. Items no later
+                // than _maxCreateDateFromItems were taken by an earlier run and are skipped too.
+                if (contactGroupItem.CreateDate < minCreateDateAllowed || contactGroupItem.CreateDate <= maxCreateDatePrevUtc)
                     continue;
                 if (contactGroupItem.CreateDate > maxCreateDate)
                     maxCreateDate               = contactGroupItem.CreateDate;
