@@ -934,10 +934,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             }
             if (mostRecentDownloadDirectoryInfo.Exists)
             {
-                // Only the MessagePack search pattern is scanned; the last entry in directory
+                // Only the JSON search pattern is scanned; the last entry in directory
                 // order is taken as the most recent, relying on the sortable date in the
                 // fixed-width name.
-                var mostRecentDownFilesFileInfo = mostRecentDownloadDirectoryInfo.GetFiles(MostRecentDownloadedFileNameMessagePackSearch);
+                var mostRecentDownFilesFileInfo = mostRecentDownloadDirectoryInfo.GetFiles(MostRecentDownloadedFileNameJsonSearch);
                 var mostRecentDownFilesTotal = mostRecentDownFilesFileInfo.Length;
                 if (0 < mostRecentDownFilesTotal)
                 {
