@@ -450,7 +450,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				 .Td(Version, "right")
 				 .Td(_id, "right")
 				 .Td(_contentZoneRuleType, "center")
-				 .Td(_regexPattern ?? "&nbsp;")
+				 .Td(_regexPattern != null ? HttpUtility.HtmlEncode(_regexPattern) : "&nbsp;")
 				 .Td(_regex != null ? HttpUtility.HtmlEncode(_regex.ToString()) : "&nbsp;")
 				 .Td(_regexFlags.HasValue ? EnumerationUtility.GetBitFlagsString<RegularExpressionUtility.RegexFlags>(_regexFlags.Value) : "&nbsp;")
 				 .Td(0 < (Int32) _ruleFlags ? EnumerationUtility.GetBitFlagsString<AvailableContentZoneRuleFlags>((Int32)_ruleFlags) : "&nbsp;")

@@ -766,7 +766,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 .Td(Version, "right")
                 .Td(_id, "right")
                 .Td(_contentZoneRuleType, "center")
-                .Td(_regexPattern ?? "&nbsp;")
+                .Td(_regexPattern != null ? HttpUtility.HtmlEncode(_regexPattern) : "&nbsp;")
                 .Td(_regex != (Regex)null ? HttpUtility.HtmlEncode(_regex.ToString()) : "&nbsp;")
                 .Td(_regexFlags != (int?)null ? EnumerationUtility.GetBitFlagsString<RegularExpressionUtility.RegexFlags>(_regexFlags.Value, false) : "&nbsp;")
                 .Td(0 < _ruleFlags ? EnumerationUtility.GetBitFlagsString<AvailableContentZoneRuleFlags>((long)_ruleFlags, false) : "&nbsp;")
