@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// </summary>
         private void UpdateMostRecentMonthMetricsCache()
         {
-            _dictionaryMostRecentMonthMetrics.Clear();
+            var newCache = new Dictionary<short, FeederCoreWebVitalsLogNormalMetric>();
             
             lock (_lockDictionary)
             {
@@ -101,12 +101,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     
                     // Either this is the first row for the type, or it is strictly newer than the
                     // cached row. For example, rows for 2024-01 and 2024-03 leave 2024-03 cached.
-                    if (!_dictionaryMostRecentMonthMetrics.TryGetValue(metricTypeId, out var existingMetric) || 
+                    if (!newCache.TryGetValue(metricTypeId, out var existingMetric) || 
                         metric.Month > existingMetric.Month)
                     {
-                        _dictionaryMostRecentMonthMetrics[metricTypeId] = metric;
+                        newCache[metricTypeId] = metric;
                     }
                 }
+
+                _dictionaryMostRecentMonthMetrics = newCache;
             }
         }
 
