@@ -276,7 +276,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
     public Boolean Equals(FeederCountryState other)
     {
-      return base.Equals(other) && _id == other._id && _isActive == other._isActive // Added in version 4.
+      return base.Equals(other) && _id == other._id && _countryId == other._countryId && _isActive == other._isActive // Added in version 4.
              && String.Equals(_abbreviation, other._abbreviation)
              && String.Equals(_fipsRegionCode, other._fipsRegionCode)
              && String.Equals(_isoRegionCode, other._isoRegionCode) // Added in version 2.
