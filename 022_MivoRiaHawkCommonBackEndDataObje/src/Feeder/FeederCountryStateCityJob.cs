@@ -530,7 +530,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 						{
 							// on a tie in geography-city presence, prefer lesser id
 							var comparison = (existing.GeographyCityId > 0).CompareTo(city.GeographyCityId > 0);
-							if (comparison == 1
+							if (comparison == -1
 								|| (comparison == 0 && city.Id < existing.Id))
 							{
 								dictionaryCountryStateCitiesByCountryAndName[byCountryAndName] = city;
