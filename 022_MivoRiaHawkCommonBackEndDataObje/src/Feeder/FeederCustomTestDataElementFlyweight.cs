@@ -114,6 +114,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
                     ! string.IsNullOrEmpty(_dataFormat)) {
                     // A JSON path format is kept as text only, so no regex is built and
                     // HasRegexDataFormat stays false.
+                    _regexDataFormat = null;
                     if (! IsFormatJsonPath) {
                         try {
                             // The format is used as a header name. For "Content-Type" the pattern
@@ -722,7 +723,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
                     rc = (IsMetricCounter || 
                             json.IsFloat ||
                             json.IsInteger ||
-                            (isString && double.TryParse(json.StringObject, out value)));
+                            (isString && double.TryParse(json.StringObject, NumberStyles.Any, CultureInfo.InvariantCulture, out value)));
                 if (rc) {
                     // Numeric values are read as floating point whether they are stored as floats
                     // or integers.
