@@ -422,9 +422,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _flags = (AvailableDataViewFlags)(data.Flags ?? 0);
             _changeDate = data.ChangeDate;
             _additionalMetricDataType = (AvailablePartitionTestReportMetricDataType)(data.AdditionalMetricDataTypeId ?? 0);
-            // Unlike the other nullable fields, a missing report type falls back to the numeric
-            // value of CurrentVersionValue (4), not to Undefined.
-            _reportType = (AvailablePartitionTestReportType)data.ReportTypeId.GetValueOrDefault(CurrentVersionValue);
+            // A missing report type falls back to Undefined.
+            _reportType = data.ReportTypeId.HasValue ? (AvailablePartitionTestReportType)data.ReportTypeId.Value : AvailablePartitionTestReportType.Undefined;
         }
 
         #endregion Constructors
