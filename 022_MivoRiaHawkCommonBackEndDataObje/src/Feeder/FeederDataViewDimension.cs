@@ -280,9 +280,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			get
 			{
 				// The key is computed lazily and cached. The setters of DimensionType,
-				// AssociatedId and AssociatedKey reset the cache, but setting Formula or
-				// ApdexFieldIndex does not, so a key cached before those change keeps the old
-				// values.
+				// AssociatedId, AssociatedKey, Formula and ApdexFieldIndex reset the cache.
 				if (_dimensionKey == null)
 				{
 					_dimensionKey = GetDimensionKey(_dimensionType, _associatedId, _associatedKey, _formula, false, _apdexFieldIndex);
@@ -678,6 +676,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			set
 			{
 				_apdexFieldIndex = value;
+				_dimensionKey = null;
 			}
 		}
 
@@ -710,6 +709,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			set
 			{
 				_formula = value;
+				_dimensionKey = null;
 			}
 		}
 
