@@ -708,7 +708,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                                         new JsonObject( _isActive ),
                                         new JsonObject( _referenceName ),
                                         new JsonObject( _fileName ),
-                                        new JsonObject( Convert.ToBase64String( _fileData ) ),
+                                        new JsonObject( FileDataBase64 ),
                                         new JsonObject( _changeDate ),
 
                                     };
@@ -830,8 +830,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _isActive = versionParameters[ index++ ].BooleanObject;
             ReferenceName = versionParameters[ index++ ].StringObject;
             FileName = versionParameters[ index++ ].StringObject;
-            // Convert.FromBase64String throws on a null or malformed string.
-            _fileData = Convert.FromBase64String( versionParameters[ index++ ].StringObject );
+            // A null, written for a reference without file data, reads back as null;
+            // Convert.FromBase64String throws on a malformed string.
+            string fileDataBase64 = versionParameters[ index++ ].StringObject;
+            _fileData = fileDataBase64 == null ? null : Convert.FromBase64String( fileDataBase64 );
             _changeDate = versionParameters[ index++ ].DateTimeObject;
             // The checksum and file type exist only from version 3, appended after the change date
             // in that order.
