@@ -325,9 +325,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		{
 			IpOverrideValue dbValue = null;
 
-			if (overridesCache.TryGetValue(address, out var val))
+			if (overridesCache.TryGetValue(address, out var val) && val is IpOverrideValue exactValue)
 			{
-				dbValue = (IpOverrideValue)val;
+				dbValue = exactValue;
 			}
 			else if (overridesCache.TryGetValue(ZeroAddress, out val))
 			{
@@ -429,7 +429,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					| FeederMachineJob.SendToMachineFlags.LogServersRealUser | FeederMachineJob.SendToMachineFlags.PartitionUpdaterServicesRealUser);
 
 				// Only a writer that also keeps the dictionary has a lookup cache to refresh. A
-				// full run alone does not set the flag.
+				// full run or a delta with deletions also sets the flag.
 				if (_hasNewDataToWrite && UseConnectionWithDictionary)
 				{
 					UpdateIPOverridesCache();
@@ -521,7 +521,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				timer.Counter = CountList;
 			}
 
-			_hasNewDataToWrite = newDataToWrite;
+			_hasNewDataToWrite = newDataToWrite || !isDelta || (deletedSearchIds != null && deletedSearchIds.Count > 0);
 
 			timer.Stop(LoggerFile, nameof(DoWorkWritingQuery));
 		}

@@ -363,9 +363,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IpOverrideValue ipOverride = null;
 
             // address is an exact lookup to a single IP
-            if (overridesCache.TryGetValue(address, out var objOverrideAddress))
+            if (overridesCache.TryGetValue(address, out var objOverrideAddress) && objOverrideAddress is IpOverrideValue exactOverride)
             {
-                ipOverride = ((IpOverrideValue)objOverrideAddress);
+                ipOverride = exactOverride;
             }
             // If that fails, look in the dictionary at 0.0.0.0, the wildcard IP which is not possible 
             else if (overridesCache.TryGetValue(ZeroAddress, out objOverrideAddress))
@@ -583,8 +583,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             }
 
             // This is read by DoWorkWriting after base.DoWorkWriting returns, to decide whether to
-            // rebuild the lookup cache. It is reset to false before each write.
-            _hasNewDataToWrite = hasModifications;
+            // rebuild the lookup cache: after a full run, a delta with changes or one with deletions.
+            // It is reset to false before each write.
+            _hasNewDataToWrite = hasModifications || !isDelta || (deletedIds != null && deletedIds.Count > 0);
 
             timerWrite.Stop();
         }// end method
