@@ -437,11 +437,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     {
       bool doesWork = base.DoWork();
 
-      if (!UseConnection)
+      if (!UseConnection || UseConnectionWithDictionary)
       {
         DateTime utcNow = DateTime.UtcNow;
-        // Cleanup runs at most once per cache lifetime, and only in a process that reads the file
-        // itself.
+        // Cleanup runs at most once per cache lifetime, and only in a process that serves lookups.
         if (_previousCleanupTime < utcNow.AddSeconds(-_maxSecsToCache))
         {
           _previousCleanupTime = utcNow;
