@@ -169,8 +169,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         }
 
         /// <summary>
-        /// Lookup is case-insensitive only if the aliases were stored lower-cased, because the key
-        /// is lower-cased here but UpdateDictionaryAlias stores Alias as is. A null or empty alias,
+        /// Lookup is case-insensitive, because the key is lower-cased here and UpdateDictionaryAlias
+        /// stores Alias lower-cased. A null or empty alias,
         /// or an alias index not yet built, returns null.
         /// </summary>
         public FeederGlimpseEvent this[string alias]
@@ -437,7 +437,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 lock (_lockDictionary)
                 {
                     foreach (var o in _dictionary.Values)
-                        result[o.Alias] = o;
+                        if (o.Alias != null)
+                            result[o.Alias.ToLowerInvariant()] = o;
                 }
             }
 
