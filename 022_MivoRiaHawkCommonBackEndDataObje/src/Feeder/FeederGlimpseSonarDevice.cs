@@ -442,8 +442,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             // Version is drawn from the parameters and copied so the later checks use the drawn
             // value.
-            Version = RandomizeUtility.RandomByte(parameters, RandomizeVersion);
-            byte DesiredVersion = Version;
+            byte DesiredVersion = RandomizeUtility.RandomByte(parameters, RandomizeVersion);
+            Version = DesiredVersion;
             _id = RandomizeUtility.RandomInt(parameters, RandomizeId);
             _userId = RandomizeUtility.RandomLong(parameters, RandomizeUserId);
             _divisionId = RandomizeUtility.RandomInt(parameters, RandomizeDivisionId);
