@@ -234,6 +234,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _isActive = copyFrom._isActive;
             _licenseKey = copyFrom._licenseKey;
             _name= copyFrom._name;
+            Version = copyFrom.Version;
         }
         #endregion
 
