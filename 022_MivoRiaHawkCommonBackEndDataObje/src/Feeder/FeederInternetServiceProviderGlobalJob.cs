@@ -134,16 +134,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 			IQueryable<InternetServiceProviderGlobal> ispList = hawkDataContext.InternetServiceProviderGlobal;
 
-			// A full read is forced when the schedule calls for one, or when the dictionary is
-			// kept but still empty.
-			bool isTimeToDoFullFeed = IsTimeToDoFullFeed() || (UseConnectionWithDictionary && CountDictionary == 0);
+			// A full read is forced when the schedule calls for one, when the dictionary is
+			// kept but still empty, or when no change date has been recorded yet.
+			bool isTimeToDoFullFeed = IsTimeToDoFullFeed() || (UseConnectionWithDictionary && CountDictionary == 0) || MaxChangeDateUtc.Equals(DateTime.MinValue);
 
 			DateTime dateTimeMax = DateTime.MinValue;
 
 			if (!isTimeToDoFullFeed)
 			{
-				// If no full read has ever recorded a date, no probe runs and nothing is read on
-				// this pass.
+				// The probe runs only once a full read has recorded a date.
 				if (!MaxChangeDateUtc.Equals(DateTime.MinValue))
 				{
 					IQueryable<InternetServiceProviderGlobal> enumerableNewer =
