@@ -1205,7 +1205,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 && _syntheticLocationEdition.Equals(other._syntheticLocationEdition)
                 && _syntheticLocationId.Equals(other._syntheticLocationId)
                 && _syntheticPopulationId.Equals(other._syntheticPopulationId)
-                && (_syntheticPopulationId == 0 || _changeDate.Equals(other._changeDate))
+                && _changeDate.Equals(other._changeDate)
                 && CountApplicationMachines.Equals(other.CountApplicationMachines)
                 && CountRestrictedIPData.Equals(other.CountRestrictedIPData)
                 && ObjectUtility.Equals(_rootDirectoryDriveLetter, other._rootDirectoryDriveLetter)
