@@ -609,7 +609,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             // Scalar fields and list sizes are compared first so that the element-by-element pass
             // only runs when both sides have lists of equal length.
-            bool result = base.Equals(other) && _id.Equals(other._id) &&
+            bool result = base.Equals(other) && _id.Equals(other._id) && _changeDate.Equals(other._changeDate) &&
 			              _notificationLevelBitFlags.Equals(other._notificationLevelBitFlags) &&
 			              _isActive.Equals(other._isActive) && String.Equals(_subject, other._subject) &&
                           CountContactGroupIds.Equals(other.CountContactGroupIds) && CountContactIds.Equals(other.CountContactIds) &&
