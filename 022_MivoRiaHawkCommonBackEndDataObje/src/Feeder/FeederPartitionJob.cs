@@ -413,7 +413,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             // On any service other than the partition updater the base key-value table is used
             // unchanged.
-            if (FeederMachineJob.Instance.ServerApplicationType !=
+            if (FeederMachineJob.Instance?.ServerApplicationType !=
                 Interfaces.DataObjects.AvailableApplicationType.PartitionUpdaterService)
             {
                 return base.GetMonitorContentKeyValueRecords(format);

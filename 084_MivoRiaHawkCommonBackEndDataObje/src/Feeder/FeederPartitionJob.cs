@@ -244,7 +244,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             // Non-monitor processes show the base key/value rows; the per-machine partition row is
             // Monitor only.
-            if (FeederMachineJob.Instance.ServerApplicationType != AvailableApplicationType.Monitor)
+            if (FeederMachineJob.Instance?.ServerApplicationType != AvailableApplicationType.Monitor)
             {
                 return base.GetMonitorContentKeyValueRecords(format);
             }
