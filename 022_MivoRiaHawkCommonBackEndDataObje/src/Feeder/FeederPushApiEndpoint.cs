@@ -226,13 +226,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // 1024 / 16 = 64, the same limit as the key setter below.
                 ConfigParameter.SetMember(ref _authenticationPassword, value, 1024 / 16, RandomizeAuthenticationPasswordKey, ConfigParameter.SetMemberOptions.None);
+                _authenticationPasswordDecrypted = null;
             }
         }
 
         public byte[] AuthenticationPasswordKey
         {
             get { return _authenticationPasswordKey; }
-            set { ConfigParameter.SetMember(ref _authenticationPasswordKey, value, 64, ClassName + ".AuthenticationPasswordKey", ConfigParameter.SetMemberOptions.None); }
+            set
+            {
+                ConfigParameter.SetMember(ref _authenticationPasswordKey, value, 64, ClassName + ".AuthenticationPasswordKey", ConfigParameter.SetMemberOptions.None);
+                _authenticationPasswordDecrypted = null;
+            }
         }
 
         public string AuthenticationPasswordDecrypted
@@ -599,6 +604,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public override void Read(IDictionary<string, JsonObject> reader)
         {
             var json = new JsonDeserializer(reader);
+            _authenticationPasswordDecrypted = null;
             _pushApiAlertGroupId = json.GetInt(JsonKeyPushApiAlertGroupId, 0);
             _countPushAttemptsBeforeAlert = json.GetByte(JsonKeyCountAttemptsBeforeAlert, 0);
             _authenticationMethodType = (AvailableAuthenticationMethodType)json.GetByte(JsonKeyAuthenticationMethodType, 0);
@@ -692,6 +698,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public override void Read(BinaryReader reader)
         {
             base.Read(reader);// reads Version and VersionMinRead
+            _authenticationPasswordDecrypted = null;
 
             var version = Version;
             // This mirrors the writer. Versions above 3 come back through Read(IDictionary), and
@@ -1086,6 +1093,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             _authenticationMethodType = AvailableAuthenticationMethodType.None;
             _authenticationPassword = null;
             _authenticationPasswordKey = null;
+            _authenticationPasswordDecrypted = null;
             _authenticationUserName = null;
             CertificateAuthorityData = null;
             CertificateData = null;
