@@ -473,7 +473,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					}
 					else
 					{
-						listItems.Add(endpoint);
+						listItems = new List<FeederPushApiEndpoint>(listItems) { endpoint };
 					}
 				}
 

@@ -338,9 +338,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
         var dataEndpoint               = FindDataEndpointByDivisionId(divisionId);
         if (dataEndpoint != null) {
           // The list from FindAlertEndpointsByDivisionId is the one held in the division table, so
-          // adding to it changes that cached entry.
+          // it is copied before the data endpoint is added.
           if (listItems == null)       listItems = new List<FeederPushApiEndpoint>(1) {dataEndpoint};
-          else                         listItems.Add(dataEndpoint);
+          else                         listItems = new List<FeederPushApiEndpoint>(listItems) {dataEndpoint};
         }
         if (listItems != null) {
           extraTitleInfo               = string.Format(CultureInfo.InvariantCulture, "{0}{1}division={2}", extraTitleInfo, !string.IsNullOrEmpty(extraTitleInfo) ? "|" : ":", divisionId);
