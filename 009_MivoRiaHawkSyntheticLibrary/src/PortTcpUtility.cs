@@ -912,22 +912,26 @@ namespace MivoRia.Hawk.Synthetic.Library
                     // here, because it only writes ReceiveTimeout when no error exists.
                     if (done)
                     {
-                        if (0 == _data.WaitTimeMSec)
-                        {
-                            _data.WaitTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
-                        }
-                        else
-                        {
-                            _data.ReceiveTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
-                        }
-
-                        if (null != _receiveData)
-                        {
-                            _data.ReceiveData = _receiveData.ToString();
-                        }
-                        _asyncEvent.Set();
+                        Complete();
                     }
                 }
+            }
+            private void Complete()
+            {
+                if (0 == _data.WaitTimeMSec)
+                {
+                    _data.WaitTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
+                }
+                else
+                {
+                    _data.ReceiveTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
+                }
+
+                if (null != _receiveData)
+                {
+                    _data.ReceiveData = _receiveData.ToString();
+                }
+                _asyncEvent.Set();
             }
             public void EndReceiveWait()
             {
@@ -939,19 +943,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                         {
                             _data.ErrorCode = AvailablePortTcpErrorCode.ReceiveTimeout;
                         }
-                        if (0 == _data.WaitTimeMSec)
-                        {
-                            _data.WaitTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
-                        }
-                        else
-                        {
-                            _data.ReceiveTimeMSec = BaseWaterfallMetric.GetTimingMSec(_watch.Stop(false));
-                        }
-                        if (null != _receiveData)
-                        {
-                            _data.ReceiveData = _receiveData.ToString();
-                        }
-                        _asyncEvent.Set();
+                        Complete();
                     }
                 }
             }
