@@ -641,10 +641,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
                 foreach( var item in activeSet )
                 {
-                    // The newest CreateDate among the loaded rows becomes the next
+                    // The newest ChangeDate among the loaded rows becomes the next
                     // MaxChangeDateUtc. If no rows are active, the date resets to MinValue.
-                    if( item.CreateDate > maxChangeDate )
-                        maxChangeDate = item.CreateDate;
+                    if( item.ChangeDate > maxChangeDate )
+                        maxChangeDate = (DateTime) item.ChangeDate;
                     // Convert results to feeder items
                     feederRouterHostPattern = new FeederRouterHostPattern( item );
                     Add( feederRouterHostPattern );

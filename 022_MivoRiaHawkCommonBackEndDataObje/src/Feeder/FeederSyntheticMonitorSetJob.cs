@@ -365,11 +365,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         foreach (var syntheticMonitorSet in listSyntheticMonitorSet)
         {
-          // The newest create date becomes the mark for the next change check. If no rows load,
+          // The newest change date becomes the mark for the next change check. If no rows load,
           // the mark falls back to the minimum date, which turns the check off.
-          if (syntheticMonitorSet.CreateDate > maxChangeDateUtc)
+          if (syntheticMonitorSet.ChangeDate > maxChangeDateUtc)
           {
-            maxChangeDateUtc = syntheticMonitorSet.CreateDate;
+            maxChangeDateUtc = syntheticMonitorSet.ChangeDate;
           }//update the maximum last changed date for later calculations.
 
           feederSyntheticMonitorSet = new FeederSyntheticMonitorSet(syntheticMonitorSet);

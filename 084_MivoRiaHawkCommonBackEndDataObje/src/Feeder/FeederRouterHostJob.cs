@@ -233,8 +233,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
                 foreach (var record in recordsPartial)
                 {
-                    if (record.CreateDate > maxChangeValueNewUtc)
-                        maxChangeValueNewUtc = record.CreateDate;
+                    if (record.ChangeDate > maxChangeValueNewUtc)
+                        maxChangeValueNewUtc = record.ChangeDate;
 
                     feederCountry = _feederCountryJob.Find(record.CountryAbbreviation);
 
