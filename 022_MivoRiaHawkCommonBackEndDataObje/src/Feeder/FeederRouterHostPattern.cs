@@ -122,6 +122,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			_id = data.Id;
 			_orderNumber = data.OrderNumber;
 			_changeDate = data.ChangeDate;
+			UpdateRegexPattern();
 		}
 		
 		public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
