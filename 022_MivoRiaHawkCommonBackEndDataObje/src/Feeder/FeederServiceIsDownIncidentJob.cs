@@ -267,7 +267,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     foreach (var incident in incidentList) {
                         // Relies on each day list being sorted by creation time, so no later entry
                         // can start before the outage ends.
-                        if (incident.CreatedAt > outageEnd) {    // quick end of loop optimization
+                        if (incident.CreatedAt.AddMinutes(-MaxMinutesFromIncident) > outageEnd) {    // quick end of loop optimization
                             break;
                         }
                         // The incident window starts MaxMinutesFromIncident early, and an

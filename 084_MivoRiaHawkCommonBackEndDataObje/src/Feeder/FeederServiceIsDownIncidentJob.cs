@@ -343,7 +343,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					foreach (var incident in incidents)
 					{
 						// Stop once we are past our search window.
-						if (incident.CreatedAt > outageEnd)
+						if (incident.CreatedAt.AddMinutes(-MaxMinutesFromIncident) > outageEnd)
 						{
 							break;
 						}
