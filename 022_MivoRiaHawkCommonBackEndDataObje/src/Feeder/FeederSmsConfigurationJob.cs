@@ -145,8 +145,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 {
                     // A configuration with no pattern matches only when no number is being
                     // matched. When a pattern exists, it is tested against the number, and a null
-                    // number would be passed to IsMatch.
-                    if (cfg.ToNumberPatternRegex?.IsMatch(numberToPatternMatch) ?? numberToPatternMatch == null)
+                    // number does not match it.
+                    if (cfg.ToNumberPatternRegex == null ? numberToPatternMatch == null : numberToPatternMatch != null && cfg.ToNumberPatternRegex.IsMatch(numberToPatternMatch))
                     {
                         return cfg;
                     }
