@@ -76,7 +76,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// </summary>
         [AutoMember(Version = 2, RndBoolPercentage = 50)]
         [DataMember]
-        [ProtoMember(11)]
+        [ProtoMember(11, IsRequired = true)]
         public bool GeoFilterIsInclude { get; set; } = true;
 
         /// <summary>

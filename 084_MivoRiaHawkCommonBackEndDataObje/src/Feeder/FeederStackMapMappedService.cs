@@ -72,7 +72,7 @@ public class FeederStackMapMappedService : BaseVersionedDataAutoMember, IDataVal
 
     [AutoMember(Version = 2, RndBoolPercentage = 50)]
     [DataMember]
-    [ProtoMember(11)]
+    [ProtoMember(11, IsRequired = true)]
     public bool GeoFilterIsInclude { get; set; } = true;
 
     [AutoMember(RndMinValue = 1)]
