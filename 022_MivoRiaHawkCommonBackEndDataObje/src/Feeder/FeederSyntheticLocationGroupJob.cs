@@ -646,7 +646,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // TryGetValue below.
             if (listCount <= MaxItemsForFullScan)
             {
-                select = select.Where(item => dictionaryFeeder.ContainsKey(item.SyntheticLocationGroupId));
+                var groupIds = dictionaryFeeder.Keys.ToList();
+                select = select.Where(item => groupIds.Contains(item.SyntheticLocationGroupId));
             }
 
             FeederSyntheticLocationGroup feederSyntheticLocationGroup;

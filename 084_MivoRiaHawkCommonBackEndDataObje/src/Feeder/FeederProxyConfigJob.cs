@@ -111,7 +111,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             {
                 // The filter reads the dictionary's keys when the query is built and run, so the
                 // dictionary must be complete before this line.
-                queryAssociatedAuthentication = queryAssociatedAuthentication.Where(x => dictionary.ContainsKey(x.ObjectId));
+                var objectIds = dictionary.Keys.ToList();
+                queryAssociatedAuthentication = queryAssociatedAuthentication.Where(x => objectIds.Contains(x.ObjectId));
             }
 
             foreach (var _tmp in queryAssociatedAuthentication)
