@@ -129,9 +129,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public List<int> ListMonitorSetIds
         {
             get { return _listMonitorSetIds; }
-            // The setter ignores the value, so contract serializers keep the list created with the
-            // instance.
-            set { }
+            // The setter takes the list as given, so contract serializers hand over the ids they
+            // read.
+            set { _listMonitorSetIds = value; }
         }
 
         [DataMember]
