@@ -568,9 +568,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 }//if we have any other types.
               }//if we can get other synthetic monitor sets
 
-              // When the package lists no set ids, nothing is returned even if it has extra flags,
-              // and the result stays null.
-              if (0 < count)
+              // When no set was built, nothing is returned and the result stays null.
+              if (0 < listResultsTemporary.Count)
               {
                 result = listResultsTemporary.ToArray();
               }//if we have any results
