@@ -868,7 +868,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			Int16 syntheticPopulationId = 0;
 
 			MostRecentlyUsedData mruIPAddressData;
-			lock (_lockMostRecentlyUsedIPAddresses)
+			lock (_lockDictionary)
 			{
 				if (_dictionaryMostRecentlyUsedIPAddresses.TryGetValue(ipString, out mruIPAddressData))
 				{
@@ -951,13 +951,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					{
 						mruIPAddressData = new MostRecentlyUsedData(ipString, syntheticPopulationId, utcNow);
 
-						lock (_lockMostRecentlyUsedIPAddresses)
+						lock (_lockDictionary)
 						{
 							// The list keeps insertion order. A cache hit does not move an entry,
 							// so eviction removes the oldest inserted entries, not the least
 							// recently read.
-							_dictionaryMostRecentlyUsedIPAddresses.Add(ipString, mruIPAddressData);
-							_listMostRecentlyUsedIPAddresses.Add(mruIPAddressData);
+							if (!_dictionaryMostRecentlyUsedIPAddresses.ContainsKey(ipString))
+							{
+								_dictionaryMostRecentlyUsedIPAddresses.Add(ipString, mruIPAddressData);
+								_listMostRecentlyUsedIPAddresses.Add(mruIPAddressData);
+							}
 
 							// Evicts from the front until the size limit holds. Normally one entry
 							// goes; more go if the limit was lowered.

@@ -171,7 +171,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 lock (_lockDictionary)
                 {
                     // Reads the list under the dictionary lock, the same lock the disk read and
-                    // write take, while inserts and expiry take the MRU lock.
+                    // write, inserts and expiry take.
                     return _listMostRecentlyUsedIPAddresses != null ? _listMostRecentlyUsedIPAddresses.Count : 0;
                 }
             }
@@ -670,7 +670,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             IList<IPAddress> listIpAddresses;
 
             MostRecentlyUsedData mostRecentlyUsed;
-            lock (_lockMostRecentlyUsedIPAddresses)
+            lock (_lockDictionary)
             {
                 // A hit counts as expired once it is at least the max-age old; it is dropped from
                 // both the dictionary and the list so the two stay in step, and the lookup then
@@ -751,13 +751,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     if (0 < syntheticPopulationId)
                     {
                         mostRecentlyUsed = new MostRecentlyUsedData(ipString, syntheticPopulationId, systemDateTimeUtc);
-                        lock (_lockMostRecentlyUsedIPAddresses)
+                        lock (_lockDictionary)
                         {
-                            // Dictionary.Add throws on a duplicate key; two threads that miss on
-                            // the same address at once can both reach this line, because the
-                            // lookup above runs outside this lock.
-                            _dictionaryMostRecentlyUsedIPAddresses.Add(ipString, mostRecentlyUsed);
-                            _listMostRecentlyUsedIPAddresses.Add(mostRecentlyUsed);
+                            // Two threads that miss on the same address at once can both reach
+                            // this line, because the lookup above runs outside this lock; the
+                            // entry added first is kept.
+                            if (!_dictionaryMostRecentlyUsedIPAddresses.ContainsKey(ipString))
+                            {
+                                _dictionaryMostRecentlyUsedIPAddresses.Add(ipString, mostRecentlyUsed);
+                                _listMostRecentlyUsedIPAddresses.Add(mostRecentlyUsed);
+                            }
                             // The list is kept in insertion order, so index 0 is always the oldest
                             // entry; trimming from the front evicts the oldest mappings until the
                             // count is back at the configured cap (default 1000, range 10 to
