@@ -1002,8 +1002,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
   }
 
   /// <summary>
-  /// Each value is the run interval in minutes. For example, Hours24 = 1440 is 24 × 60. There is no
-  /// zero member.
+  /// Each value is the run interval in minutes. For example, Hours24 = 1440 is 24 × 60.
   /// </summary>
   public enum RunMinutes
   {
@@ -1031,7 +1030,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         FiveMinutesOnly = 1444,
         FourHoursOnly = 1445,
         FourMinutesOnly = 1446,
-        Minutes0 = 1447,
+        Minutes0 = 0,
         OneHourOnly = 1448,
         OneMinuteOnly = 1449,
         RunMinutes1 = 1450,

@@ -134,7 +134,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 						case RunMinutes.Minutes1: retval = retval.AddSeconds(Offset1MinuteTestsBySecond[testId % 6]); break;
 						default:
 							retval = retval.AddMinutes(Offset1HourTestsByMinute[testId % 60]);
-							if (RunMinutes.Minutes60 != runMinutes)
+							if (RunMinutes.Minutes60 != runMinutes && RunMinutes.Minutes0 != runMinutes)
 								retval = retval.AddHours(testId % (int)Math.Round((int)runMinutes / 60.0, 0));
 							break;
 					}

@@ -194,7 +194,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                                 // Multi-hour runs also shift by whole hours. Example: testId 17 on
                                 // a six-hour run adds 17 % 6 = 5 hours on top of the minute
                                 // offset.
-                                nextExpectedRun = nextExpectedRun.AddHours(testId % (int)Math.Round((int)runMinutes / 60d, 0));
+                                nextExpectedRun = nextExpectedRun.AddHours(testId % Math.Max(1, (int)Math.Round((int)runMinutes / 60d, 0)));
                             }
 
                             break;

@@ -159,7 +159,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                                 // Runs longer than an hour are also spread across hours. For
                                 // example, 240 minutes adds testId % 4 hours on top of the minute
                                 // offset.
-                                dateNextRunUtc = dateNextRunUtc.AddHours(testId % (int)Math.Round((int)runMinutes / 60d, 0));
+                                dateNextRunUtc = dateNextRunUtc.AddHours(testId % Math.Max(1, (int)Math.Round((int)runMinutes / 60d, 0)));
                             }
                             break;
                     }
