@@ -360,12 +360,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             // loop when the dictionary is null and the count is zero.
             if (j < wasCount)
             {
-                // This loop runs over the whole dictionary and does not stop at wasCount, so more
-                // than the capped count of keys can be written. Only the keys are written, and the
+                // This loop runs over the dictionary and stops at wasCount, so no more than the
+                // capped count of keys is written. Only the keys are written, and the
                 // per-location flags are dropped from the binary record.
                 foreach (var kvp in _dictionarySyntheticLocationIds)
                 {
                     writer.Write(kvp.Key);
+                    if (++j >= wasCount)
+                    {
+                        break;
+                    }
                 }
             }
             writer.Write(_utilizeCustomTestDataSettingTypeId);

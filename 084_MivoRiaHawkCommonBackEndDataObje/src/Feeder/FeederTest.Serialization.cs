@@ -321,6 +321,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 foreach (var kvp in _dictionarySyntheticLocationIds)
                 {
                     writer.Write(kvp.Key);
+                    if (0 == --count)
+                    {
+                        break;
+                    }
                 }
             }
             writer.Write(_utilizeCustomTestDataSettingTypeId);
