@@ -3,6 +3,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     using System;
     #region Using Directives
     using System.Collections.Generic;
+    using System.Linq;
     using  System.Globalization;
     using System.Text;
     using System.Web;
@@ -81,7 +82,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
                 // A null URL is written as a non-breaking space for the same reason, so the row
                 // still renders with an empty-looking cell.
-                writer.TableKeyValueRecord( "URL", this._url ?? "&nbsp;" );
+                writer.TableKeyValueRecord( "URL", this._url != null ? HttpUtility.HtmlEncode( this._url ) : "&nbsp;" );
 
                 if( !string.IsNullOrEmpty( this._realUserUrl ) )
                 {
@@ -98,13 +99,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 int count, i = 0;
 
                 // The heading count comes from the list itself, while the guard uses
-                // CountBulkUrls. The URLs are joined with line breaks and are written without HTML
-                // encoding.
+                // CountBulkUrls. The URLs are HTML-encoded and then joined with line breaks.
                 if( this.CountBulkUrls > 0 )
                 {
                     writer.Tr( )
                           .Td( string.Format( "Bulk-URLs ({0})", this._listBulkUrls.Count ) )
-                          .Td( string.Join( HtmlUtility.Br( ), this._listBulkUrls ) )
+                          .Td( string.Join( HtmlUtility.Br( ), this._listBulkUrls.Select( u => HttpUtility.HtmlEncode( u ) ) ) )
                           .TrEnd( );
                 }
 

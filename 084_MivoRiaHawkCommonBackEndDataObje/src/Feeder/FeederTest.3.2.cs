@@ -71,7 +71,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // instead, so the cell is not empty.
                 monitorData.TableKeyValueRecord("End-Time (UTC)", (_endTime != DateTime.MinValue ? DateTimeUtility.GetString(_endTime, DateTimeUtility.Format.Complete24Hour) : "&nbsp;"));
                 // A null URL also renders as a non-breaking space.
-                monitorData.TableKeyValueRecord("URL", _url ?? "&nbsp;");
+                monitorData.TableKeyValueRecord("URL", _url != null ? HttpUtility.HtmlEncode(_url) : "&nbsp;");
 
                 if (!string.IsNullOrEmpty(_realUserUrl))
                 {
@@ -87,7 +87,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // _listBulkUrls itself.
                 if (0 != CountBulkUrls)
                 {
-                    monitorData.Tr().Td($"Bulk-URLs ({_listBulkUrls.Count})").Td(string.Join(HtmlUtility.Br(), _listBulkUrls)).TrEnd();
+                    monitorData.Tr().Td($"Bulk-URLs ({_listBulkUrls.Count})").Td(string.Join(HtmlUtility.Br(), _listBulkUrls.ConvertAll(u => HttpUtility.HtmlEncode(u)))).TrEnd();
                 }
 
                 monitorData.TableKeyValueRecord("Http-Method", (WinHttpMethod)_httpMethodTypeId);

@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				;
 			// ////
 			htmlWriter
-				.TableKeyValueRecord("URL", _url ?? "&nbsp;")
+				.TableKeyValueRecord("URL", _url != null ? HttpUtility.HtmlEncode(_url) : "&nbsp;")
 				;
 			if (!string.IsNullOrEmpty(_realUserUrl))
 				htmlWriter
@@ -100,7 +100,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			if (0 != CountBulkUrls)
 			{
 				htmlWriter.Tr().Td($"Bulk-URLs ({_listBulkUrls.Count})")
-						  .Td(String.Join(HtmlUtility.Br(), _listBulkUrls)).TrEnd();
+						  .Td(String.Join(HtmlUtility.Br(), _listBulkUrls.ConvertAll(u => HttpUtility.HtmlEncode(u)))).TrEnd();
 			}
 			// ////
 			int i;
