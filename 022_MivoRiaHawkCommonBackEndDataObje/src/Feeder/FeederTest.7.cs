@@ -37,6 +37,7 @@ public partial class FeederTest : FeederTestFlyweight, IEquatable<FeederTest>, I
             CountSyntheticLocationGroupIds == other.CountSyntheticLocationGroupIds &&
             CountSyntheticLocationIds == other.CountSyntheticLocationIds &&
             CountBulkUrls == other.CountBulkUrls &&
+            CountProxyConfigIds == other.CountProxyConfigIds &&
             DataWebhookPushApiEndpointId == other.DataWebhookPushApiEndpointId &&
             _runMinuteBitFlags == other._runMinuteBitFlags &&
             ObjectUtility.Equals(_authenticationPassword, other._authenticationPassword) &&

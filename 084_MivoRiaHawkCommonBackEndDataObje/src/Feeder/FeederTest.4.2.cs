@@ -68,6 +68,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			                  && CountSyntheticLocationGroupIds.Equals(other.CountSyntheticLocationGroupIds)
 			                  && CountSyntheticLocationIds.Equals(other.CountSyntheticLocationIds)
 			                  && CountBulkUrls.Equals(other.CountBulkUrls)
+			                  && CountProxyConfigIds.Equals(other.CountProxyConfigIds)
 			                  && DataWebhookPushApiEndpointId.Equals(other.DataWebhookPushApiEndpointId)
 			                  && _runMinuteBitFlags.Equals(other._runMinuteBitFlags)
 			                  && ObjectUtility.Equals(_authenticationPassword, other._authenticationPassword)

@@ -40,6 +40,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 || !other.CountSyntheticLocationGroupIds.Equals(CountSyntheticLocationGroupIds)
                 || !other.CountSyntheticLocationIds.Equals(CountSyntheticLocationIds)
                 || !other.CountBulkUrls.Equals(CountBulkUrls)
+                || !other.CountProxyConfigIds.Equals(CountProxyConfigIds)
                 || !other.DataWebhookPushApiEndpointId.Equals(DataWebhookPushApiEndpointId)
                 || !other._runMinuteBitFlags.Equals(_runMinuteBitFlags)
                 || !ObjectUtility.Equals(_authenticationPassword, other._authenticationPassword)
