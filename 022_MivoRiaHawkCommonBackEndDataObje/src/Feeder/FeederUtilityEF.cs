@@ -170,6 +170,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 if (sizeOfHashSet != totalPopulations)
                 {
                     AddBackupPopulations(targetPopulationIds, backupPopulationScratchPad);
+                    sizeOfHashSet = targetPopulationIds.SafeCount();
                 }
 
                 if ((targetPopulationIds != null) || (listTargetedPopulationIds != null))
