@@ -416,11 +416,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 buffer = new FeederWebPageTestBrowserType(row);
                 Add(buffer);
 
-                // The maximum tracks CreateDate, not ChangeDate, so an update to an older row does
-                // not move the resume point forward.
-                if (row.CreateDate > changeDateMax)
+                // The maximum tracks ChangeDate, so an update to an older row moves the resume
+                // point forward.
+                if (row.ChangeDate > changeDateMax)
                 {
-                    changeDateMax = row.CreateDate;
+                    changeDateMax = row.ChangeDate;
                 }
             }
             
