@@ -278,10 +278,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 				Add (feederData);
 
-				// The watermark tracks CreateDate, not ChangeDate, although the delta query
-				// filters on ChangeDate.
-				if (queryResults.CreateDate > maxChangeDate)
-					maxChangeDate = queryResults.CreateDate;
+				// The watermark tracks ChangeDate, the same column the delta query filters on.
+				if (queryResults.ChangeDate > maxChangeDate)
+					maxChangeDate = queryResults.ChangeDate;
 			}
 
 			// Deleted objects are only collected for deltas; each is added as an entry holding
