@@ -113,7 +113,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		public byte TimeZoneId
 		{
 			get => _timeZoneId;
-			set => _timeZoneId = value;
+			set
+			{
+				_timeZoneId = value;
+				_testTimeZone = null;
+			}
 		}
 
 		[CPMember(RndHasValuePercentage = 100)]
@@ -378,7 +382,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				dayStart = dayStart.AddDays(1);
 			}
 
-			runInterval = GetUtcDateTimeInterval(dayStart, runInterval2);
+			runInterval = runInterval2 is null ? (DateTime.MinValue, DateTime.MinValue) : GetUtcDateTimeInterval(dayStart, runInterval2);
 			return runInterval2;
 		}
 

@@ -137,6 +137,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             set
             {
                 _timeZoneId = value;
+                _testTimeZone = null;
             }
         }
 
@@ -355,8 +356,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             get
             {
                 // The resolved zone is cached on first access and falls back to the default zone
-                // when the job instance or the id is missing. Setting TimeZoneId later does not
-                // replace the cached zone; only the TestTimeZone setter does.
+                // when the job instance or the id is missing. Setting TimeZoneId clears the
+                // cached zone, so the next read resolves the new id.
                 if (_testTimeZone == null) _testTimeZone = FeederTimeZoneJob.Instance?[_timeZoneId] ?? FeederTimeZone.DefaultTimeZone;
                 return _testTimeZone;
             }
@@ -460,7 +461,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 else
                     break;
             }
-            runInterval = GetUtcDateTimeInterval(currTestTimeZoneDate, nextInterval);
+            runInterval = nextInterval == null ? (MinValue, MinValue) : GetUtcDateTimeInterval(currTestTimeZoneDate, nextInterval);
             return nextInterval;
         }
 
