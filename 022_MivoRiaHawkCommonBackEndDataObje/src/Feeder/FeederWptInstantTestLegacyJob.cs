@@ -86,8 +86,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		{
 			IQueryable<WptInstantTestLegacy> query = dataContext.WptInstantTestLegacy;
 			var maxAgeDaysInactiveClients = MaxAgeDaysInactiveClients;
-			// Example: with the default of 403, only rows created within the last 403 days are
-			// read.
+			// Example: with the default of 403, only inactive clients' rows created within the
+			// last 403 days are read.
 			var minAgeDateInactiveClients = DateTime.UtcNow.AddDays(-maxAgeDaysInactiveClients);
 			var instanceDeleted = FeederInactiveDeletedDataJob.Instance;
 			// The inactive-deleted feed has to be loaded first. Before that, or with no inactive
@@ -97,8 +97,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				var setInactiveClientIds = instanceDeleted.GetInactiveClientSet();
 				if (0 < (setInactiveClientIds?.Count ?? 0))
 				{
-					// Only rows for inactive clients are read, limited by age.
-					query = query.Where(x => x.CreateDate >= minAgeDateInactiveClients && setInactiveClientIds.Contains(x.ClientId));
+					// Rows for active clients are all read; rows for inactive clients are limited by age.
+					query = query.Where(x => !setInactiveClientIds.Contains(x.ClientId) || x.CreateDate >= minAgeDateInactiveClients);
 					return (query);
 				}
 			}

@@ -95,7 +95,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     //            The SQL database appears to be spending 22 seconds on a query plan
                     //            seemingly to AVOID using an existing index.
                     return query.Where(c => (c.CreateDate >= minAgeDateInactiveClients)
-                                         || setInactiveClientIds.Contains(c.ClientId));
+                                         || !setInactiveClientIds.Contains(c.ClientId));
                 }
             }
 
