@@ -260,10 +260,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                             }
                         }
 
-                        // Only a film strip frame not taken on error becomes a thumbnail; every
-                        // other case saves the decoded bitmap at its own pixel size, so the sizes
-                        // worked out above only reach the thumbnail.
-                        var isThumbnail_ = isFilmStrip && !isFinalOnError;
+                        // A film strip frame or a frame taken on error becomes a thumbnail at the
+                        // size worked out above; every other case saves the decoded bitmap at its
+                        // own pixel size.
+                        var isThumbnail_ = isFilmStrip || isFinalOnError;
 
                         if (isThumbnail_)
                         {

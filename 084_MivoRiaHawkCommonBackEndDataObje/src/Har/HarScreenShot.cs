@@ -291,9 +291,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                             }
                         }
 
-                        // Only film-strip frames that are not final-on-error are thumbnailed.
-                        // Every other capture is saved at its decoded size.
-                        Boolean doScaleDown = isFilmStrip && !isFinalOnError;
+                        // Film-strip frames and final-on-error frames are thumbnailed at the size
+                        // worked out above. Every other capture is saved at its decoded size.
+                        Boolean doScaleDown = isFilmStrip || isFinalOnError;
                         if (doScaleDown)
                             scaledImage = bmp.GetThumbnailImage(width, height, GetThumbnailImageAbort, IntPtr.Zero);
 
