@@ -122,6 +122,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
             var isPreviousTransaction = (null == resultsData.PreviousStep);
 
             bool isNextWaterfallMetricNewDomain = false;
+            MiniHarEntry miniHarEntryBlockingScript = null;
+            SyntheticNodeWaterfallMetric waterfallMetricBlockingScript = null;
 
             if (isPreviousTransaction)
             {
@@ -151,9 +153,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                 // script finished.
                 if (isNextWaterfallMetricNewDomain)
                 {
-                    if (waterfallMetric.StartTimeMSec < waterfallMetricPrevious.TotalTimeMSecFull)
+                    if (waterfallMetric.StartTimeMSec < waterfallMetricBlockingScript.TotalTimeMSecFull)
                     {
-                        miniHarEntryPrevious.IsBlockingScript = false;
+                        miniHarEntryBlockingScript.IsBlockingScript = false;
                     }
 
                     isNextWaterfallMetricNewDomain = false;
@@ -181,6 +183,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
                         && (byte)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableTagType.Script == TagUtility.GetTagTypeFromContentType(waterfallMetricPrevious.ContentType))
                     {
                         miniHarEntryPrevious.IsBlockingScript = true;
+                        miniHarEntryBlockingScript = miniHarEntryPrevious;
+                        waterfallMetricBlockingScript = waterfallMetricPrevious;
                         isNextWaterfallMetricNewDomain = true;
                     }
                 }

@@ -106,6 +106,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har {
             // code and never has its blocking flags cleared at line 115.
             bool isRoot = (null == resultsData.PreviousStep);
             bool findScriptBlocking = false;
+            MiniHarEntry scriptEntry = null;
+            MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeWaterfallMetric scriptMetric = null;
             if (isRoot) miniLog.ErrorCode = resultsData.ErrorCodeTransaction;
             else miniLog.ErrorCode = resultsData.ErrorCode;
             for (int i = 0; i < count; i++) {
@@ -120,7 +122,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har {
                 if (findScriptBlocking) {
                     // A request that starts before the script's full total time ends shows the
                     // script did not block, so the mark is withdrawn.
-                    if (metric.StartTimeMSec < previousMetric.TotalTimeMSecFull) previousEntry.IsBlockingScript = false;
+                    if (metric.StartTimeMSec < scriptMetric.TotalTimeMSecFull) scriptEntry.IsBlockingScript = false;
                     findScriptBlocking = false;
                 }
                 entry = CreateEntry(metric);
@@ -138,6 +140,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har {
                     // provisionally marked blocking; the next kept metric may revoke it.
                     if (metric.StartTimeMSec >= previousMetric.TotalTimeMSecFull && MivoRia.Hawk.Common.BackEndDataObjects.Common.TagUtility.GetTagTypeFromContentType(previousMetric.ContentType) == MivoRia.Hawk.Common.BackEndDataObjects.Common.TagType.Script) {
                         previousEntry.IsBlockingScript = true;
+                        scriptEntry = previousEntry;
+                        scriptMetric = previousMetric;
                         findScriptBlocking = true;// next metric can't start before totaltime of this one
                     }
                 } else {
