@@ -335,7 +335,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
 			IResultsData resultsData;
 			if (AvailableMonitorType.StreamingTest != monitorType)
 			{
-				resultsData = CreateBrowserResultsData(test, 0, null, dictionaryUrls, dictionaryUrlsRedirecting,
+				resultsData = CreateBrowserResultsData(test, transactionStepIndex, null, dictionaryUrls, dictionaryUrlsRedirecting,
 					dictionaryConnections, dictionaryCaptureFileData, log);
 			}
 			else
