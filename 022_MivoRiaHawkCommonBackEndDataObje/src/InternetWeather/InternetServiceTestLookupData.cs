@@ -128,10 +128,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 
         public void FinalizeServices()
         {
-            // Stack maps are finalized first because the system-backed check reads SystemServices.
-            // Removing parents afterwards does not revisit stack maps.
-            FinalizeStackMapServices();
+            // System services are finalized first because the stack-map system-backed check reads SystemServices.
+            // Stack maps therefore see the result of parent removal.
             FinalizeSystemServices();
+            FinalizeStackMapServices();
         }
 
         public (int ResultsAdded, bool SeenBefore) AddServicesMatchingIPAddress(ConcurrentDictionary<IPAddressStruct, CachedInternetServiceSet> dictionaryIpAddrCache, ref Dictionary<int, int> servicesToAddToCache, bool doSystemServicesCheckOnly = false)
@@ -394,7 +394,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
                             var custom = customJob[stackMap.ServiceObjectId];
                             // Custom stack maps stay only when the custom service is marked as an
                             // include.
-                            removeFromCustom = !custom.IsInclude;
+                            removeFromCustom = custom?.IsInclude != true;
                         }
 
                         if (removeFromCustom)

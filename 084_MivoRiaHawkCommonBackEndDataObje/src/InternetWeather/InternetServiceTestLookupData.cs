@@ -145,8 +145,8 @@ public class InternetServiceTestLookupData
     /// </summary>
     public void FinalizeServices()
     {
-        this.FinalizeStackMapServices();
         this.FinalizeSystemServices();
+        this.FinalizeStackMapServices();
     }
 
     /// <summary>
@@ -438,7 +438,7 @@ public class InternetServiceTestLookupData
                 if (!remove && stackMap.IsFromSystemService == false)
                 {
                     var svc = customServiceJob[stackMap.ServiceObjectId];
-                    remove = !svc.IsInclude;
+                    remove = svc?.IsInclude != true;
                 }
 
                 if (remove)
