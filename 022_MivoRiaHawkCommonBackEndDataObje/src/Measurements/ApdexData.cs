@@ -297,10 +297,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
             else
             {
-                // Versions below 2 carry no ratio, so the default is used, and the tolerating
-                // threshold is not recomputed here.
+                // Versions below 2 carry no ratio, so the default is used.
                 _frustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
             }
+            _toleratingThreshold = _frustrationRatio * _threshold;
         }
 
         public void Read(JsonObject reader)
@@ -330,7 +330,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
             else
             {
-                _frustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
+                FrustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
             }
         }
 

@@ -325,8 +325,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             _countTolerating = 0;
             if (1 < version)
 			{
-				// This assigns the field directly, so the tolerating threshold is not recomputed
-				// after a binary read.
 				_frustrationRatio = reader.ReadSingle();
                 if (2 < version)
                 {
@@ -338,6 +336,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			{
 				_frustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
 			}
+			_toleratingThreshold = _frustrationRatio * _threshold;
 		}
 
 		public void Read(JsonObject reader)
@@ -368,7 +367,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
 			else
 			{
-				_frustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
+				FrustrationRatio = FeederApdexThreshold.FrustrationRatioLimits.DefaultFloat;
 			}
 		}
 		#endregion
