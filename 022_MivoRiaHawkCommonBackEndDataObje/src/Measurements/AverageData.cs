@@ -329,11 +329,11 @@ public void Aggregate(AverageData data)
     {
     if(0 < _counter)
         {
-        if(data._max > _max)
+        if(0 < data._counter && data._max > _max)
             {
             _max = data._max;
             }
-        if(data._min < _min)
+        if(0 < data._counter && data._min < _min)
             {
             _min = data._min;
             }
