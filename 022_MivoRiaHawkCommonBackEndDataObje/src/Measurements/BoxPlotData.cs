@@ -388,8 +388,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			_percentile95 = RandomizeUtility.RandomDouble(parameters, RandomizePercentile95);
 			_upperQuartile = RandomizeUtility.RandomDouble(parameters, RandomizeUpperQuartile);
 			_total = 0;
-			// Every allowed version is at least 1, so this branch always runs.
-			if (_versionBoxPlot >= 1)
+			// Version 1 records carry no total, so it stays 0 for them.
+			if (_versionBoxPlot >= 2)
 			{
 				_total = RandomizeUtility.RandomDouble(parameters, RandomizeTotal);
 			}

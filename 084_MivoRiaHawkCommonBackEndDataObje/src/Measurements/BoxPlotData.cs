@@ -744,7 +744,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             _percentile95 = RandomizeUtility.RandomDouble(parameters, RandomizePercentile95);
             _upperQuartile = RandomizeUtility.RandomDouble(parameters, RandomizeUpperQuartile);
             _total = 0;
-            if (_versionBoxPlot >= 1)
+            if (_versionBoxPlot >= 2)
             {
                 _total = RandomizeUtility.RandomDouble(parameters, RandomizeTotal);
             }
