@@ -112,9 +112,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <param name="copyFrom">BoxPlotDataElementValue test</param>
         public BoxPlotDataElementValue(BoxPlotDataElementValue copyFrom) : base(copyFrom)
         {
-            // The copy shares the same BoxPlotData instance as the source, so a change made
-            // through one is seen through the other, including through Clone.
-            _value = copyFrom._value;
+            // The copy holds its own BoxPlotData, so a change made through one is not seen
+            // through the other.
+            if (copyFrom._value != null)
+            {
+                _value = new BoxPlotData(copyFrom._value);
+            }
         }
         /// <summary>
         /// GetVersionParameters of this class, which is normally contained in a Collection Class of another type.

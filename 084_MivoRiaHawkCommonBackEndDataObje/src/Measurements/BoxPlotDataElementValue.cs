@@ -65,9 +65,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		public BoxPlotDataElementValue(BoxPlotDataElementValue copyFrom)
 			: base(copyFrom)
 		{
-			// Shares the same BoxPlotData instance rather than copying it, so Clone returns a
-			// value that refers to the same statistics.
-			_value = copyFrom._value;
+			if (null != copyFrom._value)
+			{
+				_value = new BoxPlotData(copyFrom._value);
+			}
 		}
 
 		public static global::System.Collections.Generic.IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, global::System.Collections.Generic.IDictionary<string, RandomizeParameter> parameters)
