@@ -258,7 +258,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         public BaseDataElementValue Value
         {
             get => _value;
-            set => SetValue(value);
+            set => SetValue(value?.Value);
         }
 
         [DataMember]

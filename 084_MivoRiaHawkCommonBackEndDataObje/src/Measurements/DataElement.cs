@@ -127,9 +127,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         public BaseDataElementValue Value
         {
             get { return _value; }
-            // Assigning Value goes through SetValue, which picks the wrapper and type from the
-            // runtime type of the argument.
-            set { SetValue(value); }
+            // Assigning Value goes through SetValue with the wrapped value, which picks the
+            // wrapper and type from its runtime type.
+            set { SetValue(value?.Value); }
         }
 
         /// <summary>
