@@ -448,13 +448,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			GlimpseComplexMeasurement glimpseComplexMeasurement = measurement as GlimpseComplexMeasurement;
 			if (glimpseComplexMeasurement != null)
 			{
+				bool hasOwnValues = 0 < _counter;
 				base.Aggregate(measurement);
 
 				// On the first merge this object's own statistics become the first entry of the
-				// running sums, so they count once in the mean.
+				// running sums, so they count once in the mean when it holds samples.
 				if (_countAggregations == 0)
 				{
-					_countAggregations = 1;
+					_countAggregations = hasOwnValues ? 1u : 0u;
 
 					_geometricMeanTotal = _geometricMean;
 
@@ -499,6 +500,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				_listMeasurements = new List<long>(DefaultMeasurementsSize);
 			}
 			_listMeasurements.Add(amount);
+			_isSortedAlready = false;
 		}
 
 		public override void Clear()
@@ -586,8 +588,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		}
 
 		/// <summary>
-		/// Sorting happens at most once until the flag is cleared; values added afterwards are not
-		/// sorted again.
+		/// Sorting happens at most once until the flag is cleared; adding a value clears it.
 		/// </summary>
 		public void Sort()
 		{

@@ -345,14 +345,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			{
 				// The base merges the counter and total first. The statistics below are summed
 				// only when the other instance is complex.
+				bool hasOwnValues = 0 < _counter;
 				base.Aggregate(measurement);
 
 				//first entry assignment
 				if (_countAggregations == 0)
 				{
 					// On the first merge, this instance's own statistics become the first term of
-					// each running total, so it counts as one aggregation.
-					_countAggregations = 1;
+					// each running total, so it counts as one aggregation when it holds samples.
+					_countAggregations = hasOwnValues ? 1u : 0u;
 					_geometricMeanTotal = _geometricMean;
 					_medianTotal = _median;
 					_standardDeviationTotal = _standardDeviation;
@@ -394,6 +395,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 			// Raw values are appended unsorted, for later median and percentile computation.
 			_listMeasurements.Add(amount);
+			_isSortedAlready = false;
 		}
 
 		/// <summary>
