@@ -1952,7 +1952,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
           if(value > _dataMin)
           {
-            _index = (int)(Math.Ceiling(((value - _dataMin) / _intervalSize)) - 1) + (_allowZeroInterval ? 1 : 0);
+            _index = (int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0);
           }
           else if(_allowZeroInterval && value > 0)
           {
@@ -2086,8 +2086,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
           if(value > _dataMin)
           {
-            // Divides by _intervalSize, so this path needs a positive configured interval size.
-            _index = (int)(Math.Ceiling(((value - _dataMin) / _intervalSize)) - 1) + (_allowZeroInterval ? 1 : 0);
+            // Divides by the step size in use, so this path needs a positive step.
+            _index = (int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0);
           }
           else if(_allowZeroInterval && value > 0)
           {
@@ -2318,7 +2318,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
       // format of the other histogram.
       if(Version > 1)
       {
-        var countType = 0;
+        var countType = other._listIntervalCount?.Length ?? 0;
         if(0 == countType)
           return (false);
 

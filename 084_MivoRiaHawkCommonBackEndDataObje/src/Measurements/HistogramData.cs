@@ -1869,10 +1869,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			{
 				if(value <= _dataMax)
 				{
-					// This divides by _intervalSize rather than IntervalSizeToUse, unlike
-					// AddOptimized.
 					if(value > _dataMin)
-						_index = ((int)(Math.Ceiling((value - _dataMin) / _intervalSize) - 1)) + (_allowZeroInterval ? 1 : 0);
+						_index = ((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0);
 					else if(!_allowZeroInterval || value <= 0)
 						_index = 0;
 					else
@@ -2004,7 +2002,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				if(value <= _dataMax)
 				{
 					if(value > _dataMin)
-						_index = ((int)(Math.Ceiling((value - _dataMin) / _intervalSize) - 1)) + (_allowZeroInterval ? 1 : 0);
+						_index = ((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0);
 					else if(!_allowZeroInterval || value <= 0)
 						_index = 0;
 					else
@@ -2217,9 +2215,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 			if(Version > 1)
 			{
-				int otherCountData = 0;
-				// otherCountData is fixed at zero here, so this check always returns at this
-				// point.
+				int otherCountData = other._listIntervalCount?.Length ?? 0;
 				if(0 == otherCountData)
 					return false;
 
