@@ -869,7 +869,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// <param name="counter"> </param>
 		public void AddOptimized(double value, double counter = 1)
 		{
-			if (!_isLogarithmic)
+			if (!_isLogarithmic && 0 < _intervalSize)
 			{
 				if (value <= _dataMax)
 				{
@@ -899,7 +899,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// <param name="counter"> </param>
 		public void AddOptimizedCounterOnly(double value, double counter = 1)
 		{
-			if (!_isLogarithmic)
+			if (!_isLogarithmic && 0 < _intervalSize)
 			{
 				if (value <= _dataMax)
 				{
@@ -979,9 +979,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				_max = value;
 				_min = value;
 			}
-			// Only value is added to the total, even when counter is greater than 1, so the
-			// average assumes weight 1 per call.
-			_total += value;
+			// The value is added to the total once per unit of counter, so the average is
+			// weighted the same way as the counter.
+			_total += value * counter;
 		}
 
 		private void IncrementCounterOnly(double counter)
@@ -1033,10 +1033,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			bool retValue = countData == data.CountData;
 			if (retValue && 0 < data._counter)
 			{
-				_counter += data._counter;
 				_total += data._total;
-				_max = Math.Max(_max, data._max);
-				_min = Math.Min(_min, data._min);
+				_max = 0 < _counter ? Math.Max(_max, data._max) : data._max;
+				_min = 0 < _counter ? Math.Min(_min, data._min) : data._min;
+				_counter += data._counter;
 				for (int i = 0; i < countData; i++) _listIntervalCount[i] += data._listIntervalCount[i];
 			}
 			return retValue;

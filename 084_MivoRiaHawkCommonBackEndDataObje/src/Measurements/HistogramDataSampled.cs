@@ -1115,7 +1115,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 		public void AddOptimized(double value, double counter = 1.0)
 		{
-			if (!_isLogarithmic)
+			if (!_isLogarithmic && 0 < _intervalSize)
 			{
 				if (value <= _dataMax)
 				{
@@ -1150,7 +1150,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 		public void AddOptimizedCounterOnly(double value, double counter = 1.0)
 		{
-			if (!_isLogarithmic)
+			if (!_isLogarithmic && 0 < _intervalSize)
 			{
 				if (value <= _dataMax)
 				{
@@ -1243,8 +1243,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				_max = value;
 				_min = value;
 			}
-			// Total gains the value once, not value times counter, whatever the weight.
-			_total += value;
+			// Total gains the value once per unit of counter, so it is weighted like the counter.
+			_total += value * counter;
 		}
 
 		private void IncrementCounterOnly(double counter)
@@ -1293,12 +1293,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			bool num = countData == data.CountData;
 			if (num && 0.0 < data._counter)
 			{
-				_counter += data._counter;
 				_total += data._total;
-				_max = Math.Max(_max, data._max);
-				// An empty target still has min 0, so Math.Min keeps 0 rather than the source's
-				// min.
-				_min = Math.Min(_min, data._min);
+				_max = 0.0 < _counter ? Math.Max(_max, data._max) : data._max;
+				_min = 0.0 < _counter ? Math.Min(_min, data._min) : data._min;
+				_counter += data._counter;
 				for (int i = 0; i < countData; i++)
 				{
 					_listIntervalCount[i] += data._listIntervalCount[i];
