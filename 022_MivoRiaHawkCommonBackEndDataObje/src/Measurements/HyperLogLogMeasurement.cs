@@ -465,6 +465,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // range.
             writer.Write((short)_thresholdSize);
 
+            if (_highVolumeCounter == null && _lowVolumeCounter?.Count > MaxThresholdSize)
+            {
+                StartHyperLogLog();
+            }
+
             //If _highVolumeCounter is not null save it otherwise save the _lowVolume counter.
             if (_highVolumeCounter == null)
             {
@@ -637,6 +642,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
             else if (r.TryGetValue(JsonKeyHighVolumeCounter, out jsonObject))
             {
+                _lowVolumeCounter = null;
                 _highVolumeCounter = new HyperLogLog();
                 _highVolumeCounter.Read(jsonObject);
             }

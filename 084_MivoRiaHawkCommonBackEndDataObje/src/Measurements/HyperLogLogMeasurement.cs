@@ -211,6 +211,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // The field order must match Read: threshold, then either a count with its values or
             // -1 with the estimator.
             writer.Write((short)_thresholdSize);
+            if (_highVolumeCounter == null && _lowVolumeCounter?.Count > MaxThresholdSize)
+                StartHyperLogLog();
             if (_highVolumeCounter == null)
             {
                 var counter = _lowVolumeCounter?.Count ?? 0;
@@ -323,6 +325,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
             else if (r.TryGetValue(JsonKeyHighVolumeCounter, out o))
             {
+                _lowVolumeCounter = null;
                 _highVolumeCounter = new HyperLogLog();
                 _highVolumeCounter.Read(o);
             }
