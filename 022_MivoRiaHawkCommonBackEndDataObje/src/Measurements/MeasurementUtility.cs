@@ -325,9 +325,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <returns>new ApdexData</returns>
         public static ApdexData GenerateApdex(IThinMedianMeasurement medianMeasurement, float threshold, float frustrationRatio)
         {
-            // Apdex iterates over Counter, not CounterMedian, so it reads one value per counted
+            // Apdex iterates over CounterMedian, so it reads one value per retained
             // sample.
-            var localIntervals = (int)medianMeasurement.Counter;
+            var localIntervals = medianMeasurement.CounterMedian;
             if (0 == localIntervals)
             {
                 // An empty measurement produces no Apdex data.

@@ -364,9 +364,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <returns>a newly generated Apdex data - or null if no samples exist</returns>
         public static ApdexData GenerateApdex(IThinMedianMeasurement medianMeasurement, float threshold, float frustrationRatio)
         {
-            // This uses Counter, not CounterMedian, so it assumes every counted event has a stored
-            // value at those indexes.
-            int counter = (int)medianMeasurement.Counter;
+            // This uses CounterMedian, so it reads one value per retained sample.
+            int counter = medianMeasurement.CounterMedian;
 
             if (0 == counter)
                 return null;
