@@ -45,7 +45,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <summary>
         /// Gets or sets a value indicating whether is least recent.
         /// </summary>
-        public bool IsLeastRecent { get; set; }
+        public bool IsLeastRecent { get => _isLeastRecent; set => _isLeastRecent = value; }
 
         /// <summary>
         ///     Gets the most recent value described by this measurement

@@ -87,7 +87,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public double? DoubleValue { get { return _doubleValue; } }
 
-        public bool IsLeastRecent { get; set; }
+        public bool IsLeastRecent { get { return _isLeastRecent; } set { _isLeastRecent = value; } }
 
         public String StringValue 
         { 
