@@ -682,9 +682,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
             set
             {
-                // The value passes through long before it is stored, so any fraction is dropped
-                // (3.7 is stored as 3.0).
-                _prediction = (long)value;
+                // The value is stored as given, fraction included (3.7 is stored as 3.7).
+                _prediction = value;
             }
         }
 

@@ -14,9 +14,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		public long Counter { get { return (long)(_prediction ?? 0); } set { _prediction = value; } }
 
 		/// <summary>
-		/// The setter truncates before storing, so 2.7 is kept as 2.
+		/// The setter stores the value as given, so 2.7 is kept as 2.7.
 		/// </summary>
-		public double CounterDouble { get { return _prediction ?? 0; } set { _prediction = (long)value; } }
+		public double CounterDouble { get { return _prediction ?? 0; } set { _prediction = value; } }
 
 		public double? CounterNullable { get { return _prediction; } }
 
