@@ -120,6 +120,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public RatioSampledMeasurement(RatioSampledMeasurement copyFrom) : base(copyFrom)
         {
+            _isPercentage        = copyFrom._isPercentage;
             _versionSampledPct   = copyFrom._versionSampledPct;
             _sampledNumerator    = copyFrom._sampledNumerator;
             _sampledDenominator  = copyFrom._sampledDenominator;
