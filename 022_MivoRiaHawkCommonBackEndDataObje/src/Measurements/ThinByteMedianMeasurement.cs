@@ -47,8 +47,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// </summary>
         private List<byte> _listMeasurements = new List<byte>(128);
         /// <summary>
-        /// The flag is not cleared when samples are added or read, so after new data arrives Sort()
-        /// can skip sorting unless IsSortedAlready is set back to false.
+        /// The flag is cleared when samples are added or read, so Sort() sorts again after new data
+        /// arrives.
         /// </summary>
         private bool _isSortedAlready = false;
 
@@ -251,6 +251,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             _geometricStandardDeviation = 0;
 
             _listMeasurements.Clear();
+            _isSortedAlready = false;
 
             // The count comes straight from the stream and is used as the loop bound without any
             // limit check.
@@ -268,8 +269,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             var mymeasurement = measurement as ThinByteMedianMeasurement;
             if (mymeasurement != null)
             {
-                // The samples are appended unsorted, but the sort flag is not cleared.
+                // The samples are appended unsorted, so the sort flag is cleared.
                 _listMeasurements.AddRange(mymeasurement._listMeasurements);
+                _isSortedAlready = false;
                 // Increment the counter
                 base.Aggregate(measurement);
                 return;
@@ -285,10 +287,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
                 for (int i = 0; i < count; i++)
                 {
-                    // The cast to byte wraps and truncates float values, unlike Aggregate(long),
-                    // which goes through ConvertTimingToByte.
-                    _listMeasurements.Add((byte) measurementList[i]);
+                    // Float values are truncated and go through ConvertTimingToByte, like
+                    // Aggregate(long).
+                    _listMeasurements.Add(Measurement.ConvertTimingToByte((long) measurementList[i]));
                 }
+                _isSortedAlready = false;
 
                 // Increment the counter
                 base.Aggregate(measurement);
@@ -329,6 +332,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             base.Aggregate(amountByte);
 
             _listMeasurements.Add(amountByte);
+            _isSortedAlready = false;
         }
 
         /// <summary>Clears the measurement back to its default state.</summary>
@@ -427,8 +431,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <summary>Sort.</summary>
         public void Sort()
         {
-            // Relies on the flag, which is not cleared when samples are added, so a stale true
-            // value leaves the list unsorted.
+            // Relies on the flag, which is cleared when samples are added or read.
             if (!_isSortedAlready)
             {
                 _listMeasurements.Sort();

@@ -268,9 +268,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             //     _standardDeviation
 
             _listMeasurements.Clear();
+            _isSortedAlready = false;
 
-            // The sorted flag is left as it was, so a caller that had sorted before this read must
-            // sort again before using GetValue by rank.
             eCount = reader.ReadInt32();
             for (Int32 i = 0; i < eCount; i++)
             {
@@ -288,6 +287,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 // Samples and base totals are merged together so that CounterMedian and the base
                 // counter stay equal after the merge.
                 _listMeasurements.AddRange(byteMeasurement._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else
@@ -298,8 +298,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                     List<float> listMeasurements = floatMeasurement.ListMeasurements;
 
                     Int32 eCount = listMeasurements == null ? 0 : listMeasurements.Count;
-                    // Each float is cast to byte, which drops the fraction, e.g. 12.7 becomes 12.
-                    for (Int32 i = 0; i < eCount; i++) _listMeasurements.Add((byte)listMeasurements[i]);
+                    // Each float drops the fraction and goes through ConvertTimingToByte, like
+                    // Aggregate(Int64), e.g. 12.7 becomes 12.
+                    for (Int32 i = 0; i < eCount; i++) _listMeasurements.Add(Measurement.ConvertTimingToByte((long)listMeasurements[i]));
+                    _isSortedAlready = false;
 
                     base.Aggregate(measurement);
                 }
@@ -331,9 +333,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // list, so the average and the median are taken over the same values.
             var byteAmount = Measurement.ConvertTimingToByte(amount);
             base.Aggregate(byteAmount);
-            // Adding a sample does not clear _isSortedAlready, so after this call Sort() may
-            // return without re-sorting.
             this._listMeasurements.Add(byteAmount);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
@@ -424,7 +425,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void Sort()
         {
-            // Sorting happens once per clear. Later sorts are skipped until Clear resets the flag.
+            // Sorting happens once until new samples or Clear reset the flag.
             if (false == _isSortedAlready)
             {
                 _listMeasurements.Sort();
