@@ -343,6 +343,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			// Replaces any existing values instead of appending, so reading into a used instance
 			// gives exactly the stored list.
 			_listMeasurements.Clear();
+			_isSortedAlready = false;
 
 			int valueCount = reader.ReadInt32();
 
@@ -439,6 +440,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			if (null != doubleMeasurement)
 			{
 				_listMeasurements.AddRange(doubleMeasurement._listMeasurements);
+				_isSortedAlready = false;
 				// Aggregates the list and the base totals from the same source, which keeps
 				// CounterMedian equal to the base counter.
 				base.Aggregate(measurement);
@@ -458,6 +460,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 					{
 						_listMeasurements.Add(floatList[index]);
 					}
+					_isSortedAlready = false;
 					// Base aggregation runs after the list is extended, so the counter and the
 					// list count grow together.
 					base.Aggregate(measurement);
@@ -499,6 +502,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			// Every single value goes both into the base totals and into the list; bypassing this
 			// method lets the median and the percentiles drift from the average.
 			_listMeasurements.Add((double)amount);
+			_isSortedAlready = false;
 		}
 
 		/// <summary>
@@ -627,8 +631,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// </summary>
 		public void Sort()
 		{
-			// Sorts only once per flag; anything that appends values afterward does not reset the
-			// flag, so a later Sort call will not sort again unless the flag is cleared.
+			// Sorts only once per flag; Aggregate, Clear and reading a record reset the flag, so
+			// values added through them are sorted by the next Sort call.
 			if (!_isSortedAlready)
 			{
 				_listMeasurements.Sort();

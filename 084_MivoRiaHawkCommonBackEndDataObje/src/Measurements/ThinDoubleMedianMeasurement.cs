@@ -288,9 +288,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             //     _standardDeviation
 
             _listMeasurements.Clear();
+            _isSortedAlready = false;
 
-            // The sorted flag is left as it was, so a caller that had sorted before this read must
-            // sort again before using GetValue by rank.
             eCount = reader.ReadInt32();
             for (Int32 i = 0; i < eCount; i++)
             {
@@ -377,6 +376,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 // Samples and base totals are merged together so that CounterMedian and the base
                 // counter stay equal after the merge.
                 _listMeasurements.AddRange(doubleMeasurement._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else
@@ -388,6 +388,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
                     Int32 eCount = listMeasurements == null ? 0 : listMeasurements.Count;
                     for (Int32 i = 0; i < eCount; i++) _listMeasurements.Add(listMeasurements[i]);
+                    _isSortedAlready = false;
 
                     base.Aggregate(measurement);
                 }
@@ -413,10 +414,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public override void Aggregate(Double amount)
         {
-            // Adding a sample does not clear _isSortedAlready, so after this call Sort() may
-            // return without re-sorting.
             base.Aggregate(amount);
             this._listMeasurements.Add(amount);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
@@ -505,7 +505,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void Sort()
         {
-            // Sorting happens once per clear. Later sorts are skipped until Clear resets the flag.
+            // Sorting happens once until new samples or Clear reset the flag.
             if (false == _isSortedAlready)
             {
                 _listMeasurements.Sort();
