@@ -242,6 +242,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // zero after a read.
             _geometricStandardDeviation = 0;
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int remaining = reader.ReadInt32();
             for (int index = 0; index < remaining; ++index)
             {
@@ -314,6 +315,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             if (measurement is ThinFloatMedianMeasurement otherMeasurement)
             {
                 _listMeasurements.AddRange(otherMeasurement._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else if (measurement is IAverageMeasurement otherAverageMeasurement)
@@ -342,6 +344,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // The cast to float can lose precision for large doubles. The base totals keep the
             // full double.
             _listMeasurements.Add((float)amount);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
@@ -417,7 +420,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         public void Sort()
         {
             // The flag lets repeated percentile or median calls avoid re-sorting. Anything that
-            // adds samples without Clear leaves it set, so Sort may then skip.
+            // adds samples without Clear or Aggregate leaves it set, so Sort may then skip.
             if (!_isSortedAlready)
             {
                 _listMeasurements.Sort();

@@ -241,6 +241,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Update(true) runs.
             _geometricStandardDeviation = 0;
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int countMeasurements = reader.ReadInt32();
             for (int ix = 0; ix < countMeasurements; ix++)
             {
@@ -310,9 +311,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             ThinFloatMedianMeasurement thinFloatMedianMeasurement = measurement as ThinFloatMedianMeasurement;
             if (null != thinFloatMedianMeasurement)
             {
-                // Unlike the double variant, this does not clear _isSortedAlready, so a cached
-                // sorted state can persist after merging unsorted values.
                 _listMeasurements.AddRange(thinFloatMedianMeasurement._listMeasurements);
+                _isSortedAlready = false;
 
                 base.Aggregate(measurement);
             }
@@ -345,6 +345,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Values are narrowed to float, so large or very precise doubles are rounded in the
             // list while the base keeps the double value.
             _listMeasurements.Add((float)amount);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
