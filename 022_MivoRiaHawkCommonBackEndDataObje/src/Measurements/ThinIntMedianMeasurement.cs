@@ -223,6 +223,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // zero.
             _geometricStandardDeviation = 0;
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             // The sample count is read as Int32 and drives the loop directly. A zero or negative
             // count gives an empty list.
             int remaining = reader.ReadInt32();
@@ -237,6 +238,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             if (measurement is ThinIntMedianMeasurement otherMeasurement)
             {
                 _listMeasurements.AddRange(otherMeasurement._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else if (measurement is ThinFloatMedianMeasurement otherFloatMeasurement)
@@ -249,6 +251,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 {
                     _listMeasurements.Add((int)otherMeasurements![index]);
                 }
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else if (measurement is IAverageMeasurement otherAverageMeasurement)
@@ -275,6 +278,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             int amountInt = Measurement.ConvertTimingToInt(amount);
             base.Aggregate((long)amountInt);
             _listMeasurements.Add(amountInt);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
@@ -345,8 +349,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void Sort()
         {
-            // If samples are added after a Sort without calling Clear, the flag stays true and
-            // this call will not re-sort.
+            // Adding samples through Aggregate resets the flag, so this call re-sorts after new
+            // samples arrive.
             if (!_isSortedAlready)
             {
                 _listMeasurements.Sort();

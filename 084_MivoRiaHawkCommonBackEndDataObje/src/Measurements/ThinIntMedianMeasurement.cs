@@ -242,6 +242,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Clearing first means reading into an existing instance replaces its samples instead
             // of appending to them.
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int count = reader.ReadInt32();
             for (int i = 0; i < count; ++i)
             {
@@ -254,9 +255,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             ThinIntMedianMeasurement other = measurement as ThinIntMedianMeasurement;
             if (other != null)
             {
-                // Samples are appended unsorted, so after any aggregate the sorted flag and the
-                // stored median and deviations can be stale until Sort and Update run again.
+                // Samples are appended unsorted, so the sorted flag is cleared; the stored median
+                // and deviations can be stale until Sort and Update run again.
                 _listMeasurements.AddRange(other._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else
@@ -268,6 +270,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                     // Float samples are truncated toward zero by the cast, so 2.9 becomes 2 and
                     // -2.9 becomes -2.
                     for (int item = aboveone?.Count ?? 0, i = 0; i < item; ++i) _listMeasurements.Add((int)aboveone![i]);
+                    _isSortedAlready = false;
                     base.Aggregate(measurement);
                 }
                 else
@@ -299,6 +302,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             base.Aggregate(newValue);
 
             _listMeasurements.Add(newValue);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
