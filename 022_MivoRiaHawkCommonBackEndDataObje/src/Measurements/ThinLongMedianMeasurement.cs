@@ -32,8 +32,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         private List<long> _listMeasurements = new List<long>(128);
 
         /// <summary>
-        /// Set by Sort and reset only by Clear; appending samples through Aggregate or
-        /// ReadNoEndOfRecord leaves it true, so Sort may then skip a needed sort.
+        /// Set by Sort and reset by Clear, Aggregate and ReadNoEndOfRecord.
         /// </summary>
         private bool _isSortedAlready = false;
 
@@ -183,6 +182,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Clears the list before filling it, so reading into a used instance replaces its
             // samples instead of appending.
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int size = reader.ReadInt32();
             for (int i = 0; i < size; i++)
             {
@@ -203,6 +203,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 // Samples are added before base.Aggregate so both the list and the counters
                 // include the other measurement.
                 _listMeasurements.AddRange(that._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else if (measurement is ThinFloatMedianMeasurement)
@@ -216,6 +217,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                     // 2.9 becomes 2 and -2.9 becomes -2.
                     _listMeasurements.Add((long)thatList[i]);
                 }
+                _isSortedAlready = false;
 
                 base.Aggregate(measurement);
             }
@@ -245,6 +247,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
             base.Aggregate(amount);
             _listMeasurements.Add(amount);
+            _isSortedAlready = false;
         }
 
         /// <inheritdoc />
@@ -339,7 +342,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <inheritdoc />
         public void Sort()
         {
-            // Sorts only once until Clear. The percentile, median and histogram helpers presumably
+            // Sorts only once until the flag is reset. The percentile, median and histogram helpers presumably
             // depend on this.
             if (!_isSortedAlready)
             {

@@ -216,6 +216,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
             // overwrite now with correct values
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int count = reader.ReadInt32();
             for (int i = 0; i < count; ++i)
             {
@@ -229,9 +230,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             ThinLongMedianMeasurement other = measurement as ThinLongMedianMeasurement;
             if (other != null)
             {
-                // Appended samples leave the list unsorted and the stored median and deviations
-                // stale until Sort and Update run again.
+                // Appended samples leave the list unsorted, so the sorted flag is cleared; the
+                // stored median and deviations stay stale until Sort and Update run again.
                 _listMeasurements.AddRange(other._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else
@@ -246,6 +248,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                         var temp = (long)aboveone![i];
                         _listMeasurements.Add(temp);
                     }
+                    _isSortedAlready = false;
                     base.Aggregate(measurement);
                 }
                 else
@@ -277,6 +280,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             base.Aggregate(amount);
 
             _listMeasurements.Add(amount);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
