@@ -195,6 +195,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Clears the list before filling it, so reading into a used instance replaces its
             // samples instead of appending.
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int size = reader.ReadInt32();
             for (int i = 0; i < size; i++)
             {
@@ -215,6 +216,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 // Samples are added before base.Aggregate so both the list and the counters
                 // include the other measurement.
                 _listMeasurements.AddRange(that._listMeasurements);
+                _isSortedAlready = false;
                 base.Aggregate(measurement);
             }
             else if (measurement is ThinFloatMedianMeasurement)
@@ -224,11 +226,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 int thatCount = (thatList == null) ? 0 : thatList.Count;
                 for (int i = 0; i < thatCount; ++i)
                 {
-                    // A direct float-to-ushort cast does not pass through ConvertTimingToUShort,
-                    // so the result may differ from what Aggregate(long) would store for the same
-                    // value.
-                    _listMeasurements.Add((ushort)thatList[i]);
+                    // Float values are truncated and go through ConvertTimingToUShort, like
+                    // Aggregate(long).
+                    _listMeasurements.Add(ConvertTimingToUShort((long)thatList[i]));
                 }
+
+                _isSortedAlready = false;
 
                 base.Aggregate(measurement);
             }
@@ -259,6 +262,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             ushort converted = ConvertTimingToUShort(amount);
             base.Aggregate(converted);
             _listMeasurements.Add(converted);
+            _isSortedAlready = false;
         }
 
         /// <inheritdoc />
@@ -353,7 +357,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <inheritdoc />
         public void Sort()
         {
-            // Sorts only once until Clear. Samples appended after sorting leave the flag set.
+            // Sorts only once until samples are added, read or cleared, which reset the flag.
             if (!_isSortedAlready)
             {
                 _listMeasurements.Sort();

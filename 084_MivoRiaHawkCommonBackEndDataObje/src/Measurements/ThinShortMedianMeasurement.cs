@@ -217,6 +217,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // Cleared first so the list holds only the samples from this record, not ones left
             // from earlier use.
             _listMeasurements.Clear();
+            _isSortedAlready = false;
 
             Int32 countOfMeasurements = reader.ReadInt32();
             for (Int32 indexMeasurement = 0; indexMeasurement < countOfMeasurements; indexMeasurement++)
@@ -235,6 +236,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 // Samples are appended first, then the base merges counters, totals and extremes,
                 // so both sides grow together.
                 _listMeasurements.AddRange(thinShortMedianMeasurement._listMeasurements);
+                _isSortedAlready = false;
 
                 base.Aggregate(measurement);
             }
@@ -245,7 +247,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 int countOfMeasurements = listMeasurements?.Count ?? 0;
 
                 for (int indexMeasurement = 0; indexMeasurement < countOfMeasurements; ++indexMeasurement)
-                    _listMeasurements.Add((ushort)listMeasurements[indexMeasurement]);
+                    _listMeasurements.Add(ConvertTimingToUShort((Int64)listMeasurements[indexMeasurement]));
+                _isSortedAlready = false;
 
                 base.Aggregate(measurement);
             }
@@ -282,6 +285,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             base.Aggregate((Int64)newMeasurement);
 
             _listMeasurements.Add(newMeasurement);
+            _isSortedAlready = false;
         }
 
         public override void Clear()
@@ -363,8 +367,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void Sort()
         {
-            // The flag lets repeated percentile or histogram calls skip re-sorting. Only Clear
-            // resets it to false.
+            // The flag lets repeated percentile or histogram calls skip re-sorting. Clear, reads
+            // and added samples reset it to false.
             if (false == _isSortedAlready)
             {
                 _listMeasurements.Sort();
