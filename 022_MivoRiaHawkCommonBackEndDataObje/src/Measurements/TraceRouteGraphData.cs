@@ -1145,13 +1145,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
       private void CheckDimensionType( AvailableLightCustomReportNonDateKey dimensionType )
       {
          // Sets _hasAddressType for the IP and internet-service dimensions. This does not include
-         // ASN, because includeAsn defaults to false. The else branch compares the enum value with
-         // ExpectedHopsPerTraceRoute (15).
+         // ASN, because includeAsn defaults to false. The else branch sets _hasAsnType for the
+         // responder ASN dimension.
          if ( IsDimensionTypeAddressBased( dimensionType ) )
          {
             _hasAddressType = true;
          }
-         else if ( ExpectedHopsPerTraceRoute == ( int ) dimensionType )
+         else if ( AvailableLightCustomReportNonDateKey.SyntheticMonitorResponderASN == dimensionType )
          {
             _hasAsnType = true;
          }
