@@ -208,6 +208,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             _cityId = copyFrom._cityId;
             _countryId = copyFrom._countryId;
             _hostName = copyFrom._hostName;
+            _hostNameHashDJB2 = copyFrom._hostNameHashDJB2;
             if (copyFrom.SetInternetServiceDetailsIds != null)
             {
                 SetInternetServiceDetailsIds = new HashSet<int>(copyFrom.SetInternetServiceDetailsIds);
@@ -397,7 +398,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // compared first, which cheaply rejects most mismatches.
             bool equal = base.Equals(other) && _asn.Equals(other._asn) && _cityId.Equals(other._cityId) && _countryId.Equals(other._countryId) &&
                 ObjectUtility.Equals(_address.HasValue ? _address.Value.GetAddressBytes() : null, other._address.HasValue ? other._address.Value.GetAddressBytes() : null) &&
-                (string.Equals(_hostName, other._hostName) || _hostNameHashDJB2.Equals(other._hostNameHashDJB2)) && CountInternetServiceDetailsIds.Equals(other.CountInternetServiceDetailsIds);
+                (string.Equals(_hostName, other._hostName) || (_hostNameHashDJB2.HasValue && _hostNameHashDJB2.Equals(other._hostNameHashDJB2))) && CountInternetServiceDetailsIds.Equals(other.CountInternetServiceDetailsIds);
             // The element-wise comparison runs only when there are ids. Two empty or null sets are
             // already equal through the count check.
             if (equal && CountInternetServiceDetailsIds > 0)

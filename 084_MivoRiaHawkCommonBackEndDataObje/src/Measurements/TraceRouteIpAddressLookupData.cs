@@ -423,7 +423,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                          && _countryId.Equals(other._countryId)
                          && ObjectUtility.Equals(_address?.GetAddressBytes(), other._address?.GetAddressBytes())
                          && (string.Equals(_hostName, other._hostName)
-                         || _hostNameHashDJB2.Equals(other._hostNameHashDJB2))
+                         || (_hostNameHashDJB2.HasValue && _hostNameHashDJB2.Equals(other._hostNameHashDJB2)))
                          && CountInternetServiceDetailsIds.Equals(other.CountInternetServiceDetailsIds);
             
             // Only when the counts agree and are non-zero are the members compared, which avoids
