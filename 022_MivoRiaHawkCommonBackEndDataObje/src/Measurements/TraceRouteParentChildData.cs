@@ -801,9 +801,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 hashKey = keyValuePair.Key;
                 if (!_dictionaryParentChildDatum.TryGetValue(hashKey, out parentChildDatum))
                 {
-                    // For a path not seen here before, the incoming datum object itself is stored,
-                    // not a copy, so it stays the same instance as in data.
-                    _dictionaryParentChildDatum[hashKey] = keyValuePair.Value;
+                    // For a path not seen here before, a copy of the incoming datum is stored, so
+                    // it does not share an instance with data.
+                    _dictionaryParentChildDatum[hashKey] = new TraceRouteParentChildDatum(keyValuePair.Value);
                 }
                 else
                 {

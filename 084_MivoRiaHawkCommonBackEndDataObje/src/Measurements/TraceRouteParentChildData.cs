@@ -718,10 +718,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             foreach (KeyValuePair<int, TraceRouteParentChildDatum> kvp in data._dictionaryParentChildDatum)
             {
                 indexPath= kvp.Key;
-                // Paths missing here take the incoming datum object itself, not a copy. Paths
-                // already present are summed into the existing datum.
+                // Paths missing here take a copy of the incoming datum. Paths already present are
+                // summed into the existing datum.
                 if (!_dictionaryParentChildDatum.TryGetValue(indexPath, out file))
-                    _dictionaryParentChildDatum[indexPath]= kvp.Value;
+                    _dictionaryParentChildDatum[indexPath]= new TraceRouteParentChildDatum(kvp.Value);
                 else
                     file.Aggregate(kvp.Value);
             }
