@@ -253,10 +253,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			            && _versionUniqueString.Equals(other._versionUniqueString)
 			            && _hashSet.Count.Equals(other._hashSet.Count);
 			// The key sets are compared only when Counter is positive; otherwise equal counts are
-			// enough. SequenceEqual depends on the enumeration order.
+			// enough. SetEquals does not depend on the enumeration order.
 			if (equal && 0 < Counter)
 			{
-				equal = _hashSet.SequenceEqual(other._hashSet);
+				equal = _hashSet.SetEquals(other._hashSet);
 			}
 			return equal;
 		}

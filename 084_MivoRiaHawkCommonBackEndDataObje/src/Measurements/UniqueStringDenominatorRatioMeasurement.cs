@@ -339,11 +339,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             bool eq = base.Equals((Measurement)other) && _versionUniqueString.Equals(other._versionUniqueString)
                 && _hashSet.Count.Equals(other._hashSet.Count);
             // Element order is only checked when Counter is positive, so two measurements with
-            // equal counts but no events compare equal whatever strings they hold. SequenceEqual
-            // depends on enumeration order, so equal sets built in different insertion orders can
-            // compare unequal.
+            // equal counts but no events compare equal whatever strings they hold. SetEquals does
+            // not depend on enumeration order.
             if (eq && 0 < this.Counter)
-                eq &= _hashSet.SequenceEqual(other._hashSet);
+                eq &= _hashSet.SetEquals(other._hashSet);
             return eq;
             }
 
