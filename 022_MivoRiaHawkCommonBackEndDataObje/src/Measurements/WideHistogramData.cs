@@ -1150,10 +1150,14 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         _min = CreateWideDataDouble();
         _min.Read(reader);
         _intervals = reader.ReadUInt16();
-        // Logarithmic records carry no interval size, so the field keeps whatever value it had.
+        // Logarithmic records carry no interval size, so the field is set to 0.
         if (!_isLogarithmic)
         {
             _intervalSize = reader.ReadInt32();
+        }
+        else
+        {
+            _intervalSize = 0;
         }
         // Rebuilds the bounds from the settings just read before the counts are read into them.
         Initialize();
@@ -1379,8 +1383,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             return;
         }
         int num2 = _listIntervalCount.Length;
-        // Average always reads column 0, whatever wideIndex is.
-        double average = Average;
+        // The average is taken from column wideIndex.
+        double average = _total[wideIndex] / num;
         double num3 = 0.0;
         // With a single interval every value shares one bound, so the deviation is set to 0.
         if (1 < num2)
@@ -1420,7 +1424,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         {
             int num2 = _listIntervalCount.Length;
             long num3 = 0L;
-            double num4 = Average;
+            double num4 = _total[wideIndex] / num;
             double num5 = 0.0;
             double num11 = 0.0;
             if (1 < num2)
@@ -1434,10 +1438,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                         num5 += (double)num6 * Math.Pow(num7 - num4, 2.0);
                         if (0.0 < num7)
                         {
-                            // The log of each bound is added once per interval, yet the divisor
-                            // counts every value. With counts above 1 the mean is lower than a
-                            // count-weighted geometric mean.
-                            num11 += Math.Log(num7);
+                            // The log of each bound is weighted by its interval's count, matching
+                            // the divisor, which counts every value.
+                            num11 += (double)num6 * Math.Log(num7);
                             num3 += num6;
                         }
                     }
@@ -1471,7 +1474,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             else
             {
                 // With one interval the arithmetic mean is reported as the geometric mean.
-                _geometricMean = Average;
+                _geometricMean = _total[wideIndex] / num;
                 _standardDeviation = 0.0;
             }
             return;
@@ -1508,7 +1511,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                         num6 = _listIntervalMax[i];
                         if (0.0 < num6)
                         {
-                            num5 += Math.Log(num6);
+                            num5 += (double)num4 * Math.Log(num6);
                             num3 += num4;
                         }
                     }
@@ -1538,7 +1541,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             }
             else
             {
-                _geometricMean = Average;
+                _geometricMean = _total[wideIndex] / num;
             }
         }
         else
@@ -1549,7 +1552,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
     public HistogramData GenerateHistogram(byte wideIndex)
     {
-        return GenerateHistogram(_intervals, _isLogarithmic, _intervalSize, _dataMax, _dataMin, _allowExtraIntervalBeyondMax, _allowZeroInterval, useIntervalsForPercentiles: false, wideIndex);
+        return GenerateHistogram(_intervals, _isLogarithmic, _intervalSize, _dataMax, _dataMin, _allowZeroInterval, _allowExtraIntervalBeyondMax, useIntervalsForPercentiles: false, wideIndex);
     }
 
     public HistogramData GenerateHistogram(int intervals, bool isLogarithmic, int intervalSize, double? dataMax, double? dataMin, bool useMinOfZero, bool allowExtraIntervalBeyondMax, bool useIntervalsForPercentiles, bool isStutteredLogarithmic = false, byte stutteredHistogramBase10Multiple = 1)
@@ -1863,9 +1866,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
     public void AddOptimized(double value, byte wideIndex, long counter = 1L)
     {
-        // Logarithmic bounds are not evenly spaced, so the linear search is used instead of the
-        // direct index.
-        if (_isLogarithmic)
+        // Logarithmic bounds are not evenly spaced, and without a fixed interval size the step is
+        // not stored, so the linear search is used instead of the direct index.
+        if (_isLogarithmic || _intervalSize <= 0)
         {
             Add(value, wideIndex, counter);
             return;
@@ -2001,12 +2004,11 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         }
         if (_allowExtraIntervalBeyondMax && index == num2)
         {
-            // This adds only countRemaining to the overflow slot, so the current value's own
-            // counter is not recorded there.
+            // The current value's own counter and countRemaining both go to the overflow slot.
             counter += countRemaining;
             _index = index;
-            _counter[wideIndex] += countRemaining;
-            _listIntervalCount[_index][wideIndex] += countRemaining;
+            _counter[wideIndex] += counter;
+            _listIntervalCount[_index][wideIndex] += counter;
             result = false;
         }
         return result;
@@ -2038,9 +2040,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             _max[wideIndex] = value;
             _min[wideIndex] = value;
         }
-        // The total grows by value once, whatever counter is, so a call with counter 5 adds value
-        // to the total only once.
-        _total[wideIndex] += value;
+        // The total grows by value once per counted occurrence, so a call with counter 5 adds
+        // value five times.
+        _total[wideIndex] += value * counter;
     }
 
     /// <summary>
@@ -2096,6 +2098,11 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         {
             _listIntervalCount = new WideData[num2];
             _listIntervalMax = new double[num2];
+            _width = data._width;
+            _counter = CreateWideData();
+            _total = CreateWideDataDouble();
+            _max = new WideDataDouble(data._max);
+            _min = new WideDataDouble(data._min);
             // When this histogram is empty, the other's WideData objects are shared, not copied,
             // so later adds change both.
             Array.Copy(data._listIntervalCount, _listIntervalCount, num2);
@@ -2177,6 +2184,14 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             for (int i = 0; i < num; i++)
             {
                 _listIntervalCount[i].Add(data._listIntervalCount[i]);
+            }
+            for (int j = 0; j < _width; j++)
+            {
+                if (_counter[j] <= 0)
+                {
+                    _max[j] = data._max[j];
+                    _min[j] = data._min[j];
+                }
             }
             _counter.Add(data._counter);
             _total.Add(data._total);
