@@ -1479,8 +1479,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			if (counterMax > 0)
 			{
 				int intLength = _listIntervalCount.Length;
-				// The mean comes from wide index 0 through Average, whatever wideIndex is.
-				double mean = Average;
+				// The mean comes from the given wide index.
+				double mean = _total[wideIndex] / counterMax;
 				double temp = 0;
 
 				if (intLength > 1)
@@ -1533,8 +1533,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			if (counterMax > 0)
 			{
 				int intLength = _listIntervalCount.Length, i;
-				// The mean comes from wide index 0 through Average, whatever wideIndex is.
-				double sumOfWeights = 0.0, mean = Average;
+				// The mean comes from the given wide index.
+				double sumOfWeights = 0.0, mean = _total[wideIndex] / counterMax;
 				double mivoRiaCount, temp = 0, maxValue;
 				double sumLogX = 0;
 				double logMean;
@@ -1553,9 +1553,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 							// therefore excluded from the geometric statistics.
 							if (maxValue > 0)
 							{
-								// Each bin adds Log(max) once, while its count is added to the
-								// weights.
-								sumLogX += Math.Log(maxValue);
+								// Each bin adds Log(max) weighted by its count, and its count is
+								// added to the weights.
+								sumLogX += mivoRiaCount * Math.Log(maxValue);
 								sumOfWeights += mivoRiaCount;
 							}
 						}
@@ -1596,7 +1596,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				else
 				{
 					// With a single bin the arithmetic mean stands in for the geometric mean.
-					_geometricMean = Average;
+					_geometricMean = _total[wideIndex] / counterMax;
 					_standardDeviation = 0.0;
 				}
 			}
@@ -1646,7 +1646,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 							maxValue = _listIntervalMax[i];
 							if (maxValue > 0)
 							{
-								sumLogX += Math.Log(maxValue);
+								sumLogX += mivoRiaCount * Math.Log(maxValue);
 								sumOfWeights += mivoRiaCount;
 							}
 						}
@@ -1678,7 +1678,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				}
 				else
 				{
-					_geometricMean = Average;
+					_geometricMean = _total[wideIndex] / counterMax;
 				}
 			}
 			else
@@ -1695,7 +1695,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// <returns></returns>
 		public HistogramData GenerateHistogram(byte wideIndex)
 		{
-			return GenerateHistogram( _intervals, _isLogarithmic, _intervalSize, _dataMax, _dataMin, _allowExtraIntervalBeyondMax, _allowZeroInterval, false, wideIndex );
+			return GenerateHistogram( _intervals, _isLogarithmic, _intervalSize, _dataMax, _dataMin, _allowZeroInterval, _allowExtraIntervalBeyondMax, false, wideIndex );
 		}
 
 		/// <summary>
@@ -2387,8 +2387,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			{
 				counter += countRemaining;
 				_index = index;
-				_counter[wideIndex] += countRemaining;
-				_listIntervalCount[_index][wideIndex] += countRemaining;
+				_counter[wideIndex] += counter;
+				_listIntervalCount[_index][wideIndex] += counter;
 				retVal = false;
 			}
 
@@ -2427,8 +2427,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				_max[wideIndex] = value;
 				_min[wideIndex] = value;
 			}
-			// Total grows by the value once per call, not by value times counter.
-			_total[wideIndex] += value;
+			// Total grows by value times counter.
+			_total[wideIndex] += value * counter;
 		}
 
 		/// <summary>

@@ -696,7 +696,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
       {
         int countData = _listIntervalCount.Length;
 
-        double average = Average;
+        double average = _total[wideIndex] / count;
         double total = 0;
 
         if (1 < countData)
@@ -746,7 +746,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         double counter;
         double counterTotal = 0;
-        double average = Average;
+        double average = _total[wideIndex] / count;
         double variance = 0;
         double value;
         double valueTotal = 0;
@@ -762,7 +762,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
               variance += counter * Math.Pow(value - average, 2);
               if (0 < value)
               {
-                valueTotal += Math.Log(value);
+                valueTotal += counter * Math.Log(value);
                 counterTotal += counter;
               }
             }
@@ -796,7 +796,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         }
         else
         {
-          _geometricMean = Average;
+          _geometricMean = _total[wideIndex] / count;
           _standardDeviation = 0;
         }
       }
@@ -840,7 +840,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
               value = _listIntervalMax[index];
               if (0 < value)
               {
-                valueTotal += Math.Log(value);
+                valueTotal += counter * Math.Log(value);
                 counterTotal += counter;
               }
             }
@@ -871,7 +871,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         }
         else
         {
-          _geometricMean = Average;
+          _geometricMean = _total[wideIndex] / count;
         }
       }
       else
@@ -883,7 +883,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
     public HistogramData GenerateHistogram(byte wideIndex)
     {
       return GenerateHistogram(_intervals, _isLogarithmic, _intervalSize,
-                               _dataMax, _dataMin, this._allowExtraIntervalBeyondMax, this._allowZeroInterval, false, wideIndex);
+                               _dataMax, _dataMin, this._allowZeroInterval, this._allowExtraIntervalBeyondMax, false, wideIndex);
     }
 
     public HistogramData GenerateHistogram(int intervals, bool isLogarithmic,
@@ -1370,8 +1370,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         counter += countRemaining;
 
         _index = index;
-        _counter[wideIndex] += countRemaining;
-        _listIntervalCount[_index][wideIndex] += countRemaining;
+        _counter[wideIndex] += counter;
+        _listIntervalCount[_index][wideIndex] += counter;
         status = false;
       }
       return status;
@@ -1400,7 +1400,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         _max[wideIndex] = value;
         _min[wideIndex] = value;
       }
-      _total[wideIndex] += value;
+      _total[wideIndex] += value * counter;
     }
 
     /// <summary>
