@@ -156,6 +156,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                         _listParts.Add(chunk);
                         _listParts.Add(delim);
                     }
+                    else if ((chunk.Length > 1) && chunk[chunk.Length - 1].Equals('"'))
+                    {
+                        // Quoted value opened and closed in one chunk: only the quotes are dropped.
+                        if (chunk.Length > 2)
+                        {
+                            _listParts.Add(chunk.Substring(1, chunk.Length - 2));
+                        }
+                        _listParts.Add(delim);
+                    }
                     else // First quote char
                     {
                         quote = true;

@@ -150,6 +150,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
             _listParts.Add(c);
             _listParts.Add(delimiter);
           }
+          else if (c.Length > 1 && c[c.Length - 1].Equals('\"'))
+          {
+            // A quoted value opened and closed in one token: only the quotes are dropped.
+            if (c.Length > 2)
+              _listParts.Add(c.Substring(1, c.Length - 2));
+            _listParts.Add(delimiter);
+          }
           else
           {
             // A token opening with a quote absorbs following tokens and delimiters until one ends
