@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Net;
 using System.Text;
 
@@ -293,7 +294,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
             // HTTP/1.1 requires time headers in RFC1123 format.
             // http://www.w3.org/Protocols/rfc2616/rfc2616-sec14.html#sec14.18
             // Note that DateTime.TryParse tries out all known formats by default.
-            return DateTime.TryParse(time, out result);
+            return DateTime.TryParse(time, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Net;
@@ -339,9 +340,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
         public static bool ParseTimeValuedHeader(string time, out DateTime result)
         {
             result = DateTime.MinValue;
-            // DateTime.TryParse uses the current culture and loose formats, so the result can vary
-            // by machine locale. Empty or null input returns false with MinValue.
-            return !string.IsNullOrEmpty(time) && DateTime.TryParse(time, out result);
+            // DateTime.TryParse uses the invariant culture and loose formats, so the result does not
+            // vary by machine locale. Empty or null input returns false with MinValue.
+            return !string.IsNullOrEmpty(time) && DateTime.TryParse(time, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
         }
 
         /// <summary>
