@@ -2,6 +2,7 @@ using System; // For DateTime
 using System.Collections.Generic; // For List
 using System.Diagnostics.CodeAnalysis; // For SuppressMessage
 using System.IO; // For BinaryReader, BinaryWriter
+using System.Linq; // For SequenceEqual
 using System.Runtime.Serialization; // For Serializable, DataContract, DataMember
 using System.Text; // For StringBuilder
 using MivoRia.Common.Core.IO; // For BaseBinaryData
@@ -350,13 +351,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed {
       /// <param name="other">The object to compare to</param>
       /// <returns></returns>
       public bool Equals(PageSpeedResult other) {
-         // Equality checks base data, savings and the index count only; two results with the same
-         // count but different index values compare equal.
+         // Equality checks base data, savings and the index list; two results with the same
+         // count but different index values compare unequal.
          bool res = base.Equals(other) &&
             ObjectUtility.Equals(_savings, other._savings);
 
-         // Comparing the count is enough, since we can't change the index order.
-         res = res && CountResourceIndexes.Equals(other.CountResourceIndexes);
+         // The count and each index value are compared in order.
+         res = res && CountResourceIndexes.Equals(other.CountResourceIndexes) &&
+            _listResourceIndexes.SequenceEqual(other._listResourceIndexes);
 
          return res;
       }
