@@ -80,6 +80,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _messageDJB2 = copyFrom._messageDJB2;
             _url = copyFrom._url;
             _urlHashDJB2 = copyFrom._urlHashDJB2;
+            _urlOriginal = copyFrom._urlOriginal;
+            _isBinarySerialized = copyFrom._isBinarySerialized;
         }
 
         #region Properties
