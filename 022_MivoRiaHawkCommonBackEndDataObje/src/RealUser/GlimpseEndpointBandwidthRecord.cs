@@ -409,8 +409,9 @@ public class GlimpseEndpointBandwidthRecord : BaseVersionedDataAutoMember, IComp
 #region IBaseVersionedData Interface
 	/// <inheritdoc/>
 	public override void Clear() {
-		// DownloadMbps and UploadMbps are not reset here, so a cleared record keeps its previous
-		// speeds.
+		// DownloadMbps and UploadMbps are reset as well, so a cleared record reports no speeds.
+		DownloadMbps = null;
+		UploadMbps = null;
 		CityId = 0;
 		RegionId = 0;
 		CountryId = 0;

@@ -381,11 +381,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         #endregion IRandomize method overrides
 
         /// <summary>
-        /// Download, upload, the details record and the invalid-input members are left as they are;
-        /// only location, error and site are reset.
+        /// The details record and the invalid-input members are left as they are; download, upload,
+        /// location, error and site are reset.
         /// </summary>
         public override void Clear()
         {
+            DownloadMbps = null;
+            UploadMbps = null;
             CityId = 0;
             RegionId = 0;
             CountryId = 0;
