@@ -319,7 +319,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 					UploadLogFileTimestamp.Equals(other.UploadLogFileTimestamp) &&
 					(checkDeviceIds ?
 						(CountDeviceIds.Equals(other.CountDeviceIds) &&
-						 ((CountDeviceIds == 0) || (_setDeviceIds.SequenceEqual(other._setDeviceIds)))
+						 ((CountDeviceIds == 0) || (_setDeviceIds.SetEquals(other._setDeviceIds)))
 						) :
 						true)
 				);

@@ -403,7 +403,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 (UniqueId.Equals(other.UniqueId)) &&                
                 (UploadLogFileTimestamp.Equals(other.UploadLogFileTimestamp)) &&
                 (!checkDeviceIds || ((CountDeviceIds.Equals(other.CountDeviceIds)) &&
-                                     ((CountDeviceIds == 0) || _setDeviceIds.SequenceEqual(other._setDeviceIds)))));
+                                     ((CountDeviceIds == 0) || _setDeviceIds.SetEquals(other._setDeviceIds)))));
 
         /// <summary>
         /// Randomizes an object based on the given parameters.
