@@ -139,6 +139,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             // Items are copied through Clone. The copy constructor assumes copyFrom's list is not
             // null.
             copyFrom._nProbeRFactorRecords.Clone(out _nProbeRFactorRecords);
+            ErrorCodeValue = copyFrom.ErrorCodeValue;
+            HasInvalidInput = copyFrom.HasInvalidInput;
+            InvalidDataLabel = copyFrom.InvalidDataLabel;
             // This takes the earliest item time; for example, items at 10:00 and 09:30 give 09:30.
             // An empty list gives MinValue.
             TimestampUtc = NProbeRFactorRecords.Count > 0 ?

@@ -286,6 +286,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             // The child list is cloned rather than shared, so later edits to the copy's list leave
             // the source untouched. copyFrom must not be null.
             ObjectUtility.Clone(copyFrom._nProbeRFactorRecords, out this._nProbeRFactorRecords);
+            this.ErrorCodeValue = copyFrom.ErrorCodeValue;
+            this.HasInvalidInput = copyFrom.HasInvalidInput;
+            this.InvalidDataLabel = copyFrom.InvalidDataLabel;
             // The container timestamp is the earliest child timestamp. For example, children at
             // 10:05 and 10:01 give 10:01; an empty list gives MinValue. The source container's own
             // TimestampUtc is not copied.
