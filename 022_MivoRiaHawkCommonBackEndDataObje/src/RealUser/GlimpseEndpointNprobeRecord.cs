@@ -157,10 +157,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             // Fields are assigned directly here, bypassing the setters, which do nothing more for
             // these members.
             _flowType = (GlimpseEndpointNprobeFlowType)js.GetInt(JsonKeyFlowType);
-            // Byte counts are read with GetInt although they are written as long, so a count above
-            // int range does not come back as written.
-            _inBytes = js.GetInt(JsonKeyInBytes);
-            _outBytes = js.GetInt(JsonKeyOutBytes);
+            // Byte counts are read as long, matching how they are written.
+            _inBytes = js.GetLong(JsonKeyInBytes);
+            _outBytes = js.GetLong(JsonKeyOutBytes);
         }
 
         public override void Write(BinaryWriter writer)
