@@ -376,12 +376,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     var scheduledTestsByDeviceId = new Dictionary<DateTime, GlimpseEndpointScheduledTestStateData.DeviceTestState>();
 
                     // Match all schedule-windows with this device.
-                    foreach (var scheduleEntry in scheduleState.DictionaryScheduleWindowToDevices)
+                    lock (_lockDictionary)
                     {
-                        GlimpseEndpointScheduledTestStateData.DeviceTestState deviceState;
-                        if (scheduleEntry.Value.TryGetValue(deviceId, out deviceState))
+                        foreach (var scheduleEntry in scheduleState.DictionaryScheduleWindowToDevices)
                         {
-                            scheduledTestsByDeviceId.Add(scheduleEntry.Key, deviceState);
+                            GlimpseEndpointScheduledTestStateData.DeviceTestState deviceState;
+                            if (scheduleEntry.Value.TryGetValue(deviceId, out deviceState))
+                            {
+                                scheduledTestsByDeviceId.Add(scheduleEntry.Key, deviceState);
+                            }
                         }
                     }
 

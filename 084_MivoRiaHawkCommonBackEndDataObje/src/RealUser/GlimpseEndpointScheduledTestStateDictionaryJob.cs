@@ -271,11 +271,14 @@ This should be set to a value 2x the largest scheduled-test frequency value.";
 					{
 						var dictionaryScheduleData = new Dictionary<DateTime, GlimpseEndpointScheduledTestStateData.DeviceTestState>();
 
-						foreach (var kv_window_devicetestState in scheduledTestStateData.DictionaryScheduleWindowToDevices)
+						lock (_lockDictionary)
 						{
-							if (kv_window_devicetestState.Value.TryGetValue(deviceId, out deviceTestState))
+							foreach (var kv_window_devicetestState in scheduledTestStateData.DictionaryScheduleWindowToDevices)
 							{
-								dictionaryScheduleData.Add(kv_window_devicetestState.Key, deviceTestState);
+								if (kv_window_devicetestState.Value.TryGetValue(deviceId, out deviceTestState))
+								{
+									dictionaryScheduleData.Add(kv_window_devicetestState.Key, deviceTestState);
+								}
 							}
 						}
 
