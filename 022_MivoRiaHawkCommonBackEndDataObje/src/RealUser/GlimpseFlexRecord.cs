@@ -921,6 +921,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
          _glimpseEventInternalTagsString = null;
          _glimpseEventDurationStatus = AvailableGlimpseEventDurationStatus.NoGlimpseEvent;
          _machineName = null;
+         _sampleRateFactor = null;
+         _sonarLocationId = NotFoundId;
          _timestampOverrideUtc = null;
       }
 
@@ -1356,6 +1358,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
          _machineName = null;
          // A rate of 1 gives a SampleRateFactor of 1, meaning each record counts once.
          _sampleRate = 1F;
+         _sampleRateFactor = null;
          _sonarLocationId = NotFoundId;
          _timestampOverrideUtc = null;
          _timestampUtc = DateTime.MinValue;
