@@ -120,12 +120,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
     }
 
     /// <summary>
-    /// Copies only the id-keyed dictionaries. The token dictionaries and the JSON flag are not
-    /// copied, so a clone of JSON-read data carries no token data.
+    /// Copies the id-keyed dictionaries, the token dictionaries and the JSON flag.
     /// </summary>
     public GlimpseInsightData(GlimpseInsightData copyFrom)
       : base(copyFrom)
     {
+      _readFromJson = copyFrom._readFromJson;
       byte count = copyFrom.CountIndicators;
       if (0 < count)
       {
@@ -144,6 +144,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
           _dictionaryTracepoints.Add(pair.Key, pair.Value);
         }
+      }
+
+      if (null != copyFrom._dictionaryIndicatorsByToken)
+      {
+        _dictionaryIndicatorsByToken = new Dictionary<string, float>(copyFrom._dictionaryIndicatorsByToken);
+      }
+
+      if (null != copyFrom._dictionaryTracepointsByToken)
+      {
+        _dictionaryTracepointsByToken = new Dictionary<string, string>(copyFrom._dictionaryTracepointsByToken);
       }
     }
 

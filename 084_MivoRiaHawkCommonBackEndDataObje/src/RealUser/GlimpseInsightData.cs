@@ -375,8 +375,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             :
             base(copyFrom)
         {
-            // The token dictionaries and _readFromJson are not copied. A clone of JSON-read data
-            // keeps only what has already been mapped to ids.
+            // The token dictionaries and _readFromJson are copied along with the id-keyed ones.
+            _readFromJson = copyFrom._readFromJson;
             byte count = copyFrom.CountIndicators;
             if (0 < count)
             {
@@ -398,6 +398,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 {
                     _dictionaryTracepoints.Add(pair.Key, pair.Value);
                 }
+            }
+            if (null != copyFrom._dictionaryIndicatorsByToken)
+            {
+                _dictionaryIndicatorsByToken = new Dictionary<string, float>(copyFrom._dictionaryIndicatorsByToken);
+            }
+            if (null != copyFrom._dictionaryTracepointsByToken)
+            {
+                _dictionaryTracepointsByToken = new Dictionary<string, string>(copyFrom._dictionaryTracepointsByToken);
             }
         }
 
