@@ -156,9 +156,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             {
                 _matchType = (MatchType) reader.ReadByte();
                 if(MatchType.UserAgent != _matchType)
+                {
                     _hashDJB2 = reader.ReadUInt64();
+                    _hashSDBM = 0;
+                }
                 else
+                {
                     _hashSDBM = reader.ReadUInt32();
+                    _hashDJB2 = 0;
+                }
                 // Hashes that the layout does not carry are reset, so nothing stale from earlier
                 // reads stays in the object.
                 _hashMD5 = null;

@@ -474,6 +474,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			if ( version > 1 )
 			{
 				_matchType = (MatchType) reader.ReadByte();
+				_hashDJB2 = 0u;
+				_hashSDBM = 0u;
 				if ( _matchType != MatchType.UserAgent )
 					_hashDJB2 = reader.ReadUInt64();
 				else
