@@ -311,7 +311,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             // If either side came from JSON, the JSON strings for OS, OS version and device type
             // are compared in place of the numeric ids, and the base comparison is skipped; bundle
-            // id and screen size are compared in both cases.
+            // id, application version and screen size are compared in both cases.
             bool hasJson = _readFromJson || other._readFromJson;
             return ((hasJson || base.Equals(other))
                 && (hasJson ? (string.Equals(_osTypeJson, other._osTypeJson)) : _osMajorVersion.Equals(other._osMajorVersion))
@@ -319,6 +319,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 && (hasJson ? (string.Equals(_mobileDeviceTypeJson, other._mobileDeviceTypeJson))
                 : _mobileBrandTypeId.Equals(other._mobileBrandTypeId) && _mobileDeviceTypeId.Equals(other._mobileDeviceTypeId) && _mobileDeviceMajorVersion.Equals(other._mobileDeviceMajorVersion))
                 && string.Equals(_bundleId, other._bundleId)
+                && string.Equals(_applicationVersion, other._applicationVersion)
                 && _screenHeight.Equals(other._screenHeight)
                 && _screenWidth.Equals(other._screenWidth)
             );

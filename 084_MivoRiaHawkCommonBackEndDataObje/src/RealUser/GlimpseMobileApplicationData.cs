@@ -432,6 +432,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                         _mobileDeviceTypeId.Equals( other._mobileDeviceTypeId ) &&
                         _mobileDeviceMajorVersion.Equals( other._mobileDeviceMajorVersion )))
                    && string.Equals( _bundleId, other._bundleId )
+                   && string.Equals( _applicationVersion, other._applicationVersion )
                    && _screenHeight.Equals( other._screenHeight )
                    && _screenWidth.Equals( other._screenWidth );
         }
