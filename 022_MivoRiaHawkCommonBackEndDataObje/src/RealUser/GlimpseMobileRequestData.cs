@@ -1637,9 +1637,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             var preventTruncatedUrls = site.DoPreventTruncatedUrls;
             var customTruncatedUrlRegex = site.HasCustomTruncatedUrlsRegex ? site.ValidateByCustomTruncateUrls : (Func<string, string>) null;
             
-            // The URL is rebuilt only when a site rule for parameters or truncation applies;
-            // otherwise the existing prepared URL and hash stay. A null site throws before this.
-            if ((preventTruncatedUrls || customTruncatedUrlRegex != null) || keepUrlParameters)
+            // The URL is rebuilt only when the raw URL is known and a site rule for parameters or
+            // truncation applies; otherwise the existing prepared URL and hash stay. A null site throws before this.
+            if (_urlOriginal != null && ((preventTruncatedUrls || customTruncatedUrlRegex != null) || keepUrlParameters))
                 SetUrl(_urlOriginal, site);
         }
 

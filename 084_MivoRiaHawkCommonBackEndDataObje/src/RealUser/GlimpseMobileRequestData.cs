@@ -1430,7 +1430,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             bool doKeepUrlParameters = site.DoKeepUrlParameters;
             bool doPreventTruncatedUrls = site.DoPreventTruncatedUrls;
             Func<string, string> validateTruncatedUrl = site.HasCustomTruncatedUrlsRegex ? new Func<string, string>(site.ValidateByCustomTruncateUrls) : null;
-            if (doPreventTruncatedUrls || null != validateTruncatedUrl || doKeepUrlParameters) SetUrl(_urlOriginal, site);
+            if (null != _urlOriginal && (doPreventTruncatedUrls || null != validateTruncatedUrl || doKeepUrlParameters)) SetUrl(_urlOriginal, site);
         }
 
         public bool AddInsightIndicator(int id, float value, byte maxIndicators = 30)
