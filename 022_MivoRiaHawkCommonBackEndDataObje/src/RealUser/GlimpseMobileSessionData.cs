@@ -668,8 +668,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
           BaseSyntheticNodeRawData.AggregateRatioMeasurement(measurement, 1, IsNewSession ? 1 : 0);
           break;
         case AvailablePartitionTestReportMetricType.GlimpseMobilePageNewSessions:
-          // Aggregates the session id itself rather than a 0/1 value.
-          measurement.Aggregate(_sessionId);
+          // Aggregates a 0/1 new-session value.
+          measurement.Aggregate(IsNewSession ? 1 : 0);
           result = true;
           break;
         default:

@@ -748,7 +748,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
         case AvailablePartitionTestReportMetricType.BounceRatio:
           {
-            measurement.Aggregate((Int64)_sessionId);
+            measurement.Aggregate(IsNewSession ? 1 : 0);
             bAggregated = true;
           }
           break;
