@@ -66,13 +66,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// This constructor leaves MonitorType at its RealUser default and the session ID at 0,
-        /// even though it prepares a frequency timestamp list.
+        /// This constructor sets MonitorType to Flex, leaves the session ID at 0,
+        /// and prepares a frequency timestamp list.
         /// </summary>
         public GlimpseSessionCountData(GlimpseFlexRecord record, DateTime utcNow)
         {
             _initialTimeStampUtc = utcNow;
             _userId              = record.UserId;
+            MonitorType          = AvailableMonitorType.Flex;
 
             ListTimestampsForFrequencyBasedActivity = new List<DateTime>();
         }
