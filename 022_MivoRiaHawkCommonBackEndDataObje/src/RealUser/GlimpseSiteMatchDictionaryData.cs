@@ -266,7 +266,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			// raised to the current version.
 			if (writeVersion < 2 && 0 < CountHashDJB2)
 			{
-				writeVersion = CurrentVersionValue;
+				Version = CurrentVersionValue;
+				writeVersion = Version;
 			}
 			// Sessions are only written above version 3. Here Version itself is raised, so the
 			// record keeps the current layout from now on.

@@ -234,10 +234,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			// Once saved, the record no longer counts as new.
 			_isNew = false;
 			byte currentVersion = Version;
-			// DJB2 entries only exist from version 2 on, so a record holding any is laid out in
-			// the current format below even if its stored Version is older.
+			// DJB2 entries only exist from version 2 on, so a record holding any is raised to the
+			// current version, and the header written by base.Write matches the layout below.
 			if (currentVersion < 2 && 0 < CountHashDJB2)
-				currentVersion = (byte) CurrentVersionValue;
+			{
+				Version = CurrentVersionValue;
+				currentVersion = Version;
+			}
 			// Sessions only exist from version 4 on. Version itself is raised here so the header
 			// written by base.Write matches the layout that follows.
 			if (currentVersion < 4 && 0 < CountSessions)
