@@ -73,13 +73,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 		/// The current global default value for parameter, "FreqSecDiagnostics"
 		/// </summary>
 		public static int FreqSecDiagnosticsStatic { get; private set; }
-			= ParameterFreqSecDiagnosticsLimits.DefaultInt;
 
 		/// <summary>
 		/// The current value for global parameter, "MonitorTypeBitFlags"
 		/// </summary>
 		public static long MonitorTypeBitFlagsStatic { get; private set; }
-			= ParameterMonitorTypeBitFlagsLimits.Default;
+
+		/// <summary>
+		/// The global defaults are taken from the limits once all static fields are initialized.
+		/// </summary>
+		static GlimpseSonarConfigurationData()
+		{
+			FreqSecDiagnosticsStatic = ParameterFreqSecDiagnosticsLimits.DefaultInt;
+			MonitorTypeBitFlagsStatic = ParameterMonitorTypeBitFlagsLimits.Default;
+		}
 
 		#endregion
 
