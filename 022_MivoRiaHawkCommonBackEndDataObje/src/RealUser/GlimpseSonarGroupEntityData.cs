@@ -361,9 +361,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
             SiteType = (AvailableGlimpseSiteType) RandomizeUtility.RandomByte(parameters, RandomizeSiteType);
 
-            // Host and pattern get random values only when the drawn type is EndUser; every other
-            // type keeps the nulls set by Clear.
-            if (IsEndUser)
+            // Host and pattern get random values only when the drawn type is not EndUser; an
+            // EndUser type keeps the nulls set by Clear.
+            if (!IsEndUser)
             {
                 Host = RandomizeUtility.RandomString(parameters, RandomizeHost);
                 HostRegexPattern = RandomizeUtility.RandomString(parameters, RandomizeHostRegexPattern);
