@@ -414,13 +414,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             {
                 case GlimpseRecordType.Details:
                     {
-                        // A null record writes nothing here, yet Read always expects a details
-                        // body for this type, so writing a details item without a record produces
-                        // a stream that cannot be read back.
-                        if (_detailsRecord != null)
-                        {
-                            _detailsRecord.Write(writer);
-                        }
+                        // Read always expects a details body for this type, so a null record is
+                        // written as an empty one to keep the stream readable.
+                        (_detailsRecord ?? new GlimpseDetailsRecord()).Write(writer);
                         break;
                     }
                 case GlimpseRecordType.Flex:

@@ -302,10 +302,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
             writer.Write(_siteId);
             switch( _recordType ) {
                 case GlimpseRecordType.Details: {
-                    // When the record matching _recordType is null, nothing is written. Read,
-                    // however, always creates and reads that record for Details and Match, so a
-                    // null record here produces a stream that Read cannot consume in step.
-                    _detailsRecord?.Write(writer);
+                    // Read always creates and reads a details record for this type, so a null
+                    // record is written as an empty one to keep the stream readable. For Match a
+                    // null record still writes nothing, although Read reads one.
+                    (_detailsRecord ?? new GlimpseDetailsRecord()).Write(writer);
                     break;
                 }
                 case GlimpseRecordType.Flex: {
