@@ -291,7 +291,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 if (!_countHopAddresses.HasValue)
                 {
                     UniqueLongMeasurement uniqueMeasurement = null;
-                    for (var index = 0; index < _countHops; index++)
+                    for (var index = 0; index < _listHops.Count; index++)
                     {
                         IPAddressStruct? value = _listHops[index].AddressStruct;
                         if (value != null)
@@ -459,11 +459,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         [DataMember] // v2
         public double? Jitter
         {
-            // Returns null when there are no hops. Otherwise it returns the last hop's jitter,
-            // even for v0/v1 records, which have no hops.
+            // Returns null when there are no hops, and for v0/v1 records, which have no hops.
+            // Otherwise it returns the last hop's jitter.
             get
             {
-                if (0 >= _countHops)
+                if (Version <= 1 || 0 >= _countHops)
                 {
                     return null;
                 }

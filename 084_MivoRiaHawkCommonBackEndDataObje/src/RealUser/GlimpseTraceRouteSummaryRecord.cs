@@ -240,7 +240,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 if (!_countHopAddresses.HasValue)
                 {
                     UniqueLongMeasurement uniqueCounter = null;
-                    for (int index = 0; index < _countHops; index++)
+                    for (int index = 0; index < _listHops.Count; index++)
                     {
                         IPAddressStruct? ip = _listHops[index].AddressStruct;
                         if (ip != null)
@@ -398,15 +398,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// Taken from the last kept hop, which the trace treats as the target. With no hops the
-        /// value is null.
+        /// Taken from the last kept hop, which the trace treats as the target. With no hops, and
+        /// for version 1, which has no hops, the value is null.
         /// </summary>
         [DataMember]
         public double? Jitter
         {
             get
             {
-                if (0 < _countHops)
+                if (Version > 1 && 0 < _countHops)
                     return _listHops[_countHops - 1].Jitter;
                 return null;
             }
