@@ -37,7 +37,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     // Records with an error always take part, while error-free records count only
                     // when they start a page view. Each page view therefore adds 1 to the
                     // denominator, with 0 for an error and 1 without.
-                    if (!HasError || IsNewPageView)
+                    if (HasError || IsNewPageView)
                         aggregated = GlimpseDetailsRecord.AggregatePercentageMeasurement(measurement, HasError ? 0 : 1, 1, helperData);
                     break;
                 case AvailablePartitionTestReportMetricType.FirstByteTimeMSec: // Connection time (msec)

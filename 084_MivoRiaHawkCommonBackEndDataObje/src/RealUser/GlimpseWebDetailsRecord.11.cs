@@ -65,7 +65,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     // The denominator counts only once per page view, on the new-page-view record.
                     // A later record of the same view with no error adds nothing. A record with an
                     // error is still counted as absent, as 0 out of 1.
-                    if (!HasError || IsNewPageView)
+                    if (HasError || IsNewPageView)
                         bRet = GlimpseDetailsRecord.AggregatePercentageMeasurement(measurement, HasError ? 0 : 1, 1, helperData);
                     break;
 
