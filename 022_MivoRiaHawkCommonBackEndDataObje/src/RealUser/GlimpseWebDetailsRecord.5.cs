@@ -140,6 +140,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             JavascriptProviderMajorVersion = 0;
             JavascriptProviderMinorVersion = 0;
             JavascriptProviderRevisionVersion = 0;
+            InteractionToNextPaint = default;
+            NumberOfRequests = default;
+            _inpDebugInfo = default;
+            UserNetworkScore = default;
             // From version 2 on, the page URL is keyed by a 64-bit hash. Version 1 stores an MD5
             // byte array instead, handled in the else branch.
             if (version > 1)
@@ -435,7 +439,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             }
             if (0 < seekSizeFromCurrentPosition && seekSizeFromCurrentPosition < SeekThreshold)
             {
-                int actualSize = reader.BaseStream.Read(SeekBuffer, 0, seekSizeFromCurrentPosition);
+                int actualSize = 0;
+                int lastRead;
+                while (actualSize < seekSizeFromCurrentPosition
+                    && (lastRead = reader.BaseStream.Read(SeekBuffer, 0, seekSizeFromCurrentPosition - actualSize)) > 0)
+                {
+                    actualSize += lastRead;
+                }
                 // A short read means the stream ended inside the skipped list, so the record is
                 // truncated.
                 if (actualSize < seekSizeFromCurrentPosition)
