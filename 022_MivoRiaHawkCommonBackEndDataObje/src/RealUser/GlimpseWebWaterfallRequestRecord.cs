@@ -881,9 +881,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                   .Td();
 
             int productIdsCount = _productIds?.Count ?? 0;
-            // The byte index limits the loop to 255 entries. Line breaks separate the anchors
-            // inside a single cell.
-            for (byte index = (byte) 0; index < productIdsCount; index++)
+            // Line breaks separate the anchors inside a single cell.
+            for (int index = 0; index < productIdsCount; index++)
             {
                 if (0 < index)
                     result.Br();
@@ -893,7 +892,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             // four header columns in GetMonitorHeader.
             result.TdEnd().Td();
             productIdsCount = _providerIds?.Count ?? 0;
-            for (byte index = (byte) 0; index < productIdsCount; index++)
+            for (int index = 0; index < productIdsCount; index++)
             {
                 if (0 < index)
                     result.Br();
@@ -901,7 +900,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             }
             result.TdEnd().Td();
             productIdsCount = _productTypeIds?.Count ?? 0;
-            for (byte index = (byte) 0; index < productIdsCount; index++)
+            for (int index = 0; index < productIdsCount; index++)
             {
                 if (0 < index)
                     result.Br();
@@ -909,7 +908,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             }
             result.TdEnd().Td();
             productIdsCount = _zoneIds?.Count ?? 0;
-            for (byte index = (byte) 0; index < productIdsCount; index++)
+            for (int index = 0; index < productIdsCount; index++)
             {
                 if (0 < index)
                     result.Br();

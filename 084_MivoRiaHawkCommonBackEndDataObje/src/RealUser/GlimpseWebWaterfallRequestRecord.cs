@@ -1110,7 +1110,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			// Each id is rendered as a monitor link, with a line break between links, and a null
 			// list leaves the cell empty.
 			int count = _productIds?.Count ?? 0;
-			for (byte index = 0; index < count; index++)
+			for (int index = 0; index < count; index++)
 			{
 				if (0 < index)
 					content.Br();
@@ -1120,7 +1120,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
 			content.TdEnd().Td();
 			count = _providerIds?.Count ?? 0;
-			for (byte index = 0; index < count; index++)
+			for (int index = 0; index < count; index++)
 			{
 				if (0 < index)
 					content.Br();
@@ -1130,7 +1130,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
 			content.TdEnd().Td();
 			count = _productTypeIds?.Count ?? 0;
-			for (byte index = 0; index < count; index++)
+			for (int index = 0; index < count; index++)
 			{
 				if (0 < index)
 					content.Br();
@@ -1140,7 +1140,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
 			content.TdEnd().Td();
 			count = _zoneIds?.Count ?? 0;
-			for (byte index = 0; index < count; index++)
+			for (int index = 0; index < count; index++)
 			{
 				if (0 < index)
 					content.Br();
