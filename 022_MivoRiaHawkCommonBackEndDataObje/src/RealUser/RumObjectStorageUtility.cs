@@ -70,10 +70,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 return DateTime.MinValue;
             }
             int length = objectStorageKey.Length;
-            // The last four characters (".json") are cut off and the rest after the last '/' is
+            // The last five characters (".json") are cut off and the rest after the last '/' is
             // parsed as the timestamp. There must be at least one character left besides the
             // extension, or MinValue is returned.
-            if (length > lastIndexOf + 4 + 1 && DateTimeUtility.TryParse(objectStorageKey.Substring(lastIndexOf + 1, length - lastIndexOf - 1 - 4), out var result))
+            if (length > lastIndexOf + 5 + 1 && DateTimeUtility.TryParse(objectStorageKey.Substring(lastIndexOf + 1, length - lastIndexOf - 1 - 5), out var result))
             {
                 return result;
             }

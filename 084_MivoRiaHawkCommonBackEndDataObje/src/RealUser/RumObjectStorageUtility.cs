@@ -65,8 +65,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
             var extensionBeg = objectStorageKey.Length;
 
-            if (extensionBeg > endIndex + 4 + 1 &&
-                DateTimeUtility.TryParse(objectStorageKey.Substring(endIndex + 1, extensionBeg - endIndex - 1 - 4), out var ts))
+            if (extensionBeg > endIndex + 5 + 1 &&
+                DateTimeUtility.TryParse(objectStorageKey.Substring(endIndex + 1, extensionBeg - endIndex - 1 - 5), out var ts))
             {
                 return ts;
             }
