@@ -120,6 +120,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
         public ReportFeederDivision(ReportFeederDivision copyFrom)
             : base(copyFrom)
         {
+            _versionReport = copyFrom._versionReport;
+            if (copyFrom._dictionaryCustomReportDivisionHosts != null)
+            {
+                _dictionaryCustomReportDivisionHosts = new Dictionary<string, bool>(copyFrom._dictionaryCustomReportDivisionHosts);
+            }
+            if (copyFrom._listTestIds != null)
+            {
+                _listTestIds = new List<long>(copyFrom._listTestIds);
+            }
         }
 
         #endregion Constructors

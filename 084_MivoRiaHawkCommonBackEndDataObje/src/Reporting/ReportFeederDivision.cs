@@ -83,6 +83,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
 		public ReportFeederDivision(ReportFeederDivision copyFrom)
 			: base(copyFrom)
 		{
+			_versionReport = copyFrom._versionReport;
+			if (null != copyFrom._dictionaryCustomReportDivisionHosts)
+				_dictionaryCustomReportDivisionHosts = new Dictionary<string, bool>(copyFrom._dictionaryCustomReportDivisionHosts);
+			if (null != copyFrom._listTestIds)
+				_listTestIds = new List<long>(copyFrom._listTestIds);
 		}
 
 		#endregion Constructors
