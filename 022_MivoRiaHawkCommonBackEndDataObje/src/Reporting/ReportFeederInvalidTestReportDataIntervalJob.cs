@@ -218,7 +218,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                 case AvailableObjectType.Product:
                     if (0 < id)
                     {
-                        var fp = _feederProductJob[(int) id];
+                        var fp = (_feederProductJob != null ? _feederProductJob[(int) id] : null);
                         if (fp != null)
                         {
                             isMatch = DoesDivisionMatchPartition(fp.DivisionId, partitionId);

@@ -279,7 +279,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                 case AvailableObjectType.Product:
                     if (0 < id)
                     {
-                        var fp = _feederProductJob[(int)id];
+                        var fp = _feederProductJob?[(int)id];
                         if (fp != null)
                             result = DoesDivisionMatchPartition(fp.DivisionId, partitionId);
                     }
