@@ -205,7 +205,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
       // The queue of most recent attempts
       if (copyFrom._mostRecentAttemptDatesUtc?.Count > 0)
       {
-        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(copyFrom._mostRecentAttemptDatesUtc.ToArray());
+        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(copyFrom._mostRecentAttemptDatesUtc.ToArray(), MaxNumMostRecentAttemptsKept);
       }
     }
 
@@ -398,7 +398,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
       // Make Fixed-Size Queue
       if (datesUtc != null)
       {
-        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(datesUtc);
+        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(datesUtc, MaxNumMostRecentAttemptsKept);
       }
     }
 
@@ -410,7 +410,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
           RandomizeUtility.RandomInt(parameters, RandomizeCountMostRecentAttemptDatesUtc));
 
       // Make Fixed-Size Queue
-      _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(datesUtc);
+      _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(datesUtc, MaxNumMostRecentAttemptsKept);
     }
 
     #endregion

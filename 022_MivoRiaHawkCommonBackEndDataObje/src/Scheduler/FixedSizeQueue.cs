@@ -29,8 +29,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// Constructor copying the items from, in the order specified, the passed <paramref name="other"/>.
         /// </summary>
         /// <param name="other"> Target item to copy from </param>
-        public FixedSizeQueue(ICollection<T> other) : base(other)
+        /// <param name="size"> Maximum elements allowed </param>
+        public FixedSizeQueue(ICollection<T> other, int size) : base(other)
         {
+            Size = size;
         }
 
         /// <summary>
@@ -40,8 +42,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// <exception cref="ArgumentOutOfRangeException"> When the size is less than 1 </exception>
         public FixedSizeQueue(int size)
         {
-            // Only this constructor sets Size. The copy constructor leaves it at 0, and Enqueue on
-            // such a queue then removes every item, including the one just added.
+            // The copy constructor takes Size from its size argument.
             if (size < 1) throw new ArgumentOutOfRangeException("size", "must be 1 or greater");
             Size = size;
         }

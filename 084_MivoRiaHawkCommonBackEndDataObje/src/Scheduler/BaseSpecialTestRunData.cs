@@ -268,7 +268,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     // When the source queue is empty or null, this instance keeps its own fresh
                     // queue from the field initializer.
                     if (copyFrom._mostRecentAttemptDatesUtc != null && copyFrom._mostRecentAttemptDatesUtc.Count > 0)
-        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(copyFrom._mostRecentAttemptDatesUtc.ToArray());
+        _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(copyFrom._mostRecentAttemptDatesUtc.ToArray(), MaxNumMostRecentAttemptsKept);
         }
 
      
@@ -434,7 +434,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             DatedResult[] array = null;
             BinaryFileUtility.ReadArray2(reader, ref array);
             if (array != null)
-                _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult> (array);
+                _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult> (array, MaxNumMostRecentAttemptsKept);
         }
 
         protected void RandomizeMostRecentAttemptDates(IDictionary<string, RandomizeParameter> parameters)
@@ -442,7 +442,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             List<DatedResult> list = new List<DatedResult>();
             // The count is drawn from 0 to 5, which stays within MaxNumMostRecentAttemptsKept.
             RandomizeUtility.RandomizeList<DatedResult>(ref list, parameters, RandomizeUtility.RandomInt(parameters, BaseSpecialTestRunData.RandomizeCountMostRecentAttemptDatesUtc), true);
-            _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(list);
+            _mostRecentAttemptDatesUtc = new FixedSizeQueue<DatedResult>(list, MaxNumMostRecentAttemptsKept);
         }
 
     }

@@ -16,9 +16,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         private readonly object _syncObject = new object();
         public int Size { get; private set; }
 
-        public FixedSizeQueue(ICollection<T> other)
+        public FixedSizeQueue(ICollection<T> other, int size)
           : base(other)
-        { }
+        {
+            Size = size;
+        }
 
         public FixedSizeQueue(int size)
             : base()
