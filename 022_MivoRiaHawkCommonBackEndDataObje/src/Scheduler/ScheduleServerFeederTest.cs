@@ -10,6 +10,7 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 {
@@ -19,6 +20,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
   {
     [NonSerialized]
     private object _lockCurrent = new object();
+
+    [OnDeserialized]
+    private void OnDeserializedCreateLockCurrent( StreamingContext context )
+    {
+      _lockCurrent = new object();
+    }
 
     [NonSerialized]
     private bool _isTargetingSyntheticPopulation = false;

@@ -30,6 +30,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		private bool _isTargetingSyntheticPopulation;
 		[NonSerialized]
 		private object _lockCurrent = new object();
+
+		[System.Runtime.Serialization.OnDeserialized]
+		private void OnDeserializedCreateLockCurrent(System.Runtime.Serialization.StreamingContext context)
+		{
+			_lockCurrent = new object();
+		}
+
 		[NonSerialized]
 		private ITestAuthenticationSettings _currentTestAuthenticationSettings;
 		[NonSerialized]
