@@ -946,9 +946,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				apiAlertGroup = null;
 			}
 
-			// The run frequency is clamped to at least one minute, so a zero value from the flags
-			// does not reach the node test.
-			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)FeederTestFlyweightJob.ConvertToRunMinutes(monitorTypeBitFlags));
+			// The run frequency is clamped to at least one minute, so a zero value from the run
+			// interval does not reach the node test.
+			test.GetCurrentScheduleMembers(out _, out _, out _, out _, out _, out _, out long runMSecs);
+			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)FeederTestFlyweightJob.ConvertToRunMinutes(runMSecs));
 
 			var test2 = new SyntheticNodeTest(test, feederAlertGroup, apiAlertGroup, feederDivision, feederClient, listRequestHeadersActual,
 				listCustomTestDataElements, reportWindowTime, utcNow, expectedRunTime, runMinutes, authenticationPreferenceId, domainName, stripMonitorForUserValidate, certificateData,
@@ -1200,6 +1201,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 					dictionaryTestFolderIds.Clear();
 					FeederSchedule maintenanceSchedule = _feederScheduleJob.GetSchedule(productId, testFolderId, maintenanceScheduleId, false, ref missing, ref useParentScheduleSetByAnAlertOverride,
 						dictionaryTestFolderIds);
+					dictionaryTestFolderIds.Clear();
 					IDictionary<short, FeederSyntheticLocation> dictionaryTargetedLocations = FeederTestFlyweightJob.GetTargetedSyntheticLocations(
 						feederTest.ProductId, feederTest.TestFolderId, feederTest, ref testRunSettings, dictionaryTestFolderIds, feederDivision, false);
 
