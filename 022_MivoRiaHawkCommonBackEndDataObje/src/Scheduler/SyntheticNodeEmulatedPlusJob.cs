@@ -39,7 +39,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// <remarks>
         /// This is a parameter that is updated via a config parameter, see <see cref="AddParameters"/>.
         /// </remarks>
-        static volatile int _failureRetryFreqSec = ParameterFailureRetryFreqSecLimits.DefaultInt;
+        static volatile int _failureRetryFreqSec;
 
         /// <summary>
         /// This parameter handles the maximum number of consecutive failures to query for the MiniHarLog of a given test before stopping.
@@ -47,7 +47,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// <remarks>
         /// This is a parameter that is updated via a config parameter, see <see cref="AddParameters"/>.
         /// </remarks>
-        static volatile int _maxConsecutiveFailures = ParameterMaxConsecutiveFailuresLimits.DefaultInt;
+        static volatile int _maxConsecutiveFailures;
 
         /// <summary>
         /// This parameter handles the age of which we will stop querying for the MiniHarLog if the
@@ -56,7 +56,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// <remarks>
         /// This is a parameter that is updated via a config parameter, see <see cref="AddParameters"/>.
         /// </remarks>
-        static volatile int _maxUpdateAgeSec = ParameterMaxUpdateAgeSecLimits.DefaultInt;
+        static volatile int _maxUpdateAgeSec;
 
         /// <summary>
         /// This parameter handles the update-frequency of which we will query for the MiniHarLog if it has not been updated.
@@ -64,7 +64,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// <remarks>
         /// This is a parameter that is updated via a config parameter, see <see cref="AddParameters"/>.
         /// </remarks>
-        static volatile int _updateFreqSec = ParameterUpdateFreqSecLimits.DefaultInt;
+        static volatile int _updateFreqSec;
 
         /// <summary>
         /// We use this lock for synchronize our singleton management.
@@ -202,6 +202,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             // remove and schedulability checks always see a whole value set by RefreshTargetNodes.
             get { lock (_lockSyntheticNodeEmulatedPlubJob) { return _defaultNodeId; } }
             set { lock (_lockSyntheticNodeEmulatedPlubJob) { _defaultNodeId = value; } }
+        }
+
+        /// <summary>
+        /// Sets the parameter defaults after all the limits have been initialized.
+        /// </summary>
+        static SyntheticNodeEmulatedPlusJob()
+        {
+            _failureRetryFreqSec = ParameterFailureRetryFreqSecLimits.DefaultInt;
+            _maxConsecutiveFailures = ParameterMaxConsecutiveFailuresLimits.DefaultInt;
+            _maxUpdateAgeSec = ParameterMaxUpdateAgeSecLimits.DefaultInt;
+            _updateFreqSec = ParameterUpdateFreqSecLimits.DefaultInt;
         }
 
         /// <summary>
