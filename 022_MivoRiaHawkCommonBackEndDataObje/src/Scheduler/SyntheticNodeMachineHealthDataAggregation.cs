@@ -146,11 +146,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             {
                 // Handle and thread averages are rounded and then cast to int, so an average of
                 // 12.5 becomes 12 under banker's rounding, and 13.5 becomes 14.
-                ProcessHandleCount = (int)Math.Round(_measurementProcessHandles.Average, 2);
+                ProcessHandleCount = (int)Math.Round(_measurementProcessHandles.Average);
             }
             if (0 < _measurementProcessThreads.Counter)
             {
-                ProcessThreadCount = (int)Math.Round(_measurementProcessThreads.Average, 2);
+                ProcessThreadCount = (int)Math.Round(_measurementProcessThreads.Average);
             }
         }
     }
