@@ -554,8 +554,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             // an empty list.
             if( 0 < count)
             {
-                map[ JsonKeyListHealthData]
-                    = JsonObject.ConvertListToJsonObject( _listHealthData);
+                lock( _lockObject)
+                {
+                    map[ JsonKeyListHealthData]
+                        = JsonObject.ConvertListToJsonObject( _listHealthData);
+                }
             }
 
             map[ JsonKeyConfigurationData]
@@ -904,7 +907,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
                 lock( _lockObject)
                 {
-                    for( int index = 0;  index < count;  index++)
+                    for( int index = 0;  index < _listHealthData.Count;  index++)
                     {
                         healthData  = _listHealthData[ index];
 
@@ -1040,7 +1043,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
                 lock( _lockObject)
                 {
-                    for( int index = 0;  index < count;  index++)
+                    for( int index = 0;  index < _listHealthData.Count;  index++)
                     {
                         healthData  = _listHealthData[ index];
 

@@ -468,7 +468,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             parameters[JsonKeyMachineName] = new JsonObject(_machineName);
 
             if (!_lastChangeDateUtc.Equals(DateTime.MinValue)) parameters[JsonKeyLastChangeDate] = new JsonObject(DateTimeUtility.GetString(_lastChangeDateUtc, DateTimeUtility.Format.Log));
-            if (0 < CountHealthData) parameters[JsonKeyListHealthData] = JsonObject.ConvertListToJsonObject(_listHealthData);
+            if (0 < CountHealthData) lock (_lockObject) parameters[JsonKeyListHealthData] = JsonObject.ConvertListToJsonObject(_listHealthData);
 
             parameters[JsonKeyConfigurationData] = JsonObject.ConvertObjectToJsonObject(_configurationData);
 
@@ -756,7 +756,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
                 lock (_lockObject) // MT
                 {
-                    for (i = 0; i < count; i++)
+                    for (i = 0; i < _listHealthData.Count; i++)
                     {
                         entry = _listHealthData[i];
                         testTime = entry.TimestampUtc;
@@ -871,7 +871,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
                 lock (_lockObject) // MT
                 {
-                    for (i = 0; i < count; i++)
+                    for (i = 0; i < _listHealthData.Count; i++)
                     {
                         entry = _listHealthData[i];
                         testTime = entry.TimestampUtc;
