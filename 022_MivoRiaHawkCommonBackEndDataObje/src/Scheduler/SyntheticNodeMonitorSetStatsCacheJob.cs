@@ -281,7 +281,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 				}
 				builder.BodyEndHtmlEnd();
 			}
-			else if (this.Count > 0) // default to JSON
+			else // default to JSON
 			{
 				List<JsonObject> listJsonObject;
 				JsonObject jsonWrapperForList;
