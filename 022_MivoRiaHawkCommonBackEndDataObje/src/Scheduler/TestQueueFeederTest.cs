@@ -144,14 +144,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             int count = CountTimes;
             if (isEqual && 0 < count)
             {
-                // Both lists are sorted in place before the element-wise compare, so Equals
-                // reorders this and the other instance as a side effect, and the newest-first
-                // order other methods rely on may be lost.
-                _listTimes.Sort();
-                other._listTimes.Sort();
+                // Sorted copies of both lists are compared element-wise, so the newest-first
+                // order other methods rely on is kept.
+                List<TestQueueFeederTestTime> mine = new List<TestQueueFeederTestTime>(_listTimes);
+                List<TestQueueFeederTestTime> theirs = new List<TestQueueFeederTestTime>(other._listTimes);
+                mine.Sort();
+                theirs.Sort();
                 for (int i = 0; i < count; i++)
                 {
-                    isEqual = _listTimes[i].Equals(other._listTimes[i]);
+                    isEqual = mine[i].Equals(theirs[i]);
                     if (!isEqual)
                     {
                         break;
@@ -218,10 +219,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             DateTime reportWindowTime = syncTestTime.ReportWindowTime;
             bool addNew = false;
             slippage = ScheduleSlippage.None;
-            // Same window as the newest run: merge into it rather than add; lastTime is not null
-            // here because DateTime.MinValue windows fall through to the next branch only when the
-            // newest window differs.
-            if (reportWindowTime.Equals(lastReportWindowTime))
+            // Same window as the newest run: merge into it rather than add; with no runs at all
+            // the call falls through to the next branch.
+            if (null != lastTime && reportWindowTime.Equals(lastReportWindowTime))
             {
                 isSync = lastTime.Update(syncTestTime, ref isDuplicate);
                 // A merge that brought in a response means the slipped run has been answered.
