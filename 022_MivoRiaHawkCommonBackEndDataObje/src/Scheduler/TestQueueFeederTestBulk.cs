@@ -232,8 +232,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         foreach (var time in _dictionaryTestTime.Values)
         {
           // Entries come in ascending window order. The scan stops at the first entry that is
-          // still in the future or at least maxDelaySec late. Only an awaiting entry before that
-          // point is returned.
+          // still in the future, and skips entries at least maxDelaySec late. Only an awaiting
+          // entry before that point is returned.
           var spanDelay = (utcNowAheadOfSchedule - time.ExpectedRuntime).TotalSeconds;
           if (0 > spanDelay)
           {
@@ -241,7 +241,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
           }
           if (spanDelay >= maxDelaySec)
           {
-            break;
+            continue;
           }
           if (time.IsAwaitingRequest)
           {
@@ -386,10 +386,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             }
             else
             {
-              // The incoming time is a resend of a window that is already stored. Its actual time
-              // is reset so the next response is not taken as a duplicate. The stored entry itself
-              // is left unchanged.
-              time.ResetActualTime();
+              // The incoming time is a resend of a window that is already stored. The stored
+              // entry's actual time is reset so the next response is not taken as a duplicate.
+              timeCompare.ResetActualTime();
               countResponseRetrySlippage++;
             }
           }
