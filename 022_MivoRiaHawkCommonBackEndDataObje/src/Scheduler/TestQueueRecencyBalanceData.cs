@@ -14,6 +14,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         private uint[] _arrayRecentTestRunsByMinuteIndex = new uint[TestQueueManagerJob.RecencyBalanceMinuteIntervals];
         private object _lockObject = new object();
         private int _currentMinuteIntervalIndex = 0;
+        private DateTime _currentMinuteUtc = DateTime.MinValue;
         private uint _totalRecentTestRuns = 0;
 
         public uint TotalRecentTestRuns
@@ -151,6 +152,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
             // The minute of the hour is folded onto the ring of slots, so a slot is reused once
             // per array length of minutes. Example: with 10 slots, minute 23 maps to slot 3.
             int index = utcNow.Minute % _arrayRecentTestRunsByMinuteIndex.Length;
+            DateTime minuteUtc = utcNow.AddTicks(-(utcNow.Ticks % TimeSpan.TicksPerMinute));
 
             // This is set outside the lock, so readers may see the new timestamp before the counts
             // change.
@@ -158,10 +160,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
             lock (_lockObject)
             {
-                // Only a change of slot resets that slot; further calls in the same minute
+                // Only a change of minute resets that slot; further calls in the same minute
                 // accumulate into it.
-                if (index != _currentMinuteIntervalIndex)
+                if (index != _currentMinuteIntervalIndex || minuteUtc != _currentMinuteUtc)
                 {
+                    ClearSkippedMinutes(minuteUtc);
+                    _currentMinuteUtc = minuteUtc;
                     _currentMinuteIntervalIndex = index;
 
                     var countPreviousMinuteRuns = _arrayRecentTestRunsByMinuteIndex[_currentMinuteIntervalIndex];
@@ -185,6 +189,28 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     _totalRecentTestRuns += (uint)countRuns;
                     _arrayRecentTestRunsByMinuteIndex[_currentMinuteIntervalIndex] += (uint)countRuns;
                 }
+            }
+        }
+
+        private void ClearSkippedMinutes(DateTime minuteUtc)
+        {
+            if (_currentMinuteUtc == DateTime.MinValue || minuteUtc <= _currentMinuteUtc)
+            {
+                return;
+            }
+
+            if ((minuteUtc - _currentMinuteUtc).TotalMinutes > _arrayRecentTestRunsByMinuteIndex.Length)
+            {
+                Array.Clear(_arrayRecentTestRunsByMinuteIndex, 0, _arrayRecentTestRunsByMinuteIndex.Length);
+                _totalRecentTestRuns = 0;
+                return;
+            }
+
+            for (var skipped = _currentMinuteUtc.AddMinutes(1); skipped < minuteUtc; skipped = skipped.AddMinutes(1))
+            {
+                int skippedIndex = skipped.Minute % _arrayRecentTestRunsByMinuteIndex.Length;
+                _totalRecentTestRuns -= Math.Min(_totalRecentTestRuns, _arrayRecentTestRunsByMinuteIndex[skippedIndex]);
+                _arrayRecentTestRunsByMinuteIndex[skippedIndex] = 0;
             }
         }
 

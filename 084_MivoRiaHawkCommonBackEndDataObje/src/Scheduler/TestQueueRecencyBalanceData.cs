@@ -22,6 +22,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
         public string Machine { get; private set; }
         public DateTime MostRecentTimestampUtc { get; set; }
         private int _currentMinuteIntervalIndex = 0;
+        private DateTime _currentMinuteUtc = DateTime.MinValue;
         private uint _totalRecentTestRuns = 0;
         /// <summary>
         /// The total is read under the lock so it is never observed partway through an Increment or
@@ -122,14 +123,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
             // Slots are keyed by minute of the hour modulo the slot count. With 10 slots, 10:37
             // and 11:07 both map to slot 7.
             int minuteIndex = utcNow.Minute % _arrayRecentTestRunsByMinuteIndex.Length;
+            DateTime minuteUtc = utcNow.AddTicks(-(utcNow.Ticks % TimeSpan.TicksPerMinute));
             MostRecentTimestampUtc = utcNow;
 
             lock (_lockObject) {
 
-                // A new minute index means this slot still holds counts from an earlier pass of
-                // the window.
-                if (minuteIndex != _currentMinuteIntervalIndex) {
+                // A new minute means this slot still holds counts from an earlier pass of the
+                // window.
+                if (minuteIndex != _currentMinuteIntervalIndex || minuteUtc != _currentMinuteUtc) {
 
+                    ClearSkippedMinutes(minuteUtc);
+                    _currentMinuteUtc = minuteUtc;
                     _currentMinuteIntervalIndex = minuteIndex;
 
                     uint replaced = _arrayRecentTestRunsByMinuteIndex[_currentMinuteIntervalIndex];
@@ -141,11 +145,28 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
                 }
 
                 else {
-                    // Calls within the same minute index accumulate into the current slot and the
+                    // Calls within the same minute accumulate into the current slot and the
                     // total.
                     _totalRecentTestRuns += countRuns;
                     _arrayRecentTestRunsByMinuteIndex[_currentMinuteIntervalIndex] += countRuns;
                 }
+            }
+        }
+
+        private void ClearSkippedMinutes(DateTime minuteUtc) {
+
+            if (_currentMinuteUtc == DateTime.MinValue || minuteUtc <= _currentMinuteUtc) return;
+
+            if ((minuteUtc - _currentMinuteUtc).TotalMinutes > _arrayRecentTestRunsByMinuteIndex.Length) {
+                Array.Clear(_arrayRecentTestRunsByMinuteIndex, 0, _arrayRecentTestRunsByMinuteIndex.Length);
+                _totalRecentTestRuns = 0;
+                return;
+            }
+
+            for (var skipped = _currentMinuteUtc.AddMinutes(1); skipped < minuteUtc; skipped = skipped.AddMinutes(1)) {
+                int skippedIndex = skipped.Minute % _arrayRecentTestRunsByMinuteIndex.Length;
+                _totalRecentTestRuns -= Math.Min(_totalRecentTestRuns, _arrayRecentTestRunsByMinuteIndex[skippedIndex]);
+                _arrayRecentTestRunsByMinuteIndex[skippedIndex] = 0;
             }
         }
 
