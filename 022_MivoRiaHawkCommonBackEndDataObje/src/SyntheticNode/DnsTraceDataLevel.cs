@@ -888,9 +888,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 					if (3 < version) {
 						xmlNode = XmlUtility.GetXmlNodeForReading(parent, JsonSubKeyQueryType);
 						if (xmlNode != null) {
-							// The query type is read back through a one-byte helper, although it
-							// was written as a ushort.
-							_queryType = (AvailableDnsQueryType)XmlUtility.GetXmlNodeByte(xmlNode);
+							// The query type is read back as a ushort, matching how it was written.
+							_queryType = (AvailableDnsQueryType)ushort.Parse(xmlNode.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture);
 						}
 						if (5 < version) {
 							xmlNode = XmlUtility.GetXmlAttributeForReading(parent, JsonSubKeyIsCached.LowercaseFirstCharacter());

@@ -818,7 +818,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
           if (3 < version)
           {
             node = parent.GetXmlNodeForReading(JsonSubKeyQueryType);
-            if (node != null) _queryType = (AvailableDnsQueryType)node.GetXmlNodeByte();
+            if (node != null) _queryType = (AvailableDnsQueryType)node.GetXmlNodeUShort();
             
             if (5 < version)
             {
