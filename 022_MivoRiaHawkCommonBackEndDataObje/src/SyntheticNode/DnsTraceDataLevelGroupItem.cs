@@ -934,7 +934,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // be null.
       var match =
         base.Equals(other) &&
-        ((Version < 3) || (
+        ((3 <= Version) || (
           _class.Equals(other._class) &&
           _type.Equals(other._type) &&
           string.Equals(_info, other._info) &&
