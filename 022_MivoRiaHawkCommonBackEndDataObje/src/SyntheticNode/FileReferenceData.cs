@@ -238,6 +238,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _divisionId = fileReference.DivisionId;
             _fileName = fileReference.FileName;
             _fileReferenceName = fileReference.FileReferenceName;
+            Version = fileReference.Version;
         }
 
         #endregion
