@@ -1481,10 +1481,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             var hasChanged = false;
             var count = 0;
+            var previous = this;
             // The count starts at the first next item, so this instance is not counted; with
             // MaxNextData at 5, the chain is cut when the sixth next item is reached and five are
             // kept behind this instance.
-            for (var current = _nextData; current != null; current = current._nextData)
+            for (var current = _nextData; current != null; previous = current, current = current._nextData)
             {
                 if (++count > MaxNextData)
                 {
@@ -1492,7 +1493,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // Stepping back to the predecessor of the first surplus item lets the NextData
                     // setter cut the chain there, which drops the surplus item and everything
                     // after it in one step.
-                    current = current._previousData;
+                    current = previous;
                     // This should NEVER get here
                     if (current == null)
                     {
