@@ -207,7 +207,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             RoundTripTimeMSec = copyFrom.RoundTripTimeMSec;
             Dscp = copyFrom.Dscp;
             Ecn = copyFrom.Ecn;
-            Mpls = copyFrom.Mpls;
+            _mpls = copyFrom._mpls;
+            MplsHashDJB2 = copyFrom.MplsHashDJB2;
             DestinationUnreachableCode = copyFrom.DestinationUnreachableCode;
             // The raw packed field is copied so that an all-zero state, which reads as null, is
             // reproduced exactly.

@@ -223,9 +223,10 @@ public class PingProbeData : BaseVersionedDataAutoMember, IEquatable<PingProbeDa
         RoundTripTimeMSec = copyFrom.RoundTripTimeMSec;
         Dscp = copyFrom.Dscp;
         Ecn = copyFrom.Ecn;
-        // Assigning through the setter recomputes MplsHashDJB2 from the string. As a result, a
-        // hash that was read from binary or forced to 0 is not kept by the copy.
-        Mpls = copyFrom.Mpls;
+        // The text and its hash are copied as stored, so a hash read from binary or forced to 0
+        // is kept by the copy.
+        _mpls = copyFrom._mpls;
+        MplsHashDJB2 = copyFrom.MplsHashDJB2;
         DestinationUnreachableCode = copyFrom.DestinationUnreachableCode;
         // The packed field is copied as is, so the shared null state of the three counters carries
         // over exactly.
