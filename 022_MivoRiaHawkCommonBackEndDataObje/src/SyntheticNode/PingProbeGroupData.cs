@@ -274,8 +274,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         /// <summary>
         /// This is a deep copy: the address, the ASN list and every probe are duplicated. Strings
-        /// go through their setters, so the copy gets freshly computed hashes rather than the
-        /// source's stored ones.
+        /// and their hashes are copied as stored in the source.
         /// </summary>
         public PingProbeGroupData(PingProbeGroupData copyFrom)
         {
@@ -286,8 +285,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
             CountryId = copyFrom.CountryId;
             CityId = copyFrom.CityId;
-            HostName = copyFrom.HostName;
-            MatchedPrefix = copyFrom.MatchedPrefix;
+            _hostName = copyFrom._hostName;
+            HostNameHashDJB2 = copyFrom.HostNameHashDJB2;
+            _matchedPrefix = copyFrom._matchedPrefix;
+            MatchedPrefixHashDJB2 = copyFrom.MatchedPrefixHashDJB2;
             StateId = copyFrom.StateId;
             if (0 < copyFrom.CountAsnValues)
             {
@@ -856,8 +857,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             int asn = 0;
 
             // The ASN lookup is requested only if PrepareAsnForAssignment allows it. That check
-            // also clears the list for private addresses. The returned ASN is not stored by this
-            // method.
+            // also clears the list for private addresses. A non-zero returned ASN is added to the
+            // list.
             PingData.AssignGeoIpValues(
                 geoIpLookupOption, 
                 _address, 
@@ -872,6 +873,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             CityId = customData;
             StateId = state;
             CountryId = country;
+            AddAsn((uint)asn);
         }
 
         public void AssignRouterHostData(Feeder.FeederRouterHost routerHost)

@@ -271,8 +271,10 @@ public class PingProbeGroupData : BaseVersionedDataAutoMember, IEquatable<PingPr
 
         CountryId = copyFrom.CountryId;
         CityId = copyFrom.CityId;
-        HostName = copyFrom.HostName;
-        MatchedPrefix = copyFrom.MatchedPrefix;
+        _hostName = copyFrom._hostName;
+        HostNameHashDJB2 = copyFrom.HostNameHashDJB2;
+        _matchedPrefix = copyFrom._matchedPrefix;
+        MatchedPrefixHashDJB2 = copyFrom.MatchedPrefixHashDJB2;
         StateId = copyFrom.StateId;
 
         if (0 < copyFrom.CountAsnValues)
@@ -771,6 +773,7 @@ public class PingProbeGroupData : BaseVersionedDataAutoMember, IEquatable<PingPr
         CityId = cityId;
         StateId = (short)stateId;
         CountryId = (byte)countryId;
+        if (borderId != 0) (_listAsnValues ??= new List<uint>()).Add((uint)borderId);
     }
 
     /// <summary>
