@@ -379,7 +379,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             Dictionary<string, int> takenFileNames = new Dictionary<string, int>();
 
-            foreach (var anImageResult in _imageResultsByUrl)
+            foreach (var anImageResult in _imageResultsByUrl ?? new Dictionary<string, List<SonicImageAnalysisResult>>())
             {
                 var imageResults = anImageResult.Value;
                 foreach (var imageResult in imageResults)

@@ -258,9 +258,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             var takenFileNames = new Dictionary<string, int>();
 
             // Each result gets a file name from the last path segment of its own address, with
-            // duplicates numbered across all addresses together. Throws if no image results have
-            // been added yet, and new Uri throws on a relative or malformed result address.
-            foreach (var keyValue in _imageResultsByUrl)
+            // duplicates numbered across all addresses together. Does nothing if no image results
+            // have been added yet, and new Uri throws on a relative or malformed result address.
+            foreach (var keyValue in _imageResultsByUrl ?? new Dictionary<string, List<SonicImageAnalysisResult>>())
             {
                 var imageResults = keyValue.Value;
                 foreach (var result in imageResults)
