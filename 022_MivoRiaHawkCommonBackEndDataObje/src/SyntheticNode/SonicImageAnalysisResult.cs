@@ -296,7 +296,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         public bool IsOptimizationNecessary()
         {
-            return (OptimizedSize - InitialSize) <= 0;
+            return !IsOriginalImage && !IsOptimizationFailed && OptimizedSize < InitialSize;
         }
 
         /// <summary>
