@@ -674,7 +674,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
   /// </summary>
   /// <returns>A header for CSV file</returns>
   public static string GetCsvHeader() {
-   return "host,error,dns-time,conn-time,key-exch-time,auth-time,exec-cmd-time,exec-cmd-size,exec-cmd-results-size,return-code,banner-exch-time,svc-req-exch-time\r\n";
+   return "host,error,dns-time,conn-time,key-exch-time,auth-time,exec-cmd-time,exec-cmd-results-size,return-code,banner-exch-time,svc-req-exch-time\r\n";
   }
 
   /// <summary>
