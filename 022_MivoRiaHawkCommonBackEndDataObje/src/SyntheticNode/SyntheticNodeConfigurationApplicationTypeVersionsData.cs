@@ -33,7 +33,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     {
       // Each list is copied, so changes to the clone's lists do not affect the source.
       foreach (KeyValuePair<AvailableApplicationVersionType, List<string>> kv in copyFrom._dictionaryVersionTypeConfig)
-        _dictionaryVersionTypeConfig[kv.Key] = new List<string>(kv.Value);
+        _dictionaryVersionTypeConfig[kv.Key] = kv.Value != null ? new List<string>(kv.Value) : null;
     }
     #endregion
     public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
@@ -197,7 +197,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       foreach (KeyValuePair<AvailableApplicationVersionType, List<string>> kv in _dictionaryVersionTypeConfig)
       {
         List<string> listVersions = kv.Value;
-        int count = listVersions.Count;
+        int count = listVersions?.Count ?? 0;
         List<JsonObject> listVersionType = new List<JsonObject>(count);
         for (int i = 0; i < count; i++)
           listVersionType.Add(new JsonObject(listVersions[i]));

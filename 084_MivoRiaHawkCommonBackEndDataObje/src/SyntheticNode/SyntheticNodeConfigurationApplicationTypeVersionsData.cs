@@ -69,7 +69,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 // Each list is copied so that changes to the clone's lists do not reach the
                 // source.
-                _dictionaryVersionTypeConfig[keyValue.Key] = new List<string>(keyValue.Value);
+                _dictionaryVersionTypeConfig[keyValue.Key] = keyValue.Value != null ? new List<string>(keyValue.Value) : null!;
             }
         }
 
@@ -150,9 +150,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             foreach (var keyValue in _dictionaryVersionTypeConfig)
             {
                 versionList = keyValue.Value;
-                versionCount = versionList.Count;
+                versionCount = versionList?.Count ?? 0;
                 jsonVersionList = new List<JsonObject>(versionCount);
-                for (int index = 0; index < versionCount; index++) jsonVersionList.Add(new JsonObject(versionList[index]));
+                for (int index = 0; index < versionCount; index++) jsonVersionList.Add(new JsonObject(versionList![index]));
                 // The flat array alternates key and version array, e.g. [1, ["1.0"], 3, ["2.0",
                 // "1.9"]]; Read steps through it in pairs. Empty lists are written here but Read
                 // drops them.
