@@ -1353,6 +1353,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             if (version > (byte)11)
             {
                 JsonObject.ReadByteBson(this, reader, true);
+                UpdateNonSerializedMembers();
             }
             else
             {
@@ -1444,7 +1445,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 BinaryFileUtility.ReadEndOfRecord(reader);
 
                 // Rebuilds the cached browser flags from the monitor sets and type flags just
-                // read. The BSON branch above does not reach this call.
+                // read. The BSON branch above makes the same call itself.
                 UpdateNonSerializedMembers();
             }
         }

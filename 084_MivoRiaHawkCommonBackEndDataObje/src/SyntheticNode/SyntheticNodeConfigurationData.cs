@@ -345,11 +345,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			base.Read(reader);
 			byte version = Version;
 			// Mirrors Write: version 12 and later is BSON with no end-of-record marker.
-			// UpdateNonSerializedMembers is not called on this path, so the browser flags keep
-			// whatever values they had before the read.
+			// UpdateNonSerializedMembers runs on this path too, so the browser flags follow the
+			// monitor sets and type flags just read.
 			if (11 < version)
 			{
 				JsonObject.ReadByteBson(this, reader, true);
+				UpdateNonSerializedMembers();
 				return;
 			}
 			_indexScheduleServerUrlOverride = reader.ReadByte();
