@@ -142,6 +142,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // from an earlier use of this object.
             _documentCompleteTimeMSec = 0;
             _stepNameIndex = null;
+            _rawDataAllSteps = null;
 
             if (version > 1)
             {
@@ -219,7 +220,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _contentZoneDictionary.Clear();
             _documentCompleteTimeMSec = 0;
             _nextStepRawData = null;
-            // The cached all-steps sum is not reset here.
+            // The cached all-steps sum is reset here as well.
+            _rawDataAllSteps = null;
             _stepNameIndex = null;
         }
 
@@ -263,7 +265,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             else if (null != _nextStepRawData)
             {
                 // The sum is built once and cached. Changes made to the chain later are not
-                // reflected until a new instance is used.
+                // reflected until Clear, Read or a new instance is used.
                 if (null == _rawDataAllSteps)
                 {
                     // The copy leaves out the next-step link, so only this step's zones start the

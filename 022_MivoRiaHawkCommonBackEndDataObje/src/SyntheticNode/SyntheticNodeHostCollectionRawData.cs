@@ -67,8 +67,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         private SyntheticNodeHostCollectionDictionary
             _hostCollectionDictionary = new SyntheticNodeHostCollectionDictionary();
         /// <summary>
-        /// Lazily built cache of every step's hosts merged; it is never cleared, so changes to
-        /// steps after the first build are not reflected.
+        /// Lazily built cache of every step's hosts merged; it is cleared only by Clear and Read,
+        /// so other changes to steps after the first build are not reflected.
         /// </summary>
         private SyntheticNodeHostCollectionRawData _rawDataAllSteps;
 
@@ -257,6 +257,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // Reset first so data from older versions leaves no values from a previous read.
             _documentCompleteTimeMSec = 0;
             _stepNameIndex = null;
+            _rawDataAllSteps = null;
 
             if (version > 1)
             {
@@ -318,6 +319,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _documentCompleteTimeMSec = 0;
             _hostCollectionDictionary.Clear();
             _nextStepRawData = null;
+            _rawDataAllSteps = null;
             _stepNameIndex = null;
         }
 

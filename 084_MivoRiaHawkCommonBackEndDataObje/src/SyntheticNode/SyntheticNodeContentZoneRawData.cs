@@ -203,6 +203,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // leaves them at 0 and null instead of keeping values from an earlier read.
             _documentCompleteTimeMSec = 0;
             _stepNameIndex = null;
+            _rawDataAllSteps = null;
 
             if (version > 1)
             {
@@ -261,6 +262,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _contentZoneDictionary.Clear();
             _documentCompleteTimeMSec = 0;
             _nextStepRawData = null;
+            _rawDataAllSteps = null;
             _stepNameIndex = null;
         }
 

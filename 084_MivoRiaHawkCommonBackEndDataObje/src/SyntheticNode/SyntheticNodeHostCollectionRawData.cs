@@ -151,6 +151,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // keeping values from before the read.
       _documentCompleteTimeMSec = 0;
       _stepNameIndex = null;
+      _rawDataAllSteps = null;
 
       if (version > 1)
         {
@@ -205,6 +206,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // Read.
       _hostCollectionDictionary.Clear();
       _nextStepRawData      = null;
+      _rawDataAllSteps      = null;
       _stepNameIndex         = null;
       }
 
@@ -251,7 +253,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         if (_nextStepRawData != null)
           {
           // The combined object is built once and reused on later calls with index 0. It is not
-          // copied, written, compared or cleared.
+          // copied, written or compared; Clear and Read drop it.
           if (_rawDataAllSteps == null)
             {
             // Copy this step without its chain, then fold each following step's hosts into the
