@@ -549,6 +549,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             DnssecTimeMSec = 0;
             _setAddressValues = null;
             _setAsnValues = null;
+            _dictionaryErrorTypeToInternetServices = null;
+            StackMapDataCollection = null;
 
             if (1 < _versionDnsTrace)
             {

@@ -535,8 +535,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             VersionDnsTrace = r.ReadByte();
 
             // Every version-gated field is reset first, so a reused instance read from an older
-            // record cannot keep values from a previous read. Only the error-type dictionary and
-            // StackMapDataCollection are left untouched here.
+            // record cannot keep values from a previous read.
             _pingPacketLossPct = null;
             _pingRoundTripTimeMSecAvg = null;
             PingPacketsSent = 0;
@@ -551,6 +550,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             DnssecTimeMSec = 0;
             _setAddressValues = null;
             _setAsnValues = null;
+            _dictionaryErrorTypeToInternetServices = null;
+            StackMapDataCollection = null;
 
             if (1 < _versionDnsTrace)
             {
