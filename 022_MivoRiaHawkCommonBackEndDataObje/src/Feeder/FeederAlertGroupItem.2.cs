@@ -335,7 +335,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                         // Uses the legacy single record type id as a one-based bit index. For
                         // example, id 1 maps to bit 0 (value 1) and id 5 maps to bit 4 (value 16).
                         // An id of zero or below adds no flag and leaves the result at 0.
-                        if (0 < this._dnsRecordTypeId.Value) returnRecordFilter = 1 << (this._dnsRecordTypeId.Value - 1);
+                        if (0 < this._dnsRecordTypeId.Value) returnRecordFilter = 1L << (this._dnsRecordTypeId.Value - 1);
                     }
                     else if (this.DoMatchByAsn) returnRecordFilter = MatchByAsnDnsRecordTypeBitFlags;
                 }

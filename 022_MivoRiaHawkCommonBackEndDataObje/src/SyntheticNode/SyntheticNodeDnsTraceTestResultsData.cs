@@ -317,10 +317,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     if (checkRecordType)
                     {
                         // Bit positions are one below the DNS type number, so type 1 tests bit 0
-                        // and type 28 tests bit 27. Because the shift is on a 32-bit int, type
-                        // numbers above 32 wrap to a lower bit and can match a bit meant for a
-                        // different type.
-                        if ((dnsRecordTypeBitFlags & (1 << ((int)record.DnsType - 1))) == 0)
+                        // and type 28 tests bit 27. The shift is on a 64-bit long, so type
+                        // numbers up to 64 each test their own bit of the mask.
+                        if ((dnsRecordTypeBitFlags & (1L << ((int)record.DnsType - 1))) == 0)
                         {
                             if (doMatchAllRecords) { isMatch = false; break; }
                             continue;

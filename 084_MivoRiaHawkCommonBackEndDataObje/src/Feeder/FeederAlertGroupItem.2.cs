@@ -213,7 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 					if (_dnsRecordTypeId.HasValue)
 					{
 						if (0 < _dnsRecordTypeId.Value)
-							recordTypeBitFlags = 1 << (_dnsRecordTypeId.Value - 1);
+							recordTypeBitFlags = 1L << (_dnsRecordTypeId.Value - 1);
 					}
 					else if (DoMatchByAsn)
 					{

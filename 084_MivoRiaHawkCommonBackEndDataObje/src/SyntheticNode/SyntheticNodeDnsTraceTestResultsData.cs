@@ -221,7 +221,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     DnsTraceResponseRecordAnswer answer = listRecords[i];
                     // Bit n-1 of DnsRecordTypeBitFlags selects DNS type n, so type 1 tests bit 0
                     // and type 5 tests bit 4; a flags value of zero or less means no type filter.
-                    if ((dnsRecordTypeBitFlagsHasValue) && (((dnsRecordTypeBitFlags & (1 << ((Int32) answer.DnsType-1))) == 0))) {
+                    if ((dnsRecordTypeBitFlagsHasValue) && (((dnsRecordTypeBitFlags & (1L << ((Int32) answer.DnsType-1))) == 0))) {
                         if (result) {
                             isMatch = false;
                             break;
