@@ -240,7 +240,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// The version byte is read before any field because it decides below whether the two
 			// version 2 fields follow; the field order here must match WriteNoEndOfRecord exactly,
 			// or every later value is read from the wrong bytes.
-			_versionFTP = reader.ReadByte();
+			VersionFTP = reader.ReadByte();
 			BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
 			BinaryFileUtility.ReadNullable(reader, out _uploadFileSize);
 			BinaryFileUtility.ReadNullable(reader, out _uploadFileTimeMSec);
@@ -545,10 +545,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			if (base.Equals(other: other))
 			{
-				// Two objects that were both read from binary never compare equal here, even with
-				// matching values; equality only holds when at least one side was not read from
-				// binary.
-				if (!(IsReadFromBinary && other.IsReadFromBinary))
+				// The values are compared whether or not either side was read from binary.
+				if (other != null)
 				{
 					// Nulls compare as zero through GetValueOrDefault, so a missing value equals
 					// an explicit 0.

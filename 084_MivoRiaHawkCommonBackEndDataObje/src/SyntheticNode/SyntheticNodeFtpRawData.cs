@@ -115,9 +115,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
             private set
             {
-                // Validates the version against the current one when it is assigned. Randomize is
-                // the only caller shown here. The binary reader sets the field directly and does
-                // not pass through this check.
+                // Validates the version against the current one when it is assigned, by Randomize
+                // and by the binary reader.
                 _versionFTP = BaseVersionedData.ValidateVersionForReading(value, CurrentVersionValueFTP);
             }
         }
@@ -430,7 +429,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             base.ReadNoEndOfRecord(reader);
 
             // Read the version information.
-            _versionFTP = reader.ReadByte();
+            VersionFTP = reader.ReadByte();
 
             // Read the base measurements
             BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
@@ -621,10 +620,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public bool Equals(SyntheticNodeFtpRawData other)
         {
             // Null and zero count as equal, because every nullable is compared through "?? 0". A
-            // record with no DNS time therefore equals one whose DNS time is 0. Two records that
-            // were both read from binary never compare equal here, even when every field matches.
+            // record with no DNS time therefore equals one whose DNS time is 0. The values are
+            // compared whether or not either side was read from binary.
             return (base.Equals(other)) &&
-                  (IsReadFromBinary == false || other.IsReadFromBinary == false) &&
                   (ConnectTimeMSec ?? 0).Equals(other.ConnectTimeMSec ?? 0) &&
                   (_deleteFileTimeMSec ?? 0).Equals(other._deleteFileTimeMSec ?? 0) &&
                   (_dnsTimeMSec ?? 0).Equals(other._dnsTimeMSec ?? 0) &&
