@@ -904,9 +904,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// <param name="dictionary">Dictionary object to use.</param>
 		public override void Write(IDictionary<String, JsonObject> dictionary)
 		{
-			// _name must not be null here. After PrepareForCache clears the name of a hashed
-			// record, writing it as JSON would throw.
-			IDictionary<String, JsonObject> thisDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, _name.ToString());
+			// A null name, as left by PrepareForCache on a hashed record, is written as an empty
+			// key.
+			IDictionary<String, JsonObject> thisDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, KeyString);
 
 			base.Write(thisDictionary);
 

@@ -493,7 +493,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
     public override void Write(IDictionary<string, JsonObject> dictionary)
     {
-      IDictionary<string, JsonObject> requestDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, _name.ToString());
+      IDictionary<string, JsonObject> requestDictionary = JsonObject.GetJsonDictionaryForWriting(dictionary, KeyString);
       base.Write(requestDictionary);
       JsonObject timingDictionaryObject;
       // Timings are added only if the base write created a timings dictionary. Dns is always
