@@ -646,8 +646,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // The IMAP version byte is compared only when at least one side came from binary data,
       // because JSON and XML do not carry it for this level and a parsed object keeps its default.
       bool isCompComplete = IsReadFromBinary || other.IsReadFromBinary;
-      // Message size is not part of this comparison, so two objects that differ only in size count
-      // as equal.
+      // Message size is part of this comparison, so two objects that differ only in size count
+      // as different.
       bool equals =
         base.Equals(other) &&
         (!isCompComplete || _versionImap.Equals(other._versionImap)) &&
@@ -660,6 +660,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         ObjectUtility.Equals(_listTimeMSec, other._listTimeMSec) &&
         ObjectUtility.Equals(_fetchTimeMSec, other._fetchTimeMSec) &&
         ObjectUtility.Equals(_sendTimeMSec, other._sendTimeMSec) &&
+        ObjectUtility.Equals(_messageSize, other._messageSize) &&
         ObjectUtility.Equals(_responseTimeMSec, other._responseTimeMSec);
 
       return equals;

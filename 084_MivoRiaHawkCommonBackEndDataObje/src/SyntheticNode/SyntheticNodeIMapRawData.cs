@@ -423,14 +423,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public bool Equals(SyntheticNodeIMapRawData other)
 		{
-			// The message size is not compared, so two records that differ only in size are equal.
+			// The message size is compared, so two records that differ only in size are not equal.
 			bool validate = IsReadFromBinary || other.IsReadFromBinary;
 			bool result = base.Equals(other)
 				&& (!validate || _versionImap.Equals(other._versionImap))
 				&& _dnsTimeMSec.Equals(other._dnsTimeMSec) && _connectTimeMSec.Equals(other._connectTimeMSec) && _waitTimeMSec.Equals(other._waitTimeMSec)
 				&& _authenticationTimeMSec.Equals(other._authenticationTimeMSec) && _logoutTimeMSec.Equals(other._logoutTimeMSec)
 				&& _searchTimeMSec.Equals(other._searchTimeMSec) && _listTimeMSec.Equals(other._listTimeMSec) && _fetchTimeMSec.Equals(other._fetchTimeMSec) 
-				&& _sendTimeMSec.Equals(other._sendTimeMSec) && _responseTimeMSec.Equals(other._responseTimeMSec);
+				&& _sendTimeMSec.Equals(other._sendTimeMSec) && _messageSize.Equals(other._messageSize) && _responseTimeMSec.Equals(other._responseTimeMSec);
 			return result;
 		}
 
