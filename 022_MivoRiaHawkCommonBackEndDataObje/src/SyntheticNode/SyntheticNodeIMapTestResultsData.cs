@@ -411,10 +411,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         if (_imapData.FetchTimeMSec.HasValue)
                             retVal = _imapData.FetchTimeMSec;
                         break;
-                    // This metric is answered from the send time.
+                    // This metric is answered from the search time.
                     case AvailablePartitionTestReportMetricType.SendSearchTimeIMAP:
-                        if (_imapData.SendTimeMSec.HasValue)
-                            retVal = _imapData.SendTimeMSecNormalized;
+                        if (_imapData.SearchTimeMSec.HasValue)
+                            retVal = _imapData.SearchTimeMSecNormalized;
                         break;
                 }
             }
