@@ -211,9 +211,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                             else
                             {
                                 parameter = refText.Substring(1).Trim();
-                                // Cleared so a chain that ends on a fully consumed step does not
-                                // reapply stale text in the post-adjustment below.
-                                refText = null;
+                                // Kept without the '.' so a remainder that is not another step is
+                                // applied in the post-adjustment below.
+                                refText = parameter;
                             }
                         }
 

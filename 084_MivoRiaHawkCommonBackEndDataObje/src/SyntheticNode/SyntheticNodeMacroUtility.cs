@@ -807,7 +807,7 @@ public static class SyntheticNodeMacroUtility
                         if (0 < parameterPostRef.Length && parameterPostRef[0].Equals('.'))
                         {
                             parameter = parameterPostRef.Substring(1).Trim();
-                            parameterPostRef = null;
+                            parameterPostRef = parameter;
                         }
                         else
                         {
