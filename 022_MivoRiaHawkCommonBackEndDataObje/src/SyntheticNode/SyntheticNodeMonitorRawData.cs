@@ -397,6 +397,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _reportWindowUtc = DateTime.MinValue;
             _syntheticMachineName = null;
             SyntheticLocationIdSecondary = 0;
+            _reportWindowUtc1Hour = null;
+            _reportWindowUtc5Minute = null;
 
             if (1 < version)
             {
@@ -595,6 +597,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // Clear.
             _monitorType = 0;
             _reportWindowUtc = DateTime.MinValue;
+            _reportWindowUtc1Hour = null;
+            _reportWindowUtc5Minute = null;
             SyntheticLocationIdSecondary = 0;
             _syntheticLocationId = 0;
         }

@@ -118,8 +118,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         /// <summary>
-        /// The value is cached on first use and never reset. If ReportWindowUtc is set or read
-        /// again after this getter runs, it keeps returning the old hour. Example: 14:37:20 gives
+        /// The value is cached on first use and reset only by Read and Clear. If ReportWindowUtc
+        /// is set again after this getter runs, it keeps returning the old hour. Example: 14:37:20 gives
         /// 14:00:00.
         /// </summary>
         public DateTime ReportWindowUtcInternal1Hour {
@@ -444,6 +444,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _reportWindowUtc = DateTime.MinValue;
             _syntheticMachineName = null;
             SyntheticLocationIdSecondary = 0;
+            _reportWindowUtc1Hour = null;
+            _reportWindowUtc5Minute = null;
 
             if (version > 1)
             {
@@ -655,13 +657,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         /// <summary>
-        /// The raw data and the cached hour and 5-minute windows are left untouched here.
+        /// The raw data is left untouched here.
         /// </summary>
         public virtual void Clear()
         {
             _syntheticMachineName = null;
             _monitorType = 0;
             _reportWindowUtc = DateTime.MinValue;
+            _reportWindowUtc1Hour = null;
+            _reportWindowUtc5Minute = null;
             SyntheticLocationIdSecondary = 0;
             _syntheticLocationId = 0;
         }
