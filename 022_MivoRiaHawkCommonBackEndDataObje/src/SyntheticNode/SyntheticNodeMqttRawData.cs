@@ -189,7 +189,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// The version byte is read before the MQTT data and the failure string, because it
 			// decides whether the failure string follows; the order must match WriteNoEndOfRecord
 			// exactly.
-			_versionMqtt = reader.ReadByte();
+			VersionMqtt = reader.ReadByte();
 
 			_mqttData.Read(reader);
 

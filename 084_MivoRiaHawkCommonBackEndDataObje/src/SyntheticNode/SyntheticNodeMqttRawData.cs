@@ -226,9 +226,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // Binary records carry raw values, so flag the MQTT data as not read from non-binary
             // raw data before reading it.
             _mqttData.IsReadFromNonBinaryRawData = false;
-            // The version byte is read straight into the field, bypassing the VersionMqtt setter,
-            // so no read-side validation is applied to it here.
-            this._versionMqtt = reader.ReadByte();
+            // The version byte goes through the VersionMqtt setter, so read-side validation is
+            // applied to it here.
+            this.VersionMqtt = reader.ReadByte();
             _mqttData.Read(reader);
             // Version 1 records end after the MQTT data; the failure string exists only from
             // version 2, and reading it for an older record would consume the end-of-record
