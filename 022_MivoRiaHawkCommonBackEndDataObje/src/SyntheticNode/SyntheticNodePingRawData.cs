@@ -890,11 +890,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                             if (result)
                             {
                                 // If the average is null here, isApdexBasedField was the only
-                                // reason the block was entered. In that case .Value throws
-                                // whenever the table lookup succeeds.
-                                int roundTripTimeMSecAvgValue = roundTripTimeMSecAvg.Value;
-                                for (byte pingIndex = 0; pingIndex < packetsSentSuccess; ++pingIndex)
-                                    measurement.Aggregate(roundTripTimeMSecAvgValue);
+                                // reason the block was entered. In that case only the lost
+                                // packets are aggregated.
+                                if (roundTripTimeMSecAvg.HasValue)
+                                {
+                                    int roundTripTimeMSecAvgValue = roundTripTimeMSecAvg.Value;
+                                    for (byte pingIndex = 0; pingIndex < packetsSentSuccess; ++pingIndex)
+                                        measurement.Aggregate(roundTripTimeMSecAvgValue);
+                                }
 
                                 if (isApdexBasedField)
                                 {
