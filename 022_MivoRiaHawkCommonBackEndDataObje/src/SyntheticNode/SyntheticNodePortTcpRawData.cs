@@ -312,11 +312,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// </summary>
         public override void WriteNoEndOfRecord(BinaryWriter writer)
         {
-            // The version is captured before ValidateVersionForWriting takes the field by ref, so
-            // the optional fields follow the version the instance held on entry.
-            var versionPortTcp = VersionPortTcp;
+            // The optional fields follow the version byte that is actually written, so a reader
+            // sees exactly the fields that version promises.
             base.WriteNoEndOfRecord(writer);
-            writer.Write(BaseVersionedData.ValidateVersionForWriting(ref _versionPortTcp, CurrentVersionValuePortTcp));
+            var versionPortTcp = BaseVersionedData.ValidateVersionForWriting(ref _versionPortTcp, CurrentVersionValuePortTcp);
+            writer.Write(versionPortTcp);
             BinaryFileUtility.WriteNullable(writer, _dnsTimeMSec);
             BinaryFileUtility.WriteNullable(writer, _connectTimeMSec);
             BinaryFileUtility.WriteNullable(writer, _sendTimeMSec);

@@ -265,12 +265,11 @@ public class SyntheticNodePortTcpRawData : BaseSyntheticNodeCustomRawData, IEqua
     #region MivoRia.Common.Interfaces.Core.IBinaryIO
     public override void WriteNoEndOfRecord(BinaryWriter writer)
     {
-        // The version is captured before ValidateVersionForWriting, which takes the field by ref
-        // and may change it. The optional trailing fields follow the version the record had, not
-        // the version written in the header byte.
-        var originalVersion = VersionPortTcp;
+        // The optional trailing fields follow the version written in the header byte, so a
+        // reader sees exactly the fields that version promises.
         base.WriteNoEndOfRecord(writer);
-        writer.Write(BaseVersionedData.ValidateVersionForWriting(ref _versionPortTcp, CurrentVersionValuePortTcp));
+        var versionPortTcp = BaseVersionedData.ValidateVersionForWriting(ref _versionPortTcp, CurrentVersionValuePortTcp);
+        writer.Write(versionPortTcp);
         BinaryFileUtility.WriteNullable(writer, _dnsTimeMSec);
         BinaryFileUtility.WriteNullable(writer, _connectTimeMSec);
         BinaryFileUtility.WriteNullable(writer, _sendTimeMSec);
@@ -279,10 +278,10 @@ public class SyntheticNodePortTcpRawData : BaseSyntheticNodeCustomRawData, IEqua
         BinaryFileUtility.WriteNullable(writer, _receiveSize);
         // The field order and version gates must match ReadNoEndOfRecord exactly. A record written
         // with version 2 carries the SSL time but no send size.
-        if (originalVersion > 1)
+        if (versionPortTcp > 1)
         {
             BinaryFileUtility.WriteNullable(writer, _sslTimeMSec);
-            if (originalVersion > 2)
+            if (versionPortTcp > 2)
                 BinaryFileUtility.WriteNullable(writer, _sendSize);
         }
     }
