@@ -1229,8 +1229,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_ipAddress = null;
 			_ispName = string.Empty;
 			_latitude = null;
-			// The labels list is cleared in place, not replaced, so a list assigned from outside,
-			// as Update does with test.ListLabels, is emptied as well.
+			// The labels list is cleared in place, not replaced, so a list assigned from outside
+			// is emptied as well.
 			_listTestLabels.Clear();
 			_longitude = null;
 			MacroResultDataFormat = AvailableApiPostFormatType.Xml;
@@ -1310,7 +1310,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_divisionId = test.DivisionId;
 			_divisionParentId = test.DivisionParentId;
 			_divisionParentType = test.DivisionParentType;
-			_listTestLabels = test.ListLabels;
+			ObjectUtility.Clone(test.ListLabels, out _listTestLabels);
 
 			if (configData != null)
 			{
@@ -1498,7 +1498,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					{
 						// With a sub-template the trace route fills it through its own macros;
 						// without one, its JSON form is returned.
-						if (parameters != null && parameters[0] != null)
+						if (parameters != null && parameters.Length > 0 && parameters[0] != null)
 							result = parameters[0].ComposeMacroData(DiagnosticTraceRoute.HandleMacros);
 						else
 						{
