@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -144,6 +145,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             // Strings are shared rather than copied, which is fine because .NET strings are
             // immutable.
+            Version = copyFrom.Version;
             _countRepeats = copyFrom._countRepeats;
             _errorCode = copyFrom._errorCode;
             _errorMessage = copyFrom._errorMessage;
@@ -333,7 +335,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public override string GetMonitorContent(MonitorFormat format)
         {
             HtmlWriter writer = new HtmlWriter();
-            writer.Tr().Td(_lineNumber).Td(_countRepeats).Td(_errorCode).Td(_errorMessage != null ? _errorMessage : "&nbsp;").Td(_url != null ? _url : "&nbsp;").TrEnd();
+            writer.Tr().Td(_lineNumber).Td(_countRepeats).Td(_errorCode).Td(_errorMessage != null ? WebUtility.HtmlEncode(_errorMessage) : "&nbsp;").Td(_url != null ? WebUtility.HtmlEncode(_url) : "&nbsp;").TrEnd();
 
             return writer.ToString();
         }

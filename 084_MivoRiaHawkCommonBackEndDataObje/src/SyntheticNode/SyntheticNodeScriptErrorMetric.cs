@@ -57,6 +57,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// </summary>
         public SyntheticNodeScriptErrorMetric(SyntheticNodeScriptErrorMetric copyFrom)
         {
+            Version = copyFrom.Version;
             _countRepeats = copyFrom._countRepeats;
             _errorCode = copyFrom._errorCode;
             _errorMessage = copyFrom._errorMessage;
@@ -350,7 +351,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             var htmlBuilder = new HtmlWriter();
             // A null message or URL is shown as a non-breaking space so that the table cell is
             // still drawn.
-            htmlBuilder.Tr().Td(_lineNumber).Td(_countRepeats).Td(_errorCode).Td(_errorMessage ?? "&nbsp;").Td(_url ?? "&nbsp;").TrEnd();
+            htmlBuilder.Tr().Td(_lineNumber).Td(_countRepeats).Td(_errorCode).Td(_errorMessage != null ? System.Net.WebUtility.HtmlEncode(_errorMessage) : "&nbsp;").Td(_url != null ? System.Net.WebUtility.HtmlEncode(_url) : "&nbsp;").TrEnd();
 
             return htmlBuilder.ToString();
         }
