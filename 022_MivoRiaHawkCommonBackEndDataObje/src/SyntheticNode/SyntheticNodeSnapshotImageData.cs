@@ -26,8 +26,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public const string RandomizeHeightKey = "SyntheticNodeSnapshotImageData.Height";
 		public const string RandomizeWidthKey = "SyntheticNodeSnapshotImageData.Width";
 
-		private const int JsonSizeV1 = 4;
-		private const int JsonSizeV2 = 5;
+		private const int JsonSizeV1 = 5;
+		private const int JsonSizeV2 = 6;
 
 		private UInt16 _index = 0;
 		private UInt16 _height = 0;
@@ -310,8 +310,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public void Write(out JsonObject writer)
 		{
-			// Capacity uses the version-dependent size, so a version 1 record reserves four slots
-			// while five values are always added; List grows as needed, so this only affects the
+			// Capacity uses the version-dependent size, so a version 1 record reserves five slots
+			// and a version 2 record six; List grows as needed, so this only affects the
 			// initial allocation.
 			List<JsonObject> values = new List<JsonObject>(this.JsonSize);
 			Byte version = Version;

@@ -58,10 +58,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         /// <summary>
         /// JSON array lengths: V1 holds version, index, offset, height and width, which is five
-        /// values, yet this size is 4; V2 adds the byte count.
+        /// values; V2 adds the byte count, which makes six.
         /// </summary>
-        private const int JsonSizeV1 = 4;
-        private const int JsonSizeV2 = 5;
+        private const int JsonSizeV1 = 5;
+        private const int JsonSizeV2 = 6;
 
         #region FIELDS
 
