@@ -216,10 +216,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // we are reading from binary now
             _sslData.IsReadFromNonBinaryRawData = false;
 
-            // The raw byte is stored without the VersionSsl setter, so a version above
-            // CurrentVersionValueSsl is not rejected here; the following reads still depend on its
-            // value.
-            _versionSsl = reader.ReadByte();
+            // The byte goes through the VersionSsl setter, so a version of 0 or above
+            // CurrentVersionValueSsl is read as CurrentVersionValueSsl; the following reads
+            // depend on that value.
+            VersionSsl = reader.ReadByte();
             _sslData.Read(reader);
 
             // Cleared first so a version 1 record never keeps a failure left over from an earlier

@@ -155,7 +155,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// instead.
 			_sslData.IsReadFromNonBinaryRawData = false;
 
-			_versionSsl = reader.ReadByte();
+			VersionSsl = reader.ReadByte();
 			_sslData.Read(reader);
 
 			// Reset first so a reused instance reading a version 1 record does not keep a failure
