@@ -558,6 +558,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         byte _versionMqtt = CurrentVersionValueMqtt;
         MqttData _mqttData = new MqttData();
         SyntheticNodeMqttTestResultsData _prevStep;        // Linked list
+        [ThreadStatic]
+        static int _readDepth;
 
         #region Constructors
 
@@ -671,15 +673,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
                 }
             }
             // The 64-step cap is checked on the whole chain from the first step, before the next
-            // step is deserialized. Each nested step runs this same check as it is read, so a
-            // deeply nested document stops at 64 links instead of recursing without limit.
+            // step is deserialized. Each nested step runs this same check as it is read, and as
+            // it has no back link yet the nesting depth is added, so a deeply nested document
+            // stops at 64 links instead of recursing without limit.
             if (reader.TryGetValue(JsonKeyNextStep, out jsonObject)) {
-                if (FirstStep.CountTransactionSteps >= 64)
+                if (FirstStep.CountTransactionSteps + _readDepth >= 64)
                     throw new StackOverflowException("Too many transaction steps");
 
                 // Assigning through NextStep rather than _nextStep sets the new step's back link,
                 // so FirstStep and TransactionStepIndex work on deserialized chains.
-                NextStep = deserializer.DeserializeObject<SyntheticNodeMqttTestResultsData>(jsonObject);
+                _readDepth++;
+                try {
+                    NextStep = deserializer.DeserializeObject<SyntheticNodeMqttTestResultsData>(jsonObject);
+                } finally {
+                    _readDepth--;
+                }
             }
         }
 

@@ -57,6 +57,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         private string _transactionCommandFailure;
         private SyntheticNodeSslTestResultsData _nextStep;
         private SyntheticNodeSslTestResultsData _prevStep;
+        [ThreadStatic]
+        private static int _readDepth;
         #endregion
 
         #region Constructors
@@ -76,9 +78,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             // changes to the copy never reach the source. The copy's previous step is left unset.
             _listTransactionVerifyFailures = copyFrom._listTransactionVerifyFailures == null ? null : new List<string>(copyFrom._listTransactionVerifyFailures);
             TransactionCommandFailure = copyFrom.TransactionCommandFailure;
-            // The next step is assigned directly to the field, so the copied next step's back link
-            // to this copy is not set here.
-            _nextStep = (copyFrom._nextStep == null) ? null : new SyntheticNodeSslTestResultsData(copyFrom._nextStep);
+            // The next step is assigned through NextStep, so the copied next step's back link
+            // to this copy is set here.
+            NextStep = (copyFrom._nextStep == null) ? null : new SyntheticNodeSslTestResultsData(copyFrom._nextStep);
         }
 
         public SyntheticNodeSslTestResultsData(DebugOnErrorBaseSyntheticNodeTestResultsData copyFrom, SslData sslData)
@@ -537,12 +539,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
                 // step, so a nested or crafted payload cannot recurse without bound; the check
                 // runs before the next step is deserialized, so a chain that already holds 64
                 // steps fails here.
-                if (FirstStep.CountTransactionSteps >= 64) {
+                if (FirstStep.CountTransactionSteps + _readDepth >= 64) {
                     throw new StackOverflowException("Too many transaction steps");
                 }
-                // Assigning through NextStep sets the back link on the new step, so the depth
-                // check in nested reads counts from the real first step.
-                NextStep = deserializer.DeserializeObject<SyntheticNodeSslTestResultsData>(jsonList);
+                // A nested step is read before its back link is set, so the current nesting
+                // depth is added to the count checked above.
+                _readDepth++;
+                try {
+                    NextStep = deserializer.DeserializeObject<SyntheticNodeSslTestResultsData>(jsonList);
+                } finally {
+                    _readDepth--;
+                }
             }
         }
 

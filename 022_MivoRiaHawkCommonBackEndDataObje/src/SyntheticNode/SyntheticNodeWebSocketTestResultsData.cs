@@ -52,6 +52,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         int _wireTimeMSec;
         SyntheticNodeWebSocketTestResultsData _nextStep;
         SyntheticNodeWebSocketTestResultsData _prevStep;
+        // A nested step is read before its back link is set, so Read adds this depth to the
+        // chain length it checks.
+        [ThreadStatic]
+        static int _readDepth;
 
         #region Constructors
 
@@ -317,9 +321,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             _wireTimeMSec = deserializer.GetInt(JsonKeyWireTimeMSec);
             NextStep = null;
             if (reader.TryGetValue(JsonKeyNextStep, out JsonObject jsonObject)) {
-                if (FirstStep.CountTransactionSteps >= MaxTransactionSteps)
+                if (FirstStep.CountTransactionSteps + _readDepth >= MaxTransactionSteps)
                     throw new InvalidDataException("Too many transaction steps");
-                NextStep = deserializer.DeserializeObject<SyntheticNodeWebSocketTestResultsData>(jsonObject);
+                _readDepth++;
+                try {
+                    NextStep = deserializer.DeserializeObject<SyntheticNodeWebSocketTestResultsData>(jsonObject);
+                } finally {
+                    _readDepth--;
+                }
             }
         }
 

@@ -86,6 +86,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         private SyntheticNodeMqttTestResultsData _nextStep;
         private String _transactionCommandFailureOverride;
         private SyntheticNodeMqttTestResultsData _prevStep;
+        [ThreadStatic]
+        private static int _readDepth;
         private const String JsonKeyTransactionCommandFaliure = "TCF";
         private const String JsonKeyTransactionVerifyFailures = "TVF";
         private const String JsonKeyNextStep = "NS";
@@ -826,11 +828,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             if (reader.TryGetValue(JsonKeyNextStep, out jsonNextStep))
             {
                 // Guards the chain length while it is still being built from nested "NS" entries.
-                // The count is taken from the first step, so the check covers the steps already
-                // read above this one; once 64 steps exist, a further nested step throws instead
-                // of recursing deeper.
-                if (64 <= FirstStep.CountTransactionSteps) throw new StackOverflowException("Too many transaction steps");
-                NextStep = deserializeObject.DeserializeObject<SyntheticNodeMqttTestResultsData>(jsonNextStep);
+                // A nested step is read before its back link is set, so the current nesting depth
+                // is added to the count taken from the first step; once 64 steps exist, a further
+                // nested step throws instead of recursing deeper.
+                if (64 <= FirstStep.CountTransactionSteps + _readDepth) throw new StackOverflowException("Too many transaction steps");
+                _readDepth++;
+                try
+                {
+                    NextStep = deserializeObject.DeserializeObject<SyntheticNodeMqttTestResultsData>(jsonNextStep);
+                }
+                finally
+                {
+                    _readDepth--;
+                }
             }
         }
 

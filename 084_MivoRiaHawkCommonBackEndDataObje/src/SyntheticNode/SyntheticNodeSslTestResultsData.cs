@@ -88,6 +88,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         #region Private
         private SyntheticNodeSslTestResultsData _prevStep;
+        [ThreadStatic]
+        private static int _readDepth;
         #endregion
 
         #region Properties
@@ -636,12 +638,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 // Refuses to attach one more step once the chain reached from the first step holds
                 // 64; a JSON document with deeper nesting is rejected rather than read, which also
-                // keeps the recursive getters below from running too deep.
-                if (FirstStep.CountTransactionSteps >= 64)
+                // keeps the recursive getters below from running too deep. A nested step is read
+                // before its back link is set, so the current nesting depth is added to the count.
+                if (FirstStep.CountTransactionSteps + _readDepth >= 64)
                     throw new StackOverflowException("Too many transaction steps");
                 // Going through the NextStep setter links the new step back to this one, so
-                // FirstStep, TransactionStepIndex and the 64-step check see the whole chain.
-                NextStep = jsonDeserializer.DeserializeObject<SyntheticNodeSslTestResultsData>(jsonObject);
+                // FirstStep and TransactionStepIndex see the whole chain.
+                _readDepth++;
+                try
+                {
+                    NextStep = jsonDeserializer.DeserializeObject<SyntheticNodeSslTestResultsData>(jsonObject);
+                }
+                finally
+                {
+                    _readDepth--;
+                }
             }
         }
 
