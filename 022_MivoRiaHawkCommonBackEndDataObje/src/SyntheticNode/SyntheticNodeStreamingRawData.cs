@@ -197,7 +197,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // for that reason.
             set
             {
-                int intValue = value.Value;
+                int intValue = value.GetValueOrDefault();
                 if ((0 < intValue) && (Int32.MaxValue >= intValue))
                 {
                     this._contentBytes = intValue;
