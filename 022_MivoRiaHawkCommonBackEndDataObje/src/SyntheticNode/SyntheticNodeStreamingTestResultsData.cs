@@ -48,6 +48,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             get { return (byte)(_listFilmStripImages != null ? _listFilmStripImages.Count : 0); }
         }
 
+        private int FilmStripImageCount() {
+            return _listFilmStripImages != null ? _listFilmStripImages.Count : 0;
+        }
+
         public bool HasFinalImage {
             get {
                 return FinalImage != null;
@@ -263,11 +267,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             // copy do not touch the source.
             _streamingData = new StreamingData(copyFrom._streamingData);
 
-            byte countFilmStripImages = copyFrom.CountFilmStripImages;
+            int countFilmStripImages = copyFrom.FilmStripImageCount();
             // An empty source list leaves this list null rather than empty.
             if (0 < countFilmStripImages) {
                 _listFilmStripImages = new List<SyntheticNodeSnapshotImageData>(countFilmStripImages);
-                for (byte index = 0; index < countFilmStripImages; index++) {
+                for (int index = 0; index < countFilmStripImages; index++) {
                     _listFilmStripImages.Add(new SyntheticNodeSnapshotImageData(copyFrom._listFilmStripImages[index]));
                 }
             }
@@ -370,12 +374,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             bool isEqual = base.Equals(other) &&
                 this._versionStreaming.Equals(other._versionStreaming) &&
                 this._streamingData.Equals(other._streamingData) &&
-                this.CountFilmStripImages.Equals(other.CountFilmStripImages) &&
+                this.FilmStripImageCount() == other.FilmStripImageCount() &&
                 ObjectUtility.Equals(this._finalImage, other._finalImage);
 
-            byte thisCount = this.CountFilmStripImages;
+            int thisCount = this.FilmStripImageCount();
             if (isEqual && 0 < thisCount) {
-                for (byte index = 0; index < thisCount; index++) {
+                for (int index = 0; index < thisCount; index++) {
                     // Items are compared in order, so the same images in a different sequence make
                     // the two results unequal.
                     isEqual = this._listFilmStripImages[index].Equals(other._listFilmStripImages[index]);
@@ -639,7 +643,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             writer.TableKeyValueRecord("Streaming", MonitorQuerySingleton.GetMonitorHeaderContentFooter(monitorFormat, _streamingData));
 
             // The film strip and the final image are only listed when present.
-            if (0 < this.CountFilmStripImages) {
+            if (0 < this.FilmStripImageCount()) {
                 writer.TableKeyValueRecord("Film-Strip-Images", MonitorQuerySingleton.GetMonitorHeaderContentFooter(monitorFormat, _listFilmStripImages));
             }
             if (this.FinalImage != null) {
@@ -723,7 +727,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         public bool RemoveFilmStripImage(int index) {
             // An index outside the current list, including any index when there is no list,
             // returns false instead of throwing.
-            bool result = 0 <= index && index < this.CountFilmStripImages;
+            bool result = 0 <= index && index < this.FilmStripImageCount();
             if (result) {
                 this._listFilmStripImages.RemoveAt(index);
             }

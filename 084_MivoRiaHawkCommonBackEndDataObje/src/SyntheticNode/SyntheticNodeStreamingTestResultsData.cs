@@ -27,6 +27,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public byte CountFilmStripImages => (byte) (_listFilmStripImages == null ? 0 : _listFilmStripImages.Count);
 
+		private int FilmStripImageCount() => _listFilmStripImages == null ? 0 : _listFilmStripImages.Count;
+
 		public bool HasFinalImage => _finalImage != null;
 
 		[DataMember]
@@ -188,7 +190,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// Deep copy: the streaming data and every image are cloned, so changing the copy never
 			// affects the source.
 			_streamingData = new StreamingData(copyFrom._streamingData);
-			byte count = copyFrom.CountFilmStripImages;
+			int count = copyFrom.FilmStripImageCount();
 
 
 			// A null or empty source list leaves this list null.
@@ -196,7 +198,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			{
 				_listFilmStripImages = new List<SyntheticNodeSnapshotImageData>(count);
 
-				for (byte n = 0; n < count; n++)
+				for (int n = 0; n < count; n++)
 					_listFilmStripImages.Add(new SyntheticNodeSnapshotImageData(copyFrom._listFilmStripImages[n]));
 			}
 
@@ -276,15 +278,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			// The image counts are compared before the loop, so indexing the other list by this
 			// list's count stays in range. Both lists being null or empty counts as equal.
 			var ret = base.Equals(other) && _versionStreaming.Equals(other._versionStreaming) &&
-					  _streamingData.Equals(other._streamingData) && CountFilmStripImages.Equals(other
-						  .CountFilmStripImages) &&
+					  _streamingData.Equals(other._streamingData) && FilmStripImageCount() == other
+						  .FilmStripImageCount() &&
 					  ObjectUtility.Equals(_finalImage, other._finalImage);
 
-			byte count = CountFilmStripImages;
+			int count = FilmStripImageCount();
 
 			if (ret && count > 0)
 			{
-				for (byte n = 0; n < count; n++)
+				for (int n = 0; n < count; n++)
 				{
 					ret = _listFilmStripImages[n].Equals(other._listFilmStripImages[n]);
 
@@ -530,7 +532,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// Sections are added only when they have content, so an empty film strip or a missing
 			// final image produces no row.
-			if (CountFilmStripImages > 0)
+			if (FilmStripImageCount() > 0)
 			{
 				writer.TableKeyValueRecord("Film-Strip-Images",
 					MonitorQuerySingleton.GetMonitorHeaderContentFooter(monitorFormat, _listFilmStripImages));
@@ -633,9 +635,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public bool RemoveFilmStripImage(int index)
 		{
-			// CountFilmStripImages is 0 for a null list, so a null list returns false without
+			// FilmStripImageCount is 0 for a null list, so a null list returns false without
 			// being dereferenced.
-			bool ret = index >= 0 && index < CountFilmStripImages;
+			bool ret = index >= 0 && index < FilmStripImageCount();
 
 			if (ret)
 				_listFilmStripImages.RemoveAt(index);
