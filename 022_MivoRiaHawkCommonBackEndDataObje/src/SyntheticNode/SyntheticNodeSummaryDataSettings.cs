@@ -335,6 +335,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 {
                     _totalTargetedSyntheticNodes = summaryDataSettings._totalTargetedSyntheticNodes;
                 }
+
+                // Has some type of Synthetic BGP.
+                if ((_totalTargetedBgpPeers <= 0)
+                    && SyntheticUtility.AreAnyMonitorTypeBitFlagsTargeted(
+                        _monitorTypeBitFlags, SyntheticUtility.MonitorTypeBitFlagsAnySyntheticBgp))
+                {
+                    _totalTargetedBgpPeers = summaryDataSettings._totalTargetedBgpPeers;
+                }
             }
         }
     }
