@@ -439,8 +439,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
                 } else {
                     // Once the cap of MaxTagTypes is reached, metrics for a new tag type go to the
                     // reserved "other" entry. That entry is exempt from the cap, so this recursive
-                    // call always finds or creates it and never recurses again. The redirects of
-                    // this metric are added again by the recursive call.
+                    // call always finds or creates it and never recurses again. The recursive call
+                    // adds the redirects of this metric itself, so they are taken back out here.
+                    _countRedirects -= (short) metric.CountRedirectUrls;
                     Add((AvailableTagType) ReservedOtherTagTypeId, metric);
                 }
             }

@@ -442,9 +442,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                }
             else
                {
-               // The recursive call also adds CountRedirectUrls to _countRedirects, so the
-               // redirects of an overflowing metric are counted twice. It cannot recurse again,
-               // because the reserved id always passes the limit check.
+               // The recursive call also adds CountRedirectUrls to _countRedirects, so they are
+               // taken back out here. It cannot recurse again, because the reserved id always
+               // passes the limit check.
+               _countRedirects -= metric.CountRedirectUrls;
                Add(ReservedOtherTagTypeId, metric);
                }
             }
