@@ -40,17 +40,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			bool flag = childUrl == null;
 			if (flag)
 			{
-				bool flag2 = this._dictionaryChildHostRequestHeaders == null;
-				if (flag2)
+				lock (this._lockRequestHeaders)
 				{
-					this.PopulateChildHostPatternRequestHeaders();
-				}
-				// Headers without a child-host pattern are stored under string.Empty by
-				// PopulateChildHostPatternRequestHeaders, so this is the root lookup.
-				bool flag3 = this._dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null;
-				if (flag3)
-				{
-					list = regexRequestHeaders.ListRequestHeaders;
+					bool flag2 = this._dictionaryChildHostRequestHeaders == null;
+					if (flag2)
+					{
+						this.PopulateChildHostPatternRequestHeaders();
+					}
+					// Headers without a child-host pattern are stored under string.Empty by
+					// PopulateChildHostPatternRequestHeaders, so this is the root lookup.
+					bool flag3 = this._dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null;
+					if (flag3)
+					{
+						list = regexRequestHeaders.ListRequestHeaders;
+					}
 				}
 			}
 			else

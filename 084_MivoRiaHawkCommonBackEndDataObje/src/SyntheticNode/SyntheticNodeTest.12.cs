@@ -120,13 +120,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             if (isRootHost)
             {
                 // specific for the root host
-                if (_dictionaryChildHostRequestHeaders == null) // build dictionary on demand
-                    PopulateChildHostPatternRequestHeaders();
-                // The root's own headers are stored under the empty-string key, since headers with
-                // no child host pattern are grouped there.
-                if (_dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null)
+                lock (_lockRequestHeaders)
                 {
-                    listRequestHeaders = regexRequestHeaders.ListRequestHeaders;
+                    if (_dictionaryChildHostRequestHeaders == null) // build dictionary on demand
+                        PopulateChildHostPatternRequestHeaders();
+                    // The root's own headers are stored under the empty-string key, since headers with
+                    // no child host pattern are grouped there.
+                    if (_dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null)
+                    {
+                        listRequestHeaders = regexRequestHeaders.ListRequestHeaders;
+                    }
                 }
             }
             else
