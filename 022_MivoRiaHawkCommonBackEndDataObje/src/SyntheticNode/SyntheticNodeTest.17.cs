@@ -377,7 +377,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // each keeping the original child-host pattern. For example, "a=1; b=2" becomes two
             // HTTP_COOKIE entries. A header holding one cookie, or none after trimming, is kept as
             // it was.
-            for (byte n = 0; n < nCount; n++) {
+            for (var n = 0; n < nCount; n++) {
                 requestHeader = _listRequestHeaders[n];
                 if ((byte)AvailableRequestHeaderType.HTTP_COOKIE != requestHeader.RequestHeaderTypeId) {
                     listRequestHeaders.Add(requestHeader);
