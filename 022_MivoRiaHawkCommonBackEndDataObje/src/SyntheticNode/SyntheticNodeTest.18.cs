@@ -536,9 +536,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // 15MB for new customers. Note "DoAllowTestSizeOverride" actually means "testSizeDoNotApplyPriceThreshold" is true!
                     if (DoAllowTestSizeOverride)
                     {
-                        // Clients allowed to override the size get a fixed limit of 30,000,000
-                        // bytes instead of their price threshold.
-                        MaxDownloadBytes = 30000000;
+                        // Clients allowed to override the size keep their requested limit (as read
+                        // from the advanced settings) instead of their price threshold.
                         return;
                     }
 
