@@ -144,7 +144,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					switch ((AvailableRequestHeaderType)requestHeader.RequestHeaderTypeId)
 					{
 						case AvailableRequestHeaderType.CustomHeader:
-							_hasHostRequestMacros = RegexPatternHostRequestMacro.Match(requestHeader.RequestValue).Success;
+							_hasHostRequestMacros |= RegexPatternHostRequestMacro.Match(requestHeader.RequestValue).Success;
 							break;
 						case AvailableRequestHeaderType.RequestBlock:
 							_hasRequestBlock = true;

@@ -122,8 +122,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             public void Prepare()
             {
                 // Only this flag is reset here; _hasRequestBlock and _requestDelayMSec keep values
-                // from an earlier call. Each HostRequestMacro header overwrites the flag, so the
-                // last such header decides it.
+                // from an earlier call. The flag is set when any HostRequestMacro header matches.
                 _hasHostRequestMacros = false;
                 Int32 count = _listRequestHeaders.Count;
                 FeederAssociatedRequestHeaderFlyweight header;
@@ -135,7 +134,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     switch ((AvailableRequestHeaderType)header.RequestHeaderTypeId)
                     {
                         case AvailableRequestHeaderType.HostRequestMacro:
-                            _hasHostRequestMacros = RegexPatternHostRequestMacro.Match(header.RequestValue).Success;
+                            _hasHostRequestMacros |= RegexPatternHostRequestMacro.Match(header.RequestValue).Success;
                             break;
 
                         case AvailableRequestHeaderType.RequestBlock:
