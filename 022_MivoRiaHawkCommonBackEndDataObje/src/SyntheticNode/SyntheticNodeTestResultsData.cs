@@ -176,15 +176,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 _scriptErrorDictionary = (SyntheticNodeScriptErrorDictionary)copyFrom._scriptErrorDictionary.Clone();
             }
 
-            // The film-strip count is held in a byte, so a list with more than 255 images loses
-            // its count here. AddFilmStripImage allows up to 300.
-            byte copyCountFilmStripImages = copyFrom.CountFilmStripImages;
+            // The full list count is used here, as AddFilmStripImage allows up to 300 images,
+            // more than a byte holds.
+            int copyCountFilmStripImages = copyFrom._listFilmStripImages != null ? copyFrom._listFilmStripImages.Count : 0;
 
             if (0 < copyCountFilmStripImages)
             {
                 _listFilmStripImages = new List<SyntheticNodeSnapshotImageData>(copyCountFilmStripImages);
 
-                for (byte index = 0; index < copyCountFilmStripImages; ++index)
+                for (int index = 0; index < copyCountFilmStripImages; ++index)
                 {
                     _listFilmStripImages.Add(new SyntheticNodeSnapshotImageData(copyFrom._listFilmStripImages[index]));
                 }
@@ -305,7 +305,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
         }
 
-        public byte CountFilmStripImages => (byte)(_listFilmStripImages != null ? _listFilmStripImages.Count : 0);
+        public byte CountFilmStripImages => (byte)Math.Min(_listFilmStripImages != null ? _listFilmStripImages.Count : 0, byte.MaxValue);
 
         public byte CountFilmStripImagesTransaction
         {
@@ -1455,7 +1455,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 && (_versionSNB.Equals(other._versionSNB))
                 && (_aboveTheFoldTimeMSec.Equals(other._aboveTheFoldTimeMSec))
                 && (_averageFramesPerSecond.Equals(other._averageFramesPerSecond))
-                && (CountFilmStripImages.Equals(other.CountFilmStripImages))
+                && ((_listFilmStripImages?.Count ?? 0).Equals(other._listFilmStripImages?.Count ?? 0))
                 && (_cumulativeLayoutShift.Equals(other._cumulativeLayoutShift))
                 && (CumulativeLayoutShiftScore.Equals(other.CumulativeLayoutShiftScore))
                 && (CoreWebVitalsExperienceScore.Equals(other.CoreWebVitalsExperienceScore))
@@ -1484,11 +1484,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             // The scalar test only compares film-strip counts; this loop compares the images
             // themselves, index by index, and stops at the first mismatch.
-            byte count = CountFilmStripImages;
+            int count = _listFilmStripImages != null ? _listFilmStripImages.Count : 0;
 
             if (result && (0 < count))
             {
-                for (byte index = 0; index < count; ++index)
+                for (int index = 0; index < count; ++index)
                 {
                     result = _listFilmStripImages[index].Equals(other._listFilmStripImages[index]);
 
@@ -2223,9 +2223,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         public bool RemoveFilmStripImage(int index)
         {
-            // The upper bound uses the byte count, so with more than 255 images the higher indexes
-            // cannot be removed.
-            bool result = 0 <= index && index < CountFilmStripImages;
+            // The upper bound uses the full list count, so every held image can be removed.
+            bool result = 0 <= index && index < (_listFilmStripImages?.Count ?? 0);
 
             if (result)
             {
@@ -2240,11 +2239,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// time offset. Requests are sorted by full time, and their times are added up to make a
         /// moving end point. For example, with images at 150 and 400 ms and requests of 100 ms and
         /// 200 ms, the first image gets the first request's bytes. The second image moves past the
-        /// 300 ms end point as well, but the last request's bytes are never counted.
+        /// 300 ms end point as well and gets the bytes of both requests.
         /// </summary>
         public void UpdateFilmStripDownloadedBytes()
         {
-            int filmStripCount = CountFilmStripImages;
+            int filmStripCount = _listFilmStripImages != null ? _listFilmStripImages.Count : 0;
 
             if (filmStripCount == 0)
             {
@@ -2277,12 +2276,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                 // Images are assumed to be in time order; an earlier image after a later one keeps
                 // the larger byte total already reached.
-                while ((image.TimeOffsetMSec >= imageMaxTimeOffsetMSec) && (metricIndex < metricCount))
+                while ((metric != null) && (image.TimeOffsetMSec >= imageMaxTimeOffsetMSec))
                 {
                     downloadedBytes += metric.GetTotalBytesWithCacheCheck();
 
-                    metric = waterfallMetricList[metricIndex++];
-                    imageMaxTimeOffsetMSec += metric.TotalTimeMSecFull;
+                    metric = metricIndex < metricCount ? waterfallMetricList[metricIndex++] : null;
+                    imageMaxTimeOffsetMSec += metric?.TotalTimeMSecFull ?? 0;
                 }
 
                 image.CompletedResponseBytes = downloadedBytes;
