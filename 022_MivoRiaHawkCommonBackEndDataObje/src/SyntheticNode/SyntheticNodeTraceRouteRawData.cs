@@ -1324,6 +1324,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					// The destination ping feeds Jitter and the experience score.
 					DestinationPing = new SyntheticNodePingRawData{Ping = pD, AddressStruct = pD.AddressStruct};
 				}
+				else
+				{
+					DestinationPing = null;
+				}
 			}
 			
 			IsDebugOnErrorData = rData.IsDebugOnErrorData;

@@ -1269,6 +1269,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				DestinationPing.Ping = pingData;
 				DestinationPing.AddressStruct = pingData.AddressStruct;
 			}
+			else
+			{
+				DestinationPing = null;
+			}
 
 			IsDebugOnErrorData = testResults.IsDebugOnErrorData;
 
