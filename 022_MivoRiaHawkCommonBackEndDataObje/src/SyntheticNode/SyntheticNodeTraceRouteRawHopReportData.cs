@@ -1115,13 +1115,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			switch (keyword)
 			{
 				case "matchedprefix":
-					result = _hopData.MatchedPrefix ?? string.Empty;
+					result = _hopData?.MatchedPrefix ?? string.Empty;
 					break;
 				case "pingpacketlosspct":
-					result = _hopData.PacketLossPctNullable?.ToString() ?? string.Empty;
+					result = _hopData?.PacketLossPctNullable?.ToString() ?? string.Empty;
 					break;
 				case "pingroundtriptime":
-					result = _hopData.RoundTripTimeMSecAvg == null ? string.Empty : _hopData.RoundTripTimeMSecAvg.ToString();
+					result = _hopData?.RoundTripTimeMSecAvg == null ? string.Empty : _hopData.RoundTripTimeMSecAvg.ToString();
 					break;
 				default:
 					base.HandleMacros(keyword, parameters, out result);
