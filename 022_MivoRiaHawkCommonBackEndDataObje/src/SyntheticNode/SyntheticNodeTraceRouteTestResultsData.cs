@@ -457,9 +457,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					// scanned only up to the 255th.
 					Byte maxTransactionStepIndex = (Byte)(Math.Min(Byte.MaxValue, listPingReplyData.Count));
 
-					for (Byte currentTransactionStepIndex = 1; currentTransactionStepIndex <= maxTransactionStepIndex; currentTransactionStepIndex++)
+					for (Int32 currentTransactionStepIndex = 1; currentTransactionStepIndex <= maxTransactionStepIndex; currentTransactionStepIndex++)
 					{
-						transactionStepIndex = currentTransactionStepIndex;
+						transactionStepIndex = (Byte)currentTransactionStepIndex;
 						PingData pingData = GetPingByStepFilter(alertGroupItem, ref transactionStepIndex, true);
 						if (pingData != null)
 						{
@@ -519,9 +519,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						List<PingData> listPingReplyData = _traceRouteData.ListPingReplyData;
 						Byte maxTransactionStepIndex = (Byte)(Math.Min(Byte.MaxValue, listPingReplyData.Count));
 
-						for (Byte currentTransactionStepIndex = 1; currentTransactionStepIndex <= maxTransactionStepIndex; currentTransactionStepIndex++)
+						for (Int32 currentTransactionStepIndex = 1; currentTransactionStepIndex <= maxTransactionStepIndex; currentTransactionStepIndex++)
 						{
-							transactionStepIndex = currentTransactionStepIndex;
+							transactionStepIndex = (Byte)currentTransactionStepIndex;
 							PingData pingData = GetPingByStepFilter(alertGroupItem, ref transactionStepIndex, true);
 							if (pingData != null)
 							{
