@@ -924,7 +924,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 _alertGroupItemId,
                 _alertTypeId,
                 _alertSubTypeId,
-                _hasTriggerValue ? string.Format("{0:f2}", _triggerValue) : string.Empty,
+                _hasTriggerValue ? string.Format(CultureInfo.InvariantCulture, "{0:f2}", _triggerValue) : string.Empty,
                 _isCritical ? "Y" : string.Empty,
                 0 < _errorCode ? _errorCode.ToString(CultureInfo.InvariantCulture) : string.Empty,
                 _errorKey != null ? TextFile.EscapeString(_errorKey, ',', '\"') : string.Empty,
