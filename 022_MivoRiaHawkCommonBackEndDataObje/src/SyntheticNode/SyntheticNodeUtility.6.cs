@@ -345,7 +345,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         private static BaseSyntheticNodeRawData CreateRawDataSsl()
         {
-            return new SyntheticNodeSshRawData();
+            return new SyntheticNodeSslRawData();
         }
 
         private static BaseSyntheticNodeRawData CreateRawDataStreaming()

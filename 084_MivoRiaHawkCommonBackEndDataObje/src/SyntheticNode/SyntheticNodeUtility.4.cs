@@ -305,12 +305,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             return new SyntheticNodeSshRawData();
         }
 
-        /// <summary>
-        /// This kind returns the SSH raw-data type.
-        /// </summary>
         private static BaseSyntheticNodeRawData CreateRawDataSsl()
         {
-            return new SyntheticNodeSshRawData();
+            return new SyntheticNodeSslRawData();
         }
 
         private static BaseSyntheticNodeRawData CreateRawDataStreaming()
