@@ -95,6 +95,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// </summary>
         private SyntheticNodeWifiTestResultsData _prevStep;
 
+        /// <summary>
+        /// Number of enclosing steps whose JSON next step is being read on this thread.
+        /// </summary>
+        [ThreadStatic]
+        private static int _jsonReadDepth;
+
         #endregion Members
 
         #region Constructor
@@ -460,10 +466,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // Guard before deserializing the next step: each nested step recurses through
                 // Read, so the chain is capped at 64 steps counted from the first step. Exceeding
                 // the cap throws rather than letting the recursion grow without limit.
-                if (FirstStep.CountTransactionSteps >= 64)
+                if (FirstStep.CountTransactionSteps + _jsonReadDepth >= 64)
                     throw new StackOverflowException("Too many transaction steps");
 
-                NextStep = jsonReader.DeserializeObject<SyntheticNodeWifiTestResultsData>(jsonValue);
+                _jsonReadDepth++;
+                try
+                {
+                    NextStep = jsonReader.DeserializeObject<SyntheticNodeWifiTestResultsData>(jsonValue);
+                }
+                finally
+                {
+                    _jsonReadDepth--;
+                }
             }
             else
             {

@@ -83,6 +83,9 @@ public class SyntheticNodeWifiTestResultsData : PrimaryBaseSyntheticNodeTestResu
 
 	private SyntheticNodeWifiTestResultsData? _nextStep;
 	private SyntheticNodeWifiTestResultsData? _prevStep;
+	// Number of enclosing steps whose JSON next step is being read on this thread.
+	[ThreadStatic]
+	private static int _jsonReadDepth;
 	/// <summary>
 	/// Version of the Test Results Object
 	/// </summary>
@@ -366,10 +369,18 @@ public class SyntheticNodeWifiTestResultsData : PrimaryBaseSyntheticNodeTestResu
 			var firstStep = FirstStep;
 
 			//Avoid Stack Overflow - Can't nest more than 64 levels
-			if (firstStep.CountTransactionSteps >= 64)
+			if (firstStep.CountTransactionSteps + _jsonReadDepth >= 64)
 				throw new StackOverflowException("Too many transaction steps");
 
-			NextStep = jsonReader.DeserializeObject<SyntheticNodeWifiTestResultsData>(jsonNextStep);
+			_jsonReadDepth++;
+			try
+			{
+				NextStep = jsonReader.DeserializeObject<SyntheticNodeWifiTestResultsData>(jsonNextStep);
+			}
+			finally
+			{
+				_jsonReadDepth--;
+			}
 		}
 		else
 			NextStep = null;
