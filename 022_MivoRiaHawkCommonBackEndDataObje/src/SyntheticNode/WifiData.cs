@@ -841,8 +841,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			var builder = new HtmlWriter();
 			builder
-				.Td(_macAddress ?? "&nbsp;")
-				.Td(_ssid ?? "&nbsp;")
+				.Td(_macAddress == null ? "&nbsp;" : WebUtility.HtmlEncode(_macAddress))
+				.Td(_ssid == null ? "&nbsp;" : WebUtility.HtmlEncode(_ssid))
 				.Td(_connectionDuration.HasValue ? BaseWaterfallMetric.GetTimingString(_connectionDuration.Value, false) ?? "&nbsp;" : "&nbsp;", "right")
 				.Td(_maxReceiveRate, "right")
 				.Td(_maxTransmitRate, "right")
