@@ -109,9 +109,6 @@ internal class DefaultCapacityManager : ICapacityStrategy, IContextLoggableCapac
         if (!TryGetMonitorSetState(monitorSet, out var state))
             return false;
 
-        if (state.AvailableCapacity <= 0)
-            return false;
-
         var log = logger ?? ClassLogger;
 
         lock (state.CapacityLock)
@@ -269,7 +266,7 @@ internal class DefaultCapacityManager : ICapacityStrategy, IContextLoggableCapac
                     lock (existing.CapacityLock)
                     {
                         existing.AvailableCapacity = entry.Value.ExecutionCapacity;
-                        existing.CurrentUsedCapacity = Math.Min(existing.CurrentUsedCapacity, existing.AvailableCapacity);
+                        // Held slots stay counted; acquires fail until releases bring usage below the new limit.
                     }
                     newStates[entry.Key] = existing;
                 }

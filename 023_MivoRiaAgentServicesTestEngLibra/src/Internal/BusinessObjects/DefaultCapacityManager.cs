@@ -113,7 +113,7 @@ internal class DefaultCapacityManager : ICapacityStrategy, IContextLoggableCapac
 
     public bool TryReleaseCapacity(MonitorSetId monitorSet, IAgentLogger logger)
     {
-        if (!TryGetMonitorSetState(monitorSet, out MonitorSetRuntimeState state) || state.AvailableCapacity <= 0)
+        if (!TryGetMonitorSetState(monitorSet, out MonitorSetRuntimeState state))
         {
             return false;
         }
@@ -285,7 +285,7 @@ internal class DefaultCapacityManager : ICapacityStrategy, IContextLoggableCapac
                     lock (existingState.CapacityLock)
                     {
                         existingState.AvailableCapacity = capacity.Value.ExecutionCapacity;
-                        existingState.CurrentUsedCapacity = Math.Min(existingState.CurrentUsedCapacity, existingState.AvailableCapacity);
+                        // Held slots stay counted; acquires fail until releases bring usage below the new limit.
                     }
 
                     updatedStates[capacity.Key] = existingState;
