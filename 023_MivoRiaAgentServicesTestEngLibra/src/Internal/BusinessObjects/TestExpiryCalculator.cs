@@ -75,7 +75,7 @@ internal class TestExpiryCalculator : ITestExpiryCalculator
             DateTime scheduledTime = testManagement.ExpectedRuntime != DateTime.MinValue 
                 ? testManagement.ExpectedRuntime 
                 : testManagement.ReportWindowTime;
-            calculatedTestAge = scheduledTime + new TimeSpan(0, testManagement.RunMinutesFrequency, 0) < expiredOnUTC;
+            calculatedTestAge = scheduledTime != DateTime.MinValue && scheduledTime + new TimeSpan(0, testManagement.RunMinutesFrequency, 0) < expiredOnUTC;
         }
         // PROGRAMMING NOTE: We've been asked to calculate state of expiration of the current test, for choosing lowest test on stack
         else if (testManagement.CreationTime != DateTime.MinValue)
