@@ -11,10 +11,10 @@ internal class DisabledCtmsPolicy : Policy, IDisabledCtmsPolicy
     #region IDisabledCtmsPolicy Members
 
     /// <summary>
-    /// The default is one shared static set, and Initialize adds to it in place. A "cp-wifi" added
-    /// by one instance stays in the set for all other instances.
+    /// The default is a copy of one shared static set, and Initialize adds to that copy. A "cp-wifi" added
+    /// by one instance stays in that instance's set only.
     /// </summary>
-    public ISet<string> DisabledCtmSchemes { get; protected set; } = Default.DisabledCtmSchemes;
+    public ISet<string> DisabledCtmSchemes { get; protected set; } = new HashSet<string>(Default.DisabledCtmSchemes);
     
     #endregion // IDisabledCtmsPolicy Members
 
