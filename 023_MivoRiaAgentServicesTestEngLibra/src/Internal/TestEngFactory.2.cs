@@ -29,7 +29,10 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal
 		{
 			get { return _Container.GlobalScope; }
 		}
-		private IMicroserviceDirectory _MicroserviceDirectory { get; }
+		private IMicroserviceDirectory _MicroserviceDirectory
+		{
+			get { return _Scope.ResolveOptional<IMicroserviceDirectory>(); }
+		}
 
 		private TypedParameter _MicroserviceDirectoryParameter
 		{

@@ -30,7 +30,7 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal
         private IContainerScopeProvider _Container { get; set; }
         private ILifetimeScope _Scope => _Container.GlobalScope;
 
-        private IMicroserviceDirectory _MicroserviceDirectory { get; }
+        private IMicroserviceDirectory _MicroserviceDirectory => _Scope.ResolveOptional<IMicroserviceDirectory>();
 
         private TypedParameter _MicroserviceDirectoryParameter => new TypedParameter(typeof(IMicroserviceDirectory), _MicroserviceDirectory);
 
