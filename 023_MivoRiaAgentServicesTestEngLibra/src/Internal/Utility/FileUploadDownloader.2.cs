@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Net;
+using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
 using MivoRia.Agent.Domain.ValueTypes;
@@ -160,14 +161,32 @@ internal class FileUploadDownloader : IFileUploadDownloader
                                                                   commonHeaders,     // common headers
                                                                   (IReadOnlyList<IReadOnlyList<byte>>)null); // request data
 
-                var completionAction = new Action<IContentAvailableMessage>(x => DoContentAvailable(x.SenderId, x.Content, x.StatusMessage, x.Metadata,
-                                                                                                    cancellationTokenSource, localFilename));
+                Exception downloadError = null;
+                var completionAction = new Action<IContentAvailableMessage>(x =>
+                {
+                    try
+                    {
+                        DoContentAvailable(x.SenderId, x.Content, x.StatusMessage, x.Metadata,
+                                           cancellationTokenSource, localFilename);
+                    }
+                    catch (Exception ex)
+                    {
+                        downloadError = ex;
+                        cancellationTokenSource.Cancel();
+                        throw;
+                    }
+                });
                 DynamicResponseMessagingGateway.DeliverMessage(message, completionAction);
                 var timeout = (Time.Milliseconds)DownloaderPolicy.DownloadTimeout;
                 if (!cancellationTokenSource.Token.WaitHandle.WaitOne((int)timeout))
                 {
                     cancellationTokenSource.Cancel();
                     throw new WebException($"No response from CommEng after {DownloaderPolicy.DownloadTimeout} seconds.");
+                }
+
+                if (downloadError != null)
+                {
+                    ExceptionDispatchInfo.Capture(downloadError).Throw();
                 }
             }
         }
