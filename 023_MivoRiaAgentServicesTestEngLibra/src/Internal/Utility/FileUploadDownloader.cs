@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Net;
+using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Threading;
 using MivoRia.Agent.Domain.Entities.Test.Interfaces;
@@ -180,13 +181,31 @@ class FileUploadDownloader : IFileUploadDownloader
             {
                 IRequestContentMessage request = RequestContentMessageFactory.Create(new[] { url }, new[] { CreateHttpHeaders() }, null);
 
-                DynamicResponseMessagingGateway.DeliverMessage<IContentAvailableMessage>(request, arg_ => DoContentAvailable(arg_.SenderId, arg_.Content, arg_.StatusMessage, arg_.Metadata, cancellationTokenSource, localFilename));
+                Exception callbackError = null;
+
+                DynamicResponseMessagingGateway.DeliverMessage<IContentAvailableMessage>(request, arg_ =>
+                {
+                    try
+                    {
+                        DoContentAvailable(arg_.SenderId, arg_.Content, arg_.StatusMessage, arg_.Metadata, cancellationTokenSource, localFilename);
+                    }
+                    catch (Exception ex)
+                    {
+                        callbackError = ex;
+                        cancellationTokenSource.Cancel();
+                    }
+                });
 
                 if (!cancellationTokenSource.Token.WaitHandle.WaitOne((int)(Milliseconds)DownloaderPolicy.DownloadTimeout))
                 {
                     cancellationTokenSource.Cancel();
 
                     throw new WebException($"No response from CommEng after {DownloaderPolicy.DownloadTimeout} seconds.");
+                }
+
+                if (callbackError != null)
+                {
+                    ExceptionDispatchInfo.Capture(callbackError).Throw();
                 }
             }
         }
