@@ -1,0 +1,19 @@
+using MivoRia.Hawk.Common.BackEndDataObjects.Measurements;
+using Xunit;
+
+namespace BackEnd.Tests;
+
+public class HistogramDataSampledTests
+{
+    [Fact]
+    public void A_weighted_sample_counts_its_weight_in_the_total_and_average()
+    {
+        var histogram = new HistogramDataSampled(10, false, 100, 1000);
+        histogram.AddOptimized(100, 3);
+        histogram.AddOptimized(400, 1);
+
+        // (3 * 100 + 400) / 4
+        Assert.Equal(700d, histogram.Total);
+        Assert.Equal(175d, histogram.Average);
+    }
+}
