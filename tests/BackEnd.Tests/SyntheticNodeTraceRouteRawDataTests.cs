@@ -1,0 +1,20 @@
+using MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode;
+using Xunit;
+
+namespace BackEnd.Tests;
+
+public class SyntheticNodeTraceRouteRawDataTests
+{
+    [Fact]
+    public void An_update_without_a_destination_ping_drops_the_earlier_one()
+    {
+        var raw = new SyntheticNodeTraceRouteRawData();
+        raw.Update(new SyntheticNodeTraceRouteTestResultsData { TraceRoute = new TraceRouteData { DestinationPing = new PingData() } }, false);
+        Assert.NotNull(raw.DestinationPing);
+
+        raw.Update(new SyntheticNodeTraceRouteTestResultsData { TraceRoute = new TraceRouteData() }, false);
+
+        Assert.False(raw.HasDestinationPing);
+        Assert.Null(raw.DestinationPing);
+    }
+}
