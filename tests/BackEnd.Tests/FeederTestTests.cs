@@ -1,0 +1,18 @@
+using MivoRia.Hawk.Common.BackEndDataObjects.Feeder;
+using Xunit;
+
+namespace BackEnd.Tests;
+
+public class FeederTestTests
+{
+    [Fact]
+    public void A_test_without_run_frequency_gets_the_hourly_offset_instead_of_throwing()
+    {
+        var utcMatch = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        var next = FeederTest.GetNextExpectedRunTime(utcMatch, 0, 7, false, 0, false);
+
+        Assert.Equal(FeederTest.GetNextExpectedRunTime(utcMatch, 60 * 60 * 1000, 7, false, 0, false), next);
+    }
+
+}
