@@ -15,4 +15,12 @@ public class FeederTestTests
         Assert.Equal(FeederTest.GetNextExpectedRunTime(utcMatch, 60 * 60 * 1000, 7, false, 0, false), next);
     }
 
+    [Fact]
+    public void Tests_with_different_proxy_configs_are_not_equal()
+    {
+        var withProxy = new FeederTest();
+        withProxy.AddProxyConfigId(3);
+
+        Assert.False(withProxy.Equals(new FeederTest()));
+    }
 }
