@@ -2,7 +2,6 @@ using System; // For DateTime
 using System.Collections.Generic; // For List
 using System.Diagnostics.CodeAnalysis; // For SuppressMessage
 using System.IO; // For BinaryReader, BinaryWriter
-using System.Linq; // For SequenceEqual
 using System.Runtime.Serialization; // For Serializable, DataContract, DataMember
 using System.Text; // For StringBuilder
 using MivoRia.Common.Core.IO; // For BaseBinaryData
@@ -357,8 +356,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed {
             ObjectUtility.Equals(_savings, other._savings);
 
          // The count and each index value are compared in order.
-         res = res && CountResourceIndexes.Equals(other.CountResourceIndexes) &&
-            _listResourceIndexes.SequenceEqual(other._listResourceIndexes);
+         res = res && ObjectUtility.Equals(_listResourceIndexes, other._listResourceIndexes);
 
          return res;
       }

@@ -1,4 +1,5 @@
 using MivoRia.Common.Core;
+using MivoRia.Common.Core.Extensions;
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Core.Randomize;
 using MivoRia.Common.Interfaces.Core;
@@ -439,13 +440,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             }
             if (0 < seekSizeFromCurrentPosition && seekSizeFromCurrentPosition < SeekThreshold)
             {
-                int actualSize = 0;
-                int lastRead;
-                while (actualSize < seekSizeFromCurrentPosition
-                    && (lastRead = reader.BaseStream.Read(SeekBuffer, 0, seekSizeFromCurrentPosition - actualSize)) > 0)
-                {
-                    actualSize += lastRead;
-                }
+                int actualSize = reader.BaseStream.ReadCompat(SeekBuffer, 0, seekSizeFromCurrentPosition);
                 // A short read means the stream ended inside the skipped list, so the record is
                 // truncated.
                 if (actualSize < seekSizeFromCurrentPosition)
