@@ -816,7 +816,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 				var encPassword = EncryptCramMD5(passwordBytes, challengeBytes);
 
 				// The final result:  Encode the username (in UTF8) with the encoded password as prepared (above)
-				var hexBytes = Encoding.ASCII.GetBytes(BitConverter.ToString(encPassword).Replace("-", string.Empty).ToLowerInvariant());
+				var hexBytes = Encoding.ASCII.GetBytes(encPassword.ConvertByteArrayToHexString().ToLowerInvariant());
 				var finalBytes = new byte[usernameBytes.Length + 1 + hexBytes.Length];
 				Array.Copy(usernameBytes, finalBytes, usernameBytes.Length);
 				finalBytes[usernameBytes.Length] = (byte)' ';

@@ -548,7 +548,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       // frame having been binary.
       if (format == AvailableTextFormatType.Hex)
       {
-        transferData = targetItem.TransferDataBinary == null ? null : StringUtility.ConvertByteArrayToHexString(targetItem.TransferDataBinary);
+        transferData = StringUtility.ConvertByteArrayToHexString(targetItem.TransferDataBinary);
       }
       else if (format == AvailableTextFormatType.Base64)
       {

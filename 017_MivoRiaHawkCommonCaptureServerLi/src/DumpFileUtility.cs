@@ -171,7 +171,6 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library {
 							listFileInfo.Sort (delegate (FileInfo file1, FileInfo file2) { return CompareFileInfoTimestamps (file1, file2); });
 
 						List<DateTime> listTimestamps = listFileInfo.ConvertAll (f => f.LastWriteTimeUtc);
-						FileInfoComparator cmp	 = new FileInfoComparator ();
 						// BinarySearch uses the same write-time comparison as the sort above.
 						// Equal times may match any of the equal entries.
 						int nPosition			 = listTimestamps.BinarySearch (timestamp);

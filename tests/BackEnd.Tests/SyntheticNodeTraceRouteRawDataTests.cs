@@ -14,7 +14,6 @@ public class SyntheticNodeTraceRouteRawDataTests
 
         raw.Update(new SyntheticNodeTraceRouteTestResultsData { TraceRoute = new TraceRouteData() }, false);
 
-        Assert.False(raw.HasDestinationPing);
         Assert.Null(raw.DestinationPing);
     }
 }

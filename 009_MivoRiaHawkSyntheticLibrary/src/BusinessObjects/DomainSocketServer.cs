@@ -166,7 +166,7 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                             socket.Shutdown(SocketShutdown.Both);
                         }
 
-                        socket?.Close();
+                        socket.Close();
 
                         Log.From().Info("Shutting down socket endpoint " + completeEndPoint);
                     });

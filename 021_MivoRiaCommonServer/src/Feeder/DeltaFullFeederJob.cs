@@ -760,7 +760,7 @@ namespace MivoRia.Common.Server.Feeder
         {
             // The stamp is 14 digits (yyyyMMddHHmmss), which the shared regex, the
             // "??????????????" glob and the per-job regexes all accept.
-            return string.Format(CultureInfo.InvariantCulture, isDelta ? _fileFormatDelta : _fileFormatFull, timestampUtc.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+            return string.Format(CultureInfo.InvariantCulture, isDelta ? _fileFormatDelta : _fileFormatFull, DateTimeUtility.GetString(timestampUtc, DateTimeUtility.Format.yyyyMMddHHmmss));
         }
 
         protected string GetMostRecentFile(bool fromWorkingDir, bool isDelta)

@@ -948,8 +948,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 
 			// The run frequency is clamped to at least one minute, so a zero value from the run
 			// interval does not reach the node test.
-			test.GetCurrentScheduleMembers(out _, out _, out _, out _, out _, out _, out long runMSecs);
-			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)FeederTestFlyweightJob.ConvertToRunMinutes(runMSecs));
+			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)test.CurrentRunMinutes);
 
 			var test2 = new SyntheticNodeTest(test, feederAlertGroup, apiAlertGroup, feederDivision, feederClient, listRequestHeadersActual,
 				listCustomTestDataElements, reportWindowTime, utcNow, expectedRunTime, runMinutes, authenticationPreferenceId, domainName, stripMonitorForUserValidate, certificateData,

@@ -889,7 +889,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 						xmlNode = XmlUtility.GetXmlNodeForReading(parent, JsonSubKeyQueryType);
 						if (xmlNode != null) {
 							// The query type is read back as a ushort, matching how it was written.
-							_queryType = (AvailableDnsQueryType)ushort.Parse(xmlNode.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture);
+							_queryType = (AvailableDnsQueryType)XmlUtility.GetXmlNodeUShort(xmlNode);
 						}
 						if (5 < version) {
 							xmlNode = XmlUtility.GetXmlAttributeForReading(parent, JsonSubKeyIsCached.LowercaseFirstCharacter());

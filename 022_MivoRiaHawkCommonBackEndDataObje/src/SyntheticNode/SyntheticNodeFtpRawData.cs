@@ -545,24 +545,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			if (base.Equals(other: other))
 			{
-				// The values are compared whether or not either side was read from binary.
-				if (other != null)
+				// Nulls compare as zero through GetValueOrDefault, so a missing value equals
+				// an explicit 0.
+				if (ConnectTimeMSec.GetValueOrDefault().Equals(other.ConnectTimeMSec.GetValueOrDefault())
+					&& _deleteFileTimeMSec.GetValueOrDefault().Equals(other._deleteFileTimeMSec.GetValueOrDefault())
+					&& _dnsTimeMSec.GetValueOrDefault().Equals(other._dnsTimeMSec.GetValueOrDefault())
+					&& _downloadFileSize.GetValueOrDefault().Equals(other._downloadFileSize.GetValueOrDefault())
+					&& _downloadFileTimeMSec.GetValueOrDefault().Equals(other._downloadFileTimeMSec.GetValueOrDefault())
+					&& _getFileSize.GetValueOrDefault().Equals(other._getFileSize.GetValueOrDefault())
+					&& _getFileSizeTimeMSec.GetValueOrDefault().Equals(other._getFileSizeTimeMSec.GetValueOrDefault())
+					&& SslTimeMSec.GetValueOrDefault().Equals(other.SslTimeMSec.GetValueOrDefault())
+					&& _uploadFileSize.GetValueOrDefault().Equals(other._uploadFileSize.GetValueOrDefault())
+					&& _uploadFileTimeMSec.GetValueOrDefault().Equals(other._uploadFileTimeMSec.GetValueOrDefault()))
 				{
-					// Nulls compare as zero through GetValueOrDefault, so a missing value equals
-					// an explicit 0.
-					if (ConnectTimeMSec.GetValueOrDefault().Equals(other.ConnectTimeMSec.GetValueOrDefault())
-						&& _deleteFileTimeMSec.GetValueOrDefault().Equals(other._deleteFileTimeMSec.GetValueOrDefault())
-						&& _dnsTimeMSec.GetValueOrDefault().Equals(other._dnsTimeMSec.GetValueOrDefault())
-						&& _downloadFileSize.GetValueOrDefault().Equals(other._downloadFileSize.GetValueOrDefault())
-						&& _downloadFileTimeMSec.GetValueOrDefault().Equals(other._downloadFileTimeMSec.GetValueOrDefault())
-						&& _getFileSize.GetValueOrDefault().Equals(other._getFileSize.GetValueOrDefault())
-						&& _getFileSizeTimeMSec.GetValueOrDefault().Equals(other._getFileSizeTimeMSec.GetValueOrDefault())
-						&& SslTimeMSec.GetValueOrDefault().Equals(other.SslTimeMSec.GetValueOrDefault())
-						&& _uploadFileSize.GetValueOrDefault().Equals(other._uploadFileSize.GetValueOrDefault())
-						&& _uploadFileTimeMSec.GetValueOrDefault().Equals(other._uploadFileTimeMSec.GetValueOrDefault()))
-					{
-						return true;
-					}
+					return true;
 				}
 			}
 

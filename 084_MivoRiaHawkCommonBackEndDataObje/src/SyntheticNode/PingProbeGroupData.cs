@@ -773,7 +773,7 @@ public class PingProbeGroupData : BaseVersionedDataAutoMember, IEquatable<PingPr
         CityId = cityId;
         StateId = (short)stateId;
         CountryId = (byte)countryId;
-        if (borderId != 0) (_listAsnValues ??= new List<uint>()).Add((uint)borderId);
+        AddAsn((uint)borderId);
     }
 
     /// <summary>
