@@ -946,9 +946,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				apiAlertGroup = null;
 			}
 
-			// The run frequency is clamped to at least one minute, so a zero value from the run
-			// interval does not reach the node test.
-			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)test.CurrentRunMinutes);
+			// The run frequency is clamped to at least one minute, so a zero value from the flags
+			// does not reach the node test.
+			RunMinutes runMinutes = (RunMinutes)Math.Max(1, (int)FeederTestFlyweightJob.ConvertToRunMinutes(monitorTypeBitFlags));
 
 			var test2 = new SyntheticNodeTest(test, feederAlertGroup, apiAlertGroup, feederDivision, feederClient, listRequestHeadersActual,
 				listCustomTestDataElements, reportWindowTime, utcNow, expectedRunTime, runMinutes, authenticationPreferenceId, domainName, stripMonitorForUserValidate, certificateData,
