@@ -37,6 +37,8 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
 			AvailableMonitorTypeFlags.PingUdp
 		};
 
+		private static readonly Random AddOnTestIdRandom = new Random();
+
 		protected virtual IDtoEntityFactory DtoEntityFactory { get; }
 		protected virtual IExecuteTestMessageFactory ExecuteTestMessageFactory { get; }
 		protected virtual IMonitorTypeSchemeIdTable MonitorTypeSchemeIdTable { get; }
@@ -226,26 +228,27 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
 
 		private long GenerateAddOnTestId()
 		{
-			var random = new Random();
 			// Next(99999) returns 0 to 99998, padded with D5, so with 12345 the ID is 9999912345.
-			// Instances created in quick succession can repeat values, which would collide keys.
-			var randomNumber = random.Next(99999);
+			// One shared instance is used, since instances created in quick succession can repeat values.
+			int randomNumber;
+			lock (AddOnTestIdRandom)
+				randomNumber = AddOnTestIdRandom.Next(99999);
 			var addOnTestIdString = long.Parse(99999.ToString() + randomNumber.ToString("D5"));
 			return addOnTestIdString;
 		}
 
 		private string GetHostOrIpAddressForDnsTestResults(ITestEnvelope value)
 		{
-			string primaryTestHostNameOrIp = null;
+			string primaryTestHostNameOrIp = value.Test.Test.Urls[0].Host;
 			// Indexes [0] throw when the lists are empty; ?. only guards null elements.
 			var stepResultsOtherData = value.TestResults.MonitorResults[0]?.StepResults[0]?.OtherData;
 			if (stepResultsOtherData != null && stepResultsOtherData.Any())
 			{
-				// The server address is preferred over the server name; null is returned when
-				// neither is present, and UriBuilder then gets a null host.
+				// The server address is preferred over the server name; the configured URL host
+				// is returned when neither is present.
 				if (stepResultsOtherData.TryGetValue<IPAddress>("cp-dns.results.server.address", out var addressDns))
 					primaryTestHostNameOrIp = addressDns.ToString();
-				if (string.IsNullOrEmpty(primaryTestHostNameOrIp) && stepResultsOtherData.TryGetValue<string>("cp-dns.results.server.name", out var hostname))
+				else if (stepResultsOtherData.TryGetValue<string>("cp-dns.results.server.name", out var hostname))
 					primaryTestHostNameOrIp = hostname;
 			}
 
