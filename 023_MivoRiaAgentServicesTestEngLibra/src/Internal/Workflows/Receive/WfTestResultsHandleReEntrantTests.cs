@@ -47,8 +47,8 @@ namespace MivoRia.Agent.Services.TestEng.Library.Internal.Workflows.Receive
             }
 
             // Both conditions are needed: the re-entrant marker, and a monitor state in the last
-            // monitor result. Last() throws if MonitorResults is empty.
-            if (testEnvelope.ContextSettings.ContainsKey("Is-Re-entrant-Test") && testEnvelope.TestResults.MonitorResults.Last().OtherData.TryGetValue("common.results.monitor.state", out string newMonitorState))
+            // monitor result; with no monitor results the envelope goes to the next step.
+            if (testEnvelope.ContextSettings.ContainsKey("Is-Re-entrant-Test") && testEnvelope.TestResults.MonitorResults.Any() && testEnvelope.TestResults.MonitorResults.Last().OtherData.TryGetValue("common.results.monitor.state", out string newMonitorState))
             {
                 ((ITestSettingsMutable)testEnvelope.Test.Test).MonitorState = newMonitorState;
                 ((ITestEnvelopeMutable)testEnvelope).TestResults = TestResultsFactory.Create();
