@@ -44,10 +44,10 @@ public class WorkflowUnavailableException : Exception
   private static string FormatMessage(TestId testId) => string.Format(CultureInfo.InvariantCulture, MessageDetailsFormat, testId, string.Empty);
 
   /// <summary>
-  /// The additional message is used as the format string, so literal braces in it make
-  /// string.Format throw and {0} in it is replaced by the test ID.
+  /// The additional message follows the standard message as plain text; it is not treated as a
+  /// format string.
   /// </summary>
-  private static string FormatMessage(TestId testId, string additionalMessage) => string.Format(CultureInfo.InvariantCulture, additionalMessage, testId);
+  private static string FormatMessage(TestId testId, string additionalMessage) => $"{FormatMessage(testId)}. {SelectValue(additionalMessage, string.Empty)}";
 
   private static string SelectValue(string value, string defaultIfEmptyOrNull) => !string.IsNullOrWhiteSpace(value) ? value : defaultIfEmptyOrNull;
 
