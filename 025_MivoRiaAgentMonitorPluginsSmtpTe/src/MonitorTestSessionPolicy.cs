@@ -55,7 +55,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
 		/// These protocols are used unless the network-secure-protocols capability holds an
 		/// SslProtocols value.
 		/// </summary>
-		private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
+		private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12;
 		private const AuthenticationMethodType DefaultAuthenticationType = default(AuthenticationMethodType);
 		private const int DefaultBlockSize = 64;
 
