@@ -99,7 +99,7 @@ internal class BrowserStepResultsMapper : IMapper<IStepResults, BrowserStepResul
         // Capacity is the full metric count, an upper bound, since metrics without a waterfall URI
         // are skipped.
         var waterfallMetrics = new List<WaterfallRequestResultModel>(metrics.Count);
-        for (ushort index = 0; index < metrics.Count; index++)
+        for (int index = 0; index < metrics.Count; index++)
         {
             if (!IsWaterfallMetric(metrics[index]))
             {
@@ -110,7 +110,7 @@ internal class BrowserStepResultsMapper : IMapper<IStepResults, BrowserStepResul
             // The index is the position in the original metric list, not in the filtered list, so
             // skipped metrics leave gaps; for example, metrics 0 and 2 with a URL and metric 1
             // without one give indexes 0 and 2.
-            waterfallRequest.WaterfallIndex = index;
+            waterfallRequest.WaterfallIndex = (ushort)index;
             waterfallMetrics.Add(waterfallRequest);
         }
 

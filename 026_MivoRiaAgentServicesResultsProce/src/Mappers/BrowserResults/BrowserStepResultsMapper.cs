@@ -70,12 +70,12 @@ internal class BrowserStepResultsMapper : IMapper<IStepResults, BrowserStepResul
 
         // WaterfallIndex is the position in the full Metrics list, not among waterfall items only.
         // Metrics [A, non-URL, B] give indexes 0 and 2.
-        for (ushort i = 0; i < metrics.Count; i++)
+        for (int i = 0; i < metrics.Count; i++)
         {
             if (!IsWaterfallMetric(metrics[i])) continue;
 
             WaterfallRequestResultModel destination = _waterfallMetricsMapper.Map(metrics[i]);
-            destination.WaterfallIndex = i;
+            destination.WaterfallIndex = (ushort)i;
             results.Add(destination);
         }
 
