@@ -170,9 +170,9 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
 
         if (hasDecodedBuffer)
         {
-            // Binary bodies leave the decoded length at 0, so their byte counts come out as 0
-            // unless a compressed length follows.
-            int decodedLength = 0;
+            // The decoded length stays unknown for a file-path entry, so its byte counts then come
+            // from the uncompressed length when one is given.
+            int? decodedLength = null;
             if (decodedBuffer is EncodedDataBuffer buffer)
             {
                 content = _encodedDataBufferTextConverter.Convert(buffer);
@@ -183,10 +183,11 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
             else if (TryGetBytes(decodedBuffer, out byte[] bytes))
             {
                 binaryContent = bytes;
+                decodedLength = bytes.Length;
             }
 
-            contentBytes = decodedLength;
-            contentBytesDecompressed = decodedLength;
+            contentBytes = decodedLength ?? (hasOriginalLength ? originalLength : null);
+            contentBytesDecompressed = contentBytes;
         }
         else if (hasOriginalLength)
         {

@@ -167,8 +167,8 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
     }
 
     /// <summary>
-    /// Size precedence: a body sets both sizes to the decoded text length in chars, and a binary
-    /// body counts 0. Without a body, the uncompressed size fills both. A compressed size, when
+    /// Size precedence: a body sets both sizes to the decoded text length in chars or its byte
+    /// count; a file-path body, or no body, takes the uncompressed size. A compressed size, when
     /// present, always replaces ContentBytes. Example: no body, uncompressed 5000 and compressed
     /// 1200 give ContentBytes 1200 and ContentBytesDecompressed 5000.
     /// </summary>
@@ -192,7 +192,7 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
 
         if (hasBody)
         {
-            int decodedContentBytes = 0;
+            int? decodedContentBytes = null;
             if (bodyValue is EncodedDataBuffer encodedBuffer)
             {
                 content = _encodedDataBufferTextConverter.Convert(encodedBuffer);
@@ -201,10 +201,11 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
             else if (TryGetBytes(bodyValue, out byte[]? bytes))
             {
                 binaryContent = bytes;
+                decodedContentBytes = bytes!.Length;
             }
 
-            contentBytes = decodedContentBytes;
-            contentBytesDecompressed = decodedContentBytes;
+            contentBytes = decodedContentBytes ?? (hasUncompressedSize ? contentByteLength : null);
+            contentBytesDecompressed = contentBytes;
         }
         else if (hasUncompressedSize)
         {
