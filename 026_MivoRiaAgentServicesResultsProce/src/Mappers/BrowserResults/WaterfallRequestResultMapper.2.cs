@@ -252,12 +252,12 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
         }
 
         var builder = new StringBuilder();
-        // An empty first key marks a pre-built first line held in the value, written exactly as
-        // given, with no CRLF added after it.
+        // An empty first key marks a pre-built first line held in the value, written as given
+        // and ended with CRLF.
         bool isComplete = headers[0].Key == string.Empty;
         if (isComplete)
         {
-            builder.Append(headers[0].Value);
+            builder.Append($"{headers[0].Value}{CrLf}");
         }
         else
         {

@@ -45,7 +45,7 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
     /// Indexed by the integer value of HttpProtocolVersion, so the order must match the enum. A
     /// value past the end throws IndexOutOfRangeException.
     /// </summary>
-    private static readonly string[] HttpVersions = ["HTTP/1.0", "HTTP/1.1", "HTTP/2", "HTTP/3"];
+    private static readonly string[] HttpVersions = ["HTTP/1.0", "HTTP/1.0", "HTTP/1.1", "HTTP/2", "HTTP/1.1", "HTTP/2", "HTTP/3"];
     /// <summary>
     /// Multiline makes ^ and $ match at each header line, so every Set-Cookie line gives its own
     /// match.
@@ -101,9 +101,9 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
         string? responseHeaders = ResolveHeaders(metricData, "common.results.waterfall.response.headers.encoded-data", new HeaderContext(
             isRequest: false,
             method: HttpMethod.Get,
-            protocolVersion: 0,
-            statusCode: 0,
-            statusText: null,
+            protocolVersion: protocolVersion,
+            statusCode: returnCode,
+            statusText: statusText,
             uri: null));
         ResolveResponseBody(metricData,
             out string? httpResponseContent,
@@ -263,7 +263,7 @@ internal class WaterfallRequestResultMapper : IMapper<IMetricItem, WaterfallRequ
         bool firstHeaderIsRaw = headers[0].Key == string.Empty;
         if (firstHeaderIsRaw)
         {
-            sb.Append(headers[0].Value);
+            sb.Append($"{headers[0].Value}{CrLf}");
         }
         else
         {
