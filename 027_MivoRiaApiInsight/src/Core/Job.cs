@@ -398,8 +398,7 @@ namespace MivoRia.Api.Insight.Core {
             Initialize();
           }
           catch (Exception exThatOccurred) {
-            // Failures are only logged; StartJob still runs afterwards, and with no logger the
-            // exception goes unseen.
+            // Failures are logged and then raised to the caller, so StartJob does not run.
             ex = exThatOccurred;
           }
         }
@@ -411,6 +410,7 @@ namespace MivoRia.Api.Insight.Core {
         }
         l.Debug("Job.InitializeJob(END):    {0}", GetType().Name);
       }
+      if (null != ex) throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "The '{0}' job failed to initialize.", GetType().Name), ex);
       return;
     }
 
@@ -450,7 +450,7 @@ namespace MivoRia.Api.Insight.Core {
           // Handles are closed only on an explicit Dispose of a started job; the finalizer path
           // only marks it disposed.
           if (_isInitialized) {
-            Stop();
+            Stop(Timeout.Infinite);
             _eventStart.Close();
             _eventExit.Close();
             _eventPause.Close();
