@@ -36,8 +36,8 @@ namespace MivoRia.Api.Insight.Core {
         private static readonly char[] IntegerChars = new char[] { '-', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
         private static readonly char[] ItemEndChars = new char[] { ',', ']', '}' };
         private static readonly char[] DoubleQuoteOrBracketChars = new char[] { '"', '{', '}', '[', ']' };
-        private static readonly Regex RegexTrueFalseOrNull = new Regex("^(.*?)(true|false|null)", RegexOptions.Compiled);
-        private static readonly Regex RegexCheckFromJson = new Regex("^(.*?)\\\\([\"\\\\\\/nrtbf]|u[0-9A-F]{4})(.*)$", RegexOptions.Compiled);
+        private static readonly Regex RegexTrueFalseOrNull = new Regex("^(.*?)(true|false|null)", RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex RegexCheckFromJson = new Regex("^(.*?)\\\\([\"\\\\\\/nrtbf]|u[0-9A-Fa-f]{4})(.*)$", RegexOptions.Compiled);
         /// <summary>
         /// Characters escaped on output are '"', '\\', '/', '\r', '\t', backspace, form feed and
         /// everything from U+0100 up. '\n' is handled separately by splitting lines.
@@ -125,7 +125,7 @@ namespace MivoRia.Api.Insight.Core {
                 if(IsArray) {
                     // Returns null when this is not an array. An index out of range throws
                     // ArgumentOutOfRangeException.
-                    json = ((List<JsonObject>)_object)[index];
+                    json = ((IList<JsonObject>)_object)[index];
                 }
                 return json;
             }
@@ -371,9 +371,9 @@ namespace MivoRia.Api.Insight.Core {
                         }
                     default: {
                             // Substring(1) drops the 'u' and leaves four hex digits.
-                            // ConvertFromUtf32 throws ArgumentOutOfRangeException for surrogate
-                            // values, so an escaped surrogate half is not decoded here.
-                            c = char.ConvertFromUtf32(int.Parse(s.Substring(1), NumberStyles.HexNumber))[0];
+                            // Each escape gives one UTF-16 code unit, so an escaped surrogate
+                            // half is appended as is and pairs with its neighbour.
+                            c = (char)int.Parse(s.Substring(1), NumberStyles.HexNumber);
                             output.Append(c);
                             break;
                         }
@@ -1048,7 +1048,7 @@ namespace MivoRia.Api.Insight.Core {
             JsonObject jsonObject = null;
             int c = 0;
             int i = 0;
-            List<JsonObject> jsons;
+            IList<JsonObject> jsons;
             Dictionary<string, JsonObject> dict;
             switch(_objectType) {
                 // Unknown is written as null.
@@ -1058,7 +1058,7 @@ namespace MivoRia.Api.Insight.Core {
                     }
                 case ObjectType.Array: {
                         sb.Append('[');
-                        jsons = (List<JsonObject>)_object;
+                        jsons = (IList<JsonObject>)_object;
                         c = jsons.Count;
                         for(; i < c; ++i) {
                             jsonObject = jsons[i];

@@ -305,7 +305,7 @@ namespace MivoRia.Api.Insight.Core
                 JsonObject json = null;
                 if (IsArray)
                 {
-                    json = (_object as List<JsonObject>)[index];
+                    json = (_object as IList<JsonObject>)[index];
                 }
                 return json;
             }
@@ -1444,14 +1444,14 @@ namespace MivoRia.Api.Insight.Core
             JsonObject jsonObject = null;
             int length = 0;
             int index = 0;
-            List<JsonObject> listObject = null;
+            IList<JsonObject> listObject = null;
             Dictionary<string, JsonObject> dictionary = null;
 
             switch (_objectType)
             {
                 case ObjectType.Array:
                     sb.Append('[');
-                    listObject = (_object as List<JsonObject>);
+                    listObject = (_object as IList<JsonObject>);
                     length = listObject.Count;
                     for (; index < length; index++)
                     {
