@@ -79,7 +79,7 @@ namespace MivoRia.Api.Insight.Main
                         // ms differs by 100 ms and is replaced.
                         if ((serverProcessingTimeMSec < 0)
                             || ((serverProcessingTimeMSec * 1000) - clientTime.TotalMilliseconds) > MaxHighToLowPrecisionMSecDifferenceTolerance)
-                            serverProcessingTimeMSec = clientTime.TotalMilliseconds;
+                            serverProcessingTimeMSec = clientTime.TotalSeconds;
                         // Results under 0.001 become 0; larger ones are converted to milliseconds
                         // and capped at Int32.MaxValue before the cast, so the cast cannot
                         // overflow. Example: 0.120 becomes 120.
