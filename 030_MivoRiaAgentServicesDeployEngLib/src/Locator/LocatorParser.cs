@@ -146,7 +146,7 @@ namespace MivoRia.Agent.Services.DeployEng.Library.Internal.Locator
             var matchedNodes = nodes.Include.Where(s => s.ToUpper().CompareTo(normalizedMachineName) == 0);
             if (nodes.Exclude != null && nodes.Exclude.Count > 0)
             {
-                matchedNodes = matchedNodes.Except(nodes.Exclude.Select(s => s.ToUpper()));
+                matchedNodes = matchedNodes.Except(nodes.Exclude.Select(s => s.ToUpper()), StringComparer.OrdinalIgnoreCase);
             }
             if (matchedNodes == null || matchedNodes.Count() == 0)
             {   // If the list is empty -- none to apply this file to.
