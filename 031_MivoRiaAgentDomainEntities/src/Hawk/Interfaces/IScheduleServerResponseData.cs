@@ -16,8 +16,9 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Interfaces
         bool IsInstantaneous { get; }
 
         /// <summary>
-        /// Has no serialization key here, while the mutable view writes it as "glo".
+        /// Serialized under the "glo" key, matching the mutable view.
         /// </summary>
+        [FromSerialization(Name = "glo", CanOmitInIString = true)]
         IReadOnlyList<IGlobalVariableDataContract>? ListGlobalVariablesDataContract
         {
             get;
@@ -37,7 +38,7 @@ namespace MivoRia.Agent.Domain.Entities.Hawk.Interfaces
     }
 
     /// <summary>
-    /// Mutable schedule response; the read-only view omits the "glo" key, so changes must keep both
+    /// Mutable schedule response; changes must keep both
     /// views aligned.
     /// </summary>
     public interface IScheduleServerResponseDataMutable
