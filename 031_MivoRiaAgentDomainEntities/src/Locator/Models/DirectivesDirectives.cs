@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MivoRia.Agent.Domain.Entities.Locator.Interfaces;
 
 namespace MivoRia.Agent.Domain.Entities.Locator.Models
@@ -17,12 +18,12 @@ namespace MivoRia.Agent.Domain.Entities.Locator.Models
 		public IDictionary<string, IList<string>> Aliases { get; set; }
 
 		/// <summary>
-		/// The as-cast gives null unless the assigned dictionary itself implements the read-only
-		/// type with IReadOnlyList values; a plain Dictionary&lt;string, IList&lt;string&gt;&gt;
-		/// does not.
+		/// A read-only copy of the assigned dictionary, with each list exposed as IReadOnlyList;
+		/// null when no dictionary is assigned.
 		/// </summary>
 		IReadOnlyDictionary<string, IReadOnlyList<string>> IDirectivesDirectives.Aliases =>
-			Aliases as IReadOnlyDictionary<string, IReadOnlyList<string>>;
+			Aliases?.ToDictionary(kv => kv.Key, kv => kv.Value as IReadOnlyList<string> ??
+				(kv.Value == null ? null : new List<string>(kv.Value)));
 
 		/// <summary>
 		/// Determines if any include files are present.
