@@ -57,12 +57,20 @@ namespace MivoRia.Common.FileSystem
                 // attempt.
                 if(prev.SendToRemote && !File.Exists(prev.FilePathLocal))
                 {
+                    if(prev==pr2)
+                    {
+                        pr2=null;
+                    }
                     prev=null;
                     continue;
                 }
                 tnow=DateTime.UtcNow;
                 if(prev.IsTooOld(tnow, _spanTooOld))
                 {
+                    if(prev==pr2)
+                    {
+                        pr2=null;
+                    }
                     prev=null;
                     continue;
                 } // *************** IsTooOld
@@ -81,6 +89,10 @@ namespace MivoRia.Common.FileSystem
                                 prev.PreviousAttemptTime=tnow;
                                 _queue.FailedCopy(prev);
                             }
+                        }
+                        if(prev==pr2)
+                        {
+                            pr2=null;
                         }
                         prev=null;
                         continue;
