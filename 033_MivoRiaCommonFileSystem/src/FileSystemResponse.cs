@@ -38,6 +38,10 @@ namespace MivoRia.Common.FileSystem
 
         public DownloadFileResponse(DownloadFileResponse copyFrom) : base(copyFrom)
         {
+            this.CreationTimeUtc = copyFrom.CreationTimeUtc;
+            this.LastWriteTimeUtc = copyFrom.LastWriteTimeUtc;
+            this.Stream = copyFrom.Stream;
+            this.TotalFileSize = copyFrom.TotalFileSize;
         }
     }
 

@@ -36,7 +36,12 @@ namespace MivoRia.Common.FileSystem {
 		/// Initializes a new instance of the <see cref="DownloadFileResponse"/> class.
 		/// </summary>
 		/// <param name="copyFrom">The copy from.</param>
-		public DownloadFileResponse ( DownloadFileResponse copyFrom ) : base ( copyFrom ) {}
+		public DownloadFileResponse ( DownloadFileResponse copyFrom ) : base ( copyFrom ) {
+			CreationTimeUtc = copyFrom.CreationTimeUtc;
+			LastWriteTimeUtc = copyFrom.LastWriteTimeUtc;
+			Stream = copyFrom.Stream;
+			TotalFileSize = copyFrom.TotalFileSize;
+		}
 
 		#endregion
 		#region Properties
