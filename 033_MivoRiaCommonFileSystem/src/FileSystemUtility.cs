@@ -420,6 +420,13 @@ namespace MivoRia.Common.FileSystem
             {
                 response = new ExecCommandResponse(ex, fileSystem != null ? fileSystem.Parameters.ConnectionState : FileSystemConnectionState.None);
             }
+            finally
+            {
+                if (fileSystem != null)
+                {
+                    fileSystem.CloseConnection();
+                }
+            }
 
             return response;
         }

@@ -795,8 +795,8 @@ namespace MivoRia.Common.FileSystem
 
             try
             {
-                // Commands always request Wcf, so this call has no NetBios fallback. The
-                // connection is never closed here, and no metrics are recorded.
+                // Commands always request Wcf, so this call has no NetBios fallback, and no
+                // metrics are recorded.
                 fileSystem = GetFileSystem(request.MachineName, FileSystemConnectionState.Wcf);
                 fileSystem.Log = log;
                 response = fileSystem.ExecCommand(request);
@@ -805,6 +805,13 @@ namespace MivoRia.Common.FileSystem
             {
                 // Errors come back inside the response rather than being thrown.
                 response = new ExecCommandResponse(exception, (fileSystem != null) ? fileSystem.Parameters.ConnectionState : FileSystemConnectionState.None);
+            }
+            finally
+            {
+                if (fileSystem != null)
+                {
+                    fileSystem.CloseConnection();
+                }
             }
 
             return response;
