@@ -168,7 +168,7 @@ namespace MivoRia.Common.FileSystem
 				filePathRemoteWithDriveTemp = filePathRemoteWithDrive + ".tmp";
 				filePathRemoteWithDriveWrite = useTempExtension ? filePathRemoteWithDriveTemp : filePathRemoteWithDrive;
 				fileInfoRemote = new FileInfo(filePathRemoteWithDriveWrite);
-				if (0 == bytesRemaining && fileInfoRemote.Exists)
+				if (0 == bytesRemaining && fileInfoRemote.Exists && !useTempExtension)
 				{
 					// Nothing to do: we have all the bytes already.
 					return response;
@@ -216,7 +216,7 @@ namespace MivoRia.Common.FileSystem
 				}
 				fileStreamRemote = new FileStream(
 					filePathRemoteWithDriveWrite,
-					0 == positionStart ? FileMode.OpenOrCreate : FileMode.Open,
+					0 == positionStart ? FileMode.Create : FileMode.Open,
 					FileAccess.Write,
 					fileShareModeRemote,
 					FileUtility.DefaultBufferSize);
@@ -383,7 +383,7 @@ namespace MivoRia.Common.FileSystem
 				filePathLocalWriteTemp = filePathLocal + ".tmp";
 				filePathLocalWrite = useTempExtension ? filePathLocalWriteTemp : filePathLocal;
 				fileInfoLocal = new FileInfo(filePathLocalWrite);
-				if (0 == bytesRemaining && fileInfoLocal.Exists)
+				if (0 == bytesRemaining && fileInfoLocal.Exists && !useTempExtension)
 				{
 					// Nothing to do: we have all the bytes already.
 					return response;
@@ -431,7 +431,7 @@ namespace MivoRia.Common.FileSystem
 				}
 				fileStreamLocal = new FileStream(
 					filePathLocalWrite,
-					0 == positionStart ? FileMode.OpenOrCreate : FileMode.Open,
+					0 == positionStart ? FileMode.Create : FileMode.Open,
 					FileAccess.Write,
 					fileShareModeRemote,
 					FileUtility.DefaultBufferSize);

@@ -184,7 +184,7 @@ namespace MivoRia.Common.FileSystem {
                 fileInfoRemote = new FileInfo(fileNameCopy);
 
                 // see if the local-file has already been copied
-                if (bytesTotal.Equals(0) && fileInfoRemote.Exists) {
+                if (bytesTotal.Equals(0) && fileInfoRemote.Exists && !useTempExtension) {
                     return (reply);
                 }
 
@@ -415,7 +415,7 @@ namespace MivoRia.Common.FileSystem {
                 fileInfoLocal = new FileInfo(fileNameCopy);
 
                 // see if the remote-file has already been copied
-                if (bytesCounter.Equals(0) && fileInfoLocal.Exists) {
+                if (bytesCounter.Equals(0) && fileInfoLocal.Exists && !useTempExtension) {
                     // Same rule as for upload. The reply is neither skipped nor given a byte
                     // count.
                     return (reply);

@@ -190,8 +190,9 @@ namespace MivoRia.Common.FileSystem
 
                 fileInfoRemote = new FileInfo(localFileCurrent);
                 // If the start position equals the local length, there is nothing left to send.
-                // This only counts as done when the target file already exists.
-                if (0 == byteCountTotalMax && fileInfoRemote.Exists) return response;
+                // This only counts as done when the target file already exists and is not a temp
+                // file that still has to be copied to the target.
+                if (0 == byteCountTotalMax && fileInfoRemote.Exists && !isTemp) return response;
                 if (0 > byteCountTotalMax) throw new BaseFileSystemException(string.Format(CultureInfo.InvariantCulture, "The file-position {0} on local-file '{1}' is too big.", filePositionStart, filePathLocal));
 
                 // A resume from a non-zero position needs the partly written target (the .tmp file
@@ -416,9 +417,9 @@ namespace MivoRia.Common.FileSystem
 
                 fileInfoLocal = new FileInfo(localFilePathCurrent);
 
-                // Nothing is left to read and the local target is present, so this returns success
-                // with no bytes.
-                if ((0 == byteCountTotalMax) && fileInfoLocal.Exists) return response;
+                // Nothing is left to read and the local target (not a temp file still to be copied)
+                // is present, so this returns success with no bytes.
+                if ((0 == byteCountTotalMax) && fileInfoLocal.Exists && !isTemp) return response;
 
                 if (0 > byteCountTotalMax) throw new BaseFileSystemException(string.Format(CultureInfo.InvariantCulture, "The file-position {0} on the remote-file '{1}' is too big.", filePositionStart, remoteFilePath));
                 if (0 < filePositionStart && !fileInfoLocal.Exists) throw new FileNotFoundException("The local-file was not found.", localFilePathCurrent);
