@@ -243,7 +243,7 @@ namespace MivoRia.Common.FileSystem {
 
                 streamRemote = new FileStream(
                     fileNameCopy,
-                    ((0 == filePosition) ? FileMode.OpenOrCreate : FileMode.Open),
+                    ((0 == filePosition) ? FileMode.Create : FileMode.Open),
                     FileAccess.Write,
                     shareMode,
                     FileUtility.DefaultBufferSize
@@ -472,7 +472,7 @@ namespace MivoRia.Common.FileSystem {
 
                 streamLocal = new FileStream(
                     fileNameCopy,
-                    ((0 == filePosition) ? FileMode.OpenOrCreate : FileMode.Open),
+                    ((0 == filePosition) ? FileMode.Create : FileMode.Open),
                     FileAccess.Write,
                     shareMode,
                     FileUtility.DefaultBufferSize

@@ -237,12 +237,10 @@ namespace MivoRia.Common.FileSystem
                     if (!Directory.Exists(fileInfoRemote.DirectoryName))
                         Directory.CreateDirectory(fileInfoRemote.DirectoryName);
 
-                // A fresh start may overwrite an existing file in place; a resume requires it to
-                // exist. Neither mode truncates, so any longer tail beyond the source length
-                // stays.
+                // A fresh start truncates an existing file; a resume requires it to exist.
                 fileStreamRemote = new FileStream(
                     localFileCurrent,
-                    0 == filePositionStart ? FileMode.OpenOrCreate : FileMode.Open,
+                    0 == filePositionStart ? FileMode.Create : FileMode.Open,
                     FileAccess.Write,
                     remoteFileShare,
                     FileUtility.DefaultBufferSize
@@ -461,7 +459,7 @@ namespace MivoRia.Common.FileSystem
 
                 fileStreamLocal = new FileStream(
                     localFilePathCurrent,
-                    0 == filePositionStart ? FileMode.OpenOrCreate : FileMode.Open,
+                    0 == filePositionStart ? FileMode.Create : FileMode.Open,
                     FileAccess.Write,
                     remoteFileShare,
                     FileUtility.DefaultBufferSize
