@@ -139,11 +139,11 @@ namespace MivoRia.Common.FileSystem
                     try
                     {
                         regex = new Regex(regexPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                        htmlWriter.TableKeyValueRecord("Regex", regexPattern);
+                        htmlWriter.TableKeyValueRecord("Regex", EncodeHtmlBrackets(regexPattern));
                     }
                     catch (Exception ex)
                     {
-                        htmlWriter.TableKeyValueRecord("Regex (INVALID)", regexPattern + " - " + Logger.GetExceptionMessage(ex, (string)null, false, false));
+                        htmlWriter.TableKeyValueRecord("Regex (INVALID)", EncodeHtmlBrackets(regexPattern + " - " + Logger.GetExceptionMessage(ex, (string)null, false, false)));
                     }
                 }
 

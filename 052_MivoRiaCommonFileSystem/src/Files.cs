@@ -121,12 +121,12 @@ namespace MivoRia.Common.FileSystem
                     try
                     {
                         regex = new Regex(regexPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                        html.TableKeyValueRecord("Regex", regexPattern);
+                        html.TableKeyValueRecord("Regex", EncodeHtmlBrackets(regexPattern));
                     }
                     catch (Exception ex)
                     {
                         html.TableKeyValueRecord("Regex (INVALID)",
-                            regexPattern + " - " + Logger.GetExceptionMessage(ex));
+                            EncodeHtmlBrackets(regexPattern + " - " + Logger.GetExceptionMessage(ex)));
                     }
                 }
 
