@@ -333,6 +333,7 @@ namespace MivoRia.Common.FileSystem
                     if (request.IsLastChunk)
                     {
                         // close the filestream to release the nodes
+                        _fileStreamObject.Flush();
                         CloseSafe();
 
                         if (request.UseTempExtension)
