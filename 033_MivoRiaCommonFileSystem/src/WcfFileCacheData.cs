@@ -252,6 +252,7 @@ namespace MivoRia.Common.FileSystem
                     if (request.IsLastChunk)
                     {
                         // manage temp file stuffs
+                        _fileStreamObject.Flush();
                         CloseSafe();
                         if (request.UseTempExtension)
                         {

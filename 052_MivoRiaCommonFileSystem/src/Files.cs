@@ -635,6 +635,7 @@ namespace MivoRia.Common.FileSystem
                         bool useTempExtension = request.UseTempExtension;
 
                         // Flush, close, rename, etc., on last chunk
+                        _fileStreamObject.Flush();
                         CloseSafe();
 
                         if (useTempExtension)
