@@ -275,7 +275,16 @@ namespace MivoRia.Common.FileSystem
                 }
             }
 
-            data.Read(request, response);
+            lock (data)
+            {
+                if (data.IsClosed)
+                {
+                    // entry was finished by another request; read through a private one
+                    data = new WcfFileCacheData(utcNow, request);
+                    add = false;
+                }
+                data.Read(request, response);
+            }
 
             // done if last chunk
             if (response.IsLastChunk || !add)
@@ -284,8 +293,15 @@ namespace MivoRia.Common.FileSystem
                 {
                     lock (_lockReading)
                     {
-                        data.Close();
-                        _dictionaryReading.Remove(fileName);
+                        lock (data)
+                        {
+                            data.Close();
+                        }
+                        WcfFileCacheData current;
+                        if (_dictionaryReading.TryGetValue(fileName, out current) && current == data)
+                        {
+                            _dictionaryReading.Remove(fileName);
+                        }
                     }
                 }
                 else

@@ -237,14 +237,25 @@ namespace MivoRia.Common.FileSystem {
             }
             // The read happens outside the lock, so a slow read does not block lookups for other
             // files.
-            cached.Read(request, response);
+            lock (cached) {
+                if (cached.IsClosed) {
+                    // entry was finished by another request; read through a private one
+                    cached = new WcfFileCacheData(utcNow, request);
+                    includedInCache = false;
+                }
+                cached.Read(request, response);
+            }
             // The entry is dropped after the last chunk, or at once when it was never cached, so
             // no handle stays open beyond its use.
             if (response.IsLastChunk || !includedInCache) {
                 if (includedInCache)
                     lock (_lockReading) {
-                        cached.Close();
-                        _dictionaryReading.Remove(fileName);
+                        lock (cached) {
+                            cached.Close();
+                        }
+                        WcfFileCacheData current;
+                        if (_dictionaryReading.TryGetValue(fileName, out current) && current == cached)
+                            _dictionaryReading.Remove(fileName);
                     }
                 else
                     cached.Close();

@@ -269,7 +269,16 @@ namespace MivoRia.Common.FileSystem
                 }
             }
 
-            data.Read(request, response);
+            lock (data)
+            {
+                if (data.IsClosed)
+                {
+                    // entry was finished by another request; read through a private one
+                    data = new WcfFileCacheData(utcNow, request);
+                    foundOrAdded = false;
+                }
+                data.Read(request, response);
+            }
 
             // A cached entry is dropped once the last chunk is read, and an uncached one is closed
             // after every request, so no handle outlives its use.
@@ -281,8 +290,15 @@ namespace MivoRia.Common.FileSystem
                     // pick up a closed entry between the two steps.
                     lock (_lockReading)
                     {
-                        data.Close();
-                        _dictionaryReading.Remove(name);
+                        lock (data)
+                        {
+                            data.Close();
+                        }
+                        WcfFileCacheData current;
+                        if (_dictionaryReading.TryGetValue(name, out current) && current == data)
+                        {
+                            _dictionaryReading.Remove(name);
+                        }
                     }
                 }
                 else
