@@ -92,12 +92,21 @@ namespace MivoRia.Common.FileSystem
                     if (!useStream && WcfFileSystemService.AllowSecure && WcfFileSystemService.UseSecureFailover)
                     {
                         Log?.Warn($"{ClassName}.{nameof(OpenConnection)} - Retry using non-secure connection to \"{machineName}\" ({exc.GetType().Name} - {exc.Message.Trim()})");
-                        channel = SetupProxyChannel(false, machineName, true);
-						channel.OperationTimeout = timeoutChan;
-                        channel.Open(timeout);
+                        try
+                        {
+                            channel = SetupProxyChannel(false, machineName, true);
+							channel.OperationTimeout = timeoutChan;
+                            channel.Open(timeout);
+                        }
+                        catch
+                        {
+                            AbortChannel(channel, false);
+                            throw;
+                        }
                     }
                     else
                     {
+                        AbortChannel(channel, useStream);
                         throw;
                     }
                 }
@@ -118,6 +127,21 @@ namespace MivoRia.Common.FileSystem
                 _channelStream = _proxyStream as IContextChannel;
                 return _channelStream;
             }            
+        }
+
+        private void AbortChannel(IContextChannel channel, bool useStream)
+        {
+            channel?.Abort();
+            if (useStream)
+            {
+                _channelStream = null;
+                _proxyStream = null;
+            }
+            else
+            {
+                _channel = null;
+                _proxy = null;
+            }
         }
 
         public override void CloseConnection()
@@ -550,7 +574,7 @@ namespace MivoRia.Common.FileSystem
                                 response.Skipped = true;
                                 break;
                             }
-                            if (!useTempExtension)
+                            if (!useTempExtension && fs == null)
                             {
                                 fs = new FileStream(filePath, FileMode.Create, FileAccess.Write, fileShare, Common.Core.IO.FileUtility.DefaultBufferSize);
                             }
@@ -590,7 +614,7 @@ namespace MivoRia.Common.FileSystem
                     {
                         if (!IsFileSkipable(response3, filePathLocal))
                         {
-                            if (!useTempExtension)
+                            if (!useTempExtension && fs == null)
                             {
                                 fs = new FileStream(filePath, FileMode.Create, FileAccess.Write, fileShare, Common.Core.IO.FileUtility.DefaultBufferSize);
                             }
@@ -694,6 +718,9 @@ namespace MivoRia.Common.FileSystem
                     if (filePath != null)
                     {
                         Common.Core.IO.FileUtility.DeleteSafe(filePath);
+                        // The local file is gone, so a retry starts from the beginning.
+                        byteCount = 0L;
+                        FilePositionStart = 0L;
                     }
                 }
 

@@ -135,17 +135,40 @@ namespace MivoRia.Common.FileSystem
 					{
 						Log?.Warn($"{ClassName}.{nameof(OpenConnection)} - Retry using non-secure connection to \"{machineName}\" ({exc.GetType().Name} - {exc.Message.Trim()})");
 
-						channel = SetupProxyChannel(false, machineName, true);
-						channel.OperationTimeout = timeoutChannel;
-						channel.Open(timeoutOpenClose);
+						try
+						{
+							channel = SetupProxyChannel(false, machineName, true);
+							channel.OperationTimeout = timeoutChannel;
+							channel.Open(timeoutOpenClose);
+						}
+						catch
+						{
+							AbortChannel(channel, false);
+							throw;
+						}
 
 						WcfFileSystemService.ApplicationCheck?.Add(ApplicationCheckSecureConnection, machineName, false);
 					}
 					else
 					{
+						AbortChannel(channel, useStream);
 						throw;
 					}
 				}
+			}
+		}
+		private void AbortChannel(IContextChannel channel, bool useStream)
+		{
+			channel?.Abort();
+			if (useStream)
+			{
+				_channelStream = null;
+				_proxyStream   = null;
+			}
+			else
+			{
+				_channel = null;
+				_proxy   = null;
 			}
 		}
 		private IContextChannel SetupProxyChannel(bool useStream, string machineName, bool forceNonSecure)
@@ -676,7 +699,7 @@ namespace MivoRia.Common.FileSystem
 							}
 
 							/* Grow file size if it is smaller (intermediate steps) */
-							if (!useTempExtension)
+							if (!useTempExtension && fileStream == null)
 							{
 								fileStream = new FileStream(filePathWrite, FileMode.Create, FileAccess.Write, fileShare, FileUtility.DefaultBufferSize);
 							}
@@ -727,7 +750,7 @@ namespace MivoRia.Common.FileSystem
 						if (!IsFileSkipable(wcfStreamedResponse, filePathLocal)) 
 						{
 							/* Grow file size if it is smaller (intermediate steps) */
-							if (!useTempExtension)
+							if (!useTempExtension && fileStream == null)
 							{
 								fileStream = new FileStream(filePathWrite, FileMode.Create, FileAccess.Write, fileShare, FileUtility.DefaultBufferSize);
 							}
@@ -828,6 +851,9 @@ namespace MivoRia.Common.FileSystem
 					if (filePathWrite != null)
 					{
 						FileUtility.DeleteSafe(filePathWrite, null, Interfaces.LoggerLevel.Warn);
+						/* The local file is gone, so a retry starts from the beginning. */
+						byteCount = 0L;
+						FilePositionStart = 0L;
 					}
 				}
 
