@@ -975,7 +975,10 @@ namespace MivoRia.Common.FileSystem
                 smb.HttpGetEnabled = true;
 
             if (allowSecure)
+            {
                 smb.HttpsGetEnabled = true;
+                smb.HttpsGetUrl = new Uri(GetHostAddress("https", "localhost", true, false, true));
+            }
 
             host.Description.Behaviors.Add(smb);
             var throttle = new ServiceThrottlingBehavior();
@@ -1702,7 +1705,7 @@ namespace MivoRia.Common.FileSystem
                             Directory.CreateDirectory(fi.DirectoryName);
 
                         // Create or open to start appending...
-                        fs = new FileStream(sFullName, (fpos == 0L ? FileMode.OpenOrCreate : FileMode.Open), FileAccess.Write, fshare, len);
+                        fs = new FileStream(sFullName, (fpos == 0L ? FileMode.OpenOrCreate : FileMode.Open), FileAccess.Write, fshare, (0 < len ? len : FileUtility.DefaultBufferSize));
 
                         if (fi.Length != request.TotalFileSize)
                             fs.SetLength(request.TotalFileSize);

@@ -1092,7 +1092,7 @@ namespace MivoRia.Common.FileSystem
                         // Directory doesn't exist, so create it
                         if (0 == outBytes && !Directory.Exists(info.DirectoryName))
                             Directory.CreateDirectory(info.DirectoryName);
-                        fs = new FileStream(fullNameTemp, 0 == outBytes ? FileMode.OpenOrCreate : FileMode.Open, FileAccess.Write, share, requestLength);
+                        fs = new FileStream(fullNameTemp, 0 == outBytes ? FileMode.OpenOrCreate : FileMode.Open, FileAccess.Write, share, (0 < requestLength ? requestLength : FileUtility.DefaultBufferSize));
                         if (info.Length != request.TotalFileSize)
                             fs.SetLength(request.TotalFileSize);
                         if (fs.Position != outBytes)

@@ -72,6 +72,7 @@ namespace System.ServiceModel.Description
     {
         public bool HttpGetEnabled { get; set; }
         public bool HttpsGetEnabled { get; set; }
+        public Uri HttpsGetUrl { get; set; }
     }
 
     public class ServiceThrottlingBehavior
