@@ -1065,7 +1065,11 @@ namespace MivoRia.Common.Core.Configuration
 
         public byte ValueByte
         {
-            get { return (byte)ValueSByte; }
+            get
+            {
+                Int64 lngValue = ValueLong;
+                return ((lngValue >= (long)SByte.MinValue) && (lngValue <= (long)Byte.MaxValue)) ? (byte)lngValue : (byte)0;
+            }
         }
 
         public byte[] ValueByteArray
@@ -1269,7 +1273,11 @@ namespace MivoRia.Common.Core.Configuration
 
         public UInt16 ValueUShort
         {
-            get { return (UInt16)ValueShort; }
+            get
+            {
+                Int64 lngValue = ValueLong;
+                return ((lngValue >= (long)Int16.MinValue) && (lngValue <= (long)UInt16.MaxValue)) ? (UInt16)lngValue : (UInt16)0;
+            }
         }
 
         #endregion
@@ -1794,12 +1802,16 @@ namespace MivoRia.Common.Core.Configuration
                         break;
 
                     case ParameterType.Integer32:
-                        if (Int32.TryParse(strParam, out intValue))
+                        if (IsDouble && double.TryParse(strParam, out dblValue))
+                            value = dblValue;
+                        else if (Int32.TryParse(strParam, out intValue))
                             value = intValue;
                         break;
 
                     case ParameterType.Integer64:
-                        if (Int64.TryParse(strParam, out lngValue))
+                        if (IsDouble && double.TryParse(strParam, out dblValue))
+                            value = dblValue;
+                        else if (Int64.TryParse(strParam, out lngValue))
                             value = lngValue;
                         break;
 
@@ -2145,7 +2157,11 @@ namespace MivoRia.Common.Core.Configuration
             _inputTypeFlags = ((InputTypes)array[i++].IntegerObject);
             _extraConditionFlags = ((ExtraConditions)array[i++].IntegerObject);
             JsonObject.ConvertJsonObjectToObject<ConfigParameterIntegerLimits>(array[i++], ref _integerLimits, true);
-            Value = array[i++].StringObject;
+            string valueString = array[i++].StringObject;
+            if (_paramType == ParameterType.MultipleString && valueString != null)
+                Value = valueString.Split(',');
+            else
+                Value = valueString;
         }
 
         public override string GetMonitorHeader(MonitorFormat format)

@@ -1884,7 +1884,11 @@ namespace MivoRia.Api.Insight.Core
 							{
 								// A boolean integer parameter receives "0" or "1" here as an int,
 								// so SetValue turns it into a bool through its text.
-								if (int.TryParse(value, out iValue))
+								if (IsDouble && double.TryParse(value, out dblValue))
+								{
+									newValue = dblValue;
+								}
+								else if (int.TryParse(value, out iValue))
 								{
 									newValue = iValue;
 								}
@@ -1892,7 +1896,11 @@ namespace MivoRia.Api.Insight.Core
 							}
 						case ParameterType.Integer64:
 							{
-								if (long.TryParse(value, out iLongValue))
+								if (IsDouble && double.TryParse(value, out dblValue))
+								{
+									newValue = dblValue;
+								}
+								else if (long.TryParse(value, out iLongValue))
 								{
 									newValue = iLongValue;
 								}
