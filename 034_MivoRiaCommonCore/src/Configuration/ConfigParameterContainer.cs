@@ -946,11 +946,11 @@ namespace MivoRia.Common.Core.Configuration
                 }
             }
 
-            // The log directory is reset to the default log folder after all values are read. Any
-            // RootDirectory-based directory set earlier in SetConfiguration is therefore replaced
-            // here.
+            // The log directory is reset to the default log folder after all values are read,
+            // unless a RootDirectory setting supplied it earlier in SetConfiguration.
             var logger = _log as Logger;
             if (logger is not null &&
+                _nameValues?["RootDirectory"] is null &&
                 logger.LogFileObject is not null &&
                 !string.Equals(logger.LogFileObject.DirectoryName, FileUtility.DirectoryLog,
                     StringComparison.OrdinalIgnoreCase)) logger.LogFileObject.DirectoryName = FileUtility.DirectoryLog;
@@ -1304,8 +1304,8 @@ namespace MivoRia.Common.Core.Configuration
                 foreach (var kvp in _hashParameters)
                 {
                     // Equality compares only names and current values, not types or input flags.
-                    // This call throws when this container holds a parameter whose Value is null.
-                    bEquals = other._hashParameters.TryGetValue(kvp.Key, out otherParam) && kvp.Value.Value.Equals(otherParam.Value);
+                    // Parameters whose values are both null compare as equal.
+                    bEquals = other._hashParameters.TryGetValue(kvp.Key, out otherParam) && object.Equals(kvp.Value.Value, otherParam.Value);
                     if (!bEquals) break;
                 }
             }
@@ -1517,7 +1517,8 @@ namespace MivoRia.Common.Core.Configuration
             _winFormDimensions = WinFormsUtility.GetDimensions(form);
             // The indexer returns null when the dimensions parameter was never added, which
             // happens when SetParameters has not run.
-            if (_winFormDimensions is not null) this[ParameterWinFormDimensions].Value = _winFormDimensions;
+            var param = this[ParameterWinFormDimensions];
+            if (_winFormDimensions is not null && param is not null) param.Value = _winFormDimensions;
         }
 #endif
 
