@@ -268,10 +268,13 @@ namespace MivoRia.Common.Core.Configuration
 		}
 
 		/// <summary>
-		/// Always reads through _regKey, even when a native handle is open.
+		/// Reads through the native handle when one is open, otherwise through _regKey.
 		/// </summary>
 		public object GetValue(string name, object defaultValue)
 		{
+			if (this._hKey64 != UIntPtr.Zero) {
+				return this.GetValue(name, throwExceptions: false) ?? defaultValue;
+			}
 			return this._regKey.GetValue(name, defaultValue);
 		}
 
@@ -388,6 +391,9 @@ namespace MivoRia.Common.Core.Configuration
 					if (hSubKeyObj64 == UIntPtr.Zero) {
 						hSubKeyObj64 = RegistryUtility.CreateSubKeyEx64(hKey64, subKey_, regPerm);
 					}
+					if (hKey64 != RegistryUtility.ManagedSystemKeyToInteropKey(regRoot)) {
+						RegCloseKey(hKey64);
+					}
 					hKey64 = hSubKeyObj64;
 				}
 				
@@ -500,7 +506,7 @@ namespace MivoRia.Common.Core.Configuration
 
 					case RegistryValueKind.String: //fall through
 					case RegistryValueKind.ExpandString: {
-						bytes = ConversionUtility.GetBytes((string)value);
+						bytes = ConversionUtility.GetBytes((string)value + "\0");
 						break;
 					}
 
