@@ -902,9 +902,9 @@ namespace MivoRia.Common.Core.IO
                 _isEOF = false;
                 CheckLockExit();
 
-                // The memory stream is closed only on this path; Dispose(false) from the finalizer
-                // takes it, while a plain Close() keeps the data for a later read.
-                if (!rethrowException && (_useMemoryStream && _memStream != null))
+                // The memory stream is closed only when the finalizer disposes of this object;
+                // any other close keeps the data for a later read.
+                if (!rethrowException && _isDisposed && (_useMemoryStream && _memStream != null))
                     _memStream.Close();
                 }
 
@@ -1072,8 +1072,10 @@ namespace MivoRia.Common.Core.IO
         /// <param name="name">The new value for the <see cref="BaseFile.Name"/> property.</param>
         public void OpenRead(string name)
             {
-            // The name is set without the IsOpen check that the Name setter makes; OpenRead then
-            // closes any open stream before it opens again.
+            // The name is set without the IsOpen check that the Name setter makes; any open
+            // stream is closed under its old name first.
+            if (IsOpen)
+                Close();
             _name = name;
             OpenRead(true);
             }
@@ -1089,7 +1091,9 @@ namespace MivoRia.Common.Core.IO
         /// <remarks>Normally the <see cref="Name"/> property is used instead.</remarks>
         public void OpenWrite(string name)
             {
-            // As with OpenRead(string), the name is set before any open stream has been closed.
+            // Any open stream is closed under its old name before the new name is set.
+            if (IsOpen)
+                Close();
             _name = name;
             OpenWrite(true);
             }
@@ -1311,19 +1315,21 @@ namespace MivoRia.Common.Core.IO
                 if (!disposing && IsWriting && UseTempExtensionWhenWriting)
                     UseTempExtensionWhenWriting = false;
 
+                // The flag is set even when the close fails, so a second Dispose call does
+                // nothing.
+                _isDisposed = true;
+
                 try
                     {
                     // a close not rethrowing any exceptions on cleanup from a finalizer
                     Close(disposing);
                     }
-                catch (Exception)
+                catch (Exception ex)
                     {
                     // cannot allow an exception to leave the finalizer under any circumstance, doing so would terminate the entire process
+                    if (disposing)
+                        LogException(ex, Logger.CheckForFatalException(ex));
                     }
-
-                // The flag is set even when the close fails, so a second Dispose call does
-                // nothing.
-                _isDisposed = true;
                 }
             }
         }

@@ -316,10 +316,10 @@ namespace MivoRia.Common.Core.IO
 				_isEOF = false;
 				CheckLockExit();
 
-				// The memory stream is closed only by Close(false), which includes finalization.
-				// Close() and Dispose() leave it open, so written data can still be reopened for
+				// The memory stream is closed only when the finalizer disposes of this object.
+				// Any other close leaves it open, so written data can still be reopened for
 				// reading.
-				if (!rethrowException && _useMemoryStream && _memStream != null) _memStream.Close();
+				if (!rethrowException && _isDisposed && _useMemoryStream && _memStream != null) _memStream.Close();
 			}
 
 			return (isNoException);
@@ -541,6 +541,8 @@ namespace MivoRia.Common.Core.IO
 		/// <param name="name">The name of the file.</param>
 		public void OpenRead(string name)
 		{
+			// Any open stream is closed under its old name first.
+			if (IsOpen) Close();
 			_name = name;
 			OpenRead(true);
 		}
@@ -559,6 +561,8 @@ namespace MivoRia.Common.Core.IO
 		/// <param name="name">The name of the file.</param>
 		public void OpenWrite(string name)
 		{
+			// Any open stream is closed under its old name first.
+			if (IsOpen) Close();
 			_name = name;
 			OpenWrite(true);
 		}
@@ -1240,20 +1244,21 @@ namespace MivoRia.Common.Core.IO
 						UseTempExtensionWhenWriting = false;
 				}
 
+				// This is set even when Close fails, so a second Dispose does nothing. Close
+				// checks it to close the memory stream only on finalization.
+				_isDisposed = true;
+
 				try
 				{
-					// Dispose() passes true, so Close rethrows, but the empty catch discards the
-					// exception without logging it. Only the finalizer path logs close failures,
-					// through Close(false).
+					// Dispose() passes true, so Close rethrows; the exception is logged here. The
+					// finalizer path logs close failures through Close(false).
 					Close(disposing);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					if (disposing)
+						LogException(ex, Logger.CheckForFatalException(ex));
 				}
-
-				// This is set even when Close failed, so a second Dispose does nothing. No other
-				// member checks this flag.
-				_isDisposed = true;
 			}
 		}
 	}
