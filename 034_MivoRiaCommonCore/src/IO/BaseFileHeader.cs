@@ -340,7 +340,11 @@ namespace MivoRia.Common.Core.IO
 
             // header machine
             _machine = MachineNameFixedLength;
-            writer.Write(Encoding.UTF8.GetBytes(_machine));
+            byte[] machineBytes = new byte[MachineLength];
+            byte[] encodedMachine = Encoding.UTF8.GetBytes(_machine);
+            Array.Copy(encodedMachine, machineBytes, Math.Min(encodedMachine.Length, MachineLength));
+            _machine = Encoding.UTF8.GetString(machineBytes);
+            writer.Write(machineBytes);
 
             // header timestamp
             _timestampUtc = DateTime.UtcNow;
