@@ -200,6 +200,7 @@ namespace MivoRia.Common.Core.IO
 					}
 					catch (Exception)
 					{
+						readList = null;
 						if (allowReadFromBackup)
 						{
 							filePath = filePath + BaseFile.ExtensionBak;
@@ -308,6 +309,7 @@ namespace MivoRia.Common.Core.IO
 					}
 					catch (Exception)
 					{
+						readList = null;
 						if (allowReadFromBackup)
 						{
 							filePath = filePath + BaseFile.ExtensionBak;
@@ -404,6 +406,7 @@ namespace MivoRia.Common.Core.IO
 					}
 					catch (Exception)
 					{
+						readList = null;
 						if (allowReadFromBackup)
 						{
 							filePath = filePath + BaseFile.ExtensionBak;
