@@ -253,6 +253,7 @@ namespace MivoRia.Common.Core.IO
 			}
 			else
 			{
+				Finish();
 				_stream.Seek(position, SeekOrigin.End);
 				ClearBuffers();
 				// Buffers are emptied, so Position equals the stream position here.
@@ -314,7 +315,6 @@ namespace MivoRia.Common.Core.IO
 			// wait till the pending request has completed
 			if (_fillNextBufferTask != null && !_fillNextBufferTask.IsCompleted)
 			{
-				_cancelSource.Cancel();
 				try
 				{
 					_fillNextBufferTask.Wait();

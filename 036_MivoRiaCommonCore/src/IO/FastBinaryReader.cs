@@ -204,6 +204,7 @@ namespace MivoRia.Common.Core.IO {
                 // need no stream I/O.
                 return SeekCurrent(position - currentPosition);
             } else {
+                Finish();
                 _stream.Seek(position, SeekOrigin.End);
                 ClearBuffers();
                 return Position;
@@ -243,10 +244,9 @@ namespace MivoRia.Common.Core.IO {
         }
 
         public void Finish() {
-            // Waits for an unfinished prefetch after cancelling it; ObjectDisposedException is
-            // allowed because the stream may already be closed.
+            // Waits for an unfinished prefetch; ObjectDisposedException is allowed because the
+            // stream may already be closed.
             if (!(_fillNextBufferTask?.IsCompleted ?? true)) {
-                _cancelSource.Cancel();
                 try {
                     _fillNextBufferTask.Wait();
                 } catch (AggregateException ae) {
