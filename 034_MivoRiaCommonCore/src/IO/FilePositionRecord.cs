@@ -40,7 +40,8 @@ namespace MivoRia.Common.Core.IO
 
 		public FilePositionRecord(FilePositionRecord copyFrom)
 		{
-			// Copies only this class's fields; the version set by the base class is not copied.
+			// Copies this class's fields and the version set by the base class.
+			Version = copyFrom.Version;
 			_countRecords = copyFrom._countRecords;
 			_batchId = copyFrom._batchId;
 			_filePosition = copyFrom._filePosition;

@@ -69,10 +69,9 @@ namespace MivoRia.Common.Core.IO {
         }
 
         /// <summary>
-        /// Base versioned fields are not copied, so a clone may differ from its source in those
-        /// fields.
+        /// Copies this class's fields and the version held by the base class.
         /// </summary>
-        public FilePositionRecord(FilePositionRecord copyFrom) {
+        public FilePositionRecord(FilePositionRecord copyFrom) : base(copyFrom) {
             _countRecords = copyFrom._countRecords;
             _batchId = copyFrom._batchId;
             _filePosition = copyFrom._filePosition;
