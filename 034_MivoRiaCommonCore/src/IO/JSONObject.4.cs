@@ -875,7 +875,10 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
             if (len <= BufferSize)
             {
                 buffer = GetPreAllocatedBuffer();
-                r.ReadCompat(buffer, 0, len);
+                if (len != r.ReadCompat(buffer, 0, len))
+                {
+                    throw new EndOfStreamException();
+                }
             }
             else
             {
@@ -1317,7 +1320,7 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
             throw new EndOfStreamException();
         }
 
-        return BitConverter.ToSingle(buff, 0);
+        return BitConverter.ToSingle(FlipBytes32(buff), 0);
     }
 
     private static long ReadFlipBytesInt64(BinaryReader reader)
@@ -1357,7 +1360,7 @@ public partial class JsonObject : BaseVersionedData, IEquatable<JsonObject>, IRa
             throw new EndOfStreamException();
         }
 
-        return BitConverter.ToDouble(buff, 0);
+        return BitConverter.ToDouble(FlipBytes64(buff), 0);
     }
 
     #endregion
