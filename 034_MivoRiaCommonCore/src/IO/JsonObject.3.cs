@@ -1078,24 +1078,28 @@ namespace MivoRia.Common.Core.IO
                         len = ReadFlipBytesInt32(r); break; // str32, bin32, - ext32 is not skipped, but if found subsequent read fails for the type.
                     case 0xcc:
                     case 0xd0:
+                        len = 1; break; // uint8, int8
                     case 0xd4:
-                        len = 1; break; // uint8, int8, fixext1
+                        len = 1 + 1; break; // fixext1 (type byte + data)
                     case 0xcd:
                     case 0xd1:
+                        len = 2; break; // uint16, int16
                     case 0xd5:
-                        len = 2; break; // uint16, int16, fixext2
+                        len = 1 + 2; break; // fixext2 (type byte + data)
                     case 0xca:
                     case 0xce:
                     case 0xd2:
+                        len = 4; break; // float32, uint32, int32
                     case 0xd6:
-                        len = 4; break; // float32, uint32, int32, fixext4
+                        len = 1 + 4; break; // fixext4 (type byte + data)
                     case 0xcb:
                     case 0xcf:
                     case 0xd3:
+                        len = 8; break; // float64, uint64, int64
                     case 0xd7:
-                        len = 8; break; // float64, uint64, int64, fixext8
+                        len = 1 + 8; break; // fixext8 (type byte + data)
                     case 0xd8:
-                        len = 16; break; // fixext16
+                        len = 1 + 16; break; // fixext16 (type byte + data)
                     default:
                         break;
                 }
