@@ -279,13 +279,13 @@ namespace MivoRia.Common.Core.IO
                             if (!RegexFloatItem.Match(stringValue).Success)
                             {
                                 _objectType = ObjectType.Integer;
-                                // long.TryParse here uses the current culture rather than
-                                // InvariantCulture.
-                                if (long.TryParse(stringValue, out var finalResult))
+                                // long.TryParse here uses InvariantCulture, like the float
+                                // branch.
+                                if (long.TryParse(stringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out var finalResult))
                                 {
                                     _object = finalResult;
                                 }
-                                else if (ulong.TryParse(stringValue, out var finalResult2))
+                                else if (ulong.TryParse(stringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out var finalResult2))
                                 {
                                     _object = finalResult2;
                                 }
