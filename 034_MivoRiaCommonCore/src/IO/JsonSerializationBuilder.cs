@@ -1613,6 +1613,11 @@ namespace MivoRia.Common.Core.IO
                 return new JsonObject(Convert.ToBoolean(value));
             }
 
+            if (typeCode == TypeCode.UInt64)
+            {
+                return new JsonObject(Convert.ToUInt64(value));
+            }
+
             if (typeCode == TypeCode.Byte || typeCode == TypeCode.Int16 || typeCode == TypeCode.Int32 ||
                 typeCode == TypeCode.Int64 || typeCode == TypeCode.SByte || typeCode == TypeCode.UInt16 ||
                 typeCode == TypeCode.UInt32 || typeCode == TypeCode.UInt64)

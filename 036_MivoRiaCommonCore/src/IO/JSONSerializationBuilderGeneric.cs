@@ -900,8 +900,10 @@ namespace MivoRia.Common.Core.IO
          if (valueType == TypeCode.Boolean)
             return new JsonObject(Convert.ToBoolean(value));
 
-         // Every integer type is widened to long. A ulong above long.MaxValue makes
-         // Convert.ToInt64 throw OverflowException.
+         if (valueType == TypeCode.UInt64)
+            return new JsonObject(Convert.ToUInt64(value));
+
+         // Every other integer type is widened to long.
          if (valueType == TypeCode.Byte || valueType == TypeCode.SByte || valueType == TypeCode.UInt16 ||
              valueType == TypeCode.Int16 || valueType == TypeCode.UInt32 || valueType == TypeCode.Int32 ||
              valueType == TypeCode.UInt64 || valueType == TypeCode.Int64)
