@@ -15,12 +15,10 @@ namespace MivoRia.Common.Core.IO
 
         protected override bool CanHandleTypeCode(TypeCode typeCode)
         {
-            // UInt64 is not listed here. A ulong member is still accepted because it is assignable
-            // from long? No: base falls back to assignability from T, so ulong only matches if
-            // that holds.
+            // UInt64 is listed here so that ulong members reach the unsigned read branch.
             return typeCode == TypeCode.Byte || typeCode == TypeCode.SByte || typeCode == TypeCode.Char || typeCode == TypeCode.Int16
                     || typeCode == TypeCode.Int32 || typeCode == TypeCode.Int32 || typeCode == TypeCode.Int64 || typeCode == TypeCode.SByte
-                    || typeCode == TypeCode.UInt16 || typeCode == TypeCode.UInt32;
+                    || typeCode == TypeCode.UInt16 || typeCode == TypeCode.UInt32 || typeCode == TypeCode.UInt64;
         }
 
         protected override string GetDefinitionType(SerializationManager manager)
@@ -36,6 +34,10 @@ namespace MivoRia.Common.Core.IO
 
         protected override JsonObject CreateJsonObject(object value, int depth, SerializationManager manager)
         {
+            if (value is ulong)
+            {
+                return new JsonObject((ulong)value);
+            }
             return new JsonObject(Convert.ToInt64(value));
         }
 
@@ -64,6 +66,10 @@ namespace MivoRia.Common.Core.IO
 
         protected override bool IsEqual(object value, object defaultValue)
         {
+            if (value is ulong)
+            {
+                return Convert.ToUInt64(value) == Convert.ToUInt64(defaultValue);
+            }
             return Convert.ToInt64(value) == Convert.ToInt64(defaultValue);
         }
     }
