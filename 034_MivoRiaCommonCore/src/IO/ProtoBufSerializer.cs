@@ -74,7 +74,7 @@ namespace MivoRia.Common.Core.IO
         /// </summary>
         private static readonly Dictionary<Type, string> NullableConversions = new Dictionary<Type, string>
         {
-            { typeof(System.Nullable<System.Boolean>), ".google.protobuf.Bool32Value" },
+            { typeof(System.Nullable<System.Boolean>), ".google.protobuf.BoolValue" },
             { typeof(System.Nullable<System.Byte>), ".google.protobuf.UInt32Value" },
             { typeof(System.Nullable<System.SByte>), ".google.protobuf.Int32Value" },
             { typeof(System.Nullable<System.Double>), ".google.protobuf.DoubleValue" },
@@ -239,8 +239,8 @@ namespace MivoRia.Common.Core.IO
             {
                 if (useLengthPrefix)
                 {
-                    // In this branch the tag is always 1, whatever tagId holds.
-                    SerializeWithLengthPrefix(stream, item, 1, false);
+                    // In this branch the requested tagId is used as well.
+                    SerializeWithLengthPrefix(stream, item, tagId, false);
                 }
                 else
                 {
@@ -347,6 +347,7 @@ namespace MivoRia.Common.Core.IO
                 streamToUse = bs;
                 disposeStream = true;
                 stream.CopyTo(bs); // only needed in the rare case that the passed in stream is not a MemoryStreamPool.BorrowedMemoryStream or MemoryStream
+                bs.Position = 0;
                 return bs;
             }
 
@@ -390,7 +391,7 @@ namespace MivoRia.Common.Core.IO
                         var buffer = bms.GetBuffer();
                         int lengthT = (int)bms.Length;
                         Instance.ReorderProtobuf(buffer, ref lengthT, typeof(T), true);
-                        stream.SetLength(lengthT);
+                        bms.SetLength(lengthT);
                     }
                 }
 
@@ -494,9 +495,9 @@ namespace MivoRia.Common.Core.IO
                 var key = 0;
                 IEnumerable<Type> interfaces = type.GetInterfaces();
                 interfaces = interfaces.Union(new Type[] { baseType });
-                foreach (var t in interfaces)
+                foreach (var t in interfaces.Where(i => i != null))
                 {
-                    foreach (ProtoIncludeAttribute knownType in baseType.GetCustomAttributes<ProtoIncludeAttribute>())
+                    foreach (ProtoIncludeAttribute knownType in t.GetCustomAttributes<ProtoIncludeAttribute>())
                     {
                         if (knownType.KnownType == type)
                         {
@@ -1816,7 +1817,9 @@ namespace MivoRia.Common.Core.IO
                         return true;
                     }
 
-                    return HasNullabes(fType, true);
+                    return HasNullabes(fType, true)
+                        || (fType.IsArray && HasNullabes(fType.GetElementType(), true))
+                        || fType.GetGenericArguments().Any(g => Nullable.GetUnderlyingType(g) != null || HasNullabes(g, true));
                 });
 
             if (!hasNullable && checkSubTypes && metaType.HasSubtypes)
@@ -1991,17 +1994,19 @@ namespace MivoRia.Common.Core.IO
         {
             var usedEnum = new HashSet<Type>();
             var importedProtoNullable = false;
+            var wrappersImportAdded = false;
 
             foreach (ProtoContractLine descr in IterateProtoContract(schema))
             {
-                if (descr.Line.StartsWith("import"))
+                if (descr.Line.StartsWith("syntax") || descr.Line.StartsWith("package") || descr.Line.StartsWith("import"))
                 {
-                    importedProtoNullable = true;
+                    importedProtoNullable = !wrappersImportAdded;
                 }
                 else if (importedProtoNullable)
                 {
                     stringBuilder.AppendLine(@"import ""google/protobuf/wrappers.proto"";");
                     importedProtoNullable = false;
+                    wrappersImportAdded = true;
                 }
 
                 if (descr.LineType != ProtoContractLine.AvailableLineType.Field || descr.Type == null ||
