@@ -442,7 +442,7 @@ namespace MivoRia.Common.Core.IO
             _isNullable = attr.IsNullable;
             // IsTypeOverrideFlags forces flags behaviour. Otherwise the enum's own FlagsAttribute
             // decides.
-            _isFlags = attr.IsTypeOverrideFlags || (type.IsEnum && Attribute.GetCustomAttribute(_nonNullableType, typeof(FlagsAttribute)) != null);
+            _isFlags = attr.IsTypeOverrideFlags || (_nonNullableType.IsEnum && Attribute.GetCustomAttribute(_nonNullableType, typeof(FlagsAttribute)) != null);
             _isRequired = attr.IsRequired;
             _min = attr.Min;
             _max = attr.Max;
