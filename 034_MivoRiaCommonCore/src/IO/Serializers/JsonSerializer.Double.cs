@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace MivoRia.Common.Core.IO.Serializers
 {
@@ -12,7 +13,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 				// full range; otherwise the plain base read is used.
 				if (manager.MinDouble > Double.MinValue || manager.MaxDouble < Double.MaxValue)
 				{
-					return String.Format("SerializationUtility.ValidateDouble(JsonObject.ReadMessagePackDouble({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
+					return String.Format(CultureInfo.InvariantCulture, "SerializationUtility.ValidateDouble(JsonObject.ReadMessagePackDouble({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
 				}
 			}
 			if(manager.Type == typeof(Single))
@@ -21,7 +22,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 				// limits skips validation.
 				if (manager.MinDouble > Single.MinValue || manager.MaxDouble < Single.MaxValue)
 				{
-					return String.Format("SerializationUtility.ValidateFloat(JsonObject.ReadMessagePackSingle({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
+					return String.Format(CultureInfo.InvariantCulture, "SerializationUtility.ValidateFloat(JsonObject.ReadMessagePackSingle({0}), context, {1}, {2})", binaryReaderVariable, manager.MinDouble, manager.MaxDouble);
 				}
 			}
 
