@@ -58,7 +58,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 			// For [Flags] enums, the max is the OR of all members, e.g. members 1, 2 and 4 give 7,
 			// because any combination is valid.
 			Boolean isFlags = Attribute.GetCustomAttribute(enumType, typeof(FlagsAttribute)) != null;
-			Int64 min = Int64.MaxValue;
+			Int64 min = isFlags ? 0L : Int64.MaxValue;
 			// Starting at 0 gives an empty OR; for other enums, MinValue lets the first member
 			// win.
 			Int64 max = isFlags ? 0L : Int64.MinValue;
@@ -73,7 +73,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 					max = curValue;
 			}
 			minString = min.ToString();
-			// With no members, these stay at Int64.MaxValue and 0 or Int64.MinValue.
+			// With no members, these stay at 0 or Int64.MaxValue and 0 or Int64.MinValue.
 			maxString = max.ToString();
 		}
 		#endregion

@@ -38,7 +38,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 
          // For [Flags] enums the maximum is the OR of all members, starting from 0. For example,
          // members 1, 2 and 4 give a maximum of 7; a plain enum with those members gives 4.
-         long min = long.MaxValue, max = isFlags ? 0 : long.MinValue;
+         long min = isFlags ? 0 : long.MaxValue, max = isFlags ? 0 : long.MinValue;
 
          foreach (var value in Enum.GetValues(enumType))
          {
