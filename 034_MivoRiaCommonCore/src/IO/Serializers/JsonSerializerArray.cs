@@ -138,9 +138,9 @@ namespace MivoRia.Common.Core.IO.Serializers
 
                     if (isDictionary)
                     {
-                        // The (2 * length + 1) capacity argument is passed to the cached
-                        // List<subType>(int) constructor.
-                        IDictionary dictionary = (IDictionary)info.Invoke(new object[] { 2 * length + 1 });
+                        // The declared dictionary type is created directly; an interface type gets
+                        // a concrete Dictionary<,> instead.
+                        IDictionary dictionary = (IDictionary)Activator.CreateInstance(type.IsInterface ? typeof(Dictionary<,>).MakeGenericType(manager.SubTypeKeyManager.Type, subType) : type);
                         PropertyInfo property = subManager.Type.GetProperty(manager.SerializeDictionaryValues, BindingFlags.Public | BindingFlags.Instance);
                         if (property == null)
                             throw new CPDataSerializerException("Unable to find key property \"" + manager.SerializeDictionaryValues + "\" specified by " + type.Name + ".");
@@ -213,9 +213,9 @@ namespace MivoRia.Common.Core.IO.Serializers
 
             //Serialize arrays
             bool isDictionary = SerializationManager.IsDictionary(type);
-            // Detection is by name, so any type whose name contains "List" is built with new and
-            // filled with Add. All other non-dictionary types are treated as arrays.
-            bool isGenericList = type.Name.Contains("List");
+            // Detection is by name, so any non-array type whose name contains "List" is built with
+            // new and filled with Add. All other non-dictionary types are treated as arrays.
+            bool isGenericList = !type.IsArray && type.Name.Contains("List");
 
             SerializationManager subManager = isDictionary ? manager.SubTypeValueManager : manager.SubTypeManager;
             IJsonSerializer serializer = subManager.Serializer;
@@ -365,7 +365,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                 return;
 
             bool isDictionary = SerializationManager.IsDictionary(type);
-            bool isGenericList = type.Name.Contains("List");
+            bool isGenericList = !type.IsArray && type.Name.Contains("List");
 
             SerializationManager subManager = isDictionary ? manager.SubTypeValueManager : manager.SubTypeManager;
             IJsonSerializer serializer = subManager.Serializer;
@@ -516,9 +516,9 @@ namespace MivoRia.Common.Core.IO.Serializers
             SerializationManager subManager = isDictionary ? manager.SubTypeValueManager : manager.SubTypeManager;
             IJsonSerializer serializer = subManager.Serializer;
             string genericTypeFullName = ObjectUtility.GetCSharpTypeName(type, true);
-            // Unlike the binary path, List detection here uses the generated C# name, so a type
-            // whose written name contains "List" takes the Add path.
-            bool isGenericList = genericTypeFullName.Contains("List");
+            // Unlike the binary path, List detection here uses the generated C# name, so a non-array
+            // type whose written name contains "List" takes the Add path.
+            bool isGenericList = !type.IsArray && genericTypeFullName.Contains("List");
 
             string genericTypeValueFullName = ObjectUtility.GetCSharpTypeName(subManager.Type, true);
 

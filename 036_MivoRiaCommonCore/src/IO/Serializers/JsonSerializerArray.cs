@@ -183,9 +183,9 @@ namespace MivoRia.Common.Core.IO.Serializers
                 return;
 
             var dictionary = SerializationManager.IsDictionary(t);
-            // List detection is by type name, so any type with "List" in its name takes the Add()
-            // path and every other non-dictionary type is treated as an array.
-            bool isListType = t.Name.Contains("List");
+            // List detection is by type name, so any non-array type with "List" in its name takes
+            // the Add() path and every other non-dictionary type is treated as an array.
+            bool isListType = !t.IsArray && t.Name.Contains("List");
 
             var subTypeManager = dictionary ? manager.SubTypeValueManager : manager.SubTypeManager;
             var serializer = subTypeManager.Serializer;
@@ -322,7 +322,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                 return;
 
             var dictionary = SerializationManager.IsDictionary(t);
-            bool isListType = t.Name.Contains("List");
+            bool isListType = !t.IsArray && t.Name.Contains("List");
 
             var subTypeManager = dictionary ? manager.SubTypeValueManager : manager.SubTypeManager;
             var serializer = subTypeManager.Serializer;
@@ -478,7 +478,7 @@ namespace MivoRia.Common.Core.IO.Serializers
             var tName = t.GetCSharpTypeName();
             // Here the test is on the C# type name, unlike the binary path, which checks
             // Type.Name; generic display names can differ between the two.
-            bool isListType = tName.Contains("List");
+            bool isListType = !t.IsArray && tName.Contains("List");
             var subTypeName = subTypeManager.Type.GetCSharpTypeName();
             if (isListType || dictionary)
             {
