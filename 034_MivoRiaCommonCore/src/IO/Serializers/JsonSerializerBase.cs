@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MivoRia.Common.Core.Utility;
 
@@ -201,7 +202,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 
                 if (type == typeof(string))
                 {
-                    return "string.Empty()";
+                    return "string.Empty";
                 }
 
                 if (type.IsArray)
@@ -266,9 +267,29 @@ namespace MivoRia.Common.Core.IO.Serializers
                 return defaultValue.ToString().ToLower();
             }
 
-            // Other values use culture-sensitive ToString, so a number like 1.5 can come out as
-            // "1,5" under some cultures.
-            return defaultValue.ToString();
+            if (defaultValue is Enum)
+            {
+                return "((" + ObjectUtility.GetCSharpTypeName(defaultValue.GetType(), true) + ")(" + ((Enum)defaultValue).ToString("D") + "))";
+            }
+
+            if (defaultValue is float)
+            {
+                return ((float)defaultValue).ToString("R", CultureInfo.InvariantCulture) + "f";
+            }
+
+            if (defaultValue is double)
+            {
+                return ((double)defaultValue).ToString("R", CultureInfo.InvariantCulture) + "d";
+            }
+
+            if (defaultValue is decimal)
+            {
+                return ((decimal)defaultValue).ToString(CultureInfo.InvariantCulture) + "m";
+            }
+
+            // Other values use invariant-culture text, so a number like 1.5 always comes out as
+            // "1.5".
+            return Convert.ToString(defaultValue, CultureInfo.InvariantCulture);
         }
 
         protected static bool IsDefaultForType(object defaultValue, Type type)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -175,9 +176,17 @@ namespace MivoRia.Common.Core.IO.Serializers
 					// is lowered to true or false.
 					return defaultValue.ToString().ToLower();
 				}
+				else if (defaultValue is Enum e)
+					return "((" + e.GetType().GetCSharpTypeName(true) + ")(" + e.ToString("D") + "))";
+				else if (defaultValue is float f)
+					return f.ToString("R", CultureInfo.InvariantCulture) + "f";
+				else if (defaultValue is double d)
+					return d.ToString("R", CultureInfo.InvariantCulture) + "d";
+				else if (defaultValue is decimal m)
+					return m.ToString(CultureInfo.InvariantCulture) + "m";
 				else
 				{
-					return defaultValue.ToString();
+					return Convert.ToString(defaultValue, CultureInfo.InvariantCulture);
 				}
 			}
 		}
