@@ -5,6 +5,7 @@ using System.IO;
 using MivoRia.Common.Core.Utility;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Globalization;
 
 namespace MivoRia.Common.Core.IO.Serializers
 {
@@ -85,17 +86,23 @@ public static void SerializeByteKey${SuffixOnlySubclass}(BinaryWriter writer, ${
     SerializeSubclassByteKey(writer, value, context, classKey);
 }";
         /// <summary>
-        /// Generated entry point for classes that have subclasses. A value of exactly the declared
-        /// type, or any value when subclasses are not allowed, is written without the class-key
-        /// wrapper. Only a value of a derived type gets the wrapper.
+        /// Generated entry point for classes that have subclasses. When subclasses are not allowed,
+        /// the value is written without the class-key wrapper. Otherwise a value of exactly the
+        /// declared type is wrapped under BaseClassKey and a derived type under its own class key.
         /// </summary>
         private const string MethodWriteByteKeySubclassOrBaseClass = @"/// <summary>
 /// This method is used to write a byte-key message pack dictinary. Subclass information will be written depending on allowSubclasses.
 /// </summary>
 public static void SerializeByteKey(BinaryWriter writer, ${ClassType} value, SerializationContext context, bool allowSubclasses)
 {
-    if (!allowSubclasses || (value.GetType() == typeof(${ClassType})))
+    if (!allowSubclasses)
         SerializeByteKey${SuffixNoSubclass}(writer, value, context, false);
+    else if (value.GetType() == typeof(${ClassType}))
+    {
+        JsonObject.StartWriteMessagePackMap(writer, 1);
+        JsonObject.WriteMessagePack(writer, BaseClassKey);
+        SerializeByteKey${SuffixNoSubclass}(writer, value, context, false);
+    }
     else
         SerializeByteKey${SuffixOnlySubclass}(writer, value, context, true);
 }";
@@ -221,8 +228,18 @@ public static JsonObject SerializeJsonDictionary${SuffixOnlySubclass}(${ClassTyp
 /// </summary>
 public static JsonObject SerializeJsonDictionary(${ClassType} value, IDictionary<string, JsonObject> dictionary, SerializationContext context, bool allowSubclasses)
 {
-    if (!allowSubclasses || (value.GetType() == typeof(${ClassType})))
+    if (!allowSubclasses)
         return SerializeJsonDictionaryNoSubclass(value, dictionary, context, false);
+    else if (value.GetType() == typeof(${ClassType}))
+    {
+        JsonObject inner = SerializeJsonDictionaryNoSubclass(value, null, context, false);
+        if (dictionary == null)
+            dictionary = new Dictionary<string, JsonObject>(1);
+        else
+            dictionary.Clear();
+        dictionary[BaseClassKey.ToString()] = inner;
+        return new JsonObject(dictionary);
+    }
     else 
         return SerializeJsonDictionaryOnlySubclass(value, dictionary, context, true);
 }";
@@ -276,7 +293,7 @@ public static ${ClassType} DeserializeJson(IDictionary<string, JsonObject> dicti
             if (json.IsDictionary && ushort.TryParse(keyValue.Key, out ushort classKey))
             {
                 if (classKey == BaseClassKey)
-                    return DeserializeJson${SuffixNoSubclass}(dictionary, context, ref value, false);
+                    return DeserializeJson${SuffixNoSubclass}(json.DictionaryObject, context, ref value, false);
                 else
                     return DeserializeSubClassJsonObject(json.DictionaryObject, value, context, classKey); 
             }
@@ -1327,7 +1344,7 @@ public static ${ClassType} DeserializeJson(IDictionary<string, JsonObject> dicti
 
         /// <summary>
         /// Produces the guard that skips an optional member equal to its default. A null default
-        /// becomes a null check. Enums are compared as long against 0.
+        /// becomes a null check. Enums are compared as long against the default's numeric value.
         /// </summary>
         private static string CheckIfDefault(SerializationManager manager, string variable)
         {
@@ -1335,7 +1352,7 @@ public static ${ClassType} DeserializeJson(IDictionary<string, JsonObject> dicti
                 return "if (" + variable + " != null)";
             else if (manager.Type.IsEnum)
             {
-                return "if (!0L.Equals((long)" + variable + "))";
+                return "if (!(" + Convert.ToInt64(manager.Default).ToString(CultureInfo.InvariantCulture) + "L).Equals((long)" + variable + "))";
             }
 
             return "if (!" + GetDefaultValue(manager, false) + ".Equals(" + variable + "))";
