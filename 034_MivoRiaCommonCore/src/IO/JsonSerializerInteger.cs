@@ -44,7 +44,7 @@ namespace MivoRia.Common.Core.IO
         protected override object GetValueFromJsonObject(JsonObject json, int depth, SerializationManager manager)
         {
             object newValue;
-            if (manager.Type == typeof(ulong))
+            if (manager.NonNullableType == typeof(ulong))
             {
                 // ulong is read unsigned and without clamping, so values above long.MaxValue
                 // survive.

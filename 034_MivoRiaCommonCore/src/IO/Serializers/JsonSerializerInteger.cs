@@ -88,7 +88,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 
             // Ulong skips the clamp, since Math.Min over long would fail for values above
             // long.MaxValue.
-            if (manager.Type == typeof(ulong))
+            if (manager.NonNullableType == typeof(ulong))
             {
                 result = json.UnsignedIntegerObject;
             }

@@ -38,7 +38,7 @@ namespace MivoRia.Common.Core.IO.Serializers
         {
             // ulong is read unsigned so values above long.MaxValue survive; other types are
             // clamped into [Min, Max] before the narrowing conversion.
-            var value = manager.Type == typeof(ulong)
+            var value = manager.NonNullableType == typeof(ulong)
                 ? (object) json.UnsignedIntegerObject
                 : Math.Max(manager.Min, Math.Min((long) manager.Max, json.IntegerObject));
             var dataType = manager.Type;
