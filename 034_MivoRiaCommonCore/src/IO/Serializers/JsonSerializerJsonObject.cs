@@ -46,9 +46,7 @@ namespace MivoRia.Common.Core.IO.Serializers
             }
             else
             {
-                // This emitted line, like the one at 459, has no closing semicolon, unlike the
-                // EnsureNotNull branch.
-                codeBuilder.WriteLine(variableToSet + " = " + variable);
+                codeBuilder.WriteLine(variableToSet + " = " + variable + ";");
             }
         }
 
@@ -61,7 +59,7 @@ namespace MivoRia.Common.Core.IO.Serializers
             }
             else
             {
-                codeBuilder.WriteLine(variableToSet + " = " + jsonVariable);
+                codeBuilder.WriteLine(variableToSet + " = " + jsonVariable + ";");
             }
         }
 
