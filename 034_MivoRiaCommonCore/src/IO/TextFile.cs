@@ -1039,7 +1039,7 @@ namespace MivoRia.Common.Core.IO
                 // separator match is in progress.
                 if (!doEscapeCheck || (0 < fieldSeparatorMatchingChars) || (0 < recordSeparatorMatchingChars) || !c.Equals(_fieldEscaper))
                 {
-                    fieldSeparatorFound = c.Equals(_fieldSeparatorString[fieldSeparatorMatchingChars]);
+                    fieldSeparatorFound = !(doubleQuoteFound && !doubleQuoteFeasted) && c.Equals(_fieldSeparatorString[fieldSeparatorMatchingChars]);
                     recordSeparatorFound = !fieldSeparatorFound && c.Equals(_recordSeparator[recordSeparatorMatchingChars]);
                     if (!fieldSeparatorFound && !recordSeparatorFound)
                     {
@@ -1180,18 +1180,30 @@ namespace MivoRia.Common.Core.IO
             string optionalSeparator = (indexField + 1 < maxFields) ? _fieldSeparatorString : _recordSeparator;
             int readCharIndex = 0;
             int optionalSeparatorLength = optionalSeparator.Length;
+            JsonObjectException jsonException = null;
             _text.Length = 0;
             while (CheckTextBuffer(indexField, maxFields))
             {
-                // Adds _textBufferChars chars from the current index; this count goes past the
-                // filled part of the buffer whenever the index is not zero.
-                _text.Append(_textBuffer, _textBufferCharsIndex, _textBufferChars);
+                // Adds the chars from the current index up to the end of the filled part of the
+                // buffer.
+                int appendedChars = _textBufferChars - _textBufferCharsIndex;
+                _text.Append(_textBuffer, _textBufferCharsIndex, appendedChars);
                 try
                 {
-                    _textBufferCharsIndex += jsonObject.Parse(_text.ToString(), JsonObject.StringType.Any, false);
+                    // Parse counts from the start of _text, which may hold chars of earlier buffers.
+                    _textBufferCharsIndex += jsonObject.Parse(_text.ToString(), JsonObject.StringType.Any, false) - (_text.Length - appendedChars);
+                    jsonException = null;
                     break;
                 }
-                catch (JsonObjectException) { }
+                catch (JsonObjectException jex)
+                {
+                    jsonException = jex;
+                    _textBufferCharsIndex = _textBufferChars;
+                }
+            }
+            if (null != jsonException)
+            {
+                throw (new TextFileException(string.Format(CultureInfo.InvariantCulture, "Invalid JsonObject found at field #{0}.", indexField), jsonException));
             }
             while (CheckTextBuffer(indexField, maxFields))
             {
@@ -1260,7 +1272,7 @@ namespace MivoRia.Common.Core.IO
             char c;
             int recordMatchingChars = 0;
             _text.Length = 0;
-            while (CheckTextBuffer(0, 1))
+            while (CheckTextBuffer(((0 < _text.Length) || (0 < recordMatchingChars)) ? 1 : 0, 2))
             {
                 c = _textBuffer[_textBufferCharsIndex++];
                 if (!c.Equals(_recordSeparator[recordMatchingChars]))
