@@ -118,8 +118,13 @@ namespace MivoRia.Common.Core.Log
             {
                 if (_loggerFileList != null)
                 {
-                    // The cached loggers are dropped without Shutdown, so anything still buffered
-                    // is not flushed here.
+                    // The cached loggers are shut down before being dropped, so anything still buffered
+                    // is flushed here.
+                    foreach (ILogger logger in _loggerFileList.Values)
+                    {
+                        logger.Shutdown();
+                        logger.Flush();
+                    }
                     _loggerFileList.Clear();
                 }
 

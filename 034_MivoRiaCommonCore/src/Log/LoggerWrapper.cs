@@ -165,8 +165,7 @@ namespace MivoRia.Common.Core.Log
         }
 
         /// <summary>
-        /// LoggerSingletonMultiFile.Finish never calls this, so the owner must shut the logger down
-        /// if it needs it.
+        /// LoggerSingletonMultiFile.Finish calls this for each logger it holds.
         /// </summary>
         public void Shutdown()
         {

@@ -95,7 +95,12 @@ namespace MivoRia.Common.Core.Log
     {
       lock (_lockObject)
       {
-        // Clears the entries without shutting down or flushing the loggers, so they stay running.
+        // Shuts the loggers down before the entries are cleared.
+        foreach (var log in _loggerFileList.Values)
+        {
+          log.Shutdown();
+          log.Flush();
+        }
         _loggerFileList?.Clear();
         if (null != _instance)
           _instance = null;

@@ -125,7 +125,7 @@ namespace MivoRia.Common.Core.Log
     }
 
     /// <summary>
-    /// Shuts down the wrapped logger directly. Finish in the singleton classes does not do this.
+    /// Shuts down the wrapped logger directly. LoggerSingletonMultiFile.Finish calls this; LoggerSingleton.Finish does not.
     /// </summary>
     public void Shutdown()
     {
