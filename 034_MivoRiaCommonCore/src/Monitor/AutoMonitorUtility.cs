@@ -362,7 +362,7 @@ namespace MivoRia.Common.Core.Monitor
                         // doubled, so the comma inside stays in one CSV field.
                         builder.Append("\"{").Append(GetMonitorValueAsString(kvp.Key, MonitorFormat.Csv)
                             .Replace("\"", "\"\"")).Append(",").Append(GetMonitorValueAsString(kvp.Value, MonitorFormat.Csv)
-                            .Replace("\"", "\"\"")).Append("\"}");
+                            .Replace("\"", "\"\"")).Append("}\"");
                         if (!isFirst)
                             builder.Append(",");
                         else
