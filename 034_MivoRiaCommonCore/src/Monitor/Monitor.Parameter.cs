@@ -461,10 +461,11 @@ namespace MivoRia.Common.Core.Monitor {
                 width = isInteger ? DefaultWidthInteger : isBoolean ? DefaultWidthBool : DefaultWidth;
             }
             if (isBoolean) {
-                // The checkbox is pre-checked unless it sits in a multi-parameter form with no
-                // value. A single-parameter form therefore always shows it checked. When the box
+                // The checkbox is pre-checked unless its value is SelectNoValue, or it sits in a
+                // multi-parameter form with no value. A single-parameter form with no value
+                // therefore shows it checked. When the box
                 // is ticked the script sends SelectYesValue, not this value attribute.
-                return $"<input type='checkbox' id='{GetControlName(Name)}' style='width:{width}px;' value='{(string.IsNullOrEmpty(valueOverride) ? SelectYesValue : WebUtility.HtmlEncode(valueOverride))}'{(hasMultipleParameters && string.IsNullOrEmpty(valueOverride) ? string.Empty : " checked")}/>";
+                return $"<input type='checkbox' id='{GetControlName(Name)}' style='width:{width}px;' value='{(string.IsNullOrEmpty(valueOverride) ? SelectYesValue : WebUtility.HtmlEncode(valueOverride))}'{((string.IsNullOrEmpty(valueOverride) ? hasMultipleParameters : string.Equals(valueOverride, SelectNoValue)) ? string.Empty : " checked")}/>";
             }
             // A non-boolean parameter without select options is rendered as a plain text box.
             // Integers are right-aligned.

@@ -363,11 +363,12 @@ function {ScriptFunctionNameSearch}(parameters) {{
                 width = isInteger ? MonitorParameter.DefaultWidthInteger : isBoolean ? MonitorParameter.DefaultWidthBool : MonitorParameter.DefaultWidth;
             if (isBoolean)
             {
-                // The checkbox starts checked unless there are several parameters and no value is
-                // given. A lone checkbox is therefore always checked. Its value defaults to "1",
-                // the same value the script sends when it is checked.
+                // The checkbox starts checked unless its value is "0", or there are several
+                // parameters and no value is given. A lone checkbox with no value is therefore
+                // checked. Its value defaults to "1", the same value the script sends when it is
+                // checked.
                 return
-                    $"<input type='checkbox' id='{GetControlName(Name)}' style='width:{width}px;' value='{(String.IsNullOrEmpty(valueOverride) ? MonitorParameter.SelectYesValue : WebUtility.HtmlEncode(valueOverride))}'{(hasMultipleParameters && String.IsNullOrEmpty(valueOverride) ? String.Empty : " checked")}/>";
+                    $"<input type='checkbox' id='{GetControlName(Name)}' style='width:{width}px;' value='{(String.IsNullOrEmpty(valueOverride) ? MonitorParameter.SelectYesValue : WebUtility.HtmlEncode(valueOverride))}'{((String.IsNullOrEmpty(valueOverride) ? hasMultipleParameters : String.Equals(valueOverride, MonitorParameter.SelectNoValue)) ? String.Empty : " checked")}/>";
             }
             else if (!IsControlSelect)
             {
