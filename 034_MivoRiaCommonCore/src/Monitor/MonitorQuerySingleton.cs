@@ -107,9 +107,8 @@ namespace MivoRia.Common.Core.Monitor
             if (!skipHtmlBody)
             {
                 int tagStart = plainTitle.IndexOf('<');
-                // Only the first '>' is searched for, so a '>' before the first '<' stops the loop
-                // and leaves the remaining tags in place.
-                int tagEnd = 0 <= tagStart ? plainTitle.IndexOf('>') : -1;
+                // The '>' is searched for from the first '<', so a '>' before it is kept as text.
+                int tagEnd = 0 <= tagStart ? plainTitle.IndexOf('>', tagStart) : -1;
                 while (0 < tagEnd)
                 {
                     plainTitle = string.Format(
@@ -118,7 +117,7 @@ namespace MivoRia.Common.Core.Monitor
                         0 < tagStart ? plainTitle.Substring(0, tagStart) : string.Empty,
                         tagEnd < plainTitle.Length - 1 ? plainTitle.Substring(tagEnd + 1) : string.Empty);
                     tagStart = plainTitle.IndexOf('<');
-                    tagEnd = 0 <= tagStart ? plainTitle.IndexOf('>') : -1;
+                    tagEnd = 0 <= tagStart ? plainTitle.IndexOf('>', tagStart) : -1;
                 }
 
                 writer.HtmlBody(plainTitle).Hr();
