@@ -233,12 +233,13 @@ namespace MivoRia.Common.Core.Net
 			_portSecondary = portSecondary;
 
 			_timeoutSec = EmailUtility.TimeoutSec;
+			_enableSsl = EmailUtility.EnableSsl;
 			// The job runs every 60 seconds.
 			RunFrequencySec = 60;
 
 			var oneSecondTimeout = 1000 * _timeoutSec;
-			// The per-job override picks the primary client type, but the secondary uses only the
-			// global setting.
+			// The per-job override, or else the global setting, picks the client type for both the
+			// primary and the secondary.
 			if (enableMailKitOverride ?? EmailUtility.EnableMailKit)
 			{
 				_smtpClientNew = new MailKit.Net.Smtp.SmtpClient() { Timeout = oneSecondTimeout };
@@ -254,7 +255,7 @@ namespace MivoRia.Common.Core.Net
 			}
 			if (hostSecondary != null)
 			{
-				if (EmailUtility.EnableMailKit)
+				if (enableMailKitOverride ?? EmailUtility.EnableMailKit)
 				{
 					_smtpClientNewSecondary = new MailKit.Net.Smtp.SmtpClient() { Timeout = oneSecondTimeout };
 				}
@@ -434,6 +435,7 @@ namespace MivoRia.Common.Core.Net
 			lock (_lockEmail)
 			{
 				bool sendEmail = false;
+				e.UseSecondary = _useSecondary;
 				if (_mailMsg != null)
 				{
 					// One shared message object is reused for every send, so it must be refilled
@@ -528,7 +530,7 @@ namespace MivoRia.Common.Core.Net
 				if (smtpClientOld != null)
 				{
 					// REF: http://stackoverflow.com/questions/7209708/smtpclient-issue-message-credentials-are-valid-but-no-email-in-the-outbox-wit
-					if (EmailUtility.EnableMailKit == false)
+					if (_smtpClientOld != null)
 					{
 						// Credentials are applied only on the first send; later changes to user
 						// name or password need a direct UpdateCredentials call.
@@ -556,7 +558,7 @@ namespace MivoRia.Common.Core.Net
 
 						// Authentication is skipped unless both user name and password are
 						// non-empty.
-						if ((string.IsNullOrEmpty(usernameTemp) == false) && (string.IsNullOrEmpty(passwordTemp) == false))
+						if ((string.IsNullOrEmpty(usernameTemp) == false) && (string.IsNullOrEmpty(passwordTemp) == false) && (smtpClientNew.IsAuthenticated == false))
 						{
 							smtpClientNew.Authenticate(usernameTemp, passwordTemp);
 						}
