@@ -321,6 +321,8 @@ namespace MivoRia.Common.Core.Net
         private static readonly ConfigParameterIntegerLimits ParameterMinMessageAgeSecOldToRemoveLimits = new ConfigParameterIntegerLimits(3600, 0, 86400);
         private static readonly ConfigParameterIntegerLimits ParameterSendCounterMaxLimits = new ConfigParameterIntegerLimits(100, 0, Int32.MaxValue);
         internal static readonly ConfigParameterIntegerLimits ParameterTimeoutSecLimits = new ConfigParameterIntegerLimits(10, 5, 30);
+        private static readonly ConfigParameterIntegerLimits ParameterPendingMessagesDelayFactorLimits = new ConfigParameterIntegerLimits(250, 15, 15000);
+        private static readonly ConfigParameterIntegerLimits ParameterPendingMessagesTimeoutSecsLimits = new ConfigParameterIntegerLimits(60, 15, 300);
 
         /// <summary>
         /// Each setting starts at its limits' DefaultInt, so the getters return a usable value
@@ -353,10 +355,10 @@ namespace MivoRia.Common.Core.Net
         private static bool _enableSsl;
         private static bool _enableSslSecondary;
         /// <summary>
-        /// This is static and shared by every instance, while the counters it gates belong to each
-        /// instance. Every instance's CanSendEmail stamps and compares this one date.
+        /// This belongs to each instance, like the counters it gates. Each instance's
+        /// CanSendEmail stamps and compares its own date.
         /// </summary>
-        private static DateTime _firstSendOfDateUtc;
+        private DateTime _firstSendOfDateUtc;
         private static string _hostSecondary;
         private static string _password;
         private static string _passwordSecondary;
@@ -531,8 +533,6 @@ namespace MivoRia.Common.Core.Net
         /// </summary>
         private const string ParameterPendingMessagesDelayFactorDescription = "Specifies the number of milliseconds between matching Emails with message-keys can be sent.\r\nThe purpose is to ensure that recipients of Email notifications don't wind up getting messages out of order (such as 'Improved' before 'Warning', when the 'Warning' came first).";
 
-        private static readonly ConfigParameterIntegerLimits ParameterPendingMessagesDelayFactorLimits = new ConfigParameterIntegerLimits(250, 15, 15000);
-
         /// <summary>
         /// Integer value specifying how long to wait before a message which has started to be sent can assumed to have failed and for the Pending Message count to be adjusted accordingly.
         /// Otherwise, the Pending Message count would keep growing with unsent message potentially holding up the notification system.
@@ -548,8 +548,6 @@ namespace MivoRia.Common.Core.Net
         /// See <see cref="ParameterPendingMessagesTimeoutSecs"/>.
         /// </summary>
         private const string ParameterPendingMessagesTimeoutSecsDescription = "Specifies the number of seconds before a message that has started to be sent can assumed to be finished. This is a safety mechanism in case a message fails to report whether it finished sending the message.";
-
-        private static readonly ConfigParameterIntegerLimits ParameterPendingMessagesTimeoutSecsLimits = new ConfigParameterIntegerLimits(60, 15, 300);
 
         /// <summary>
         /// Adds support in using <see cref="ConfigParameterContainer"/>
