@@ -448,7 +448,7 @@ namespace MivoRia.Common.Core.Randomize
                     {
                         var valueObj = RandomizeMember(valueType, valueName, valueAttribute, childAttributes, parameters, parentObject);
 
-                        if (null != keyProperty)
+                        if (null != keyProperty && null != valueObj)
                         {
                             var keyObj = keyProperty.GetValue(valueObj);
 
