@@ -187,6 +187,23 @@ namespace MivoRia.Common.Core.Randomize
                 // before or after the members that depend on it.
                 foreach (var member in _cache[currType].Keys)
                 {
+                    // The version member holds the version used to select the other members.
+                    if (null != Attribute.GetCustomAttribute(member, typeof(VersionAttribute)))
+                    {
+                        if (nextVersion.HasValue)
+                        {
+                            if (member.MemberType == MemberTypes.Field)
+                            {
+                                ((FieldInfo)member).SetValue(obj, nextVersion.Value);
+                            }
+                            else if (member.MemberType == MemberTypes.Property)
+                            {
+                                ((PropertyInfo)member).GetSetMethod(true)
+                                    .Invoke(obj, new object[] { nextVersion.Value });
+                            }
+                        }
+                        continue;
+                    }
                     RandomizeMember(obj, currType, member, defaultToAttributes, nextVersion);
                 }
             }
@@ -482,8 +499,8 @@ namespace MivoRia.Common.Core.Randomize
         /// <returns>Version randomized based on version parameter, overridden version (if specified) or based on parameter passed in</returns>
         private byte? GetTypeVersion(object obj, Type type, byte? version = null)
         {
-            // Get the members with version attribute
-            var versionMembers = from member in _cache[type].Keys
+            // Get the members with version attribute, with or without a randomize attribute
+            var versionMembers = from member in type.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                                  where Attribute.GetCustomAttribute(member, typeof(VersionAttribute)) != null
                                  select member;
 
@@ -498,8 +515,6 @@ namespace MivoRia.Common.Core.Randomize
 
             if (null != versionMember)
             {
-                // Always true here, since versionMembers came from _cache[type].Keys; the
-                // preset-value branches below cannot be reached.
                 if (_cache[type].ContainsKey(versionMember))
                 {
                     // If there are RandomizeVersion attributes on our version member then use them to generate it.
