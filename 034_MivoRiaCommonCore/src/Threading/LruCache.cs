@@ -154,14 +154,17 @@ namespace MivoRia.Common.Core.Threading
 
         public void Clear()
         {
-            _bypassMode = 0;
-            _cache.Clear();
-            // Serials restart at 0. The slot array is not cleared, and the dictionary count sends
-            // new items back to slot 0 onward.
-            _currentLru = 0;
-            _cacheHits = 0;
-            _cacheMisses = 0;
-            _cacheEvictions = 0;
+            lock (_lock)
+            {
+                _bypassMode = 0;
+                _cache.Clear();
+                // Serials restart at 0. The slot array is not cleared, and the dictionary count sends
+                // new items back to slot 0 onward.
+                _currentLru = 0;
+                _cacheHits = 0;
+                _cacheMisses = 0;
+                _cacheEvictions = 0;
+            }
             
         }
 
