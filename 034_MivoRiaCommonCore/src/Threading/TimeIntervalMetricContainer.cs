@@ -162,10 +162,13 @@ namespace MivoRia.Common.Core.Threading
                 // Starts with a capacity of at least 17, or one more than the source's entry
                 // count. Each entry is cloned so the copy and the source never share metric
                 // objects.
-                _dictionaryMetrics = new Dictionary<long, TimeIntervalMetric>(Math.Max(17, 1 + copyFrom._dictionaryMetrics.Count));
-                foreach (KeyValuePair<long, TimeIntervalMetric> kvp in copyFrom._dictionaryMetrics)
+                lock (copyFrom._lockObject)
                 {
-                    _dictionaryMetrics[kvp.Key] = (TimeIntervalMetric) kvp.Value.Clone();
+                    _dictionaryMetrics = new Dictionary<long, TimeIntervalMetric>(Math.Max(17, 1 + copyFrom._dictionaryMetrics.Count));
+                    foreach (KeyValuePair<long, TimeIntervalMetric> kvp in copyFrom._dictionaryMetrics)
+                    {
+                        _dictionaryMetrics[kvp.Key] = (TimeIntervalMetric) kvp.Value.Clone();
+                    }
                 }
             }
         }
@@ -399,7 +402,7 @@ namespace MivoRia.Common.Core.Threading
             }
             else
             {
-                output = _aggregateMetrics.GetMonitorHeader(format, true, null, key, (int)_intervalType, intervalIndex, idName) + Environment.NewLine;
+                output = _aggregateMetrics.GetMonitorHeader(format, true, null, key, (int)_intervalType, intervalIndex, modifier, false, idName) + Environment.NewLine;
             }
             return output;
         }
