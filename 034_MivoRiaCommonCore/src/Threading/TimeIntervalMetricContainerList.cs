@@ -308,7 +308,7 @@ namespace MivoRia.Common.Core.Threading
 
         /// <summary>
         /// Deep copy: every interval container is cloned, so changes to the copy do not reach the
-        /// source. Cached next boundaries are not copied and stay at DateTime.MinValue.
+        /// source. The next boundaries are computed again from the copied lists.
         /// </summary>
         public TimeIntervalMetricContainerList(TimeIntervalMetricContainerList copyFrom)
             : base(copyFrom)
@@ -344,6 +344,8 @@ namespace MivoRia.Common.Core.Threading
             {
                 _listMetricCollectionsByMinute.Add((TimeIntervalMetricContainer)copyFrom._listMetricCollectionsByMinute[index].Clone());
             }
+
+            UpdateNextTimestamps(false);
         }
 
         #endregion
@@ -549,6 +551,8 @@ namespace MivoRia.Common.Core.Threading
                 _idName = objectList[index++].StringObject;
                 _monitorDescription = objectList[index++].StringObject;
             }
+
+            UpdateNextTimestamps(true);
         }
 
         public void Write(IDictionary<byte, JsonObject> writer)
@@ -888,10 +892,10 @@ namespace MivoRia.Common.Core.Threading
         {
             lock (_lockObject)
             {
-                Aggregate(_listMetricCollectionsByMonth, metricContainerList._listMetricCollectionsByMonth);
-                Aggregate(_listMetricCollectionsByHour, metricContainerList._listMetricCollectionsByHour);
-                Aggregate(_listMetricCollectionsByDay, metricContainerList._listMetricCollectionsByDay);
-                Aggregate(_listMetricCollectionsByMinute, metricContainerList._listMetricCollectionsByMinute);    
+                Aggregate(metricContainerList._listMetricCollectionsByMonth, _listMetricCollectionsByMonth);
+                Aggregate(metricContainerList._listMetricCollectionsByHour, _listMetricCollectionsByHour);
+                Aggregate(metricContainerList._listMetricCollectionsByDay, _listMetricCollectionsByDay);
+                Aggregate(metricContainerList._listMetricCollectionsByMinute, _listMetricCollectionsByMinute);    
             }
         }
 
@@ -904,8 +908,8 @@ namespace MivoRia.Common.Core.Threading
         private static void Aggregate(List<TimeIntervalMetricContainer> listMetricContainerSrc,
                               List<TimeIntervalMetricContainer> listMetricContainerDest)
         {
-            // The count is read once before the loop, so containers inserted during the merge are
-            // not visited again as targets and the last items may not be compared.
+            // The count is read again for each source container, so containers inserted during
+            // the merge are included in the comparison.
             int countDestination = listMetricContainerDest.Count;
             int countSrc = listMetricContainerSrc.Count;
             TimeIntervalMetricContainer src;
@@ -917,6 +921,7 @@ namespace MivoRia.Common.Core.Threading
             for (int sourceIndex = 0; sourceIndex < countSrc; sourceIndex++)
             {
                 src = listMetricContainerSrc[sourceIndex];
+                countDestination = listMetricContainerDest.Count;
                 if (0 < countDestination)
                 {
                     added = false;
@@ -932,12 +937,12 @@ namespace MivoRia.Common.Core.Threading
                             break;
                         }
                         
-                        // An equal interval does not break, so every destination entry with the
-                        // same time receives the aggregate.
+                        // An equal interval receives the aggregate and ends the search.
                         if (0 == comparison)
                         {
                             dest.Aggregate(src);
                             added = true;
+                            break;
                         }
                     }
 
