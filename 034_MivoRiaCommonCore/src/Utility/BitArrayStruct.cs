@@ -307,11 +307,16 @@ namespace MivoRia.Common.Core.Utility
 
 		public int GetCountSet(int startBit = 0) // [0; BitLength)
 		{
+			if (startBit > 0)
+			{
+				return GetCountSet(startBit, BitLength);
+			}
+
 			int retVal = 0;
 
 			var nLen = Length;
-			// The loop runs over bytes, so startBit is used as a byte index. Any value above 0
-			// skips startBit whole bytes, not bits.
+			// The loop runs over whole bytes, so a start above 0 is counted by the ranged
+			// overload above instead.
 			for (var i = startBit; i < nLen; i++)
 			{
 				retVal += ByteArrayToBitsLookup[_array[i]]; // A static lookup of raw bits
