@@ -421,9 +421,9 @@ namespace MivoRia.Common.Core.Utility
                     _alphaM = 0.709;
                     break;
                 default:
-                    // For 128 or more registers alpha follows the standard formula, using mHll in
-                    // place of the register count.
-                    _alphaM = 0.7213 / (1 + 1.079 / mHll);
+                    // For 128 or more registers alpha follows the standard formula, using the
+                    // register count.
+                    _alphaM = 0.7213 / (1 + 1.079 / _m);
                     break;
             }
             _M = new byte[_m];
