@@ -237,7 +237,7 @@ namespace MivoRia.Common.Core.Utility
                 return Math.Exp((1.0 / count) * total);
             }
             // A single value is its own geometric mean and is returned unchanged.
-            return array[0];
+            return (0 < count) ? array[0] : 0.0;
         }
 
         /// <summary>
