@@ -86,9 +86,8 @@ namespace MivoRia.Common.Core.Utility
             {
                 foreach (var item in a)
                 {
-                    // Calls Equals on the value from a, so a null value in a throws when TValue is
-                    // a reference type.
-                    if (!(b.TryGetValue(item.Key, out var bvalue) && item.Value.Equals(bvalue)))
+                    // A null value in a matches only a null value in b.
+                    if (!(b.TryGetValue(item.Key, out var bvalue) && Equals(item.Value, bvalue)))
                     {
                         return false;
                     }
@@ -787,10 +786,9 @@ namespace MivoRia.Common.Core.Utility
                         if (sourceValue.GetType() == targetValue.GetType())
                         {
                             var argsTypes = targetValue.GetType().GetGenericArguments();
-                            // Enumerable.SequenceEqual is public. BindingFlags.Static alone,
-                            // without Public, may not find it, and the lookup can then return
-                            // null.
-                            var methodInfo = typeof(Enumerable).GetMethod("SequenceEqual", BindingFlags.Static).MakeGenericMethod(argsTypes);
+                            // Enumerable.SequenceEqual is public. The overload without a comparer
+                            // takes two parameters.
+                            var methodInfo = Array.Find(typeof(Enumerable).GetMethods(BindingFlags.Public | BindingFlags.Static), m => m.Name == "SequenceEqual" && m.GetParameters().Length == 2).MakeGenericMethod(argsTypes);
                             var res = methodInfo.Invoke(null, new[] { sourceValue, targetValue });
                             return Convert.ToBoolean(res);
                         }
@@ -881,7 +879,7 @@ namespace MivoRia.Common.Core.Utility
             }
 
             var fromType = copyFrom.GetType();
-            var cloneable = copyFrom as ICloneable;
+            var cloneable = deepCopy && fromType.IsArray && fromType.GetArrayRank() == 1 ? null : copyFrom as ICloneable;
             if (cloneable != null)
             {
                 return cloneable.Clone();
