@@ -132,7 +132,8 @@ namespace MivoRia.Common.Core.Utility
         public static Regex RegexForEveryEncodeCombination (string source) {
 			StringBuilder regexStr = new StringBuilder ();
 			foreach (var c in source) {
-				regexStr.Append ('(').Append (System.Text.RegularExpressions.Regex.Escape (c.ToString ()))
+				if (c > 0xFF) regexStr.Append (System.Text.RegularExpressions.Regex.Escape (c.ToString ()));
+				else regexStr.Append ('(').Append (System.Text.RegularExpressions.Regex.Escape (c.ToString ()))
 				.Append ('|').Append (Uri.HexEscape (c)).Append (')');
 			}
 			var regex = new Regex (regexStr.ToString ());
