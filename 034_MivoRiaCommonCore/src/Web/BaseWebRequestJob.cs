@@ -391,10 +391,12 @@ namespace MivoRia.Common.Core.Web
           _memoryStream = new MemoryStream(_responseBufferSize);
 
           _webRequest.BeginGetResponse(ResponseCallback, this);
-          // On timeout the callbacks may still be running against this job's fields; a later
-          // request on the same instance can see them.
+          // On timeout the request is aborted and the callbacks are given time to finish, so a
+          // later request on the same instance does not see them.
           if (!_eventAsync.WaitOne(timeoutMSec))
           {
+            _webRequest.Abort();
+            _eventAsync.WaitOne(timeoutMSec);
             throw new WebException("The async-response timed out.", WebExceptionStatus.Timeout);
           }
         }
