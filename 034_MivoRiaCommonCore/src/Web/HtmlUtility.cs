@@ -247,7 +247,7 @@ th {{ padding: 0 5px 0 5px; vertical-align: top; border: 1px solid black; backgr
 
             if (!string.IsNullOrWhiteSpace(value))
             {
-                attributes += " value=" + value;
+                attributes += " value=\"" + value + "\"";
             }
             return "<input " + attributes + ">";
         }
@@ -375,7 +375,7 @@ th {{ padding: 0 5px 0 5px; vertical-align: top; border: 1px solid black; backgr
 
         public static string ScriptSrc(string src)
         {
-            return "<script src=\"" + src + "\" type=\"text/javascript\"/>" + Environment.NewLine;
+            return "<script src=\"" + src + "\" type=\"text/javascript\"></script>" + Environment.NewLine;
         }
 
         public static string ScriptText(object text)
