@@ -57,8 +57,6 @@ namespace MivoRia.Common.Core.Web {
 		}
 
 		public static CleanerDelegate<byte> ToByte() {
-			// Parse uses the current culture, so "1,5" for a double may read differently between
-			// servers.
 			return (s) => Byte.Parse(s);
 		}
 		public static CleanerDelegate<byte> ToByteSafe() {
@@ -79,23 +77,23 @@ namespace MivoRia.Common.Core.Web {
 		}
 
 		public static CleanerDelegate<double> ToDouble() {
-			return (s) => Double.Parse(s);
+			return (s) => Double.Parse(s, CultureInfo.InvariantCulture);
 		}
 		public static CleanerDelegate<double> ToDoubleSafe() { 
 			return (s) => {
 				double retVal;
-				Double.TryParse(s, out retVal);
+				Double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out retVal);
 				return retVal;
 			};
 		}
 
 		public static CleanerDelegate<float> ToFloat() {
-			return (s) => float.Parse(s);
+			return (s) => float.Parse(s, CultureInfo.InvariantCulture);
 		}
 		public static CleanerDelegate<float> ToFloatSafe() {
 			return (s) => {
 				float retVal;
-				float.TryParse(s, out retVal);
+				float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out retVal);
 				return retVal;
 			};
 		}
