@@ -1793,7 +1793,7 @@ namespace MivoRia.Common.Core.Web
                         position = url2.IndexOf(url1, comparison);
                         equal = (0 == position && url2[(length2 - 1)].Equals('/'));
 
-                        if (!equal && -1 == url1.IndexOf('/', 8))
+                        if (!equal && (url1.Length < 8 || -1 == url1.IndexOf('/', 8)))
                         {
                             position = url1.IndexOf('?');
                             equal = (0 < position && string.Equals(string.Format(CultureInfo.InvariantCulture, @"{0}/{1}", url1.Substring(0, position), url1.Substring(position)), url2, comparison));
@@ -1804,7 +1804,7 @@ namespace MivoRia.Common.Core.Web
                         position = url1.IndexOf(url2, comparison);
                         equal = (0 == position && url1[(length1 - 1)].Equals('/'));
 
-                        if (!equal && -1 == url2.IndexOf('/', 8))
+                        if (!equal && (url2.Length < 8 || -1 == url2.IndexOf('/', 8)))
                         {
                             position = url2.IndexOf('?');
                             equal = (0 < position && string.Equals(string.Format(CultureInfo.InvariantCulture, @"{0}/{1}", url2.Substring(0, position), url2.Substring(position)), url1, comparison));
@@ -1929,7 +1929,7 @@ namespace MivoRia.Common.Core.Web
                     // parameter, so every later URL in the same document resolves against it.
                     if (uri.IsAbsoluteUri)
                     {
-                        urlParentPath = url;
+                        urlParentPath = GetUrlParentPath(uri);
                     }
                     else
                     {
@@ -1938,7 +1938,7 @@ namespace MivoRia.Common.Core.Web
 
                         if (UriTryCreate(url, UriKind.Absolute, out uri))
                         {
-                            urlParentPath = uri.ToString();
+                            urlParentPath = GetUrlParentPath(uri);
                         }
                     }
 
