@@ -48,7 +48,7 @@ public struct Bytes
     /// <summary>
     /// Two null values compare equal because lifted == treats null == null as true.
     /// </summary>
-    private static int Compare(Bytes v1, Bytes v2) => (v1._value == v2._value) ? (0) : ((v1._value > v2._value) ? 1 : -1);
+    private static int Compare(Bytes v1, Bytes v2) => (v1._value == v2._value) ? (0) : ((v1._value > v2._value || v2._value == null) ? 1 : -1);
 
     private int? GetValue() => _value;
 }

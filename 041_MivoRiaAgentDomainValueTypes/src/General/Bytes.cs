@@ -61,7 +61,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.General {
         }
 
         private static int Compare(Bytes v1, Bytes v2) {
-            return v1._Value == v2._Value ? 0 : v1._Value > v2._Value ? +1 : -1;
+            return v1._Value == v2._Value ? 0 : v1._Value > v2._Value || v2._Value == null ? +1 : -1;
         }
 
         private int? GetValue()
