@@ -45,7 +45,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.TypeConverters
             }
             else if (ConvertFromFunctorTable.TryGetValue(value.GetType(), out Func<object, object> functor))
             {
-                return functor(value);
+                return ConvertFrom(context, culture, functor(value));
             }
             else if (value.GetType() == ValueType)
             {
