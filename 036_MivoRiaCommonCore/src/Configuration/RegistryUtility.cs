@@ -281,10 +281,15 @@ namespace MivoRia.Common.Core.Configuration
         }
 
         /// <summary>
-        /// Always reads through the managed key, even when a raw handle is open.
+        /// Reads through the raw handle when one is open, otherwise through the managed key.
         /// </summary>
         public Object GetValue(String name, Object defaultValue)
         {
+            if (_hKey64 != UIntPtr.Zero)
+            {
+                Object res = GetValue(name, false);
+                return res ?? defaultValue;
+            }
             return _regKey.GetValue(name, defaultValue);
         }
 
@@ -393,6 +398,7 @@ namespace MivoRia.Common.Core.Configuration
                     catch { }
 
                     if (hSubKey64 == UIntPtr.Zero) hSubKey64 = CreateSubKeyEx64(hKey64, subKey_, regPerm);
+                    if (hKey64 != ManagedSystemKeyToInteropKey(regRoot)) RegCloseKey(hKey64);
                     hKey64 = hSubKey64;
                 }
 
@@ -519,7 +525,7 @@ namespace MivoRia.Common.Core.Configuration
                     case RegistryValueKind.ExpandString:
                         // A value that is not a string throws InvalidCastException.
                         string strData = (String)value;
-                        bytes = ConversionUtility.GetBytes(strData);
+                        bytes = ConversionUtility.GetBytes(strData + "\0");
                         break;
                     case RegistryValueKind.MultiString:
                         {
