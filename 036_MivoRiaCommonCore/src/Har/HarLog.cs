@@ -316,8 +316,7 @@ namespace MivoRia.Common.Core.Har
 						foreach(JsonObject x in arr)
 						{
 							header = x.StringObject;
-							if(!string.IsNullOrEmpty(header))
-								_listHeaderLinePool.Add(header);
+							_listHeaderLinePool.Add(header ?? string.Empty);
 						}
 					}
 				}
