@@ -217,9 +217,9 @@ namespace MivoRia.Common.Core.Har
             {
                 string uri = "/";
 
-                int posLimiter = _url.IndexOf('/', 8);
-                // The first '/' must come after index 8. A host-only URL, or a slash too early,
-                // gives "/". _url must not be null, and must be at least 8 characters long.
+                int posLimiter = 8 <= _url.Length ? _url.IndexOf('/', 8) : -1;
+                // The first '/' must come after index 8. A host-only URL, a slash too early, or a
+                // URL shorter than 8 characters gives "/". _url must not be null.
                 if (8 < posLimiter)
                 {
                     int posEnd = _url.IndexOf('#', posLimiter + 1);

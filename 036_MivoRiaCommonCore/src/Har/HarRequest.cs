@@ -116,7 +116,7 @@ namespace MivoRia.Common.Core.Har {
         public string Path {
             get {
                 string path = "/";
-                int pathIndex = _url.IndexOf('/', 8);
+                int pathIndex = 8 <= _url.Length ? _url.IndexOf('/', 8) : -1;
                 if (8 < pathIndex) {
                     int fragmentHashMarkIndex = _url.IndexOf('#', pathIndex + 1);
                     // IndexOf returns -1 when there is no '#', which is below pathIndex, so the
