@@ -1295,8 +1295,12 @@ namespace MivoRia.Common.Core.Har
             if (null != request.Headers)
             {
                 this.RequestHeaders = request.Headers.HeaderInfo;
-                // The script check uses the request's Content-Type header, not the response's.
-                this._isScript = IsContentTypeScript(HttpHeaderUtility.GetHeader("content-type", this._requestHeaders));
+            }
+
+            // The script check uses the response's Content-Type header.
+            if (null != response.Headers)
+            {
+                this._isScript = IsContentTypeScript(HttpHeaderUtility.GetHeader("content-type", response.Headers.HeaderInfo));
             }
 
             if (null != request.PostData)

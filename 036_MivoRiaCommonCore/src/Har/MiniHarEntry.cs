@@ -793,10 +793,11 @@ namespace MivoRia.Common.Core.Har
 			if(null != headers)
 			{
 				RequestHeaders = headers.HeaderInfo;
-				// The content type is read from the request headers after cleaning. A "Connection"
-				// header is never among them, but "content-type" survives.
-				_isScript = IsContentTypeScript(HttpHeaderUtility.GetHeader("content-type", _requestHeaders));
 			}
+			// The content type is read from the response headers.
+			HarHeaderContainer responseHeaders = response.Headers;
+			if(null != responseHeaders)
+				_isScript = IsContentTypeScript(HttpHeaderUtility.GetHeader("content-type", responseHeaders.HeaderInfo));
 
 			HarPostData postData = request.PostData;
 			if(null != postData)
