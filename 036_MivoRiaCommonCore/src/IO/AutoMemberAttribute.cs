@@ -143,7 +143,7 @@ namespace MivoRia.Common.Core.IO
                     // Flags example: members 1, 2 and 4 give a largest value of 4 and a smallest
                     // positive value of 1. The max is then 2*4-1 = 7, so every combination from 1
                     // to 7 can be drawn.
-                    if (!_rndMaxCount.HasValue)
+                    if (!_rndMaxValue.HasValue)
                         _rndMaxValue = (2 * defaultValue.Value) - _rndMinValue;
                 }
                 else
