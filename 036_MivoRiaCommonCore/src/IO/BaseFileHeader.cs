@@ -206,9 +206,8 @@ namespace MivoRia.Common.Core.IO
             {
                 Version = 1;
             }
-            // Reads exactly MachineLength bytes, matching the writer, which pads or cuts the name
-            // to 32 characters first; a multi-byte UTF-8 name would need more bytes than the
-            // reader takes.
+            // Reads exactly MachineLength bytes, matching the writer, which pads or cuts the
+            // UTF-8 encoded name to MachineLength bytes.
             _machine = System.Text.Encoding.UTF8.GetString(reader.ReadBytes(MachineLength));
             BinaryFileUtility.ReadDateTime(reader, ref _timestampUtc);
             _id = reader.ReadInt64();
@@ -222,7 +221,10 @@ namespace MivoRia.Common.Core.IO
             // Writing refreshes Machine and TimestampUtc from the current machine and clock, so a
             // header never keeps the values it was read with once it is written again.
             _machine = MachineNameFixedLength;
-            writer.Write(System.Text.Encoding.UTF8.GetBytes(_machine));
+            byte[] machineBytes = System.Text.Encoding.UTF8.GetBytes(_machine);
+            Array.Resize(ref machineBytes, MachineLength);
+            _machine = System.Text.Encoding.UTF8.GetString(machineBytes);
+            writer.Write(machineBytes);
             _timestampUtc = System.DateTime.UtcNow;
             BinaryFileUtility.WriteDateTime(writer, _timestampUtc);
             writer.Write(_id);
