@@ -216,6 +216,7 @@ namespace MivoRia.Common.Core.IO
                         // but also fails, its own exception propagates.
                         if (allowReadFromBackup)
                         {
+                            l = null;
                             filePath += ExtensionBak;
                             if (File.Exists(filePath))
                                 Deserialize(filePath, bh, ref l, isCompressed, log);
@@ -309,6 +310,7 @@ namespace MivoRia.Common.Core.IO
                     {
                         if (allowReadFromBackup)
                         {
+                            l = null;
                             filePath += ExtensionBak;
                             if (File.Exists(filePath))
                                 Deserialize(filePath, bh, ref l, isCompressed, log);
@@ -396,6 +398,7 @@ namespace MivoRia.Common.Core.IO
                     {
                         if (allowReadFromBackup)
                         {
+                            l = null;
                             filePath += ExtensionBak;
                             if (File.Exists(filePath))
                                 Deserialize(filePath, bh, ref l, isCompressed, log);
