@@ -136,8 +136,8 @@ namespace MivoRia.Common.Core.IO {
         }
 
         /// <summary>
-        /// For UTF-16 the chars are copied straight from the buffer, so position and countBytes are
-        /// halved into char units; an odd count drops its final byte.
+        /// For UTF-16 the chars are copied straight from the buffer at the byte position, so
+        /// countBytes is halved into char units; an odd count drops its final byte.
         /// </summary>
         public unsafe string ReadString(int countBytes) {
             var (position, buf) = FillSmallBuffer(countBytes);
@@ -145,7 +145,7 @@ namespace MivoRia.Common.Core.IO {
                 return _encoding.GetString(buf, position, countBytes);
             }
             fixed (byte* pbuf = buf) {
-                return new string((char*)pbuf, position >> 1, countBytes >> 1);
+                return new string((char*)(pbuf + position), 0, countBytes >> 1);
             }
         }
 
