@@ -115,7 +115,7 @@ namespace MivoRia.Common.Core.IO
 
 		#region ConcatenateDirectoryAndFile
 		public static string ConcatenateDirectoryAndFile(string directory, string file) {
-			return (Path.Combine(RemoveTrailingSlashes(directory), RemoveLeadingSlashes(file)));
+			return (ConcatenatePaths(RemoveTrailingSlashes(directory), RemoveLeadingSlashes(file)));
 		}
 		#endregion ConcatenateDirectoryAndFile
 
