@@ -446,11 +446,11 @@ namespace MivoRia.Common.Core.IO
 
             public FileInfoHolder(int recordsToPrefetch, ILogger log)
             {
-                // A value of 0 or less turns prefetch off, and records are then read one at a
+                // A value of 1 or less turns prefetch off, and records are then read one at a
                 // time.
-                _bufferSize = recordsToPrefetch;
+                _bufferSize = recordsToPrefetch > 1 ? recordsToPrefetch : 0;
 
-                if (recordsToPrefetch > 0)
+                if (_bufferSize > 0)
                 {
                     // With an odd size, for example 5, the halves are 0..1 and 2..4.
                     _halfBufferSize = _bufferSize / 2;
@@ -481,6 +481,8 @@ namespace MivoRia.Common.Core.IO
 
                 if (_bufferSize > 0)
                     ReadData(0, _bufferSize);
+                else
+                    ReadData(0, 1);
             }
 
             /// <summary>
@@ -975,7 +977,12 @@ namespace MivoRia.Common.Core.IO
             if (IsInitialized)
                 WriteItemsToDiskBackground();
             else
-                WriteItemsToDisk(true);
+            {
+                lock (_lockMergeFileSort)
+                {
+                    WriteItemsToDisk(true);
+                }
+            }
         }
 
         private BinaryFile OpenFilePositions()
