@@ -212,7 +212,7 @@ namespace MivoRia.Common.Core.IO
          _isNullable = attr.IsNullable;
          // An enum counts as flags when it carries FlagsAttribute; TypeOverride members can also
          // be marked as flags through the attribute even when the declared type is not an enum.
-         _isFlags = attr.IsTypeOverrideFlags || (type.IsEnum && Attribute.GetCustomAttribute(_nonNullableType, typeof(FlagsAttribute)) != null);
+         _isFlags = attr.IsTypeOverrideFlags || (_nonNullableType.IsEnum && Attribute.GetCustomAttribute(_nonNullableType, typeof(FlagsAttribute)) != null);
          _isRequired = attr.IsRequired;
          _min = attr.Min;
          _max = attr.Max;
