@@ -108,10 +108,10 @@ namespace MivoRia.Common.Core.IO.Serializers
 
                     if (dictionary)
                     {
-                        // The constructor comes from List<subType>, so for a dictionary target the
-                        // cast to IDictionary depends on what that type implements. The argument
-                        // is 2*count+1, for example 201 for count 100.
-                        var temp = (IDictionary)ci.Invoke(new object[] { 2 * count + 1 }); //have to use 2x+1 to get to an array bigger than count but prime :-)
+                        // A dictionary target is built from its own type, or from Dictionary<,> when
+                        // it is an interface. The argument is 2*count+1, for example 201 for count 100.
+                        var dictType = type.IsInterface ? typeof(Dictionary<,>).MakeGenericType(manager.SubTypeKeyManager.Type, subType) : type;
+                        var temp = (IDictionary)(dictType.GetConstructor(new Type[] { typeof(int) }) != null ? Activator.CreateInstance(dictType, 2 * count + 1) : Activator.CreateInstance(dictType)); //have to use 2x+1 to get to an array bigger than count but prime :-)
                         // The key is read by reflection from the value object, using the public
                         // instance property named by SerializeDictionaryValues.
                         var prop = subTypeManager.Type.GetProperty(manager.SerializeDictionaryValues, BindingFlags.Public | BindingFlags.Instance);
