@@ -234,9 +234,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                 {
                     return  "string.Empty";
                 }
-                // The string is wrapped in quotes without escaping, so the default must not
-                // contain quotes or backslashes, or the generated code will not compile.
-                return "\"" + stringValue + "\"";
+                return "\"" + stringValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             }
 
             if (defaultValue is DateTime)
@@ -299,11 +297,11 @@ namespace MivoRia.Common.Core.IO.Serializers
 
             if (type.IsValueType)
             {
-                // For an enum, the default is compared against a boxed int 0. That matches the
-                // enum value only if Equals accepts it, and Enum.Equals needs the same enum type.
+                // For an enum, the default is compared against a boxed int 0 and against the
+                // enum's own zero value, since an enum value boxes as the enum type.
                 object v = type.IsEnum ? 0 : Activator.CreateInstance(type);
 
-                return defaultValue.Equals(v);
+                return defaultValue.Equals(v) || type.IsEnum && defaultValue.Equals(Activator.CreateInstance(type));
             }
 
             return false;

@@ -137,7 +137,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 				if (manager.IsNullable || !allowNonNull)
 					return "null";
 				else if (type == typeof(String))
-					return "string.Empty()";
+					return "string.Empty";
 				else if (type.IsArray)
 					return "Array.Empty<" + type.GetElementType().GetCSharpTypeName(true) + ">()";
 				else if (type.IsValueType)
@@ -154,7 +154,7 @@ namespace MivoRia.Common.Core.IO.Serializers
 					if (str == String.Empty)
 						return "string.Empty";
 					else
-						return "\"" + str + "\"";
+						return "\"" + str.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 				}
 				else if (defaultValue is DateTime dt)
 				{
@@ -201,11 +201,11 @@ namespace MivoRia.Common.Core.IO.Serializers
 				return true;
 			else if (type.IsValueType)
 			{
-				// Enums are compared against boxed int 0. An enum value boxes as the enum type, so
-				// Equals with an Int32 is false even for value zero.
+				// Enums are compared against boxed int 0 and against the enum's own zero value,
+				// since an enum value boxes as the enum type.
 				object valueType = type.IsEnum ? 0 : Activator.CreateInstance(type);
 
-				return defaultValue.Equals(valueType);
+				return defaultValue.Equals(valueType) || type.IsEnum && defaultValue.Equals(Activator.CreateInstance(type));
 			}
 			else
 			{
