@@ -86,8 +86,14 @@ public static void SerializeByteKey${SuffixOnlySubclass}(BinaryWriter writer, ${
 /// </summary>
 public static void SerializeByteKey(BinaryWriter writer, ${ClassType} value, SerializationContext context, bool allowSubclasses)
 {
-    if (!allowSubclasses || (value.GetType() == typeof(${ClassType})))
+    if (!allowSubclasses)
         SerializeByteKey${SuffixNoSubclass}(writer, value, context, false);
+    else if (value.GetType() == typeof(${ClassType}))
+    {
+        JsonObject.StartWriteMessagePackMap(writer, 1);
+        JsonObject.WriteMessagePack(writer, BaseClassKey);
+        SerializeByteKey${SuffixNoSubclass}(writer, value, context, false);
+    }
     else
         SerializeByteKey${SuffixOnlySubclass}(writer, value, context, true);
 }";
@@ -225,8 +231,18 @@ public static JsonObject SerializeJsonDictionary${SuffixOnlySubclass}(${ClassTyp
 /// </summary>
 public static JsonObject SerializeJsonDictionary(${ClassType} value, IDictionary<string, JsonObject> dictionary, SerializationContext context, bool allowSubclasses)
 {
-    if (!allowSubclasses || (value.GetType() == typeof(${ClassType})))
+    if (!allowSubclasses)
         return SerializeJsonDictionaryNoSubclass(value, dictionary, context, false);
+    else if (value.GetType() == typeof(${ClassType}))
+    {
+        JsonObject inner = SerializeJsonDictionaryNoSubclass(value, null, context, false);
+        if (dictionary == null)
+            dictionary = new Dictionary<string, JsonObject>(1);
+        else
+            dictionary.Clear();
+        dictionary[BaseClassKey.ToString()] = inner;
+        return new JsonObject(dictionary);
+    }
     else 
         return SerializeJsonDictionaryOnlySubclass(value, dictionary, context, true);
 }";
@@ -297,7 +313,7 @@ public static ${ClassType} DeserializeJson(IDictionary<string, JsonObject> dicti
             if (json.IsDictionary && ushort.TryParse(keyValue.Key, out ushort classKey))
             {
                 if (classKey == BaseClassKey)
-                    return DeserializeJson${SuffixNoSubclass}(dictionary, context, ref value, false);
+                    return DeserializeJson${SuffixNoSubclass}(json.DictionaryObject, context, ref value, false);
                 else
                     return DeserializeSubClassJsonObject(json.DictionaryObject, value, context, classKey); 
             }
@@ -1246,7 +1262,7 @@ public static ${ClassType} DeserializeJson(IDictionary<string, JsonObject> dicti
             if (manager.Default == null)
                 return "if (" + variable + " != null)";
             else if (manager.Type.IsEnum)
-                return "if (!0L.Equals((long)" + variable + "))";
+                return "if (!(" + Convert.ToInt64(manager.Default).ToString(System.Globalization.CultureInfo.InvariantCulture) + "L).Equals((long)" + variable + "))";
             else
                 return "if (!" + GetDefaultValue(manager, false) + ".Equals(" + variable + "))";
         }
