@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MivoRia.Common.Core.Utility;
 
 namespace MivoRia.Common.Core.IO.Serializers
@@ -92,15 +93,15 @@ namespace MivoRia.Common.Core.IO.Serializers
       {
          // Validation code is emitted only when a range narrower than the type's own is
          // configured; otherwise the plain reader is used. The limits are written into the source
-         // through the current culture's default number formatting.
+         // with invariant-culture number formatting.
          if (manager.Type == typeof(Double) &&
                (manager.MinDouble > Double.MinValue || manager.MaxDouble < Double.MaxValue))
-            return "SerializationUtility.ValidateDouble(" + "JsonObject.ReadMessagePackDouble(" + binaryReaderVariable + "), context, " + manager.MinDouble +
-               ", " + manager.MaxDouble + ")";
+            return "SerializationUtility.ValidateDouble(" + "JsonObject.ReadMessagePackDouble(" + binaryReaderVariable + "), context, " + manager.MinDouble.ToString("R", CultureInfo.InvariantCulture) +
+               ", " + manager.MaxDouble.ToString("R", CultureInfo.InvariantCulture) + ")";
          else if (manager.Type == typeof(Single) &&
                (manager.MinDouble > Single.MinValue || manager.MaxDouble < Single.MaxValue))
-            return "SerializationUtility.ValidateFloat(" + "JsonObject.ReadMessagePackSingle(" + binaryReaderVariable + "), context, " + manager.MinDouble +
-               ", " + manager.MaxDouble + ")";
+            return "SerializationUtility.ValidateFloat(" + "JsonObject.ReadMessagePackSingle(" + binaryReaderVariable + "), context, " + manager.MinDouble.ToString("R", CultureInfo.InvariantCulture) +
+               ", " + manager.MaxDouble.ToString("R", CultureInfo.InvariantCulture) + ")";
          else
             return base.GetDeserializationCode(manager, binaryReaderVariable);
       }
@@ -112,14 +113,14 @@ namespace MivoRia.Common.Core.IO.Serializers
       {
          // Same range check as the non-nullable serializer, but reads and validates values that
          // may be nil.
-         if (manager.Type == typeof(Double) &&
+         if (manager.NonNullableType == typeof(Double) &&
                (manager.MinDouble > Double.MinValue || manager.MaxDouble < Double.MaxValue))
-            return "SerializationUtility.ValidateNullabelDouble(" + "JsonObject.ReadMessagePackNullableDouble(" + binaryReaderVariable + "), context, " + manager.MinDouble +
-               ", " + manager.MaxDouble + ")";
-         else if (manager.Type == typeof(Single) &&
+            return "SerializationUtility.ValidateNullabelDouble(" + "JsonObject.ReadMessagePackNullableDouble(" + binaryReaderVariable + "), context, " + manager.MinDouble.ToString("R", CultureInfo.InvariantCulture) +
+               ", " + manager.MaxDouble.ToString("R", CultureInfo.InvariantCulture) + ")";
+         else if (manager.NonNullableType == typeof(Single) &&
                (manager.MinDouble > Single.MinValue || manager.MaxDouble < Single.MaxValue))
-            return "SerializationUtility.ValidateNullableFloat(" + "JsonObject.ReadMessagePackNullableSingle(" + binaryReaderVariable + "), context, " + manager.MinDouble +
-               ", " + manager.MaxDouble + ")";
+            return "SerializationUtility.ValidateNullableFloat(" + "JsonObject.ReadMessagePackNullableSingle(" + binaryReaderVariable + "), context, " + manager.MinDouble.ToString("R", CultureInfo.InvariantCulture) +
+               ", " + manager.MaxDouble.ToString("R", CultureInfo.InvariantCulture) + ")";
          else
             return base.GetDeserializationCode(manager, binaryReaderVariable);
       }
