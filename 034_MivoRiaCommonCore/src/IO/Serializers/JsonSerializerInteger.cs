@@ -283,7 +283,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                                          binaryReaderVariable, manager.Min, manager.Max);
 
                 case TypeCode.Char:
-                    return string.Format("(char) SerializationUtility.ValidateNullableUShort(JsonObject.ReadMessagePackNullableInt32({0}), context, {1}, {2})",
+                    return string.Format("(char?) SerializationUtility.ValidateNullableUShort(JsonObject.ReadMessagePackNullableInt32({0}), context, {1}, {2})",
                                          binaryReaderVariable, manager.Min, manager.Max);
 
                 case TypeCode.Int16:

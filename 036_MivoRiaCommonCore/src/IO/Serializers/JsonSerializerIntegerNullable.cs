@@ -80,7 +80,7 @@ namespace MivoRia.Common.Core.IO.Serializers
                     return $"SerializationUtility.ValidateNullableSByte(JsonObject.ReadMessagePackNullableInt16({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Char:
                     // The cast to char applies to the validated ushort value.
-                    return $"(char) SerializationUtility.ValidateNullableUShort(JsonObject.ReadMessagePackNullableInt32({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
+                    return $"(char?) SerializationUtility.ValidateNullableUShort(JsonObject.ReadMessagePackNullableInt32({binaryReaderVariable}), context, {manager.Min}, {manager.Max})";
                 case TypeCode.Int16:
                     return manager.Min <= short.MinValue && manager.Max >= (ulong)short.MaxValue
                         ? "JsonObject.ReadMessagePackNullableInt16(" + binaryReaderVariable + ")"
