@@ -27,7 +27,7 @@ namespace MivoRia.Common.Core.IO.Serializers
             if (!manager.IsNullable)
                 codeBuilder.WriteLine(variableToSet + " = SerializationUtility.EnsureNotNull(" + variable + ", context);");
             else
-                codeBuilder.WriteLine(variableToSet + " = " + variable);
+                codeBuilder.WriteLine(variableToSet + " = " + variable + ";");
         }
         
         public override void WriteJsonDeserializationCode(SerializationManager manager, CodeBuilder codeBuilder, string jsonVariable, string variableToSet)
@@ -35,7 +35,7 @@ namespace MivoRia.Common.Core.IO.Serializers
             if (!manager.IsNullable)
                 codeBuilder.WriteLine(variableToSet + " = SerializationUtility.EnsureNotNull(" + jsonVariable + ", context);");
             else
-                codeBuilder.WriteLine(variableToSet + " = " + jsonVariable);
+                codeBuilder.WriteLine(variableToSet + " = " + jsonVariable + ";");
         }
     }
 }
