@@ -834,7 +834,7 @@ namespace MivoRia.Common.Core.IO
                 int indexOfSeparator = _readLineData.IndexOf(_fieldSeparator, _readLineIndex);
 
                 // See if more data needs to be read on the current line.
-                if (0 < indexOfSeparator)
+                if (0 <= indexOfSeparator)
                 {
                     // Each piece is trimmed before it is joined, so spaces around a separator
                     // inside an escaped field are lost.
@@ -1014,7 +1014,7 @@ namespace MivoRia.Common.Core.IO
                     int indexOfSeparator = _readLineData.IndexOf(_fieldSeparator, _readLineIndex);
 
                     // See if more data needs to be read on the current line.
-                    if (0 < indexOfSeparator)
+                    if (0 <= indexOfSeparator)
                     {
                         fieldData += _readLineData.Substring(_readLineIndex, indexOfSeparator - _readLineIndex).Trim();
                         _readLineIndex = indexOfSeparator + 1;
@@ -1171,7 +1171,12 @@ namespace MivoRia.Common.Core.IO
                         if (isFieldSeparator && !(++indexFieldSeparator < _fieldSeparatorString.Length))
                         {
                             indexFieldSeparator = 0;
-                            break;
+                            if (!isEscaped || isEscapeOn)
+                            {
+                                break;
+                            }
+
+                            _text.Append(_fieldSeparatorString);
                         }
                         else if (!(++indexRecordSeparator < _recordSeparator.Length))
                         {
@@ -1254,7 +1259,7 @@ namespace MivoRia.Common.Core.IO
                 indexOfSeparator = _readLineData.IndexOf(_fieldSeparator, _readLineIndex);
 
                 // See if more data needs to be read on the current line.
-                if (0 < indexOfSeparator)
+                if (0 <= indexOfSeparator)
                 {
                     fieldData += _readLineData.Substring(_readLineIndex, indexOfSeparator - _readLineIndex);
                     _readLineIndex = indexOfSeparator + 1;
@@ -1275,6 +1280,11 @@ namespace MivoRia.Common.Core.IO
                 catch (JsonObjectException e)
                 {
                     exception = e;
+                    if (_readLineIndex >= _readLineLen)
+                    {
+                        break;
+                    }
+
                     fieldData += _fieldSeparatorString;
                     continue;
                 }
@@ -1282,8 +1292,8 @@ namespace MivoRia.Common.Core.IO
                 break;
             }
 
-            // This is only reached with exception set to null, because every parse failure goes on
-            // to the next piece; running out of the line is not caught inside the loop.
+            // The exception is still set only when the line ran out before the JsonObject could be
+            // parsed.
             if (exception != null)
             {
                 throw new TextFileException(string.Format(
@@ -1303,6 +1313,7 @@ namespace MivoRia.Common.Core.IO
             string recordSeparator = indexField + 1 < maxFields ? _fieldSeparatorString : _recordSeparator;
             int indexRecordSeparator = 0;
             int recordSeparatorLength = recordSeparator.Length;
+            JsonObjectException exception = null;
 
             _text.Length = 0;
 
@@ -1310,18 +1321,30 @@ namespace MivoRia.Common.Core.IO
             {
                 // Appends the whole buffer, starting at the current index, and the parser's return
                 // value is what moves the index forward.
-                _text.Append(_textBuffer, _textBufferCharsIndex, _textBufferChars);
+                int textLength = _text.Length;
+                _text.Append(_textBuffer, _textBufferCharsIndex, _textBufferChars - _textBufferCharsIndex);
 
                 try
                 {
-                    _textBufferCharsIndex += data.Parse(_text.ToString(), JsonObject.StringType.Any, false);
+                    _textBufferCharsIndex += data.Parse(_text.ToString(), JsonObject.StringType.Any, false) - textLength;
+                    exception = null;
                 }
-                catch (JsonObjectException)
+                catch (JsonObjectException e)
                 {
+                    exception = e;
+                    _textBufferCharsIndex = _textBufferChars;
                     continue;
                 }
 
                 break;
+            }
+
+            // The exception is still set only when the file ran out before the JsonObject could be
+            // parsed.
+            if (exception != null)
+            {
+                throw new TextFileException(string.Format(
+                    CultureInfo.InvariantCulture, "Invalid JsonObject found at field #{0}.", indexField), exception);
             }
 
             // After the JSON value, only the expected separator may follow; any other character is
@@ -1402,7 +1425,7 @@ namespace MivoRia.Common.Core.IO
 
             _text.Length = 0;
 
-            while (CheckTextBuffer(0, 1))
+            while (CheckTextBuffer(0 < _text.Length ? 1 : 0, 2))
             {
                 charData = _textBuffer[_textBufferCharsIndex++];
 
