@@ -322,6 +322,9 @@ namespace MivoRia.Common.Core.Log
 				case LogInterval.Minutes15:
 				case LogInterval.Minutes20:
 				case LogInterval.Minutes30:
+				case LogInterval.Seconds15:
+				case LogInterval.Seconds30:
+				case LogInterval.Sesconds45:
 					// NOTE:  For interval values less than minutes, then use integer division and modulus operators to determine floor like minutes vs floor like seconds
 					totalSpanSeconds = (60 * timeSpan.Minutes) + timeSpan.Seconds;
 					// Floors the seconds past the hour to a multiple of the interval. For example,
@@ -330,7 +333,7 @@ namespace MivoRia.Common.Core.Log
 					return dtStartOfDay.AddHours(timeSpan.Hours).AddSeconds(totalSpanSeconds - (totalSpanSeconds % (int) interval));
 
 				default:
-					// Seconds15, Seconds30 and Sesconds45 reach this case and are floored to the
+					// Any other value reaches this case and is floored to the
 					// start of the hour.
 					return dtStartOfDay.AddHours(utcNow.Hour);
 			}
