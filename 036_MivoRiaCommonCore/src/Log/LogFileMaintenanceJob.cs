@@ -507,7 +507,7 @@ namespace MivoRia.Common.Core.Log
                     // so only paths with a drive prefix are measured.
                     var      i           = directoryName.IndexOf(':');
                     DriveInfo drive       = null;
-                    double   diskSpace    = 0d;
+                    double   diskSpace    = double.MaxValue;
 
                     if ( 0 < i ) {
                         driveLetter = directoryName.Substring(0, i).Trim();
