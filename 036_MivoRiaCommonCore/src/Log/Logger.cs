@@ -68,10 +68,22 @@ namespace MivoRia.Common.Core.Log
 		private static readonly char[] EmailSplitSubject = { '\n', '(', '-' };
 
 		/// <summary>
-		/// Resolved once, when the type is first used. If the id is not found the lookup throws,
+		/// Resolved once, when the type is first used. If neither id is found the lookup throws,
 		/// and the Logger type fails to initialize.
 		/// </summary>
-		private static TimeZoneInfo EstTimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("EST");
+		private static TimeZoneInfo EstTimeZoneInfo = FindEasternTimeZone();
+
+		private static TimeZoneInfo FindEasternTimeZone()
+			{
+			try
+				{
+				return TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+				}
+			catch(TimeZoneNotFoundException)
+				{
+				return TimeZoneInfo.FindSystemTimeZoneById("America/New_York");
+				}
+			}
 		private const string EasternTZ = "EST";
 		private static string DaylightEstAcronym = EstTimeZoneInfo.DaylightName.Acronymize();
 		private static string StandardEstAcronym = EstTimeZoneInfo.StandardName.Acronymize();
