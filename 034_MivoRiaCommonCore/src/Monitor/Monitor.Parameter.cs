@@ -242,7 +242,7 @@ namespace MivoRia.Common.Core.Monitor {
     }
 
     if (isOK)
-        window.location = './query?name=" + monitorName + @"&parameters=' + keyValuePairs;
+        window.location = './query?name=" + monitorName + @"&parameters=' + encodeURIComponent(keyValuePairs);
 }
 
 </script>

@@ -200,7 +200,7 @@ function {ScriptFunctionNameSearch}(parameters) {{
     }}
 
     if (isOK)
-        window.location = './query?name={monitorName}&parameters=' + keyValuePairs;
+        window.location = './query?name={monitorName}&parameters=' + encodeURIComponent(keyValuePairs);
 }}
 
 </script>
