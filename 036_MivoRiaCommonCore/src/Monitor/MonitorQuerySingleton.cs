@@ -58,9 +58,9 @@ namespace MivoRia.Common.Core.Monitor
                         // strip the html tags from the page title
                         int start, pos;
                         // Removes each first '<'...'>' pair until none remain; e.g. "<a
-                        // href='x'>monitor</a>:help" becomes "monitor:help". The loop stops if a
-                        // '>' appears only at index 0 or no '>' remains.
-                        for (; (0 <= (start = monitorTitle.IndexOf('<'))) && (0 < (pos = monitorTitle.IndexOf('>'))); )
+                        // href='x'>monitor</a>:help" becomes "monitor:help". The loop stops when no
+                        // '>' follows the next '<'.
+                        for (; (0 <= (start = monitorTitle.IndexOf('<'))) && (0 < (pos = monitorTitle.IndexOf('>', start))); )
                             monitorTitle = $"{(0 < start ? monitorTitle.Substring(0, start) : string.Empty)}{(pos < monitorTitle.Length - 1 ? monitorTitle.Substring(pos + 1) : string.Empty)}";
                         // The stripped text is used for the body title, while the bold heading
                         // below keeps the markup so the prefix anchor stays clickable.
