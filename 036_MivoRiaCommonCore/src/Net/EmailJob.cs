@@ -192,6 +192,7 @@ namespace MivoRia.Common.Core.Net
             _hostSecondary = hostSecondary;
             _portSecondary = portSecondary;
             _timeoutSec = EmailUtility.TimeoutSec;
+            _enableSsl = EmailUtility.EnableSsl;
 
             // The pool runs this job every 60 seconds to drain the queue.
             this.RunFrequencySec = 60;
@@ -212,9 +213,9 @@ namespace MivoRia.Common.Core.Net
 
             if (hostSecondary != null)
             {
-                // The secondary follows the global MailKit setting, not enableMailKitOverride, so
-                // the two hosts can end up using different libraries.
-                if (EmailUtility.EnableMailKit)
+                // The secondary follows enableMailKitOverride, or else the global MailKit setting,
+                // like the primary, so both hosts use the same library.
+                if (enableMailKitOverride ?? EmailUtility.EnableMailKit)
                 {
                     _smtpClientNewSecondary = new MailKit.Net.Smtp.SmtpClient() { Timeout = timeoutMs };
                 }
@@ -337,6 +338,7 @@ namespace MivoRia.Common.Core.Net
 		public bool Send(EmailMessage message)
 		{
 			EmailEventArgs e = new EmailEventArgs(message);
+			e.UseSecondary = _useSecondary;
 
 			// The one shared message object is overwritten for each send, so copy and send must
 			// stay inside the same lock.
@@ -432,7 +434,7 @@ namespace MivoRia.Common.Core.Net
                 if (smtpClientOld != null)
                 {
                     // - Old SMTP does not need credentials updated for all tries, just the very 1st thing (connect), so if it works the 1st time, we keep using it as it is
-                    if (!EmailUtility.EnableMailKit && _isFirstJob) { UpdateCredentials(); _isFirstJob = false; }
+                    if (_isFirstJob) { UpdateCredentials(); _isFirstJob = false; }
                     smtpClientOld.Send(_mailMsg);
                 }
                 else
@@ -446,7 +448,7 @@ namespace MivoRia.Common.Core.Net
                         if (!smtpClientNew.IsConnected) smtpClientNew.Connect(host, port, this.EnableSsl ? MailKit.Security.SecureSocketOptions.StartTls : MailKit.Security.SecureSocketOptions.None);
                         // Authentication is skipped when either value is empty, so the server gets
                         // an anonymous session.
-                        if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password)) smtpClientNew.Authenticate(username, password);
+                        if (!smtpClientNew.IsAuthenticated && !string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password)) smtpClientNew.Authenticate(username, password);
                         smtpClientNew.Send(_mimeMessage);
                     }
                 }
