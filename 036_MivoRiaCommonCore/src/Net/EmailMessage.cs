@@ -419,9 +419,9 @@ namespace MivoRia.Common.Core.Net
         {
             var html = new HtmlWriter();
             html.Tr().Td(DateTimeUtility.GetString(_dateCreatedUtc, DateTimeUtility.Format.MMDDYYYYHHMISS))
-                .Td(_isBodyHtml).Td(_from).Td(_to).Td(_cc ?? "&nbsp;")
-                .Td(_bcc ?? "&nbsp;").Td(_subject ?? "&nbsp;").Td(HttpUtility.HtmlEncode(_body) ?? "&nbsp;")
-                .Td(HttpUtility.HtmlEncode(_bodyHtml) ?? "&nbsp;").Td(MessageKey).Td(MessageOrder).Td(_jsonData)
+                .Td(_isBodyHtml).Td(HttpUtility.HtmlEncode(_from)).Td(HttpUtility.HtmlEncode(_to)).Td(HttpUtility.HtmlEncode(_cc) ?? "&nbsp;")
+                .Td(HttpUtility.HtmlEncode(_bcc) ?? "&nbsp;").Td(HttpUtility.HtmlEncode(_subject) ?? "&nbsp;").Td(HttpUtility.HtmlEncode(_body) ?? "&nbsp;")
+                .Td(HttpUtility.HtmlEncode(_bodyHtml) ?? "&nbsp;").Td(HttpUtility.HtmlEncode(MessageKey)).Td(MessageOrder).Td(HttpUtility.HtmlEncode(_jsonData))
                 .TrEnd();
             return html.ToString();
         }
