@@ -541,10 +541,10 @@ namespace MivoRia.Common.Core.Net
         private static string _bcc = ParameterBccDefault != null ? String.Join(",", ParameterBccDefault) : null;
         private static string _to = ParameterToDefault != null ? String.Join(",", ParameterToDefault) : null;
         /// <summary>
-        /// Static and shared across all EmailUtility instances. It stays at DateTime.MinValue until
-        /// the first limit check on any instance.
+        /// Per EmailUtility instance. It stays at DateTime.MinValue until the first limit check on
+        /// this instance.
         /// </summary>
-        private static DateTime _firstSendOfDateUtc;
+        private DateTime _firstSendOfDateUtc;
         /// <summary>
         /// These characters are removed from anywhere in the address, not only from the ends as
         /// Trim would.
@@ -1045,9 +1045,8 @@ namespace MivoRia.Common.Core.Net
                     }
                     else {
                         canSend = (ctr < _sendCounterMax);
-                        // This compares against the static _firstSendOfDateUtc, which all
-                        // instances share, while the counters being reset belong to this instance
-                        // only.
+                        // This compares against this instance's _firstSendOfDateUtc, and the
+                        // counters being reset also belong to this instance only.
                         if (!canSend && _firstSendOfDateUtc < utc) {
                             _firstSendOfDateUtc = utc;
                             Interlocked.Exchange(ref _sendCounter, 0);
