@@ -303,39 +303,39 @@ namespace MivoRia.Common.Core.Net
                     switch( key.ToLowerInvariant() )
                     {
                         case "allow":
-                            req.Content.Headers.Add( "Allow", value );
+                            req.Content?.Headers.Add( "Allow", value );
                             break;
                         case "content-disposition":
-                            req.Content.Headers.Add( "Content-Disposition", value );
+                            req.Content?.Headers.Add( "Content-Disposition", value );
                             break;
                         case "content-encoding":
-                            req.Content.Headers.Add( "Content-Encoding", value );
+                            req.Content?.Headers.Add( "Content-Encoding", value );
                             break;
                         case "content-language":
-                            req.Content.Headers.Add( "Content-Language", value );
+                            req.Content?.Headers.Add( "Content-Language", value );
                             break;
                         case "content-length":
                             // A Content-Length value is only added when it parses as an Int32.
                             if( Int32.TryParse( value, out var length ) )
-                                req.Content.Headers.Add( "Content-Length", length.ToString() );
+                                req.Content?.Headers.Add( "Content-Length", length.ToString() );
                             break;
                         case "content-location":
-                            req.Content.Headers.Add( "Content-Location", value );
+                            req.Content?.Headers.Add( "Content-Location", value );
                             break;
                         case "content-md5":
-                            req.Content.Headers.Add( "Content-MD5", value );
+                            req.Content?.Headers.Add( "Content-MD5", value );
                             break;
                         case "content-range":
-                            req.Content.Headers.Add( "Content-Range", value );
+                            req.Content?.Headers.Add( "Content-Range", value );
                             break;
                         case "content-type":
-                            req.Content.Headers.Add( "Content-Type", value );
+                            req.Content?.Headers.Add( "Content-Type", value );
                             break;
                         case "expires":
-                            req.Content.Headers.Add( "Expires", value );
+                            req.Content?.Headers.Add( "Expires", value );
                             break;
                         case "last-modified":
-                            req.Content.Headers.Add( "Last-Modified", value );
+                            req.Content?.Headers.Add( "Last-Modified", value );
                             break;
                         default:
                             req.Headers.Add( key, value );
