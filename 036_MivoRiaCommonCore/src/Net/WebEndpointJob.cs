@@ -42,23 +42,23 @@ namespace MivoRia.Common.Core.Net {
             string headerKey = trimmedHeaderStr.Substring(0, pos).Trim();
             string headerValue = trimmedHeaderStr.Substring(pos + 1).Trim();
             // Content headers must go on the request content, not on the request. These cases
-            // throw when the call has no body, because Content is then null.
+            // are skipped when the call has no body, because Content is then null.
             switch (headerKey.ToLowerInvariant()) {
-              case "allow": { req.Content.Headers.Add("Allow", headerValue); break; }
-              case "content-disposition": { req.Content.Headers.Add("Content-Disposition", headerValue); break; }
-              case "content-encoding": { req.Content.Headers.Add("Content-Encoding", headerValue); break; }
-              case "content-language": { req.Content.Headers.Add("Content-Language", headerValue); break; }
+              case "allow": { req.Content?.Headers.Add("Allow", headerValue); break; }
+              case "content-disposition": { req.Content?.Headers.Add("Content-Disposition", headerValue); break; }
+              case "content-encoding": { req.Content?.Headers.Add("Content-Encoding", headerValue); break; }
+              case "content-language": { req.Content?.Headers.Add("Content-Language", headerValue); break; }
               case "content-length": {
                   // A Content-Length that is not a number is dropped instead of throwing.
-                  if (int.TryParse(headerValue, out int value)) req.Content.Headers.Add("Content-Length", value.ToString());
+                  if (int.TryParse(headerValue, out int value)) req.Content?.Headers.Add("Content-Length", value.ToString());
                   break;
                 }
-              case "content-location": { req.Content.Headers.Add("Content-Location", headerValue); break; }
-              case "content-md5": { req.Content.Headers.Add("Content-MD5", headerValue); break; }
-              case "content-range": { req.Content.Headers.Add("Content-Range", headerValue); break; }
-              case "content-type": { req.Content.Headers.Add("Content-Type", headerValue); break; }
-              case "expires": { req.Content.Headers.Add("Expires", headerValue); break; }
-              case "last-modified": { req.Content.Headers.Add("Last-Modified", headerValue); break; }
+              case "content-location": { req.Content?.Headers.Add("Content-Location", headerValue); break; }
+              case "content-md5": { req.Content?.Headers.Add("Content-MD5", headerValue); break; }
+              case "content-range": { req.Content?.Headers.Add("Content-Range", headerValue); break; }
+              case "content-type": { req.Content?.Headers.Add("Content-Type", headerValue); break; }
+              case "expires": { req.Content?.Headers.Add("Expires", headerValue); break; }
+              case "last-modified": { req.Content?.Headers.Add("Last-Modified", headerValue); break; }
               default: {
                   req.Headers.Add(headerKey, headerValue);
                   break;
