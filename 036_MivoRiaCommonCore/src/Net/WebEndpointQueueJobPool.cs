@@ -476,9 +476,9 @@ public class WebEndpointQueueJobPool : QueueJobPool<WebEndpointData, WebEndpoint
 		}
 		foreach (WebEndpointData item in _setPendingMessages)
 		{
-			// Only older items that have never been attempted block this one. Once an older item
-			// has been tried, newer ones may pass it.
-			if (messageKey == item.MessageKey && item.MessageOrder < messageOrder && item.CountAttempts == 0)
+			// An older item with the same key that is still in flight blocks this one until its
+			// status is reported or it times out.
+			if (messageKey == item.MessageKey && item.MessageOrder < messageOrder)
 			{
 				return true;
 			}
