@@ -264,6 +264,25 @@ namespace MivoRia.Common.Core.Randomize
                 
                 foreach (var member in _cache[heirarchyType].Keys)
                 {
+                    // The version member holds the version used to select the other members.
+                    if (null != Attribute.GetCustomAttribute(member, typeof(VersionAttribute)))
+                    {
+                        if (typeVersion.HasValue)
+                        {
+                            if (member.MemberType == MemberTypes.Field)
+                            {
+                                (member as FieldInfo).SetValue(obj, typeVersion.Value);
+                            }
+                            else
+                            if (member.MemberType == MemberTypes.Property)
+                            {
+                                (member as PropertyInfo).GetSetMethod(true).Invoke(obj, new object[] { typeVersion.Value });
+                            }
+                        }
+
+                        continue;
+                    }
+
                     RandomizeMember(obj, heirarchyType, member, defaultToAttributes, typeVersion);
                 }
             }
@@ -613,10 +632,11 @@ namespace MivoRia.Common.Core.Randomize
         private byte? GetTypeVersion(object obj, Type type, byte? version = null)
         {
             // Get Version information (if available).
-            var versionMembers = _cache[type].Keys.Where((member) => null != Attribute.GetCustomAttribute(member, typeof(VersionAttribute)));
+            var versionMembers = type.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where((member) => null != Attribute.GetCustomAttribute(member, typeof(VersionAttribute)));
 
-            // Only attributed members are in the cache, so a VersionAttribute member without a
-            // RandomizeAttribute is not counted here.
+            // All declared members are searched, so a VersionAttribute member without a
+            // RandomizeAttribute is counted here as well.
             if (versionMembers.Count() > 1)
             {
                 throw new InvalidOperationException("Can only have one version member per type.");
