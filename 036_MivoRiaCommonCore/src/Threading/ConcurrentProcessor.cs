@@ -51,7 +51,7 @@ namespace MivoRia.Common.Core.Threading
         private SemaphoreSlim _processingTasksSemaphore = new SemaphoreSlim(1);
         private Stack<(Task Task, CancellationTokenSource CancellationTokenSource)> _processingTasks = new Stack<(Task Task, CancellationTokenSource CancellationTokenSource)>();
 
-        private readonly TaskCompletionSource<object> _processingCompletedTcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private TaskCompletionSource<object> _processingCompletedTcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly TaskCompletionSource<object> _whenDisposedTcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         private long _countTasksRunning;
@@ -203,6 +203,7 @@ namespace MivoRia.Common.Core.Threading
             _channelWriter = _channel.Writer;
             _channelReader = _channel.Reader;
             _wasMarkedCompleted = 0;
+            _processingCompletedTcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             var degree = DegreeOfParallelism;
             _processingTasks.Clear();
