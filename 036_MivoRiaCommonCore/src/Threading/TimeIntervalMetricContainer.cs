@@ -72,11 +72,14 @@ namespace MivoRia.Common.Core.Threading
             _aggregateMetrics = (TimeIntervalMetric) copyFrom._aggregateMetrics.Clone();
             if (!skipCopyingNonAggregatedMetrics)
             {
-                // Capacity is at least 17, and at least one more than the source count.
-                _dictionaryMetrics = new Dictionary<long, TimeIntervalMetric>(Math.Max(17, 1 + copyFrom._dictionaryMetrics.Count));
-                foreach (var kvpair in copyFrom._dictionaryMetrics)
+                lock (copyFrom._lockObject)
                 {
-                    _dictionaryMetrics[kvpair.Key] = (TimeIntervalMetric) kvpair.Value.Clone();
+                    // Capacity is at least 17, and at least one more than the source count.
+                    _dictionaryMetrics = new Dictionary<long, TimeIntervalMetric>(Math.Max(17, 1 + copyFrom._dictionaryMetrics.Count));
+                    foreach (var kvpair in copyFrom._dictionaryMetrics)
+                    {
+                        _dictionaryMetrics[kvpair.Key] = (TimeIntervalMetric) kvpair.Value.Clone();
+                    }
                 }
             }
         }
@@ -299,7 +302,7 @@ namespace MivoRia.Common.Core.Threading
                 writer.TrEnd();
                 return writer.ToString();
             }
-            return _aggregateMetrics.GetMonitorHeader(format, true, null, key, (int) _intervalType, intervalIndex, idName, false, null) +
+            return _aggregateMetrics.GetMonitorHeader(format, true, null, key, (int) _intervalType, intervalIndex, modifier, false, idName) +
                    Environment.NewLine;
         }
 
