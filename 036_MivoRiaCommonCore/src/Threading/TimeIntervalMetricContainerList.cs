@@ -329,6 +329,7 @@ namespace MivoRia.Common.Core.Threading
             i = copyFrom._listMetricCollectionsByMinute.Count;
             for (int j = 0; j < i; j++)
                 _listMetricCollectionsByMinute.Add((TimeIntervalMetricContainer) copyFrom._listMetricCollectionsByMinute[j].Clone());
+            UpdateNextTimestamps(false);
         }
 
 	    public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
@@ -353,6 +354,7 @@ namespace MivoRia.Common.Core.Threading
 		    for (int k = 0; k < countSrc; k++)
 		    {
 			    var metricSrc = listMetricContainerSrc[k];
+			    countDest = listMetricContainerDest.Count;
 			    if (0 < countDest)
 			    {
 				    done = false;
@@ -372,6 +374,7 @@ namespace MivoRia.Common.Core.Threading
 					    {
 						    metric.Aggregate(metricSrc);
 						    done = true;
+						    break;
 					    }
 				    }
 
@@ -571,6 +574,8 @@ namespace MivoRia.Common.Core.Threading
 			    _idName = list[i++].StringObject;
 				_monitorDescription = list[i++].StringObject;
 			}
+
+		    UpdateNextTimestamps(true);
 	    }
 
 	    public void Write(IDictionary<byte, JsonObject> writer)
@@ -815,10 +820,10 @@ namespace MivoRia.Common.Core.Threading
         {
             lock (_lockObject)
             {
-                Aggregate(_listMetricCollectionsByMonth, metricContainerList._listMetricCollectionsByMonth);
-                Aggregate(_listMetricCollectionsByHour, metricContainerList._listMetricCollectionsByHour);
-                Aggregate(_listMetricCollectionsByDay, metricContainerList._listMetricCollectionsByDay);
-                Aggregate(_listMetricCollectionsByMinute, metricContainerList._listMetricCollectionsByMinute);
+                Aggregate(metricContainerList._listMetricCollectionsByMonth, _listMetricCollectionsByMonth);
+                Aggregate(metricContainerList._listMetricCollectionsByHour, _listMetricCollectionsByHour);
+                Aggregate(metricContainerList._listMetricCollectionsByDay, _listMetricCollectionsByDay);
+                Aggregate(metricContainerList._listMetricCollectionsByMinute, _listMetricCollectionsByMinute);
             }
         }
 
