@@ -90,7 +90,7 @@ public abstract class TimeSeries<T>: ITimeSeries, IEnumerable<(DateTime Timestam
             DateTime end = list[list.Count - 1].Timestamp;
             // This is a capacity hint only. Points at 00:00 and 01:00 with a 15-minute frequency
             // give 60/15 + 1 = 5 slots.
-            int estimatedSize = (int)Math.Ceiling((end - start).Ticks / (double)frequency.Ticks + 1);
+            int estimatedSize = Math.Max(0, (int)Math.Ceiling((end - start).Ticks / (double)frequency.Ticks + 1));
             lstData = new List<(DateTime Timestamp, T value)>(estimatedSize);
         }
         else
@@ -216,12 +216,9 @@ public abstract class TimeSeries<T>: ITimeSeries, IEnumerable<(DateTime Timestam
             }
             else // both conditions fail i.e. nextValue is out of target range
             {
-                // Since this series is using a single enumerator
-                // We've already moved again and need to fetch the first value
-                values.Add(nextValue);
-                currentTimeStamp = nextValue.NextTimeStamp;
-                currentValue = nextValue.NextValue;
-                timeSeriesReachedEnd = !enumerator.MoveNext();
+                // The current value lies inside the target range; the look-ahead
+                // stays pending for a later bucket
+                values.Add((currentTimeStamp, currentValue));
             }
 
             // Each result is stamped with the start of its bucket.
