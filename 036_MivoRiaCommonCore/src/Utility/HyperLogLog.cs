@@ -308,9 +308,8 @@ namespace MivoRia.Common.Core.Utility
                     _alphaM = ALPHAMM_64;
                     break;
                 default:
-                    // For larger m, alpha approaches 0.7213 through the bias term in 1.079 / m;
-                    // here rse^2 is about m.
-                    _alphaM = (1.0 / (1 + 1.079 / rse)) * ALPHAMM_INF;
+                    // For larger m, alpha approaches 0.7213 through the bias term in 1.079 / m.
+                    _alphaM = (1.0 / (1 + 1.079 / _m)) * ALPHAMM_INF;
                     break;
             }
 
