@@ -172,8 +172,8 @@ namespace MivoRia.Common.Core.Utility
             lock (lockObj ?? new object())
             {
                 // Only one result is cached, keyed by the last pid. A null pid is the system
-                // query. Alternating between null and a pid rebuilds the dictionary on every call.
-                bool cached = _searcher != null && pid == _lastQuery;
+                // query and is rebuilt on every call.
+                bool cached = _searcher != null && pid != null && pid == _lastQuery;
                 Dictionary<string, object> values = null;
                 if (!cached)
                 {
@@ -235,10 +235,11 @@ namespace MivoRia.Common.Core.Utility
                     else
                     {
                         //Linux geteuid() never fails - always successfull							
-                        uint uid = Syscall.geteuid();
+                        Stat st;
+                        uint uid = Syscall.stat("/proc/" + pid, out st) == 0 ? st.st_uid : Syscall.geteuid();
                         var pw = Syscall.getpwuid(uid);
-                        // The owner comes from this process's effective uid. The pid value only
-                        // selects this branch and acts as the cache key.
+                        // The owner comes from the uid owning /proc/<pid>, or this process's
+                        // effective uid when that cannot be read. The pid also acts as the cache key.
                         values[GetOwner] = pw.pw_name;
                     }
 
