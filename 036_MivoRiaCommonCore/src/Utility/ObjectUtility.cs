@@ -129,7 +129,7 @@ namespace MivoRia.Common.Core.Utility
                     {
                         // A key missing from b fails the match. Since the counts are equal,
                         // matching every key of a means both hold the same keys.
-                        isequal = b.TryGetValue(pair.Key, out TValue value) && pair.Value.Equals(value);
+                        isequal = b.TryGetValue(pair.Key, out TValue value) && Equals(pair.Value, value);
 
                         if (!isequal)
                             break;//at least some value didn't match
@@ -828,8 +828,8 @@ namespace MivoRia.Common.Core.Utility
                         {
                             Type[] arguments = targetValue.GetType().GetGenericArguments();
                             MethodInfo mi =
-                                typeof(Enumerable).GetMethod(nameof(Enumerable.SequenceEqual),
-                                        BindingFlags.Static)
+                                typeof(Enumerable).GetMethods(BindingFlags.Public | BindingFlags.Static)
+                                    .First(m => m.Name == nameof(Enumerable.SequenceEqual) && m.GetParameters().Length == 2)
                                     .MakeGenericMethod(arguments);
                             var result = mi.Invoke(null, new[] { sourceValue, targetValue });
                             return Convert.ToBoolean(result);
@@ -905,7 +905,7 @@ namespace MivoRia.Common.Core.Utility
             Type type = copyFrom.GetType();
 
             //check if this is an automember graph object or bit array or other ICloneable object
-            ICloneable automember = copyFrom as ICloneable;
+            ICloneable automember = deepCopy && type.IsArray && type.GetArrayRank() == 1 ? null : copyFrom as ICloneable;
             if (automember != null)
             {
                 return automember.Clone();
