@@ -347,14 +347,12 @@ namespace MivoRia.Common.Core.Utility
                     // 4458 socatf77d7f3b6a4b464
                     // 4466 python3
 
-                    // expect 2-3 splits on each line returned by pgrep
                     string[] split = item.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    // Lines with more than three fields are dropped, and Last() takes the final
-                    // argument, not necessarily the executable; for example, "10 python3 app.py"
-                    // maps to "app.py".
-                    if (split.Length <= 3 && int.TryParse(split.First(), out int pid))
+                    // The second field is the executable, whatever arguments follow it; for
+                    // example, "10 python3 app.py" maps to "python3".
+                    if (int.TryParse(split.First(), out int pid))
                     {
-                        pidToNameMap.Add(Tuple.Create(pid, split.Last()));
+                        pidToNameMap.Add(Tuple.Create(pid, split.Length > 1 ? split[1] : split.Last()));
                     }
                 }
             }
