@@ -402,6 +402,8 @@ namespace MivoRia.Common.Core.Utility
 
                 using (var cmd = Process.Start(start))
                 {
+                    var stdoutTask = cmd.StandardOutput.ReadToEndAsync();
+                    var stderrTask = cmd.StandardError.ReadToEndAsync();
                     // After a timeout the whole process tree is killed before the exception is
                     // raised.
                     var wasCompletedBeforeTimeout = cmd.WaitForExit(milliseconds: timeout);
@@ -415,9 +417,9 @@ namespace MivoRia.Common.Core.Utility
                     // exit code is reported in non error scenarios.
                     if (cmd.ExitCode != 0)
                     {
-                        // stderr is read only after exit. Output larger than the pipe buffer can
-                        // block the child before it exits, which then appears here as a timeout.
-                        var erorMsg = $"Unable to run {filename} {arguments}: {Environment.NewLine}{cmd.StandardError.ReadToEnd()}";
+                        // stdout and stderr are drained while the child runs, so large output
+                        // does not block it before it exits.
+                        var erorMsg = $"Unable to run {filename} {arguments}: {Environment.NewLine}{stderrTask.Result}";
                         throw new InvalidOperationException(erorMsg);
                     }
                     LoggerSingleton.Log
