@@ -96,7 +96,9 @@ namespace MivoRia.Common.Core.Utility
         UnaryExpression expressionSet = prop.PropertyType.IsValueType ? Expression.Convert(valueSet, prop.PropertyType) : Expression.TypeAs(valueSet, prop.PropertyType);
 
         // Set the setters delegate.
-        if (!methodSet.IsStatic)
+        if (!methodSet.IsStatic && prop.DeclaringType.IsValueType)
+          SetValue = prop.SetValue;
+        else if (!methodSet.IsStatic)
           SetValue = Expression.Lambda<Action<object, object>>(Expression.Call(callGet, methodSet, expressionSet), instanceGet, valueSet).Compile();
         else
           SetValue = Expression.Lambda<Action<object, object>>(Expression.Call(methodSet, expressionSet), instanceGet, valueSet).Compile();
