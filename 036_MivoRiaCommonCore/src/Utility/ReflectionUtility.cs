@@ -452,13 +452,14 @@ namespace MivoRia.Common.Core.Utility
           // Get all the fields.
           var fields = GetFields(info);
           // Create member array.
-          info.Members = new ReflectionMemberInfo[(properties?.Length ?? 0) + (fields?.Length ?? 0)];
+          var members = new ReflectionMemberInfo[(properties?.Length ?? 0) + (fields?.Length ?? 0)];
           // Copy in any properties.
           if (properties != null)
-            Array.Copy(properties, info.Members, properties.Length);
+            Array.Copy(properties, members, properties.Length);
           // Copy in any fields.
           if (fields != null)
-            Array.Copy(fields, 0, info.Members, properties?.Length ?? 0, fields.Length);
+            Array.Copy(fields, 0, members, properties?.Length ?? 0, fields.Length);
+          info.Members = members;
         }
 
       return info?.Members;
