@@ -213,7 +213,8 @@ namespace MivoRia.Common.Core.Utility
       foreach (var ch in source)
       {
         // Go according to what combination is allowed.
-        sb.Append('(').Append(Regex.Escape(ch.ToString())).Append('|').Append(Uri.HexEscape(ch)).Append(')');
+        if (ch > 255) sb.Append(Regex.Escape(ch.ToString()));
+        else sb.Append('(').Append(Regex.Escape(ch.ToString())).Append('|').Append(Uri.HexEscape(ch)).Append(')');
       }
       var regex = new Regex(sb.ToString());
       return regex;
