@@ -165,6 +165,7 @@ namespace MivoRia.Common.Core.Utility
 
           // Create a scope for when the request fails and we must retry.
           HttpResponseMessage message = null;
+          var succeeded = false;
 
           // Get some timeout to use.
           var token = cancellationTokenSource.Token;
@@ -177,6 +178,7 @@ namespace MivoRia.Common.Core.Utility
             if ((int)message.StatusCode < 300)
             {
               // Perform custom.
+              succeeded = true;
               if (onSuccess != null) await onSuccess(message, token);
 
               // The send was a success, kick out of loop.
@@ -190,6 +192,9 @@ namespace MivoRia.Common.Core.Utility
           {
             // Perform custom.
             if (onFailure != null) await onFailure(request, message, ex, token);
+
+            // The request went through and only the success callback failed, so it is not sent again.
+            if (succeeded) return false;
           }
         }
 
@@ -238,7 +243,7 @@ namespace MivoRia.Common.Core.Utility
         };
       }
 
-      return SendAsync(httpMethod, url, modifyRequest, onSuccessWrapper, onFailureWrapper).Result;
+      return Task.Run(() => SendAsync(httpMethod, url, modifyRequest, onSuccessWrapper, onFailureWrapper)).Result;
     }
   }
 }
