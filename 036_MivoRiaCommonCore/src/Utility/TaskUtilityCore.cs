@@ -26,10 +26,14 @@ namespace MivoRia.Common.Core.Utility
 				throw new OperationCanceledException();
 			// The source behind cancelTask never completes if the token is never cancelled, so the
 			// original task is not stopped, only abandoned.
-			Task cancelTask = WhenCancelledAsync(token);
-			Task firstTask = await Task.WhenAny(task, cancelTask);
-			if (firstTask == cancelTask)
-				throw new OperationCanceledException();
+			TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
+			using (token.Register(() => tcs.TrySetCanceled(), useSynchronizationContext: false))
+			{
+				Task cancelTask = tcs.Task;
+				Task firstTask = await Task.WhenAny(task, cancelTask);
+				if (firstTask == cancelTask)
+					throw new OperationCanceledException();
+			}
 			// task has completed here, so Result does not block; a fault surfaces wrapped in
 			// AggregateException.
 			return task.Result;
