@@ -380,7 +380,8 @@ namespace MivoRia.Common.Core.Web
                     {
                         if (1 == utcNow.Day)
                         {
-                            if (!ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(-1), saltMethod, dateTimeFormat))
+                            if (!ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(-1), saltMethod, dateTimeFormat) &&
+                                !ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(1), saltMethod, dateTimeFormat))
                             {
                                 invalidReason |= InvalidMachineReason.MachineHeaderInvalidEncryption;
                                 idString = null;
@@ -388,13 +389,15 @@ namespace MivoRia.Common.Core.Web
                         }
                         else if (DateTimeUtility.IsLastDayOfMonth(utcNow))
                         {
-                            if (!ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(1), saltMethod, dateTimeFormat))
+                            if (!ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(1), saltMethod, dateTimeFormat) &&
+                                !ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(-1), saltMethod, dateTimeFormat))
                             {
                                 invalidReason |= InvalidMachineReason.MachineHeaderInvalidEncryption;
                                 idString = null;
                             }
                         }
-                        else
+                        else if (!ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(-1), saltMethod, dateTimeFormat) &&
+                                 !ValidateEncryptedDataId(idString, encryptedIdExpected, utcNow.AddDays(1), saltMethod, dateTimeFormat))
                         {
                             invalidReason |= InvalidMachineReason.MachineHeaderInvalidEncryption;
                             idString = null;
