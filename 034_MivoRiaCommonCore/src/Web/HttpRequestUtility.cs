@@ -929,6 +929,8 @@ namespace MivoRia.Common.Core.Web
                     if (IsCodeInRanges((ushort)errorResponse.StatusCode, ranges, out ushort waitToRetry, out byte maxAttempts) &&
                         attemptCount < maxAttempts)
                     {
+                        errorResponse.Close();
+
                         // The wait blocks the current thread for up to 65535 ms, the ushort limit,
                         // before the caller's loop invokes the delegate again.
                         Thread.Sleep(waitToRetry);

@@ -711,6 +711,8 @@ namespace MivoRia.Common.Core.Web
           if (IsCodeInRanges((ushort) httpResponse.StatusCode, ranges, out waitToRetryMs, out maxAttempts))
             if (attemptCount < maxAttempts)
             {
+              httpResponse.Close();
+
               // This blocks the calling thread for the range's wait, and that includes the async
               // overloads while they sit inside the catch block.
               Thread.Sleep(waitToRetryMs);
