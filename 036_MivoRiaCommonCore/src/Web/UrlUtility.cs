@@ -1196,7 +1196,7 @@ namespace MivoRia.Common.Core.Web
 					{
 						sIndex = url2.IndexOf(url1, comparison);
 						bSuccess = (sIndex == 0) && url2[nUrlLen2 - 1].Equals('/');
-						if (!bSuccess && (-1 == url1.IndexOf('/', SchemeHttps.Length)))
+						if (!bSuccess && (-1 == ((SchemeHttps.Length <= nUrlLen1) ? url1.IndexOf('/', SchemeHttps.Length) : -1)))
 						{
 							sIndex = url1.IndexOf('?');
 							bSuccess = (0 < sIndex) && string.Equals(string.Format(CultureInfo.InvariantCulture, "{0}/{1}", url1.Substring(0, sIndex), url1.Substring(sIndex)), url2, comparison);
@@ -1206,7 +1206,7 @@ namespace MivoRia.Common.Core.Web
 					{
 						sIndex = url1.IndexOf(url2, comparison);
 						bSuccess = (sIndex == 0) && url1[nUrlLen1 - 1].Equals('/');
-						if (!bSuccess && (-1 == url2.IndexOf('/', SchemeHttps.Length)))
+						if (!bSuccess && (-1 == ((SchemeHttps.Length <= nUrlLen2) ? url2.IndexOf('/', SchemeHttps.Length) : -1)))
 						{
 							sIndex = url2.IndexOf('?');
 							bSuccess = (0 < sIndex) && string.Equals(string.Format(CultureInfo.InvariantCulture, "{0}/{1}", url2.Substring(0, sIndex), url2.Substring(sIndex)), url1, comparison);
@@ -1314,13 +1314,13 @@ namespace MivoRia.Common.Core.Web
 					// page, so element order matters.
 					if (uri.IsAbsoluteUri)
 					{
-						urlParentPath = url;
+						urlParentPath = UrlUtility.GetUrlParentPath(uri);
 					}
 					else
 					{
 						url = UrlUtility.ConvertRelativeToAbsoluteUrl(urlParentPath, uri.ToString());
 						if (UriTryCreate(url, UriKind.Absolute, out uri))
-							urlParentPath = uri.ToString();
+							urlParentPath = UrlUtility.GetUrlParentPath(uri);
 					}
 
 					uri = null;
