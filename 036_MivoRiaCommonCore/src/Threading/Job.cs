@@ -665,7 +665,7 @@ namespace MivoRia.Common.Core.Threading
 				{
 					// Resources are released only if the job was initialized. A job that was never
 					// started has no events to close apart from _eventWorkHasCompleted.
-					Stop();
+					Stop(Timeout.Infinite);
 
 					_eventStart.Close();
 					_eventExit.Close();
