@@ -1194,7 +1194,7 @@ namespace MivoRia.Common.Core.IO
                         sb.Append('\x000C');
                         break;
                     default:
-                        c = char.ConvertFromUtf32(int.Parse(substring.Substring(1), System.Globalization.NumberStyles.HexNumber))[0];
+                        c = (char) int.Parse(substring.Substring(1), System.Globalization.NumberStyles.HexNumber);
                         sb.Append(c);
                         break;
                 }

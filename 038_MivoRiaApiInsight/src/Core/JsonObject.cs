@@ -82,7 +82,7 @@ namespace MivoRia.Api.Insight.Core
         ///   Allow for optimizations.
         /// </summary>
         private static readonly Regex RegexTrueFalseOrNull = new Regex(
-            @"^(.*?)(true|false|null)", RegexOptions.Compiled);
+            @"^(.*?)(true|false|null)", RegexOptions.Compiled | RegexOptions.Singleline);
 
         //
         // RegexCheckFromJson
@@ -91,7 +91,7 @@ namespace MivoRia.Api.Insight.Core
         ///   Allow for optimizations.
         /// </summary>
         private static readonly Regex RegexCheckFromJson = new Regex(
-            @"^(.*?)\\([""\\\/nrtbf]|u[0-9A-F]{4})(.*)$", RegexOptions.Compiled);
+            @"^(.*?)\\([""\\\/nrtbf]|u[0-9A-Fa-f]{4})(.*)$", RegexOptions.Compiled);
 
         //
         // RegexCheckToJson
@@ -587,7 +587,7 @@ namespace MivoRia.Api.Insight.Core
                         sb.Append('\x000C');
                         break;
                     default:
-                        c = char.ConvertFromUtf32(int.Parse(substring.Substring(1), System.Globalization.NumberStyles.HexNumber))[0];
+                        c = (char) int.Parse(substring.Substring(1), System.Globalization.NumberStyles.HexNumber);
                         sb.Append(c);
                         break;
                 }
