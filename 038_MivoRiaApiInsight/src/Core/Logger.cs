@@ -83,7 +83,14 @@ namespace MivoRia.Api.Insight.Core
                 {
                     // The merged options are never None, except when everything has been excluded.
                     // In that case Log falls back to the level's own options.
-                    this._log.Debug(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsDebug), args);
+                    if (args == null || args.Length == 0)
+                    {
+                        this._log.Debug(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsDebug));
+                    }
+                    else
+                    {
+                        this._log.Debug(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsDebug), args);
+                    }
                 }
             }
             public void Debug(Func<string> func)
@@ -106,7 +113,14 @@ namespace MivoRia.Api.Insight.Core
 
             public void Error(string msg, params object[] args)
             {
-                this._log.Error(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsError), args);
+                if (args == null || args.Length == 0)
+                {
+                    this._log.Error(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsError));
+                }
+                else
+                {
+                    this._log.Error(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsError), args);
+                }
             }
 
             public void Error(Func<string> func)
@@ -125,7 +139,14 @@ namespace MivoRia.Api.Insight.Core
 
             public void Fatal(string msg, params object[] args)
             {
-                this._log.Fatal(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsFatal), args);
+                if (args == null || args.Length == 0)
+                {
+                    this._log.Fatal(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsFatal));
+                }
+                else
+                {
+                    this._log.Fatal(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsFatal), args);
+                }
             }
 
             public void Fatal(Func<string> func)
@@ -145,7 +166,14 @@ namespace MivoRia.Api.Insight.Core
 
             public void Info(string msg, params object[] args)
             {
-                this._log.Info(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsInfo), args);
+                if (args == null || args.Length == 0)
+                {
+                    this._log.Info(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsInfo));
+                }
+                else
+                {
+                    this._log.Info(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsInfo), args);
+                }
             }
 
             public void Info(Func<string> func)
@@ -165,7 +193,14 @@ namespace MivoRia.Api.Insight.Core
 
             public void Warn(string msg, params object[] args)
             {
-                this._log.Warn(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsWarn), args);
+                if (args == null || args.Length == 0)
+                {
+                    this._log.Warn(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsWarn));
+                }
+                else
+                {
+                    this._log.Warn(this._callerInfo + msg, MergeLoggerOptions(this._log.OptionsWarn), args);
+                }
             }
 
             public void Warn(Func<string> func)
@@ -644,9 +679,16 @@ namespace MivoRia.Api.Insight.Core
             if (message != null)
             {
                 // The caller's message is formatted with the current culture, unlike the other
-                // overloads, which use InvariantCulture. When args is empty, braces in message
-                // still have to be valid format syntax or AppendFormat throws.
-                sb.AppendFormat(message + Environment.NewLine, args);
+                // overloads, which use InvariantCulture. When args is empty, message is appended
+                // as it is.
+                if (args == null || args.Length == 0)
+                {
+                    sb.Append(message + Environment.NewLine);
+                }
+                else
+                {
+                    sb.AppendFormat(message + Environment.NewLine, args);
+                }
             }
 
             sb.AppendFormat(CultureInfo.InvariantCulture, "{0} - {1}", ex.GetType().Name, ex.Message);
