@@ -127,8 +127,8 @@ namespace MivoRia.Api.Insight.Core {
                 }
                 mean = Math.Exp((1.0 / length) * logAccumulator);
             }
-            else {
-                // This branch also runs for an empty array, where indexing element 0 throws.
+            else if (length == 1) {
+                // A single value is its own geometric mean; an empty array keeps 0.
                 mean = array[0];
             }
             return mean;
