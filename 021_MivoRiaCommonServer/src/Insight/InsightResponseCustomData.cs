@@ -123,7 +123,7 @@ namespace MivoRia.Common.Server.Insight
 			{
 			// Counts must match first; then every key must exist in other with an ordinally equal
 			// value.
-			var equals=Count.Equals(other.Count);
+			var equals=other!=null && Count.Equals(other.Count);
 			if(equals && (0 < Count))
 				{
 				foreach(var kvp in _dictionaryKeyValues)

@@ -531,7 +531,7 @@ namespace MivoRia.Api.Insight.Main
         {
             // Keys are matched with the dictionary's comparer and values compared ordinally; equal
             // counts plus every key found means equal contents.
-            var equals = this.Count.Equals(other.Count);
+            var equals = other != null && this.Count.Equals(other.Count);
             if (equals)
                 if (0 < this.Count)
                 {

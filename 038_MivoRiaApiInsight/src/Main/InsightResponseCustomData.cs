@@ -234,7 +234,7 @@ namespace MivoRia.Api.Insight.Main
         /// <param name="other"></param>
         /// <returns></returns>
         public bool Equals(InsightResponseCustomData other)
-        {   bool equals = Count.Equals(other.Count);
+        {   bool equals = other != null && Count.Equals(other.Count);
             // Keys are unique, so equal counts plus every key matching is enough to prove both
             // sets are identical. Values are compared ordinally and case-sensitively.
             if (equals && Count > 0)

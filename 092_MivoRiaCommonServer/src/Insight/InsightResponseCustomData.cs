@@ -206,11 +206,11 @@ namespace MivoRia.Common.Server.Insight
 
         /// <summary>
         /// This compares counts first and then looks up each key, so the order of entries does not
-        /// matter. Values are compared ordinally. Passing a null other throws.
+        /// matter. Values are compared ordinally. A null other gives false.
         /// </summary>
         public bool Equals(InsightResponseCustomData other)
         {
-            bool returnEquals = Count.Equals(other.Count);
+            bool returnEquals = other != null && Count.Equals(other.Count);
             if (returnEquals)
             {
                 if (0 < Count)
