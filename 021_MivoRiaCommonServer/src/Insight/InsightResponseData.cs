@@ -236,7 +236,7 @@ namespace MivoRia.Common.Server.Insight
             foreach (var headerLine in headers)
             {
                 // we only care about the header we add
-                if (0 != headerLine.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.Ordinal))
+                if (0 != headerLine.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 // get the header line data

@@ -33,8 +33,8 @@ namespace MivoRia.Api.Insight.Main
         /// </summary>
         public const string HttpResponseHeaderKey       = "CPIR";
         /// <summary>
-        /// ParseResponseHeaders matches this prefix ordinally at position 0, so a header line with
-        /// a space before the colon or a different letter case is not recognised.
+        /// ParseResponseHeaders matches this prefix ordinally, ignoring case, at position 0, so a
+        /// header line with a space before the colon is not recognised.
         /// </summary>
         public const string HttpResponseHeaderKeyWithColon  = HttpResponseHeaderKey + ":";
 
@@ -154,9 +154,9 @@ namespace MivoRia.Api.Insight.Main
             InsightResponseData         responseData = null;
             foreach (string header in headers)
             {
-                // Ordinal comparison at index 0 means the header name must start the trimmed line
-                // exactly.
-                if (header.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.Ordinal) != 0)
+                // Ordinal comparison ignoring case at index 0 means the header name must start the
+                // trimmed line.
+                if (header.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     continue;
                 }

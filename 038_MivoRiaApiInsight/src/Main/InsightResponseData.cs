@@ -358,7 +358,7 @@ namespace MivoRia.Api.Insight.Main
             }
             InsightResponseData responseData = null;
             foreach (string header in headers)
-            {   if (header.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.Ordinal) == 0)
+            {   if (header.StartsWith(HttpResponseHeaderKeyWithColon, StringComparison.OrdinalIgnoreCase))
                 {   string trimmed = header.Substring(HttpResponseHeaderKeyWithColon.Length).Trim();
                     if (!String.IsNullOrEmpty(trimmed))
                     {   try

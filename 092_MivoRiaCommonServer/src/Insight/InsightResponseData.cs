@@ -163,9 +163,9 @@ namespace MivoRia.Common.Server.Insight
             for (int i = 0; i < length; i++)
             {
                 line = lineParts[i];
-                // The match is ordinal and case sensitive, and the header must start at the
+                // The match is ordinal and ignores case, and the header must start at the
                 // beginning of the trimmed line.
-                if (0 == line.IndexOf(HttpResponseHeaderKeyWithColon, System.StringComparison.Ordinal))
+                if (0 == line.IndexOf(HttpResponseHeaderKeyWithColon, System.StringComparison.OrdinalIgnoreCase))
                 {
                     line = line.Substring(HttpResponseHeaderKeyWithColon.Length).Trim();
                     if (!string.IsNullOrEmpty(line))
