@@ -60,8 +60,20 @@ namespace MivoRia.Agent.Services.TxEng.Library.Internal
                                                         "indicates there is one or more programming errors.");
                 }
 
-                // Only cancellation is caught below; other exceptions stay on the task.
-                testContext.StartExecution(message.TestEnvelope, message.Source);
+                // A failed start is cleaned up here and rethrown; only cancellation is caught below.
+                try
+                {
+                    testContext.StartExecution(message.TestEnvelope, message.Source);
+                }
+                catch
+                {
+                    testContext.TestEnded -= TxTestContext_TestEnded;
+                    if (ActiveExecutionContexts.TryRemove(testContext, out _))
+                    {
+                        _TxTestContextFactory.Cleanup(testContext);
+                    }
+                    throw;
+                }
             }
             catch (OperationCanceledException e)
             {
