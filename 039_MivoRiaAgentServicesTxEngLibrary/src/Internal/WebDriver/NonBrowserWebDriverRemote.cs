@@ -105,7 +105,7 @@ namespace MivoRia.Agent.Services.TxEng.Library.Internal.WebDriver
 
         public virtual void InitializeAndStart(INewSessionCommand command, UniqueMessageId returnMessageId)
         {
-            // Starts as success; the catch below replaces it with the exception's status.
+            // Starts as success; the catches below replace it with the exception's status.
             ushort statusCode = 200;
             string jsonResponse = null;
 
@@ -124,6 +124,13 @@ namespace MivoRia.Agent.Services.TxEng.Library.Internal.WebDriver
                     jsonResponse = CreateErrorJsonResponse(e);
                     // The error reply is still posted by the finally block before the exception
                     // leaves.
+                    throw;
+                }
+                catch (Exception e)
+                {
+                    var error = new UnknownErrorException(MonitorSchemeId, e.Message);
+                    statusCode = (ushort)error.Status;
+                    jsonResponse = CreateErrorJsonResponse(error);
                     throw;
                 }
             }
