@@ -295,6 +295,9 @@ internal class TxTestContext : ITxTestContext
     /// </summary>
     protected virtual void EndTest()
     {
+        this._ExecuteWebDriverCommandMessageHandler.UnregisterInstance(_TestContextMessageId);
+        this._TxScriptCompleteMessageHandler.UnregisterInstance(_TestContextMessageId);
+
         Dispose(true);
         this.OnTestEnded();
     }
@@ -654,9 +657,12 @@ internal class TxTestContext : ITxTestContext
             _HasScriptCompletionAlreadyHappened = true;
 
             // Item1 holds the step results and Item2 the total test time frame.
-            var testResults = _WebDriver.EndWebDriver();
-            _TestResultsFromWebDriver = testResults.Item1;
-            _TestTotalTime = testResults.Item2;
+            if (_WebDriver != null)
+            {
+                var testResults = _WebDriver.EndWebDriver();
+                _TestResultsFromWebDriver = testResults.Item1;
+                _TestTotalTime = testResults.Item2;
+            }
 
             ProcessScriptCompletion(message.TxEnvelope, message.StatusCode, message.StatusMessage);
         }
