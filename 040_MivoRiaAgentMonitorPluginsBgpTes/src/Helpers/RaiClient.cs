@@ -73,6 +73,7 @@ namespace MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Helpers
                                 cancellationToken.ThrowIfCancellationRequested();
 
                                 int bytes = 0;
+                                bool timedOut = false;
                                 try
                                 {
                                     // Each read gets its own 5-second limit linked to the caller's
@@ -90,19 +91,26 @@ namespace MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Helpers
                                 }
                                 catch (OperationCanceledException)
                                 {
-                                    // A read that times out without caller cancellation is
-                                    // swallowed, leaving bytes at 0, and the loop reads again.
+                                    // A read that times out before any data, without caller
+                                    // cancellation, is swallowed and the loop reads again;
+                                    // a timeout after data has arrived is an error.
                                     if (cancellationToken.IsCancellationRequested)
                                     {
                                         throw;
                                     }
-                                    
+
+                                    if (receivedBytes > 0)
+                                    {
+                                        throw new TimeoutException($"Read timed out after {receivedBytes} bytes from {policy.SourceUrl}");
+                                    }
+
+                                    timedOut = true;
                                 }
 
-                                // Zero bytes ends the loop only after some data has arrived;
-                                // before any data, a closed connection or timeouts keep the loop
-                                // going until the caller cancels.
-                                if (bytes == 0 && receivedBytes > 0)
+                                // Zero bytes from a completed read means the connection closed;
+                                // timeouts before any data keep the loop going until the caller
+                                // cancels.
+                                if (bytes == 0 && !timedOut)
                                 {
                                     break; // Connection closed
                                 }
