@@ -31,7 +31,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.Time
         {
             // Scales by 1000, so 90 s becomes 90000 ms. The Invalid check must come first, because
             // the long cast alone would turn Invalid into 0 ms.
-            return (seconds != Invalid) ? new Milliseconds((long)seconds * Milliseconds.PerSecond) : Milliseconds.Invalid;
+            return (seconds != Invalid) ? new Milliseconds(checked((long)seconds * Milliseconds.PerSecond)) : Milliseconds.Invalid;
         }
 
         public static explicit operator long(Seconds seconds)

@@ -284,7 +284,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.Time
             // Invalid maps to Milliseconds.Invalid, unlike the Int64 cast, which yields 0. For
             // example, 5 s becomes 5000 ms.
             return (seconds != Seconds.Invalid) ?
-                new Milliseconds((Int64)seconds * Milliseconds.PerSecond) :
+                new Milliseconds(checked((Int64)seconds * Milliseconds.PerSecond)) :
                 Milliseconds.Invalid;
         }
 
