@@ -99,7 +99,7 @@ namespace MivoRia.Agent.Domain.ValueTypes.TypeConverters
             // Matched on the exact runtime type of value, so a source converts here only if its
             // GetType() equals a key.
             if (ConvertFromFunctorTable.TryGetValue(value.GetType(), out convertFunc))
-                return convertFunc(value);
+                return ConvertFrom( context, culture, convertFunc(value) );
 
             // Source "value" is already of the destination type
             if (value.GetType() == ValueType)
