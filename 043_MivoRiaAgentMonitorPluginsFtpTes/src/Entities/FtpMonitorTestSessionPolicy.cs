@@ -65,7 +65,7 @@ internal class FtpMonitorTestSessionPolicy : ISessionPolicy {
     private const string LocalProxyBypass = "localhost;127.0.0.1;::1";
     /// <summary>
     /// This stays null until SetSecretsList runs, so SecretsList returns null on an instance not
-    /// built by Create.
+    /// built by Create and not changed through SetOption.
     /// </summary>
     private List<string>? _secretsList;
     private IFtpUserSettingsPolicy _ftpUserSettingsPolicy;
@@ -275,8 +275,8 @@ internal class FtpMonitorTestSessionPolicy : ISessionPolicy {
         var policy = new FtpMonitorTestSessionPolicy { _ftpUserSettingsPolicy = new FtpUserSettingsPolicy(context.HostContext.Configuration) };
         SetCapabilities(policy, desiredCapabilities.Capabilities);
         // This must run after SetCapabilities, because the list is built from the final user name,
-        // passwords, credentials and tokens. Options set later through SetOption do not rebuild
-        // it, so secrets added that way are not scrubbed.
+        // passwords, credentials and tokens. Options set later through SetOption rebuild it as
+        // well.
         policy.SetSecretsList();
         LogCapabilities(desiredCapabilities, context, policy);
         return policy;
@@ -303,6 +303,7 @@ internal class FtpMonitorTestSessionPolicy : ISessionPolicy {
         };
 
         SetCapabilities(this, capability);
+        SetSecretsList();
     }
 
     private static void LogCapabilities(ITestMonitorCapabilities desiredCapabilities, IMonitorContext context, FtpMonitorTestSessionPolicy policy) {
