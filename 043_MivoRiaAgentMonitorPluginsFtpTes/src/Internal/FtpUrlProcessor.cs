@@ -558,10 +558,9 @@ internal class FtpUrlProcessor : IFtpUrlProcessor
         // the generic error for the current stage.
         if (FtpCommandExceptionType.TryGetValue(exception.CompletionCode, out var error))
         {
-            // When both the file-size and upload flags are set, the file-size refinement of code
-            // 550 wins because it is checked first.
-            if (error.Equals("cp-ftp.results.error.access-denied-or-file-unavailable") && sessionPolicy.IsFileSize) return "cp-ftp.results.error.file-size-file-unavailable";
-            if (error.Equals("cp-ftp.results.error.access-denied-or-file-unavailable") && sessionPolicy.IsUpload) return "cp-ftp.results.error.upload-access-denied-or-file-unavailable";
+            // The refinement of code 550 follows the stage that failed.
+            if (error.Equals("cp-ftp.results.error.access-denied-or-file-unavailable") && _errorType == ErrorType.FileSize) return "cp-ftp.results.error.file-size-file-unavailable";
+            if (error.Equals("cp-ftp.results.error.access-denied-or-file-unavailable") && _errorType == ErrorType.Upload) return "cp-ftp.results.error.upload-access-denied-or-file-unavailable";
             return error;
         }
 
