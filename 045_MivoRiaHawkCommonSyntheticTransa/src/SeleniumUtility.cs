@@ -1259,13 +1259,13 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                         xpathQuery.AppendFormat(CultureInfo.InvariantCulture, "[{0}]", argument);
                         break;
                     case @"nth-last-child":
-                        // For nth-last-child the argument is subtracted from last(). Example:
-                        // "tr:nth-last-child(2)" gives "tr[last()-2]".
-                        xpathQuery.AppendFormat(CultureInfo.InvariantCulture, "[last()-{0}]", argument);
+                        // For nth-last-child one less than the argument is subtracted from last().
+                        // Example: "tr:nth-last-child(2)" gives "tr[last()-1]".
+                        xpathQuery.AppendFormat(CultureInfo.InvariantCulture, "[last()-{0}]", argument - 1);
                         break;
                     case @"first-child":
-                        // first-child emits the literal position 0.
-                        xpathQuery.Append("[0]");
+                        // first-child emits the literal position 1.
+                        xpathQuery.Append("[1]");
                         break;
                     case @"last-child":
                         xpathQuery.Append("[last()]");
@@ -1317,9 +1317,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                     if (isNext)
                     {
-                        // Regex.Match with a start offset still honours "^" at the given position,
-                        // so the element-array pattern is anchored just after the dot.
-                        m = RegexDomElementArray.Match(query, 1);
+                        // Regex.Match over the range after the dot treats that range as the whole
+                        // input, so the element-array pattern is anchored just after the dot.
+                        m = RegexDomElementArray.Match(query, 1, query.Length - 1);
 
                         if (m.Success)
                         {
@@ -1355,10 +1355,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                 case DomArrayLinks:
                 {
-                    // The link key constant "link" is passed as the first tag, so
-                    // "document.links[...]" becomes an XPath over elements named "link" and
+                    // "document.links[...]" becomes an XPath over elements named "a" and
                     // "area".
-                    AdaptLocationQueryDOMElementArray(xpathQuery, value, true, LocationQueryKeyLink, "area");
+                    AdaptLocationQueryDOMElementArray(xpathQuery, value, true, "a", "area");
                 }
                     break;
 
@@ -1436,11 +1435,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             var start = useRootStart ? @"//" : @"/";
             value = ParseAttributeValue(value);
 
-            // A numeric index is used as an XPath position. Any other value is matched against id
-            // or name.
+            // A numeric zero-based index is converted to a one-based XPath position. Any other
+            // value is matched against id or name.
             if (RegexInteger.Match(value).Success)
             {
-                s.AppendFormat(CultureInfo.InvariantCulture, "{0}{1}[{2}]", start, tag, value);
+                s.AppendFormat(CultureInfo.InvariantCulture, "{0}{1}[{2}]", start, tag, long.Parse(value, CultureInfo.InvariantCulture) + 1);
             }
             else
             {
@@ -1456,16 +1455,16 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             if (RegexInteger.Match(value).Success)
             {
                 // When the index is numeric, both tag branches are unioned and parenthesised so
-                // that the position applies to the combined node set in document order. Without
-                // the parentheses it would apply to each branch separately. Example: "(//a |
-                // //area)[2]".
-                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1} | {0}{2})[{3}]", start, tag1, tag2, value);
+                // that the one-based position applies to the combined node set in document order.
+                // Without the parentheses it would apply to each branch separately. Example:
+                // index 1 gives "(//a | //area)[2]".
+                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1} | {0}{2})[{3}]", start, tag1, tag2, long.Parse(value, CultureInfo.InvariantCulture) + 1);
             }
             else
             {
                 // When the value is not numeric, the union is matched by id or name and then
-                // filtered with the literal position 0.
-                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1}[@id={3} or @name={3}] | {0}{2}[@id={3} or @name={3}])[0]", start, tag1, tag2, EscapeAttributeValue(value));
+                // filtered with the literal position 1.
+                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1}[@id={3} or @name={3}] | {0}{2}[@id={3} or @name={3}])[1]", start, tag1, tag2, EscapeAttributeValue(value));
             }
         }
 
@@ -1479,7 +1478,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                 if (RegexInteger.Match(value).Success)
                 {
-                    s.AppendFormat(CultureInfo.InvariantCulture, "[{0}]", value);
+                    s.AppendFormat(CultureInfo.InvariantCulture, "[{0}]", long.Parse(value, CultureInfo.InvariantCulture) + 1);
                 }
                 else
                 {
@@ -1489,8 +1488,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             else
             {
                 // When no array suffix is given, getElementByName and getElementByTagName append
-                // the literal position 0.
-                s.Append("[0]");
+                // the literal position 1.
+                s.Append("[1]");
             }
         }
 

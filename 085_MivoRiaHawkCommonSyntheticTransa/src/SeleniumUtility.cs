@@ -1728,14 +1728,14 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                                     // Using the n-th element from the end of the parent.
 
-                                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "[last()-{0}]", index0);
+                                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "[last()-{0}]", index0 - 1);
                                     break;
 
                                 case "first-child":
 
                                     // Using the first element of the parent.
 
-                                    stringBuilder.Append("[0]");
+                                    stringBuilder.Append("[1]");
                                     break;
 
                                 case "last-child":
@@ -1815,7 +1815,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                         if (1 < query.Length && query[0].Equals('.'))
                         {
-                            match = RegexDomElementArray.Match(query, 1);
+                            match = RegexDomElementArray.Match(query, 1, query.Length - 1);
                             
                             if (match.Success)
                             {
@@ -1844,7 +1844,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                     case DomArrayFrames:
 
                         // Frames come from both frameset frames and body iframes, joined in one
-                        // union. For example, "frames[2]" becomes "(//frameset//frame |
+                        // union. For example, "frames[1]" becomes "(//frameset//frame |
                         // //body//iframe)[2]".
                         AdaptLocationQueryDOMElementArray(stringBuilder, value, true, "frameset//frame", "body//iframe");
                         break;
@@ -1930,10 +1930,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
             value = ParseAttributeValue(value);
 
-            // An integer is used as a position. Any other value is compared with both id and name.
+            // A zero-based integer index is used as a one-based position. Any other value is
+            // compared with both id and name.
             if (RegexInteger.Match(value).Success)
             {
-                s.AppendFormat(CultureInfo.InvariantCulture, "{0}{1}[{2}]", start, tag, value);
+                s.AppendFormat(CultureInfo.InvariantCulture, "{0}{1}[{2}]", start, tag, long.Parse(value, CultureInfo.InvariantCulture) + 1);
             }
             else
             {
@@ -1962,15 +1963,16 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
             value = ParseAttributeValue(value);
 
-            // An integer is used as a position over the union of both tags.
+            // A zero-based integer index is used as a one-based position over the union of both
+            // tags.
             if (RegexInteger.Match(value).Success)
             {
-                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1} | {0}{2})[{3}]", start, tag1, tag2, value);
+                s.AppendFormat(CultureInfo.InvariantCulture, "({0}{1} | {0}{2})[{3}]", start, tag1, tag2, long.Parse(value, CultureInfo.InvariantCulture) + 1);
             }
             else
             {
                 s.AppendFormat(CultureInfo.InvariantCulture,
-                    "({0}{1}[@id={3} or @name={3}] | {0}{2}[@id={3} or @name={3}])[0]",
+                    "({0}{1}[@id={3} or @name={3}] | {0}{2}[@id={3} or @name={3}])[1]",
                     start,
                     tag1,
                     tag2,
@@ -1999,7 +2001,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 {
                     // Selecting the n-th.
                 
-                    s.AppendFormat(CultureInfo.InvariantCulture, "[{0}]", value);
+                    s.AppendFormat(CultureInfo.InvariantCulture, "[{0}]", long.Parse(value, CultureInfo.InvariantCulture) + 1);
                 }
                 else
                 {
@@ -2015,7 +2017,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             {
                 // Assume the first if not specified.
 
-                s.Append("[0]");
+                s.Append("[1]");
             }
         } 
 
