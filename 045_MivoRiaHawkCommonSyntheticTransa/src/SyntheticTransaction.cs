@@ -242,20 +242,13 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
             if (0 < CountSteps)
             {
-                // A last step without a real item either has its comments merged into the step
-                // before it or is removed.
+                // Trailing steps without a real item either have their comments merged into the
+                // step before them or are removed.
                 itemFirst = LastStep.FirstItem;
 
                 if (itemFirst == null)
                 {
-                    if (_listSteps[CountSteps - 1].ContainsOnlyComments)
-                    {
-                        AppendTrailingComments();
-                    }
-                    else
-                    {
-                        _listSteps.RemoveAt(CountSteps - 1);
-                    }
+                    AppendTrailingComments();
                 }
             }
 

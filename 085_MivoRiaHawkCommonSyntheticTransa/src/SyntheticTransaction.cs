@@ -370,21 +370,12 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
             if (0 < this.CountSteps)
             {
-                // A last step with no first item is either folded into the step before it when it
-                // holds only comments, or dropped.
+                // Trailing steps with no first item are folded into the step before them when they
+                // hold only comments, or dropped.
                 SyntheticTransactionStepItem itemFirst = this.LastStep.FirstItem;
                 if (itemFirst == null)
                 {
-                    if (_listSteps[this.CountSteps - 1].ContainsOnlyComments)
-                    {
-                        //last (final) step only containers comments (so append those to the end of the 2nd to last step)
-                        this.AppendTrailingComments();
-                    }
-                    else
-                    {
-                        //last (final) step contains a verb that isn't supported without an open called.
-                        _listSteps.RemoveAt(this.CountSteps - 1);
-                    }
+                    this.AppendTrailingComments();
                 }
             }
 
