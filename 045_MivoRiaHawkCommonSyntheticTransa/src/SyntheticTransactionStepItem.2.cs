@@ -891,7 +891,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             // In an implicit copy, raw parameters are not carried over. The verb is fixed to
             // wait-for-element-present above, so the Pause test can never hold there and the else
             // branch always runs.
-            if (!_isImplicit || (_verbSelenium == SeleniumVerb.Pause))
+            if (!isImplicit || (_verbSelenium == SeleniumVerb.Pause))
             {
                 for (loop = lowerLoopBound; loop < countParams; loop++)
                 {
@@ -940,12 +940,13 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             {
                 case SyntheticTransactionVerb.Comment:
                     builder.Append("//");
+                    PrepareParameters();
                     countParameters = _listParameters.Count;
                     if (0 < countParameters)
                     {
                         // The comment text is read from the prepared list while the count comes
-                        // from the raw list. This assumes PrepareParameters has filled the
-                        // prepared list first.
+                        // from the raw list. PrepareParameters is called above so the prepared
+                        // list is filled first.
                         builder.AppendFormat(CultureInfo.InvariantCulture, " {0}", _listParametersPrepared[0] );
                     }
                     break;

@@ -780,7 +780,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
 			// Pause is still tested here, but in implicit mode the verb was just set to
 			// WaitForElementPresent, so implicit copies always take the else branch.
-			if (_isImplicit == false || _verbSelenium == SeleniumVerb.Pause)
+			if (isImplicit == false || _verbSelenium == SeleniumVerb.Pause)
 			{
 				for (loop = iStart; loop < iCountParams; loop++)
 				{
@@ -827,12 +827,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 				case SyntheticTransactionVerb.Comment:
 					{
 						result.Append("//");
-						// Counts the raw parameters but reads the prepared list, so a comment is
-						// expected to keep both lists the same length.
+						// The comment text is read from the raw list, which the count comes from.
 						int iCount = _listParameters.Count;
 						if (0 < iCount)
 						{
-							result.AppendFormat(CultureInfo.InvariantCulture, " {0}", _listParametersPrepared[0]);
+							result.AppendFormat(CultureInfo.InvariantCulture, " {0}", _listParameters[0]);
 						}
 					}
 					break;
