@@ -1256,9 +1256,10 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                             case 2: // second parameter (parameter value/option)
 
                                 param2 = HttpUtility.HtmlDecode (match.Groups[1].ToString());
-                                // The value cell always advances, even when it continues, so a
-                                // multi-line value's later lines are not appended.
-                                seleniumParamIndex++;
+                                // A multi-line value leaves seleniumParamIndex at 2 so that the
+                                // continuation branch appends to param2.
+                                if (!isHtmlContinued)
+                                    seleniumParamIndex++;
 
                                 break;
                         }

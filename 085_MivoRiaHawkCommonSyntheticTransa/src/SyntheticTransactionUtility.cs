@@ -1060,12 +1060,14 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                             }
                             break;
 
-                        // The third cell always advances, even when it is unclosed, so its
-                        // continuation lines are not collected; the closing-line branch never sees
-                        // index 2 with an open cell.
+                        // An unclosed third cell leaves the index at 2 so that its continuation
+                        // lines are appended to param2.
                         case 2:
                             param2 = HttpUtility.HtmlDecode(matchMethod.Groups[1].ToString());
-                            seleniumParamIndex++;
+                            if (!isHtmlContinued)
+                            {
+                                seleniumParamIndex++;
+                            }
                             break;
                     }
                 }
