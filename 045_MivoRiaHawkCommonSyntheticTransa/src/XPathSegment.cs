@@ -207,7 +207,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                     if (StringUtility.FindEndOfString(xpath, '(', ')', ref index, ref nEnd))
                     {
                         segmentContent.Length = 0;
-                        segmentContent.Append(xpath.Substring(nStart, nEnd-1).Trim());
+                        segmentContent.Append(xpath.Substring(nStart, nEnd - nStart).Trim());
                         
                         // Create the group segment
                         current = new XPathSegment(true);
@@ -526,6 +526,12 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 {
                     nodeOperand.AssociatedObject = match.Groups[1].ToString();
                 }
+                else if (string.Equals(variableName, "."))
+                {
+                    // Special case of processing "." without "text()". Add the artificial function here
+                    result = true;
+                    nodeOperand.AssociatedObject = new XPathFunction ( XPathFunction.FunctionText, null );
+                }
                 else if (StringUtility.TryParseFunctionNameAndParameters(variableName, ref functionName, ref functionParameters))
                 {
                     // Lowercased because the known names are lowercase and the lookup is
@@ -534,12 +540,6 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                     if (result = XPathFunction.IsValid(functionName))
                     {
                         nodeOperand.AssociatedObject = new XPathFunction ( functionName, functionParameters );
-                    }
-                    else if (string.Equals(variableName, "."))
-                    {
-                        // Special case of processing "." without "text()". Add the artificial function here
-                        result = true;
-                        nodeOperand.AssociatedObject = new XPathFunction ( XPathFunction.FunctionText, null );
                     }
                 }
             }
