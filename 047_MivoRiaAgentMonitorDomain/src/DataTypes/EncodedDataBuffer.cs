@@ -64,7 +64,12 @@ namespace MivoRia.Agent.Monitor.Domain.DataTypes
 
 		public override int GetHashCode ()
 		{
-            return _data.GetHashCode () ^ (EncodingWebName?.GetHashCode () ?? 0);
+            int hash = 17;
+            foreach (var b in _data)
+            {
+                hash = unchecked (hash * 31 + b);
+            }
+            return hash ^ (EncodingWebName == null ? 0 : StringComparer.InvariantCulture.GetHashCode ( EncodingWebName ));
 		}
 
 		public override string ToString ()
