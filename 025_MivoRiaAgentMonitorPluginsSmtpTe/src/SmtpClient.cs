@@ -113,7 +113,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
             CurrentMetric = currentMetric;
             Log = log;
             // A single read fills at most this many bytes. A reply longer than the buffer is
-            // split, and the rest is read as if it were the next command's reply.
+            // read in several parts until its final line arrives.
             ReceiveBuffer = new byte[policy.ReceiveBufferSize];
         }
 
@@ -277,14 +277,17 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
             bool success_ = false;
             try
             {
-                // success_ keeps only the last recipient's result, so an earlier rejected
-                // recipient is overwritten if a later one is accepted. With no recipients the
-                // method returns false.
+                // The loop stops at the first rejected recipient, so any rejection fails the
+                // step. With no recipients the method returns false.
                 foreach (string recipient_ in Policy.MailRecipients)
                 {
                     string command_ = string.Format(CultureInfo.InvariantCulture, "RCPT TO:{0}\r\n", recipient_);
                     TransactionData.Append(command_);
                     success_ = MailSyncCommand(Encoding.UTF8.GetBytes(command_), "cp-smtp.results.error.command-failure-recipients-to", "cp-smtp.results.error.command-timeout-recipients-to", ValidResponseCodesDefault);
+                    if (!success_)
+                    {
+                        break;
+                    }
                 }
             }
             catch (Exception exception_)
@@ -411,6 +414,21 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
             CurrentMetric.ErrorCode = errorCode == SocketError.TimedOut ? errorCodeTimeout : errorCodeFailure;
         }
 
+        /// <summary>
+        /// A reply is complete once its last line has arrived: a line that ends with a line break
+        /// and is not a continuation line such as "250-SIZE".
+        /// </summary>
+        private static bool IsReplyComplete(string receivedData)
+        {
+            if (!receivedData.EndsWith('\n'))
+            {
+                return false;
+            }
+            string lastLine_ = receivedData.TrimEnd('\r', '\n');
+            lastLine_ = lastLine_.Substring(lastLine_.LastIndexOf('\n') + 1);
+            return lastLine_.Length < 4 || lastLine_[3] != '-';
+        }
+
         private bool MailSyncCommand(byte[] sendData, string errorCodeFailure, string errorCodeTimeout, string[] validResponseCodes, bool isDataConfidential = false)
         {
             SocketError errorCode_ = SocketError.Success;
@@ -432,12 +450,22 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                     Stream.Write(sendData, 0, sendData.Length);
                 }
 
-                // Reads once and judges the reply by its first bytes. For multi-line replies such
-                // as EHLO, the code is taken from the first line only.
+                // Reads until the reply's final line arrives and judges the reply by its first
+                // bytes. For multi-line replies such as EHLO, the code is taken from the first
+                // line only.
                 int byteCountReceived_ = Stream.Read(ReceiveBuffer, 0, ReceiveBuffer.Length);
                 if (byteCountReceived_ > 0)
                 {
                     string receivedData_ = Encoding.UTF8.GetString(ReceiveBuffer, 0, byteCountReceived_);
+                    while (!IsReplyComplete(receivedData_))
+                    {
+                        int moreByteCount_ = Stream.Read(ReceiveBuffer, 0, ReceiveBuffer.Length);
+                        if (moreByteCount_ <= 0)
+                        {
+                            break;
+                        }
+                        receivedData_ += Encoding.UTF8.GetString(ReceiveBuffer, 0, moreByteCount_);
+                    }
                     Log.Info($"Response received from SMTP server: {receivedData_}");
                     ServerData.Append(receivedData_);
                     TransactionData.Append(receivedData_);
@@ -486,12 +514,12 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
         {
             TransactionData.Append(CommandAuthCramMD5);
 
-            // response_ is never filled, so responseString_ is always empty here.
-            StringBuilder response_ = new StringBuilder();
+            int serverDataLength_ = ServerData.Length;
 
             bool success_ = MailSyncCommand(CommandAuthCramMD5SendBytes, "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommand);
-            string responseString_ = response_.ToString();
-            TransactionData.Append(responseString_);
+            // The challenge is the server's reply to AUTH CRAM-MD5, which MailSyncCommand has
+            // already added to ServerData and TransactionData.
+            string responseString_ = ServerData.ToString(serverDataLength_, ServerData.Length - serverDataLength_);
             if (success_)
             {
                 int position_ = responseString_.IndexOf(' ');

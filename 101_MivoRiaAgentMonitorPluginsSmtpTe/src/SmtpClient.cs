@@ -234,6 +234,10 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                     var mailRecipientText = string.Format(CultureInfo.InvariantCulture, "RCPT TO:{0}\r\n", mailRecipient);
                     TransactionData.Append(mailRecipientText);
                     success = MailSyncCommand(Encoding.UTF8.GetBytes(mailRecipientText), "cp-smtp.results.error.command-failure-recipients-to", "cp-smtp.results.error.command-timeout-recipients-to", ValidResponseCodesDefault);
+                    if (!success)
+                    {
+                        break;
+                    }
                 }
             }
             catch (Exception ex)
@@ -328,6 +332,19 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
             CurrentMetric.ErrorCode = errorCode == SocketError.TimedOut ? errorCodeTimeout : errorCodeFailure;
         }
 
+        private static bool IsReplyComplete(string serverData)
+        {
+            // A reply is complete once its last line has arrived: a line that ends with a line
+            // break and is not a continuation line such as "250-SIZE".
+            if (!serverData.EndsWith('\n'))
+            {
+                return false;
+            }
+            var lastLine = serverData.TrimEnd('\r', '\n');
+            lastLine = lastLine[(lastLine.LastIndexOf('\n') + 1)..];
+            return lastLine.Length < 4 || lastLine[3] != '-';
+        }
+
         private bool MailSyncCommand(byte[] sendData, string errorCodeFailure, string errorCodeTimeout, string[] validResponseCodes, bool isDataConfidential = false)
         {
             var errorCode = SocketError.Success;
@@ -353,6 +370,16 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
                 if (receiveLength is > 0)
                 {
                     var serverDataReceived = Encoding.UTF8.GetString(ReceiveBuffer, 0, receiveLength);
+                    while (!IsReplyComplete(serverDataReceived))
+                    {
+                        receiveTask = Stream.ReadAsync(ReceiveBuffer, 0, ReceiveBuffer.Length, receiveCancellationToken);
+                        receiveTask.Wait(receiveCancellationToken);
+                        if (receiveTask.Result <= 0)
+                        {
+                            break;
+                        }
+                        serverDataReceived += Encoding.UTF8.GetString(ReceiveBuffer, 0, receiveTask.Result);
+                    }
                     Log.Info("S: " + serverDataReceived);
                     ServerData.Append(serverDataReceived);
                     TransactionData.Append(serverDataReceived);
@@ -398,11 +425,12 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
         private bool MailSyncCommandAuthCramMD5()
         {
             TransactionData.Append(CommandAuthCramMD5);
-            var decodedServerData = new StringBuilder();
+            var serverDataLength = ServerData.Length;
             var success = MailSyncCommand(CommandAuthCramMD5SendBytes, "cp-smtp.results.error.command-failure-authentication", "cp-smtp.results.error.command-timeout-authentication", ValidResponseCodesAuthCommand);
 
-            var cramText = decodedServerData.ToString();
-            TransactionData.Append(cramText);
+            // The challenge is the server's reply to AUTH CRAM-MD5, which MailSyncCommand has
+            // already added to ServerData and TransactionData.
+            var cramText = ServerData.ToString(serverDataLength, ServerData.Length - serverDataLength);
 
             if (success)
             {
