@@ -895,10 +895,25 @@ namespace MivoRia.Hawk.Synthetic.Library
 			}
 
 		/// <summary>
-		/// Each call performs one write, if any, and a single Read, so a reply longer than the
-		/// buffer or split across packets is only partly examined. A reply is accepted when it
-		/// begins with one of the expected codes; a null or empty code list accepts any non-empty
-		/// reply.
+		/// A reply is complete once its last line has arrived: a line that ends with a line break
+		/// and is not a continuation line such as "250-SIZE".
+		/// </summary>
+		private static bool IsReplyComplete(string reply)
+			{
+			if (!reply.EndsWith('\n'))
+				{
+				return false;
+				}
+			var lastLine = reply.TrimEnd('\r', '\n');
+			lastLine = lastLine.Substring(lastLine.LastIndexOf('\n') + 1);
+			return lastLine.Length < 4 || lastLine[3] != '-';
+			}
+
+		/// <summary>
+		/// Each call performs one write, if any, and reads until the reply's final line arrives,
+		/// so a reply longer than the buffer or split across packets is examined whole. A reply is
+		/// accepted when it begins with one of the expected codes; a null or empty code list
+		/// accepts any non-empty reply.
 		/// </summary>
 		private static bool MailSyncCommand(SmtpData smtpData, Stream stream, byte[] sendData, byte[] receiveBuffer, StringBuilder serverData, StringBuilder transactionData, AvailableSmtpErrorCode errorCodeFailure, AvailableSmtpErrorCode errorCodeTimeout, string[] validResponseCodes)
 			{
@@ -925,6 +940,15 @@ namespace MivoRia.Hawk.Synthetic.Library
 				if (0 < receiveLength)
 					{ 
 					var receiveStr = Encoding.UTF8.GetString(receiveBuffer, 0, receiveLength);
+					while (!IsReplyComplete(receiveStr))
+						{
+						var moreLength = stream.Read(receiveBuffer, 0, receiveBuffer.Length);
+						if (moreLength <= 0)
+							{
+							break;
+							}
+						receiveStr += Encoding.UTF8.GetString(receiveBuffer, 0, moreLength);
+						}
 					serverData.Append(receiveStr);
 					transactionData.Append(receiveStr);
 
