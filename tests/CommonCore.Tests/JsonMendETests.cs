@@ -1,0 +1,44 @@
+using System.Collections;
+using System.Globalization;
+using MivoRia.Common.Core.IO;
+using Xunit;
+
+namespace CommonCore.Tests;
+
+public class JsonMendETests
+{
+    [Fact]
+    public void JsonObject_parses_a_negative_integer_under_a_culture_with_another_minus_sign()
+    {
+        var saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+            var json = new JsonObject();
+            json.Parse("{\"n\":-12}");
+            Assert.Equal(-12, json["n"].IntegerObject);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+    }
+
+    [Fact]
+    public void JsonSerializationBuilder_writes_a_ulong_above_long_MaxValue_in_a_list()
+    {
+        var builder = JsonSerializationBuilder.Create();
+        builder.AddEntryForce("list", (ICollection)new List<ulong> { ulong.MaxValue });
+        Assert.Equal(ulong.MaxValue, builder.JsonObject["list"][0].UnsignedIntegerObject);
+    }
+
+    [Fact]
+    public void ReadMessagePackSkip_steps_over_a_whole_fixext_value()
+    {
+        // fixext 1 (0xd4), ext type 1, one data byte 0x2a, then the positive fixint 5.
+        using var stream = new MemoryStream(new byte[] { 0xd4, 0x01, 0x2a, 0x05 });
+        var reader = new BinaryReader(stream);
+        JsonObject.ReadMessagePackSkip(reader);
+        Assert.Equal(0x05, reader.ReadByte());
+    }
+}
