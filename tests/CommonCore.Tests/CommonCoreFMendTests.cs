@@ -16,4 +16,13 @@ public class CommonCoreFMendTests
 
         Assert.Equal(text, JsonObject.ParseJson(json)["s"].StringObject);
     }
+
+    [Fact]
+    public void MonitorResultsTitle_with_a_gt_before_a_tag_finishes()
+    {
+        var task = Task.Run(() => MonitorQuerySingleton.GetMonitorResultsTitle(MonitorFormat.Html, "cache 5 > 3 <b>items</b>", false, null));
+
+        Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Contains("items", task.Result);
+    }
 }
