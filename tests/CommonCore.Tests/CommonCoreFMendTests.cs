@@ -25,4 +25,12 @@ public class CommonCoreFMendTests
         Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
         Assert.Contains("items", task.Result);
     }
+
+    [Fact]
+    public void LogFile_stamp_for_a_15_second_interval_is_the_current_quarter_minute()
+    {
+        var utcNow = new DateTime(2024, 1, 1, 10, 37, 25, DateTimeKind.Utc);
+
+        Assert.Equal(new DateTime(2024, 1, 1, 10, 37, 15), LogFile.GetLogStampCurrent(utcNow, LogFile.LogInterval.Seconds15));
+    }
 }
