@@ -395,7 +395,7 @@ namespace MivoRia.Common.Core.Randomize
 							object dictKey;
 							bool succeeded = false;
 
-							if (keyProp != null)
+							if (keyProp != null && dictValue != null)
 							{
 								dictKey = keyProp.GetValue(dictValue);
 
