@@ -112,17 +112,20 @@ namespace MivoRia.Common.Core.Threading
 			return _cache.ContainsKey(item);
 		}
 
-		// clear all, good idea to lock outside..
+		// clear all
 		public void Clear()
 		{
-			_bypassMode = 0;
-			_cache.Clear();
-			// _lruArray is not cleared, but its slots are only read for eviction, which first
-			// refills slots from index 0 because the dictionary count restarts at 0.
-			_currentLru = 0;
-			_cacheHits = 0;
-			_cacheMisses = 0;
-			_cacheEvictions = 0;
+			lock (_lock)
+			{
+				_bypassMode = 0;
+				_cache.Clear();
+				// _lruArray is not cleared, but its slots are only read for eviction, which first
+				// refills slots from index 0 because the dictionary count restarts at 0.
+				_currentLru = 0;
+				_cacheHits = 0;
+				_cacheMisses = 0;
+				_cacheEvictions = 0;
+			}
 		}
 
 		//evict the candidate item by removing it from the cache only
