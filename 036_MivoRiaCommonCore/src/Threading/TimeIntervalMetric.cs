@@ -412,7 +412,7 @@ namespace MivoRia.Common.Core.Threading
             {
                 string headers = "Success-Count,Failure-Count,Success-Pct,Averaging-Counter,Average,Max," + (_additionalMetric?.ChartName ?? "Custom-Metric");
 
-                result = (includeId ? (idName ?? "ID,") : string.Empty) + headers;
+                result = (includeId ? (idName ?? "ID") + "," : string.Empty) + headers;
             }
 
             return result;
