@@ -34,8 +34,8 @@ namespace MivoRia.Common.Core.Net
 
 		/// <summary>
 		/// Headers are newline-separated "Name: value" lines. Lines with no colon, or a colon at
-		/// the start, are skipped. Content headers must go on req.Content, so a request without a
-		/// body and one of these headers will throw, and the exception is handled as a failed send.
+		/// the start, are skipped. Content headers must go on req.Content, so on a request without a
+		/// body these headers are skipped.
 		/// </summary>
 		private void AddHeadersToRequest(string headers, HttpRequestMessage req)
 		{
@@ -54,16 +54,16 @@ namespace MivoRia.Common.Core.Net
 						{
 							// Content
 							case "allow":
-								req.Content.Headers.Add("Allow", value);
+								req.Content?.Headers.Add("Allow", value);
 								break;
 							case "content-disposition":
-								req.Content.Headers.Add("Content-Disposition", value);
+								req.Content?.Headers.Add("Content-Disposition", value);
 								break;
 							case "content-encoding":
-								req.Content.Headers.Add("Content-Encoding", value);
+								req.Content?.Headers.Add("Content-Encoding", value);
 								break;
 							case "content-language":
-								req.Content.Headers.Add("Content-Language", value);
+								req.Content?.Headers.Add("Content-Language", value);
 								break;
 							// Only a value that parses as an int is passed on; anything else is
 							// dropped.
@@ -71,26 +71,26 @@ namespace MivoRia.Common.Core.Net
 								int num;
 								if (int.TryParse(value, out num))
 								{
-									req.Content.Headers.Add("Content-Length", num.ToString());
+									req.Content?.Headers.Add("Content-Length", num.ToString());
 								}
 								break;
 							case "content-location":
-								req.Content.Headers.Add("Content-Location", value);
+								req.Content?.Headers.Add("Content-Location", value);
 								break;
 							case "content-md5":
-								req.Content.Headers.Add("Content-MD5", value);
+								req.Content?.Headers.Add("Content-MD5", value);
 								break;
 							case "content-range":
-								req.Content.Headers.Add("Content-Range", value);
+								req.Content?.Headers.Add("Content-Range", value);
 								break;
 							case "content-type":
-								req.Content.Headers.Add("Content-Type", value);
+								req.Content?.Headers.Add("Content-Type", value);
 								break;
 							case "expires":
-								req.Content.Headers.Add("Expires", value);
+								req.Content?.Headers.Add("Expires", value);
 								break;
 							case "last-modified":
-								req.Content.Headers.Add("Last-Modified", value);
+								req.Content?.Headers.Add("Last-Modified", value);
 								break;
 							// anything else goes to request headers
 							default:
