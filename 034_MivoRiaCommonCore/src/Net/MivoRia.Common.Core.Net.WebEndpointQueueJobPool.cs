@@ -463,23 +463,21 @@ namespace MivoRia.Common.Core.Net
 				}
 			}
 
-			// Only an older message with the same key that has never been attempted blocks this
-			// one. Once the older one has been tried at least once, newer ones may pass it, so a
-			// failing send cannot hold its key until it expires.
+			// An older message with the same key that is still in flight blocks this one until
+			// its status is reported or it times out.
 			foreach (var hasPendingMsg in _setPendingMessages)
 			{
 				if (msgKey == hasPendingMsg.MessageKey)
 				{
 					if (hasPendingMsg.MessageOrder < msgOrder)
 					{
-						if (hasPendingMsg.CountAttempts == 0)
-						{
-							return true;
-						}
+						return true;
 					}
 				}
 			}
 
+			// A queued older message blocks only until it has been tried once, so a failing send
+			// cannot hold its key until it expires.
 			foreach (var hasQueueMsg in _queueData)
 			{
 				if (msgKey == hasQueueMsg.MessageKey)
