@@ -239,8 +239,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             foreach (var c in source)
             {
                 // Each character matches either itself or its percent-encoded form, e.g. "a"
-                // becomes (a|%61), so every mix of encoded and plain characters matches.
-                sb.Append("(" + System.Text.RegularExpressions.Regex.Escape(c.ToString()) + "|" + Uri.HexEscape(c) + ")");
+                // becomes (a|%61), so every mix of encoded and plain characters matches. A character
+                // above 255 has no single-byte escape and matches only itself.
+                sb.Append(c > 255 ? System.Text.RegularExpressions.Regex.Escape(c.ToString()) : "(" + System.Text.RegularExpressions.Regex.Escape(c.ToString()) + "|" + Uri.HexEscape(c) + ")");
             }
             return new Regex(sb.ToString());
         }

@@ -218,8 +218,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             foreach (var c in source)
             {
                 // Each character matches either itself or its percent-encoded form. For example,
-                // "a" becomes "(a|%61)", so every mix of plain and encoded characters matches.
-                stringBuilder.Append($"({Regex.Escape(c.ToString())}|{Uri.HexEscape(c)})");
+                // "a" becomes "(a|%61)", so every mix of plain and encoded characters matches. A
+                // character above 255 has no single-byte escape and matches only itself.
+                stringBuilder.Append(c > 255 ? Regex.Escape(c.ToString()) : $"({Regex.Escape(c.ToString())}|{Uri.HexEscape(c)})");
             }
 
             return new Regex(stringBuilder.ToString());
