@@ -14,4 +14,15 @@ public class UtilityWebHMendTests
 
         Assert.Equal(15, bits.GetCountSet(1));
     }
+
+    [Fact]
+    public void ObjectUtility_compares_dictionaries_holding_null_values()
+    {
+        IDictionary<string, string> a = new Dictionary<string, string> { { "k", null } };
+        IDictionary<string, string> b = new Dictionary<string, string> { { "k", null } };
+        IDictionary<string, string> c = new Dictionary<string, string> { { "k", "v" } };
+
+        Assert.True(ObjectUtility.Equals(a, b));
+        Assert.False(ObjectUtility.Equals(a, c));
+    }
 }
