@@ -25,4 +25,13 @@ public class UtilityWebHMendTests
         Assert.True(ObjectUtility.Equals(a, b));
         Assert.False(ObjectUtility.Equals(a, c));
     }
+
+    [Fact]
+    public void RegularExpressionUtility_builds_a_regex_for_non_latin_text()
+    {
+        var regex = RegularExpressionUtility.RegexForEveryEncodeCombination("pässwörд");
+
+        Assert.Matches(regex, "pässwörд");
+        Assert.Matches(regex, "p%E4ssw%F6rд");
+    }
 }
