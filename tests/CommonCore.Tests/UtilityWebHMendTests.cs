@@ -34,4 +34,14 @@ public class UtilityWebHMendTests
         Assert.Matches(regex, "pässwörд");
         Assert.Matches(regex, "p%E4ssw%F6rд");
     }
+
+    [Fact]
+    public void HttpHeaderUtility_accepts_a_day_precision_header_from_just_before_midnight()
+    {
+        var created = new DateTime(2024, 3, 14, 23, 59, 0, DateTimeKind.Utc);
+        var header = HttpHeaderUtility.CreateSimpleEncryptedHeaderGeoLocationIdentifier(42, created, DateTimeUtility.Format.YYYYMMDD, false);
+
+        Assert.True(HttpHeaderUtility.ValidateGeoLocationIdentifier(created.AddMinutes(2), header, out var senderId, DateTimeUtility.Format.YYYYMMDD));
+        Assert.Equal("42", senderId);
+    }
 }
