@@ -44,4 +44,10 @@ public class UtilityWebHMendTests
         Assert.True(HttpHeaderUtility.ValidateGeoLocationIdentifier(created.AddMinutes(2), header, out var senderId, DateTimeUtility.Format.YYYYMMDD));
         Assert.Equal("42", senderId);
     }
+
+    [Fact]
+    public void ProcessUtility_runs_a_command_with_more_output_than_a_pipe_holds()
+    {
+        Assert.True(ProcessUtility.RunExternalAndWaitForExit("/bin/sh", "-c \"head -c 300000 /dev/zero; head -c 300000 /dev/zero >&2\"", 5000));
+    }
 }
