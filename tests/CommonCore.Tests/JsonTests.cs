@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class JsonMendETests
+public class JsonTests
 {
     [Fact]
     public void JsonObject_parses_a_negative_integer_under_a_culture_with_another_minus_sign()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class TimeSeriesGMendTests
+public class TimeSeriesTests
 {
     [Fact]
     public void Resample_keeps_each_point_in_its_own_bucket()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class TimeIntervalMetricGMendTests
+public class TimeIntervalMetricTests
 {
     [Fact]
     public void Copy_adds_to_the_current_buckets_instead_of_opening_new_ones()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class TextFileMendDTests
+public class TextFileTests
 {
     private static TextFile OpenLineMode(string text)
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class BinaryFileMendDTests
+public class BinaryFileTests
 {
     private static List<FilePositionRecord> Records(params long[] batchIds) =>
         batchIds.Select(id => new FilePositionRecord { BatchId = id, CountRecords = 1, FilePosition = id * 10 }).ToList();

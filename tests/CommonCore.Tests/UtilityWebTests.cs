@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class UtilityWebHMendTests
+public class UtilityWebTests
 {
     [Fact]
     public void BitArrayStruct_counts_set_bits_from_a_start_bit()

@@ -5,7 +5,7 @@ using Xunit;
 namespace AgentDomain.Tests;
 
 /// <summary>A value struct built from char data through its StringValueObjectConverter.</summary>
-public class StringValueObjectConverterAbMendTests
+public class StringValueObjectConverterTests
 {
     [Fact]
     public void FromCharArray_GivesTheValueType()

@@ -3,7 +3,7 @@ using MivoRia.Hawk.Common.Synthetic.Transaction;
 
 namespace HawkData.Tests;
 
-public class SyntheticTransactionUtilityMendCTests
+public class SyntheticTransactionUtilityTests
 {
     [Fact]
     public void HtmlScriptKeepsEveryLineOfAMultiLineValueCell()

@@ -4,7 +4,7 @@ using Xunit;
 namespace AgentDomain.Tests;
 
 /// <summary>Bytes compared with Invalid: a set value orders after Invalid from either side.</summary>
-public class BytesAbMendTests
+public class BytesTests
 {
     [Fact]
     public void SetValue_IsGreaterThanInvalid_InEitherOrder()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class CommonCoreFMendTests
+public class LogMonitorJsonTests
 {
     [Fact]
     public void JsonObject_reads_back_its_own_escaped_surrogate_pair()

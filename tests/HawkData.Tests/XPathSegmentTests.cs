@@ -2,7 +2,7 @@ using MivoRia.Hawk.Common.Synthetic.Transaction;
 
 namespace HawkData.Tests;
 
-public class XPathSegmentMendCTests
+public class XPathSegmentTests
 {
     [Fact]
     public void ABareDotConditionKeepsItsLogicNode()

@@ -3,7 +3,7 @@ using MivoRia.Hawk.Common.Synthetic.Transaction;
 
 namespace HawkData.Tests;
 
-public class SeleniumUtilityMendCTests
+public class SeleniumUtilityTests
 {
     private static XmlDocument LoadPage()
     {

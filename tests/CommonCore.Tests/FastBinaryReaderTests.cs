@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CommonCore.Tests;
 
-public class FastBinaryReaderMendDTests
+public class FastBinaryReaderTests
 {
     [Fact]
     public void Utf16_string_after_an_odd_number_of_bytes_reads_its_own_chars()

@@ -8,7 +8,7 @@ namespace MonitorPlugins1.Tests;
 /// The SMTP plug-in (101) against a small scripted SMTP server on 127.0.0.1 (python3 only): one
 /// that sends its EHLO reply in two writes, and one that rejects the first of two recipients.
 /// </summary>
-public class SmtpClientAbMendTests
+public class SmtpClientTests
 {
     // Serves one conversation. "split" sends the first EHLO line, waits, then the rest of the reply;
     // a recipient containing "reject" gets 550. An accepted message is stored in received.eml.
