@@ -38,10 +38,9 @@ namespace MivoRia.Common.Core.IO
 		{
 		}
 
-		public FilePositionRecord(FilePositionRecord copyFrom)
+		public FilePositionRecord(FilePositionRecord copyFrom) : base(copyFrom)
 		{
 			// Copies this class's fields and the version set by the base class.
-			Version = copyFrom.Version;
 			_countRecords = copyFrom._countRecords;
 			_batchId = copyFrom._batchId;
 			_filePosition = copyFrom._filePosition;

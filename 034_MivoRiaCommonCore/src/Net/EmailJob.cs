@@ -530,15 +530,12 @@ namespace MivoRia.Common.Core.Net
 				if (smtpClientOld != null)
 				{
 					// REF: http://stackoverflow.com/questions/7209708/smtpclient-issue-message-credentials-are-valid-but-no-email-in-the-outbox-wit
-					if (_smtpClientOld != null)
+					// Credentials are applied only on the first send; later changes to user
+					// name or password need a direct UpdateCredentials call.
+					if (_isFirstJob == true)
 					{
-						// Credentials are applied only on the first send; later changes to user
-						// name or password need a direct UpdateCredentials call.
-						if (_isFirstJob == true)
-						{
-							UpdateCredentials();
-							_isFirstJob = false;
-						}
+						UpdateCredentials();
+						_isFirstJob = false;
 					}
 
 					// REF: https://msdn.microsoft.com/en-us/library/system.net.mail.sendcompletedeventargs.error(v=vs.110).aspx
