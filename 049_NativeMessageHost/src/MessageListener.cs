@@ -44,12 +44,13 @@ namespace NativeMessageHost
         public void HandleChromeRequestMessage(ChromeFileUploadRequestMsg request)
         {
             var fileName = $"{request.FileName}_{request.DivisionId}";
-            var path = Path.Combine(this._downloadedFileDirectory, fileName);
+            var path = Path.GetFullPath(Path.Combine(this._downloadedFileDirectory, fileName));
+            var rootDirectory = Path.GetFullPath(this._downloadedFileDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             var encodedData = string.Empty;
 
-            if (File.Exists(path))
+            if (path.StartsWith(rootDirectory, StringComparison.Ordinal) && File.Exists(path))
             {
-                encodedData = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(this._downloadedFileDirectory, fileName)));
+                encodedData = Convert.ToBase64String(File.ReadAllBytes(path));
             }
 
             var response = new ChromeFileUploadResponseMsg(request.FileName, encodedData);
