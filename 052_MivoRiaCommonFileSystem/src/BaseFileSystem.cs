@@ -527,6 +527,7 @@ namespace MivoRia.Common.FileSystem {
                         absoluteFilePathDestination = MivoRia.Common.Core.IO.FileUtility.ConcatenateDirectoryAndFile(remotePath, relativeFilePath);
                         if (null != eventArgs) {
                             eventArgs.SetMembers(fileInfo.FullName, absoluteFilePathDestination);
+                            eventArgs.Cancel = false;
                             if (null != this.OnBeforeCopyToRemote) {
                                 this.OnBeforeCopyToRemote(this, eventArgs);
                                 if (eventArgs.Cancel) {
@@ -551,6 +552,7 @@ namespace MivoRia.Common.FileSystem {
                         absoluteFilePath = MivoRia.Common.Core.IO.FileUtility.ConcatenateDirectoryAndFile(localPath, relativeFilePath);
                         if (null != eventArgs) {
                             eventArgs.SetMembers(absoluteFilePath, fileInfo.FullName);
+                            eventArgs.Cancel = false;
                             if (null != this.OnBeforeCopyFromRemote) {
                                 this.OnBeforeCopyFromRemote(this, eventArgs);
                                 if (eventArgs.Cancel) {
