@@ -569,7 +569,7 @@ namespace MivoRia.Common.FileSystem
                                         }
                                     }
                                     if (listExecData.Count <= 0)
-                                        listExecData.Add(new ExecData(fileInfoCommand.FullName, true));
+                                        throw new ArgumentException("No allowed commands were found in the pending-install file.");
                                 }
                                 else throw new ArgumentException("No pending-install files were detected.");
                             }
@@ -667,14 +667,19 @@ namespace MivoRia.Common.FileSystem
             {
                 process.StartInfo = startInfo;
                 process.Start();
-                process.StandardOutput.ReadToEnd().Trim();
+                process.BeginOutputReadLine();
                 if (process.WaitForExit(maxCommandTimeSec * 1000))
                 {
                     if (execData.UseReturnCode)
                         this._exitCode = process.ExitCode;
                 }
-                else if (execData.UseReturnCode)
-                    this._exitCode = TimeoutExitCode;
+                else
+                {
+                    try { process.Kill(true); }
+                    catch (Exception) { }
+                    if (execData.UseReturnCode)
+                        this._exitCode = TimeoutExitCode;
+                }
             }
             FileUtility.DeleteSafe(fullBatchFileName);
 
