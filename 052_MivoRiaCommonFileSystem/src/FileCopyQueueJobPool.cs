@@ -805,7 +805,7 @@ namespace MivoRia.Common.FileSystem
         {
           // A manual move takes the machine out of the retry queue first, so the items that move
           // back are not routed into it again.
-          if (_machineRetryQueue.TryGetValue(monitorParameterMoveOutOfRetryQueue, out Queue<FileCopyParameters> retryQueue))
+          if (hasSeparateRetryQueue && _machineRetryQueue.TryGetValue(monitorParameterMoveOutOfRetryQueue, out Queue<FileCopyParameters> retryQueue))
           {
             _machineRetryQueue.Remove(monitorParameterMoveOutOfRetryQueue);
             count = retryQueue.Count;
