@@ -241,6 +241,7 @@ namespace MivoRia.Common.FileSystem
                     else
                     {
                         nBytesToRead = 0;
+                        response.IsLastChunk = true;
                     }
 
                     if (0 < nBytesToRead)

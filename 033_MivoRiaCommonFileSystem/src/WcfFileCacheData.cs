@@ -158,6 +158,7 @@ namespace MivoRia.Common.FileSystem
                     else
                     {
                         bytesToRead = 0;
+                        response.IsLastChunk = true;
                     }
 
                     // read stuff

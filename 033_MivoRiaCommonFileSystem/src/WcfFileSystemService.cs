@@ -1558,6 +1558,7 @@ namespace MivoRia.Common.FileSystem
                     else
                     {
                         read2 = 0;
+                        response.IsLastChunk = true;
                     }
 
                     if (0 < read2)

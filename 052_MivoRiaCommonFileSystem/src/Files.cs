@@ -538,7 +538,10 @@ namespace MivoRia.Common.FileSystem
                             readLength = (int)bytesAvailableToRead;
                     }
                     else
+                    {
                         readLength = 0;
+                        response.IsLastChunk = true;
+                    }
 
                     if (0 < readLength)
                     {

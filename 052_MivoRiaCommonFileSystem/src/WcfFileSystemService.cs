@@ -963,7 +963,10 @@ namespace MivoRia.Common.FileSystem
                             requestLength = (Int32)remaining;
                     }
                     else
+                    {
                         requestLength = 0;
+                        response.IsLastChunk = true;
+                    }
 
                     // Read the file
                     if (0 < requestLength)
