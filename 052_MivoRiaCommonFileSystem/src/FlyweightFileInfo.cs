@@ -137,8 +137,8 @@ namespace MivoRia.Common.FileSystem {
 
         #region IComparable ...
         public override int GetHashCode() {
-            // Throws when FullName is null. It is also case-sensitive, while Equals ignores case.
-            return (_fullName.GetHashCode());
+            // Throws when FullName is null. It ignores case, as Equals does.
+            return (StringComparer.OrdinalIgnoreCase.GetHashCode(_fullName));
         }
         #endregion
 
