@@ -1002,7 +1002,7 @@ namespace MivoRia.Common.FileSystem
             var webEndpoint = useSecure ? new EndpointAddress(new Uri(webAddress), EndpointIdentity.CreateDnsIdentity(_certificateNameServer)) : new EndpointAddress(webAddress);
             var proxyFactory = new ChannelFactory<IFileSystemService>(CreateNetTcpBindingBuffered(useSecure), webEndpoint);
 
-            if (useSecure && !ApplyClientCertificate(proxyFactory))
+            if (useSecure && !ApplyClientCertificate(proxyFactory) && _useSecureFailover)
             {
                 webAddress = GetHostAddressNetTcp(machineName);
                 proxyFactory = new ChannelFactory<IFileSystemService>(CreateNetTcpBindingBuffered(false), new EndpointAddress(webAddress));

@@ -660,7 +660,7 @@ namespace MivoRia.Common.FileSystem
             var address = GetHostAddressNetTcp(machineName, false, targetSecure);
             var endpoint = targetSecure ? new EndpointAddress(new Uri(address), new DnsEndpointIdentity(_certificateNameServer)) : new EndpointAddress(address);
             var factory = new ChannelFactory<IFileSystemService>(CreateNetTcpBindingBuffered(targetSecure), endpoint);
-            if (targetSecure && !ApplyClientCertificate(factory))
+            if (targetSecure && !ApplyClientCertificate(factory) && _useSecureFailover)
             {
                 address = GetHostAddressNetTcp(machineName, false, false);
                 factory = new ChannelFactory<IFileSystemService>(CreateNetTcpBindingBuffered(false), new EndpointAddress(address));
