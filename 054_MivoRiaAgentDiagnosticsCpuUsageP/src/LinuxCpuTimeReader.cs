@@ -144,6 +144,6 @@ public sealed class LinuxCpuTimeReader : ICpuTimeReader
             "libc",
             EntryPoint = "sysconf",
             SetLastError = true)]
-        internal static extern long Sysconf(int name);
+        internal static extern nint Sysconf(int name);
     }
 }
