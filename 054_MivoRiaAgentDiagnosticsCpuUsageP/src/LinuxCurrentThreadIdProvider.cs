@@ -20,7 +20,7 @@ public sealed class LinuxCurrentThreadIdProvider :
 
     public int? GetCurrentThreadId()
     {
-        var threadId = NativeMethods.Syscall(GetTidSystemCallNumber);
+        var threadId = NativeMethods.Syscall((nint)GetTidSystemCallNumber);
 
         // syscall returns -1 on failure. Anything outside 1 to int.MaxValue becomes null.
         return threadId <= 0 || threadId > int.MaxValue
@@ -50,6 +50,6 @@ public sealed class LinuxCurrentThreadIdProvider :
             EntryPoint = "syscall",
             CallingConvention = CallingConvention.Cdecl,
             SetLastError = true)]
-        internal static extern long Syscall(long syscallNumber);
+        internal static extern nint Syscall(nint syscallNumber);
     }
 }
