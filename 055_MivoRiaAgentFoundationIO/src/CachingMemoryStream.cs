@@ -240,7 +240,7 @@ namespace MivoRia.Agent.Foundation.IO
             
             // The test is strictly below the threshold. With a threshold of 100 and 60 bytes
             // buffered, a 40-byte write gives 100, which is not below 100, so it goes to the file.
-            if ((int)ActiveStream.Length + count < _cacheThreshold)
+            if (ActiveStream.Length + count < _cacheThreshold)
             {
                 MemoryStream.Write(buffer, offset, count);
                 // A write that stays under the threshold moves the status from New to Resident.
@@ -269,7 +269,7 @@ namespace MivoRia.Agent.Foundation.IO
             ValidateWriteStream(ActiveStream);
 
             // Same threshold rule as the array overload, using the span length as the count.
-            if ((int)ActiveStream.Length + buffer.Length < _cacheThreshold)
+            if (ActiveStream.Length + buffer.Length < _cacheThreshold)
             {
                 MemoryStream.Write(buffer);
                 CacheStatus = CacheStatus.Resident;
