@@ -623,7 +623,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// Notify when conversions exceeds a specified limit
         /// </summary>
-        [Display(Name = "DnsAdditional", ResourceType = typeof(LocalizedStrings))]
+        [Display(Name = "Conversions", ResourceType = typeof(LocalizedStrings))]
         GlimpseCounterConversions = 172,
 
         /// <summary>

@@ -540,13 +540,9 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             Name = nameof(LocalizedStrings.Bounces))]
         GlimpseCounterBounces = 171,
 
-        /// <summary>
-        /// GlimpseCounterConversions uses the DnsAdditional resource as its label, the same text as
-        /// DnsAdditional at 163.
-        /// </summary>
         [Display(
             ResourceType = typeof(LocalizedStrings),
-            Name = nameof(LocalizedStrings.DnsAdditional))]
+            Name = nameof(LocalizedStrings.Conversions))]
         GlimpseCounterConversions = 172,
 
         [Display(
