@@ -39,8 +39,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
 			{ MacroKeyword.TimeDiff, "date1,date2;date1,date2,format;date1,date2,format,trimFlag" },
 			{ MacroKeyword.TimeFormat, "format;format,rangeStart;format,rangeStart,rangeEnd" },
 			{ MacroKeyword.TimeTrim, "format;format,rangeStart;format,rangeStart,rangeEnd" },
-			{ MacroKeyword.UrlDecode, "url;url,casing" },
-			{ MacroKeyword.UrlEncode, "url" },
+			{ MacroKeyword.UrlDecode, "url" },
+			{ MacroKeyword.UrlEncode, "url;url,casing" },
 			{ MacroKeyword.Var, "name;name,subMacros" }
 		};
 	}
