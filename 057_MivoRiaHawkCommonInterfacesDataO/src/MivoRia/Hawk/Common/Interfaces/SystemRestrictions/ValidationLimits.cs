@@ -187,7 +187,7 @@ namespace MivoRia.Hawk.Common.Interfaces.SystemRestrictions
         /// <summary>
         /// Pattern for a standard HTTP path with an optional query string.
         /// </summary>
-        public static readonly Regex HttpUrlFormatWithOptionalQueryString = new Regex(@"^https?://[^\s,]+(\?.*)*$", RegexOptions.IgnoreCase);
+        public static readonly Regex HttpUrlFormatWithOptionalQueryString = new Regex(@"^https?://[^\s,]+(\?.*)?$", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Pattern for a standard HTTP path with an optional query string or a macro.

@@ -39,7 +39,7 @@ namespace MivoRia.Hawk.Common.Interfaces.SystemRestrictions
 		//Acceptable path format for servers
 		public static readonly Regex TcpPathFormat = new Regex(@"^\S+:\d+$", RegexOptions.IgnoreCase);
 		public static readonly Regex HttpUrlFormat = new Regex(@"^https?://\S+$", RegexOptions.IgnoreCase);
-		public static readonly Regex HttpUrlFormatWithOptionalQueryString = new Regex(@"^https?://\S+(\?.*)*$", RegexOptions.IgnoreCase);
+		public static readonly Regex HttpUrlFormatWithOptionalQueryString = new Regex(@"^https?://\S+(\?.*)?$", RegexOptions.IgnoreCase);
 
 		public const short ViewportMaxHeight = 2000;
 		public const short ViewportMinHeight = 300;
