@@ -75,7 +75,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
         /// <summary>
         /// Synthetic monitor types that do not contain non-debug on error behavior.
         /// </summary>
-        public static readonly long MonitorTypeBitFlagsNonDebugOnError = int.MaxValue - (ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodePing) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeTraceRoute) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeDnsTrace));
+        public static readonly long MonitorTypeBitFlagsNonDebugOnError = long.MaxValue - (ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodePing) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeTraceRoute) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeDnsTrace));
 
         /// <summary>
         /// Synthetic Chrome browser monitor type bit flag values.

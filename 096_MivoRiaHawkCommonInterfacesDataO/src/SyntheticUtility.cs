@@ -43,11 +43,10 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeSingleObject)
             | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.UploadLogFile);
         /// <summary>
-        /// Subtracting from Int32.MaxValue clears the three given bits only because each lies
-        /// within bits 0..30. The result keeps bits 0..30 apart from those three and has no bit at
-        /// or above 31.
+        /// Subtracting from Int64.MaxValue clears the three given bits only because each is set
+        /// in it. The result keeps bits 0..62 apart from those three.
         /// </summary>
-        public static readonly Int64 MonitorTypeBitFlagsNonDebugOnError = Int32.MaxValue - (ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodePing) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeTraceRoute) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeDnsTrace));
+        public static readonly Int64 MonitorTypeBitFlagsNonDebugOnError = Int64.MaxValue - (ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodePing) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeTraceRoute) | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeDnsTrace));
         public static readonly Int64 MonitorTypeBitFlagsAnySyntheticBrowserChrome = ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeBrowserChrome)
             | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeBrowserFeoDesktop)
             | ConvertMonitorTypeToMonitorTypeBitFlags(AvailableMonitorType.SyntheticNodeBrowserMobile);
