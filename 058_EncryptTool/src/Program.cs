@@ -482,6 +482,7 @@ namespace EncryptTool
          catch (Exception e)
          {
             log.Exception(e);
+            Environment.ExitCode = 1;
          }
       }
    }
