@@ -557,6 +557,12 @@ namespace MivoRia.Agent.Foundation.String
                             if (0 < separatorCharOrdinal) continue;
                         }
                     }
+                    else
+                    {
+                        // A partly matched separator is held back until it either completes or
+                        // fails, and is written as data only then.
+                        continue;
+                    }
                 }
 
                 // Backslashes matter only inside a quoted item: the first is held back and a
