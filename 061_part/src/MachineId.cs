@@ -9,8 +9,8 @@ namespace
 
 
 /// <summary>
-/// Equality ignores case, so two ids differing only in letter case compare equal, yet GetHashCode
-/// is case-sensitive.
+/// Equality ignores case, so two ids differing only in letter case compare equal, and GetHashCode
+/// ignores case as well.
 /// </summary>
 [TypeConverter( typeof( StringValueObjectConverter<MachineId> ) )]
 public
@@ -90,7 +90,7 @@ readonly struct
 	(
 	)
 	{
-		return _IdValue?.GetHashCode() ?? 0;
+		return _IdValue is null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode( _IdValue );
 	}
 
 
