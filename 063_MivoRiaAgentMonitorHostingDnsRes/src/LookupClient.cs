@@ -104,13 +104,13 @@ namespace MivoRia.Agent.Monitor.Hosting.DnsResolver
                 throw new ArgumentNullException(nameof(dnsServer.Address));
             // Wildcard, broadcast, loopback and none addresses cannot be a DNS server target and
             // are rejected before any query is made.
-            if (dnsServer.Address == IPAddress.Any ||
-                dnsServer.Address == IPAddress.Broadcast ||
-                dnsServer.Address == IPAddress.IPv6Any ||
-                dnsServer.Address == IPAddress.IPv6Loopback ||
-                dnsServer.Address == IPAddress.IPv6None ||
-                dnsServer.Address == IPAddress.Loopback ||
-                dnsServer.Address == IPAddress.None)
+            if (dnsServer.Address.Equals(IPAddress.Any) ||
+                dnsServer.Address.Equals(IPAddress.Broadcast) ||
+                dnsServer.Address.Equals(IPAddress.IPv6Any) ||
+                dnsServer.Address.Equals(IPAddress.IPv6Loopback) ||
+                dnsServer.Address.Equals(IPAddress.IPv6None) ||
+                dnsServer.Address.Equals(IPAddress.Loopback) ||
+                dnsServer.Address.Equals(IPAddress.None))
                 throw new ArgumentOutOfRangeException(nameof(dnsServer.Address),
                     "The IPAddress of dnsServer endpoint cannot contain any of the reserved IP addresses " +
                     "defined in https://docs.microsoft.com/en-us/dotnet/api/system.net.ipaddress?view=netcore-3.1#fields");

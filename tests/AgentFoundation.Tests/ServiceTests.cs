@@ -43,12 +43,12 @@ public class ServiceTests
         var port = FreeUdpPort();
         using var dnsmasq = Process.Start(new ProcessStartInfo("dnsmasq",
             $"--keep-in-foreground --conf-file=/dev/null --no-resolv --no-hosts --user=root --bind-interfaces " +
-            $"--listen-address=127.0.0.1 --port={port} --address=/agent.test/10.1.2.3 --address=/agent.test/fd00::7")
+            $"--listen-address=127.0.0.2 --port={port} --address=/agent.test/10.1.2.3 --address=/agent.test/fd00::7")
             { RedirectStandardError = true })!;
         try
         {
             using var dir = new TempDir();
-            var server = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
+            var server = new IPEndPoint(IPAddress.Parse("127.0.0.2"), port);
             Container.Initialize(EmptyConfig(dir)).DoLifetime(scope =>
             {
                 var client = scope.Resolve<ILookupClient>();
