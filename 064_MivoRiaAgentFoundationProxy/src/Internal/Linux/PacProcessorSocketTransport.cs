@@ -55,15 +55,15 @@ namespace MivoRia.Agent.Foundation.Proxy.Internal.Linux
                     byte[] buffer = new byte[1024];
                     StringBuilder sb = new StringBuilder();
                     int readBytes = 0;
-                    // Reads go on while more data is already buffered, so a reply that arrives in
-                    // parts after a gap may be cut short.
+                    // Reads go on until the processor closes the stream, so a reply that arrives in
+                    // parts after a gap is read whole.
                     do
                     {
                         readBytes = networkStream.Read(buffer, 0, buffer.Length);
                         // The bytes are decoded as ASCII on every read and then encoded again, so
                         // non-ASCII bytes do not survive.
                         sb.AppendFormat("{0}", Encoding.ASCII.GetString(buffer, 0, readBytes));
-                    } while (networkStream.DataAvailable);
+                    } while (readBytes > 0);
                     return Encoding.ASCII.GetBytes(sb.ToString());
                 }
             }
