@@ -1,5 +1,6 @@
 using MivoRia.Agent.Foundation.Proxy.Interfaces;
 using System;
+using System.IO;
 using System.IO.Pipes;
 
 namespace MivoRia.Agent.Foundation.Proxy.Internal
@@ -38,15 +39,15 @@ namespace MivoRia.Agent.Foundation.Proxy.Internal
 
             pipe.Write(request, 0 ,request.Length);
 
-            // Only one read of up to 1024 bytes is made; a longer reply is cut off at that size.
+            // Reads of up to 1024 bytes are repeated until the helper closes the pipe.
             byte[] buffer = new byte[1024];
+            using MemoryStream reply = new MemoryStream();
             int readBytes = 0;
-            readBytes = pipe.Read(buffer, 0, buffer.Length);
-            // The buffer is trimmed to the number of bytes read, so a pipe closed without data
+            while ((readBytes = pipe.Read(buffer, 0, buffer.Length)) > 0)
+                reply.Write(buffer, 0, readBytes);
+            // Only the bytes read are returned, so a pipe closed without data
             // gives an empty array.
-            Array.Resize(ref buffer, readBytes);
-
-            return buffer;
+            return reply.ToArray();
         }
     }
 }
