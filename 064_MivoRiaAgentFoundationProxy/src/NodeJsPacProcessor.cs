@@ -35,7 +35,7 @@ namespace MivoRia.Agent.Foundation.Proxy
 
             // The request ends with a blank line so the helper sees the end of the headers; on
             // Linux Environment.NewLine is a bare LF, on Windows CRLF.
-            string request = $"GET /pacprocessor?location={pacUrl.AbsoluteUri}&url={destination.AbsoluteUri}{Environment.NewLine}" +
+            string request = $"GET /pacprocessor?location={EscapeQueryValue(pacUrl.AbsoluteUri)}&url={EscapeQueryValue(destination.AbsoluteUri)}{Environment.NewLine}" +
                              $"{Environment.NewLine}";
 
             byte[] bytes = Encoding.ASCII.GetBytes(request);
@@ -53,6 +53,15 @@ namespace MivoRia.Agent.Foundation.Proxy
             }
 
             return proxyUri;
+        }
+
+        /// <summary>
+        /// Escapes only the characters that split or end the query, so a plain URL reaches the
+        /// helper as it is.
+        /// </summary>
+        private static string EscapeQueryValue(string value)
+        {
+            return value.Replace("&", "%26").Replace("#", "%23");
         }
 
         protected virtual Uri ProcessProxyResponse(string response)

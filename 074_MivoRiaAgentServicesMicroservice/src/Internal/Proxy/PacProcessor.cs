@@ -39,7 +39,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
             }
 
             Uri proxyUri = null;
-            string request = $"GET /pacprocessor?location={pacUrl.AbsoluteUri}&url={destination.AbsoluteUri}\r\n\r\n";
+            string request = $"GET /pacprocessor?location={EscapeQueryValue(pacUrl.AbsoluteUri)}&url={EscapeQueryValue(destination.AbsoluteUri)}\r\n\r\n";
             byte[] requestBytes = Encoding.ASCII.GetBytes(request);
             byte[] responseBytes = Transport.CallProcessor(requestBytes);
             if (responseBytes != null && responseBytes.Length > 0)
@@ -53,6 +53,15 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
             }
 
             return proxyUri;
+        }
+
+        /// <summary>
+        /// Escapes only the characters that split or end the query, so a plain URL reaches the
+        /// evaluator as it is.
+        /// </summary>
+        private static string EscapeQueryValue(string value)
+        {
+            return value.Replace("&", "%26").Replace("#", "%23");
         }
 
         protected virtual Uri ProcessProxyResponse(string response)
