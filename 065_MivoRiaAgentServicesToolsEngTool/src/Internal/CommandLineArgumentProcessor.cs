@@ -45,9 +45,9 @@ namespace MivoRia.Agent.Services.Tools.EngTool.Library.Internal
             KeyValuePair<string, string> entity = default;
 
             // This is an option with its corresponding value
-            string[] valuesArray = value.Split(Separator);
-            // Only the parts before and after the first "=" are used, so with "--a=b=c" the value
-            // becomes "b" and everything after the second "=" is dropped.
+            string[] valuesArray = value.Split(Separator, 2);
+            // The token is split at the first "=" only, so with "--a=b=c" the value
+            // becomes "b=c".
             if (valuesArray.Length > 1)
             {
                 // An option with no leading dash yields an empty name here, which matches an
