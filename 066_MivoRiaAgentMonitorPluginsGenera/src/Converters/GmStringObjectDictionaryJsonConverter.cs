@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using MivoRia.Agent.Domain.ValueTypes.Net;
@@ -38,7 +39,10 @@ internal class GmStringObjectDictionaryJsonConverter : JsonConverter<IReadOnlyDi
                                                                  IReadOnlyDictionary<string, object> existingValue, bool hasExistingValue,
                                                                  JsonSerializer serializer)
     {
+        DateParseHandling dateParseHandling = reader.DateParseHandling;
+        reader.DateParseHandling = DateParseHandling.None;
         JToken jToken = JToken.ReadFrom(reader);
+        reader.DateParseHandling = dateParseHandling;
 
         return ProcessJToken(jToken, serializer);
     }
@@ -98,10 +102,9 @@ internal class GmStringObjectDictionaryJsonConverter : JsonConverter<IReadOnlyDi
 
     private static object ConvertFloatToObject(KeyValuePair<string, JToken> kvp)
     {
-        // Float and integer keys match on the plain suffix, without a dot, unlike string keys.
-        // "transport" therefore matches "port".
+        // Float and integer keys match on the dotted suffix, like string keys.
         KeyValuePair<string, Func<float, object>> suffixObj =
-            FloatToObjectConverterTable.FirstOrDefault(suffixObj => kvp.Key.EndsWith(suffixObj.Key));
+            FloatToObjectConverterTable.FirstOrDefault(suffixObj => kvp.Key.EndsWith("." + suffixObj.Key));
         if (suffixObj.Key != null)
         {
             // The float path sends a suffix match to a float handler. Port and address always
@@ -116,7 +119,7 @@ internal class GmStringObjectDictionaryJsonConverter : JsonConverter<IReadOnlyDi
     private static object ConvertIntegerToObject(KeyValuePair<string, JToken> kvp)
     {
         KeyValuePair<string, Func<int, object>> suffixObj =
-            IntegerToObjectConverterTable.FirstOrDefault(suffixObj => kvp.Key.EndsWith(suffixObj.Key));
+            IntegerToObjectConverterTable.FirstOrDefault(suffixObj => kvp.Key.EndsWith("." + suffixObj.Key));
         if (suffixObj.Key != null)
         {
             // The cast throws OverflowException for integers beyond the int range, before any
@@ -278,7 +281,7 @@ internal class GmStringObjectDictionaryJsonConverter : JsonConverter<IReadOnlyDi
 
     private static object StringToMilliseconds(string value)
     {
-        if (double.TryParse(value, out double ms))
+        if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double ms) || double.TryParse(value, out ms))
         {
             return ToMilliseconds(ms);
         }

@@ -274,8 +274,11 @@ internal class GmStringObjectDictionaryJsonConverter2 : GmStringObjectDictionary
         bool hasExistingValue,
         JsonSerializer serializer)
     {
-        // Load the JToken from the JSON read.
+        // Load the JToken from the JSON read; date-like strings stay strings.
+        var dateParseHandling = reader.DateParseHandling;
+        reader.DateParseHandling = DateParseHandling.None;
         var jTokenObj = JToken.ReadFrom(reader);
+        reader.DateParseHandling = dateParseHandling;
 
         // The whole token is read before processing, so the reader is left past the object even if
         // a later key fails.
