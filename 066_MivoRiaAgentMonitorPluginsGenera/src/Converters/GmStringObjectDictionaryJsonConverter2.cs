@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
@@ -438,9 +439,9 @@ internal class GmStringObjectDictionaryJsonConverter2 : GmStringObjectDictionary
         foreach (var item in itemList)
         {
             // Items that do not parse are skipped silently, so the result can be shorter than the
-            // input. Parsing uses the current culture, so "1,5" versus "1.5" depends on the
+            // input. Parsing uses the invariant culture, so "1.5" reads the same on every
             // locale.
-            if (double.TryParse(item?.ToString(), out var resDouble))
+            if (double.TryParse(Convert.ToString(item, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var resDouble))
             {
                 result.Add(resDouble);
             }
