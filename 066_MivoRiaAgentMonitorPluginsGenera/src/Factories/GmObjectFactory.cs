@@ -106,8 +106,7 @@ internal class GmObjectFactory : ICtmComponentFactory, ICtmComponentJsonConverte
 
     ICtmMetadataManager ICtmMetadataManagerFactory.Create()
     {
-        // Cached, so every caller shares one metadata manager; the test executor reads this field
-        // directly and gets null unless this method ran first.
+        // Cached, so every caller shares one metadata manager, including the test executor.
         _ctmMetadataManager ??= new CtmMetadataManager(
                 ((ICtmMetadataValidatorFactory)this).Create(),
                 ((ICtmManifestReaderFactory)this).Create(),
@@ -238,10 +237,9 @@ internal class GmObjectFactory : ICtmComponentFactory, ICtmComponentJsonConverte
 
     IGmTestExecutor IGmTestExecutorFactory.Create()
     {
-        // Takes _ctmMetadataManager from the field instead of its factory, so it is null until
-        // ICtmMetadataManagerFactory.Create has run once; building a session does that first.
+        // Takes the metadata manager from its factory, which returns the shared cached instance.
         return new GmTestExecutor(
-            ((ITestDataSerializerFactory)this).Create(), _ctmMetadataManager, this, _fileSystem,
+            ((ITestDataSerializerFactory)this).Create(), ((ICtmMetadataManagerFactory)this).Create(), this, _fileSystem,
             ((ITestPolicyValidatorFactory)this).Create(), _globalPolicies);
     }
 
