@@ -28,7 +28,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Helpers
         }
 
         /// <summary>
-        /// NotEmpty on its own is never checked here. Only NotNull and NotWhitespace are tested,
+        /// NotNull, NotEmpty and NotWhitespace are each tested when set,
         /// and the whitespace check also rejects null and empty strings.
         /// </summary>
         public static void VerifyArgument(this string argument, string argumentName, StringCheck checkFlags = StringCheck.NotNullAndNotEmptyAndNotWhitespace)
@@ -36,6 +36,11 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Helpers
             if ((checkFlags & StringCheck.NotNull) != 0)
             {
                 CheckNullArgument(argument, argumentName);
+            }
+
+            if ((checkFlags & StringCheck.NotEmpty) != 0)
+            {
+                CheckEmptyStringArgument(argument, argumentName);
             }
 
             if ((checkFlags & StringCheck.NotWhitespace) != 0)
