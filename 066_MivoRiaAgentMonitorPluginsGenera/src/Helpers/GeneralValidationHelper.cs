@@ -32,6 +32,11 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Helpers
                 CheckNullArgument(argument, argumentName);
             }
 
+            if ((checkFlags & StringCheck.NotEmpty) != 0)
+            {
+                CheckEmptyStringArgument(argument, argumentName);
+            }
+
             // IsNullOrWhiteSpace is also true for "", so this branch rejects empty strings too.
             if ((checkFlags & StringCheck.NotWhitespace) != 0)
             {
