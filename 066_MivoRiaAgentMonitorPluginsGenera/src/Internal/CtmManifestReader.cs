@@ -81,7 +81,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal {
         );
       } catch(FileNotFoundException fnfEx){
         ThrowCtmManifestReaderException(manifestFile, fnfEx);
-      } catch (JsonSerializationException jsonSerEx) {
+      } catch (JsonException jsonSerEx) {
         ThrowCtmManifestReaderException(manifestFile, jsonSerEx);
       } catch (PathTooLongException pathEx) {
         ThrowCtmManifestReaderException(manifestFile, pathEx);
