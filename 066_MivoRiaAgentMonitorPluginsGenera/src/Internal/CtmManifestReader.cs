@@ -74,7 +74,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal {
         }
 
         // Newtonsoft returns null for text that is empty after trimming, so this method can return
-        // null without throwing; the caller then fails on Name with NullReferenceException.
+        // null without throwing; the caller then skips that tool.
         ctmMetadata = JsonConvert.DeserializeObject<CtmMetadata>(
             _fileSystem.File.ReadAllText(manifestFile).Trim(),
             _jsonSerializerSettings.Settings

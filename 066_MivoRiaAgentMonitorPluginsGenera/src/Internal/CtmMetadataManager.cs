@@ -138,6 +138,13 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal {
 
           ICtmMetadata cliMetadata = _reader.ReadManifest(manifestFilePath, checksumFilePath);
 
+          if(cliMetadata == null) {
+            this._logger.Error($"Error during {nameof(DiscoverCtms)}. " +
+                $"Reading manifest returned no metadata for the monitor {ctmFolderPath}. " +
+                $"Hence skipping this monitor and continuing with the next monitor.");
+            continue;
+          }
+
           // Runs before the metadata is validated, so a null or blank Name fails here with the
           // helper's argument exception rather than as a validation error.
           CheckForDuplicateCtm(cliMetadata.Name);
