@@ -110,6 +110,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
             uint exitCode = 1;
             bool isTimeout = cancellationToken.IsCancellationRequested;
             long? cpuTicks = null;
+            bool probeCompleted = false;
 
             try
             {
@@ -121,6 +122,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
                 exitCode = processExecution.ExitCode;
                 isTimeout = processExecution.IsTimeout;
                 cpuTicks = measurement!.CpuTicks?.Value;
+                probeCompleted = true;
             }
             catch (Exception ex)
             {
@@ -133,9 +135,9 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
                 _executionMetrics = TestExecutionMetrics.Create(cpuTicks);
 
                 // The wait uses CancellationToken.None and has no bound, so it happens only when
-                // the run did not time out. It ensures all output has been read before the
-                // handlers are detached.
-                if (!isTimeout)
+                // the probe completed and the run did not time out. It ensures all output has been
+                // read before the handlers are detached.
+                if (probeCompleted && !isTimeout)
                 {
                     Task.WaitAll(new[]
                     {
@@ -144,7 +146,7 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
                     }, CancellationToken.None);
                 }
 
-                // Handlers are detached only after both streams have ended, or after a timeout.
+                // Handlers are detached only after both streams have ended, or after a timeout or a failed probe.
                 DetachProcessOutputHandlers(process);
                 process.OutputDataReceived -= MarkStandardOutputCompleted;
                 process.ErrorDataReceived -= MarkStandardErrorCompleted;
