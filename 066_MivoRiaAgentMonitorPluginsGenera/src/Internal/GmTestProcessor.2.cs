@@ -69,10 +69,11 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
 
                 string rawJson;
                 // The timeout is in whole seconds and becomes milliseconds here, so 30 seconds
-                // gives a 30000 ms token. The token is only passed to the executor, and the
-                // caller's cancellationToken is checked just once before this.
-                using (var cts = new CancellationTokenSource((int)(long)GetCtmTimeout(testUrl, testSessionPolicy) * 1000))
+                // gives a 30000 ms token. The token is linked to the caller's cancellationToken
+                // and passed to the executor.
+                using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
                 {
+                    cts.CancelAfter((int)(long)GetCtmTimeout(testUrl, testSessionPolicy) * 1000);
                     rawJson = _gmTestExecutor.SafeExecute(testUrl, testMonitorPolicy, loggerServices, cts.Token);
                 }
 

@@ -74,13 +74,14 @@ namespace MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor.Internal
             // FatalPluginMonitorException from the executor passes through as is.
             try
             {
-                // The caller's token is checked only here; it is not linked into the timeout
-                // source, so only the timeout reaches the executor.
+                // The caller's token is checked here and linked into the timeout source, so both
+                // reach the executor.
                 cancellationToken.ThrowIfCancellationRequested();
                 // Seconds are converted to int before multiplying by 1000, so 120 s gives 120000
                 // ms. The product must fit in an int, which means at most 2,147,483 s.
-                using (var cts = new CancellationTokenSource((int)(long)this.GetCtmTimeout(testUrl, testSessionPolicy) * 1000))
+                using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
                 {
+                    cts.CancelAfter((int)(long)this.GetCtmTimeout(testUrl, testSessionPolicy) * 1000);
                     executionResult = this._gmTestExecutor.SafeExecute(
                         testUrl,
                         testMonitorPolicy,
