@@ -81,6 +81,8 @@ namespace MivoRia.Agent.Foundation.Platform.Internal.Linux
 				return null;
 			
 			var actualVersion = versionInfo.Substring(0, indexOfDelimiter);
+			if (actualVersion.IndexOfAny(VersionPartsDelimiter) < 0)
+				actualVersion += ".0";
             if (!Version.TryParse(actualVersion, out var versionInfoFromToken))
                 return null;
             // Missing parts come back as -1 and are set to 0, e.g. "22.04" becomes 22.4.0.0.
