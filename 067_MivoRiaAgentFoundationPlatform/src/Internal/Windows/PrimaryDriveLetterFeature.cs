@@ -16,13 +16,13 @@ namespace MivoRia.Agent.Foundation.Platform.Internal.Windows
 		}
 
 		/// <summary>
-		/// Uses "D" when the drive list has an entry equal to "D", otherwise "C", then adds a
+		/// Uses "D" when the drive list has an entry for drive "D", otherwise "C", then adds a
 		/// colon.
 		/// </summary>
 		private static string LoadPrimaryDriveLetter()
 		{
 			var letter = Directory.GetLogicalDrives()
-                .Where(l => l == "D")
+                .Select(l => l.TrimEnd('\\', ':')).Where(l => l == "D")
                 .FirstOrDefault() ?? "C";
 			letter += ":";
 			return letter;
