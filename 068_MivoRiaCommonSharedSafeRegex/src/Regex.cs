@@ -437,8 +437,8 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public string[] Split(string input)
         {
-            // A count of -1 means no limit on the number of pieces.
-            return Split(input, -1, 0);
+            // A count of 0 means no limit on the number of pieces.
+            return Split(input, 0, 0);
         }
 
         public string[] Split(string input, int count)

@@ -484,8 +484,8 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public new string[] Split(string input)
         {
-            // A count of -1 splits on every match.
-            return Split(input, -1, 0);
+            // A count of 0 splits on every match.
+            return Split(input, 0, 0);
         }
 
         public new string[] Split(string input, int count)
