@@ -258,10 +258,10 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Http
         private void AssignSslTimeoutMetrics(IHttpResponse response)
         {
             WaterfallMetricItem metric = (WaterfallMetricItem)CurrentStep.CurrentMetric;
-            // The TLS phase starts after the DNS and connect durations, measured from curl's
-            // start. For example, 20 ms DNS, 30 ms connect and 500 ms total give a 450 ms TLS
-            // phase.
-            TimeFrame sendTimeFrame = _timingUtility.ToTimeFrame(response.TotalCurlTime.Begin, new Milliseconds((int)response.DnsTime + (int)response.ConnectTime));
+            // The TLS phase starts at curl's cumulative connect time, which already includes DNS,
+            // measured from curl's start. For example, 50 ms connect and 500 ms total give a 450 ms
+            // TLS phase.
+            TimeFrame sendTimeFrame = _timingUtility.ToTimeFrame(response.TotalCurlTime.Begin, new Milliseconds((int)response.ConnectTime));
             var sendFromConnectEnd = new TimeFrame(sendTimeFrame.End, response.TotalCurlTime.End);
             var sendTime = _timingUtility.ToMilliseconds(sendFromConnectEnd);
             metric.SslTiming = _timingUtility.ToTimeFrame(metric.ConnectTiming.End, sendTime);
