@@ -155,9 +155,9 @@ internal class HttpHeaderCollection : IHttpHeaderCollection
             var existingTransactionHeader = transactionHeaders.Find(txHeader => txHeader.Name.Equals(stepHeader.Name, StringComparison.InvariantCultureIgnoreCase));
             if (existingTransactionHeader is null)
             {
-                // The step header itself is added, not a copy, so a later merge into it would
-                // change stored step data.
-                transactionHeaders.Add(stepHeader);
+                // A copy of the step header is added, so a later merge into it leaves stored step
+                // data untouched.
+                transactionHeaders.Add(new HttpHeader(stepHeader.Name, stepHeader.Value, stepHeader.ChildRegex, stepHeader.HeaderType));
             }
             else
             {
