@@ -730,6 +730,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Http
             _sslTraffic.Clear();
             _sslCertificateError = OpenSslError.X509_V_OK;
             _certificateOcspStatus = OcspValidationStatus.Valid;
+            _errorCode = null;
 
             _sendBegin = Timestamp.Invalid;
             _sendEnd = Timestamp.Invalid;
