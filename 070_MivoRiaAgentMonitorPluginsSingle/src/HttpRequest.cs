@@ -337,6 +337,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor
             _networkTraffic.Clear();
             _requestHeaders.Clear();
             _requestBody.Clear();
+            _errorCode = null;
             _localDownloadNow = 0.0;
             _sendBegin = Timestamp.Invalid;
             _sendEnd = Timestamp.Invalid;
