@@ -47,6 +47,13 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
             // The replaced entry is disposed, which cancels its pending eviction so it cannot
             // remove the new entry.
             oldValue?.Dispose();
+
+            // A token already cancelled ran its eviction callback before insertion, so the entry
+            // is removed here instead.
+            if (addedValue.EvictionTokenSource.IsCancellationRequested)
+            {
+                RemoveRevocationStatusCacheEntryIfCurrent(key, addedValue);
+            }
         }
 
         public bool TryGetRevocationStatus(string key, out bool isRevoked)
