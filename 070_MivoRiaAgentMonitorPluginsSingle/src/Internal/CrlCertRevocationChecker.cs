@@ -100,7 +100,7 @@ internal class CrlCertRevocationChecker : ICrlCertRevocationChecker
             isEndEntityCertRevoked = CrlUtility.IsRevokedByCrl(crl, endEntityCertificate);
 
             // Add new Revocation-Status-Key entry to the cache
-            if (cacheEntryTtl > Time.Seconds.MinValue)
+            if (_crlPolicy.IsCrlCacheEnabled && cacheEntryTtl > Time.Seconds.MinValue)
             {
                 _crlCacheManager.AddOrUpdateRevocationStatus(revocationStatusKey, isEndEntityCertRevoked, cacheEntryTtl);
             }
@@ -146,8 +146,8 @@ internal class CrlCertRevocationChecker : ICrlCertRevocationChecker
         if (!_crlPolicy.IsCrlCacheEnabled)
         {
             _log.Debug($"{logPrefix}{nameof(_crlPolicy.IsCrlCacheEnabled)}=false. Bypassing CRL cache entirely for ({cdpCacheKey}); a fresh download will always occur.");
-            // The TTL is still produced here, and the caller uses it for the revocation-status
-            // cache.
+            // The TTL is still produced here, but the caller does not use it for the
+            // revocation-status cache while caching is disabled.
             return DownloadAndPrepareCrl(cdpUri, cdpCacheKey, logPrefix, cancellationToken, out cacheEntryTtl);
         }
 
