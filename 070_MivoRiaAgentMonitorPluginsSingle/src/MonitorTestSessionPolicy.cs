@@ -32,10 +32,9 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor
         private const bool DefaultIgnoreSslErrorsSetting = false;
 
         /// <summary>
-        /// SslProtocols.Default is combined with TLS 1.1 and 1.2, so all three are allowed unless a
-        /// capability overrides them.
+        /// TLS 1.1 and 1.2 are allowed unless a capability overrides them.
         /// </summary>
-        private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Default | SslProtocols.Tls11 | SslProtocols.Tls12;
+        private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12;
 
         private const AuthenticationMethodType DefaultAuthenticationType = AuthenticationMethodType.None;
 
