@@ -97,9 +97,9 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Ssl
 
                 this._logger.Error($"{nameof(OpenSslWrapper)}.{nameof(OnVerifyCertThunk)}: {ERROR_MESSAGE}{Environment.NewLine}{ex}");
 
-                // The exception is raised inside a native callback, so it crosses back through
-                // OpenSSL's stack frames.
-                throw new FatalPluginMonitorException(Plugins.SingleObjectTestMonitor.Internal.Constants.MonitorName, ERROR_MESSAGE, ex);
+                // This runs inside a native callback, so an exception must not cross back through
+                // OpenSSL's stack frames; the certificate is rejected instead.
+                isSuccess = 0;
             }
 
             return isSuccess;
