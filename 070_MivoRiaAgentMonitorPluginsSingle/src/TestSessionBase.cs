@@ -136,7 +136,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor
             try
             {
                 Log.Info(
-                    $"{nameof(TestSessionBase)}.{nameof(SetHeader)} - {nameof(SetHeader)} called [{headerName}: {childRegex};{overrideValue}");
+                    $"{nameof(TestSessionBase)}.{nameof(SetHeader)} - {nameof(SetHeader)} called [{headerName}: {childRegex};{MaskedData}");
 
                 if (headerName.Equals("Cookie", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -161,7 +161,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor
             try
             {
                 Log.Info(
-                    $"{nameof(TestSessionBase)}.{nameof(SetHeaderAll)} - {nameof(SetHeaderAll)} called [{headerName}: {childRegex};{overrideValue}");
+                    $"{nameof(TestSessionBase)}.{nameof(SetHeaderAll)} - {nameof(SetHeaderAll)} called [{headerName}: {childRegex};{MaskedData}");
 
                 if (headerName.Equals("Cookie", StringComparison.InvariantCultureIgnoreCase))
                 {
