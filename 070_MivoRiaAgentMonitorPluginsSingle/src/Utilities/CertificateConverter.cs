@@ -92,8 +92,20 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Utilities
                 //Write the key first
                 if (key != null)
                 {
-                    AsymmetricCipherKeyPair newCipher = DotNetUtilities.GetRsaKeyPair(key);
-                    pemWriter.WriteObject(newCipher.Private);
+                    AsymmetricCipherKeyPair newCipher = null;
+                    try
+                    {
+                        newCipher = DotNetUtilities.GetRsaKeyPair(key);
+                    }
+                    catch (CryptographicException)
+                    {
+                        //Key cannot be exported, leave it out
+                    }
+
+                    if (newCipher != null)
+                    {
+                        pemWriter.WriteObject(newCipher.Private);
+                    }
                 }
 
                 //Write certificate
