@@ -62,8 +62,8 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Utilities
             _cacheFilePath = kerberosCacheFilepath;
 
             // The linked source caps the whole session, not just one call, at MaxWaitForKinit from
-            // construction, so klist, kinit and kdestroy share that budget as well as their own
-            // limits.
+            // construction, so klist and kinit share that budget as well as their own limits;
+            // kdestroy in Dispose is bound only by its own limit.
             var kinitCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             _cancellationToken = kinitCancellationTokenSource.Token;
             kinitCancellationTokenSource.CancelAfter(MaxWaitForKinit);
@@ -268,6 +268,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Utilities
             if (!disposedValue)
             {
                 disposedValue = true;
+                _cancellationToken = CancellationToken.None;
 
                 SafeProcessKillAndDispose(_kinitProcess);
 
