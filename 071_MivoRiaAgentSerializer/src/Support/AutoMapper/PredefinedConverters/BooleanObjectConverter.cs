@@ -14,8 +14,8 @@ namespace MivoRia.Agent.Serializer.Support.AutoMapper.PredefinedConverters
     public class BooleanObjectConverter : ITypeConverter<object, bool>
     {
         /// <summary>
-        /// Unboxing only succeeds for a boxed bool, so null or a boxed int such as 1 raises
-        /// InvalidCastException, which becomes a CustomConverterException.
+        /// Unboxing only succeeds for a boxed bool, so null raises NullReferenceException and a
+        /// boxed int such as 1 raises InvalidCastException; either becomes a CustomConverterException.
         /// </summary>
         public bool Convert(object src, bool dst, ResolutionContext context)
         {
@@ -24,6 +24,10 @@ namespace MivoRia.Agent.Serializer.Support.AutoMapper.PredefinedConverters
                 dst = (bool)src; // src explicit conversion
             }
             catch (InvalidCastException ex)
+            {
+                ThrowCustomConverterException(src, ex);
+            }
+            catch (NullReferenceException ex)
             {
                 ThrowCustomConverterException(src, ex);
             }
