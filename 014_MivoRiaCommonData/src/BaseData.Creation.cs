@@ -20,7 +20,7 @@ namespace MivoRia.Common.Data
 			SqlParameter param = new SqlParameter();
 			param.ParameterName = parameterName;
 
-			// Unsigned and signed variants share the DbType of the same width, so a ulong above
+			// Except for SByte and UInt, unsigned and signed variants share the DbType of the same width, so a ulong above
 			// long.MaxValue or a ushort above short.MaxValue has no matching signed range.
 			switch (dataType)
 			{
@@ -30,10 +30,10 @@ namespace MivoRia.Common.Data
 				// in.
 				case DataType.BoolNullable: param.DbType = DbType.Boolean; isNullable = true; break;
 
-				case DataType.Byte: 
-				case DataType.SByte: param.DbType = DbType.Byte; break;
-				case DataType.ByteNullable: 
-				case DataType.SByteNullable: param.DbType = DbType.Byte; isNullable = true; break;
+				case DataType.Byte: param.DbType = DbType.Byte; break;
+				case DataType.SByte: param.DbType = DbType.Int16; break;
+				case DataType.ByteNullable: param.DbType = DbType.Byte; isNullable = true; break;
+				case DataType.SByteNullable: param.DbType = DbType.Int16; isNullable = true; break;
 
 				case DataType.DateTime: param.DbType = DbType.DateTime; break;
 				case DataType.DateTimeNullable: param.DbType = DbType.DateTime; isNullable = true; break;
@@ -48,8 +48,9 @@ namespace MivoRia.Common.Data
 				case DataType.FloatNullable: param.DbType = DbType.Single; isNullable = true; break;
 
 
-				case DataType.IntNullable: 
-				case DataType.UIntNullable: param.DbType = DbType.Int32; isNullable = true; break;
+				case DataType.IntNullable: param.DbType = DbType.Int32; isNullable = true; break;
+				case DataType.UInt: param.DbType = DbType.Int64; break;
+				case DataType.UIntNullable: param.DbType = DbType.Int64; isNullable = true; break;
 
 				// Char is bound as a 16-bit integer, not as a one-character string.
 				case DataType.Char: 
@@ -70,7 +71,7 @@ namespace MivoRia.Common.Data
 				case DataType.LongNullable:
 				case DataType.ULongNullable: param.DbType = DbType.Int64; isNullable = true; break;
 
-				// Int, UInt and any unlisted value fall through to Int32.
+				// Int and any unlisted value fall through to Int32.
 				default: param.DbType = DbType.Int32; break;
 			}
 

@@ -134,12 +134,13 @@ public abstract class BaseData : ICloneable
             // Each nullable case forces isNullable to true whatever the caller passed. The
             // non-nullable cases keep the caller's flag.
             case DataType.BoolNullable:    sqlParam.DbType = DbType.Boolean;  isNullable = true; break;
-            // Signed and unsigned types of the same width share one DbType. SByte goes with Byte,
-            // UInt with Int32, UShort with Int16 and ULong with Int64.
-            case DataType.Byte:
-            case DataType.SByte:           sqlParam.DbType = DbType.Byte;     break;
-            case DataType.ByteNullable:
-            case DataType.SByteNullable:   sqlParam.DbType = DbType.Byte;     isNullable = true; break;
+            // Signed and unsigned types of the same width share one DbType, except SByte, which
+            // goes with Int16, and UInt, which goes with Int64. UShort goes with Int16 and ULong
+            // with Int64.
+            case DataType.Byte:            sqlParam.DbType = DbType.Byte;     break;
+            case DataType.SByte:           sqlParam.DbType = DbType.Int16;    break;
+            case DataType.ByteNullable:    sqlParam.DbType = DbType.Byte;     isNullable = true; break;
+            case DataType.SByteNullable:   sqlParam.DbType = DbType.Int16;    isNullable = true; break;
             case DataType.DateTime:        sqlParam.DbType = DbType.DateTime; break;
             case DataType.DateTimeNullable: sqlParam.DbType = DbType.DateTime; isNullable = true; break;
             case DataType.Decimal:         sqlParam.DbType = DbType.Decimal;  break;
@@ -148,13 +149,13 @@ public abstract class BaseData : ICloneable
             case DataType.DoubleNullable:  sqlParam.DbType = DbType.Double;   isNullable = true; break;
             case DataType.Float:           sqlParam.DbType = DbType.Single;   break;
             case DataType.FloatNullable:   sqlParam.DbType = DbType.Single;   isNullable = true; break;
+            case DataType.UInt:            sqlParam.DbType = DbType.Int64;    break;
             case DataType.Int:
-            case DataType.UInt:
             // The default sits inside the Int32 group, so any DataType not listed binds as Int32.
             // This matches the IntData fallback in CreateData.
             default:                       sqlParam.DbType = DbType.Int32;    break;
-            case DataType.IntNullable:
-            case DataType.UIntNullable:    sqlParam.DbType = DbType.Int32;    isNullable = true; break;
+            case DataType.IntNullable:     sqlParam.DbType = DbType.Int32;    isNullable = true; break;
+            case DataType.UIntNullable:    sqlParam.DbType = DbType.Int64;    isNullable = true; break;
             // Char binds as a 16-bit integer, not as a string type.
             case DataType.Char:
             case DataType.Short:     

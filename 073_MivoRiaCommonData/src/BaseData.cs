@@ -89,8 +89,8 @@ namespace MivoRia.Common.Data
 
         /// <summary>
         /// Always creates a SqlParameter, whatever the provider of cmd is. Signed and unsigned
-        /// types of the same width share one DbType, for example UInt and Int both map to Int32,
-        /// and Char maps to Int16. Nullable variants force IsNullable to true. Non-nullable
+        /// types of the same width share one DbType, for example UShort and Short both map to Int16,
+        /// except SByte, which maps to Int16, and UInt, which maps to Int64. Char maps to Int16. Nullable variants force IsNullable to true. Non-nullable
         /// variants keep the flag the caller passed.
         /// </summary>
         public static void AddBindParameter(DbCommand cmd, DataType dataType, string parameterName, int size, bool isFixedLength, bool isNullable)
@@ -118,13 +118,20 @@ namespace MivoRia.Common.Data
                     break;
 
                 case DataType.Byte:
-                case DataType.SByte:
                     parameter.DbType = System.Data.DbType.Byte;
                     break;
 
+                case DataType.SByte:
+                    parameter.DbType = System.Data.DbType.Int16;
+                    break;
+
                 case DataType.ByteNullable:
-                case DataType.SByteNullable:
                     parameter.DbType = System.Data.DbType.Byte;
+                    isNullable = true;
+                    break;
+
+                case DataType.SByteNullable:
+                    parameter.DbType = System.Data.DbType.Int16;
                     isNullable = true;
                     break;
 
@@ -195,13 +202,20 @@ namespace MivoRia.Common.Data
                     break;
 
                 case DataType.Int:
-                case DataType.UInt:
                     parameter.DbType = System.Data.DbType.Int32;
                     break;
 
+                case DataType.UInt:
+                    parameter.DbType = System.Data.DbType.Int64;
+                    break;
+
                 case DataType.IntNullable:
-                case DataType.UIntNullable:
                     parameter.DbType = System.Data.DbType.Int32;
+                    isNullable = true;
+                    break;
+
+                case DataType.UIntNullable:
+                    parameter.DbType = System.Data.DbType.Int64;
                     isNullable = true;
                     break;
 
