@@ -113,7 +113,7 @@ namespace MivoRia.Common.Data
                 {
                     ((IBinaryWriter)((IBinaryReaderWriter)value)).Write(this._binaryWriter);
                 }
-                else if (value is ICollection)
+                else if (value is ICollection && !(value is byte[]))
                 {
                     // Only IBinaryReaderWriter items are written, and other items are dropped. An
                     // empty collection is still written, with a count of zero.
