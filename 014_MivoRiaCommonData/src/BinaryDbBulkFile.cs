@@ -13,6 +13,7 @@ namespace MivoRia.Common.Data
 	public abstract class BinaryDbBulkFile<TData> : BinaryFile<BaseFileHeader, TData> where TData : IBinaryReaderWriter
 	{
 		private Boolean _isOK;
+		private String _finalizedName;
 
 		public abstract String TableName
 		{
@@ -88,9 +89,13 @@ namespace MivoRia.Common.Data
 
 		public override Boolean OpenWrite(bool rethrowException)
 		{
-			if (null == Name)
+			if ((null == Name) || (Name == _finalizedName))
 			{
 				Name = GetNextFileName(DateTime.UtcNow);
+			}
+			if (Name == _finalizedName)
+			{
+				Name = GetNextFileName(DateTime.UtcNow.AddMilliseconds(1));
 			}
 			return base.OpenWrite(rethrowException);
 		}
@@ -182,6 +187,12 @@ namespace MivoRia.Common.Data
 			{
 				FileUtility.DeleteSafe(Name, log, LoggerLevel.Debug);
 				return ret;
+			}
+
+			_finalizedName = Name;
+			if (!ret)
+			{
+				return false;
 			}
 
 			DbBulk dbBulk;

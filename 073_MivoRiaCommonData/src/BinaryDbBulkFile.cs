@@ -16,6 +16,10 @@ namespace MivoRia.Common.Data
         /// Stores flag for preparation if DB-bulk file-access was OK.
         /// </summary>
         private bool _isOK;
+        /// <summary>
+        /// Stores the data-file name that was kept at the last finalization.
+        /// </summary>
+        private string _finalizedName;
 
         /// <summary>
         /// Gets table-name of DB-bulk file-access. This is a required abstract property.
@@ -99,9 +103,10 @@ namespace MivoRia.Common.Data
         /// <returns><see langword="true"/> if successful; otherwise <see langword="false"/>.</returns>
         public override bool OpenWrite(bool rethrowException)
         {
-            // An existing name is kept. A name is made from the current time only when none has
-            // been assigned yet.
-            if (Name == null) Name = GetNextFileName(DateTime.UtcNow);
+            // An existing name is kept. A name is made from the current time when none has been
+            // assigned yet or when the name's file was already finalized.
+            if (Name == null || Name == _finalizedName) Name = GetNextFileName(DateTime.UtcNow);
+            if (Name == _finalizedName) Name = GetNextFileName(DateTime.UtcNow.AddMilliseconds(1));
             return base.OpenWrite(rethrowException);
         }
 
@@ -216,6 +221,9 @@ namespace MivoRia.Common.Data
                 Name.DeleteSafe(log, LoggerLevel.Info);
                 return ret;
             }
+            _finalizedName = Name;
+            if (!ret)
+                return false;
             // If preparation fails, the data file is left in place and no control file is written.
             if (!PrepareInternal(out DbBulk dbBulk))
                 return false;
