@@ -1567,9 +1567,8 @@ namespace MivoRia.Common.Data {
 
 			fieldsCount = _listFieldsKey.Count;
 			// The WHERE clause is built from all key fields in key order, but parameters are added
-			// only for non-fixed keys. ProcessDeletes binds by position, so
-			// _cmd.Parameters[fieldIndex] lines up only while fixed key fields come after every
-			// non-fixed key.
+			// only for non-fixed keys. ProcessDeletes binds by position, counting only the
+			// non-fixed keys.
 			for (fieldIndex = 0; fieldIndex < fieldsCount; fieldIndex++) {
 				field = _listFieldsKey[fieldIndex];
 				if (0 == sbu.Length)
@@ -1637,7 +1636,6 @@ namespace MivoRia.Common.Data {
 		public string GetJsonRecordString(DataRecord record) {
 			var bindVarPrefix = BindVariablePrefix;
 			DataField field;
-			int dataIndex = 0;
 			var fieldsCount = _fields.Count;
 			int keyValuePairsCount = 0;
 			_jsonRecordString.Clear();
@@ -1648,10 +1646,9 @@ namespace MivoRia.Common.Data {
 					AddToJsonRecordValue(field, field.FixedModifyStatement, ref keyValuePairsCount);
 				}
 				else if (field.IsInsertable || field.IsUpdateable) {
-					// Non-referential values are taken in field order through a running index,
-					// which matches DataIndex only while fixed and referential fields are skipped
-					// the same way as in Validate.
-					var fieldValue = record[(field.HasReferentialFieldIndex ? field.ReferentialFieldIndex : dataIndex++)].Value;
+					// Values are taken from the record slot that Validate assigned as DataIndex;
+					// a referential field uses the slot of the field it points to.
+					var fieldValue = record[(field.HasReferentialFieldIndex ? _fields[field.ReferentialFieldIndex].DataIndex : field.DataIndex)].Value;
 					if (null != fieldValue) {
 						string value;
 						if (fieldValue is DateTime fieldValueDateTime)
@@ -1976,11 +1973,12 @@ namespace MivoRia.Common.Data {
 
 				for (recordIndex = 0; recordIndex < recordsMax; recordIndex++) {
 					record = _listRecords[recordIndex];
+					var paramIndex = 0;
 					for (fieldIndex = 0; fieldIndex < fields2Count; fieldIndex++) {
 						DataField field = _listFieldsKey[fieldIndex];
 						if (!field.HasFixedModifyStatement) {
 							var data = record[field.DataIndex];
-							dbParam = (DbParameter)_cmd.Parameters[fieldIndex];
+							dbParam = (DbParameter)_cmd.Parameters[paramIndex++];
 							if (!field.IsNullable)
 								data.Bind(dbParam);
 							else
@@ -3376,7 +3374,7 @@ namespace MivoRia.Common.Data {
 			string fieldStr;
 			DataField f;
 			DbDataReader oReader = null;
-			TextFile textFile;
+			TextFile textFile = null;
 			StreamWriter writer;
 			ILogger log = base.Log;
 			var t = new LoggerTimer(log, "file='" + _dataFile + "'");
@@ -3411,6 +3409,12 @@ namespace MivoRia.Common.Data {
 				ret = false;
 				FirstException = e;
 				HandleDbBulkExceptions(e);
+				// error: delete file, as it's bogus
+				if (null != textFile && textFile.IsOpenWriting) {
+					textFile.UseTempExtensionWhenWriting = false;
+					textFile.Close(false); // close before attempting deletion.
+					FileUtility.DeleteSafe(textFile.NameTemp);
+				}
 			} finally {
 				// if we crashed during a read, we need to ensure we close the reader (otherwise we'll get "There is already an open DataReader associated with this Command which must be closed first." on the next run)
 				if (null != oReader)
