@@ -36,7 +36,7 @@ namespace MivoRia.Common.Data
 	        _exceptionQuery = other._exceptionQuery;
 	        // Segments are copied deeply through the child chain, while keys, logic nodes and
 	        // index arrays stay shared.
-	        _rootSegment = new JsonPathQuerySegment(other._rootSegment);
+	        _rootSegment = other._rootSegment != null ? new JsonPathQuerySegment(other._rootSegment) : null;
         }
         public static JsonPath Create(string query)
         {
@@ -735,7 +735,7 @@ namespace MivoRia.Common.Data
 	                // shallowly before descending into it.
 	                if (_isDeep && !noDeepOverride)
 	                {
-		                if (count > 0) ProcessDeepJsonObject(current, onElement);
+		                if (count > 0) ret = ProcessDeepJsonObject(current, onElement);
 	                }
 	                else if (_isDictionaryKeyAny)
                     {
@@ -766,7 +766,7 @@ namespace MivoRia.Common.Data
                 else if (_isDeep && !noDeepOverride)
                 {
 	                // Deep dictionary traversal
-	                ProcessDeepJsonObject(current, onElement);
+	                ret = ProcessDeepJsonObject(current, onElement);
                 }
                 else if (_isDictionaryKeyAny)
                 {
@@ -1001,6 +1001,7 @@ namespace MivoRia.Common.Data
 			                if (0 < _arrayIndexEnd) _arrayIndexEnd--;
 			                else if (0 > _arrayIndexEnd) _arrayIndexEnd++;
 		                }
+		                else if (count < 3 || !int.TryParse(list[2], out var stepValue) || stepValue >= 0) _arrayIndexEnd = -1;
                         // A negative start with a non-negative end forces the range to run to the
                         // last element, e.g. [-2:] on 5 items gives start 3, end 4.
                         if (_arrayIndexStart < 0 && _arrayIndexEnd >= 0) _arrayIndexEnd = -1;
@@ -1104,25 +1105,25 @@ namespace MivoRia.Common.Data
 					if (segment.IsDictionaryKeyAny)
 					{
 						_startIndex = 0;
-						_endIndex = length;
+						_endIndex = length - 1;
 						_stepSize = 1;
 						// With a wildcard, Current starts at -1 and steps by 1 up to and including
-						// length.
+						// length - 1.
 						Current = -1;
 					}
 					else
 					{
 						_startIndex = segment.ArrayIndexStart;
-						// A negative start is offset from the length by subtraction here, which
-						// differs from the addition used in QueryArray.
-						if (_startIndex < 0) _startIndex = Math.Max(0, length - _startIndex);
+						// A negative start or end is offset from the length by addition, as in
+						// QueryArray.
+						if (_startIndex < 0) _startIndex = Math.Max(0, length + _startIndex);
 						_endIndex = segment.ArrayIndexEnd;
-						if (_endIndex < 0) _endIndex = length - _endIndex;
-						else if (_endIndex > length) _endIndex = length;
+						if (_endIndex < 0) _endIndex = length + _endIndex;
+						else if (_endIndex >= length) _endIndex = length - 1;
 						_stepSize = segment.ArrayIndexStepSize;
 						// Current starts one step before the first index so the first MoveNext
 						// lands on it.
-						if (_startIndex < _endIndex)
+						if (_startIndex <= _endIndex)
 							Current = _stepSize > 0 ? _startIndex - _stepSize : _startIndex;
 						else
 							// descending ordering
@@ -1141,7 +1142,7 @@ namespace MivoRia.Common.Data
             {
 				if (null == _allIndexes)
 				{
-					if (_startIndex < _endIndex)
+					if (_startIndex <= _endIndex)
 						Current = _stepSize > 0 ? _startIndex - _stepSize : _startIndex;
 					else
 						// descending ordering
@@ -1158,8 +1159,8 @@ namespace MivoRia.Common.Data
 				if (null == _allIndexes)
 				{
 					Current += _stepSize;
-					return (_startIndex < _endIndex && _startIndex <= Current && Current <= _endIndex)
-						|| (_endIndex < _startIndex && _endIndex <= Current && Current <= _startIndex);
+					return (0 < _stepSize && _startIndex <= _endIndex && _startIndex <= Current && Current <= _endIndex)
+						|| (_stepSize < 0 && _endIndex < _startIndex && _endIndex <= Current && Current <= _startIndex);
 				}
 				while (++_currentIndex < _allIndexes.Length)
                 {
