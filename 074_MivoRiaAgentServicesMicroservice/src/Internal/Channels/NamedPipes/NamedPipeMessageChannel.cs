@@ -251,6 +251,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipe
                         try
                         {
                             await Task.Delay(_Policy.OutputQueueCheckInterval, _cancellationToken.Token);
+                            continueProcessing = _outputQueue?.IsEmpty == false;
                         }
                         catch (OperationCanceledException canceledEx)
                         {
