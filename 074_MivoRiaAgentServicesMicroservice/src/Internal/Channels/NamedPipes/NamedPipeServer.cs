@@ -148,7 +148,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipe
                         if (!continueReading)
                         {
                             // call the data processor and hand off the stream data
-                            SafeCallDataReceiverHandler(MessageStream.GetBuffer());
+                            SafeCallDataReceiverHandler(MessageStream.ToArray());
 
                             // once full message received, this object is done forever
                             Dispose();
