@@ -198,7 +198,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels
                 finally
                 {
                     // The decrement always runs, even after cancellation, so the count stays
-                    // balanced with the increment made in PostMessage.
+                    // balanced with the increment made in PostMessage or before an idle wait.
                     var workerCountAtCompletion = Interlocked.Decrement(ref _outputWorkerCount);
                     // Only a worker whose decrement reaches zero keeps polling; with several
                     // workers finishing together, exactly one keeps the queue watched and the rest
@@ -209,6 +209,9 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels
                     {
                         try
                         {
+                            // The idle worker counts itself while it waits, so a worker started
+                            // meanwhile finds a count above zero when it finishes and exits.
+                            Interlocked.Increment(ref _outputWorkerCount);
                             // The wait is cancelable so that Dispose ends the idle worker
                             // immediately instead of after one interval.
                             await Task.Delay(_ChannelPolicy.OutputQueueCheckInterval, _cancellationToken.Token);
