@@ -125,6 +125,16 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipe
                 Dispose();
                 HandleCanceledException(PipeName, "Canceled during pipe server connect completion and begin read", canceledEx);
             }
+            catch (ObjectDisposedException objDispEx)
+            {
+                Dispose();
+                HandleDisposedException(PipeName, "Disposed during pipe server connect completion and begin read", objDispEx);
+            }
+            catch (Exception unknownEx)
+            {
+                Dispose();
+                HandleUnknownException(PipeName, "Failed during pipe server connect completion and begin read", unknownEx);
+            }
         }
 
         protected void ReceivedData(IAsyncResult result)
@@ -167,6 +177,16 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.NamedPipe
             {
                 Dispose();
                 HandleCanceledException(PipeName, "Canceled during pipe reading", canceledEx);
+            }
+            catch (ObjectDisposedException objDispEx)
+            {
+                Dispose();
+                HandleDisposedException(PipeName, "Disposed during pipe reading", objDispEx);
+            }
+            catch (Exception unknownEx)
+            {
+                Dispose();
+                HandleUnknownException(PipeName, "Failed during pipe reading", unknownEx);
             }
         }
 

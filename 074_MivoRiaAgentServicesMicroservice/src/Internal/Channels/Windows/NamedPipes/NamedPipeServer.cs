@@ -127,6 +127,16 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.Windows.N
                 Dispose();
                 HandleCanceledException(PipeName, "Canceled during pipe server connect completion and begin read", canceledEx);
             }
+            catch (ObjectDisposedException objDispEx)
+            {
+                Dispose();
+                HandleDisposedException(PipeName, "Disposed during pipe server connect completion and begin read", objDispEx);
+            }
+            catch (Exception unknownEx)
+            {
+                Dispose();
+                HandleUnknownException(PipeName, "Failed during pipe server connect completion and begin read", unknownEx);
+            }
         }
 
         protected void ReceivedData(IAsyncResult result)
@@ -156,6 +166,16 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Channels.Windows.N
             {
                 Dispose();
                 HandleCanceledException(PipeName, "Canceled during pipe reading", canceledEx);
+            }
+            catch (ObjectDisposedException objDispEx)
+            {
+                Dispose();
+                HandleDisposedException(PipeName, "Disposed during pipe reading", objDispEx);
+            }
+            catch (Exception unknownEx)
+            {
+                Dispose();
+                HandleUnknownException(PipeName, "Failed during pipe reading", unknownEx);
             }
         }
 
