@@ -44,10 +44,9 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
 
                 object messageObject = message;
 
-                // Execute is found by name on the concrete handler type. More than one public
-                // Execute makes GetMethod throw, and Invoke wraps handler exceptions in
-                // TargetInvocationException.
-                MethodInfo executeMethod = messageHandler.GetType ().GetMethod ("Execute");
+                // Execute is found by name on the closed handler interface type, and Invoke wraps
+                // handler exceptions in TargetInvocationException.
+                MethodInfo executeMethod = messageHandlerType.GetMethod ("Execute");
 
                 executeMethod.Invoke (messageHandler, new object [] { messageObject });
             }

@@ -203,7 +203,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
 				object parameter = message;
 				// Execute is found by name at runtime, so any exception it throws reaches the
 				// caller wrapped in TargetInvocationException.
-				MethodInfo execute = handler.GetType().GetMethod("Execute");
+				MethodInfo execute = handlerIType.GetMethod("Execute");
 				execute.Invoke(handler, new object[] { parameter });
 			}
 		}
