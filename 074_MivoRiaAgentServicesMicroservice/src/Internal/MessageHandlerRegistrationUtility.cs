@@ -196,14 +196,14 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal
 			  GetMessageTypesUsedByMessageHandlers( allConcreteClassTypes, handlerTypes, currentMicroserviceAddress );
 
 			// merge with tables provided by reference from callers.
-			messageTypeToInterfaceTable = messageTypeToInterfaceTable.Merge( microserviceMessageHandlerMessageTypes.ToDictionary(
-				te_ => te_.MessageType,
-				te_ => te_.InterfaceType ) );
+			messageTypeToInterfaceTable = messageTypeToInterfaceTable.Merge( microserviceMessageHandlerMessageTypes.GroupBy( te_ => te_.MessageType ).ToDictionary(
+				g_ => g_.Key,
+				g_ => g_.First().InterfaceType ) );
 
 			// The key is the type id's string value, so two message types producing the same id
 			// would also throw here.
-			messageTypeIdToTypeTable = messageTypeIdToTypeTable.Merge( microserviceMessageHandlerMessageTypes.ToDictionary(
-				te_ => te_.TypeId.Value,
+			messageTypeIdToTypeTable = messageTypeIdToTypeTable.Merge( microserviceMessageHandlerMessageTypes.Select( te_ => new { Id = te_.TypeId.Value, te_.MessageType } ).Distinct().ToDictionary(
+				te_ => te_.Id,
 				te_ => te_.MessageType ) );
 			// end message handler registration section
 		}
