@@ -128,7 +128,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
 
                 // A set with no '=' leaves pairs[1] out of range, which is reported as improperly
                 // constructed. A repeated id makes Add throw ArgumentException.
-                result.Add(ConvertToMonitorSetId(pairs[0]),
+                result.Add(ConvertToMonitorSetId(pairs[0].Trim(MonitorSetsSeparatorList)),
                            ConvertToMonitorSet(pairs[1]));
             }
 
@@ -152,7 +152,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
             var monitorSetDictionary = parts.Select(monitorSetPair => new
                                                                 {
                                                                     monitorSetPair,
-                                                                    monitorSetParts = monitorSetPair.Split(MonitorSetsDelimiter)
+                                                                    monitorSetParts = monitorSetPair.Split(MonitorSetsDelimiter, 2)
                                                                 })
                                             .ToDictionary(a => a.monitorSetParts[0].Trim(),
                                                           parts_ => parts_.monitorSetParts[1].Trim());
@@ -163,7 +163,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Policies.Converter
                                   ConvertFromString<AvailableSyntheticMonitorSetFlags>(monitorSetDictionary["Flags"]),
                                   ConvertFromString<bool>(monitorSetDictionary["IsActive"]),
                                   ConvertFromString<sbyte>(monitorSetDictionary["JobsPerCore"]),
-                                  monitorSetDictionary["MonitorsList"].Trim(MonitorListDelimiter).Split(',').ToList(),
+                                  monitorSetDictionary["MonitorsList"].Trim(MonitorListDelimiter).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList(),
                                   ConvertFromString<string>(monitorSetDictionary["Name"]),
                                   ConvertFromString<MonitorSetId>(monitorSetDictionary["SetId"]));
         }
