@@ -54,7 +54,8 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
 			{
 				// A PAC result is returned straight away. If the PAC step throws a timeout, I/O or
 				// non-disposal InvalidOperationException, control falls through to the fixed-proxy
-				// table. Any other exception is wrapped and rethrown.
+				// table when UseFixed is set, else null is returned. Any other exception is wrapped
+				// and rethrown.
 				if (   _Policy.UsePac
 				    && _Policy.PacUrl != null // (@) Lack of null-valid-strings complaining
 				   )
@@ -67,6 +68,8 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
 					catch ( Exception ex) when ( ex is TimeoutException || ( ex is InvalidOperationException && !( ex is ObjectDisposedException ) ) || ex is IOException)
 					{
 						HandlePacProcessorException( ex, ex.Message);
+						if ( !_Policy.UseFixed )
+							return null;
 					}
 					catch ( Exception ex)
 					{

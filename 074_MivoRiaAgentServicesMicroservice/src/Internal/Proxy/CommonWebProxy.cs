@@ -150,7 +150,8 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
                     try
                     {
                         // Timeout, IO and InvalidOperation errors fall back to the fixed table
-                        // below. ObjectDisposedException derives from InvalidOperationException,
+                        // below when UseFixed is set, and go direct (null) otherwise.
+                        // ObjectDisposedException derives from InvalidOperationException,
                         // so it is excluded explicitly and wrapped as fatal like every other type.
                         returnProxy = _PacProcessor.GetProxy(destination, _Policy.PacUrl);
                         return returnProxy;
@@ -158,8 +159,10 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
 
                     catch (Exception e) when (e is TimeoutException || (e is InvalidOperationException && !(e is ObjectDisposedException)) || e is IOException)
                     {
-                        // Fall back to the fixed proxy settings below
+                        // Fall back to the fixed proxy settings below, or go direct without them
                         HandlePacProcessorException(e, e.Message);
+                        if (!_Policy.UseFixed)
+                            return null;
                     }   // end catch
                     catch (Exception e)
                     {
@@ -176,7 +179,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy
                 var protocolType = (ProxyProtocolType)Enum.Parse(typeof(ProxyProtocolType), destination.Scheme, true);
                 // The scheme is parsed case-insensitively into ProxyProtocolType just above; a
                 // scheme with no matching member makes Enum.Parse throw ArgumentException. The PAC
-                // fallback also needs UseFixed and a table entry, or it throws.
+                // fallback with UseFixed also needs a table entry, or it throws.
                 if (_Policy.UseFixed && _Policy.FixedProxyTable.TryGetValue(protocolType, out var matchedProxy))
                 {
                     // Note: other flags check in the "if" statatement
