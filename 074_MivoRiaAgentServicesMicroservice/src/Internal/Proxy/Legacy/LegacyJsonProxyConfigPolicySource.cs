@@ -229,14 +229,14 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy.Legacy
                 var cts = new CancellationTokenSource((int)Policy.RetryDelay);
                 cts.Token.Register(() => {
                     // Stops a pending retry if the source was cancelled during the delay.
-                    CancellationToken.Token.ThrowIfCancellationRequested();
+                    if (CancellationToken.Token.IsCancellationRequested)
+                        return;
                     RequestProxyConfigData();
                 });
             }
             else {
-                // This message goes to HandleTooManyProxyConfigRetries through the
-                // IndexOutOfRangeException catch in RequestProxyConfigData.
-                throw new IndexOutOfRangeException($"number of proxy config retries exceeded {Policy.MaxRetries} tries!");
+                // This message goes directly to HandleTooManyProxyConfigRetries.
+                HandleTooManyProxyConfigRetries($"number of proxy config retries exceeded {Policy.MaxRetries} tries!");
             }
         }
 
