@@ -63,16 +63,15 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy.Linux
                     var bytes = new byte[1024];
                     var build = new StringBuilder();
                     var length = 0;
-                    // Reads at least once, so a reply is awaited up to the read timeout; after
-                    // that, reading stops as soon as no bytes are buffered, so a reply still in
-                    // transit may be cut short.
+                    // Reads until the evaluator closes its end of the connection; each read
+                    // waits up to the read timeout, so a reply sent in several parts is kept whole.
                     do
                     {
                         length = networkStream.Read(bytes, 0, bytes.Length);
                         // Each chunk is decoded as ASCII on its own; bytes above 127 become '?'
                         // before being re-encoded below.
                         build.AppendFormat("{0}", Encoding.ASCII.GetString(bytes, 0, length));
-                    } while (networkStream.DataAvailable);
+                    } while (length > 0);
 
                     return Encoding.ASCII.GetBytes(build.ToString());
                 }
