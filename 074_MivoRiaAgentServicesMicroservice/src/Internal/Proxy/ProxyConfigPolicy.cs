@@ -195,13 +195,21 @@ internal class ProxyConfigPolicy : Policy, IProxyConfigPolicy, IProxyConfigPolic
         object fixedProxyTable = null;
         if (convertedOkay)
         {
-            // A scheme left unset gets a null Uri in the table rather than a missing key.
-            fixedProxyTable = new Dictionary<ProxyProtocolType, Uri>
+            try
             {
-                [ProxyProtocolType.Http] = CreateProxyUriFromConfigAddress(httpProxyAddress),
-                [ProxyProtocolType.Https] = CreateProxyUriFromConfigAddress(httpsProxyAddress),
-                [ProxyProtocolType.Ftp] = CreateProxyUriFromConfigAddress(ftpProxyAddress)
-            };
+                // A scheme left unset gets a null Uri in the table rather than a missing key.
+                fixedProxyTable = new Dictionary<ProxyProtocolType, Uri>
+                {
+                    [ProxyProtocolType.Http] = CreateProxyUriFromConfigAddress(httpProxyAddress),
+                    [ProxyProtocolType.Https] = CreateProxyUriFromConfigAddress(httpsProxyAddress),
+                    [ProxyProtocolType.Ftp] = CreateProxyUriFromConfigAddress(ftpProxyAddress)
+                };
+            }
+            catch (UriFormatException ex)
+            {
+                convertedOkay = false;
+                resultInfo = $"Unable to convert proxy address to a URL. Input: {value}{Environment.NewLine}{ex}";
+            }
         }
 
         return (convertedOkay, fixedProxyTable, resultInfo);
