@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Pipes;
 using MivoRia.Agent.Services.MicroserviceProcess.Interfaces.Proxy;
 
@@ -42,12 +43,17 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Proxy.Windows
                 pipeClient.Write(request, 0, request.Length);
                 var bytes = new byte[1024];
                 var length = 0;
-                // A single read of at most 1024 bytes; any longer reply is truncated.
-                length = pipeClient.Read(bytes, 0, bytes.Length);
-                // Trims the buffer to the bytes received, so a closed pipe yields an empty array.
-                Array.Resize(ref bytes, length);
+                // Reads in chunks of at most 1024 bytes until the evaluator closes the pipe.
+                using (var reply = new MemoryStream())
+                {
+                    while ((length = pipeClient.Read(bytes, 0, bytes.Length)) > 0)
+                    {
+                        reply.Write(bytes, 0, length);
+                    }
 
-                return bytes;
+                    // Returns the bytes received, so a closed pipe yields an empty array.
+                    return reply.ToArray();
+                }
             }
         }
     }
