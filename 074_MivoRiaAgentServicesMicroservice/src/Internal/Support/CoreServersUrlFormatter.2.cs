@@ -31,9 +31,9 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Support
 				if ( ipAddress.AddressFamily == AddressFamily.InterNetworkV6 )
 				{
 					// Check for port after the IPv6 address
-					string remainder = hostOrBaseUrl.Replace( ipAddress.ToString(), string.Empty );
-					// Only the text left after the parsed address is removed can hold a port, so
-					// for "[::1]:8080" the search runs over "[]:8080" and yields 8080.
+					string remainder = hostOrBaseUrl.LastIndexOf( ']' ) >= 0 ? hostOrBaseUrl.Substring( hostOrBaseUrl.LastIndexOf( ']' ) ) : string.Empty;
+					// Only the text from the closing bracket on can hold a port, so
+					// for "[::1]:8080" the search runs over "]:8080" and yields 8080.
 					lastColonPos = remainder.LastIndexOf( ':' );
 					if ( lastColonPos > 0 )
 					{
