@@ -26,9 +26,10 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.Internal.Support
                 if (hostIP.AddressFamily == AddressFamily.InterNetworkV6)
                 {
                     // Possibility that the value is an informal IPv6 with : port or something else appended
-                    // Remove the IP from the value
-                    var normalized = hostOrBaseUrl.Replace(hostIP.ToString(), string.Empty);
-                    // Example: "[::1]:8080" parses as ::1. Removing "::1" leaves "[]:8080", and
+                    // Keep only the text from the closing bracket on; a port can only follow it
+                    var bracketIndex = hostOrBaseUrl.LastIndexOf(']');
+                    var normalized = bracketIndex >= 0 ? hostOrBaseUrl.Substring(bracketIndex) : string.Empty;
+                    // Example: "[::1]:8080" parses as ::1. Keeping the text from "]" on leaves "]:8080", and
                     // its last colon yields port 8080.
                     var colonIndex = normalized.LastIndexOf(':');
                     if (colonIndex > 0)
