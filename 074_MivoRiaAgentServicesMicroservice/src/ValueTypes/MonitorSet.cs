@@ -20,7 +20,7 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.ValueTypes
         public override bool Equals (object obj) => (obj is MonitorSet) && ((MonitorSet) obj == this);
 
         public override int GetHashCode () => ChangeDate.GetHashCode() ^ Flags.GetHashCode() ^ IsActive.GetHashCode() ^ JobsPerCore.GetHashCode() ^
-                                              ((MonitorsList == null) ? 0 : MonitorsList.GetHashCode()) ^
+                                              ((MonitorsList == null) ? 0 : MonitorsList.Aggregate (17, (h, s) => unchecked (h * 31 + ((s == null) ? 0 : s.GetHashCode())))) ^
                                               ((Name == null) ? 0 : Name.GetHashCode()) ^ SetId.GetHashCode();
 
         /// <summary>
@@ -35,8 +35,9 @@ namespace MivoRia.Agent.Services.MicroserviceProcess.ValueTypes
         {
             // Two null lists count as equal. A null list on the left never equals a non-null one.
             return ((lhs.ChangeDate == rhs.ChangeDate) && (lhs.Flags == rhs.Flags) && (lhs.IsActive == rhs.IsActive) &&
+                    (lhs.JobsPerCore == rhs.JobsPerCore) &&
                     ((lhs.MonitorsList == null && rhs.MonitorsList == null) ||
-                     (lhs.MonitorsList?.SequenceEqual (rhs.MonitorsList) == true)) && string.Equals(lhs.Name, rhs.Name, StringComparison.Ordinal) &&
+                     (rhs.MonitorsList != null && lhs.MonitorsList?.SequenceEqual (rhs.MonitorsList) == true)) && string.Equals(lhs.Name, rhs.Name, StringComparison.Ordinal) &&
                     (lhs.SetId == rhs.SetId));
         }
 
