@@ -15,9 +15,9 @@ internal class TxiScriptCompleteMessage: Message, ITxiScriptCompleteMessage
     public TxiScriptCompleteMessage() { }
 
     /// <summary>
-    /// The type ID is built from TransactionResultAvailableMessage, not from this class.
+    /// The type ID is built from this class.
     /// </summary>
-    public TxiScriptCompleteMessage(IMicroserviceDirectory microserviceDirectory, UniqueMessageId senderId, MicroserviceAddress destination, ITxEnvelope txEnvelope, string? statusMessage) : base(typeof(TransactionResultAvailableMessage), microserviceDirectory.TxEng, destination)
+    public TxiScriptCompleteMessage(IMicroserviceDirectory microserviceDirectory, UniqueMessageId senderId, MicroserviceAddress destination, ITxEnvelope txEnvelope, string? statusMessage) : base(typeof(TxiScriptCompleteMessage), microserviceDirectory.TxEng, destination)
     {
         SenderId = senderId;
         TxEnvelope = txEnvelope;
