@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 
 using Newtonsoft.Json;
@@ -12,6 +14,20 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Converters
         private const string TypeJsonKey = "#type";
         private const string ValueJsonKey = "#value";
         private static readonly Assembly CoreDotNetAssembly = typeof(object).Assembly;
+
+        private static readonly Type[] FrameworkValueTypes = new Type[]
+        {
+            typeof(HttpMethod), typeof(HttpStatusCode), typeof(IPAddress), typeof(Uri)
+        };
+
+        private static readonly Assembly[] DomainAssemblies = new Assembly[]
+        {
+            typeof(StringObjectDictionaryJsonConverter).Assembly,
+            typeof(MivoRia.Agent.Domain.ValueTypes.General.Bytes).Assembly,
+            typeof(MivoRia.Agent.Domain.Entities.Hawk.Enumerations.AvailableMonitorTypeFlags).Assembly,
+            typeof(MivoRia.Agent.Monitor.Domain.DataTypes.EncodedDataBuffer).Assembly,
+            typeof(MivoRia.Agent.Monitor.Sdk.DataTypes.HttpProtocolVersion).Assembly
+        };
 
         private static readonly Dictionary<JTokenType, Func<JToken, JsonSerializer, object?>> JTokenReadJsonFunctorTable = new Dictionary<JTokenType, Func<JToken, JsonSerializer, object?>>
         {
@@ -48,7 +64,7 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Converters
                     {
                         string typeName = resolveTypeToken.ToString();
                         Type? resolveType = SafeGetType(typeName);
-                        if (resolveType == null)
+                        if (resolveType == null || !IsAllowedType(resolveType))
                             throw new JsonSerializationException($"Unable to resolve type \"{typeName}\" for dictionary key \"{kv.Key}\"");
                         value = obj[ValueJsonKey]!.ToObject(resolveType, serializer);
                     }
@@ -96,6 +112,21 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Converters
             }
 
             writer.WriteEndObject();
+        }
+
+        private static bool IsAllowedType(Type type)
+        {
+            if (type.HasElementType)
+                return IsAllowedType(type.GetElementType()!);
+            if (type.Assembly != CoreDotNetAssembly && Array.IndexOf(FrameworkValueTypes, type) < 0 && Array.IndexOf(DomainAssemblies, type.Assembly) < 0)
+                return false;
+            foreach (Type argument in type.GetGenericArguments())
+            {
+                if (!IsAllowedType(argument))
+                    return false;
+            }
+
+            return true;
         }
 
         private Type? SafeGetType(string typeName)
