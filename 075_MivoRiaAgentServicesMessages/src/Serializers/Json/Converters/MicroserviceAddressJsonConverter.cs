@@ -14,6 +14,11 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Converters
 
         public override object? ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             if (reader.Read() && (reader.TokenType == JsonToken.PropertyName) && ((string?)reader.Value == "Value"))
             {
                 if (reader.Read() && (reader.TokenType == JsonToken.String))
