@@ -214,6 +214,7 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Specialized
                 sourcePositionTracker.Read(jsonBodyData, 0, jsonBodyData.Length);
 
                 var jsonBodyString = EncodingGetString(jsonBodyData);
+                binaryStreamsConverter.DataBuffers.Clear();
 
                 // Read the buffer lengths
                 // as soon as the terminator is reached, the buffers for this body are complete
