@@ -368,13 +368,13 @@ namespace MivoRia.Agent.Monitor.Hosting.Internal.WebDriver.Commands
                 try
                 {
                     var startBuffer = bufferList.First();
-                    var endBuffer = bufferList.Last();
+                    var endBuffer = bufferList.Count > 1 ? bufferList.Last() : null;
 
                     var startText = startBuffer?.HasData == true ? StringProcessor.GetUtf16String(GetCacheData(startBuffer.Data), startBuffer.EncodingWebName) : null;
                     var endText = endBuffer?.HasData == true ? StringProcessor.GetUtf16String(GetCacheData(endBuffer.Data), endBuffer.EncodingWebName) : null;
 
                     // Buffers between the first and last are not included in the text searched.
-                    input = string.Join(Environment.NewLine, startText, endText);
+                    input = bufferList.Count > 1 ? string.Join(Environment.NewLine, startText, endText) : startText;
                 }
                 catch (ArgumentException ex)
                 {
@@ -414,7 +414,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Internal.WebDriver.Commands
         /// </summary>
         private void ValidateCommandParameters()
         {
-            if (!SourceTypeMappingTable.ContainsKey(SourceType))
+            if (SourceType == null || !SourceTypeMappingTable.ContainsKey(SourceType))
                 ThrowInvalidArgumentException(nameof(SourceType));
 
             // The pattern limit is checked in bytes as reported by StringProcessor.
