@@ -71,9 +71,13 @@ namespace MivoRia.Agent.Monitor.Dns
             var timing = result.Item1;
             var error = result.Item2;
 
-            // SelectAddress runs outside the timing, so an empty result throws from this method
-            // rather than coming back as the returned error.
-            if (null != addrs) ip = this.SelectAddress(addrs, addressSelectStrategy);
+            // SelectAddress runs outside the timing; an empty result comes back as the returned
+            // error.
+            if (null != addrs)
+            {
+                try { ip = this.SelectAddress(addrs, addressSelectStrategy); }
+                catch (SocketException e) { error = e; }
+            }
 
             return (timing, ip, error);
         }
@@ -131,9 +135,12 @@ namespace MivoRia.Agent.Monitor.Dns
             timeFrame = timing;
             exception = error;
             ipAddress = null;
-            // As with the system resolver, an empty address list throws here instead of being
-            // reported through the exception out parameter.
-            if (null != addrs) ipAddress = this.SelectAddress(addrs, addressSelectStrategy);
+            // An empty address list is reported through the exception out parameter.
+            if (null != addrs)
+            {
+                try { ipAddress = this.SelectAddress(addrs, addressSelectStrategy); }
+                catch (SocketException e) { exception = e; }
+            }
         }
 
         private IPAddress SelectAddress(IPAddress[] addrs, DnsAddressSelectionStrategy addressSelectionStrategy)

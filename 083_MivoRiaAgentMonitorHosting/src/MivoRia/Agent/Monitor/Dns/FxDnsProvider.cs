@@ -73,9 +73,16 @@ namespace MivoRia.Agent.Monitor.Dns
 
          if(addrs != null)
          {
-            // SelectAddress runs outside the timed and guarded call, so an empty result throws
-            // from here rather than being returned in the tuple.
-            resolvedAddress = SelectAddress(addrs, addressSelectStrategy);
+            // SelectAddress runs outside the timed and guarded call; an empty result is returned
+            // in the tuple.
+            try
+            {
+               resolvedAddress = SelectAddress(addrs, addressSelectStrategy);
+            }
+            catch(SocketException selectEx)
+            {
+               ex = selectEx;
+            }
          }
          
          return (timing, resolvedAddress, ex);
