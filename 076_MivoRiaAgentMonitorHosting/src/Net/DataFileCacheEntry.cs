@@ -288,6 +288,8 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
                 // original base name.
                 baseCacheFilename = actualUtf8EncodedBaseFilename.TrimStart(BaseFilePaddingChar);
                 VerifyBaseFileNameFormat(baseCacheFilename);
+                if (ContainsInvalidFileNameChars(baseCacheFilename))
+                    throw new InvalidDataException("Base file name contains invalid file name characters.");
             }
             catch (InvalidDataException ide)
             {
@@ -298,6 +300,10 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
             catch (ArgumentOutOfRangeException aoore)
             {
                 ThrowInvalidDataException(aoore);
+            }
+            catch (ArgumentException ae)
+            {
+                ThrowInvalidDataException(ae);
             }
 
             return baseCacheFilename;
