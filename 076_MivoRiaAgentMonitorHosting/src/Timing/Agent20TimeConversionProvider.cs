@@ -19,17 +19,17 @@ namespace MivoRia.Agent.Monitor.Hosting.Timing
         /// Stopwatch Ticks used with HiResTimer. This is maintained for legacy Agent ONLY for
         /// QueryPerformanceCounter and QueryPerformanceFrequency interop calls.
         /// </summary>
-        private static long _StopwatchTicksPerSecondLong { get; set; }
+        private long _StopwatchTicksPerSecondLong { get; set; }
 
         /// <summary>
         /// Stopwatch Ticks used with HiResTimer Decimal signature
         /// </summary>
-        private static decimal _StopwatchTicksPerSecondDecimal { get; set; }
+        private decimal _StopwatchTicksPerSecondDecimal { get; set; }
 
         /// <summary>
         /// Stopwatch Ticks used with HiResTimer in Double signature
         /// </summary>
-        private static double _StopwatchTicksPerSecondDouble { get; set; }
+        private double _StopwatchTicksPerSecondDouble { get; set; }
 
         /// <summary>
         /// Time Clock UTC base value
@@ -78,8 +78,8 @@ namespace MivoRia.Agent.Monitor.Hosting.Timing
         }
 
         /// <summary>
-        /// The three frequency fields are static, so each new instance replaces the frequency used
-        /// by every other instance.
+        /// The three frequency fields belong to each instance, so every instance keeps its own
+        /// frequency.
         /// </summary>
         public Agent20TimeConversionProvider(DateTime utcTime, long frequency)
         {
