@@ -65,7 +65,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// AutoSync.OnInsert copies the value the database stored for this column back into the
 		/// object after an insert.
 		/// </summary>
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Name = "create_date", DbType = "datetime", AutoSync = AutoSync.OnInsert, UpdateCheck = global::System.Data.Linq.Mapping.UpdateCheck.Never, CanBeNull = false)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Name = "create_date", DbType = "datetime", IsDbGenerated = true, AutoSync = AutoSync.OnInsert, UpdateCheck = global::System.Data.Linq.Mapping.UpdateCheck.Never, CanBeNull = false)]
 		public global::System.DateTime CreateDate
 		{
 			get; set;

@@ -45,10 +45,9 @@ namespace MivoRia.Hawk.Common.DataObjects
         public int? ChangeContactId { get; set; }
 
         /// <summary>
-        /// AutoSync.OnInsert re-reads the date after insert, so a value set by the database wins
-        /// over the one set in code.
+        /// The database generates the create date, and it is read back after insert.
         /// </summary>
-        [Column(Name = "create_date", DbType = "datetime", CanBeNull = false, UpdateCheck = UpdateCheck.Never, AutoSync = AutoSync.OnInsert)]
+        [Column(Name = "create_date", DbType = "datetime", CanBeNull = false, UpdateCheck = UpdateCheck.Never, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)]
         public DateTime CreateDate { get; set; }
 
         [Column(Name = "create_contact_id", DbType = "int", CanBeNull = true, UpdateCheck = UpdateCheck.Never)]
