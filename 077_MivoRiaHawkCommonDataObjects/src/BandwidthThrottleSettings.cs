@@ -23,7 +23,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// Identity column; AutoSync.OnInsert reads the generated value back into Id after
         /// SubmitChanges.
         /// </summary>
-        [Column(Name = "id", DbType = "int", CanBeNull = false, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)]
+        [Column(Name = "id", DbType = "int", CanBeNull = false, IsPrimaryKey = true, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)]
         public int Id { get; set; }
 
         [Column(Name = "name", DbType = "nvarchar(64)", CanBeNull = false, UpdateCheck = UpdateCheck.WhenChanged)]

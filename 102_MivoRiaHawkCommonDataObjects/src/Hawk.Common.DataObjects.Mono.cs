@@ -154,7 +154,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// SubmitChanges, so it is valid only after the insert.
         /// </summary>
         [Column(Name = "id", DbType = "int", 
-            CanBeNull = false, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)]
+            CanBeNull = false, IsPrimaryKey = true, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)]
         public int Id
         {
             get;
