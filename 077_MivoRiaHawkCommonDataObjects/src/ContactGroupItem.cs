@@ -39,7 +39,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// Setting ContactGroup updates ContactGroupId when the change set is submitted.
         /// </summary>
-        [Association(Storage = "_contactGroupRef", ThisKey = "ContactGroupId")]
+        [Association(Storage = "_contactGroupRef", ThisKey = "ContactGroupId", IsForeignKey = true)]
         public ContactGroup ContactGroup
         {
             get { return _contactGroupRef.Entity; }
@@ -53,7 +53,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         [Column(Name = "contact_id", DbType = "INT", CanBeNull = false, UpdateCheck = UpdateCheck.WhenChanged)]
         public int ContactId { get; set; }
 
-        [Association(Storage = "_contactRef", ThisKey = "ContactId")]
+        [Association(Storage = "_contactRef", ThisKey = "ContactId", IsForeignKey = true)]
         public Contact Contact
         {
             get { return _contactRef.Entity; }

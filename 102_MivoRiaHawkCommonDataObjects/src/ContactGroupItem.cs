@@ -32,7 +32,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// contact_group_id reference
         /// </summary>
-        [Association(Storage = "_contactGroupRef", ThisKey = "ContactGroupId")]
+        [Association(Storage = "_contactGroupRef", ThisKey = "ContactGroupId", IsForeignKey = true)]
         public ContactGroup ContactGroup
         {
             // Null until a group is attached or loaded for ContactGroupId.
@@ -54,7 +54,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// contact_id reference
         /// </summary>
-        [Association(Storage = "_contactRef", ThisKey = "ContactId")]
+        [Association(Storage = "_contactRef", ThisKey = "ContactId", IsForeignKey = true)]
         public Contact Contact
         {
             // Null until a contact is attached or loaded for ContactId.
