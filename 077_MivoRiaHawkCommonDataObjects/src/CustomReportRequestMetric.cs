@@ -36,7 +36,7 @@ namespace MivoRia.Hawk.Common.DataObjects
       UpdateCheck = UpdateCheck.WhenChanged)]
     public float? PartitionTestReportMetricDataTypeModifier { get; set; }
 
-    [Column(Name = "custom_test_data_element_id", DbType = "TINYINT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
+    [Column(Name = "custom_test_data_element_id", DbType = "INT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
     public int? CustomTestDataElementId { get; set; }
 
     /// <summary>

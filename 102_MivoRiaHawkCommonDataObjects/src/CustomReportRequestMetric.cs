@@ -34,11 +34,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         [Column(Name = "partition_test_report_metric_data_type_modifier", DbType = "REAL", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
         public float? PartitionTestReportMetricDataTypeModifier { get; set; }
 
-        /// <summary>
-        /// The column is declared TINYINT while the property is int?, so values outside 0 to 255
-        /// cannot be stored even though the property accepts them.
-        /// </summary>
-        [Column(Name = "custom_test_data_element_id", DbType = "TINYINT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
+        [Column(Name = "custom_test_data_element_id", DbType = "INT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
         public int? CustomTestDataElementId { get; set; }
         #endregion
         #region change and create dates & ids
