@@ -12,7 +12,7 @@ namespace MivoRia.Hawk.Common.DataObjects
     [Table(Name = "dashboard_type")]
     public class DashboardType : IDataObject
     {
-        [Column(Name = "id", DbType = "TINYINT", IsDbGenerated=false)]
+        [Column(Name = "id", DbType = "TINYINT", IsPrimaryKey = true, IsDbGenerated=false)]
         public byte Id { get; private set; }
 
         [Column(Name = "name", DbType = "NVARCHAR(128)", UpdateCheck = UpdateCheck.WhenChanged)]

@@ -360,8 +360,7 @@ namespace MivoRia.Hawk.Common.DataObjects
     }
 
     /// <summary>
-    /// No column is marked IsPrimaryKey, so LINQ to SQL treats the table as read-only and rejects
-    /// inserts and updates through it.
+    /// Id is the primary key, so loaded rows can be updated through the table.
     /// </summary>
     [Table(Name = "dashboard_type")]
     public class DashboardType : IDataObject
@@ -378,7 +377,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// Storage = "id" is what lets LINQ to SQL fill Id during materialization; the code cannot
         /// change it.
         /// </summary>
-        [Column(Name = "id", DbType = "TINYINT", IsDbGenerated = false, Storage = "id")]
+        [Column(Name = "id", DbType = "TINYINT", IsPrimaryKey = true, IsDbGenerated = false, Storage = "id")]
         public byte Id 
         { 
             get
