@@ -115,7 +115,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// Gets or sets the create-date of this instance.
         /// </summary>
-        [Column(Name = "create_date", DbType = "DATETIME", CanBeNull = false, UpdateCheck = UpdateCheck.Never)]
+        [Column(Name = "create_date", DbType = "DATETIME", CanBeNull = false, IsDbGenerated = true, AutoSync = AutoSync.OnInsert, UpdateCheck = UpdateCheck.Never)]
         public DateTime CreateDate { get; set; }
 
         /// <summary>
@@ -131,10 +131,9 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// </summary>
         public DataViewMetric()
         {
-            // Starts from an empty EntityRef so the parent is resolved lazily. Unlike the
-            // dimension mapping, create_date is not marked IsDbGenerated here, so CreateDate must
-            // be set before insert. Left at default(DateTime), year 1, it falls below the SQL
-            // DATETIME minimum of 1753.
+            // Starts from an empty EntityRef so the parent is resolved lazily. As in the
+            // dimension mapping, create_date is marked IsDbGenerated here, so the database
+            // supplies CreateDate on insert and it is read back afterwards.
             _dataViewRef = default(EntityRef<DataView>);
         }
     }
