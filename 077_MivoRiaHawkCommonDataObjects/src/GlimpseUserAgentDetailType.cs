@@ -149,7 +149,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// Gets or sets the change date.
 		/// </summary>
 		/// <value>   The change date. </value>
-		[Column( Name = "change_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME" )]
+		[Column( Name = "change_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME" )]
 		public DateTime ChangeDate { get; set; }
 
 		/// <summary>
@@ -163,7 +163,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// Gets or sets the create date.
 		/// </summary>
 		/// <value>   The create date. </value>
-		[Column( Name = "create_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME"
+		[Column( Name = "create_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME"
 		)]
 		public DateTime CreateDate { get; set; }
 
