@@ -51,7 +51,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// Gets or sets the change date.
 		/// </summary>
 		/// <value>   The change date. </value>
-		[Column( Name = "change_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false,
+		[Column( Name = "change_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false,
 			DbType = "DATETIME" )]
 		public System.DateTime ChangeDate { get; set; }
 
@@ -66,7 +66,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// Gets or sets the create date.
 		/// </summary>
 		/// <value>   The create date. </value>
-		[Column( Name = "create_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME"
+		[Column( Name = "create_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME"
 		)]
 		public System.DateTime CreateDate { get; set; }
 

@@ -100,11 +100,11 @@ namespace MivoRia.Hawk.Common.DataObjects
 			DbType = "BIT" )]
 		public bool EnforceIssuerMatch { get; set; }
 
-		[Column( Name = "change_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME"
+		[Column( Name = "change_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME"
 		)]
 		public DateTime ChangeDate { get; set; }
 
-		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? ChangeContactId { get; set; }
 
@@ -112,11 +112,11 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// Filled by the database on insert. Any value set before insert is replaced when the row
 		/// syncs back.
 		/// </summary>
-		[Column( Name = "create_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false,
+		[Column( Name = "create_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false,
 			IsDbGenerated = true, AutoSync = AutoSync.OnInsert, DbType = "DATETIME" )]
 		public DateTime CreateDate { get; set; }
 
-		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? CreateContactId { get; set; }
 	}

@@ -72,24 +72,24 @@ namespace MivoRia.Hawk.Common.DataObjects
 		public DateTime? EndTime { get; set; }
 
 		/// <summary>
-		/// OnChange means this column joins the concurrency check only when its value was modified.
+		/// WhenChanged means this column joins the concurrency check only when its value was modified.
 		/// </summary>
-		[Column( Name = "change_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME"
+		[Column( Name = "change_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME"
 		)]
 		public DateTime ChangeDate { get; set; }
 
-		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? ChangeContactId { get; set; }
 
 		/// <summary>
 		/// Set by the database. AutoSync copies it back after insert.
 		/// </summary>
-		[Column( Name = "create_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false,
+		[Column( Name = "create_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false,
 			IsDbGenerated = true, AutoSync = AutoSync.OnInsert, DbType = "DATETIME" )]
 		public DateTime CreateDate { get; set; }
 
-		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? CreateContactId { get; set; }
 	}

@@ -147,22 +147,22 @@ namespace MivoRia.Hawk.Common.DataObjects
 			DbType = "TINYINT" )]
 		public byte? DerivativeTypeId { get; set; }
 
-		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "create_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? CreateContactId { get; set; }
 
 		/// <summary>
 		/// Written by the database on insert and read back.
 		/// </summary>
-		[Column( Name = "create_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME",
+		[Column( Name = "create_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME",
 			IsDbGenerated = true, AutoSync = AutoSync.OnInsert )]
 		public DateTime CreateDate { get; set; }
 
-		[Column( Name = "change_date", UpdateCheck = UpdateCheck.OnChange, CanBeNull = false, DbType = "DATETIME"
+		[Column( Name = "change_date", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = false, DbType = "DATETIME"
 		)]
 		public DateTime ChangeDate { get; set; }
 
-		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.OnChange, CanBeNull = true, DbType = "INT"
+		[Column( Name = "change_contact_id", UpdateCheck = UpdateCheck.WhenChanged, CanBeNull = true, DbType = "INT"
 		)]
 		public int? ChangeContactId { get; set; }
 	}
