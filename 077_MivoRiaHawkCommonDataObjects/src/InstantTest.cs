@@ -147,7 +147,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// [FK] The instant test items associated with this instant test.
         /// </summary>
-        [Association(Storage = "_instantTestItems")]
+        [Association(Storage = "_instantTestItems", OtherKey = "InstantTestId")]
         public EntitySet<InstantTestItem> InstantTestItems
         {
             // Returns the same set instance for the life of the object, so callers can add items
@@ -174,7 +174,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// [FK Contact] The contact who created this data object.
         /// </summary> 
-        [Association(Storage = "_createContactRef", ThisKey = "CreateContactId")]
+        [Association(Storage = "_createContactRef", ThisKey = "CreateContactId", IsForeignKey = true)]
         public Contact CreateContact
         {
             // Reading this can load the contact from CreateContactId; it returns null when that id

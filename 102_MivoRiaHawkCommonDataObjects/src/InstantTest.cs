@@ -96,10 +96,9 @@ namespace MivoRia.Hawk.Common.DataObjects
         public Int16? Height { get; set; }
 
         /// <summary>
-        /// Neither ThisKey nor OtherKey is set, so the join keys come from LINQ to SQL defaults and
-        /// not from InstantTestId here.
+        /// OtherKey joins this test's Id to InstantTestItem.InstantTestId.
         /// </summary>
-        [Association(Storage = "_instantTestItems")]
+        [Association(Storage = "_instantTestItems", OtherKey = "InstantTestId")]
         public EntitySet<InstantTestItem> InstantTestItems
         {
             get { return _instantTestItems; }
@@ -118,7 +117,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// Joins CreateContactId to the key of Contact; a null id leaves CreateContact null.
         /// </summary>
-        [Association(Storage = "_createContactRef", ThisKey = "CreateContactId")]
+        [Association(Storage = "_createContactRef", ThisKey = "CreateContactId", IsForeignKey = true)]
         public Contact CreateContact
         {
             get { return this._createContactRef.Entity; }
