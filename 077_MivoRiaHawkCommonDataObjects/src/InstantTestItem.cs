@@ -43,7 +43,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <summary>
         /// [FK] The instant test object associated with instant test item.
         /// </summary> 
-        [Association(Storage = "_instantTestRef", ThisKey = "InstantTestId")]
+        [Association(Storage = "_instantTestRef", ThisKey = "InstantTestId", IsForeignKey = true)]
         public InstantTest InstantTest
         {
             // Resolves the parent test from InstantTestId, which cannot be null in the mapping.

@@ -34,7 +34,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// Joins InstantTestId to the key of InstantTest; setting the entity here lets LINQ to SQL
         /// order the parent insert first.
         /// </summary>
-        [Association(Storage = "_instantTestRef", ThisKey = "InstantTestId")]
+        [Association(Storage = "_instantTestRef", ThisKey = "InstantTestId", IsForeignKey = true)]
         public InstantTest InstantTest
         {
             get { return this._instantTestRef.Entity; }
