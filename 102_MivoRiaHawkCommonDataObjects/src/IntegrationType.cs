@@ -6,9 +6,9 @@ using MivoRia.Hawk.Common.Interfaces.DataObjects;
 namespace MivoRia.Hawk.Common.DataObjects
 {
     /// <summary>
-    /// Carries no Table attribute, so it maps to a table only where a mapping source or derived
-    /// type supplies one.
+    /// Mapped to its table by the Table attribute.
     /// </summary>
+    [Table(Name = "integration_type")]
     public class IntegrationType : IDataObject
     {
         #region IDataObject
