@@ -40,7 +40,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// Lazy reference resolved through PushApiEndpointId; assigning an entity here also updates
         /// that key when tracked.
         /// </summary>
-        [Association(Storage="_pushApiEndpointRef", ThisKey="PushApiEndpointId")]
+        [Association(Storage="_pushApiEndpointRef", ThisKey="PushApiEndpointId", IsForeignKey=true)]
         public PushApiEndpoint PushApiEndpoint
         {
 	       get { return _pushApiEndpointRef.Entity; }

@@ -30,7 +30,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// The endpoint is loaded lazily by PushApiEndpointId. Assigning an endpoint entity also
         /// sets the key.
         /// </summary>
-        [Association(ThisKey = "PushApiEndpointId", Storage = "_pushApiEndpointRef")]
+        [Association(ThisKey = "PushApiEndpointId", Storage = "_pushApiEndpointRef", IsForeignKey = true)]
         public PushApiEndpoint PushApiEndpoint
         {
             get { return _pushApiEndpointRef.Entity; }
