@@ -24,10 +24,10 @@ namespace MivoRia.Hawk.Common.DataObjects
         public int Id { get; set; }
 
         /// <summary>
-        /// The association names no keys, so the mapping has to infer how it joins to
+        /// The association names OtherKey, so the mapping joins Id to
         /// ScheduleItem.ScheduleId.
         /// </summary>
-        [Association(Storage = "_scheduleItems")]
+        [Association(Storage = "_scheduleItems", OtherKey = "ScheduleId")]
         public EntitySet<ScheduleItem> ScheduleItems
         {
             get => _scheduleItems;

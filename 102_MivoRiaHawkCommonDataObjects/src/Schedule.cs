@@ -30,10 +30,9 @@ namespace MivoRia.Hawk.Common.DataObjects
 
         private EntitySet<ScheduleItem> _scheduleItems = new EntitySet<ScheduleItem>();
         /// <summary>
-        /// No keys are given here, so LINQ to SQL works out the join from the primary key of this
-        /// class and the matching ScheduleItem association. That association keys on ScheduleId.
+        /// OtherKey joins this schedule's Id to ScheduleItem.ScheduleId.
         /// </summary>
-        [Association( Storage = "_scheduleItems" )]
+        [Association( Storage = "_scheduleItems", OtherKey = "ScheduleId" )]
         public EntitySet<ScheduleItem> ScheduleItems
         {
             get { return _scheduleItems; }
