@@ -32,8 +32,17 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
             MonitorSetId monitorSetId = new MonitorSetId(source.GroupNumber);
             IEnumerable<AvailableMonitorTypeFlags> prioritizedMonitorTypes = this.TypePrioritizer.GetPrioritizedMonitorTypes(source.MonitorTypeBitFlags);
             // Legacy mono tests bypass the monitor-type prioritisation entirely.
-            Type primaryTestType = this.LegacyMonoTestFilter.IsLegacyMonoTest(source) ? typeof(ILegacyMonoTest)
+            Type primaryTestType;
+            try
+            {
+                primaryTestType = this.LegacyMonoTestFilter.IsLegacyMonoTest(source) ? typeof(ILegacyMonoTest)
                                                                                       : this.GetPrimaryTestType(prioritizedMonitorTypes);
+            }
+            // Only a test whose flags are empty or hold just bits 17 and 32 yields a pair here; an
+            // unknown monitor type still throws.
+            catch (Exception ex) when ((ex is ArgumentException || ex is InvalidOperationException)
+                                       && (source.MonitorTypeBitFlags & ~(AvailableMonitorTypeFlags)((1ul << 17) | (1ul << 32))) == 0)
+            { return Tuple.Create<IBaseTest, Exception>(null, ex); }
             IBaseTest baseTest = null;
             Exception outputException = null;
             try
