@@ -61,7 +61,7 @@ namespace MivoRia.Agent.Dto.Internal
             { AvailableMonitorTypeFlags.SyntheticNodeDnsExperience, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-exp") },  // core scheme cp_dns_experimental
             { AvailableMonitorTypeFlags.SyntheticNodeDnsTrace, (typeof(IDnsTest), TempMonitorSchemeIdPrefix + "dns-trace") },  // core scheme cp_dns_tracelist
             { AvailableMonitorTypeFlags.SyntheticNodeEmulated, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sne-") },  // core scheme cp_sne
-            { AvailableMonitorTypeFlags.cp_sno_sw, (typeof(IEmulatedTest), TempMonitorSchemeIdPrefix + "sno-") },
+            { AvailableMonitorTypeFlags.cp_sno_sw, (typeof(ISingleObjectTest), TempMonitorSchemeIdPrefix + "sno-") },
             { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlus, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_https
             { AvailableMonitorTypeFlags.SyntheticNodeEmulatedPlusMobile, (typeof(IEmulatedPlusTest), null) },  // core scheme cp_sneso_sssl
             { AvailableMonitorTypeFlags.SyntheticNodeFtp, (typeof(IFtpTest), TempMonitorSchemeIdPrefix) },  // core scheme cp_ftp
