@@ -86,7 +86,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
 
         // adding the root certificate to the chain.
         var rootCertName = finalCertPath.Last().IssuerDN?.ToString();
-        X509Certificate rootCert = intermediateCerts.Find(cert => cert.SubjectDN?.ToString() == rootCertName);
+        X509Certificate rootCert = intermediateCerts.Find(cert => cert.SubjectDN?.ToString() == rootCertName) ?? result.TrustAnchor.TrustedCert;
         finalCertPath.Add(rootCert);
         UpdateCertificatePath(rootCert, certificationPath);
 
