@@ -152,6 +152,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
                         }
                         else
                         {
+                            _harvestedSsl = new SslCertificateDetails();
                             var negotiateAndTimeResult = SafeNegotiateAndTimeSecureConnection(tcpClient, url.DnsSafeHost);
                             timing.SslTiming = negotiateAndTimeResult.Item1;
                             // This runs before the handshake exception is checked, because the
@@ -669,11 +670,12 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
                     continue;
 
                 // A chain status can combine several flags. For example, Status = NotTimeValid |
-                // Revoked (1 | 4 = 5) adds two codes. Every flag that is set must have a key in
-                // X509ChainErrorCodeTable, because the indexer throws on a missing key.
-                if ((status.Status & statusFlag) == statusFlag)
+                // Revoked (1 | 4 = 5) adds two codes. A set flag without a key in
+                // X509ChainErrorCodeTable adds no code.
+                if ((status.Status & statusFlag) == statusFlag &&
+                    X509ChainErrorCodeTable.TryGetValue(statusFlag, out var errorCode))
                 {
-                    AddStatusCode(certificateName, X509ChainErrorCodeTable[statusFlag]);
+                    AddStatusCode(certificateName, errorCode);
                 }
             }
         }
