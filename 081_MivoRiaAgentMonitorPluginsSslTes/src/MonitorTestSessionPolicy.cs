@@ -21,10 +21,9 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
     private const EncryptionPolicy DefaultEncryptionPolicySetting = EncryptionPolicy.RequireEncryption;
     private const Boolean DefaultSecureCheckCertificateRevocationSetting = true;
     /// <summary>
-    /// SslProtocols.Default is itself a combination of older protocols, so OR-ing it in widens the
-    /// set beyond Tls11 and Tls12.
+    /// TLS 1.1 and 1.2 are allowed unless a capability overrides them.
     /// </summary>
-    private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
+    private const SslProtocols DefaultSecureProtocolsSetting = SslProtocols.Tls11 | SslProtocols.Tls12;
 
     private static readonly Seconds DefaultRevocationTimeout = new Seconds(5L);
 

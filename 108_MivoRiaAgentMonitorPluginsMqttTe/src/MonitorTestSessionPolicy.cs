@@ -30,7 +30,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
         private const bool DefaultSecureCheckCertificateRevocationSetting = false;
         private const bool DefaultIgnoreSslErrorsSetting = false;
         private const System.Security.Authentication.SslProtocols DefaultSecureProtocolsSetting =
-            System.Security.Authentication.SslProtocols.Default | System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls12;
+            System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls12;
         private const DnsAddressSelectionStrategy DefaultDnsAddressSelectionStrategy = default(DnsAddressSelectionStrategy);
 
         /// <summary>
