@@ -378,7 +378,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
             // Splits on '-'. The last three tokens must be numeric random, time and date; the
             // prefix may itself contain dashes, so only a minimum of four tokens is checked.
             string[] tokens = baseFileName.Split(FieldDelimiter[0]);
-            if(tokens == null || tokens.Length < 4)
+            if(tokens == null || tokens.Length < 4 || ContainsInvalidFileNameChars(baseFileName))
             {
                 throw new InvalidDataException("Base file name not in proper format.");
             }
@@ -437,7 +437,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
         {
             if(!signature.SequenceEqual(Policy.IdBytesSignature.ToArray()))
             {
-                throw new ArgumentException("IdBytes does not end with valid signature.");
+                throw new InvalidDataException("IdBytes does not end with valid signature.");
             }
         }
 
@@ -445,7 +445,7 @@ namespace MivoRia.Agent.Monitor.Hosting.Net
         {
             if(!signature.SequenceEqual(Policy.IdBytesSignature.ToArray()))
             {
-                throw new ArgumentException("IdBytes does not start with valid signature.");
+                throw new InvalidDataException("IdBytes does not start with valid signature.");
             }
         }
 
