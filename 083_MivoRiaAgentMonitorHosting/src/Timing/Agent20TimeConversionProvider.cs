@@ -12,12 +12,12 @@ namespace MivoRia.Agent.Monitor.Hosting.Timing
    {
       private DateTime _UtcTimeBase { get; }
       /// <summary>
-      /// These are static but set by the constructor, so each new instance changes the frequency
-      /// every other instance of this type uses.
+      /// These are set by the constructor, so each instance keeps the frequency
+      /// it was created with.
       /// </summary>
-      private static long _StopwatchTicksPerSecondLong { get; set; }
-      private static decimal _StopwatchTicksPerSecondDecimal { get; set; }
-      private static double _StopwatchTicksPerSecondDouble { get; set; }
+      private long _StopwatchTicksPerSecondLong { get; set; }
+      private decimal _StopwatchTicksPerSecondDecimal { get; set; }
+      private double _StopwatchTicksPerSecondDouble { get; set; }
 
       public Timestamp GetTimestamp()
       {
