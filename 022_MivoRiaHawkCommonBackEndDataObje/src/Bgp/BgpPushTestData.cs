@@ -195,8 +195,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             }
 
             var list = new Dictionary<string, JsonObject>();
-            // Throws if Bgp was set to null, since it is not checked here.
-            Bgp.WriteForBgpPushTestData(list);
+            // A null Bgp is written as an empty BgpData.
+            (Bgp ?? new BgpData()).WriteForBgpPushTestData(list);
             w[JsonKeyBgp] = new JsonObject(list);
         }
 

@@ -229,9 +229,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
                 w[JsonKeyFlags] = new JsonObject((long)Flags);
 
             var bgpDictionary = new Dictionary<string, JsonObject>();
-            // Bgp is taken as non-null here, and the "B" key is written even when it holds no
-            // items.
-            Bgp!.WriteForBgpPushTestData(bgpDictionary);
+            // A null Bgp is written as an empty BgpData, and the "B" key is written even when it
+            // holds no items.
+            (Bgp ?? new BgpData()).WriteForBgpPushTestData(bgpDictionary);
             w[JsonKeyBgp] = new JsonObject(bgpDictionary);
         }
 
