@@ -133,6 +133,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
                 _itemData.Parent = copyFrom._itemData.Parent;
             }
             _rawData = copyFrom._rawData;
+            TransactionStepIndex = copyFrom.TransactionStepIndex;
         }
 
         public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)

@@ -134,6 +134,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 
 			// The parent raw data is always shared, never copied.
 			_rawData        = copyFrom._rawData;
+			TransactionStepIndex = copyFrom.TransactionStepIndex;
 		}
 
 		#endregion Constructor
