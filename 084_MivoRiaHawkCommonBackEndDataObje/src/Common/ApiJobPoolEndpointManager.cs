@@ -160,10 +160,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 						if (false == _dictionaryBadDivisionUrls.TryGetValue(divisionUrl, out timestampCounter)
 							|| BaseApiDataObserver.IsReadyForPushAttempt(utcNow, maxRetryWaitSec, timestampCounter.Timestamp, timestampCounter.Counter)) 
 						{
-							//3. next decision to be made by the item itself since there was no bad url data for it and either this same url = ok
+							//3. next decision to be made by the item itself since there was no bad url data for it and either this same host = ok
 							//or this is unknown
 							isReady = item.IsReadyForPushAttempt(utcNow, maxRetryWaitSec)
-										|| _dictionaryOkHosts.TryGetValue(url, out timestampCounter);
+										|| _dictionaryOkHosts.TryGetValue(hostUrl, out timestampCounter);
 						}
 					}
 				}
