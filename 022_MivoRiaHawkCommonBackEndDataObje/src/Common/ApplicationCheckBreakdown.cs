@@ -307,9 +307,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
             _breakdown = other._breakdown;
             _initialTriggerTime = other._initialTriggerTime;
-            // The list is copied but the observations in it are shared with the source, so
-            // aggregating into the head minute of one affects the other.
-            _listValues = new LinkedList<ApplicationCheckObservation>(other._listValues);
+            _listValues = new LinkedList<ApplicationCheckObservation>(other._listValues.Select(observation => new ApplicationCheckObservation(observation)));
             _lastNotificationTime = other._lastNotificationTime;
             _isReadyToBeRemoved = other._isReadyToBeRemoved;
             _lastCheckTime = other._lastCheckTime;

@@ -107,7 +107,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
             _breakdown = other._breakdown;
             _initialTriggerTime = other._initialTriggerTime;
-            _listValues = new LinkedList<ApplicationCheckObservation>(other._listValues);
+            _listValues = new LinkedList<ApplicationCheckObservation>(other._listValues.Select(observation => new ApplicationCheckObservation(observation)));
             _lastNotificationTime = other._lastNotificationTime;
             _isReadyToBeRemoved = other._isReadyToBeRemoved;
             _lastCheckTime = other._lastCheckTime;
