@@ -171,8 +171,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
             string lReturnValue = null;
 
-            // The reverse map is built once and not refreshed afterwards, so names added later by
-            // AddName are not found here until PopulateIndexToNameDictionary is called again.
+            // The reverse map is built on first use and again after AddName adds a name.
             if (!_hasPopulatedIndexToName)
                 PopulateIndexToNameDictionary();
             if (_dictionaryIndexToName != null)
@@ -197,11 +196,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                     else if (_dictionaryNameToIndex.Count < MaxNames) {
                         lReturnValue = (ushort) (_dictionaryNameToIndex.Count + 1);
                         _dictionaryNameToIndex[name] = lReturnValue.Value;
+                        _hasPopulatedIndexToName = false;
                     }
                 } else {
                     lReturnValue = 1;
                     _dictionaryNameToIndex = new Dictionary<string, ushort>(31);
                     _dictionaryNameToIndex[name] = lReturnValue.Value;
+                    _hasPopulatedIndexToName = false;
                 }
             return (lReturnValue);
         }

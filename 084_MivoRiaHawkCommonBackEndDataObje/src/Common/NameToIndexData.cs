@@ -170,6 +170,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					{
 						index = (ushort)(_dictionaryNameToIndex.Count + 1);
 						_dictionaryNameToIndex[name] = index.Value;
+						_hasPopulatedIndexToName = false;
 					}
 				}
 				else
@@ -177,6 +178,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					index = 1;
 					_dictionaryNameToIndex = new Dictionary<string, ushort>(31);
 					_dictionaryNameToIndex[name] = index.Value;
+					_hasPopulatedIndexToName = false;
 				}
 			}
 			return index;
