@@ -108,9 +108,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.Feeder
         }
 
         /// <summary>
-        /// Equals is false whenever any of this object's collections is null, even if the other
-        /// side's is null too, so two default-built containers can compare unequal. A null
-        /// collection on the other side only, with this side's not null, makes SequenceEqual throw.
+        /// A null collection equals only a null collection on the other side.
         /// The dictionaries are compared in enumeration order, so equal contents added in a
         /// different order can compare unequal. The element comparisons rely on the wrapper types'
         /// Equals.
@@ -118,10 +116,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.Feeder
         public bool Equals(FeederRouterHostContainer other)
         {
             return _data.MaxChangeDate == other.MaxChangeDate && 
-                   _data.DictionaryHostToRouterHostId?.SequenceEqual(other.DictionaryHostToRouterHostId) == true && 
-                   ConvertListRouterHostIpRanges(_data)?.SequenceEqual(ConvertListRouterHostIpRanges(other)) == true && 
-                   ConvertListRouterHostPatterns(_data)?.SequenceEqual(ConvertListRouterHostPatterns(other)) == true && 
-                   ConvertListRouterHosts(_data)?.SequenceEqual(ConvertListRouterHosts(other)) == true;
+                   SequenceEqualOrBothNull(_data.DictionaryHostToRouterHostId, other.DictionaryHostToRouterHostId) && 
+                   SequenceEqualOrBothNull(ConvertListRouterHostIpRanges(_data), ConvertListRouterHostIpRanges(other)) && 
+                   SequenceEqualOrBothNull(ConvertListRouterHostPatterns(_data), ConvertListRouterHostPatterns(other)) && 
+                   SequenceEqualOrBothNull(ConvertListRouterHosts(_data), ConvertListRouterHosts(other));
+        }
+
+        private static bool SequenceEqualOrBothNull<T>(IEnumerable<T> first, IEnumerable<T> second)
+        {
+            return first == null ? second == null : second != null && first.SequenceEqual(second);
         }
 
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)

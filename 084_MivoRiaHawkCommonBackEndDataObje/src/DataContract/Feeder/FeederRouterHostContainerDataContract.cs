@@ -126,13 +126,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.Feeder
 		/// </summary>
 		public bool Equals(FeederRouterHostContainer other) =>
 			_data.MaxChangeDate == other.MaxChangeDate &&
-			_data.DictionaryHostToRouterHostId?.SequenceEqual(other.DictionaryHostToRouterHostId) == true &&
-			ConvertListRouterHostIpRanges(_data)
-				?.SequenceEqual(ConvertListRouterHostIpRanges(other)) == true &&
-			ConvertListRouterHostPatterns(_data)
-				?.SequenceEqual(ConvertListRouterHostPatterns(other)) == true &&
-			ConvertListRouterHosts(_data)
-				?.SequenceEqual(ConvertListRouterHosts(other)) == true;
+			SequenceEqualOrBothNull(_data.DictionaryHostToRouterHostId, other.DictionaryHostToRouterHostId) &&
+			SequenceEqualOrBothNull(ConvertListRouterHostIpRanges(_data),
+				ConvertListRouterHostIpRanges(other)) &&
+			SequenceEqualOrBothNull(ConvertListRouterHostPatterns(_data),
+				ConvertListRouterHostPatterns(other)) &&
+			SequenceEqualOrBothNull(ConvertListRouterHosts(_data),
+				ConvertListRouterHosts(other));
+
+		private static bool SequenceEqualOrBothNull<T>(IEnumerable<T> first, IEnumerable<T> second) =>
+			first == null ? second == null : second != null && first.SequenceEqual(second);
 
 		/// <summary>
 		/// Random test data is filled in by the wrapped data object, not by this contract.
