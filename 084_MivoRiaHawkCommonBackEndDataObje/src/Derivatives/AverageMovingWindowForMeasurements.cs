@@ -14,6 +14,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Derivatives
 
         private bool _hasFinished;
 
+        /// <summary>
+        /// Represents the index of the last data added before Finish.
+        /// </summary>
+        private int _indexOfLastData;
+
         private bool _waitUntilWindowIsFull;
 
         private bool _windowIsFull;
@@ -140,6 +145,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Derivatives
         public void Finish()
         {
             _hasFinished = true;
+            _indexOfLastData = _indexOfData;
         }
 
         /// <summary>
@@ -149,6 +155,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Derivatives
         {
             _indexOfData = 0;
             _hasData = false;
+            _hasFinished = false;
             _windowIsFull = false;
             _indexObservations = 0;
 
@@ -172,8 +179,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Derivatives
             _currentIndex = _indexOfData - _leads;
             // No value is produced when waiting for a full window that is not yet full, or after
             // Finish in that mode. It also fails when nothing new has been added since the last
-            // call and the series has not finished.
-            if ((_waitUntilWindowIsFull && (!_windowIsFull || _hasFinished)) || (!_hasData && !_hasFinished) || _currentIndex < 0)
+            // call and the series has not finished, and after Finish once the last data index
+            // has been reported.
+            if ((_waitUntilWindowIsFull && (!_windowIsFull || _hasFinished)) || (!_hasData && !_hasFinished) || _currentIndex < 0 || (_hasFinished && _currentIndex >= _indexOfLastData))
             {
                 _currentValue = null;
                 return false;
@@ -182,7 +190,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Derivatives
             // After Finish, each call pushes a null slot, draining the trailing leads one step at
             // a time. Nulls are skipped when summing.
             if (_hasFinished)
+            {
                 AddToWindow(_indexOfData + 1, null);
+                _currentIndex = _indexOfData - _leads;
+            }
 
             bool isAllObservationsFilled = _windowIsFull;
 
