@@ -518,6 +518,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 editor.Space();
             }
 
+            editor.TdEnd();
             editor.Td(InsightDetails);
 
             editor.Td();

@@ -388,7 +388,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             writer.TdEnd();
             writer.Td((object)HttpUtility.HtmlEncode(_alertInstructions));
             // The trailing Td() opens the endpoint cell. That cell is filled by the loop below and
-            // closed implicitly when the next Td starts.
+            // closed by the TdEnd that follows it.
             writer.Td((object)(_reportTypeId.HasValue
                 ? ((AvailablePartitionTestReportType)_reportTypeId.Value).ToString()
                 : "&nbsp;")).Td();
@@ -408,6 +408,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 writer.Space();
             }
 
+            writer.TdEnd();
             writer.Td((object)InsightDetails);
             // Opens the tracing cell, which is closed by the TdEnd below whatever branch runs.
             writer.Td();
