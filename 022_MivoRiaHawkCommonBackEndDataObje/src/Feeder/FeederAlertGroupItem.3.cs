@@ -168,13 +168,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // regex is set. The two are never shown together.
                 if (!string.IsNullOrEmpty(_triggerRegexMatch))
                 {
-                    builder.TableKeyValueRecord("Regex-Match", _triggerRegexMatch);
+                    builder.TableKeyValueRecord("Regex-Match", HttpUtility.HtmlEncode(_triggerRegexMatch));
                     if (_regexMatch != null)
                     {
                         var regexOptimizedString = _regexMatch.ToString();
                         // The compiled pattern text is shown only when it differs from what was
-                        // entered. Only that optimized text is HTML-encoded here, while the raw
-                        // pattern is passed to the writer as it is.
+                        // entered. Like the entered pattern, it is HTML-encoded here.
                         if (!regexOptimizedString.Equals(_triggerRegexMatch))
                         {
                             builder.TableKeyValueRecord("Regex-Match-Optimized", HttpUtility.HtmlEncode(regexOptimizedString));

@@ -77,7 +77,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
 
             if (_triggerRangeStart.HasValue) { _ = html.TableKeyValueRecord("Trigger-Range-Start", $"{_triggerRangeStart.Value:f3}"); }
             if (_triggerRangeEnd.HasValue) { _ = html.TableKeyValueRecord("Trigger-Range-End", $"{_triggerRangeEnd.Value:f3}"); }
-            if (!System.String.IsNullOrEmpty(_triggerRegexMatch)) { _ = html.TableKeyValueRecord("Trigger-Regex-Match", _triggerRegexMatch); }
+            if (!System.String.IsNullOrEmpty(_triggerRegexMatch)) { _ = html.TableKeyValueRecord("Trigger-Regex-Match", System.Web.HttpUtility.HtmlEncode(_triggerRegexMatch)); }
             // The optimized row appears only when the held regex's pattern text differs from the
             // configured one, so an unchanged pattern is not listed twice.
             if (!System.String.IsNullOrEmpty(_triggerRegexMatch) && _regexMatch is not null && !System.String.Equals(_triggerRegexMatch, _regexMatch.ToString())) { _ = html.TableKeyValueRecord("Trigger-Regex-Match (optimized)", System.Web.HttpUtility.HtmlEncode(_regexMatch.ToString())); }
