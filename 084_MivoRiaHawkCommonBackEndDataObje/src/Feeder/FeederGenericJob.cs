@@ -335,7 +335,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// <summary>Returns the query corresponding to the full feed</summary>
         protected virtual IQueryable<TDataObject> GetFeederQuery(IHawkDataContext dataContext, bool addStatusType)
         {
-            IQueryable<TDataObject> retVal = null;
+            IQueryable<TDataObject> retVal = _tableProperty.GetValue(dataContext) as IQueryable<TDataObject>;
             retVal = retVal.Select(t => t);
             if ((addStatusType) && (null != _statusTypeCondition))
                 retVal = retVal.Where(_statusTypeCondition);
@@ -619,9 +619,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         #region UTILITY
         private PropertyInfo[] GetHawkDataContextTableProperties(out Type tableEnumeratorType)
         {
-            Type tableType = null;
+            Type tableType = typeof(IQueryable<TDataObject>);
             tableEnumeratorType = FeederUtilityEF.ContextForUnitTest?.GetType() ?? typeof(HawkDataContext);
-            PropertyInfo[] retVal = tableEnumeratorType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(pi => pi.PropertyType == tableType && pi.CanRead).ToArray();
+            PropertyInfo[] retVal = tableEnumeratorType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(pi => tableType.IsAssignableFrom(pi.PropertyType) && pi.CanRead).ToArray();
             return retVal;
         }
         private void UpdateMaxChangeDatePrevUtc(DateTime value)
