@@ -288,7 +288,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				//! Look for archived objects.
 				//!
 				hostedProviderTypeIdList = ChangeLogUtilityEF.GetMostRecentDeletedObjects(maxChangeDatePrevUtcPlusBuffer, utcQueryEnd,
-					AvailableObjectType.GlimpseLocation | AvailableObjectType.GlimpseProviderType, connection, log, ref minChangeDatePrevObject, true);
+					AvailableObjectType.GlimpseProviderType, connection, log, ref minChangeDatePrevObject, true);
 
 				if (hostedProviderTypeIdList != null)
 				{
