@@ -2445,14 +2445,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 return;
             }
 
-            Dictionary<int, FeederGlimpseSite>.ValueCollection values;
+            List<FeederGlimpseSite> values;
 
             lock (_lockDictionary)
             {
-                // Only the reference to the value collection is taken under the lock. Enumeration
-                // happens outside it, so it depends on the dictionary not being changed while this
-                // runs.
-                values = _dictionary.Values;
+                // A copy of the values is taken under the lock. Enumeration happens outside it.
+                values = _dictionary.Values.ToList();
             }
 
             foreach (var glimpseSite in values)

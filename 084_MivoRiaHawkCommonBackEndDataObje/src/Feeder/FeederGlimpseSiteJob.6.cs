@@ -200,15 +200,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
          {
             return;
          }
-         Dictionary<int, FeederGlimpseSite>.ValueCollection allInstances;
+         List<FeederGlimpseSite> allInstances;
          List<FeederCustomTestDataElement> listElementIndicators;
          List<FeederCustomTestDataElement> listElementTracepoints;
          FeederCustomTestDataElement? element;
          lock (_lockDictionary)
          {
-            // Only the collection reference is taken under the lock. The loop below runs outside
+            // A copy of the collection is taken under the lock. The loop below runs outside
             // it.
-            allInstances = this._dictionary.Values;
+            allInstances = this._dictionary.Values.ToList();
          }
          foreach (FeederGlimpseSite site in allInstances)
          {
