@@ -154,22 +154,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             set { _changeDate = value; }
         }
 
-		/// <summary>
-		/// The setter discards the value, so the prefix length is set only through construction,
-		/// cloning, Read or Randomize, never by a data-contract client.
-		/// </summary>
 		[DataMember]
 		public byte CidrBits
         {
             get { return _cidrBits; }
-			set { }
+			set { _cidrBits = value; }
         }
 
 		[DataMember]
 		public byte CidrBitsInternal
         {
             get { return _cidrBitsInternal; }
-			set { }
+			set { _cidrBitsInternal = value; }
         }
 
 		[DataMember]

@@ -47,11 +47,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
     #endregion
     #region Cidr-Bits
     [DataMember]
-    public byte CidrBits { get { return _cidrBits; } set { } }
+    public byte CidrBits { get { return _cidrBits; } set { _cidrBits = value; } }
     #endregion
     #region Cidr-Bits-Internal
     [DataMember]
-    public byte CidrBitsInternal { get { return _cidrBitsInternal; } set { } }
+    public byte CidrBitsInternal { get { return _cidrBitsInternal; } set { _cidrBitsInternal = value; } }
     #endregion
     #region Id
     [DataMember]
