@@ -131,10 +131,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder {
             get { return _authenticationMethodTypeId; }
             set { _authenticationMethodTypeId = value; }
         }
-        /// <summary>
-        /// This property has no DataMember attribute, unlike the others, although Write and Read
-        /// still include it in JSON through its key.
-        /// </summary>
+        [DataMember]
         public string AuthenticationUsername {
             get { return _authenticationUsername; }
             set { _authenticationUsername = value; }

@@ -118,6 +118,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             set { _authenticationMethodTypeId = value; }
         }
 
+        [DataMember]
         public string AuthenticationUsername
         {
             get { return _authenticationUsername; }
