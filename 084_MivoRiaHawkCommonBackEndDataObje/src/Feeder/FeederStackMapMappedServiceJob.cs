@@ -243,9 +243,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             if(ret is not null) 
                 return ret;
             // Among roots the one with most outbound links wins, and the earlier one on a tie;
-            // Aggregate with no seed throws when no service is a root.
+            // null is returned when no service is a root.
             ret = listStackMapServicesUsed
                     .Where(s => ObjectUtility.SafeCount(s.ListOutboundAssociations) > 0 && ObjectUtility.SafeCount(s.ListInboundAssociations) == 0)
+                    .DefaultIfEmpty()
                     .Aggregate((max,current) => current.ListOutboundAssociations.Count > max.ListOutboundAssociations.Count ? current : max);
             return ret;
         }
