@@ -639,6 +639,7 @@ namespace MivoRia.Common.FileSystem
                         }
                         else
                         {
+                            stream = response3.Stream;
                             response.Skipped = true;
                         }
                     }

@@ -779,6 +779,7 @@ namespace MivoRia.Common.FileSystem
 						}
 						else
 						{
+							streamDownloaded = wcfStreamedResponse.Stream;
 							response.Skipped = true;
 						}
 					}
