@@ -62,6 +62,15 @@ public class EncryptToolTests
     }
 
     [Fact]
+    public void DecryptOfAFileThatIsNoCiphertextFails()
+    {
+        var dir = NewDir();
+        Assert.Equal(0, Run(dir, "-Type=rijndael", "-Infile=in.bin", "-Keyfile=sym.key", "-Outfile=in.enc").Code);
+        Assert.Equal(1, Run(dir, "-Decrypt=1", "-Type=rijndael", "-Infile=in.bin", "-Keyfile=sym.key", "-Outfile=in.dec").Code);
+        Assert.False(File.Exists(Path.Combine(dir, "in.dec")));
+    }
+
+    [Fact]
     public void UnknownTypeIsRefused()
     {
         var result = Run(NewDir(), "-Type=HashSHA256", "-In=abc");
