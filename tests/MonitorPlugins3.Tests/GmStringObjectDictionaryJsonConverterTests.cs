@@ -21,6 +21,14 @@ public class GmStringObjectDictionaryJsonConverterTests : IDisposable
         Assert.Equal("2024-05-06T07:08:09Z", data["cp-echo-tool.results.text.started"]);
     }
 
+    [Fact]
+    public void FloatValueWhoseKeyEndsInPort_StaysANumber()
+    {
+        var data = RunTool("""{"cp-echo-tool.results.metrics.transport":1.5}""");
+
+        Assert.Equal(1.5, Convert.ToDouble(data["cp-echo-tool.results.metrics.transport"]));
+    }
+
     public void Dispose() => Directory.Delete(_work, true);
 
     private IReadOnlyDictionary<string, object> RunTool(string metricData)
