@@ -2760,7 +2760,7 @@ namespace MivoRia.Common.Data
                 {
                     value = _values[0];
 
-                    if (null != value)
+                    if ((null != value) || (BinaryOperatorType.BooleanOr == _operatorBinary) || _acceptNullOperandsDuringEvaluations)
                     {
                         if (1 < countChildNodes)
                         {

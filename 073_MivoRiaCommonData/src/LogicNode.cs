@@ -2890,9 +2890,8 @@ namespace MivoRia.Common.Data {
 				
 					result = _values[0];
 				
-					// Fold left to right. Once a step yields null, that null is the result, as in
-					// a chain with a null operand.
-					if (result != null && 1 < count) {
+					// Fold left to right. Once a step yields null, that null is the result.
+					if ((result != null || BinaryOperatorType.BooleanOr == _operatorBinary || _acceptNullOperandsDuringEvaluations) && 1 < count) {
 						for (index = 1; index < count; index++) {
 							result = GetComparisonOperationValue(result, _values[index]);
 							if (null == result) {
