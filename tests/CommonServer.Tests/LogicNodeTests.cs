@@ -10,4 +10,13 @@ public class LogicNodeTests
     {
         Assert.True(LogicNode.Parse("\"Tom & Jerry\" == \"Tom & Jerry\"").IsTrue());
     }
+
+    [Fact]
+    public void An_or_whose_first_side_is_missing_takes_its_second_side()
+    {
+        var node = LogicNode.Parse("a == 1 || b == 2");
+        node.ApplyDelegateData(name => name == "b" ? (object)2 : null);
+
+        Assert.Equal(true, node.GetValue());
+    }
 }
