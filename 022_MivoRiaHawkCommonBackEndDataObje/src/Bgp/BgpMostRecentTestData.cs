@@ -155,9 +155,12 @@ public class BgpMostRecentTestData : BaseVersionedData, ICloneable, IComparable<
         : base(copyFrom)
     {
         _testId = copyFrom._testId;
-        _queryPrefix = copyFrom._queryPrefix;
-        CopyPeerDictionary(copyFrom._dictionaryPeerToItems, out _dictionaryPeerToItems);
-        CopyPeerDictionary(copyFrom._dictionaryPeerToItemsLive, out _dictionaryPeerToItemsLive);
+        lock (copyFrom._lockItems)
+        {
+            _queryPrefix = copyFrom._queryPrefix;
+            CopyPeerDictionary(copyFrom._dictionaryPeerToItems, out _dictionaryPeerToItems);
+            CopyPeerDictionary(copyFrom._dictionaryPeerToItemsLive, out _dictionaryPeerToItemsLive);
+        }
     }
 
     public BgpMostRecentTestData(long testId) 

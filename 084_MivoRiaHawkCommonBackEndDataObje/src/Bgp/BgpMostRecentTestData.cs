@@ -125,9 +125,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             : base(copyFrom)
         {
             _testId = copyFrom._testId;
-            _queryPrefix = copyFrom._queryPrefix;
-            CopyPeerDictionary(copyFrom._dictionaryPeerToItems, out _dictionaryPeerToItems);
-            CopyPeerDictionary(copyFrom._dictionaryPeerToItemsLive, out _dictionaryPeerToItemsLive);
+            lock (copyFrom._lockItems)
+            {
+                _queryPrefix = copyFrom._queryPrefix;
+                CopyPeerDictionary(copyFrom._dictionaryPeerToItems, out _dictionaryPeerToItems);
+                CopyPeerDictionary(copyFrom._dictionaryPeerToItemsLive, out _dictionaryPeerToItemsLive);
+            }
         }
 
         public BgpMostRecentTestData(long testId)
