@@ -135,7 +135,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 						default:
 							retval = retval.AddMinutes(Offset1HourTestsByMinute[testId % 60]);
 							if (RunMinutes.Minutes60 != runMinutes && RunMinutes.Minutes0 != runMinutes)
-								retval = retval.AddHours(testId % (int)Math.Round((int)runMinutes / 60.0, 0));
+								retval = retval.AddHours(testId % Math.Max(1, (int)Math.Round((int)runMinutes / 60.0, 0)));
 							break;
 					}
 				}
