@@ -16,6 +16,16 @@ public class FeederTestTests
     }
 
     [Fact]
+    public void A_test_running_every_seven_minutes_gets_the_hourly_offset_instead_of_throwing()
+    {
+        var utcMatch = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        var next = FeederTest.GetNextExpectedRunTime(utcMatch, 7 * 60 * 1000, 7, false, 0, false);
+
+        Assert.Equal(FeederTest.GetNextExpectedRunTime(utcMatch, 60 * 60 * 1000, 7, false, 0, false), next);
+    }
+
+    [Fact]
     public void Tests_with_different_proxy_configs_are_not_equal()
     {
         var withProxy = new FeederTest();
