@@ -940,14 +940,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             {
                 case SyntheticTransactionVerb.Comment:
                     builder.Append("//");
-                    PrepareParameters();
                     countParameters = _listParameters.Count;
                     if (0 < countParameters)
                     {
-                        // The comment text is read from the prepared list while the count comes
-                        // from the raw list. PrepareParameters is called above so the prepared
-                        // list is filled first.
-                        builder.AppendFormat(CultureInfo.InvariantCulture, " {0}", _listParametersPrepared[0] );
+                        // The comment text is read from the raw list, which the count comes from.
+                        builder.AppendFormat(CultureInfo.InvariantCulture, " {0}", _listParameters[0] );
                     }
                     break;
                 case SyntheticTransactionVerb.ConfigOverride:

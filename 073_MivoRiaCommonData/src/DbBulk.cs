@@ -1646,9 +1646,8 @@ namespace MivoRia.Common.Data {
 					AddToJsonRecordValue(field, field.FixedModifyStatement, ref keyValuePairsCount);
 				}
 				else if (field.IsInsertable || field.IsUpdateable) {
-					// Values are taken from the record slot that Validate assigned as DataIndex;
-					// a referential field uses the slot of the field it points to.
-					var fieldValue = record[(field.HasReferentialFieldIndex ? _fields[field.ReferentialFieldIndex].DataIndex : field.DataIndex)].Value;
+					// Values are taken from the record slot that Validate assigned as DataIndex.
+					var fieldValue = record[field.DataIndex].Value;
 					if (null != fieldValue) {
 						string value;
 						if (fieldValue is DateTime fieldValueDateTime)

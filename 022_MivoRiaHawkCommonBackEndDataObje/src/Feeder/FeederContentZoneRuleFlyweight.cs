@@ -512,21 +512,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 							   // Addresses of different lengths (IPv4 against IPv6) never match.
 							   if (len == startBytes.Length && len == endBytes.Length)
 								{
-								   // The first differing byte from MSB to LSB decides how the address
-								   // compares to each bound; a match lies within both bounds inclusive.
-								   Int32 lower = 0;
-								   Int32 upper = 0;
-								   for (Int32 i = 0; i < len; i++)
-									{
-									   Byte b = addrBytes[i];
-
-									   if (lower == 0)
-										   lower = b.CompareTo(startBytes[i]);
-									   if (upper == 0)
-										   upper = b.CompareTo(endBytes[i]);
-									}
-
-								   isMatch = 0 <= lower && upper <= 0;
+								   isMatch = IPAddressUtility.IsInIpRange(addrBytes, startBytes, endBytes, 0);
 								}
 							}
 						}

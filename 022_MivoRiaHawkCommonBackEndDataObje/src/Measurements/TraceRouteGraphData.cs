@@ -1501,9 +1501,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             pathData = new TraceRoutePathData( _dictionaryPathData.Count, uniquePath, ( byte ) Math.Max( 0, countHops ) );
             _dictionaryPathData.Add( uniquePath, pathData );
             _listPathData.Add( pathData );
-            // New paths whose trace did not succeed get the Destination flag. FinalizePathFlags
-            // keeps this bit when it resets the other flags.
-            if ( !isSuccess )
+            // New paths whose trace reached the destination get the Destination flag.
+            // FinalizePathFlags keeps this bit when it resets the other flags.
+            if ( isSuccess )
             {
                pathData.Flags |= AvailableTraceRoutePathFlags.Destination;
             }

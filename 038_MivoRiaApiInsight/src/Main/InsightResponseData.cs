@@ -358,7 +358,7 @@ namespace MivoRia.Api.Insight.Main
             }
             InsightResponseData responseData = null;
             foreach (string header in headers)
-            {   if (header.StartsWith(HttpResponseHeaderKeyWithColon, StringComparison.OrdinalIgnoreCase))
+            {   if (header.IndexOf(HttpResponseHeaderKeyWithColon, StringComparison.OrdinalIgnoreCase) == 0)
                 {   string trimmed = header.Substring(HttpResponseHeaderKeyWithColon.Length).Trim();
                     if (!String.IsNullOrEmpty(trimmed))
                     {   try

@@ -862,22 +862,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                             // reverse, never matches.
                             if (count == ipAddressStartBytes.Length && count == ipAddressEndBytes.Length)
                             {
-                                // The first differing byte from MSB to LSB decides how the address
-                                // compares to each bound; a match lies within both bounds inclusive.
-                                int lower = 0;
-                                int upper = 0;
-
-                                for (int index = 0; index < count; ++index)
-                                {
-                                    byte value = addressBytes[index];
-
-                                    if (lower == 0)
-                                        lower = value.CompareTo(ipAddressStartBytes[index]);
-                                    if (upper == 0)
-                                        upper = value.CompareTo(ipAddressEndBytes[index]);
-                                }
-
-                                retVal = 0 <= lower && upper <= 0;
+                                retVal = IPAddressUtility.IsInIpRange(addressBytes, ipAddressStartBytes, ipAddressEndBytes, 0);
                             }
                         }
                     }

@@ -242,6 +242,7 @@ internal class DefaultCapacityManager : ICapacityStrategy, IContextLoggableCapac
     private void Initialize()
     {
         CalculateMaxCapacity();
+        SubscribeToCapacityPolicyChanges();
     }
 
     private bool TryGetMonitorSetState(MonitorSetId monitorSet, out MonitorSetRuntimeState state)
