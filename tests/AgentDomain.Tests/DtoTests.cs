@@ -71,4 +71,16 @@ public class DtoTests
             Assert.ThrowsAny<Exception>(() => dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(test));
         });
     }
+
+    [Fact]
+    public void TestWithNoMonitorFlags_YieldsItsErrorInsteadOfThrowing()
+    {
+        Agent.InScope(scope =>
+        {
+            var (converted, error) = scope.Resolve<IDto>().MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(
+                HawkTest(scope, 104, (AvailableMonitorTypeFlags)0, "http://127.0.0.1/"));
+            Assert.Null(converted);
+            Assert.NotNull(error);
+        });
+    }
 }

@@ -72,8 +72,10 @@ public class ServiceTests
         }
     }
 
-    [Fact]
-    public void PacProcessor_AsksHelperOverUnixSocketAndParsesProxy()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)] // the reply in two parts is read whole
+    public void PacProcessor_AsksHelperOverUnixSocketAndParsesProxy(bool replyInTwoParts)
     {
         using var dir = new TempDir();
         var socketPath = Path.Combine(dir.Path, "PacProcessor.sock");
@@ -86,7 +88,10 @@ public class ServiceTests
             using var connection = listener.Accept();
             var buffer = new byte[4096];
             request = Encoding.ASCII.GetString(buffer, 0, connection.Receive(buffer));
-            connection.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\nContent-Type: text/plain\n\nPROXY proxy.local:3128; DIRECT"));
+            connection.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\nContent-Type: text/plain\n\n"));
+            if (replyInTwoParts)
+                Thread.Sleep(300);
+            connection.Send(Encoding.ASCII.GetBytes("PROXY proxy.local:3128; DIRECT"));
         });
         using var env = new EnvVars(("PacProcessorSocketTransport_ProcessorSocketPath", socketPath));
 

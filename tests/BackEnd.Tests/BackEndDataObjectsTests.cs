@@ -172,4 +172,22 @@ public class FeederJobTests
         Assert.Equal("web shop", Assert.Single(feed).Name);
         Assert.True(feed[0].IsActive); // the schedule server hands out only tests of active products
     }
+
+    [Fact]
+    public void A_full_feed_of_a_generic_job_with_the_default_query_feeds_the_active_rows_of_the_table()
+    {
+        var context = FeederGenericJobUtility.InitializeContextForFeederTestingEF();
+        foreach (var p in typeof(HawkDataContextFake).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(Microsoft.EntityFrameworkCore.DbSet<>)))
+            p.SetValue(context, Activator.CreateInstance(typeof(ListDbSet<>).MakeGenericType(p.PropertyType.GetGenericArguments()), new object[] { Array.CreateInstance(p.PropertyType.GetGenericArguments()[0], 0) }));
+        context.SmsConfiguration = new ListDbSet<SmsConfiguration>(
+            new SmsConfiguration { Id = 3, Name = "default", StatusTypeId = 0, ChangeDate = DateTime.UtcNow },
+            new SmsConfiguration { Id = 4, Name = "retired", StatusTypeId = 1, ChangeDate = DateTime.UtcNow });
+
+        var job = FeederSmsConfigurationJob.Instance ?? FeederGenericJob<int, FeederSmsConfiguration, SmsConfiguration>.Instantiate<FeederSmsConfigurationJob>();
+        job.DirectoryName = Directory.CreateTempSubdirectory("backend-generic-feeder").FullName;
+        job.RunOnlyOnce = true;
+        job.RunAsync().Wait(); // initialize, full write, terminate
+
+        Assert.Equal(1, job.Count); // the default full query keeps StatusTypeId 0 only
+    }
 }

@@ -51,6 +51,18 @@ public class GeneralCliPluginTests : IDisposable
         Assert.True(director.IsMonitorAvailable(new Uri("cp-echo-tool://127.0.0.1/")));
     }
 
+    [Theory]
+    [InlineData("""{"cp-echo-tool.results.text.started":"2024-05-06T07:08:09Z"}""", "cp-echo-tool.results.text.started", "2024-05-06T07:08:09Z")] // a string that looks like a date stays that string
+    [InlineData("""{"cp-echo-tool.results.metrics.transport":1.5}""", "cp-echo-tool.results.metrics.transport", 1.5)] // a float whose key ends in "port" stays a number
+    public void MetricValues_KeepTheTypeTheToolPrinted(string metricData, string key, object expected)
+    {
+        using var director = CreateDirector("cat > /dev/null\necho '{\"MonitorResults\":[{\"StepResults\":[{\"Metrics\":[{\"MetricData\":" + metricData + "}],\"OtherData\":{}}],\"OtherData\":{}}],\"OtherData\":{}}'\n");
+
+        var data = PluginHost.Metric(Run(director, "cp-echo-tool://127.0.0.1/check"));
+
+        Assert.Equal(expected, data[key]);
+    }
+
     /// <summary>
     /// The plug-in is driven by WebDriver commands, as TxEng drives it: new session, navigate to the test URL.
     /// </summary>
