@@ -196,13 +196,21 @@ public sealed class NodeRun : IDisposable
         try { return condition(); } catch (Exception) { return false; }
     }
 
+    private static readonly HashSet<int> _givenPorts = new();
+
+    /// <summary>A free port not handed out before in this test run (the kernel may hand a just-freed port out again).</summary>
     public static int FreePort()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        var port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        while (true)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            lock (_givenPorts)
+                if (_givenPorts.Add(port))
+                    return port;
+        }
     }
 
     private Process Start(string dll, Dictionary<string, string>? env, params string[] args)

@@ -80,7 +80,7 @@ public class NodeServiceTests
     public void ScheduleServerUnreachable_ServiceCarriesOn_AndFetchesItsConfigurationOnceTheServerIsUp()
     {
         using var run = new NodeRun(startStandIn: false);
-        Assert.True(NodeRun.WaitFor(() => run.MonitorPage("configuration").Contains("ScheduleServerUrl")), run.Output);
+        Assert.True(NodeRun.WaitFor(() => run.MonitorPage("configuration").Contains("ScheduleServerUrl")), $"exited: {run.NodeExited}\n{run.Output}{run.NodeLog}");
         Assert.False(run.NodeExited, run.Output);
 
         run.StartStandIn();
