@@ -63,7 +63,7 @@ public class ServiceTests
                 Assert.Equal(new[] { IPAddress.Parse("fd00::7") },
                     client.GetHostAddresses(server, "agent.test", AddressFamily.InterNetworkV6, CancellationToken.None));
                 Assert.Throws<ArgumentOutOfRangeException>(() =>
-                    client.GetHostAddresses(new IPEndPoint(IPAddress.Loopback, port), "agent.test", AddressFamily.InterNetwork, CancellationToken.None));
+                    client.GetHostAddresses(new IPEndPoint(IPAddress.Parse("127.0.0.1"), port), "agent.test", AddressFamily.InterNetwork, CancellationToken.None));
             });
         }
         finally

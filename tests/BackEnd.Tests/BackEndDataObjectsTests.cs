@@ -147,13 +147,19 @@ public class FeederJobTests
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => _rows.GetEnumerator();
     }
 
+    /// <summary>The feeders' EF fake, whose tables stay null until assigned, with an empty list in every one.</summary>
+    static HawkDataContextFake EmptyFeederContext()
+    {
+        var context = FeederGenericJobUtility.InitializeContextForFeederTestingEF();
+        foreach (var p in typeof(HawkDataContextFake).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(Microsoft.EntityFrameworkCore.DbSet<>)))
+            p.SetValue(context, Activator.CreateInstance(typeof(ListDbSet<>).MakeGenericType(p.PropertyType.GetGenericArguments()), new object[] { Array.CreateInstance(p.PropertyType.GetGenericArguments()[0], 0) }));
+        return context;
+    }
+
     [Fact]
     public void Product_feeder_loads_active_products_and_writes_its_feed_file()
     {
-        var context = FeederGenericJobUtility.InitializeContextForFeederTestingEF();
-        // the EF fake's tables stay null until assigned: give every one an empty list
-        foreach (var p in typeof(HawkDataContextFake).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(Microsoft.EntityFrameworkCore.DbSet<>)))
-            p.SetValue(context, Activator.CreateInstance(typeof(ListDbSet<>).MakeGenericType(p.PropertyType.GetGenericArguments()), new object[] { Array.CreateInstance(p.PropertyType.GetGenericArguments()[0], 0) }));
+        var context = EmptyFeederContext();
         context.Product = new ListDbSet<Product>(
             new Product { Id = 5, DivisionId = 7, Name = "web shop", StatusTypeId = 0, ChangeDate = DateTime.UtcNow },
             new Product { Id = 6, DivisionId = 7, Name = "retired", StatusTypeId = 1, ChangeDate = DateTime.UtcNow });
@@ -176,9 +182,7 @@ public class FeederJobTests
     [Fact]
     public void A_full_feed_of_a_generic_job_with_the_default_query_feeds_the_active_rows_of_the_table()
     {
-        var context = FeederGenericJobUtility.InitializeContextForFeederTestingEF();
-        foreach (var p in typeof(HawkDataContextFake).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(Microsoft.EntityFrameworkCore.DbSet<>)))
-            p.SetValue(context, Activator.CreateInstance(typeof(ListDbSet<>).MakeGenericType(p.PropertyType.GetGenericArguments()), new object[] { Array.CreateInstance(p.PropertyType.GetGenericArguments()[0], 0) }));
+        var context = EmptyFeederContext();
         context.SmsConfiguration = new ListDbSet<SmsConfiguration>(
             new SmsConfiguration { Id = 3, Name = "default", StatusTypeId = 0, ChangeDate = DateTime.UtcNow },
             new SmsConfiguration { Id = 4, Name = "retired", StatusTypeId = 1, ChangeDate = DateTime.UtcNow });

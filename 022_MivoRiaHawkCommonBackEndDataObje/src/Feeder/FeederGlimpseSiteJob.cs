@@ -2445,13 +2445,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 return;
             }
 
-            List<FeederGlimpseSite> values;
-
-            lock (_lockDictionary)
-            {
-                // A copy of the values is taken under the lock. Enumeration happens outside it.
-                values = _dictionary.Values.ToList();
-            }
+            // A copy of the values, taken under the lock; enumeration happens outside it.
+            var values = GetDictionaryValuesList();
 
             foreach (var glimpseSite in values)
             {

@@ -98,7 +98,7 @@ namespace MivoRia.Agent.Monitor.Plugins.BgpTestMonitor.Helpers
                                     {
                                         throw;
                                     }
-
+                                    
                                     if (receivedBytes > 0)
                                     {
                                         throw new TimeoutException($"Read timed out after {receivedBytes} bytes from {policy.SourceUrl}");

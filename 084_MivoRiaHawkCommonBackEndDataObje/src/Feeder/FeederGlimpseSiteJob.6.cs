@@ -204,12 +204,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
          List<FeederCustomTestDataElement> listElementIndicators;
          List<FeederCustomTestDataElement> listElementTracepoints;
          FeederCustomTestDataElement? element;
-         lock (_lockDictionary)
-         {
-            // A copy of the collection is taken under the lock. The loop below runs outside
-            // it.
-            allInstances = this._dictionary.Values.ToList();
-         }
+         // A copy of the collection, taken under the lock; the loop below runs outside it.
+         allInstances = GetDictionaryValuesList();
          foreach (FeederGlimpseSite site in allInstances)
          {
             listElementIndicators = new List<FeederCustomTestDataElement>();
