@@ -133,7 +133,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Har
 					if (!metric.IsCancelledError)
 					{
 						// keep track of all the URLs this entry reported (excluding cancelled entries)
-						if (!string.IsNullOrEmpty(request.Url))
+						if (!string.IsNullOrEmpty(request?.Url))
 						{
 							var url = request.Url;
 							var indexOfHash = url.IndexOf('#');
