@@ -367,7 +367,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 
         public int CompareTo(InternetServiceIpRangeData other)
         {
-            return this.CompareTo(other.StartingIPAddressBytes);
+            // A single-address probe is compared by where its address falls; full ranges are
+            // ordered by start address, then by end address.
+            if (other.EndingIPAddressBytes == null)
+                return this.CompareTo(other.StartingIPAddressBytes);
+            var result = IPAddressUtility.CompareIPAddresses(this.StartingIPAddressBytes, other.StartingIPAddressBytes);
+            if (result != 0)
+                return result;
+            return IPAddressUtility.CompareIPAddresses(this.EndingIPAddressBytes, other.EndingIPAddressBytes);
         }
 
         public override string ToString()

@@ -57,9 +57,14 @@ public class InternetServiceIpRangeData : IComparable<InternetServiceIpRangeData
     }
 
     public int CompareTo(InternetServiceIpRangeData other) {
-        // Compares by where the other's start address falls, which lets a single-address probe
-        // find its containing range.
-        return CompareTo(other.StartingIPAddressBytes);
+        // A single-address probe is compared by where its address falls, which lets it find its
+        // containing range; full ranges are ordered by start address, then by end address.
+        if (other.EndingIPAddressBytes == null)
+            return CompareTo(other.StartingIPAddressBytes);
+        var startResult = IPAddressUtility.CompareIPAddresses(this.StartingIPAddressBytes, other.StartingIPAddressBytes);
+        if (startResult != 0)
+            return startResult;
+        return IPAddressUtility.CompareIPAddresses(this.EndingIPAddressBytes, other.EndingIPAddressBytes);
     }
 
     public override string ToString() {
