@@ -974,7 +974,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
                 // add to ip services to cache
                 if (servicesToAddToCache?.Count > 0)
                 {
-                    TryAddToIpCache(utcNow, testLookupData.CurrentIpAddress.Value, servicesToAddToCache, _dictionaryIpAddrCache);
+                    TryAddToIpCache(utcNow, testLookupData.CurrentIpAddress.Value, servicesToAddToCache, _dictionaryIpAddrCache ??= new ConcurrentDictionary<IPAddressStruct, CachedInternetServiceSet>());
                 }
             }
 

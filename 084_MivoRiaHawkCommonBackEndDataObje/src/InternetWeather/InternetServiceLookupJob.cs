@@ -938,8 +938,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
             if (!shortCircuit) AddMatchingServicesByAsn(testLookupData, foundInCache, utcNow, useIpCache, ref servicesToAddToCache, useSystemServicesOnly: false);
 
             // Caching is tried even when useIpCache is false, and it always goes into the static
-            // cache, which may still be null here.
-            if (servicesToAddToCache?.Count > 0) TryAddToIpCache(utcNow, testLookupData.CurrentIpAddress.Value, servicesToAddToCache, _dictionaryIpAddrCache);
+            // cache, which is created here if it does not exist yet.
+            if (servicesToAddToCache?.Count > 0) TryAddToIpCache(utcNow, testLookupData.CurrentIpAddress.Value, servicesToAddToCache, _dictionaryIpAddrCache ??= new ConcurrentDictionary<IPAddressStruct, CachedInternetServiceSet>());
          }
 
          testLookupData.FinalizeServices();
