@@ -242,7 +242,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
                     }
                 }
 
-                _lastRun = utcNow;
+                if (dbBulkFile.IsOpenWriting)
+                    _lastRun = utcNow;
             }
             catch (Exception exc)
             {
@@ -252,7 +253,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
             }
             finally
             {
-                if (_lastRun != utcNow && (utcNow - _lastRun).Days >= _initialPullDaysBack)
+                if (_lastRun != utcNow && (utcNow - _lastRun).Days > _initialPullDaysBack)
                 {
                     _lastRun = utcNow.AddDays(-1);
                 }
@@ -423,7 +424,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
                 var str = ExtractString(dict,key);
                 if (str == null) return null;
                 return DateTime.SpecifyKind(
-                   DateTime.ParseExact(str, IsDownDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);
+                   DateTime.ParseExact(str, IsDownDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal), DateTimeKind.Utc);
             }
 
             string ExtractString(IDictionary<string, JsonObject> dict, string key)

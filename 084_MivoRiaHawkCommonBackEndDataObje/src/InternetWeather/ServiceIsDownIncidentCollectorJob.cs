@@ -238,7 +238,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 
 				// The checkpoint advances only after every incident has been written. Any
 				// exception thrown earlier skips this line and the window is fetched again.
-				_lastRun = utcNow;
+				if (file.IsOpenWriting)
+					_lastRun = utcNow;
 			}
 			catch (Exception e)
 			{
@@ -253,11 +254,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 				if (_lastRun != utcNow)
 				{
 					// A failed or empty run leaves _lastRun unchanged so the next run retries from
-					// the same checkpoint. Once that gap reaches _initialPullDaysBack whole days
+					// the same checkpoint. Once that gap exceeds _initialPullDaysBack whole days
 					// (60 by default), the checkpoint is moved to one day before now so the
 					// request window stops growing. For example, a checkpoint 61 days old becomes
 					// utcNow minus 1 day.
-					if ((utcNow - _lastRun).Days >= _initialPullDaysBack)
+					if ((utcNow - _lastRun).Days > _initialPullDaysBack)
 					{
 						_lastRun = utcNow.AddDays(-1);
 					}
@@ -500,9 +501,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
 			var ret = YOLO(dict, key);
 			if (ret == null) return default;
 
-			// Parsing is exact and uses the invariant culture. The result is marked as UTC
-			// whatever offset the K part held, without converting the time.
-			var dt = DateTime.ParseExact(ret, IsDownDateTimeFormat, CultureInfo.InvariantCulture);
+			// Parsing is exact and uses the invariant culture. The result is converted to UTC
+			// using the offset the K part held.
+			var dt = DateTime.ParseExact(ret, IsDownDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 			return DateTime.SpecifyKind(dt, DateTimeKind.Utc);
 		}
 
