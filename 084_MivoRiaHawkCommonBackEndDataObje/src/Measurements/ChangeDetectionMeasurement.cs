@@ -97,7 +97,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			get { return _listChangeDetectionData; }
 			// Null is ignored so the list is never null for the methods that use it without
 			// checking.
-			set { if (null != value) _listChangeDetectionData = value; }
+			set { if (null != value) { _listChangeDetectionData = value; _countChangesHold = null; } }
 		}
 
 		public bool PermitNullValues
