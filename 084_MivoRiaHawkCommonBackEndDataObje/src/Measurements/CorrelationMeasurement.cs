@@ -165,7 +165,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
             // Invariant culture keeps the decimal point a dot, so the comma-separated output is
             // not broken by locales that use a comma as decimal separator.
-            return String.Format(CultureInfo.InvariantCulture, "{0:n2}", value);
+            return String.Format(CultureInfo.InvariantCulture, "{0:F2}", value);
         }
 
         #endregion
