@@ -26,8 +26,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
     private const int JsonSizeV1 = 2;
     private HistogramDataSampled _value;
     /// <summary>
-    /// The median measurement is kept outside the binary, JSON, copy and equality logic; only
-    /// IsNull reads it.
+    /// The median measurement is kept outside the binary, JSON and equality logic; copying
+    /// carries it over and only IsNull reads it.
     /// </summary>
     private IThinMedianMeasurement _medianMeasurement;
 
@@ -87,9 +87,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
     {
       if (null != copyFrom._value)
       {
-        // Only the histogram is deep-copied; the copy starts with no median measurement.
+        // Only the histogram is deep-copied; the copy shares the median measurement.
         _value = new HistogramDataSampled(copyFrom._value);
       }
+      _medianMeasurement = copyFrom._medianMeasurement;
     }
 
     #region Randomization

@@ -29,8 +29,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         // ReSharper disable once InconsistentNaming
         private HistogramDataSampled _value;
         /// <summary>
-        /// Only the constructor that takes an IThinMedianMeasurement sets this; copying, Clone,
-        /// Equals, both Write and Read forms, Randomize, GetValue and SetValue touch only _value.
+        /// Only the constructor that takes an IThinMedianMeasurement sets this; copying and Clone
+        /// carry it over, while Equals, both Write and Read forms, Randomize, GetValue and SetValue
+        /// touch only _value.
         /// </summary>
         private IThinMedianMeasurement _medianMeasurement = null;
 
@@ -76,6 +77,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // share it with the source.
             if (copyFrom._value != null)
                 _value = new HistogramDataSampled(copyFrom._value);
+            _medianMeasurement = copyFrom._medianMeasurement;
         }
 
         public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
