@@ -305,7 +305,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 {
                     // A negative minimum is clamped to 0; a fractional part is dropped by the
                     // cast, so 12.9 becomes 12.
-                    var min = (ushort)Math.Max(0.0, minNullable.Value);
+                    var min = (ushort)Math.Min(ushort.MaxValue, Math.Max(0.0, minNullable.Value));
                     if (min < _min || _counter == 0)
                     {
                         _min = min;
@@ -316,7 +316,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                 {
                     // A maximum above 65535 is clamped to 65535 instead of wrapping around when
                     // cast.
-                    var max = (ushort)Math.Min(ushort.MaxValue, maxNullable.Value);
+                    var max = (ushort)Math.Min(ushort.MaxValue, Math.Max(0.0, maxNullable.Value));
                     if (max > _max || _counter == 0)
                     {
                         _max = max;

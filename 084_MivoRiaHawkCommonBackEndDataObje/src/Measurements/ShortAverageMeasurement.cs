@@ -176,7 +176,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                         // Min and max from another average type are clamped into ushort range
                         // before the cast; for example a min of -5 becomes 0 and a max of 70000
                         // becomes 65535.
-                        var convertedMin = (ushort)Math.Max(0, measurementMin.Value);
+                        var convertedMin = (ushort)Math.Min(ushort.MaxValue, Math.Max(0, measurementMin.Value));
                         if (convertedMin < _min || 0 == _counter)
                         {
                             _min = convertedMin;
@@ -184,7 +184,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                     }
                     if (measurementMax != null)
                     {
-                        var convertedMax = (ushort)Math.Min(ushort.MaxValue, measurementMax.Value);
+                        var convertedMax = (ushort)Math.Min(ushort.MaxValue, Math.Max(0, measurementMax.Value));
                         if (convertedMax > _max || 0 == _counter)
                         {
                             _max = convertedMax;
