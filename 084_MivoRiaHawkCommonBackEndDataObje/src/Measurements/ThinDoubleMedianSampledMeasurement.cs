@@ -220,6 +220,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // is called after reading.
             _sampledGeometricMean = _sampledGeometricStandardDeviation = _sampledMedian = 0;
             _listMeasurements.Clear();
+            _isSortedAlready = false;
             int countMeasurements = reader.ReadInt32();
             for (int ix = 0; ix < countMeasurements; ix++)
             {
