@@ -516,10 +516,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public void UpdateMembers(TraceRouteIpAddressLookupData data)
         {
-            // This merge only runs on records that already have every member set, and it then only
-            // fills members that are empty, so in that state it changes nothing; it also reads
-            // data without a null check.
-            if (!_hasSetAllMembers) return;
+            // This merge only runs on records that still lack some member, and it then only
+            // fills members that are empty; it also reads data without a null check.
+            if (_hasSetAllMembers) return;
 
             if (!_asn.HasValue) _asn = data._asn;
             if (!_cityId.HasValue) _cityId = data._cityId;
