@@ -756,10 +756,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 			set
 			{
-				// Only a null array or one with at most two buckets is kept. Any longer array is
-				// stored as null, so assigning a three-bucket array through this property drops it
-				// entirely.
-				if(value == null || value.Length <= 2)
+				// A null array or one with at most 255 buckets (the byte count Write stores) is
+				// kept. A longer array is stored as null.
+				if(value == null || value.Length <= byte.MaxValue)
 					_bottleneckMtuCounts = value;
 
 				else
@@ -2046,6 +2045,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			_jitterTotal = 0.0;
 			_roundTripTimeMSecTotalAll = 0;
 			_roundTripTimeMSecTotalFromDestinationFailure = null;
+			_bottleneckMtuCounts = null;
 			// ReSharper enable UnusedVariable
 		}
 
