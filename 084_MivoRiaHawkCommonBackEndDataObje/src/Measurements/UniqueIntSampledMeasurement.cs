@@ -78,6 +78,7 @@ public class UniqueIntSampledMeasurement : UniqueIntMeasurement, IEquatable<Uniq
       _versionUniqueIntSampled = copyFrom._versionUniqueIntSampled;
       // _maxEstimatedTotal is not copied, so a clone has no cap.
       _sampledCounter = copyFrom._sampledCounter;
+      _counter = copyFrom._counter;
       }
 
    #endregion
