@@ -53,10 +53,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         #region Public Properties
         /// <summary>
         /// Estimate of distinct values in the full stream. _counter serves as the sample size,
-        /// Counter as the distinct keys seen, and _sampledCounter as the population size. The cap
-        /// in MaxEstimatedTotal is not passed here, so this estimate is never capped.
+        /// Counter as the distinct keys seen, and _sampledCounter as the population size. A positive
+        /// MaxEstimatedTotal caps this estimate.
         /// </summary>
-        public double EstimatedTotal => GetEstimatedTotal(_useConstantRateOfDiscovery, _counter, Counter, _sampledCounter);
+        public double EstimatedTotal => GetEstimatedTotal(_useConstantRateOfDiscovery, _counter, Counter, _sampledCounter, _maxEstimatedTotal);
 
         public double EstimatedTotalStandardError
         {

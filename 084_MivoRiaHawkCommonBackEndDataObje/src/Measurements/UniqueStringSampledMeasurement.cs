@@ -29,7 +29,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// <summary>
         /// The number of times the key was visited on an estimate of the total population
         /// </summary>
-        public double EstimatedTotal => GetEstimatedTotal(_useConstantRateOfDiscovery, _counter, Counter, _sampledCounter);
+        public double EstimatedTotal => GetEstimatedTotal(_useConstantRateOfDiscovery, _counter, Counter, _sampledCounter, MaxEstimatedTotal);
 
         /// <summary>
         /// The standard error that this estimate of the total is from the actual total.
