@@ -129,7 +129,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                 index = _header.IndexOfAny(TokenChars, pos);
                 if (-1 == index)
                 {
-                    _listParts.Add(_header.Substring(pos));
+                    var last = _header.Substring(pos);
+                    if (quote)
+                    {
+                        _listParts[_listParts.Count - 1] += last.EndsWith("\"") ? last.Substring(0, last.Length - 1) : last;
+                    }
+                    else
+                    {
+                        _listParts.Add(last);
+                    }
                     return;
                 }
                 var delim = _header.Substring(index, 1);

@@ -125,7 +125,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
         if (-1 == index)
         {
           // Write the trailing endless token
-          _listParts.Add(_header.Substring(next));
+          c = _header.Substring(next);
+          if (isInQuote)
+            _listParts[_listParts.Count - 1] += c.EndsWith("\"") ? c.Substring(0, c.Length - 1) : c;
+          else
+            _listParts.Add(c);
           return;
         }
 
