@@ -878,14 +878,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
         /// Packs the key into three longs so it can be compared without building a string. The
         /// middle value holds session in bits 0-31, page view in bits 32-47 and view count in bits
         /// 48-63. Example: session 7, page view 2, view count 3 gives 7 + 2·2^32 + 3·2^48. Non-web
-        /// records put the monitor type at bit 32 instead. GetKeyRecordString((long, long, long))
-        /// reverses this.
+        /// records put the monitor type in the view-count bits, with session and page view 0, as
+        /// GlimpseKeyNonWeb does. GetKeyRecordString((long, long, long)) reverses this.
         /// </summary>
         public (long, long, long) KeyRecordTuple => _webRecord != null
             ? (_userId,
                 _sessionId | ((long) _webRecord.PageViewId << 32) | ((long) _webRecord.ViewCount << 48),
                 _timestampUtc.Ticks)
-            : (_userId, _sessionId | ((long) _monitorType << 32), _timestampUtc.Ticks);
+            : (_userId, (long) _monitorType << 48, _timestampUtc.Ticks);
 
         public string KeySessionString =>
             _webRecord != null

@@ -998,10 +998,10 @@ public partial class GlimpseDetailsRecord : BaseVersionedData, ICloneable, IComp
             }
             else
             {
-                // Synthetic records put the monitor type in the page-view slot. This matches
+                // Synthetic records put the monitor type in the view-count slot. This matches
                 // GetKeyRecordStringNonWeb, which uses session 0 and passes the monitor type as
                 // the fourth key component.
-                return (_userId, (long)(_sessionId | ((long)_monitorType << 32)), _timestampUtc.Ticks);
+                return (_userId, (long)_monitorType << 48, _timestampUtc.Ticks);
             }
         }
     }
