@@ -317,7 +317,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _isBinarySerialized = false;
 
             // Clear runs first, so a non-dictionary input leaves a cleared record with the counter
-            // at 1. Clear does not reset the hashes or Version.
+            // at 1. Clear does not reset Version.
             Clear();
 
             if (!reader.IsDictionary)
@@ -358,6 +358,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         public void Clear()
         {
             HasInvalidInput = false;
+            _messageSDBM = 0U;
+            _messageDJB2 = 0UL;
+            _urlHashDJB2 = 0UL;
             _bitFlags = Flags.None;
             _counter = 1;
             _lineNumber = 0;

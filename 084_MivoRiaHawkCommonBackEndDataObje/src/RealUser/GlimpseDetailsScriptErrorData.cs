@@ -199,8 +199,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// Copies only this class's own fields. The details record, the raw URL, the binary-loaded
-        /// marker and HasInvalidInput are not copied.
+        /// Copies only this class's own fields. The details record, the binary-loaded marker and
+        /// HasInvalidInput are not copied.
         /// </summary>
         public GlimpseDetailsScriptErrorData (GlimpseDetailsScriptErrorData copyFrom)
             : base (copyFrom)
@@ -213,6 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _messageDJB2    = copyFrom._messageDJB2;
             _url            = copyFrom._url;
             _urlHashDJB2    = copyFrom._urlHashDJB2;
+            _urlOriginal    = copyFrom._urlOriginal;
         }
         
         #endregion
@@ -353,8 +354,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         
         public void Clear()
         {
-            // Hashes and Version are not reset here.
+            // Version is not reset here.
             HasInvalidInput     = false;
+            _messageSDBM        = 0U;
+            _messageDJB2        = 0UL;
+            _urlHashDJB2        = 0UL;
             _bitFlags           = Flags.None;
             _counter            = 1;
             _lineNumber         = 0;
