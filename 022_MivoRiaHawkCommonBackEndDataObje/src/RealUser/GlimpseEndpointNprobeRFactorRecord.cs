@@ -163,7 +163,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// Only the measured fields are copied. ErrorCodeValue, HasInvalidInput and
+        /// The measured fields and ErrorCodeValue are copied. HasInvalidInput and
         /// InvalidDataLabel start at their defaults in the new copy.
         /// </summary>
         public GlimpseEndpointNprobeRFactorRecord(GlimpseDetailsRecord detailsRecord, GlimpseEndpointNprobeRFactorRecord copyFrom)
@@ -174,6 +174,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 DetailsRecord = new GlimpseDetailsRecord();
                 DetailsRecord.EndpointRecord = this;
             }
+            ErrorCodeValue = copyFrom.ErrorCodeValue;
             Jitter = copyFrom.Jitter;
             PacketDropPct = copyFrom.PacketDropPct;
             PacketLossPct = copyFrom.PacketLossPct;

@@ -290,8 +290,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                 DetailsRecord.EndpointRecord = this;
             }
 
-            // ErrorCodeValue, HasInvalidInput and InvalidDataLabel are not copied, so a clone
+            // HasInvalidInput and InvalidDataLabel are not copied, so a clone
             // starts with their defaults.
+            ErrorCodeValue = copyFrom.ErrorCodeValue;
             Jitter = copyFrom.Jitter;
             PacketDropPct = copyFrom.PacketDropPct;
             PacketLossPct = copyFrom.PacketLossPct;
