@@ -236,6 +236,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             // get a rate of 1 and a null ID. Without this reset, values from an earlier use of
             // this instance would survive.
             _sampleRate = 1.0f;
+            _sampleRateFactor = 0.0f;
             _applicationId = null;
             if (version > 1)
             {
@@ -290,7 +291,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
             if (doClear) Clear();
             JsonObject value;
-            if (reader.TryGetValue(ParameterUserId, out value)) _userId = (int) value.IntegerObject;
+            if (reader.TryGetValue(ParameterUserId, out value)) _userId = (long) value.IntegerObject;
             if (reader.TryGetValue(ParameterUploadId, out value)) _uploadId = (ushort) value.IntegerObject;
             if (reader.TryGetValue(ParameterApplicationId, out value)) ApplicationId = value.StringObject;
             if (reader.TryGetValue(ParameterApplicationData, out value) && value.IsDictionary) JsonObject.ConvertJsonObjectToObject(value, ref _applicationData);
@@ -315,6 +316,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _listSessionData.Clear();
             _geographyIpRangeData = null;
             _sampleRate = 1.0f;
+            _sampleRateFactor = 0.0f;
             _timestampUtc = DateTime.MinValue;
             _uploadId = 0;
             _userId = 0;
@@ -681,7 +683,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             get { return _sampleRate; }
             // The rate is clamped to [0.0001, 1]. For example, 0 becomes 0.0001 and 2 becomes 1.
-            set { _sampleRate = Math.Min(1.0f, Math.Max(0.0001f, value)); }
+            set { _sampleRate = Math.Min(1.0f, Math.Max(0.0001f, value)); _sampleRateFactor = 0.0f; }
         }
 
         public float SampleRateFactor
