@@ -79,8 +79,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// The copy constructor does not copy the over-limit flag, the IP address, the sampled
-        /// count or the maximum for sampled views. Those start from their defaults in the copy.
+        /// The copy constructor also copies the over-limit flag, the IP address, the sampled
+        /// count and the maximum for sampled views.
         /// </summary>
         public GlimpseSessionCountData(GlimpseSessionCountData copyFrom)
         {
@@ -94,6 +94,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             MonitorType = copyFrom.MonitorType;
             _pageViewCount = copyFrom._pageViewCount;
             _waterfallCount = copyFrom._waterfallCount;
+            _isOverLimit = copyFrom._isOverLimit;
+            _userIpAddress = copyFrom._userIpAddress;
+            _sampledPageViewCount = copyFrom._sampledPageViewCount;
+            _maxSampledPageviews = copyFrom._maxSampledPageviews;
             if (copyFrom.ListTimestampsForFrequencyBasedActivity != null)
             {
                 // The list is copied into a new instance, so appending to the copy's list does not

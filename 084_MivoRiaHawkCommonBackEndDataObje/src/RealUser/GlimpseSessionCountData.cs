@@ -199,6 +199,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
     {
       _initialTimeStampUtc = utcNow;
       _userId              = record.UserId;
+      MonitorType          = AvailableMonitorType.FLEX;
       ListTimestampsForFrequencyBasedActivity = new List<DateTime>();
     }
 
@@ -217,6 +218,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
       MonitorType = copyFrom.MonitorType;
       _pageViewCount                  = copyFrom._pageViewCount;
       _waterfallCount                 = copyFrom._waterfallCount;
+      _isOverLimit                    = copyFrom._isOverLimit;
+      _userIpAddress                  = copyFrom._userIpAddress;
+      _sampledPageViewCount           = copyFrom._sampledPageViewCount;
+      _maxSampledPageviews            = copyFrom._maxSampledPageviews;
 
       if (copyFrom.ListTimestampsForFrequencyBasedActivity != null)
         ListTimestampsForFrequencyBasedActivity = new List<DateTime>(copyFrom.ListTimestampsForFrequencyBasedActivity);
