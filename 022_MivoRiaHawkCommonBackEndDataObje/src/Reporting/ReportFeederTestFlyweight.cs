@@ -1332,11 +1332,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                     // to true, so a false value would not survive a binary round trip.
                     if (0 < count)
                     {
-                        // This loop walks the whole dictionary rather than stopping at the capped
-                        // count, so the count written above and the number of keys written agree
-                        // only while the dictionary holds no more than the cap.
+                        // This loop stops at the capped count, so the count written above and the
+                        // number of keys written always agree.
+                        index = 0;
                         foreach (KeyValuePair<short, bool> keyValuePair in _dictionarySyntheticLocationIds)
                         {
+                            if (index++ >= count)
+                                break;
+
                             // We do not write the value as it is always true.
 
                             writer.Write(keyValuePair.Key);
@@ -1616,10 +1619,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                 {
                     foreach (var keyValuePair in _dictionarySyntheticLocationIds)
                     {
-                        // Only keys are compared. TryGetValue writes the other side's value into
-                        // returnValue, so a location flagged false on the other side also makes
-                        // the result unequal. A missing key leaves it false and ends the loop.
-                        if (!other._dictionarySyntheticLocationIds.TryGetValue(keyValuePair.Key, out returnValue))
+                        // A missing key, or a location flagged differently on the other side, makes
+                        // the result unequal and ends the loop.
+                        returnValue = other._dictionarySyntheticLocationIds.TryGetValue(keyValuePair.Key, out var otherValue) && otherValue == keyValuePair.Value;
+                        if (!returnValue)
                         {
                             break;
                         }

@@ -886,8 +886,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                     {
                         // Only the keys are written, in ascending order because the dictionary is
                         // sorted. The bool values are not stored, and reading marks every id true.
+                        index = 0;
                         foreach (var pair in _dictionarySyntheticLocationIds)
                         {
+                            if (index++ >= count)
+                                break;
                             writer.Write(pair.Key);
                         }
                     }
@@ -1101,9 +1104,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Reporting
                 foreach (var pair in _dictionarySyntheticLocationIds)
                 {
                     // The counts already match, so finding every key of this side in the other
-                    // means both hold the same key set. A missing key sets eq to false and ends
-                    // the loop.
-                    if (!other._dictionarySyntheticLocationIds.TryGetValue(pair.Key, out eq))
+                    // means both hold the same key set. A missing key or a differing flag sets eq
+                    // to false and ends the loop.
+                    eq = other._dictionarySyntheticLocationIds.TryGetValue(pair.Key, out var otherValue) && otherValue == pair.Value;
+                    if (!eq)
                         break;
                 }
             }
