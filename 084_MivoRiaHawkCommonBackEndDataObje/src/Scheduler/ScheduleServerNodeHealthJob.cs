@@ -533,7 +533,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     // written. Whatever stays in the snapshot has no check-in data at all.
                     foreach (var info in _dictionarySyntheticNodeMachineLastCheckinInfo.Values)
                     {
-                        setMachineAll.Remove((info.MachineName, info.NodeId));
+                        setMachineAll.Remove((info.MachineName.ToUpperInvariant(), info.NodeId));
                         WriteOnlineData(info, setPopulationHasUnreachableScheduleServer);
                     }
                     // These machines have no contact time, so IsIndeterminateOffline always
