@@ -490,7 +490,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 FeederCustomTestDataElementFlyweight customElement = listCustomElements[ii];
                 // Only HTTP elements decide what gets prepared. Elements of other module types are
-                // still evaluated in the second pass against whatever was prepared.
+                // skipped in the second pass too.
                 if (customElement.InsightModuleDataType is AvailableInsightModuleDataType.HTTP)
                 {
                     if (customElement.IsFormatJsonPath is false)
@@ -530,6 +530,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 for (int ii = 0; ii < countElements; ii++)
                 {
                     FeederCustomTestDataElementFlyweight customElement = listCustomElements[ii];
+                    if (customElement.InsightModuleDataType is not AvailableInsightModuleDataType.HTTP) continue;
                     if (customElement.IsFormatJsonPath is false)
                     {
                         bool isSourceTypeResponse = customElement.SourceType is AvailableCustomTestDataSourceType.Response;

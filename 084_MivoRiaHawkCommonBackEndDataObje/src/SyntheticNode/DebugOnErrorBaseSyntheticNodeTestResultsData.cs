@@ -539,7 +539,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 customElement = listCustomElements[indexHeader];
                 // Only elements aimed at test data are handled in the first pass. The second pass
-                // below does not repeat this filter.
+                // below applies the same filter.
                 if (customElement.InsightModuleDataType != AvailableInsightModuleDataType.Test) continue;
 
                 // Line-based elements only record which source they need, so content and headers
@@ -580,6 +580,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 for (int indexHeader = 0; indexHeader < countListCustomElements; indexHeader++)
                 {
                     customElement = listCustomElements[indexHeader];
+                    if (customElement.InsightModuleDataType != AvailableInsightModuleDataType.Test) continue;
                     if (!customElement.IsFormatJsonPath)
                     {
                         if (CheckCustomData(customElement, (customElement.SourceType == AvailableCustomTestDataSourceType.Content) ? lines : lineHeaders, watchTimeout))
