@@ -883,9 +883,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			if (isBrowser)   // hack
 			{
 				// In browser mode the path is rewritten so that the service's input directory is
-				// read instead of the application's. The rewrite is applied after directoryInfo
-				// has already been built from the original path.
+				// read instead of the application's. directoryInfo is rebuilt from the rewritten
+				// path.
 				directoryInput = directoryInput.Replace("application", "service");
+				directoryInfo = new DirectoryInfo(directoryInput);
 			}
 			if (!directoryInfo.Exists)
 			{
