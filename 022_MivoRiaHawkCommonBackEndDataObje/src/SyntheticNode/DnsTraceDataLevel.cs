@@ -726,9 +726,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			if (1 < version) {
 				if (reader.TryGetValue(JsonSubKeyCNameDnsTrace, out json) &&
 						json.IsDictionary) {
-					// Unlike the other readers, this path builds the alias trace without a parent
-					// link and runs no depth check before reading it.
-					_cnameDnsTrace = new DnsTraceData();
+					// As in the other readers, the alias trace gets a parent link and a depth check.
+					_cnameDnsTrace = new DnsTraceData(this);
+					if (_cnameDnsTrace.FirstDnsTrace.CountCNames > 64) {
+						throw new StackOverflowException("Too many CNAMEs");
+					}
 					_cnameDnsTrace.ReadDictionary(json.DictionaryObject);
 				}
 				if (2 < version) {

@@ -655,7 +655,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
           if (jsonObject.IsDictionary)
           {
-            _cnameDnsTrace = new DnsTraceData();
+            _cnameDnsTrace = new DnsTraceData(this);
+            if (_cnameDnsTrace.FirstDnsTrace.CountCNames > 64) throw new StackOverflowException("Too many CNAMEs");
             _cnameDnsTrace.ReadDictionary(jsonObject.DictionaryObject);
           }
         }
