@@ -708,8 +708,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             Regex ipRegex = !string.IsNullOrEmpty(ipSearch)
                 ? ipSearch.OptimizeRegularExpression(RegexOptions.IgnoreCase)
                 : null;
-            // ReSharper disable once InconsistentlySynchronizedField
-            lock (_dictionaryData)
+            lock (_lockDictionary)
               {
                 foreach (InvalidMachineRequest machineRequest in _dictionaryData.Values)
                 {

@@ -399,7 +399,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // A null or empty search string means no filter, not a regex that matches nothing.
             Regex regSearchName = !String.IsNullOrEmpty(nameSearch) ? StringUtility.OptimizeRegularExpression(nameSearch) : null;
             Regex regSearchIP = !String.IsNullOrEmpty(ipSearch) ? StringUtility.OptimizeRegularExpression(ipSearch) : null;
-            lock (_dictionaryData)
+            lock (_lockDictionary)
             {
                 foreach (var kvp in _dictionaryData.Values)
                 {
