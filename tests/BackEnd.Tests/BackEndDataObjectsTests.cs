@@ -71,6 +71,19 @@ public class BackEndDataObjectsTests
     }
 
     [Fact]
+    public void A_ping_summary_written_with_lower_case_keys_reads_back_its_failed_packets()
+    {
+        // as GlimpseTraceRouteRecord writes its hops
+        var ping = new PingData { PacketsSent = 5, PacketsSentSuccess = 3 };
+        var d = new Dictionary<string, JsonObject>();
+        ping.WriteWithKeyCasing(d, false);
+
+        var read = new PingData();
+        read.ReadWithKeyCasing(d, false);
+        Assert.Equal(2, read.PacketsSentFailure);
+    }
+
+    [Fact]
     public void Mqtt_results_with_the_broker_address_read_back_equal_from_binary()
     {
         // as 009's TemporaryMqttImpl fills them and BaseJob.ValidateBinaryResults checks them

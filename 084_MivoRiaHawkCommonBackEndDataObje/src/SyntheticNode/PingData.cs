@@ -2543,7 +2543,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                {
                   deserializer = new JsonDeserializer(d);
                   _packetsSent = deserializer.GetByte(GetJsonKey(JsonKeyPacketsSentTotalAbbr, upperCase), 0);
-                  byte failed = deserializer.GetByte(GetJsonKey(JsonKeyPacketsSentFailedAbbr, upperCase), 0);
+                  byte failed = deserializer.GetByte(JsonKeyPacketsSentFailedAbbr, 0);
                   // Clamped at zero, so Total 2 with Failed 5 gives 0 successes.
                   _packetsSentSuccess = (byte)Math.Max(0, _packetsSent - failed);
                   var rtt = JsonObject.GetJsonDictionaryForReading(d, GetJsonKey(JsonKeyPacketsSentRoundTripTimeAbbr, upperCase));
