@@ -979,6 +979,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         /// </summary>
         public void Clear() {
             ClearRoundTripTimes();
+            _addressFirstNonPrivatePrioritized = null;
             _listProbeGroups?.Clear();
             _listProbeFailures?.Clear();
         }

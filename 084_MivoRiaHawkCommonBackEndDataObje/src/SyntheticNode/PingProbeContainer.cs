@@ -1753,6 +1753,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     public void Clear()
     {
       ClearRoundTripTimes();
+      _addressFirstNonPrivatePrioritized = null;
 
       _listProbeGroups?.Clear();
       _listProbeFailures?.Clear();
