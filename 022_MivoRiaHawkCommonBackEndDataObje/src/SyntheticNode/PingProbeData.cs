@@ -242,7 +242,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             byte version = Version;
             // Only this instance's IsReadFromBinary decides which rules apply, so a.Equals(b) and
             // b.Equals(a) can differ. After a binary read, base fields and the MPLS hash are
-            // compared, and the MPLS text is skipped when the hash is zero. Otherwise the text is
+            // compared, and the MPLS text is skipped when the hash is non-zero. Otherwise the text is
             // compared directly. Version 1 data ignores the unreachable code.
             bool b = (!IsReadFromBinary || base.Equals(other)) &&
                      Index.Equals(other.Index) &&
@@ -251,7 +251,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                      Dscp.Equals(other.Dscp) &&
                      Ecn.Equals(other.Ecn) &&
                      (!IsReadFromBinary || MplsHashDJB2.Equals(other.MplsHashDJB2)) &&
-                     ((IsReadFromBinary && 0U == MplsHashDJB2) || string.Equals(_mpls, other._mpls)) &&
+                     ((IsReadFromBinary && 0U != MplsHashDJB2) || string.Equals(_mpls, other._mpls)) &&
                      _quicCounters.Equals(other._quicCounters) &&
                      TcpFlagValue.Equals(other.TcpFlagValue);
             return b;
@@ -503,7 +503,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         /// <summary>
         /// Zeroing the hash makes PrepareForCache keep the MPLS text. It also makes binary-read
-        /// equality skip the text comparison.
+        /// equality compare the text.
         /// </summary>
         public void ForceMplsSerialization() => MplsHashDJB2 = default;
 

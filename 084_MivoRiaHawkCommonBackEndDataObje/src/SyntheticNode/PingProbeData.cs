@@ -274,7 +274,7 @@ public class PingProbeData : BaseVersionedDataAutoMember, IEquatable<PingProbeDa
             Dscp.Equals(other.Dscp) &&
             Ecn.Equals(other.Ecn) &&
             (!IsReadFromBinary || MplsHashDJB2.Equals(other.MplsHashDJB2)) &&
-            ((IsReadFromBinary && 0UL == MplsHashDJB2) || string.Equals(_mpls, other._mpls)) &&
+            ((IsReadFromBinary && 0UL != MplsHashDJB2) || string.Equals(_mpls, other._mpls)) &&
             _quicCounters.Equals(other._quicCounters) &&
             TcpFlagValue.Equals(other.TcpFlagValue);
     }
