@@ -103,11 +103,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public Boolean Equals(PingProbeFailureData other)
 		{
-			// When this instance came from JSON or XML the base version data is skipped, so two
+			// When neither instance came from binary the base version data is skipped, so two
 			// records with equal Index and status compare equal even if their versions differ.
 			return (
-					// The base data is only compared when this instance was read from binary
-					!IsReadFromBinary ||
+					// The base data is only compared when either instance was read from binary
+					!(IsReadFromBinary || other.IsReadFromBinary) ||
 					base.Equals((BaseVersionedData)other)) &&
 					// Compare the data values
 					Index.Equals(other.Index) &&

@@ -90,10 +90,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         public bool Equals(PingProbeFailureData other)
         {
-            // Base versioned data is compared only when this instance was filled from binary;
-            // after a JSON or XML read or construction, only Index and status decide equality.
+            // Base versioned data is compared only when either instance was filled from binary;
+            // when neither was, only Index and status decide equality.
             return !ReferenceEquals(other, null)
-                   && (!IsReadFromBinary || base.Equals((BaseVersionedData)other))
+                   && (!(IsReadFromBinary || other.IsReadFromBinary) || base.Equals((BaseVersionedData)other))
                    && Index.Equals(other.Index)
                    && _status.Equals(other._status);
         }
