@@ -318,7 +318,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         /// <summary>
         /// When IsReadFromBinary is set, the base data and the hashes must match, and strings are
-        /// compared only where the hash is non-zero. Note that other must not be null.
+        /// compared only where the hash is zero. Note that other must not be null.
         /// </summary>
         public bool Equals(PingProbeGroupData other)
         {
@@ -332,9 +332,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 && CountAsnValues.Equals(other.CountAsnValues)
                 && (CountAsnValues == 0 || _listAsnValues.SequenceEqual(other._listAsnValues))
                 && (!IsReadFromBinary || HostNameHashDJB2.Equals(other.HostNameHashDJB2))
-                && ((IsReadFromBinary && HostNameHashDJB2 == 0) || String.Equals(_hostName, other._hostName))
+                && ((IsReadFromBinary && HostNameHashDJB2 != 0) || String.Equals(_hostName, other._hostName))
                 && (!IsReadFromBinary || MatchedPrefixHashDJB2.Equals(other.MatchedPrefixHashDJB2))
-                && ((IsReadFromBinary && MatchedPrefixHashDJB2 == 0) || String.Equals(_matchedPrefix, other._matchedPrefix))
+                && ((IsReadFromBinary && MatchedPrefixHashDJB2 != 0) || String.Equals(_matchedPrefix, other._matchedPrefix))
                 && CountProbes.Equals(other.CountProbes)
                 && (CountProbes == 0 || _listProbeData.SequenceEqual(other._listProbeData));
         }
@@ -376,10 +376,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// </summary>
         public override void Read(BinaryReader r)
         {
-            // Hash-based equality is not enabled by a binary read either, because this is set to
-            // false on every read path. Equals therefore compares the strings themselves unless
-            // the flag is set elsewhere.
-            IsReadFromBinary = false;
+            // A binary read enables hash-based equality in Equals.
+            IsReadFromBinary = true;
             base.Read(r);
 
             // The version is taken after base.Read, so it is the version stored in the stream, not

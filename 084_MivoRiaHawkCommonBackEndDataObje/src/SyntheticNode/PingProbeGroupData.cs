@@ -316,9 +316,9 @@ public class PingProbeGroupData : BaseVersionedDataAutoMember, IEquatable<PingPr
                CountAsnValues.Equals(other.CountAsnValues) &&
                (CountAsnValues == 0 || _listAsnValues.SequenceEqual(other._listAsnValues)) &&
                (!IsReadFromBinary || HostNameHashDJB2.Equals(other.HostNameHashDJB2)) &&
-               (IsReadFromBinary && HostNameHashDJB2 == 0 || _hostName == other._hostName) &&
+               (IsReadFromBinary && HostNameHashDJB2 != 0 || _hostName == other._hostName) &&
                (!IsReadFromBinary || MatchedPrefixHashDJB2.Equals(other.MatchedPrefixHashDJB2)) &&
-               (IsReadFromBinary && MatchedPrefixHashDJB2 == 0 || _matchedPrefix == other._matchedPrefix) &&
+               (IsReadFromBinary && MatchedPrefixHashDJB2 != 0 || _matchedPrefix == other._matchedPrefix) &&
                CountProbes.Equals(other.CountProbes) &&
                (CountProbes == 0 || _listProbeData.SequenceEqual(other._listProbeData));
     }
@@ -367,7 +367,7 @@ public class PingProbeGroupData : BaseVersionedDataAutoMember, IEquatable<PingPr
     /// </summary>
     public override void Read(BinaryReader r)
     {
-        IsReadFromBinary = false;
+        IsReadFromBinary = true;
         base.Read(r);
 
         var version = Version;
