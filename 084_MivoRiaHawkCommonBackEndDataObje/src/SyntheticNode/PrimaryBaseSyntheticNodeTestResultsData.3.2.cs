@@ -418,7 +418,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			_totalTimeMSec = deserializer.GetInt ( JsonKeyTotalTimeMSec );
 			_syntheticLocationId = deserializer.GetShort ( JsonKeySyntheticLocationId );
 			SyntheticLocationIdSecondary = deserializer.GetInt ( JsonKeySyntheticLocationDestinationId );
-			SyntheticMachineName = deserializer.GetString ( JsonKeySyntheticMachineName );
+			SyntheticMachineName = _syntheticMachineName = deserializer.GetString ( JsonKeySyntheticMachineName );
 			_reportWindowTime = deserializer.GetDateTime ( JsonKeyReportWindowTime );
 			_actualRuntime = deserializer.GetDateTime ( JsonKeyActualRuntime );
 			_expectedRuntime = deserializer.GetDateTimeNullable ( JsonKeyExpectedRuntime );
@@ -429,16 +429,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			deserializer.GetDictionaryWithObjects ( JsonKeyTriggerAlertGroupItems, out _dictionaryTriggeredAlertGroupItems );
 			_jsonData = deserializer.GetJsonObject ( JsonKeyJsonData, null );
 			deserializer.GetListWithObjects ( JsonKeyGlobalVariables, out _listGlobalVariables );
-			MonitorVersion = deserializer.GetString ( JsonKeyMonitorVersion );
+			MonitorVersion = _monitorVersion = deserializer.GetString ( JsonKeyMonitorVersion );
 			_wifiData = deserializer.GetObject<WifiData> ( JsonKeyWifiData );
-			ErrorMessage = deserializer.GetString ( JsonKeyErrorMessage );
+			ErrorMessage = _errorMessage = deserializer.GetString ( JsonKeyErrorMessage );
 			CaptureDataFlags = (AvailableSyntheticNodeCaptureDataFlags) deserializer.GetByte ( JsonKeyCaptureDataFlags );
 			SslCertificateValidTo = deserializer.GetDateTime ( JsonKeySslCertificateValidTo );
-			SslCertificateIssuer = deserializer.GetString ( JsonKeySslCertificateIssuer );
+			SslCertificateIssuer = _sslCertificateIssuer = deserializer.GetString ( JsonKeySslCertificateIssuer );
 			RealTimeProcessingTime = deserializer.GetDateTimeNullable ( JsonKeyRealTimeProcessingTime );
 			deserializer.GetArray ( JsonKeyInternetServices, out short[] internetServices );
 			InternetServicesUsed = internetServices;
-			TracingId = deserializer.GetString ( JsonKeyTracingId );
+			TracingId = _tracingId = deserializer.GetString ( JsonKeyTracingId );
 			deserializer.GetArray ( JsonKeyStackMapServices, out int[] stackMapServices );
 			StackMapServicesUsed = stackMapServices;
 		}
@@ -471,6 +471,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			_setInternetServicesUsed = null;
 			_tracingId = null;
 			StackMapServicesUsed = null;
+			SetStackMapServicesUsed = null;
 		}
 		public override string GetMonitorContent ( MonitorFormat format ) {
 			HtmlWriter writer = new HtmlWriter ();
