@@ -1021,9 +1021,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                         // Indexes are 1-based hop numbers; the loop is bounded by countPingData,
                         // which is at most 255.
-                        for (byte index = 1; index <= countPingData; index++)
+                        for (int index = 1; index <= countPingData; index++)
                         {
-                            transactionStepIndex = index;
+                            transactionStepIndex = (byte)index;
                             ping = GetPingByStepFilter(alertGroupItem, traceRouteData, ref transactionStepIndex, true);
                             if (ping != null)
                             {
@@ -1087,12 +1087,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         break;
                     // Host or address filters: the first hop in order that matches wins.
                     default:
-                        for (byte index = 1; index <= countPingData; index++)
+                        for (int index = 1; index <= countPingData; index++)
                         {
                             ping = listPingReplyData[index - 1];
-                            if (alertGroupItem.IsFilterMatch(ping.HostName, ping.Address, index, false))
+                            if (alertGroupItem.IsFilterMatch(ping.HostName, ping.Address, (byte)index, false))
                             {
-                                transactionStepIndex = index;
+                                transactionStepIndex = (byte)index;
                                 pingMatchElement = ping;
                                 break;
                             }

@@ -1113,11 +1113,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 {//find first applicable hop (per destination if applicable) where metric matched trigger
                     bool found = false;
                     // Hop numbers are 1-based, so hop n is entry n - 1 in the reply list.
-                    for (byte stepIndex = 1; stepIndex <= countSteps; ++stepIndex)
+                    for (int stepIndex = 1; stepIndex <= countSteps; ++stepIndex)
                     {
                         // This is reset on every pass because the previous call takes it by ref
                         // and may have rewritten it.
-                        transactionStepIndex = stepIndex;
+                        transactionStepIndex = (byte)stepIndex;
                         ping = GetPingByStepFilter(alertGroupItem, traceRouteData, ref transactionStepIndex, true);
 
                         if (ping != null)
@@ -1185,12 +1185,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         // Any other filter type matches on host name, address and 1-based hop
                         // number. The first matching hop wins, and if none matches the result is
                         // null with transactionStepIndex unchanged.
-                        for (byte stepIndex = 1; stepIndex <= countSteps; ++stepIndex)
+                        for (int stepIndex = 1; stepIndex <= countSteps; ++stepIndex)
                         {
                             ping = listPingReplyData[stepIndex - 1];
-                            if (alertGroupItem.IsFilterMatch(ping.HostName, ping.Address, stepIndex))
+                            if (alertGroupItem.IsFilterMatch(ping.HostName, ping.Address, (byte)stepIndex))
                             {
-                                transactionStepIndex = stepIndex;
+                                transactionStepIndex = (byte)stepIndex;
                                 pingEvaluate = ping;
                                 break;
                             }
