@@ -117,15 +117,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         /// <summary>
-        /// Only the counters and AdditionalMonitorRawData are copied. StackMapServiceId, RawData
-        /// and the page-view dictionary start at their defaults, and AdditionalMonitorRawData is
-        /// shared by reference, not cloned.
+        /// The counters, StackMapServiceId, the page-view dictionary and AdditionalMonitorRawData
+        /// are copied. RawData starts at its default, and AdditionalMonitorRawData is shared by
+        /// reference, not cloned.
         /// </summary>
         public StackMapServiceData(StackMapServiceData other)
         {
             CountRecords = other.CountRecords;
             CountRecordFailures = other.CountRecordFailures;
+            StackMapServiceId = other.StackMapServiceId;
             StartToEndTimeMsec = other.StartToEndTimeMsec;
+            DictionaryMetricTypeToPageViews = other.DictionaryMetricTypeToPageViews == null ? null : new Dictionary<AvailablePartitionTestReportMetricType, short>(other.DictionaryMetricTypeToPageViews);
             AdditionalMonitorRawData = other.AdditionalMonitorRawData;
         }
         #endregion

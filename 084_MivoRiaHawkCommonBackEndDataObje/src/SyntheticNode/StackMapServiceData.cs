@@ -112,7 +112,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             CountRecords = other.CountRecords;
             CountRecordFailures = other.CountRecordFailures;
+            StackMapServiceId = other.StackMapServiceId;
             StartToEndTimeMsec = other.StartToEndTimeMsec;
+            DictionaryMetricTypeToPageViews = other.DictionaryMetricTypeToPageViews == null ? null : new Dictionary<AvailablePartitionTestReportMetricType, short>(other.DictionaryMetricTypeToPageViews);
             AdditionalMonitorRawData = other.AdditionalMonitorRawData;
         }
 
