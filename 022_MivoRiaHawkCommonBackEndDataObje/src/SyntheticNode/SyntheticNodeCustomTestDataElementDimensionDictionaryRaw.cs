@@ -105,15 +105,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             base.Write(writer);
 
-            // The count is written as one byte, so more than 255 entries would wrap;
+            // The count is written as one byte, so entries beyond 255 are not written;
             // Aggregate(container) stops adding at MaxCustomDimensions (10), but
             // DictionaryDimensions and Aggregate(dictionary) have no such limit.
-            byte count = (byte)Count;
+            byte count = (byte)Math.Min(Count, byte.MaxValue);
             writer.Write(count);
             if (0 < count)
             {
+                int written = 0;
                 foreach (KeyValuePair<int, SyntheticNodeCustomTestDataElementDimension> kvp in _dictionaryDimensions)
                 {
+                    if (written++ == count) break;
                     writer.Write(kvp.Key);
                     kvp.Value.Write(writer);
                 }

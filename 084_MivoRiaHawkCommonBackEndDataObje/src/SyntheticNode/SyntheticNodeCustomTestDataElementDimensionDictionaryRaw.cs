@@ -165,12 +165,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             base.Write(writer);
             // The count fits in one byte, so the format holds 0 to 255 entries.
-            byte count = (byte)Count;
+            // Entries beyond 255 are not written.
+            byte count = (byte)Math.Min(Count, byte.MaxValue);
             writer.Write(count);
             if (count > 0)
             {
+                int written = 0;
                 foreach (KeyValuePair<int, SyntheticNodeCustomTestDataElementDimension> kp in _dictionaryDimensions)
                 {
+                    if (written++ == count) break;
                     writer.Write(kp.Key);
                     kp.Value.Write(writer);
                 }
