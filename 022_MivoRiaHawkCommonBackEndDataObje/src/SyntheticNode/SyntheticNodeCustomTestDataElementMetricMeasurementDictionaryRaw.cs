@@ -122,13 +122,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             // The count is stored as a single byte, so the binary form holds at most 255 entries.
             // Readers rely on this byte to know how many id and measurement pairs follow.
-            Byte count = (Byte) Count;
+            Byte count = (Byte) Math.Min(Count, Byte.MaxValue);
             writer.Write(count);
 
             if (0 < count)
             {
+                int written = 0;
                 foreach (var item in _dictionaryMeasurements)
                 {
+                    if (count <= written++) break;
                     writer.Write(item.Key);
 
                     item.Value.Write(writer);
@@ -477,10 +479,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                 if ( !_dictionaryMeasurements.TryGetValue(key, out ThinFloatMedianMeasurement localValue))
                 {
-                    // The other collection's measurement instance is added as is, not cloned, so
-                    // later aggregation here also changes it in the source. This merge does not
-                    // apply MaxCustomMetrics.
-                    _dictionaryMeasurements.Add(key, metricValue);
+                    // The other collection's measurement is cloned, so later aggregation here
+                    // leaves the source unchanged. This merge does not apply MaxCustomMetrics.
+                    _dictionaryMeasurements.Add(key, metricValue.Clone() as ThinFloatMedianMeasurement);
                 }
                 else
                 {

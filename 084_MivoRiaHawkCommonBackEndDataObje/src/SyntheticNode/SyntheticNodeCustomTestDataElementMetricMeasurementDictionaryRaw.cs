@@ -87,12 +87,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // The count is written as a single byte, so the binary form only holds up to 255 entries;
       // Aggregate keeps new ids under MaxCustomMetrics (20), but the merge overload adds entries
       // without that cap.
-      byte count = (byte)Count;
+      byte count = (byte)Math.Min(Count, byte.MaxValue);
       writer.Write(count);
       if (0 < count)
         {
+        int written = 0;
         foreach (KeyValuePair<int, ThinFloatMedianMeasurement> keyPair in _dictionaryMeasurements)
           {
+          if (count <= written++) break;
           writer.Write(keyPair.Key);
           keyPair.Value.Write(writer);
           }
@@ -406,7 +408,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         customMetricId = keyPair.Key;
         measurements = keyPair.Value;
         if (false == _dictionaryMeasurements.TryGetValue(customMetricId, out comparableMeasurements))
-          _dictionaryMeasurements.Add(customMetricId, measurements);
+          _dictionaryMeasurements.Add(customMetricId, measurements.Clone() as ThinFloatMedianMeasurement);
         else
           comparableMeasurements.Aggregate(measurements);
         }
