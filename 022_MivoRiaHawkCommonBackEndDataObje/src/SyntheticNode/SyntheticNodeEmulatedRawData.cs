@@ -534,7 +534,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public override void ReadNoEndOfRecord(BinaryReader reader)
 		{
 			base.ReadNoEndOfRecord(reader);
-			_versionSNE = reader.ReadByte();
+			VersionSNE = reader.ReadByte();
 			BinaryFileUtility.ReadNullable(reader, out _headerBytesTotal);
 			BinaryFileUtility.ReadNullable(reader, out _contentBytesTotal);
 			// These fields are reset first because older versions do not carry them and would
@@ -872,6 +872,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_nextStepRawData = null;
 			_pageSpeedScore = null;
 			_requestStatsData = null;
+			_stepName = null;
 			_stepNameIndex = null;
 			_transactionCommandFailure = null;
 		}

@@ -353,7 +353,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			// Variables
 			// Read the version
-			_versionSNE = reader.ReadByte();
+			VersionSNE = reader.ReadByte();
 
 			// Read the byte totals
 			BinaryFileUtility.ReadNullable(reader, out _headerBytesTotal);
@@ -1328,6 +1328,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			_nextStepRawData = null;
 			_pageSpeedScore = null;
 			_requestStatsData = null;
+			_stepName = null;
 			_stepNameIndex = null;
 			_transactionCommandFailure = null;
 		}
