@@ -495,15 +495,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             SyntheticNodeHostCollectionData hostCollection;
 
-            if (!_dictionaryHostCollections.TryGetValue(name, out hostCollection))
+            if (!_dictionaryHostCollections.TryGetValue(name ?? string.Empty, out hostCollection))
             {
                 if ((MaxHostCollections > _dictionaryHostCollections.Count) || string.IsNullOrEmpty(name))
                 {
                     hostCollection = new SyntheticNodeHostCollectionData(name ?? string.Empty);
 
-                    // This adds under name itself, so a null name throws from SortedDictionary
-                    // even though the stored collection was given the empty-string name.
-                    _dictionaryHostCollections.Add(name, hostCollection);
+                    // A null name is added under the empty-string key, matching the name given
+                    // to the stored collection.
+                    _dictionaryHostCollections.Add(name ?? string.Empty, hostCollection);
                 }
                 else
                 {
