@@ -406,10 +406,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                             retVal = _imapData.ListTimeMSecNormalized;
                         break;
                     case AvailablePartitionTestReportMetricType.LoadFetchTimeIMAP:
-                        // Unlike the other cases, this one returns the raw fetch time rather than
-                        // the normalized value.
                         if (_imapData.FetchTimeMSec.HasValue)
-                            retVal = _imapData.FetchTimeMSec;
+                            retVal = _imapData.FetchTimeMSecNormalized;
                         break;
                     // This metric is answered from the search time.
                     case AvailablePartitionTestReportMetricType.SendSearchTimeIMAP:

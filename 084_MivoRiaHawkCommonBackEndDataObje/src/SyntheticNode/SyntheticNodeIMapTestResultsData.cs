@@ -254,7 +254,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         break;
                     case AvailablePartitionTestReportMetricType.SyntheticImapFetch:
                         time2 = _imapData.FetchTimeMSec;
-                        if (time2.HasValue) time = _imapData.FetchTimeMSec;
+                        if (time2.HasValue) time = _imapData.FetchTimeMSecNormalized;
                         break;
                     case AvailablePartitionTestReportMetricType.SyntheticImapSearch:
                         time2 = _imapData.SearchTimeMSec;
