@@ -320,8 +320,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public override void ReadNoEndOfRecord([NotNull] BinaryReader reader)
         {
             base.ReadNoEndOfRecord(reader);
-            // The byte is stored directly, which bypasses the check in the VersionNtp setter.
-            _versionNtp = reader.ReadByte();
+            // The byte goes through the check in the VersionNtp setter.
+            VersionNtp = reader.ReadByte();
             reader.ReadNullable(out _dnsTimeMSec);
             reader.ReadNullable(out _responseTimeMSec);
             // Seconds are stored as full doubles here. Only binary keeps sub-millisecond precision

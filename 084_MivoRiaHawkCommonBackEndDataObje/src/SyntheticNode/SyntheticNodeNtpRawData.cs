@@ -305,13 +305,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         }
 
         /// <summary>
-        /// This mirrors WriteNoEndOfRecord field for field. The version byte is stored as read,
-        /// without going through the VersionNtp setter.
+        /// This mirrors WriteNoEndOfRecord field for field. The version byte is checked through
+        /// the VersionNtp setter.
         /// </summary>
         public override void ReadNoEndOfRecord(BinaryReader reader)
         {
             base.ReadNoEndOfRecord(reader);
-            _versionNtp = reader.ReadByte();
+            VersionNtp = reader.ReadByte();
             BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
             BinaryFileUtility.ReadNullable(reader, out _responseTimeMSec);
             BinaryFileUtility.ReadNullable(reader, out _localClockOffsetSec);
