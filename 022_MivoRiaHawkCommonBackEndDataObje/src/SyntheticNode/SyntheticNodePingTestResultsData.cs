@@ -137,7 +137,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // The version is read before anything else in this class's section because every later
             // field depends on it; older streams simply stop after the ping data or the two
             // optional objects.
-            _versionPing = reader.ReadByte();
+            VersionPing = reader.ReadByte();
 
             _pingData.Read(reader);
 

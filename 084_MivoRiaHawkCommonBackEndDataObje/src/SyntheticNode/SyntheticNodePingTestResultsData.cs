@@ -167,7 +167,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       // Version 1 streams stop after ping data, so trace route and DNS trace keep their current
       // values. Version 2 also leaves the debug flag unchanged; call Clear first if stale values
       // matter.
-      _versionPing = reader.ReadByte();
+      VersionPing = reader.ReadByte();
       _pingData.Read(reader);
       if (_versionPing > 1)
       {
