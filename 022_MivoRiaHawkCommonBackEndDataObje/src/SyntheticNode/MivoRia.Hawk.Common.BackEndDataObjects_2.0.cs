@@ -242,10 +242,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
         public override void Read(System.IO.BinaryReader reader) {
             base.Read(reader);
-            // The version byte is taken as read, without validation, so every later branch follows
-            // whatever the writer stamped. Fields that the stored version lacks keep their current
+            // The version byte goes through the VersionSNO setter's validation, and every later
+            // branch follows that version. Fields that the stored version lacks keep their current
             // values; this method does not reset them.
-            _versionSNO = reader.ReadByte();
+            VersionSNO = reader.ReadByte();
             if (3 < _versionSNO) {
                 MivoRia.Common.Core.IO.BinaryFileUtility.ReadNullable(reader, out _contentHashCodeDJB2);
             }

@@ -344,7 +344,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             base.Read(reader);
 
-            _versionSNO = reader.ReadByte();
+            VersionSNO = reader.ReadByte();
 
             // Read must take the same branches in the same order as Write, keyed on the version
             // byte just read. A version 1 record holds only the string hash, so every later field
