@@ -487,7 +487,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         {
             base.ReadNoEndOfRecord(reader);
 
-            _versionSmtp = reader.ReadByte();
+            VersionSmtp = reader.ReadByte();
 
             reader.ReadNullable(out _dnsTimeMSec);
 

@@ -304,9 +304,9 @@ public class SyntheticNodeSmtpRawData : BaseSyntheticNodeCustomRawData, IEquatab
     {
         base.ReadNoEndOfRecord(reader);
         // The version byte is read before the fields because it decides whether the three later
-        // fields are present in the stream; it is stored directly here and not through the
-        // VersionSmtp setter.
-        _versionSmtp = reader.ReadByte();
+        // fields are present in the stream; it is stored through the VersionSmtp setter so it is
+        // validated.
+        VersionSmtp = reader.ReadByte();
         BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
         BinaryFileUtility.ReadNullable(reader, out _connectTimeMSec);
         BinaryFileUtility.ReadNullable(reader, out _mailAuthenticationTimeMSec);
