@@ -435,7 +435,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // A new tag type gets its own entry only while fewer than MaxTagTypes exist, or when
             // it is the reserved "other" id. Past that limit the metric is folded into the
             // reserved entry, so with 64 entries a 65th type lands under id 0.
-            if ((MaxTagTypes > _dictionaryTagTypes.Count) || (tagTypeId.Equals(ReservedOtherTagTypeId)))
+            if ((MaxTagTypes > _dictionaryTagTypes.Count) || ((int)tagTypeId == ReservedOtherTagTypeId))
                {
                tagType = new SyntheticNodeTagTypeData(tagTypeId);
                _dictionaryTagTypes.Add(tagTypeId, tagType);
