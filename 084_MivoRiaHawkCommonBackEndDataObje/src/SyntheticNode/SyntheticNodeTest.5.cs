@@ -561,9 +561,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
             if (null != client)
             {
-                // HideFromWaterfall follows the client's advanced-setting feature both ways, so it
-                // can be set as well as cleared.
-                SetTestFlag(AvailableTestFlag.HideFromWaterfall, ref bitFlags, client.HasFeature(AvailableFeatures.SyntheticAdvancedTestSetting));
+                // HideFromWaterfall is kept only when the client has the advanced-setting feature;
+                // it is cleared otherwise and never set here.
+                SetTestFlag(AvailableTestFlag.HideFromWaterfall, ref bitFlags, HasTestFlag(AvailableTestFlag.HideFromWaterfall, bitFlags) && client.HasFeature(AvailableFeatures.SyntheticAdvancedTestSetting));
 
                 if (HasTestFlag(AvailableTestFlag.WebPageTest, bitFlags) && false == client.HasFeature(AvailableFeatures.SyntheticWebPageTest))
                 {
