@@ -241,7 +241,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 				if (String.IsNullOrEmpty(_customizedFormatData) == false)
 				{
-					a.TableKeyValueRecord("Customized-API-Post-Data", _customizedFormatData);
+					a.TableKeyValueRecord("Customized-API-Post-Data", HttpUtility.HtmlEncode(_customizedFormatData));
 					a.TableKeyValueRecord("Customized-API-Post-Data-Format-Type", _customizedFormatType);
 				}
 

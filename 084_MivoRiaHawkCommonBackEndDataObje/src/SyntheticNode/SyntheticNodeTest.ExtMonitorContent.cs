@@ -193,7 +193,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 				if (!String.IsNullOrEmpty(_customizedFormatData))
 				{
-					html.TableKeyValueRecord("Customized-API-Post-Data", _customizedFormatData);
+					html.TableKeyValueRecord("Customized-API-Post-Data", HttpUtility.HtmlEncode(_customizedFormatData));
 
 					html.TableKeyValueRecord("Customized-API-Post-Data-Format-Type", _customizedFormatType);
 				}
