@@ -16,4 +16,13 @@ public class SyntheticNodeTraceRouteRawDataTests
 
         Assert.Null(raw.DestinationPing);
     }
+
+    [Fact]
+    public void Records_with_a_different_path_mtu_are_not_equal()
+    {
+        var first = new SyntheticNodeTraceRouteRawData { PathMtu = 1500 };
+        var second = new SyntheticNodeTraceRouteRawData { PathMtu = 1400 };
+
+        Assert.False(first.Equals((object)second));
+    }
 }

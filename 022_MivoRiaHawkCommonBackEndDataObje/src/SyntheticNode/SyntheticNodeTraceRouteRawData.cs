@@ -1144,7 +1144,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			// Objects of another raw data type are never equal to this one, even when their base
 			// fields match.
-			return other is SyntheticNodeTraceRouteRawData && base.Equals(other);
+			return other is SyntheticNodeTraceRouteRawData traceRouteData && Equals(traceRouteData);
 		}
 
 		public bool Equals(SyntheticNodeTraceRouteRawData other)

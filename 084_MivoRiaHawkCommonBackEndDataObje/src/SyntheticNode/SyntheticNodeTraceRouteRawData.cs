@@ -1115,7 +1115,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// <returns></returns>
 		public override bool Equals(BaseSyntheticNodeRawData other)
 		{
-			return other is SyntheticNodeTraceRouteRawData traceRouteData && base.Equals(traceRouteData);
+			return other is SyntheticNodeTraceRouteRawData traceRouteData && Equals(traceRouteData);
 		}
 
 		/// <summary>
