@@ -362,6 +362,13 @@ public class SyntheticNodeTraceRouteRawHopData : IoUtils.BaseVersionedData, IClo
       // The ping is deep-copied through the PingData copy constructor and the private Ping setter,
       // so the copy shares no round trip list with the source.
       Ping = new PingData(copyFromPi);
+
+      // The setter rebuilds or clears the local host name, prefix and hashes, so the source's
+      // own values are restored to keep the copy identical.
+      _hostName = copyFrom._hostName;
+      _hostNameHashDJB2 = copyFrom._hostNameHashDJB2;
+      _matchedPrefix = copyFrom._matchedPrefix;
+      _matchedPrefixHashDJB2 = copyFrom._matchedPrefixHashDJB2;
     } else {
       // Normal case, not using the PingData so copy things
       _address = copyFrom._address;
