@@ -25,4 +25,16 @@ public class SyntheticNodeTraceRouteRawDataTests
 
         Assert.False(first.Equals((object)second));
     }
+
+    [Fact]
+    public void A_cloned_last_hop_record_keeps_its_step_and_last_hop_flags()
+    {
+        var hop = new SyntheticNodeTraceRouteRawHopReportData(new SyntheticNodeTraceRouteRawData(), new SyntheticNodeTraceRouteRawHopData(), 3, isLastHop: true, isDestinationHopReachable: true);
+
+        var copy = (SyntheticNodeTraceRouteRawHopReportData)hop.Clone();
+
+        Assert.True(copy.IsLastHop);
+        Assert.True(copy.IsDestinationHopReachable);
+        Assert.Equal(3, copy.TransactionStepIndex);
+    }
 }

@@ -252,6 +252,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			this.HopNetworkType = copyFrom.HopNetworkType;
 			this._rawData = copyFrom._rawData;
 			this.TransportLayerEcn = copyFrom.TransportLayerEcn;
+			this.FinalAddress = copyFrom.FinalAddress;
+			this.IsLastHop = copyFrom.IsLastHop;
+			this.IsDestinationHopReachable = copyFrom.IsDestinationHopReachable;
+			this.PrioritizeDimensionsFromHopData = copyFrom.PrioritizeDimensionsFromHopData;
+			this.TransactionStepIndex = copyFrom.TransactionStepIndex;
 		}
 
 		public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
@@ -526,7 +531,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					break;
 				case AvailablePartitionTestReportMetricType.CountAddressesPingTraceRoute:
 					value = (UseDestinationPing(helperData)
-						? _rawData.DestinationPing.Ping.CountAddresses
+						? _rawData.DestinationPing.Ping?.CountAddresses
 						: _hopData?.Ping?.CountAddresses) ?? (double?) null;
 					break;
 				// Counted only on the last hop, so a trace-route adds one match per alert group
@@ -740,7 +745,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					aggregated = MonitorRawData?.RawData?.AggregateMeasurement(measurement, metricType, helperData) == true;
 					break;
 				case AvailablePartitionTestReportMetricType.CountAddressesPingTraceRoute:
-					aggregated = BaseSyntheticNodeRawData.AggregateMeasurement(measurement, UseDestinationPing(helperData) ? _rawData.DestinationPing.Ping.CountAddresses : _hopData?.Ping?.CountAddresses);
+					aggregated = BaseSyntheticNodeRawData.AggregateMeasurement(measurement, UseDestinationPing(helperData) ? _rawData.DestinationPing.Ping?.CountAddresses : _hopData?.Ping?.CountAddresses);
 					break;
 				case AvailablePartitionTestReportMetricType.CountAlertGroupsMatched:
 					if (IsLastHop && _rawData != null && !PrioritizeDimensionsFromHopData)
@@ -950,7 +955,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 								break;
 							}
 
-							int value = roundTripAverage.Value;
+							int value = roundTripAverage.GetValueOrDefault();
 
 							for (byte n = 0; n < receiveCount; n++)
 							{
@@ -1196,12 +1201,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				this.SetInternetServicesUsed = _rawData.SetInternetServicesUsed;
 				this.SetStackMapServicesUsed = _rawData.SetStackMapServicesUsed;
 			}
-			// The hop update runs after raw data is stored because it reads _rawData for the
-			// network type, and error codes depend on PrioritizeDimensionsFromHopData, which must
-			// already be set.
-			Update(hopData);
 			this.IsDestinationHopReachable = isDestinationHopReachable;
 			this.IsLastHop = isLastHop;
+			// The hop update runs after raw data is stored because it reads _rawData for the
+			// network type, and error codes depend on PrioritizeDimensionsFromHopData and IsLastHop,
+			// which must already be set.
+			Update(hopData);
 		}
 
 		private void Update(SyntheticNodeTraceRouteRawHopData hopData)
@@ -1271,9 +1276,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				return;
 			}
 			// When hop data is prioritized or raw data is absent, the error comes from a ping
-			// failure status: the hop's own when ForceLastHopMetrics is set, otherwise the
-			// destination ping's. Zero means no error.
-			errorCode = (int) ((ForceLastHopMetrics ? _hopData?.FailureStatus : _rawData?.DestinationPing?.Ping?.FailureStatus) ?? 0);
+			// failure status: the destination ping's when UseDestinationPing holds, otherwise the
+			// hop's own. Zero means no error.
+			errorCode = (int) ((UseDestinationPing(null) ? _rawData?.DestinationPing?.Ping?.FailureStatus : _hopData?.FailureStatus) ?? 0);
 
 			ErrorCode = errorCode;
 			HasErrorObjectContentSystem = false;

@@ -324,6 +324,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             HopNetworkType = copyFrom.HopNetworkType;
             _rawData = copyFrom._rawData;
             TransportLayerEcn = copyFrom.TransportLayerEcn;
+            FinalAddress = copyFrom.FinalAddress;
+            IsLastHop = copyFrom.IsLastHop;
+            IsDestinationHopReachable = copyFrom.IsDestinationHopReachable;
+            PrioritizeDimensionsFromHopData = copyFrom.PrioritizeDimensionsFromHopData;
+            TransactionStepIndex = copyFrom.TransactionStepIndex;
         }
 
         /// <summary>
@@ -611,7 +616,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 case AvailablePartitionTestReportMetricType.ForCustomReportCountAddressesFromProbes:
                     if (UseDestinationPing(helperData))
                     {
-                        int? rawDataValue = _rawData.DestinationPing.Ping.CountAddresses;
+                        int? rawDataValue = _rawData.DestinationPing.Ping?.CountAddresses;
                         rv = rawDataValue.HasValue ? (double)rawDataValue.GetValueOrDefault() : null;
                     }
                     else
@@ -779,7 +784,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     break;
                 case AvailablePartitionTestReportMetricType.ForCustomReportCountAddressesFromProbes:
                     if (UseDestinationPing(helperData))
-                        rv = AggregateMeasurement(measurement, (int?)_rawData.DestinationPing.Ping.CountAddresses);
+                        rv = AggregateMeasurement(measurement, (int?)_rawData.DestinationPing.Ping?.CountAddresses);
                     else rv = AggregateMeasurement(measurement, (int?)_hopData?.Ping?.CountAddresses);
                     break;
                 case AvailablePartitionTestReportMetricType.ForCustomReportInsightsCountFromProbes:
@@ -930,7 +935,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         {
                             int? avg = _rawData.DestinationPing.RoundTripTimeMSecAvg;
                             // A non-short-circuit OR is used on purpose: with apdex the branch
-                            // runs even with no average, and then avg.Value below throws. Without
+                            // runs even with no average, so lost packets still add samples. Without
                             // apdex it runs only when an average exists.
                             if (avg.HasValue | apdex) // apdex ? avg != null : avg > 0
                             {
@@ -941,7 +946,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                                 rv = SyntheticNodePingRawData.ConvertPacketLossPctToPackets(_rawData.DestinationPing.PacketLossPct, out byte totalPackets, out byte successfulPackets);
                                 if (rv)
                                 {
-                                    int avgx = avg.Value;
+                                    int avgx = avg.GetValueOrDefault();
                                     for (byte jj = 0; jj < successfulPackets; jj++)
                                         measurement.Aggregate(avgx);
                                     if (apdex)
@@ -1177,15 +1182,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
 #pragma warning restore RCS1010 // Access of static member through instance.
 
+            // The last hop flags are set before Update(hopData), because SetErrorCode inside it
+            // picks the error source from IsLastHop.
+            IsDestinationHopReachable = isDestinationHopReachable;
+            IsLastHop = isLastHop;
+
             // The parent must be assigned before this call, because the hop network type, URL and
             // ECN are derived from _rawData.
             Update(hopData);
-
-            // The last hop flags are set after Update(hopData), so SetErrorCode inside it runs
-            // with the previous IsLastHop value. The error source itself does not depend on these
-            // flags.
-            IsDestinationHopReachable = isDestinationHopReachable;
-            IsLastHop = isLastHop;
         }
 
         /// <summary>
@@ -1256,10 +1260,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             }
             else
             {
-                // The error comes from the hop only when last hop metrics are forced. Otherwise it
-                // comes from the destination ping's failure status, and a missing ping gives code
-                // 0.
-                int statusCode = ForceLastHopMetrics ? (int?)_hopData?.FailureStatus ?? 0 : (int?)_rawData?.DestinationPing?.Ping?.FailureStatus ?? 0;
+                // The error comes from the destination ping's failure status when UseDestinationPing
+                // agrees, otherwise from the hop; missing data gives code 0.
+                int statusCode = UseDestinationPing(null) ? (int?)_rawData?.DestinationPing?.Ping?.FailureStatus ?? 0 : (int?)_hopData?.FailureStatus ?? 0;
                 ErrorCode = statusCode;
                 HasErrorObjectContentSystem = false;
                 HasErrorPageContent = false;
