@@ -291,7 +291,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 // The override is applied per step, and the test limit grows with the step count.
                 // For example, an override of 30 with 4 steps gives maxStepTimeSec 30 and 30 * 4 *
                 // 1000 = 120000 ms.
-                maxTransactionTestTimeMSec = maxTimeSecFromTest * countSteps * 1000;
+                maxTransactionTestTimeMSec = Math.Max(maxTimeSecFromTest, maxTimeSecFromTest * countSteps) * 1000;
             }
             else
             {

@@ -334,9 +334,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
       if (maxStepTimeSecDirect > 0) {
         maxStepTimeSec = maxStepTimeSecDirect;
         // Example: an override of 30 with 4 steps gives 30 * 4 * 1000 = 120000 ms. With countSteps
-        // of zero or less the result is zero or negative, because this branch has no Math.Max
-        // floor. The product is computed in int, so very large values can overflow.
-        maxTransactionTestTimeMSec = maxStepTimeSecDirect * countSteps * 1000;
+        // of zero or less Math.Max keeps the total at one step long, as in the fallback branch.
+        // The product is computed in int, so very large values can overflow.
+        maxTransactionTestTimeMSec = Math.Max(maxStepTimeSecDirect, maxStepTimeSecDirect * countSteps) * 1000;
       }
       else {
         // The fallback step limit is MaxTestTimeSec, not MaxTransactionStepTimeSec. Moving to the
