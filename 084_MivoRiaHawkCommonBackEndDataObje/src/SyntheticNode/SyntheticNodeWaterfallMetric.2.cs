@@ -172,9 +172,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					break;
 				case AvailablePartitionTestReportMetricType.ObjectErrorTotal:
 				case AvailablePartitionTestReportMetricType.ObjectErrorAvailabilityInfraOnlyTotal:
-					// These totals count every request as an error-total entry regardless of
-					// IsError. Only IncrementMeasurement decides the outcome here.
-					success = BaseSyntheticNodeRawData.IncrementMeasurement(measurement, true);
+					// These totals count only requests where IsError is set. IncrementMeasurement
+					// decides the outcome here.
+					success = BaseSyntheticNodeRawData.IncrementMeasurement(measurement, (IsError));
 					break;
 				case AvailablePartitionTestReportMetricType.ErrorPeriodTotal:
 					// The error period total counts only requests that fall in an SLA-purged
