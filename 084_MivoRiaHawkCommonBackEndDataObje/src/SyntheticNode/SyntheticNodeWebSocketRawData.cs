@@ -1162,12 +1162,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     dblMetricValue = _dnsTimeMSec;
                     break;
 
-                // These four metric types share one branch and return the same value.
+                // These four metric types share one branch and are handled by the base class.
                 case AvailablePartitionTestReportMetricType.Error:
                 case AvailablePartitionTestReportMetricType.Errors:
                 case AvailablePartitionTestReportMetricType.Timeout:
                 case AvailablePartitionTestReportMetricType.Abort:
-                    dblMetricValue = _bytesReceived;
+                    dblMetricValue = base.GetMetricValue(metricType, helperData);
                     break;
 
                 case AvailablePartitionTestReportMetricType.HandshakeTime:
@@ -1257,12 +1257,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     boolRet = AggregateMeasurement(measurement, _dnsTimeMSec);
                     break;
 
-                // These four metric types share one branch and aggregate the same value.
+                // These four metric types share one branch and are aggregated by the base class.
                 case AvailablePartitionTestReportMetricType.Error:
                 case AvailablePartitionTestReportMetricType.Errors:
                 case AvailablePartitionTestReportMetricType.Timeout:
                 case AvailablePartitionTestReportMetricType.Abort:
-                    boolRet = AggregateMeasurement(measurement, _bytesReceived);
+                    boolRet = base.AggregateMeasurement(measurement, metricType, helperData);
                     break;
 
                 case AvailablePartitionTestReportMetricType.HandshakeTime:
