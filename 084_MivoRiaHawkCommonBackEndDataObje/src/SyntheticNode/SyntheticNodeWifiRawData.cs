@@ -35,6 +35,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             _versionWifi = copyFrom._versionWifi;
             _stepName = copyFrom._stepName;
+            _hashDJB2StepName = copyFrom._hashDJB2StepName;
             _stepNameIndex = copyFrom._stepNameIndex;
             _wifiData = new WifiData(copyFrom._wifiData);
             if (copyFrom._nextStepRawData != null)
