@@ -286,7 +286,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
                 List<ScheduleServerFeederWebPageTest> candidates;
                 lock (_lockDictionary)
                 {
-                    candidates = _dictionaryData.Values.ToList();
+                    candidates = _dictionaryData?.Values.ToList()
+                        ?? new List<ScheduleServerFeederWebPageTest>();
                 }
 
                 searchResults = candidates
