@@ -235,7 +235,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 		}
 
 		/// <summary>
-		/// QueuedTests is not rebuilt here, unlike after protobuf deserialization.
+		/// QueuedTests is rebuilt here, as after protobuf deserialization.
 		/// </summary>
 		public override void Read(IDictionary<string,JsonObject> reader)
 		{
@@ -249,6 +249,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 			{
 				this.ListQueuedTests = tempRemoveData;
 				this.DictionaryRunningTests = tempDictionary;
+				this.OnDeserialized(default);
 			}
 		}
 
