@@ -699,9 +699,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
             var instantTest = InstantTestQueue.GetNextInstantTest(prioritizeRetries);
             if (instantTest != null)
             {
-                // An instant test's first element is true only when it has retries, which is the
-                // inverse of the saas rule when retries are prioritized.
-                priority = ((instantTest.RetryCount ?? 0) > 0, instantTest.Priority, instantTest.QueueTime, DateTime.MinValue);
+                // An instant test's first element follows the same rule as saas tests, with a
+                // retry counting as a started time.
+                priority = (((instantTest.RetryCount ?? 0) > 0) != prioritizeRetries, instantTest.Priority, instantTest.QueueTime, DateTime.MinValue);
             }
 
             WebPageTestSaasTest selectedSaasTest = null;
