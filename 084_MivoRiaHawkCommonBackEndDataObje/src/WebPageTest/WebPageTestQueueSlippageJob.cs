@@ -168,10 +168,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 						{
 							item = _listData[indexEstimate];
 						}
-						else if (interval <= _listData[count - 1].TimeIntervalUtc)
+						else if (interval >= _listData[count - 1].TimeIntervalUtc)
 						{
 							// Gaps make the estimate miss, so a linear scan either finds the hour
-							// or inserts it ahead of the first newer one.
+							// or inserts it ahead of the first older one.
 							for (var i = 0; i < count; i++)
 							{
 								var stat = _listData[i];
@@ -180,7 +180,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 									item = stat;
 									break;
 								}
-								else if (interval < stat.TimeIntervalUtc)
+								else if (interval > stat.TimeIntervalUtc)
 								{
 									item = new TestQueueSlippageNotificationJobStats(interval, 0);
 									_listData.Insert(i, item);
