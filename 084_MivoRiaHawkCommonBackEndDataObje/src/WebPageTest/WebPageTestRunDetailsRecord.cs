@@ -1751,9 +1751,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
         #endregion Custom aggregators
 
         /// <summary>
-        /// Returns null only when Metrics itself is null. A name that is missing returns 0, because
-        /// TryGetValue leaves the default value. Callers that use ?? therefore see 0 rather than
-        /// their fallback for missing names.
+        /// Returns null when Metrics itself is null or when the name is missing. Callers that use
+        /// ?? therefore see their fallback for missing names.
         /// </summary>
         public double? GetMetricValue(string metricName)
         {
@@ -1762,7 +1761,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
                 return null;
             }
 
-            Metrics.TryGetValue(metricName, out double value);
+            if(!Metrics.TryGetValue(metricName, out double value))
+            {
+                return null;
+            }
 
             return value;
         }
@@ -2939,7 +2941,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
                     helper.TotalRedirectCount += (short)(FetchValue(requestDict, "responseCode", code => IsRedirectCode(code), () =>
                     {
                         isRedirect = true;
-                    }) ?? 0);
+                    }) is null ? 0 : 1);
                     // Only the test URL itself counts toward the page total. Negative timings are
                     // dropped, so a -1 "not measured" value adds nothing.
                     helper.TotalLoadTimePage += FetchValue(requestDict, "all_ms", ms => isTestUrl && ms >= 0) ?? 0;
