@@ -354,9 +354,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
             LongJsTasks = copyFrom.LongJsTasks;
             ResponseCode = copyFrom.ResponseCode;
             HostHashDJB2 = copyFrom.HostHashDJB2;
-            // The dictionary reference is shared rather than copied. Changing the metrics on a
-            // clone changes the original as well.
-            ContentTypeMetrics = copyFrom.ContentTypeMetrics;
+            // The dictionary is copied, so changing the metrics on a clone leaves the original
+            // untouched.
+            ContentTypeMetrics = copyFrom.ContentTypeMetrics != null ? new Dictionary<byte, int>(copyFrom.ContentTypeMetrics) : null;
         }
 
         public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
@@ -884,63 +884,62 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
                 case AvailablePartitionTestReportMetricType.LongJSTasks:
                     value = LongJsTasks;
                     break;
-                // The ResponseContentCount metrics read the ContentTypeBytes keys, and the
-                // ResponseContentSize metrics read the ContentTypes keys. AggregateMeasurement and
-                // the JSON output use the same keys, so any remap has to change all of them
-                // together.
+                // The ResponseContentCount metrics read the ContentTypes keys, and the
+                // ResponseContentSize metrics read the ContentTypeBytes keys. AggregateMeasurement
+                // reads through this method, so any remap has to happen here.
                 case AvailablePartitionTestReportMetricType.ResponseContentCountImage:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesImage);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountScript:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesScript);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountHtml:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesHtml);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountCss:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesCss);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountXml:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesXml);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountFlash:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesFlash);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountMedia:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesMedia);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountOther:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesOther);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentCountFont:
-                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesFont);
-                    break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeImage:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesImage);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeScript:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountScript:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesScript);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeHtml:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountHtml:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesHtml);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeCss:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountCss:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesCss);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeXml:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountXml:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesXml);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeFlash:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountFlash:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesFlash);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeMedia:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountMedia:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesMedia);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeOther:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountOther:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesOther);
                     break;
-                case AvailablePartitionTestReportMetricType.ResponseContentSizeFont:
+                case AvailablePartitionTestReportMetricType.ResponseContentCountFont:
                     value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypesFont);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeImage:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesImage);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeScript:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesScript);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeHtml:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesHtml);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeCss:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesCss);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeXml:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesXml);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeFlash:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesFlash);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeMedia:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesMedia);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeOther:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesOther);
+                    break;
+                case AvailablePartitionTestReportMetricType.ResponseContentSizeFont:
+                    value = GetContentTypeMetricValue(AvailableContentTypeMetric.ContentTypeBytesFont);
                     break;
             }
 
