@@ -112,10 +112,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
 
         public static IDictionary<string, RandomizeParameter> GetVersionParameters(byte version, IDictionary<string, RandomizeParameter> parameters)
         {
-            // Passes 3 as the version and RandomizeVersionKey as the key, not
-            // CurrentVersionValueWptStep or RandomizeVersionWptStepKey.
-            return RandomizeUtility.GetVersionParameters(version, parameters, 3,
-                                                                        RandomizeVersionKey);
+            // Passes CurrentVersionValueWptStep as the version and RandomizeVersionWptStepKey
+            // as the key.
+            return RandomizeUtility.GetVersionParameters(version, parameters, CurrentVersionValueWptStep,
+                                                                        RandomizeVersionWptStepKey);
         }
 
         #endregion // Static Utility
