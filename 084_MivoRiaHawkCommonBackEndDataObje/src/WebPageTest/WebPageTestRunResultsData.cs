@@ -590,9 +590,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
             }
             WebPageTestRunResultsData data = null;
             BinaryFileUtility.ReadObject(r, ref data, false);
-            // Assigned to the field, so the new step's _prevStep is not set as it would be through
-            // NextStep.
-            _nextStep = data;
+            // Assigned through NextStep, so the new step's _prevStep points back here.
+            NextStep = data;
             BinaryFileUtility.ReadEndOfRecord(r);
             return;
         }
