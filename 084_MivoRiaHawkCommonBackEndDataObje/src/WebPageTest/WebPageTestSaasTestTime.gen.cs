@@ -183,11 +183,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.WebPageTest
                 ActualRuntime = temp;
             }
 
-            if (RetryRuntime < ResponseTime)
+            if (HasRetry && RetryRuntime < ResponseTime)
             {
                 var temp = RetryRuntime;
-                ResponseTime = RetryRuntime;
-                RetryRuntime = temp;
+                RetryRuntime = ResponseTime;
+                ResponseTime = temp;
             }
         }
 
