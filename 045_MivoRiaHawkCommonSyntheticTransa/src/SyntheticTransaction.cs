@@ -128,7 +128,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         public SyntheticTransactionStep LastStep => 0 < _listSteps.Count ? _listSteps[_listSteps.Count - 1] : null;
 
         /// <summary>
-        /// The setter ignores its value on purpose, so the getter hands out the live internal list.
+        /// The setter ignores its value once the list exists, so the getter hands out the live internal
+        /// list; only an instance created without its initializers takes a copy of the value.
         /// Steps added directly to it are not linked to their neighbours or to this transaction the
         /// way Add links them.
         /// </summary>
@@ -136,7 +137,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         public IList<SyntheticTransactionStep> ListSteps
         {
             get { return _listSteps; }
-            set { }
+            set { if (_listSteps == null) _listSteps = value != null ? new List<SyntheticTransactionStep>(value) : new List<SyntheticTransactionStep>(); }
         }
 
         /// <summary>

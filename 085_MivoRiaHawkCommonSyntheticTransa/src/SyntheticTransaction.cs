@@ -209,9 +209,16 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         {
             get { return _listSteps; }
 
-            // The setter ignores the value on purpose. Callers and deserialization must fill the
-            // list returned by the getter, so the list instance is never replaced.
-            set { }
+            // The setter ignores the value once the list exists. Callers must fill the list
+            // returned by the getter, so an existing list instance is never replaced; only an
+            // instance created without its initializers takes a copy of the value.
+            set
+            {
+                if (_listSteps == null)
+                {
+                    _listSteps = value != null ? new List<SyntheticTransactionStep>(value) : new List<SyntheticTransactionStep>();
+                }
+            }
         }
 
         /// <summary>
