@@ -819,8 +819,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction {
 		}
 
 		/// <summary>
-		/// Clear does not reset the all-steps headers, the response headers, the step names or the
-		/// stored post-data item.
+		/// Clear does not reset the response headers.
 		/// </summary>
 		public void Clear() {
 			_logData = true;
@@ -828,6 +827,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction {
 			_listItems.Clear();
 			_dictionaryConfigOverrides.Clear();
 			_navigatePostData = null;
+			_itemSetNavigatePostData = null;
+			_listStepNames.Clear();
+			_dynamicStepNamesIndex = 0;
+			if (null != _listRequestHeadersAll) _listRequestHeadersAll.Clear();
+			if (null != _dictionaryRequestHeadersAll) _dictionaryRequestHeadersAll.Clear();
 			_firstItem = null;
 			_ignoreDocComplete = false;
 			_ignoreErrors = false;

@@ -1223,6 +1223,17 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             _listItems.Clear(); // NOTE: doing a 'null' then 'new List()' was not effectively garbage collected
             _dictionaryConfigOverrides.Clear(); // NOTE: doing a 'null' then 'new Dictionary()' was not effectively garbage collected
             _navigatePostData = null;
+            _itemSetNavigatePostData = null;
+            _listStepNames.Clear();
+            _dynamicStepNamesIndex = 0;
+            if (null != _listRequestHeadersAll)
+            {
+                _listRequestHeadersAll.Clear();
+            }
+            if (null != _dictionaryRequestHeadersAll)
+            {
+                _dictionaryRequestHeadersAll.Clear();
+            }
             _firstItem = null;
             _ignoreDocComplete = false;
             _ignoreErrors = false;
