@@ -466,7 +466,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 // the first raw token. With no raw tokens the result is always false.
                 string parameterBefore = (_listParameters != null && 0 < _listParameters.Count) ? _listParameters[0] : null;
                 string parameterAfter = (parameterBefore != null) ? FirstParameterExtracted : null;
-                return (!string.Equals(parameterBefore, parameterAfter));
+                return (parameterAfter != null && !string.Equals(parameterBefore, parameterAfter));
             }
         }
 
@@ -478,7 +478,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 // raw token and the second extracted value.
                 string parameterBefore = (_listParameters != null && 1 < _listParameters.Count) ? _listParameters[1] : null;
                 string parameterAfter = (parameterBefore != null) ? SecondParameterExtracted : null;
-                return (!string.Equals(parameterBefore, parameterAfter));
+                return (parameterAfter != null && !string.Equals(parameterBefore, parameterAfter));
             }
         }
 
@@ -1185,7 +1185,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                     }
                     else
                     {
-                        builder.Append(parameter);
+                        builder.Append(parameter).Append(' ');
                     }
                 }
                 if (appendSection)
@@ -1215,8 +1215,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         /// </summary>
         public void Clear()
         {
-            // Regexes, xpath segments and timing counters survive Clear. Only the verbs, parameter
-            // lists and tag-attribute data are reset.
+            // Xpath segments and timing counters survive Clear. Only the verbs, parameter lists,
+            // tag-attribute data and regexes are reset.
             _verb = SyntheticTransactionVerb.Unknown;
             _verbSelenium = SeleniumVerb.Unknown;
             _isSeleniumAndWait = false;
@@ -1224,6 +1224,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             _listParametersPrepared.Clear();
             _tagAttributeDataFirst = null;
             _tagAttributeDataSecond = null;
+            _regexLink = null;
+            _regexSearchPattern = null;
             _listParametersExtracted.Clear();
         }
 

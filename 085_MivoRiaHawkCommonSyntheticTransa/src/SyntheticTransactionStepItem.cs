@@ -483,7 +483,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 					? _listParameters[0]
 					: null;
 				var str1 = str0 != null ? this.FirstParameterExtracted : null;
-				var result = (str0 != str1);
+				var result = (str1 != null && str0 != str1);
 
 				return result;
 			}
@@ -497,7 +497,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 					? _listParameters[1]
 					: null;
 				var str1 = str0 != null ? this.SecondParameterExtracted : null;
-				var result = (str0 != str1);
+				var result = (str1 != null && str0 != str1);
 
 				return result;
 			}
@@ -1126,7 +1126,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 						}
 						else
 						{
-							sb.Append(param);
+							sb.Append(param).Append(' ');
 						}
 					}
 
@@ -1165,6 +1165,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
 			_tagAttributeDataFirst = null;
 			_tagAttributeDataSecond = null;
+
+			_regexLink = null;
+			_regexSearchPattern = null;
 
 			_listParametersExtracted.Clear();
 		}
