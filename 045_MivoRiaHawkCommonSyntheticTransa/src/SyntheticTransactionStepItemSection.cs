@@ -195,7 +195,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                 // The optional colon after the index is removed so "input[2]:name=q" parses like
                 // "input[2]name=q".
-                if (!string.IsNullOrEmpty(data) && data[0].Equals(':')) data = data.Substring(1);
+                if (!string.IsNullOrEmpty(data) && data[0].Equals(':')) data = data.Substring(1).TrimStart();
 			}
 			else
 			{

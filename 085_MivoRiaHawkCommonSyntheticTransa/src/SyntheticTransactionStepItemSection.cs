@@ -231,7 +231,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 {
                     if (content[0].Equals(':'))
                     {
-                        content = content.Substring(1);
+                        content = content.Substring(1).TrimStart();
                     }
                 }
             }

@@ -31,6 +31,19 @@ public class SyntheticTransactionTests
     }
 
     [Fact]
+    public void ASpaceAfterTheIndexColonKeepsTheKeyOfTheSection()
+    {
+        const string script = "navigate http://localhost/\r\n" +
+                              "click \"a[1]: href=/login\"\r\n";
+
+        var transaction = SyntheticTransactionUtility.Parse(script, AvailableMonitorType.WebTransactionBrowser);
+
+        // the section's key and value survive the blank after "a[1]:", as they do without it
+        var click = transaction.FirstStep.ListItems.Single(x => x.VerbSelenium == SeleniumVerb.Click);
+        Assert.Equal("(//a[@href='/login'])[2]", click.FirstParameter);
+    }
+
+    [Fact]
     public void AnEmptyScriptIsRejected()
     {
         var exception = Assert.Throws<SyntheticTransactionException>(() => SyntheticTransactionUtility.Parse("", AvailableMonitorType.SyntheticNodeBrowserChrome));
