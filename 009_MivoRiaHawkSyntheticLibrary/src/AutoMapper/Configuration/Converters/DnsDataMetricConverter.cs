@@ -105,7 +105,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Converters
         /// </summary>
         public static DnsTraceData Convert(IMonitorTestResults monitorTestResults)
         {
-            if (monitorTestResults == null || monitorTestResults.StepResults == null)
+            if (monitorTestResults == null || monitorTestResults.StepResults == null || !monitorTestResults.StepResults.Any())
             {
                 return null;
             }

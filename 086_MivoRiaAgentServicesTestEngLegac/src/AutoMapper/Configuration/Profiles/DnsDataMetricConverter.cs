@@ -141,7 +141,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
         /// </summary>
         public static DnsTraceData Convert(IMonitorTestResults monitorTestResults)
         {
-            if (monitorTestResults?.StepResults == null)
+            if (monitorTestResults?.StepResults == null || !monitorTestResults.StepResults.Any())
             {
                 return null;
             }
