@@ -49,10 +49,9 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             }
 
             NtpData data = new NtpData();
-            if (stepResults.Metrics != null)
+            if (stepResults.Metrics != null && stepResults.Metrics.Count > 0)
             {
-                // Only the first entry is read, so Metrics must hold at least one element when it
-                // is not null.
+                // Only the first entry is read; an empty Metrics also gives an empty NtpData.
                 var metricData = stepResults.Metrics[0].MetricData;
                 if (metricData.TryGetValue("common.results.host.name", out string host))
                 {
@@ -103,7 +102,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
                 }
 
                 // The step span comes from OtherData, not from the metric entry.
-                if (stepResults.OtherData.TryGetValue("common.results.metrics.timeframe.step", out TimeFrame spanTimeFrame))
+                if ((stepResults.OtherData ?? new Dictionary<string, object>()).TryGetValue("common.results.metrics.timeframe.step", out TimeFrame spanTimeFrame))
                 {
                     data.SpanMSec = TimingResolver.Resolve(spanTimeFrame);
                 }

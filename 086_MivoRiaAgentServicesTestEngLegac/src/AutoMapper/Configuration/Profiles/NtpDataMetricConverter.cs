@@ -48,7 +48,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
 
             var ntpData = new NtpData();
 
-            if (stepResults.Metrics != null)
+            if (stepResults.Metrics != null && stepResults.Metrics.Count > 0)
             {
                 var metricData = stepResults.Metrics[0].MetricData;
 
@@ -80,7 +80,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
 
                 // The whole-step time frame is read from OtherData, not from the metrics. It also
                 // sets the fallback start of the response time below.
-                if (((IReadOnlyDictionary<string, object>)stepResults.OtherData).TryGetValue("common.results.metrics.timeframe.step", out TimeFrame stepTimeFrame))
+                if (((IReadOnlyDictionary<string, object>)stepResults.OtherData ?? new Dictionary<string, object>()).TryGetValue("common.results.metrics.timeframe.step", out TimeFrame stepTimeFrame))
                     ntpData.SpanMSec = TimingResolver.Resolve(stepTimeFrame);
 
                 if (metricData.TryGetValue("common.results.error-code", out string errorCode))
