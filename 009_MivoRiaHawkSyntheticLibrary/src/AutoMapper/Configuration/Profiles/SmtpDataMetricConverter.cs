@@ -106,7 +106,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
 
             // Timings
 
-            if (GetResultData<TimeFrame>(otherData, "common.results.metrics.timeframe.step", out var timeFrame) && !timeFrame.IsInvalid)
+            if (otherData != null && GetResultData<TimeFrame>(otherData, "common.results.metrics.timeframe.step", out var timeFrame) && !timeFrame.IsInvalid)
             {
                 // Missing keys yield default(TimeFrame), and the chain below skips any frame whose
                 // IsInvalid is true, so absent phases are simply left out.

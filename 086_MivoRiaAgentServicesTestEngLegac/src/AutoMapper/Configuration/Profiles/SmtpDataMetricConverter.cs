@@ -127,9 +127,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
       if (GetResultData(metricData, "cp-smtp.results.transaction-data", out string? transactionData))
         smtpTestResultsData.TransactionData = transactionData;
 
-      // The step timeframe is read from OtherData without the null check used above, so a step
-      // with metrics must carry OtherData.
-      if (GetResultData(otherData, "common.results.metrics.timeframe.step", out TimeFrame stepTimeFrame) &&
+      // The step timeframe is read from OtherData, so phase times are set only when OtherData is
+      // present.
+      if (otherData is not null && GetResultData(otherData, "common.results.metrics.timeframe.step", out TimeFrame stepTimeFrame) &&
            !stepTimeFrame.IsInvalid)
       {
         // Misses leave default TimeFrames, and the IsInvalid checks skip those phases.
