@@ -104,7 +104,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             result.IsSackUsed = isTcpInsessionRequested;
 
             string valueString;
-            if (destintation != null)
+            if (destintation?.OtherData != null)
             {
                 if (destintation.OtherData.TryGetValue<string>("common.results.error-code", out valueString))
                 {
@@ -213,7 +213,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             {
                 // A hop without the flag counts as an ordinary hop, since the out value defaults
                 // to false.
-                hop.OtherData.TryGetValue<bool>("cp-traceroute.results.is-destination-ping", out bool isDestinationPing);
+                bool isDestinationPing = false;
+                hop.OtherData?.TryGetValue<bool>("cp-traceroute.results.is-destination-ping", out isDestinationPing);
                 PingData pingData = PingDataMetricConverter.Convert(hop, isDestinationPing);
                 if (isDestinationPing)
                 {

@@ -194,7 +194,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.Profile
             {
                 // The return value is ignored. A missing key leaves the flag false, so the step is
                 // treated as a hop.
-                hop.OtherData.TryGetValue("cp-traceroute.results.is-destination-ping", out bool isDestinationPing);
+                bool isDestinationPing = false;
+                hop.OtherData?.TryGetValue("cp-traceroute.results.is-destination-ping", out isDestinationPing);
 
                 var pingData = PingDataMetricConverter.Convert(hop, isDestinationPing);
 
