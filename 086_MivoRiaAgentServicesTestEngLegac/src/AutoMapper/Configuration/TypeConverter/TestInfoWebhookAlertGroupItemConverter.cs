@@ -23,8 +23,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.TypeCon
                 destination = new FeederAlertGroupItem();
 
             destination.AlertGroupItemBitFlags = (int)source.AlertGroupItemBitFlags;
-            // Narrowing to byte first drops the upper bits, so a subtype of 300 arrives as 44.
-            destination.AlertSubtypeId = (ushort)(byte)source.AlertSubtypeId;
+            // The subtype is narrowed straight to the ushort field size.
+            destination.AlertSubtypeId = (ushort)source.AlertSubtypeId;
             destination.AlertTriggerLevelId = (byte)source.AlertTriggerLevelId;
             // A trigger type that is 0 after narrowing to a byte is sent as 1.
             destination.AlertTriggerTypeId = (byte)source.AlertTriggerTypeId == 0 ? (byte)1 : (byte)source.AlertTriggerTypeId;
