@@ -34,6 +34,7 @@ namespace  MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.DnsMapper.Profiles
                 {
                     // Negative spans are reported as zero, so the back end never receives a
                     // negative total time; for example a span of -5 becomes 0 and 120 stays 120.
+                    destination = destination ?? new SyntheticNodeDnsTraceTestResultsData();
                     destination.TotalTimeMSec = source.SpanMSec > 0 ? source.SpanMSec : 0;
                     return destination;
                 });
