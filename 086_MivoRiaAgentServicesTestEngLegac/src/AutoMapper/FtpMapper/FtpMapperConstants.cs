@@ -40,7 +40,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.FtpMapper
             ["cp-ftp.results.error.delete-failure"] = AvailableFtpErrorCode.DeleteFailure,
             ["cp-ftp.results.error.delete-file-not-allowed"] = AvailableFtpErrorCode.DeleteFileNotAllowed,
             ["cp-ftp.results.error.delete-file-unavailable"] = AvailableFtpErrorCode.DeleteFileNotFound,
-            ["cp-ftp.results.error.delete-time-out"] = AvailableFtpErrorCode.DeleteFileNotAllowed,
+            ["cp-ftp.results.error.delete-time-out"] = AvailableFtpErrorCode.ConnectionTimeOut,
             ["cp-ftp.results.error.access-denied-or-file-unavailable"] = AvailableFtpErrorCode.DownloadFileUnavailable,
             ["cp-ftp.results.error.download-connection-failure"] = AvailableFtpErrorCode.DownloadConnectionFailure,
             ["cp-ftp.results.error.download-failure"] = AvailableFtpErrorCode.DownloadFailure,
