@@ -19,8 +19,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.FtpMapper.MapperActio
             {
                 AvailableFtpErrorCode availableErrorCode = AvailableFtpErrorCode.NotClassified;
 
-                if (!string.IsNullOrEmpty(errorCode))
-                    FtpMapperConstants.FtpErrorCodeDict.TryGetValue(errorCode, out availableErrorCode);
+                if (!string.IsNullOrEmpty(errorCode) && !FtpMapperConstants.FtpErrorCodeDict.TryGetValue(errorCode, out availableErrorCode))
+                    availableErrorCode = AvailableFtpErrorCode.NotClassified;
 
                 destination.ErrorCode = availableErrorCode;
             }
