@@ -1,4 +1,5 @@
 using MivoRia.Agent.Monitor.Domain.Entities;
+using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.TypeConverter;
 using Xunit;
 
@@ -20,4 +21,13 @@ public class LegacyConversionTests
         Assert.Equal(300, feederItem.AlertSubtypeId);
     }
 
+    [Fact]
+    public void HeaderBlock_EndsTheGivenStatusLineBeforeTheHeaders()
+    {
+        var headers = new List<KeyValuePair<string, string>> { new("", "HTTP/1.1 200 OK"), new("Content-Type", "text/html") };
+
+        var block = new HeaderValueResolver().Resolve(headers, new Dictionary<string, object>());
+
+        Assert.Equal("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\n\r\n", block);
+    }
 }

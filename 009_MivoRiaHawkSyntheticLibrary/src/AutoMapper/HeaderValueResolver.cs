@@ -52,7 +52,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
             var statusLineIsPresent = firstKvp.Key == HeaderStatusLineKey;
             if (statusLineIsPresent)
             {
-               bob.Append(firstKvp.Value);
+               bob.Append(firstKvp.Value + CrLf);
             }
             else
             {

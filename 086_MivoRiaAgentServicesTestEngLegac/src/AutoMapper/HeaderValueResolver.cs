@@ -56,7 +56,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 			{
 				bool bHeaderStatusLine = sourceMember[0].Key == HeaderStatusLineKey;
 				if (bHeaderStatusLine)
-					valueBuilder.Append(sourceMember[0].Value);
+					valueBuilder.Append($"{sourceMember[0].Value}{CrLf}");
 				else
 					SynthesizeMessageLineHeaderIfMissing(valueBuilder, sourceMember.First(), contextItems);
 
