@@ -134,6 +134,12 @@ namespace MivoRia.Hawk.Synthetic.Library {
                     // Every step gets an entry, even when no image was saved, so keys stay
                     // contiguous from 0.
                     captureFileData.Add((byte)transactionStepIndex++, curCaptureFileData);
+
+                    test2.Item2?.Dispose();
+                    if (test2.Item3 != null) {
+                        foreach (Tuple<Image, int> frame in test2.Item3)
+                            frame?.Item1?.Dispose();
+                    }
                 }
             }
 
@@ -318,8 +324,8 @@ namespace MivoRia.Hawk.Synthetic.Library {
                         }
 
                         // Filmstrip frames are saved with their frame offset from Item2. They
-                        // share the step's CaptureFileData with the final snapshot. Unlike that
-                        // path, StoreInDataCenter is not set when the entry is created here.
+                        // share the step's CaptureFileData with the final snapshot. As on that
+                        // path, StoreInDataCenter is set when the entry is created here.
                         if(test.DoCaptureSnapshotFilmStrip && browserTest is { Item3: not null }) {
                             if(!dictionaryCaptureFileData.TryGetValue((byte) curStepResultsIdx, out CaptureFileData capData)) {
                                 capData = new CaptureFileData(test.SyntheticLocationId) {
@@ -330,7 +336,8 @@ namespace MivoRia.Hawk.Synthetic.Library {
                                     Id = test.IsInstantaneousTest ? test.InstantaneousId : test.TestId,
                                     MonitorTypeId = (byte) availableMonitorType,
                                     ReportWindowUtc = test.IsInstantaneousTest ? DateTime.MinValue : test.ReportWindowTime,
-                                    TransactionStepIndex = (byte) curStepResultsIdx
+                                    TransactionStepIndex = (byte) curStepResultsIdx,
+                                    StoreInDataCenter = test.DoUploadCapturesToDataCenterCaptureServer
                                 };
                             }
 
@@ -526,6 +533,8 @@ namespace MivoRia.Hawk.Synthetic.Library {
                         // every metric before AssignWaterfallMetricToResults, which filters on
                         // that value.
                         foreach (SyntheticNodeWaterfallMetric metric in dst_) {
+                            if (metric == null)
+                                continue;
                             // Assign redirect values to legacy metric objects
                             CheckRedirect(metric, dictionaryUrls, dictionaryUrlsRedirecting);
                         }

@@ -137,6 +137,15 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                  }
 
                  dictCapturesOut.Add((byte) stepCounter++, capturefile);
+
+                 resolvedResults.Item2?.Dispose();
+                 if (resolvedResults.Item3 is not null)
+                 {
+                     foreach (var frame in resolvedResults.Item3)
+                     {
+                         frame?.Item1?.Dispose();
+                     }
+                 }
              }
          }
 
@@ -339,6 +348,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                                 capturefile.MonitorTypeId = (byte)availableMonitorType;
                                 capturefile.ReportWindowUtc = test.IsInstantaneousTest ? DateTime.MinValue : test.ReportWindowTime;
                                 capturefile.TransactionStepIndex = (byte)stepCounter;
+                                capturefile.StoreInDataCenter = test.DoUploadCapturesToDataCenterCaptureServer;
                             }
 
                             foreach (var frame in browserResolvedResults.Item3)
@@ -392,7 +402,7 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                     {
                         for (var i = 0; i < globalVariablesKeyListRaw.Count; i++)
                         {
-                            syntheticNodeTestResultsData.AddGlobalVariable(globalVariableValuesListRaw[i], globalVariablesKeyListRaw[i]);
+                            syntheticNodeTestResultsData.AddGlobalVariable(globalVariablesKeyListRaw[i], globalVariableValuesListRaw[i]);
                         }
                     }
                     else
@@ -578,6 +588,8 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                          // because that method reads RedirectLevel.
                          foreach (var syntheticNodeWaterfallMetric in dst_)
                          {
+                             if (syntheticNodeWaterfallMetric == null)
+                                 continue;
                              CheckRedirect(syntheticNodeWaterfallMetric, dictionaryUrls,
                                  dictionaryUrlsRedirecting);
                          }
