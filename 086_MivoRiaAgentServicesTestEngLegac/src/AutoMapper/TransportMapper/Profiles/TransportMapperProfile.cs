@@ -67,6 +67,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.TransportMapper.Profi
                 {
                     // SpanMSec of zero or below becomes 0, so an unset or negative duration never
                     // reaches TotalTimeMSec; e.g. -1 gives 0 and 250 stays 250.
+                    destination = destination ?? new SyntheticNodePortTcpTestResultsData();
                     destination.TotalTimeMSec = source.SpanMSec > 0 ? source.SpanMSec : 0;
                     return destination;
                 });
