@@ -107,7 +107,10 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                                 // DoWebRequest disposed its mutex or token source; it is
                                 // swallowed. Any other failure is rethrown to the gateway.
                                 if (ex is ObjectDisposedException == false)
+                                {
+                                    tokenSource.Cancel();
                                     throw;
+                                }
                             }
                             finally
                             {
