@@ -281,9 +281,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 
 			// Recurse into the next step with the step index plus one. For a three-step chain the
 			// indexes are 0, 1 and 2. The index is a byte, so it wraps to 0 after 255. Results are
-			// passed on only for transactional tests.
+			// passed on to every step.
 			if (syntheticNodeEmulatedTestResultsDataNextStep != null)
-				DoPostProcessingWeb(isTransactionalTest ? results : null, syntheticNodeEmulatedTestResultsDataNextStep, test,
+				DoPostProcessingWeb(results, syntheticNodeEmulatedTestResultsDataNextStep, test,
 					dictionaryCaptureFileData, doVerifyOnError, log, (byte)(transactionStepIndex + 1), checkPageSpeedAndTextCapture,
 					isResponseContentJsonEscaped);
 		} // DoPostProcessingPrivateWeb
