@@ -61,9 +61,8 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             }
             public void Debug(string msg, params object[] args)
             {
-                // Debug output is dropped entirely unless AllowDebug is set on the adapter,
-                // whatever the merged options say.
-                if (_log.AllowDebug) _log.Debug(_callerInfo + msg, MergeLoggerOptions(_log.OptionsDebug), args);
+                // Debug output is dropped entirely unless AllowDebug is set on the adapter.
+                if (_log.AllowDebug) _log.Debug(_callerInfo + msg, args);
             }
             public void Debug(Func<string> func)
             {
@@ -96,7 +95,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             }
             public void Error(string msg, params object[] args)
             {
-                _log.Error(_callerInfo + msg, MergeLoggerOptions(_log.OptionsError), args);
+                _log.Error(_callerInfo + msg, args);
             }
             public void Error(Func<string> func)
             {
@@ -112,7 +111,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             }
             public void Fatal(string msg, params object[] args)
             {
-                _log.Fatal(_callerInfo + msg, MergeLoggerOptions(_log.OptionsFatal), args);
+                _log.Fatal(_callerInfo + msg, args);
             }
             public void Fatal(Func<string> func)
             {
@@ -128,7 +127,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             }
             public void Info(string msg, params object[] args)
             {
-                _log.Info(_callerInfo + msg, MergeLoggerOptions(_log.OptionsInfo), args);
+                _log.Info(_callerInfo + msg, args);
             }
             public void Info(Func<string> func)
             {
@@ -144,7 +143,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             }
             public void Warn(string msg, params object[] args)
             {
-                _log.Warn(_callerInfo + msg, MergeLoggerOptions(_log.OptionsWarn), args);
+                _log.Warn(_callerInfo + msg, args);
             }
             public void Warn(Func<string> func)
             {
