@@ -566,7 +566,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 
                             try
                                 {
-                                socket.BeginConnect(address, port, tpd.ConnectCallback, null);
+                                socket.BeginConnect(address, port, tpd.ConnectCallback, socket);
 
                                 // On timeout or a failed connect, a null round trip is recorded.
                                 // Only the first failure status is kept, because HasError stops
@@ -869,10 +869,11 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             public void ConnectCallback(IAsyncResult ar)
             {
                 SocketError error = SocketError.Success;
+                Socket socket = ar.AsyncState as Socket ?? _socket;
 
                 try
                     {
-                    _socket.EndConnect(ar);
+                    socket.EndConnect(ar);
                     }
                 catch (SocketException ex)
                     {
@@ -886,8 +887,11 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                     {
                     lock (_lockObject)
                         {
-                        _error = error;
-                        _isDoneEvent.Set();
+                        if (ReferenceEquals(socket, _socket))
+                            {
+                            _error = error;
+                            _isDoneEvent.Set();
+                            }
                         }
                     }
             }
