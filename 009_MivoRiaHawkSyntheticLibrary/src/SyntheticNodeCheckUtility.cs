@@ -2104,7 +2104,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 					int openIndex = functionUpper.Length + match.Groups[2].Length;
 					findIndex = openIndex;
 					if (!StringUtility.FindEndOfString(remaining, '(', ')', ref findIndex, ref closeParenOffset))
-						closeParenOffset = remainingLength;
+						closeParenOffset = remaining.Length;
 
 					parameters = StringUtility.UnescapeViaBackslash(remaining.Substring(openIndex, closeParenOffset - openIndex), '\"', '\'') ?? string.Empty;
 
@@ -2320,7 +2320,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 					catch (Exception)
 					{ }
 
-					remaining = remaining.Substring(closeParenOffset + 1).Trim();
+					remaining = closeParenOffset < remaining.Length ? remaining.Substring(closeParenOffset + 1).Trim() : string.Empty;
 					// Functions are chained with '.'. Any other following text, or an empty
 					// remainder, ends the chain.
 					if (0 < remaining.Length && remaining[0].Equals('.'))

@@ -681,14 +681,14 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                 else
                 {
                     // When doFirstItemLast is set, items 1 to n-1 are expanded before item 0, so
-                    // item 0 can use variables they set. In this branch the JavaScript executor is
-                    // not passed on.
+                    // item 0 can use variables they set. The JavaScript executor is passed on as
+                    // well.
                     if (1 < count)
                     {
                         for (index = 1; index < count; index++)
-                            ComposeDynamicMacros(macroData, listItems[index]);
+                            ComposeDynamicMacros(macroData, listItems[index], execute);
                     }
-                    ComposeDynamicMacros(macroData, listItems[0]);
+                    ComposeDynamicMacros(macroData, listItems[0], execute);
                 }
             }
         }
@@ -2154,7 +2154,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                     bool noCloseParenthesis = !StringUtility.FindEndOfString(subMacros, '(', ')', ref nextCloseParenting, out pos);
                     if (noCloseParenthesis)
                     {
-                        pos = lastIndex;
+                        pos = subMacros.Length;
                     }
 
                     string parameter = StringUtility.UnescapeViaBackslash(subMacros.Substring(functionGroupCount, pos - functionGroupCount), '"', '\'');
@@ -2337,7 +2337,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                     {
                        // Empty Exception - to continue processing
                     }
-                    subMacros = subMacros.Substring(pos + 1).Trim();
+                    subMacros = pos < subMacros.Length ? subMacros.Substring(pos + 1).Trim() : String.Empty;
 
                     // new function starting immediately after this one
                     if (0 < subMacros.Length && subMacros[0].Equals('.'))
