@@ -1633,7 +1633,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 					{
 						IList<string?>? base64Output = GetDataToParse(sourceType!, currentMetric, currentWebSocketData, format, length).Item1;
 
-						result = base64Output![0]!;
+						result = base64Output?[0];
 					}
 					else if (!isBase64 && regexPattern != null)
 					{
@@ -1651,7 +1651,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
 							// In multiline mode the whole text is matched at once. In the other
 							// mode it is matched line by line, and the first matching line wins.
-							result = GetStringDataToMatch(regexPattern, responseData!);
+							result = (responseData != null) ? GetStringDataToMatch(regexPattern, responseData) : null;
 
 							if (result != null)
 							{

@@ -1648,12 +1648,12 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
 
                 while (true)
                 {
-                    // Binary extraction reads only the first line of the formatted bytes. Null
-                    // data would throw here.
+                    // Binary extraction reads only the first line of the formatted bytes; no data
+                    // gives null.
                     if (doRespContentBinary && (length != Int32.MinValue))
                     {
                         var (listResult,datastr) = GetDataToParse(sourceType, metric, webSocketData, format, length);
-                        result = listResult[0];
+                        result = listResult?[0];
                     }
                     else if (!doRespContentBinary && searchPattern != null)
                     {
@@ -1675,7 +1675,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                             // The multiline search runs on the whole text. Control characters in
                             // the result are then turned into their escape sequences, so "a\nb"
                             // becomes the text a\\nb.
-                            result = GetStringDataToMatch(searchPattern, resultData);
+                            result = (resultData != null) ? GetStringDataToMatch(searchPattern, resultData) : null;
 
                             if (result != null)
                             {
