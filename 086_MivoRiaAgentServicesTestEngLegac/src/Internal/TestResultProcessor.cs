@@ -409,8 +409,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                 monitorTypeIndication = AvailableMonitorType.ShellScript;
             else if (monitorTypeFlags.HasFlag(AvailableMonitorTypeFlags.Smtp))
                 monitorTypeIndication = AvailableMonitorType.Smtp;
-            else if (monitorTypeFlags.HasFlag(AvailableMonitorTypeFlags.Ftp)
-                || monitorTypeFlags.HasFlag(AvailableMonitorTypeFlags.FtpSecure))
+            else if (monitorTypeFlags.HasFlag(AvailableMonitorTypeFlags.Ftp))
                 monitorTypeIndication = AvailableMonitorType.Ftp;
             else if (monitorTypeFlags.HasFlag(AvailableMonitorTypeFlags.FtpSecure))
                 monitorTypeIndication = AvailableMonitorType.FtpSecure;
