@@ -156,6 +156,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                         symCrypto.GenerateKey();
                         _unencryptedSymmetricKey = symCrypto.Key;
                         _iV = symCrypto.IV;
+                        _encyptedSymmetricKey = null;
                     } else
                     {
                         // Use the given key and initialization vector to encrypt the data
@@ -236,6 +237,10 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                     _certificate = certs[index];
 
                     rsa = _certificate.GetRSAPrivateKey();
+                    if (rsa == null)
+                    {
+                        throw new CryptographicException(CertificateNotFoundExceptionMessage);
+                    }
 
                     // Decrypt the key
                     _unencryptedSymmetricKey = rsa.Decrypt(this._encyptedSymmetricKey, RSAEncryptionPadding.OaepSHA1);
@@ -280,7 +285,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
                     exception = ex;
                 } finally
                 {
-                    rsa.Dispose();
+                    rsa?.Dispose();
                     symCrypto.Dispose();
                 }
             }

@@ -113,6 +113,45 @@ public sealed class CaptureServerTests : IDisposable
     }
 
     [Fact]
+    public void DecryptSkipsACaptureCertificateWithoutAPrivateKey()
+    {
+        // the newest capture certificate holds only the public key; the older one that encrypted the data is tried next
+        using var rsa = RSA.Create(2048);
+        using var generated = new CertificateRequest("CN=hawk capture test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(2));
+        using var certificate = X509CertificateLoader.LoadPkcs12(generated.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+        using var rsaNewer = RSA.Create(2048);
+        using var newer = new CertificateRequest("CN=hawk capture public", rsaNewer, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(10));
+        using var publicOnly = X509CertificateLoader.LoadCertificate(newer.Export(X509ContentType.Cert));
+        var data = NewCapture();
+        var encrypted = new EncryptedCaptureFileData();
+        Assert.True(encrypted.Encrypt(data.ConvertToByteArray(), certificate.Export(X509ContentType.Cert)));
+        var stream = new MemoryStream();
+        encrypted.Write(new BinaryWriter(stream));
+
+        using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        store.Add(certificate);
+        store.Add(publicOnly);
+        try
+        {
+            var encryptedData = new EncryptedCaptureFileData();
+            using (var reader = new BinaryReader(new MemoryStream(stream.ToArray())))
+            {
+                encryptedData.Read(reader);
+            }
+            encryptedData.Decrypt();
+            Assert.True(data.Equals(encryptedData.UnencryptedCaptureFileData));
+        }
+        finally
+        {
+            store.Remove(publicOnly);
+            store.Remove(certificate);
+        }
+    }
+
+    [Fact]
     public async Task FailedUploadsSayWhetherARetryMayHelp()
     {
         var (listener, baseUrl) = StartListener();
