@@ -313,9 +313,8 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 			}
 			if (_responseContent != null)
 			{
-				// Content is written HTML-encoded, but Read stores the string as given without
-				// decoding it, so a JSON round trip does not return the original text when it
-				// contains characters that need encoding.
+				// Content is written HTML-encoded and Read decodes it, so a JSON round trip
+				// returns the original text.
 				dictionaryObject[JsonKeyResponseContent] = new JsonObject(ResponseContentHttpEncoded);
 			}
 			byte version = Version;
@@ -354,7 +353,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 				// Going through the setters applies the same length limits as direct assignment.
 				if (dictionaryObject.TryGetValue(JsonKeyRequestHeaders, out value)) RequestHeaders = value.StringObject;
 				if (dictionaryObject.TryGetValue(JsonKeyResponseHeaders, out value)) ResponseHeaders = value.StringObject;
-				if (dictionaryObject.TryGetValue(JsonKeyResponseContent, out value)) ResponseContent = value.StringObject;
+				if (dictionaryObject.TryGetValue(JsonKeyResponseContent, out value)) ResponseContent = HttpUtility.HtmlDecode(value.StringObject);
 				byte version = Version;
 				if (version > 2)
 				{

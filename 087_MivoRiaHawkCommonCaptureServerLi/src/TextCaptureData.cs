@@ -379,8 +379,8 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 
             if (_responseContent != null)
             {
-                // Response content is written HTML-encoded. Read stores the string as given and
-                // does not decode it, so a JSON round trip does not return the original content.
+                // Response content is written HTML-encoded. Read decodes it, so a JSON round trip
+                // returns the original content.
                 jsonFiles.Add(JsonKeyResponseContent, new JsonObject(ResponseContentHttpEncoded));
             }
             #endregion
@@ -456,7 +456,7 @@ namespace MivoRia.Hawk.Common.CaptureServer.Library
 
                 if (jsonObjects.TryGetValue(JsonKeyResponseContent, out jsonObjectTemp))
                 {
-                    ResponseContent = jsonObjectTemp.StringObject;
+                    ResponseContent = HttpUtility.HtmlDecode(jsonObjectTemp.StringObject);
                 }
                 #endregion
 
