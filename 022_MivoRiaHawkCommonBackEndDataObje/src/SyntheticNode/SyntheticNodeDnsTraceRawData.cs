@@ -228,6 +228,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             get { return _setAddressValues; }
             set
             {
+                _denormalizedAddressValues = null;
                 if (value != null)
                 {
                     _setAddressValues = new HashSet<IPAddressStruct>();
@@ -253,6 +254,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             get { return _setAsnValues; }
             set
             {
+                _denormalizedAsnValues = null;
                 if (value != null)
                 {
                     _setAsnValues = new HashSet<uint>();
@@ -549,6 +551,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             DnssecTimeMSec = 0;
             _setAddressValues = null;
             _setAsnValues = null;
+            _denormalizedAddressValues = null;
+            _denormalizedAsnValues = null;
             _dictionaryErrorTypeToInternetServices = null;
             StackMapDataCollection = null;
 
@@ -906,6 +910,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _pingRoundTripTimeMSecAvg = null;
             _setAddressValues = null;
             _setAsnValues = null;
+            _denormalizedAddressValues = null;
+            _denormalizedAsnValues = null;
             StackMapDataCollection = null;
         }
 
@@ -1395,6 +1401,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 return false;
             }
+            _denormalizedAddressValues = null;
             return _setAddressValues.Add(addr);
         }
 
@@ -1414,6 +1421,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             {
                 return false;
             }
+            _denormalizedAsnValues = null;
             return _setAsnValues.Add(asn);
         }
 

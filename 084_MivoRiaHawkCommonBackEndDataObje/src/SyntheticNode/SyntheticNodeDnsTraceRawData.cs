@@ -213,6 +213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             get { return _setAddressValues; }
             set
             {
+                _denormalizedAddressValues = null;
                 // Copies into a new set, drops duplicates and stops once 16 distinct addresses are
                 // held. The caller's set is never kept by reference.
                 if (null != value)
@@ -240,6 +241,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             get { return _setAsnValues; }
             set
             {
+                _denormalizedAsnValues = null;
                 // Same capping rule as SetAddressValues, with at most 8 distinct ASN values.
                 if (null != value)
                 {
@@ -550,6 +552,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             DnssecTimeMSec = 0;
             _setAddressValues = null;
             _setAsnValues = null;
+            _denormalizedAddressValues = null;
+            _denormalizedAsnValues = null;
             _dictionaryErrorTypeToInternetServices = null;
             StackMapDataCollection = null;
 
@@ -876,6 +880,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             _pingRoundTripTimeMSecAvg = null;
             _setAddressValues = null;
             _setAsnValues = null;
+            _denormalizedAddressValues = null;
+            _denormalizedAsnValues = null;
             StackMapDataCollection = null;
         }
 
@@ -1282,6 +1288,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             else if (CountSetAddressValues >= MaxAddressValues)
                 return false;
 
+            _denormalizedAddressValues = null;
             return _setAddressValues.Add(addr);
         }
 
@@ -1295,6 +1302,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             else if (CountSetAsnValues >= MaxAsnValues)
                 return false;
 
+            _denormalizedAsnValues = null;
             return _setAsnValues.Add(asn);
         }
 
