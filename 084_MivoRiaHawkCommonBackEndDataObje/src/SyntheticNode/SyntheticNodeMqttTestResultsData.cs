@@ -694,10 +694,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             TransactionCommandFailure = copyFrom.TransactionCommandFailure;
             _listTransactionVerifyFailures = (null == copyFrom._listTransactionVerifyFailures) ? null : new List<String>(copyFrom._listTransactionVerifyFailures);
             _stepName = copyFrom._stepName;
-            // Deep copy of the rest of the chain. Assigning _nextStep directly means the copied
-            // next step gets no _prevStep link, so FirstStep and TransactionStepIndex on it see it
-            // as the root. _transactionCommandFailureOverride is not copied.
-            _nextStep = (null == copyFrom._nextStep) ? null : new SyntheticNodeMqttTestResultsData(copyFrom._nextStep);
+            // Deep copy of the rest of the chain. Assigning through NextStep links the copied
+            // next step back to this one. _transactionCommandFailureOverride is not copied.
+            NextStep = (null == copyFrom._nextStep) ? null : new SyntheticNodeMqttTestResultsData(copyFrom._nextStep);
         }
 
         public SyntheticNodeMqttTestResultsData(DebugOnErrorBaseSyntheticNodeTestResultsData copyFrom, MqttData mqttData)
