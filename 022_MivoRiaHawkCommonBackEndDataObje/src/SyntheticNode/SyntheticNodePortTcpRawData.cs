@@ -341,7 +341,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public override void ReadNoEndOfRecord(BinaryReader reader)
         {
             base.ReadNoEndOfRecord(reader);
-            _versionPortTcp = reader.ReadByte();
+            VersionPortTcp = reader.ReadByte();
             BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
             BinaryFileUtility.ReadNullable(reader, out _connectTimeMSec);
             BinaryFileUtility.ReadNullable(reader, out _sendTimeMSec);

@@ -291,7 +291,7 @@ public class SyntheticNodePortTcpRawData : BaseSyntheticNodeCustomRawData, IEqua
         base.ReadNoEndOfRecord(reader);
         // The stored version decides which trailing fields follow. Version 1 records end after the
         // receive size, version 2 adds the SSL time, and version 3 and later add the send size.
-        _versionPortTcp = reader.ReadByte();
+        VersionPortTcp = reader.ReadByte();
         BinaryFileUtility.ReadNullable(reader, out _dnsTimeMSec);
         BinaryFileUtility.ReadNullable(reader, out _connectTimeMSec);
         BinaryFileUtility.ReadNullable(reader, out _sendTimeMSec);
