@@ -324,13 +324,24 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		}
 
 		/// <summary>
-		/// The raw list and aggregation totals are not copied, so a clone reports only its own
-		/// stored statistics and cannot be re-Updated from values.
+		/// The raw list and aggregation totals are copied as well, so a clone reports the same
+		/// statistics and can be re-Updated from values.
 		/// </summary>
 		public GlimpseComplexMeasurement(GlimpseComplexMeasurement copyFrom)
 			: base(copyFrom)
 		{
 			_versionMedian = copyFrom._versionMedian;
+			_listMeasurements = (null != copyFrom._listMeasurements) ? new List<long>(copyFrom._listMeasurements) : null;
+			_isSortedAlready = copyFrom._isSortedAlready;
+			_countAggregations = copyFrom._countAggregations;
+			_geometricMeanTotal = copyFrom._geometricMeanTotal;
+			_medianTotal = copyFrom._medianTotal;
+			_percentile25Total = copyFrom._percentile25Total;
+			_percentile75Total = copyFrom._percentile75Total;
+			_percentile85Total = copyFrom._percentile85Total;
+			_percentile95Total = copyFrom._percentile95Total;
+			_percentile99Total = copyFrom._percentile99Total;
+			_standardDeviationTotal = copyFrom._standardDeviationTotal;
 
 			_geometricMean = copyFrom._geometricMean;
 			_median = copyFrom._median;

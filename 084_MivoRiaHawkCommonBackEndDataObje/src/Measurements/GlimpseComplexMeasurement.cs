@@ -90,9 +90,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		public GlimpseComplexMeasurement(GlimpseComplexMeasurement copyFrom)
 			: base(copyFrom)
 		{
-			// Only the version and the computed statistics are copied here, beyond what the base
-			// copy constructor handles.
+			// The version, the computed statistics, the raw values and the aggregation totals are
+			// copied here, beyond what the base copy constructor handles.
 			_versionMedian = copyFrom._versionMedian;
+			_listMeasurements = (null != copyFrom._listMeasurements) ? new List<long>(copyFrom._listMeasurements) : null;
+			_isSortedAlready = copyFrom._isSortedAlready;
+			_countAggregations = copyFrom._countAggregations;
+			_geometricMeanTotal = copyFrom._geometricMeanTotal;
+			_medianTotal = copyFrom._medianTotal;
+			_percentile25Total = copyFrom._percentile25Total;
+			_percentile75Total = copyFrom._percentile75Total;
+			_percentile85Total = copyFrom._percentile85Total;
+			_percentile95Total = copyFrom._percentile95Total;
+			_percentile99Total = copyFrom._percentile99Total;
+			_standardDeviationTotal = copyFrom._standardDeviationTotal;
 			_geometricMean = copyFrom._geometricMean;
 			_median = copyFrom._median;
 			_percentile25 = copyFrom._percentile25;
