@@ -195,9 +195,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
             geometricStandardDeviation = 0d;
 
-            // With a single value the loop is skipped but counterLog stays 1, so the geometric
-            // mean becomes exp(0) = 1 rather than that value.
-            if (1 < counter)
+            // Every stored value is visited, so a single positive value is its own geometric mean.
+            if (0 < counter)
             {
                 for (int index = 0; index < counter; index++)
                 {
