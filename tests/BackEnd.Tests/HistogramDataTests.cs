@@ -17,4 +17,15 @@ public class HistogramDataTests
         Assert.True(histogram.Merge(other));
         Assert.Equal(3, histogram.Counter);
     }
+
+    [Fact]
+    public void A_value_at_the_data_max_lands_in_the_last_bucket_when_the_step_is_rounded()
+    {
+        // 100 over 3 intervals gives the rounded step 33.333, so 100 / 33.333 is just above 3.
+        var histogram = new HistogramData(3, false, 0, 100);
+        histogram.AddOptimized(100);
+
+        Assert.Equal(1, histogram.Counter);
+        Assert.Equal(1, histogram.ListIntervalCount[2]);
+    }
 }

@@ -1906,7 +1906,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
           {
             if(value > _dataMin)
             {
-              _index = (int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0);
+              _index = Math.Min((int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
             }
             else if(_allowZeroInterval && value > 0)
             {
@@ -1952,7 +1952,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         {
           if(value > _dataMin)
           {
-            _index = (int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0);
+            _index = Math.Min((int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
           }
           else if(_allowZeroInterval && value > 0)
           {
@@ -2087,7 +2087,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
           if(value > _dataMin)
           {
             // Divides by the step size in use, so this path needs a positive step.
-            _index = (int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0);
+            _index = Math.Min((int)(Math.Ceiling(((value - _dataMin) / IntervalSizeToUse)) - 1) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
           }
           else if(_allowZeroInterval && value > 0)
           {

@@ -1832,7 +1832,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 						// exists. For example, min 0 and step 10 put 25 in bucket 2, or 3 with a
 						// zero bucket. A value equal to a limit stays in the lower bucket.
 						if(value > _dataMin)
-							_index = ((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0);
+							_index = Math.Min(((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
 						else if(!_allowZeroInterval || value <= 0)
 							_index = 0;
 						else
@@ -1870,7 +1870,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				if(value <= _dataMax)
 				{
 					if(value > _dataMin)
-						_index = ((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0);
+						_index = Math.Min(((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
 					else if(!_allowZeroInterval || value <= 0)
 						_index = 0;
 					else
@@ -2002,7 +2002,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 				if(value <= _dataMax)
 				{
 					if(value > _dataMin)
-						_index = ((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0);
+						_index = Math.Min(((int)(Math.Ceiling((value - _dataMin) / IntervalSizeToUse) - 1)) + (_allowZeroInterval ? 1 : 0), _listIntervalCount.Length - (_allowExtraIntervalBeyondMax ? 2 : 1));
 					else if(!_allowZeroInterval || value <= 0)
 						_index = 0;
 					else
