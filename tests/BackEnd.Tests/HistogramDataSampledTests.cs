@@ -16,4 +16,14 @@ public class HistogramDataSampledTests
         Assert.Equal(700d, histogram.Total);
         Assert.Equal(175d, histogram.Average);
     }
+
+    [Fact]
+    public void A_range_wider_than_the_bucket_limit_still_counts_a_value()
+    {
+        // Size 1 over 0..5000 needs 5000 buckets, more than the 1000 kept.
+        var histogram = new HistogramDataSampled(0, false, 1, 5000);
+        histogram.AddOptimized(3000);
+
+        Assert.Equal(1, histogram.Counter);
+    }
 }

@@ -869,7 +869,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// <param name="counter"> </param>
 		public void AddOptimized(double value, double counter = 1)
 		{
-			if (!_isLogarithmic && 0 < _intervalSize)
+			if (!_isLogarithmic && 0 < _intervalSize && _dataMax - _dataMin <= (double)_intervalSize * MaxIntervals)
 			{
 				if (value <= _dataMax)
 				{
@@ -899,7 +899,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 		/// <param name="counter"> </param>
 		public void AddOptimizedCounterOnly(double value, double counter = 1)
 		{
-			if (!_isLogarithmic && 0 < _intervalSize)
+			if (!_isLogarithmic && 0 < _intervalSize && _dataMax - _dataMin <= (double)_intervalSize * MaxIntervals)
 			{
 				if (value <= _dataMax)
 				{

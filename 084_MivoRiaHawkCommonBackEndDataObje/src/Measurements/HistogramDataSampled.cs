@@ -1115,7 +1115,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 		public void AddOptimized(double value, double counter = 1.0)
 		{
-			if (!_isLogarithmic && 0 < _intervalSize)
+			if (!_isLogarithmic && 0 < _intervalSize && _dataMax - _dataMin <= (double)_intervalSize * MaxIntervals)
 			{
 				if (value <= _dataMax)
 				{
@@ -1150,7 +1150,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
 		public void AddOptimizedCounterOnly(double value, double counter = 1.0)
 		{
-			if (!_isLogarithmic && 0 < _intervalSize)
+			if (!_isLogarithmic && 0 < _intervalSize && _dataMax - _dataMin <= (double)_intervalSize * MaxIntervals)
 			{
 				if (value <= _dataMax)
 				{
