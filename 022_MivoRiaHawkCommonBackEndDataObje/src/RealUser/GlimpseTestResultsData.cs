@@ -442,10 +442,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     }
                 case GlimpseRecordType.Match:
                     {
-                        if (_matchRecord != null)
-                        {
-                            _matchRecord.Write(writer);
-                        }
+                        // Read always expects a match body for this type, so a null record is
+                        // written as an empty one, as for details.
+                        (_matchRecord ?? new GlimpseMatchRecord()).Write(writer);
                         break;
                     }
             }
@@ -463,6 +462,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         public override void Read(BinaryReader reader)
         {
             _readFromJson = false;
+            _detailsRecord = null;
+            _flexRecord = null;
+            _matchRecord = null;
+            _mobileRecord = null;
             base.Read(reader);
 
             var version = Version;

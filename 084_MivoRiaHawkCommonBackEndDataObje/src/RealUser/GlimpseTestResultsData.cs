@@ -303,8 +303,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
             switch( _recordType ) {
                 case GlimpseRecordType.Details: {
                     // Read always creates and reads a details record for this type, so a null
-                    // record is written as an empty one to keep the stream readable. For Match a
-                    // null record still writes nothing, although Read reads one.
+                    // record is written as an empty one to keep the stream readable. Match does
+                    // the same below.
                     (_detailsRecord ?? new GlimpseDetailsRecord()).Write(writer);
                     break;
                 }
@@ -317,7 +317,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
                     break;
                 }
                 case GlimpseRecordType.Match: {
-                    _matchRecord?.Write(writer);
+                    (_matchRecord ?? new GlimpseMatchRecord()).Write(writer);
                     break;
                 }
             }
@@ -332,6 +332,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
         /// </summary>
         public override void Read(BinaryReader reader) {
             _readFromJson = false;
+            _detailsRecord = null;
+            _flexRecord = null;
+            _matchRecord = null;
+            _mobileRecord = null;
             base.Read(reader);
             var version = Version;
             _recordType = (GlimpseRecordType)reader.ReadByte();
