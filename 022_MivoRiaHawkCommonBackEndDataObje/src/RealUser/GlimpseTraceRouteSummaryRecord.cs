@@ -501,7 +501,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             get
             {
-                if (0 >= _countHops)
+                if (Version <= 1 || 0 >= _countHops)
                 {
                     return null;
                 }
@@ -515,7 +515,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             get
             {
-                if (0 >= _countHops)
+                if (Version <= 1 || 0 >= _countHops)
                 {
                     return null;
                 }

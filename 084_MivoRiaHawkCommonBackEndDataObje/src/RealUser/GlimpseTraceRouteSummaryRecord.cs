@@ -443,7 +443,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             get
             {
-                if (0 < _countHops)
+                if (Version > 1 && 0 < _countHops)
                     return _listHops[_countHops - 1].PacketsSent;
                 return null;
             }
@@ -453,7 +453,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         {
             get
             {
-                if (0 < _countHops)
+                if (Version > 1 && 0 < _countHops)
                     return _listHops[_countHops - 1].PacketsSentSuccess;
                 return null;
             }
