@@ -959,8 +959,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			}
 			if (content.TryGetValue(ParameterAvailableWaterfallDataRequestType, out jsonObject))
 			{
-				_availableWaterfallDataRequestType = (AvailableWaterfallDataRequestType)Enum.ToObject(typeof(AvailableWaterfallDataRequestType),
-					GlimpseDetailsRecord.ValidateIntNullable(jsonObject, "available-waterfall-data-request-type", this));
+				_availableWaterfallDataRequestType = (AvailableWaterfallDataRequestType?)
+					GlimpseDetailsRecord.ValidateIntNullable(jsonObject, "available-waterfall-data-request-type", this);
 			}
 			if (content.TryGetValue(JsonKeyZoneIds, out jsonObject))
 			{
