@@ -675,8 +675,7 @@ namespace MivoRia.Common.FileSystem
                 }
                 else
                 {
-                    try { process.Kill(true); }
-                    catch (Exception) { }
+                    process.ForceKill();
                     if (execData.UseReturnCode)
                         this._exitCode = TimeoutExitCode;
                 }

@@ -19,6 +19,26 @@ public class DataTests
     }
 
     [Fact]
+    public void JsonPath_slice_without_an_end_selects_the_tail()
+    {
+        var json = new JsonObject();
+        json.Parse("{\"items\":[\"a\",\"b\",\"c\"]}");
+
+        var tail = new JsonPath("$.items[1:]").Read(json);
+
+        Assert.Equal(new[] { "b", "c" }, tail.Select(j => j.StringObject));
+    }
+
+    [Fact]
+    public void JsonPath_ReadSingle_below_an_array_wildcard_returns_the_first_deep_match()
+    {
+        var json = new JsonObject();
+        json.Parse("{\"groups\":[{\"x\":{\"name\":\"first\"}},{\"x\":{\"name\":\"second\"}}]}");
+
+        Assert.Equal("first", new JsonPath("$.groups[*]..name").ReadSingle(json).StringObject);
+    }
+
+    [Fact]
     public void LogicNode_evaluates_expressions()
     {
         Assert.True(LogicNode.Parse("3 > 2").IsTrue());
@@ -78,8 +98,7 @@ public class DbBulkFileTests
     [Fact]
     public void BinaryDbBulkFile_writes_records_and_a_control_file_and_reads_them_back()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "dbbulk-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        string dir = NewDirectory();
         var file = new ReadingBulkFile(dir);
         Assert.True(file.OpenWrite(DateTime.UtcNow));
         for (int i = 1; i <= 3; i++) file.WriteData(new ReadingRecord { Id = i, Value = i * 1.5 });
@@ -92,11 +111,41 @@ public class DbBulkFileTests
         Assert.Equal(file.Name, bulk.DataFile);
 
         // The data file named by the control file reads back through the same bulk-file class.
-        var reader = new ReadingBulkFile(dir) { Name = bulk.DataFile };
+        Assert.Equal(new[] { 1.5, 3.0, 4.5 }, ReadBack(dir, bulk.DataFile).Select(r => r.Value));
+    }
+
+    [Fact]
+    public void Opening_again_after_a_close_keeps_the_finalized_data_file()
+    {
+        string dir = NewDirectory();
+        var file = new ReadingBulkFile(dir);
+        Assert.True(file.OpenWrite(true));
+        for (int i = 1; i <= 3; i++) file.WriteData(new ReadingRecord { Id = i, Value = i });
+        file.IsOK = true;
+        Assert.True(file.Close(true, out string controlFile));
+
+        Assert.True(file.OpenWrite(true));
+        file.WriteData(new ReadingRecord { Id = 4, Value = 4 });
+        file.IsOK = true;
+        Assert.True(file.Close(true, out _));
+
+        Assert.Equal(new[] { 1, 2, 3 }, ReadBack(dir, DbBulk.Deserialize(controlFile).DataFile).Select(r => r.Id));
+    }
+
+    private static string NewDirectory()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "dbbulk-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    private static List<ReadingRecord> ReadBack(string dir, string dataFile)
+    {
+        var reader = new ReadingBulkFile(dir) { Name = dataFile };
         reader.OpenRead();
-        var values = new List<double>();
-        for (var record = new ReadingRecord(); reader.ReadData(record); record = new ReadingRecord()) values.Add(record.Value);
+        var records = new List<ReadingRecord>();
+        for (var record = new ReadingRecord(); reader.ReadData(record); record = new ReadingRecord()) records.Add(record);
         reader.Close(true);
-        Assert.Equal(new[] { 1.5, 3.0, 4.5 }, values);
+        return records;
     }
 }

@@ -64,10 +64,7 @@ public sealed class CaptureServerTests : IDisposable
         File.WriteAllBytes(Path.Combine(dayDirectory, name), data.ConvertToByteArray());
 
         // encrypted by EncryptCaptureFileJob with a "capture" certificate of the user's store
-        using var rsa = RSA.Create(2048);
-        using var generated = new CertificateRequest("CN=hawk capture test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-        using var certificate = X509CertificateLoader.LoadPkcs12(generated.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+        using var certificate = CaptureCertificate(1);
         using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
         store.Open(OpenFlags.ReadWrite);
         store.Add(certificate);
@@ -116,13 +113,8 @@ public sealed class CaptureServerTests : IDisposable
     public void DecryptSkipsACaptureCertificateWithoutAPrivateKey()
     {
         // the newest capture certificate holds only the public key; the older one that encrypted the data is tried next
-        using var rsa = RSA.Create(2048);
-        using var generated = new CertificateRequest("CN=hawk capture test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(2));
-        using var certificate = X509CertificateLoader.LoadPkcs12(generated.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
-        using var rsaNewer = RSA.Create(2048);
-        using var newer = new CertificateRequest("CN=hawk capture public", rsaNewer, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(10));
+        using var certificate = CaptureCertificate(2);
+        using var newer = CaptureCertificate(10);
         using var publicOnly = X509CertificateLoader.LoadCertificate(newer.Export(X509ContentType.Cert));
         var data = NewCapture();
         var encrypted = new EncryptedCaptureFileData();
@@ -149,6 +141,15 @@ public sealed class CaptureServerTests : IDisposable
             store.Remove(publicOnly);
             store.Remove(certificate);
         }
+    }
+
+    // a self-signed "capture" certificate with its private key, valid from yesterday until validDays from now
+    private static X509Certificate2 CaptureCertificate(int validDays)
+    {
+        using var rsa = RSA.Create(2048);
+        using var generated = new CertificateRequest("CN=hawk capture test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(validDays));
+        return X509CertificateLoader.LoadPkcs12(generated.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
     }
 
     [Fact]

@@ -289,7 +289,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             var maxChangeDatePrevUtc = this.MaxChangeDatePrevUtc;
             var maxChangeLocal = DateTime.MinValue;
             List<long> deletedIds = null;
-            var idConstraint = AvailableObjectType.MaskFeeder;
+            var idConstraint = AvailableObjectType.GlimpseProviderType;
             var hasMoreResults = false;
 
             // The lower bound steps back from the last saved maximum, so rows committed late with

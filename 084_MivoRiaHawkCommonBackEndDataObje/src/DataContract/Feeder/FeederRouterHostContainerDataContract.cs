@@ -110,8 +110,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DataContract.Feeder
 			data.ListRouterHostPatterns?.Select((p => new FeederRouterHostPatternDataContract(p)));
 
 		/// <summary>
-		/// Yields null when no host dictionary is set, which callers pass on through the
-		/// null-conditional operator.
+		/// Yields null when no host dictionary is set; Equals treats null as equal only to null.
 		/// </summary>
 		private static IEnumerable<FeederRouterHostDataContract> ConvertListRouterHosts(FeederRouterHostContainer data) =>
 			data.DictionaryRouterHosts?.Values.Select((h => new FeederRouterHostDataContract(h)));
