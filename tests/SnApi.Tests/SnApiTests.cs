@@ -45,7 +45,9 @@ public class SnApiTests : IClassFixture<SnApiHost>
         var served = page.GetContextAsync().ContinueWith(t => { using var w = new StreamWriter(t.Result.Response.OutputStream); w.Write("local page"); });
 
         var summary = await RunAsyncTest(token, $"{{\"testType\":\"sno\",\"testUrl\":\"{pageUrl}\"}}");
-        Assert.True(served.IsCompletedSuccessfully, _api.Output.ToString());
+        string output;
+        lock (_api.Output) output = _api.Output.ToString(); // the host's output is still being appended
+        Assert.True(served.IsCompletedSuccessfully, output);
         // snsvctest's real-time summary (api_rt_fmt=Json) of the single-object fetch, as it POSTed it to -api_url
         Assert.Equal(2, (int)summary["TestDetail"]!["MonitorTypeId"]!);
         Assert.Equal(pageUrl.TrimEnd('/'), (string?)summary["Summary"]!["Request"]);
