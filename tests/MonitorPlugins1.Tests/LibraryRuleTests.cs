@@ -70,6 +70,19 @@ public class LibraryRuleTests
         Assert.Equal("abcdefghijklmno6789\n", runner.Run(script, null, new Dictionary<string, string>(), 20, 10, 5, 5, "t2", CancellationToken.None).StdOutput);
     }
 
+    [Fact]
+    public void ProcessRunner_CallerVariableOverridesInheritedOne()
+    {
+        var runner = new ProcessRunner(ProcessInfoProviderFactory.Create(), new Sink());
+        var script = Path.Combine(PluginHost.TempDir(), "path.sh");
+        File.WriteAllText(script, "#!/bin/sh\nprintf '%s' \"$PATH\"\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+
+        var result = runner.Run(script, null, new Dictionary<string, string> { ["PATH"] = "/usr/bin:/bin" }, 100, 100, 5, 5, "t3", CancellationToken.None);
+
+        Assert.Equal("/usr/bin:/bin\n", result.StdOutput);
+    }
+
     private sealed class Policy(IReadOnlyDictionary<string, string> values) : GlobalPolicy(new MonitorPolicy(values))
     {
         public bool Read<T>(string name, out T value) => TryGetGlobalPolicyValue(name, out value);

@@ -14,8 +14,8 @@ namespace MivoRia.Agent.Monitor.Plugins.ProcessHandler.Internal;
 
 /// <summary>
 /// Holds per-run state in fields (builders, handlers, keepalive), so one instance should not run
-/// processes concurrently. _stdOutputBuilder and _stdErrorBuilder are never cleared, so output
-/// accumulates across runs on the same instance.
+/// processes concurrently. _stdOutputBuilder and _stdErrorBuilder are cleared at the start of
+/// each run on the same instance.
 /// </summary>
 public class ProcessRunner : IProcessRunner
 {
@@ -131,6 +131,8 @@ public class ProcessRunner : IProcessRunner
         // process to the caller.
         using (var process = CreateProcess())
         {
+            _ = _stdOutputBuilder.Clear();
+            _ = _stdErrorBuilder.Clear();
             InitializeProcessStartInfo(process, executableFile);
             SetProcessEnvVariables(process, envVariableDictionary);
 
@@ -156,6 +158,8 @@ public class ProcessRunner : IProcessRunner
     /// </summary>
     private ProcessResult Execute(string uniqueLoggingId, string executableFile, string inputToProcess, IReadOnlyDictionary<string, string> envVariableDictionary, CancellationToken cancellationToken, Process process)
     {
+        _ = _stdOutputBuilder.Clear();
+        _ = _stdErrorBuilder.Clear();
         InitializeProcessStartInfo(process, executableFile);
         SetProcessEnvVariables(process, envVariableDictionary);
 
@@ -246,9 +250,9 @@ public class ProcessRunner : IProcessRunner
         {
             foreach (var envVariable in envVariableDictionary)
             {
-                // Add throws on a key already present, including one inherited from the agent's
-                // environment.
-                process.StartInfo.EnvironmentVariables.Add(envVariable.Key, envVariable.Value);
+                // The indexer overwrites a key already present, including one inherited from the
+                // agent's environment.
+                process.StartInfo.EnvironmentVariables[envVariable.Key] = envVariable.Value;
             }
         }
     }
