@@ -31,7 +31,7 @@ namespace MivoRia.Agent.Foundation.Policy.Internal.Converters
                 // Uses the invariant culture, so "1.5" parses the same on every machine locale.
                 convertedValue = TypeDescriptor.GetConverter(propType).ConvertFromInvariantString(value);
             }
-            catch (FormatException ex)
+            catch (Exception ex) when (ex is FormatException || ex.InnerException is FormatException)
             {
                 // A malformed value is reported as a failure instead of thrown, so callers can
                 // fall back.
