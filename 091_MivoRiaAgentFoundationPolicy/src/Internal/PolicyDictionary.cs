@@ -152,10 +152,12 @@ namespace MivoRia.Agent.Foundation.Policy.Internal
                                                 .Select(e => new {e,  hasNoPrefix = !e.entry.Key.Contains(envDelimiter)})
                                                 .Select(e => new {e, hasActivePrefix = e.e.entry.Key.StartsWith(activeEnvKey, StringComparison.Ordinal)})
                                                 .Where(e => e.e.hasNoPrefix || e.hasActivePrefix)
+                                                .OrderBy(e => e.hasActivePrefix)
                                                 .Select(e => new KeyValuePair<string, string>(e.hasActivePrefix ? e.e.e.entry.Key.Substring(activeEnvKey.Length) : e.e.e.entry.Key,
                                                                                                 e.e.e.entry.Value))
-                                                .ToDictionary(entry_ => entry_.Key.Trim(),
-                                                                entry_ => entry_.Value);
+                                                .GroupBy(entry_ => entry_.Key.Trim())
+                                                .ToDictionary(group_ => group_.Key,
+                                                                group_ => group_.Last().Value);
             }
             else
                 filteredConfigInput = new Dictionary<string, string>();
