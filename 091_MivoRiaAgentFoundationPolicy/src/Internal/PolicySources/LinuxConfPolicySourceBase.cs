@@ -117,8 +117,8 @@ namespace MivoRia.Agent.Foundation.Policy.Internal.PolicySources
             if (equalIndex < 1)
                 return false;
 
-            // The key is not trimmed, so "a.b = 1" yields a key ending in a space.
-            var localKey = input.Substring(0, equalIndex);
+            // Trailing whitespace is trimmed from the key, so "a.b = 1" yields the key "a.b".
+            var localKey = input.Substring(0, equalIndex).TrimEnd();
 
             if (!IsValidPolicyKey(localKey))
                 return false;
