@@ -885,10 +885,9 @@ namespace MivoRia.Common.Server.Feeder
                 for (; i < count; i++)
                 {
                     value = list[i];
-                    // Inactive records are skipped only when building the first dictionary. When
-                    // rebuilding over an existing dictionary, as on a full write, inactive records
-                    // are kept, which differs from DoWorkReadingFull.
-                    if (!hasDictionary && _hasIsActiveData)
+                    // Inactive records are skipped, also when rebuilding over an existing
+                    // dictionary on a full write, as DoWorkReadingFull does.
+                    if (_hasIsActiveData)
                     {
                         isActive = value as IIsActive;
                         if (!isActive.IsActive) continue;

@@ -932,12 +932,11 @@ namespace MivoRia.Common.Server.Feeder
         {
           item = list[index];
 
-          // Inactive rows are skipped only when no dictionary existed before; a replace over
-          // existing data keeps them.
-          if (!hasDictionary_IgnoreOOO && _hasIsActiveData)
+          // Inactive rows are skipped, whether or not a dictionary existed before.
+          if (_hasIsActiveData)
           {
             isActive = item as IIsActive;
-            if (!isActive.IsActive) goto IncrementLoop; // ignore inactive, only when there is no existing data
+            if (!isActive.IsActive) goto IncrementLoop; // ignore inactive
           }
 
           // When a key is duplicated, the last row wins.

@@ -956,7 +956,7 @@ namespace MivoRia.Common.Server.Feeder
             {
                 value = list[k];
 
-                if ((dictionary_is_null || HasIsActiveData == false) && _hasIsActiveData)
+                if (_hasIsActiveData)
                 {
                     isActive = value as IIsActive;
                     if (isActive.IsActive == false)
