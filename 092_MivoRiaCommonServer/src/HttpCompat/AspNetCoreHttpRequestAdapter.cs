@@ -110,7 +110,7 @@ namespace MivoRia.Common.Server.HttpCompat
             {
                 // Headers.Add throws if a User-Agent header already exists; SetHeader replaces it
                 // instead.
-                AddHeader("User-Agent", value);
+                SetHeader("User-Agent", value);
             }
         }
 
@@ -179,8 +179,8 @@ namespace MivoRia.Common.Server.HttpCompat
         /// <returns>Header value array or an empty array</returns>
         public string[] GetHeaderValues(string headerName)
         {
-            // A missing header converts to null here, not to an empty array.
-            return (string[])_httpRequest.Headers[headerName];
+            // A missing header gives an empty array here.
+            return _httpRequest.Headers[headerName].ToArray();
         }
 
         /// <summary>

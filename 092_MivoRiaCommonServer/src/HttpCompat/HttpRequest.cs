@@ -91,7 +91,8 @@ namespace MivoRia.Common.Server.HttpCompat
         /// <returns>First value of the specified http header.</returns>
         public string GetHeaderValue(string headerName)
         {
-            // Adapters return null for a missing header; null is passed straight through instead
+            // The System.Web and mock adapters return null for a missing header (the ASP.NET Core
+            // one an empty array); null is passed straight through instead
             // of being treated as an empty sequence.
             var strArray = _requestAdapter.GetHeaderValues(headerName);
             if (strArray == null)

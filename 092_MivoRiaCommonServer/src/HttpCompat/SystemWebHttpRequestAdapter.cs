@@ -136,8 +136,8 @@ namespace MivoRia.Common.Server.HttpCompat
         ///<inheritdoc />
         public string[] GetHeaderValues(string headerName)
         {
-            // For a missing header NameValueCollection.GetValues returns null, which matches the
-            // other adapters.
+            // For a missing header NameValueCollection.GetValues returns null, as the mock adapter
+            // does.
             return _httpRequest.Headers.GetValues(headerName);
         }
 
