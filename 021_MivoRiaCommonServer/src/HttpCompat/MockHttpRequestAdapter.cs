@@ -14,7 +14,7 @@ namespace MivoRia.Common.Server.HttpCompat
 	/// </summary>
 	public class MockHttpRequestAdapter : IHttpRequestAdapter
 	{
-		IDictionary<string, StringValues> _headers = new Dictionary<string, StringValues>();
+		IDictionary<string, StringValues> _headers = new Dictionary<string, StringValues>(StringComparer.OrdinalIgnoreCase);
 		private MockCookieCollection _cookieCollection = new MockCookieCollection();
 		IDictionary<string, StringValues> _queryParams;
 
@@ -63,8 +63,8 @@ namespace MivoRia.Common.Server.HttpCompat
 		{
 			string[] retValue = null;
 
-			// Header names are matched exactly, since the dictionary uses the default
-			// case-sensitive comparer.
+			// Header names are matched case-insensitively, since the dictionary uses an
+			// ignore-case comparer.
 			if(_headers?.TryGetValue(headerName, out var value) ?? false)
             {
 				retValue = (string[])value;

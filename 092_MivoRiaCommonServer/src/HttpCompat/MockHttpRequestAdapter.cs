@@ -96,10 +96,10 @@ namespace MivoRia.Common.Server.HttpCompat
         ///<inheritdoc/>
         public IDictionary<string, StringValues> Headers => _headers;
         /// <summary>
-        /// This uses the default comparer, so header lookups here are case-sensitive despite the
-        /// class summary; "content-type" will not find "Content-Type".
+        /// This uses a case-insensitive comparer, matching the class summary; "content-type" will
+        /// find "Content-Type".
         /// </summary>
-        IDictionary<string, StringValues> _headers = new Dictionary<string, StringValues>();
+        IDictionary<string, StringValues> _headers = new Dictionary<string, StringValues>(System.StringComparer.OrdinalIgnoreCase);
 
         ///<inheritdoc/>
         public ICookieCollection Cookies => _cookieCollection;
