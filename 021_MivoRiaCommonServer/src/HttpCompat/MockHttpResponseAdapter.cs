@@ -59,15 +59,17 @@ namespace MivoRia.Common.Server.HttpCompat
 			using (var sourceStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 			{
 				// Writing starts at offset 0 and overwrites earlier content, but a longer earlier
-				// body keeps its tail. The offset and length arguments are not used, so the whole
-				// file is written.
+				// body keeps its tail. Only the range starting at offset is written; a negative
+				// length writes to the end of the file.
 				_bodyStream.Seek(0, SeekOrigin.Begin);
+				sourceStream.Seek(offset, SeekOrigin.Begin);
+				var remaining = length < 0 ? long.MaxValue : length;
 
-				while(true)
+				while(remaining > 0)
 				{
-					var bytesRead = sourceStream.Read(fileBuffer, 0, 8192);
+					var bytesRead = sourceStream.Read(fileBuffer, 0, (int)Math.Min(8192, remaining));
 
-					if (bytesRead > 0) _bodyStream.Write(fileBuffer, 0, bytesRead);
+					if (bytesRead > 0) { _bodyStream.Write(fileBuffer, 0, bytesRead); remaining -= bytesRead; }
 					else break;
 				}
 			}

@@ -91,13 +91,16 @@ namespace MivoRia.Common.Server.HttpCompat
 
             using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                // The body is overwritten from position 0 rather than appended. Offset and length
-                // are ignored, so the whole file is copied.
+                // The body is overwritten from position 0 rather than appended. Only the range
+                // starting at offset is copied; a negative length copies to the end of the file.
                 _bodyStream.Seek(0, SeekOrigin.Begin);
+                fileStream.Seek(offset, SeekOrigin.Begin);
+                long remaining = length < 0 ? long.MaxValue : length;
                 int bytesRead;
-                while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                while (remaining > 0 && (bytesRead = fileStream.Read(buffer, 0, (int)Math.Min(buffer.Length, remaining))) > 0)
                 {
                     _bodyStream.Write(buffer, 0, bytesRead);
+                    remaining -= bytesRead;
                 }
             }
 
