@@ -19,7 +19,7 @@ namespace MivoRia.Common.Server.HttpCompat
         public Stream Body { get { return _httpResponse.OutputStream; } }
 
         ///<inheritdoc />
-        public long ContentLength { get { return _httpResponse.OutputStream.Length; } }
+        public long ContentLength { get { long length; return long.TryParse(_httpResponse.Headers["Content-Length"], out length) ? length : 0; } }
 
         ///<inheritdoc />
         public string ContentType { get { return _httpResponse.ContentType; } set { _httpResponse.ContentType = value; } }
