@@ -114,7 +114,7 @@ namespace MivoRia.Common.Server.Insight
                                                                                  InsightRequestFlags.MachineCpuClockSpeedMhz |
                                                                                  InsightRequestFlags.MachineCpuManufacturerName |
                                                                                  InsightRequestFlags.MachineCpuModelName |
-                                                                                 InsightRequestFlags.DriveTotalMemoryMb))))
+                                                                                 InsightRequestFlags.MachineTotalMemoryMb))))
                 {
                     data.MachineDataStatic = _currentMachineDataStatic;
                 }
