@@ -38,6 +38,7 @@ namespace MivoRia.Common.Server.Insight
         /// </summary>
         public static void Init()
         {
+            InitParameters();
             bool initialized = false;
             lock (_lockObject)
             {
