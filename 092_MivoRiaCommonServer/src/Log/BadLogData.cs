@@ -52,6 +52,10 @@ namespace MivoRia.Common.Server.Log
             {
                 // InvalidOperationException	The request URL is a root.
             }
+            catch (UriFormatException)
+            {
+                // UriFormatException	The request URL has invalid syntax.
+            }
             // Null values for the referrer, user agent or host address are passed on as null.
             Init(timestamp, url, request.UrlReferrer?.ToString(), request.UserAgent, request.UserHostAddress, clientId, ex);
         }
