@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using MivoRia.Common.Core.Threading;
 using Microsoft.AspNetCore.Http;
@@ -86,7 +87,7 @@ namespace MivoRia.Common.Server.Middleware
 			string message = e.Message;
 			if (!string.IsNullOrEmpty(message))
 				message = "Exception: " + message;
-			return $"<!DOCTYPE html>\n<html>\n<h2>500 - {(message ?? "Server Error")}</h2>\n<pre>\n{e.StackTrace}\n</pre>\n</html>";
+			return $"<!DOCTYPE html>\n<html>\n<h2>500 - {WebUtility.HtmlEncode(message ?? "Server Error")}</h2>\n<pre>\n{WebUtility.HtmlEncode(e.StackTrace)}\n</pre>\n</html>";
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using MivoRia.Common.Core.Threading;
 using MivoRia.Common.Core.Utility;
@@ -62,9 +63,9 @@ namespace MivoRia.Common.Server.Middleware
 
             var html = $@"<!DOCTYPE html>
 <html>
-<h2>500 - {message ?? "Server Error"}</h2>
+<h2>500 - {WebUtility.HtmlEncode(message ?? "Server Error")}</h2>
 <pre>
-{baseException.StackTrace}
+{WebUtility.HtmlEncode(baseException.StackTrace)}
 </pre>
 </html>";
 

@@ -5,6 +5,7 @@ namespace MivoRia.Common.Server.Middleware {
 	using Microsoft.AspNetCore.Server.Kestrel.Core;
 	using Microsoft.Extensions.Logging;
 	using System;
+	using System.Net;
 	using System.Runtime.ExceptionServices;
 	using System.Threading.Tasks;
 
@@ -30,9 +31,9 @@ namespace MivoRia.Common.Server.Middleware {
 
 			return "<!DOCTYPE html>\n" +
 						 "<html>\n" +
-						 "<h2>500 - " + ( exMessage ?? "Server Error" ) + "</h2>\n" +
+						 "<h2>500 - " + WebUtility.HtmlEncode( exMessage ?? "Server Error" ) + "</h2>\n" +
 						 "<pre>\n" +
-						 ie.StackTrace +
+						 WebUtility.HtmlEncode( ie.StackTrace ) +
 						 "\n</pre>\n" +
 						 "</html>";
 		}
