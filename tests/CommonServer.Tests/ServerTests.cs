@@ -168,3 +168,18 @@ public class FeederTests
         Assert.DoesNotContain("Oslo", page); // the name search is a case-insensitive regular expression
     }
 }
+
+public class MonitorInformationalVersionDataTests
+{
+    [Fact]
+    public void Read_of_a_build_time_that_is_not_a_date_marks_the_record_invalid()
+    {
+        var json = new JsonObject();
+        json.Parse("{\"BuildTime\":\"unknown\",\"Environment\":\"production\"}");
+        var data = new MivoRia.Common.Server.Monitor.MonitorInformationalVersionData();
+
+        data.Read(json);
+
+        Assert.False(data.IsDataValid());
+    }
+}

@@ -137,7 +137,10 @@ var rValue = r.GetString(JsonKeyBuildTime);
 // BuildTime is written as local time via ToString() and parsed back here, so the value is
 // converted to UTC; the round trip drops sub-second precision, which is why Equals compares at
 // second resolution.
-_buildTime = DateTime.Parse(rValue).ToUniversalTime();
+_wasReadValid = DateTime.TryParse(rValue, out var rBuildTime);
+if (!_wasReadValid)
+return;
+_buildTime = rBuildTime.ToUniversalTime();
 _environment = r.GetString(JsonKeyEnvironment);
 // An empty or whitespace environment or a MinValue build time makes the read invalid even when all
 // keys were present.

@@ -133,8 +133,13 @@ namespace MivoRia.Common.Server.Monitor
 			var key = r.GetString(JsonKeyBuildTime);
 
 			// The value is written as local time, so it is converted back to UTC here;
-			// DateTime.Parse throws if the string is missing or cannot be parsed.
-			_buildTime = DateTime.Parse(key).ToUniversalTime();
+			// a string that is missing or cannot be parsed marks the data invalid.
+			_wasReadValid = DateTime.TryParse(key, out var buildTime);
+
+			if (!_wasReadValid)
+				return;
+
+			_buildTime = buildTime.ToUniversalTime();
 
 			_environment          = r.GetString(JsonKeyEnvironment);
 			_wasReadValid       = _buildTime != default && !string.IsNullOrWhiteSpace(_environment);

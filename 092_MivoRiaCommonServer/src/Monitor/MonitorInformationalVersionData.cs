@@ -144,8 +144,15 @@ namespace MivoRia.Common.Server.Monitor
             var buildTimeStr = deserializer.GetString(JsonKeyBuildTime);
             // The stored time is always UTC. Write converts it back to local time, so a round trip
             // relies on the local-time string parsing back to the same instant. A string that does
-            // not parse makes DateTime.Parse throw.
-            _buildTime = DateTime.Parse(buildTimeStr).ToUniversalTime();
+            // not parse marks the record invalid.
+            DateTime parsedBuildTime;
+            _wasReadValid = DateTime.TryParse(buildTimeStr, out parsedBuildTime);
+            if (!_wasReadValid)
+            {
+                return;
+            }
+
+            _buildTime = parsedBuildTime.ToUniversalTime();
             _environment = deserializer.GetString(JsonKeyEnvironment);
 
             // A parsed time equal to DateTime's default value is treated as missing.
