@@ -97,7 +97,7 @@ namespace MivoRia.Common.Server.Monitor
 
             if (r?.IsDictionary == true)
             {
-                base.Read(r.DictionaryObject);
+                Read(r.DictionaryObject);
             }
         }
 
