@@ -510,7 +510,23 @@ namespace MivoRia.Common.Server.Restricted
 		/// <inheritdoc/>
 		public override int GetHashCode()
 		{
-			return ToString().GetHashCode();
+			unchecked
+			{
+				int hash = AddressString?.GetHashCode() ?? 0;
+				hash = hash * 31 + _cidrBits.GetHashCode();
+				hash = hash * 31 + (_domainMachineOrUser?.GetHashCode() ?? 0);
+				hash = hash * 31 + (int)_restriction;
+				hash = hash * 31 + (_macAddress?.GetHashCode() ?? 0);
+				int keys = 0;
+				if (_dictionaryAllowedApplicationTypes != null)
+				{
+					foreach (short key in _dictionaryAllowedApplicationTypes.Keys)
+					{
+						keys += key.GetHashCode();
+					}
+				}
+				return hash * 31 + keys;
+			}
 		}
 		/// <summary>
 		/// Writes the <see cref="RestrictedIPData"/> object in a human readable format which corresponds to an IP address, CIDR bits, application types, restriction type (if not IP address restriction), and version info.

@@ -491,7 +491,7 @@ namespace MivoRia.Common.Server.Restricted
     }
 
     /// <summary>
-    /// Ordering, hashing and text output all come from ToString, so they change with Version.
+    /// Ordering and text output come from ToString, so they change with Version.
     /// </summary>
     public int CompareTo(RestrictedIPData other)
     {
@@ -501,7 +501,23 @@ namespace MivoRia.Common.Server.Restricted
     public override int GetHashCode()
     {
       // This hash is case-sensitive while CompareTo ignores case.
-      return ToString().GetHashCode();
+      unchecked
+      {
+        int hash = AddressString?.GetHashCode() ?? 0;
+        hash = hash * 31 + _cidrBits.GetHashCode();
+        hash = hash * 31 + (_domainMachineOrUser?.GetHashCode() ?? 0);
+        hash = hash * 31 + (int)_restriction;
+        hash = hash * 31 + (_macAddress?.GetHashCode() ?? 0);
+        int keys = 0;
+        if (_dictionaryAllowedApplicationTypes != null)
+        {
+          foreach (short key in _dictionaryAllowedApplicationTypes.Keys)
+          {
+            keys += key.GetHashCode();
+          }
+        }
+        return hash * 31 + keys;
+      }
     }
 
     public override string ToString()
