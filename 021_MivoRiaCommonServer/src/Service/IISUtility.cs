@@ -82,7 +82,7 @@ namespace MivoRia.Common.Server.Service
 
         /// <summary>
         /// Does nothing when this machine has no IIS configuration file. Every other failure is
-        /// logged and swallowed, so the caller is never told about it.
+        /// logged and then rethrown to the caller.
         /// </summary>
         public static void ConfigureIISAlternate(string siteName, string virtualDirectoryName, string physicalPath, ILogger log)
         {
@@ -152,6 +152,7 @@ namespace MivoRia.Common.Server.Service
             catch (Exception ex)
             {
                 log?.Exception(ex, "file=" + configPath);
+                throw;
             }
         }
 

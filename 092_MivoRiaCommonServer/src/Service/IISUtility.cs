@@ -171,9 +171,10 @@ namespace MivoRia.Common.Server.Service
 			}
 			catch (Exception ex)
 			{
-				// Failures here, including a missing site, are only logged and not rethrown. By
-				// this point the caller has already written web.config, and it still logs success.
+				// Failures here, including a missing site, are logged and then rethrown. By
+				// this point the caller has already written web.config.
 				log?.Exception(ex, $"file={iisConfigPath}");
+				throw;
 			}
 		}
 
