@@ -116,7 +116,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
         
         private async Task InterludeExecuteAsync(int testInstance, string commandLine)
         {
-            InternalExecuteAsync(testInstance, commandLine);
+            Task.Run(() => InternalExecuteAsync(testInstance, commandLine));
             await Task.Yield();
         }
 
@@ -387,7 +387,9 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
 
         private string GetMockupString()
         {
-            return Resources.ResourceManager.GetString(Test.TestType) + "Success";
+            string mockupPrefix;
+            _MockupData.TryGetValue(Test.TestType, out mockupPrefix);
+            return Resources.ResourceManager.GetString(mockupPrefix + "Success");
         }
 
         private string _ProxyConfigCommandLineOptions
