@@ -261,6 +261,13 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                 // trimmed.
                 if (_knownCanonicalUrlsTable.TryGetValue(testUrl, out urlHandler) == true)
                 {
+                    if (urlHandler == null)
+                    {
+                        var en = new ErrorEntry { code = 404, message = "The testUrl " + testUrl + " is not supported." };
+                        _ErrorAccumulator.Errors.Add(en);
+                        _Logger.Error(en);
+                        return null;
+                    }
                     var translatedUrl = urlHandler();
                     if (translatedUrl == null)
                     {
