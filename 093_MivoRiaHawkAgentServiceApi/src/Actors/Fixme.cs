@@ -68,9 +68,16 @@ namespace MivoRia.Hawk.Agent.Service.Api.Actors
                     // Clamp the announced length to 0..MaxJsonLength so the Take below stays
                     // inside the buffer; for example -5 becomes 0 and 200000 becomes 100000.
                     returnLength = Math.Min(Math.Max(0, returnLength), MaxJsonLength);
-                    // This reads into the buffer from offset 0, over the prefix, and the whole
-                    // reply must arrive in this one Receive with exactly the announced length.
-                    n = sock.Receive(returnBytes);
+                    // This reads into the buffer from offset 0, over the prefix, looping until
+                    // the announced length has arrived or the stream ends.
+                    n = 0;
+                    while (n < returnLength)
+                    {
+                        int got = sock.Receive(returnBytes, n, returnLength - n, SocketFlags.None);
+                        if (got == 0)
+                            break;
+                        n += got;
+                    }
                     if (returnLength != n)
                         throw new InvalidDataException($"expected {returnLength} bytes but got {n}");
                     return Encoding.UTF8.GetString(returnBytes.Take(returnLength).ToArray());
