@@ -15,7 +15,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Models
         public override string ToString()
         {
             return $"Proxy:{Proxy}{Environment.NewLine}Dns:{Dns}{Environment.NewLine}Wifi:{Wifi}{Environment.NewLine}" + 
-                   $"OldProxyStyle:{OldStyleProxyConfig}{Environment.NewLine}IP:{IpAddress.ToString()}";
+                   $"OldProxyStyle:{OldStyleProxyConfig}{Environment.NewLine}IP:{IpAddress?.ToString()}";
         }
     }
 }
