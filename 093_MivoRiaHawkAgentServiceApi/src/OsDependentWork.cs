@@ -185,14 +185,14 @@ namespace MivoRia.Hawk.Agent.Service.Api
             exited = false;
             try
             {
-                // An unknown pid throws ArgumentException and leaves exited false, so a process
-                // that is already gone counts as not exited. exePath is not used.
+                // An unknown pid throws ArgumentException and sets exited true, so a process
+                // that is already gone counts as exited. exePath is not used.
                 using (Process p = Process.GetProcessById(pid))
                 {
                     exited = p.HasExited;
                 }
             }
-            catch (ArgumentException) { }
+            catch (ArgumentException) { exited = true; }
             catch (System.InvalidOperationException) { }
         }
         
