@@ -79,8 +79,9 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
 				{
 					_hostName = value;
 					// Changing the host reloads all settings at once and blocks until the reload
-					// finishes. Any endpoint fetched within the last 10 seconds is still skipped,
-					// even though the host is new.
+					// finishes. The fetch times are cleared first so no endpoint is skipped for
+					// the new host.
+					_EndPointDataExpiresAt.Clear();
 					GetAllConfigurationSettings(null).GetAwaiter().GetResult();
 				}
 			}
