@@ -186,13 +186,15 @@ namespace MivoRia.Hawk.Agent.Service.Api
             try
             {
                 // An unknown pid throws ArgumentException and sets exited true, so a process
-                // that is already gone counts as exited. exePath is not used.
+                // that is already gone counts as exited. A pid whose /proc cmdline does not name
+                // exePath's file belongs to another program, so it counts as exited too.
                 using (Process p = Process.GetProcessById(pid))
                 {
-                    exited = p.HasExited;
+                    exited = p.HasExited || !File.ReadAllText(String.Format("/proc/{0}/cmdline", pid)).Contains(Path.GetFileName(exePath));
                 }
             }
             catch (ArgumentException) { exited = true; }
+            catch (IOException) { exited = true; }
             catch (System.InvalidOperationException) { }
         }
         

@@ -81,6 +81,21 @@ public class SnApiTests : IClassFixture<SnApiHost>
     }
 
     [Fact]
+    public async Task GetTests_ListsOnlyTheTestsStartedWithTheCallersToken()
+    {
+        string mine = await _api.TokenAsync(), other = await _api.TokenAsync();
+        var (_, started) = await _api.SendAsync(HttpMethod.Post, "tests/async", mine, $"{{\"testType\":\"sno\",\"testUrl\":\"http://127.0.0.1:{SnApiHost.FreePort()}/\"}}");
+        string id = (string)started!["results"]!["testExecutionId"]!;
+
+        var (_, others) = await _api.SendAsync(HttpMethod.Get, "tests", other);
+        var (_, own) = await _api.SendAsync(HttpMethod.Get, "tests", mine);
+        await _api.SendAsync(HttpMethod.Delete, "tests/" + id, mine);
+
+        Assert.DoesNotContain(id, others!["results"]!["dictionary"]!.ToJsonString());
+        Assert.Contains(id, own!["results"]!["dictionary"]!.ToJsonString());
+    }
+
+    [Fact]
     public async Task Network_ShowsTheMachinesNetworkSettings()
     {
         var (status, body) = await _api.SendAsync(HttpMethod.Get, "network", await _api.TokenAsync());

@@ -87,29 +87,29 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
                 // positive ids as running, and AreTestInstancesRunning skips anything not
                 // positive.
                 test.ProcessIds[testInstance] = -1;
-            }
             
-            // Has this test finished?  If so, then record its end time.
-            if (test.JsonResults.Length == test.TestUrls.Count)
-            {
-                test.EndTime = DateTime.UtcNow;
-            }
+                // Has this test finished?  If so, then record its end time.
+                if (test.JsonResults.Count(r => r != null) == test.TestUrls.Count)
+                {
+                    test.EndTime = DateTime.UtcNow;
+                }
             
-            // The file name is the executable name, the machine name, the start time to the
-            // millisecond and the run id. For a run started at 2020-01-02 03:04:05.006 this gives
-            // "snsvctest.exe_<machine>_20200102030405006_<id>.log".
-            var testPath = Path.Combine(
-                "/var/meldalor/hawk/syntheticnode/apisvc/pending",
-                $"{Path.GetFileName("/opt/mivoria/bin/snsvctest.exe")}_{Environment.MachineName}_{test.StartTime.ToString("yyyyMMddHHmmssfff")}_{test.TestExecutionId.Value.ToString()}.log");
+                // The file name is the executable name, the machine name, the start time to the
+                // millisecond and the run id. For a run started at 2020-01-02 03:04:05.006 this gives
+                // "snsvctest.exe_<machine>_20200102030405006_<id>.log".
+                var testPath = Path.Combine(
+                    "/var/meldalor/hawk/syntheticnode/apisvc/pending",
+                    $"{Path.GetFileName("/opt/mivoria/bin/snsvctest.exe")}_{Environment.MachineName}_{test.StartTime.ToString("yyyyMMddHHmmssfff")}_{test.TestExecutionId.Value.ToString()}.log");
             
-            test.TestPath = testPath;
-            // This runs outside the lock, and the whole run, including results recorded so far, is
-            // written again on every call. The file is overwritten each time rather than appended
-            // to.
-            using (StreamWriter file = File.CreateText(test.TestPath))
-            {
-                JsonSerializer serializer = new JsonSerializer();
-                serializer.Serialize(file, test);
+                test.TestPath = testPath;
+                // This runs under the lock, and the whole run, including results recorded so far, is
+                // written again on every call. The file is overwritten each time rather than appended
+                // to.
+                using (StreamWriter file = File.CreateText(test.TestPath))
+                {
+                    JsonSerializer serializer = new JsonSerializer();
+                    serializer.Serialize(file, test);
+                }
             }
         }
         
@@ -180,7 +180,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
             ErrorEntry e1 = null;
             // Codes 1 and 2 mean no results came back at all. Codes 3 and 4 mean some came back
             // but fewer than there are URLs. Each case adds a summary entry and a list of URLs.
-            if (test.JsonResults == null || test.JsonResults.Count() == 0)
+            if (test.JsonResults == null || test.JsonResults.Count(r => r != null) == 0)
             {
                 // None of the tests executed.
                 e0 = new ErrorEntry()
@@ -199,7 +199,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
                 
                 errors = errors.Concat(new List<ErrorEntry>(){e0, e1}).ToList();
             }            
-            else if (test.JsonResults.Count() < test.TestUrls.Count())
+            else if (test.JsonResults.Count(r => r != null) < test.TestUrls.Count())
             {
                 // At least one of the tests did not execute.
                 e0 = new ErrorEntry()
@@ -244,9 +244,14 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
             // Kill the processes.            
             foreach (int id in processIds)
             {
+                // Only ids that still belong to a running test process are killed.
+                if (id <= 0 || OsDependentWork.ProcessHasExited(id, Program.SnsvctestPath))
+                {
+                    continue;
+                }
                 try
                 {
-                    // An id of -1 or any other id that is not running throws ArgumentException,
+                    // An id that is no longer running throws ArgumentException,
                     // which is ignored below.
                     using (var process = Process.GetProcessById(id))
                     {
@@ -271,6 +276,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
             lock (_SharedState.ActiveTests)
             {
                 results = (from bt in this._SharedState.ActiveTests
+                    where bt.Key == bearerToken
                     from test in bt.Value
                     select new TestStatus()
                     {
@@ -279,7 +285,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
                         TestType = test.Value.TestType,
                         RunningTests = test.Value.ProcessIds != null ? test.Value.ProcessIds.Count(p => p > 0) : 0,
                         CompletedTests = test.Value.ProcessIds != null ? test.Value.ProcessIds.Count(p => p == -1) : 0
-                    });
+                    }).ToList();
             }
             return results;
         }
@@ -302,7 +308,7 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
             {
                 // Only positive ids are checked. The executable path is passed along with the id
                 // so the check can tell whether that id still belongs to a test process.
-                if (id > 0 && !OsDependentWork.ProcessHasExited(id, "/opt/mivoria/bin/snsvctest.exe"))
+                if (id > 0 && !OsDependentWork.ProcessHasExited(id, Program.SnsvctestPath))
                 {
                     countExecuting++;
                 }
