@@ -440,7 +440,7 @@ namespace MivoRia.Agent.Monitor.Plugins.ImapTestMonitor
             // starts at line zero.
             Match m = RegexSearch.Match (lines [ i ]);
             if (m.Success) {
-                searchRequest = new SearchRequest (m.Groups [ 2 ].ToString ());
+                searchRequest = new SearchRequest (m.Groups [ 2 ].ToString ().Trim ());
                 i += 1;
             }
 
