@@ -1520,8 +1520,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     public enum AvailableIpEcn: int
     {
         NotEcn,
-        Ect0,
         Ect1,
+        Ect0,
         Ce,
     }
 

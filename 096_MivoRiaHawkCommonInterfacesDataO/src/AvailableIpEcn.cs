@@ -6,8 +6,8 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
     public enum AvailableIpEcn
     {
         NotEcn = 0,
-        Ect0 = 1,
-        Ect1 = 2,
+        Ect0 = 2,
+        Ect1 = 1,
         Ce = 3
     }
 }
