@@ -367,7 +367,9 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.BusinessObjects
  // CurrentIndex can exceed the list if the list shrank before MaxIndex was reset, which makes this
  // index throw.
  var currentCoreServerBaseUrl = serversList[serverTracker.CurrentIndex];
- var ownsRequestUrl = requestUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped).Contains(currentCoreServerBaseUrl, StringComparison.OrdinalIgnoreCase);
+ var currentServerUrl = CoreServersUrlFormatter.MakeEndpointBaseUrl(currentCoreServerBaseUrl, requestUrl.AbsolutePath);
+ var ownsRequestUrl = string.Equals(requestUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped),
+ currentServerUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped), StringComparison.OrdinalIgnoreCase);
  if (ownsRequestUrl) serverTrackers.Add(serverTracker);
  }
 

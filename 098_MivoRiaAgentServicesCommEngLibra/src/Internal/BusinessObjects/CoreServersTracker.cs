@@ -479,12 +479,14 @@ internal class CoreServersTracker : ICoreServersTracker
             var servers             = ServersListsFunctors[(int)serverFamilyEnumValue](CoreServersListsPolicy);
             // Only a request to the family's currently selected server counts. After a rollover,
             // late replies from the previous server are not tracked for that family. The match is
-            // a case-insensitive substring test on scheme and server.
+            // a case-insensitive equality test on scheme, host and port.
             var targetServer        = servers[serverFamilyTracker.CurrentIndex];
+            var targetServerUrl     = CoreServersUrlFormatter.MakeEndpointBaseUrl(targetServer, requestUrl.AbsolutePath);
 
             var isCoreServerRequest
-                = requestUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped)
-                            .Contains(targetServer, StringComparison.OrdinalIgnoreCase);
+                = string.Equals(requestUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped),
+                                targetServerUrl.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped),
+                                StringComparison.OrdinalIgnoreCase);
 
             if (isCoreServerRequest)
             {
