@@ -153,13 +153,13 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.BusinessObjects
  return; // Policy property isn't one (or doesn't end) with "BaseUrl".
 
  // Entries are only added or extended here, never removed, so a changed BaseUrl leaves the old key
- // mapped as well.
+ // mapped as well. The new URL's path is keyed with each server of the family.
  var propInfo = CoreServersPolicy.GetType().GetProperty(e.PropertyName); // Impossible to be null.
  var url = (Uri) propInfo.GetValue(CoreServersPolicy);
- var key = MakeServerDictionaryKey(url);
  var family = GetRelatedServerFamilyPropertyValue(e.PropertyName);
 
- AddOrUpdateServerFamilyTableEntry(key, family);
+ foreach (var server in ServersListsFunctors[(int) family](CoreServersListsPolicy))
+ AddOrUpdateServerFamilyTableEntry(MakeServerDictionaryKey(CoreServersUrlFormatter.MakeEndpointBaseUrl(server, url.AbsolutePath)), family);
  }
 
  protected virtual void ServerFamilyFailureTrigger_Triggered(object sender, TriggerActionEventArgs e)
@@ -464,12 +464,18 @@ namespace MivoRia.Agent.Services.CommEng.Library.Internal.BusinessObjects
  var tracker = ServerFamilyTrackers[(int) family];
  var serversList = ServersListsFunctors[(int) family](CoreServersListsPolicy);
 
- // MaxIndex is set before the reset so later rollovers respect the new list length. An empty list
- // makes the indexing below throw.
+ // MaxIndex is set before the reset so later rollovers respect the new list length.
  tracker.MaxIndex = serversList.Count - 1;
+
+ foreach (var entry in CreateFamilyTable())
+ foreach (var entryFamily in entry.Value)
+ AddOrUpdateServerFamilyTableEntry(entry.Key, entryFamily);
+
  tracker.ResetTracker();
 
- // Update policy dictionary with new server value to affect all applicable Flows.
+ // Update policy dictionary with new server value to affect all applicable Flows. An empty list
+ // has no server to write.
+ if (serversList.Count > 0)
  UpdatePolicyDictionary(tracker.PolicyKey, serversList[tracker.CurrentIndex]);
 
  // This always resets to index 0 and logs, even when the active server did not change.

@@ -278,16 +278,19 @@ internal class CoreServersTracker : ICoreServersTracker
     {
         if (IsCancellationRequested) return;
 
-        // Only base-URL changes affect the lookup table. The new URL's key is added to the
-        // families named by the matching ServerFamily property.
+        // Only base-URL changes affect the lookup table. The new URL's path is keyed with each
+        // server of the family named by the matching ServerFamily property.
         if (!e.PropertyName!.EndsWith(BaseUrlPropertySuffix, StringComparison.Ordinal)) return;
 
         var propInfo = CoreServersPolicy.GetType().GetProperty(e.PropertyName)!;
         var baseUrl  = (Uri) propInfo.GetValue(CoreServersPolicy)!;
 
-        var host     = MakeServerDictionaryKey(baseUrl);
         var family   = GetRelatedServerFamilyPropertyValue(e.PropertyName);
-        AddOrUpdateServerFamilyTableEntry(host, family);
+        foreach (var server in ServersListsFunctors[(int) family](CoreServersListsPolicy))
+        {
+            var host = MakeServerDictionaryKey(CoreServersUrlFormatter.MakeEndpointBaseUrl(server, baseUrl.AbsolutePath));
+            AddOrUpdateServerFamilyTableEntry(host, family);
+        }
     }
 
     protected virtual void
@@ -584,12 +587,19 @@ internal class CoreServersTracker : ICoreServersTracker
         // MaxIndex is set before the reset, so later rollovers wrap at the new list length.
         serverFamilyTracker.MaxIndex = serversLists.Count - 1;
 
+        foreach (var entry in CreateFamilyTable())
+            foreach (var family in entry.Value)
+                AddOrUpdateServerFamilyTableEntry(entry.Key, family);
+
         serverFamilyTracker.ResetTracker();
 
         // After ResetTracker the index is 0, so the primary server of the new list is written and
-        // published.
-        UpdatePolicyDictionary(serverFamilyTracker.PolicyKey, serversLists[serverFamilyTracker.CurrentIndex]);
-        PublishSelection(serverFamily, serversLists, serverFamilyTracker.CurrentIndex);
+        // published. An empty list has no server to write or publish.
+        if (serversLists.Count > 0)
+        {
+            UpdatePolicyDictionary(serverFamilyTracker.PolicyKey, serversLists[serverFamilyTracker.CurrentIndex]);
+            PublishSelection(serverFamily, serversLists, serverFamilyTracker.CurrentIndex);
+        }
         LogCoreServerChanged(serverFamily, "the configured server list changed");
     }
 
