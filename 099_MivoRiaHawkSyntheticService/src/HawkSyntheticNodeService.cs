@@ -438,6 +438,11 @@ namespace MivoRia.Hawk.Synthetic.Service
 						scheduleServerRequestJob.ChromeManagerJob = chromeManagerJob;
 					}
 				}
+
+				// no browser manager was created -> add default ScheduleServerRequestJob
+				if (ieManagerJob == null && chromeManagerJob == null) {
+					jobPool.Add(ScheduleServerRequestJob.Init(false, 0, -1, notifyNetworkOutage));
+				}
 			}
 			else { // ie,chrome,hybrids are disabled -> add default ScheduleServerRequestJob
 				jobPool.Add(ScheduleServerRequestJob.Init(false, 0, -1, notifyNetworkOutage));
