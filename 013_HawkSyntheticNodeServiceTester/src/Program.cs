@@ -79,6 +79,10 @@ namespace HawkSyntheticNodeServiceTester
             }
         });
 
+        static Program()
+        {
+        }
+
         private const string ParameterAdditionalConfigurationData = "add_config";
         private const string ParameterAdditionalConfigurationDataDescription = "Specifies additional configuration data, which currently is used by DNS monitor types and MQTT test monitor only.";
         private const string ParameterAlertHostFailure = "alert_host_failure";

@@ -14,6 +14,11 @@ namespace MivoRia.Hawk.Synthetic.Service
         /// any pattern matching the node performs.
         /// </summary>
         private static readonly bool RegexTimeoutInited = Regex.InitDefaultRegexTimeout(Regex.MatchTimeoutTwoSec, null);
+
+        static Program()
+        {
+        }
+
         [STAThread]
         static void Main(string[] args)
         {
