@@ -33,11 +33,23 @@ namespace MivoRia.Hawk.Common.DataObjects
         public String Version { get; set; }
 
         /// <summary>
-        /// No CanBeNull is set here but the property is a non-nullable byte, so a database NULL
-        /// cannot be held by it.
+        /// The column allows null; it is loaded through a nullable member and the property reads a
+        /// null as the default byte value.
         /// </summary>
-        [Column(Name = "application_version_type_id", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged)]
-        public byte ApplicationVersionType { get; set; }
+        public byte ApplicationVersionType
+        {
+            get { return _applicationVersionType.GetValueOrDefault(); }
+            set { _applicationVersionType = value; }
+        }
+
+        private byte? _applicationVersionType = 0;
+
+        [Column(Name = "application_version_type_id", DbType = "TINYINT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
+        private byte? ApplicationVersionTypeValue
+        {
+            get { return _applicationVersionType; }
+            set { _applicationVersionType = value; }
+        }
 
         [Column(Name = "status_type_id", DbType = "TINYINT", CanBeNull = false, UpdateCheck = UpdateCheck.WhenChanged)]
         public byte StatusTypeId { get; set; }
