@@ -118,10 +118,13 @@ namespace MivoRia.Hawk.Common.DataObjects
             // disposed can therefore fail, and reading it in a loop over many sites can cost one
             // query per site.
             get { return this._packageKeyRef.Entity; }
-            // This writes only the EntityRef; the setter itself does not assign
-            // GlimpseSitePackageId. Callers should keep the reference and GlimpseSitePackageId
-            // consistent so that what is saved matches the package set here.
-            set { this._packageKeyRef.Entity = value;}
+            // This writes the EntityRef and copies the package id into GlimpseSitePackageId, so
+            // that what is saved matches the package set here.
+            set
+            {
+                this._packageKeyRef.Entity = value;
+                this.GlimpseSitePackageId = value != null ? value.Id : (int?)null;
+            }
         }
 
         /// <summary>

@@ -187,7 +187,11 @@ namespace MivoRia.Hawk.Common.DataObjects
 			{
 				return _packageKeyRef.Entity;
 			}
-			set { _packageKeyRef.Entity = value; }
+			set
+			{
+				_packageKeyRef.Entity = value;
+				GlimpseSitePackageId = value != null ? value.Id : (int?)null;
+			}
 		}
 	}
 }
