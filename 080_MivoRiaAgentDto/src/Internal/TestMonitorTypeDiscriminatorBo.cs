@@ -58,7 +58,7 @@ namespace MivoRia.Agent.Dto.Internal
             // order.
             foreach (object monitorType in Enum.GetValues<AvailableMonitorTypeFlags>().Distinct())
             {
-                if (IsMonitorTypeTargeted(monitorBitFlags, (AvailableMonitorTypeFlags)monitorType))
+                if ((AvailableMonitorTypeFlags)monitorType != AvailableMonitorTypeFlags.None && IsMonitorTypeTargeted(monitorBitFlags, (AvailableMonitorTypeFlags)monitorType))
                 {
                     monitorTypes.Add((AvailableMonitorTypeFlags)monitorType);
                 }
@@ -69,8 +69,8 @@ namespace MivoRia.Agent.Dto.Internal
 
         protected virtual bool IsMonitorTypeTargeted(AvailableMonitorTypeFlags incomingMonitorTypes, AvailableMonitorTypeFlags expectedMonitorType)
         {
-            // HasFlag is true for a zero value, so None is always listed; a combined enum member
-            // is listed only when all its bits are set.
+            // HasFlag is true for a zero value, so GetMonitorTypes skips None; a combined enum
+            // member is listed only when all its bits are set.
             return incomingMonitorTypes.HasFlag(expectedMonitorType);
         }
     }

@@ -62,11 +62,11 @@ namespace MivoRia.Hawk.Agent.Dto.Internal
         {
             IList<AvailableMonitorTypeFlags> monitorTypes = new List<AvailableMonitorTypeFlags>();
 
-            // Composite values and None are also walked; None always matches because HasFlag(0) is
+            // Composite values and None are also walked; None is skipped because HasFlag(0) is always
             // true, and a composite matches when all its bits are set.
             foreach(AvailableMonitorTypeFlags flagType in Enum.GetValues(typeof(AvailableMonitorTypeFlags)))
             {
-                if(IsMonitorTypeTargeted(monitorBitFlags, flagType))
+                if(flagType != AvailableMonitorTypeFlags.None && IsMonitorTypeTargeted(monitorBitFlags, flagType))
                 {
                     monitorTypes.Add(flagType);
                 }
