@@ -123,14 +123,18 @@ namespace MivoRia.Agent.Foundation.Object.Processes {
         }
 
         /// <summary>
-        /// Disposes the Process handle only; it releases the handle but does not kill the child.
+        /// Kills the child process; the Process handle is released when the watching call returns.
         /// </summary>
         protected virtual void OnTokenCanceled() {
             if(this._watchedProcess != null) {
                 try {
-                    this._watchedProcess.Dispose();
+                    this._watchedProcess.Kill();
                 }
                 catch(ObjectDisposedException) {
+                }
+                catch(InvalidOperationException) {
+                }
+                catch(System.ComponentModel.Win32Exception) {
                 }
             }
         }
@@ -172,9 +176,9 @@ namespace MivoRia.Agent.Foundation.Object.Processes {
                     p.BeginOutputReadLine();
                     p.BeginErrorReadLine();
 
-                    // An early-exit process is reported as a start failure, with captured stdout
+                    // A process that did not start is reported as a start failure, with captured stdout
                     // appended to the message.
-                    if(started && !p.HasExited)
+                    if(started)
                         p.WaitForExit();
                     else
                         this.FatalErrorOccurred?.Invoke(this, new FatalErrorEventArgs($"Unable to start process: {processName}! " +
