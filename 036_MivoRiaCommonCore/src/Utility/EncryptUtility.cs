@@ -977,9 +977,11 @@ namespace MivoRia.Common.Core.Utility
                         // 256, which is out of range, so RSA ends up at 2048.
                         _algAsymmetric = RSA.Create(_keySize);
 
-                        // Names are filled in only while still null, so names set through
-                        // KeyFilePrivate and KeyFilePublic survive a change of key size or choice.
-                        if (_keyFilePrivate == null)
+                        // Names are filled in only while still null (or, for the private key, a
+                        // default symmetric name), so names set through KeyFilePrivate and
+                        // KeyFilePublic survive a change of key size or choice.
+                        if (_keyFilePrivate == null || _keyFilePrivate == DefaultKeyFileSymmetricDES || _keyFilePrivate == DefaultKeyFileSymmetricRC2 ||
+                            _keyFilePrivate == DefaultKeyFileSymmetricRijndael || _keyFilePrivate == DefaultKeyFileSymmetricTripleDES)
                             _keyFilePrivate = DefaultKeyFilePrivateAsymmetricRSA;
 
                         if (_keyFilePublic == null)
@@ -1259,8 +1261,8 @@ namespace MivoRia.Common.Core.Utility
                     // Subtracting 48 maps '0' to '9' onto 0 to 9.
                     currentNumber = payload[i] - 48;
 
-                    // Characters at indexes 0, 2, 4 and so on, counted from the left, are doubled.
-                    if (i % 2 == 0)
+                    // The last character and every second one before it, counted from the right, are doubled.
+                    if ((payload.Length - 1 - i) % 2 == 0)
                     {
                         // Integer form of summing the digits of the doubled value: 2d below 5 and
                         // 2d - 9 from 5 up. Example: 3 gives 6, and 7 gives 14 - 9 = 5, the same
@@ -1279,8 +1281,8 @@ namespace MivoRia.Common.Core.Utility
                         string.Format(CultureInfo.InvariantCulture, "Invalid character {0} found", payload[i]));
                 }
             }
-            // Adding 10 leaves the last digit unchanged. Example for "18": 1 doubled is 2, plus 8
-            // gives 10; 10 + 10 = 20, 20 % 10 = 0, and (10 - 0) % 10 = 0.
+            // Adding 10 leaves the last digit unchanged. Example for "18": 8 doubled is 16, giving 7,
+            // plus 1 gives 8; 8 + 10 = 18, 18 % 10 = 8, and (10 - 8) % 10 = 2.
             check_Digit = Math.Abs(check_Digit) + 10;
             // The outer % 10 turns a would-be 10 into 0, so the result is always 0 to 9 and fits
             // in a byte.

@@ -372,7 +372,7 @@ namespace MivoRia.Common.Core.Utility {
                 if (c >= '0' && c <= '9' || c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z') {
                     var _c = c - '0';
                     var k = 0;
-                    if (i % 2 == 0)
+                    if ((payload.Length - 1 - i) % 2 == 0)
                         k = 2 * _c - _c / 5 * 9;
                     else
                         k = _c;
@@ -426,6 +426,14 @@ namespace MivoRia.Common.Core.Utility {
                         _keySize = _algHash.HashSize;
                         break;
 
+                    case Choice.HashRIPEMD160:
+                        if (!hmac)
+                            _algHash = new RIPEMD160Managed();
+                        else
+                            _algHash = new HMACRIPEMD160(_keyHmac);
+                        _keySize = _algHash.HashSize;
+                        break;
+
                     case Choice.HashSHA1:
                         if (!hmac)
                             _algHash = new SHA1CryptoServiceProvider();
@@ -464,7 +472,7 @@ namespace MivoRia.Common.Core.Utility {
                         else
                             _keySize = 2048;
                         _algAsymmetric = new RSACryptoServiceProvider(_keySize);
-                        if (_keyFilePrivate == null)
+                        if (_keyFilePrivate == null || IsDefaultSymmetricKeyFile(_keyFilePrivate))
                             _keyFilePrivate = DefaultKeyFilePrivateAsymmetricRSA;
                         if (_keyFilePublic == null)
                             _keyFilePublic = DefaultKeyFilePublicAsymmetricRSA;
@@ -516,6 +524,11 @@ namespace MivoRia.Common.Core.Utility {
 
         private byte[] EncryptHash(byte[] input) {
             return _algHash.ComputeHash(input);
+        }
+
+        private static bool IsDefaultSymmetricKeyFile(string file) {
+            return file == DefaultKeyFileSymmetricDES || file == DefaultKeyFileSymmetricRC2 ||
+                   file == DefaultKeyFileSymmetricRijndael || file == DefaultKeyFileSymmetricTripleDES;
         }
 
         private byte[] EncryptSymmetric(byte[] input, out byte[] keyPrivate) {
@@ -691,7 +704,9 @@ namespace MivoRia.Common.Core.Utility {
 
             using (var memStream = new MemoryStream(input)) {
                 using (var cryptStream = new CryptoStream(memStream, _algSymmetric.CreateDecryptor(), CryptoStreamMode.Read)) {
-                    amt = cryptStream.Read(buffer, 0, buffer.Length);
+                    int read;
+                    while ((read = cryptStream.Read(buffer, amt, buffer.Length - amt)) > 0)
+                        amt += read;
                     result = new byte[amt];
                     Array.Copy(buffer, 0, result, 0, amt);
 
