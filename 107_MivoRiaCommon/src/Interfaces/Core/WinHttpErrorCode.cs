@@ -132,7 +132,7 @@ namespace MivoRia.Common.Interfaces.Core
         OtherInvalidTransactionClickAndWait = 50111,
         OtherTransactionStepItemFailure = 50112,
         OtherSecureUnknownCertificateFailure = 50113,
-        OtherSslFailure = 114,
+        OtherSslFailure = 50114,
         OtherAuthorizationFailure = 50115,
         OtherNetworkChangedFailure = 50116,
         OtherSpdyProtocolError = 50117,
