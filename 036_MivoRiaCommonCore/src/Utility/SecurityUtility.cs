@@ -27,8 +27,8 @@ namespace MivoRia.Common.Core.Utility
             // wrapped in quotes if it contains the delimiter; see MakeCredentialsString.
             string credentials = GetSecuredCredentials(store);
 
-            // Splitting on the last delimiter lets a quoted username keep its own spaces, but a
-            // password containing a space would be cut at that space.
+            // Splitting on the last delimiter lets a quoted username keep its own spaces; the
+            // writers refuse a password containing a space, which would be cut at that space.
             int credentialsSplitIndex = !string.IsNullOrEmpty(credentials) ?
                 credentials.LastIndexOf(DefaultCredentialsDelimiterChar) :
                 -1;
@@ -114,6 +114,10 @@ namespace MivoRia.Common.Core.Utility
             VerifyNotNullOrEmptyArg(username, "username");
             VerifyNotNullOrEmptyArg(password, "password");
 
+            // A password containing the delimiter would be cut when read back, so it is refused.
+            if (password.Contains(DefaultCredentialsDelimiterChar))
+                throw new ArgumentOutOfRangeException("password", "may not contain space");
+
             // create final string and write to file store
             string credentials = MakeCredentialsString(username, password);
             // Stores the combined string in the layout that GetSecuredCredentials(store, out, out)
@@ -164,6 +168,10 @@ namespace MivoRia.Common.Core.Utility
             VerifyNotNullOrEmptyArg(store, "store");
             VerifyNotNullOrEmptyArg(username, "username");
             VerifyNotNullOrEmptyArg(password, "password");
+
+            // A password containing the delimiter would be cut when read back, so it is refused.
+            if (password.Contains(DefaultCredentialsDelimiterChar))
+                throw new ArgumentOutOfRangeException("password", "may not contain space");
 
             // create final string and write to registry store
             string credentials = MakeCredentialsString(username, password);

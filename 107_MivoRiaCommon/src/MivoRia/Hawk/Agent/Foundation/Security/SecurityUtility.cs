@@ -33,8 +33,8 @@ namespace MivoRia.Hawk.Agent.Foundation.Security
 
             string credentials = GetSecuredCredentials(store);
 
-            // LastIndexOf is used because a password written through the file-store path never
-            // contains a space, while a username may. Everything after the last space is the
+            // LastIndexOf is used because a password written through the file-store or registry
+            // path never contains a space, while a username may. Everything after the last space is the
             // password.
             int credentialsDelimiterPos = string.IsNullOrEmpty(credentials) ? -1 : credentials.LastIndexOf(DefaultCredentialsDelimiterChar);
             // A delimiter at index 0 means an empty username, and one at the last index means an
@@ -150,6 +150,11 @@ namespace MivoRia.Hawk.Agent.Foundation.Security
             VerifyNotNullOrEmptyArg(store, nameof(store));
             VerifyNotNullOrEmptyArg(username, nameof(username));
             VerifyNotNullOrEmptyArg(password, nameof(password));
+
+            if (password.Contains(DefaultCredentialsDelimiterChar))
+            {
+                throw new ArgumentOutOfRangeException(nameof(password), "may not contain space");
+            }
 
             string credentials = MakeCredentialsString(username, password);
             WriteCredentialsToRegistryStore(store, credentials);
