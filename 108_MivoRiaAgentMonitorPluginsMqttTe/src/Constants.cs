@@ -83,12 +83,13 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
         public const string SecureWebSocketSchemeId = "wss";
 
         /// <summary>
-        /// Schemes that make the client connect with a secure transport. The tls scheme is not
-        /// listed here, so it is not treated as secure by the scheme check.
+        /// Schemes that make the client connect with a secure transport. The tls scheme is
+        /// listed here, so it is treated as secure by the scheme check.
         /// </summary>
         public static readonly List<string> MqttSecureSchemes = new List<string>()
         {
             { MqttSecureSchemeId },
+            { TlsSchmeId },
             { SecureWebSocketSchemeId },
         };
     }

@@ -17,8 +17,8 @@ public class MqttTests
         return Peer.Start(dir, port, "/usr/sbin/mosquitto", $"-c {dir}/mosquitto.conf");
     }
 
-    private static IReadOnlyDictionary<string, object> Run(int port, string requests) => Hosting.Metric(Hosting.Run("MqttTestMonitor",
-        $"cp-mqtt://127.0.0.1:{port}", new Dictionary<string, object>
+    private static IReadOnlyDictionary<string, object> Run(int port, string requests, string scheme = "cp-mqtt") => Hosting.Metric(Hosting.Run("MqttTestMonitor",
+        $"{scheme}://127.0.0.1:{port}", new Dictionary<string, object>
         {
             ["common.test.max-step-time"] = new Seconds(20),
             ["cp-mqtt.client-identifier"] = new ClientIdentifier("mivoria-test"),
@@ -53,6 +53,16 @@ public class MqttTests
         var metric = Run(((IPEndPoint)broker.LocalEndpoint).Port, "requesttype: subscribe\ntopic: mivoria/test");
 
         Assert.Equal("cp-mqtt.results.error.subscribe-time-out", metric["cp-mqtt.results.error-code"]);
+    }
+
+    [Fact]
+    public void TlsScheme_ToPlainBroker_IsConnectionFailure()
+    {
+        // cp-mqtt-tls asks for a secure transport, so the handshake with a plain broker must fail
+        using var broker = StartMosquitto();
+        var metric = Run(broker.Port, "requesttype: subscribe\ntopic: mivoria/test", "cp-mqtt-tls");
+
+        Assert.Equal("cp-mqtt.results.error.connection-failure", metric["cp-mqtt.results.error-code"]);
     }
 
     [Fact]
