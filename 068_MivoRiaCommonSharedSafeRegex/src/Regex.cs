@@ -362,7 +362,7 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public bool IsMatch(string input)
         {
-            return IsMatch(input, 0);
+            return IsMatch(input, RightToLeft && input != null ? input.Length : 0);
         }
 
         public Match Match(string input, int beginning, int length)
@@ -393,12 +393,12 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public MatchCollection Matches(string input)
         {
-            return Matches(input, 0);
+            return Matches(input, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string Replace(string input, MatchEvaluator evaluator, int count)
         {
-            return Replace(input, evaluator, count, 0);
+            return Replace(input, evaluator, count, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string Replace(string input, MatchEvaluator evaluator, int count, int startat)
@@ -409,7 +409,7 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public string Replace(string input, string replacement, int count)
         {
-            return Replace(input, replacement, count, 0);
+            return Replace(input, replacement, count, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string Replace(string input, string replacement, int count, int startat)
@@ -420,13 +420,13 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public string Replace(string input, MatchEvaluator evaluator)
         {
-            // A count of -1 means replace every match, starting from position 0.
-            return Replace(input, evaluator, -1, 0);
+            // A count of -1 means replace every match, starting from the input start, or its end for RightToLeft.
+            return Replace(input, evaluator, -1, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string Replace(string input, string replacement)
         {
-            return Replace(input, replacement, -1, 0);
+            return Replace(input, replacement, -1, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string[] Split(string input, int count, int startat)
@@ -438,12 +438,12 @@ namespace MivoRia.Common.Shared.SafeRegex
         public string[] Split(string input)
         {
             // A count of 0 means no limit on the number of pieces.
-            return Split(input, 0, 0);
+            return Split(input, 0, RightToLeft && input != null ? input.Length : 0);
         }
 
         public string[] Split(string input, int count)
         {
-            return Split(input, count, 0);
+            return Split(input, count, RightToLeft && input != null ? input.Length : 0);
         }
         #endregion
 

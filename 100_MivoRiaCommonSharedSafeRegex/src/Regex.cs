@@ -358,7 +358,7 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public new bool IsMatch(string input)
         {
-            return IsMatch(input, 0);
+            return IsMatch(input, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new System.Text.RegularExpressions.Match Match(string input, int beginning, int length)
@@ -419,12 +419,12 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public new System.Text.RegularExpressions.MatchCollection Matches(string input)
         {
-            return Matches(input, 0);
+            return Matches(input, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string Replace(string input, MatchEvaluator evaluator, int count)
         {
-            return Replace(input, evaluator, count, 0);
+            return Replace(input, evaluator, count, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string Replace(string input, MatchEvaluator evaluator, int count, int startat)
@@ -442,7 +442,7 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public new string Replace(string input, string replacement, int count)
         {
-            return Replace(input, replacement, count, 0);
+            return Replace(input, replacement, count, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string Replace(string input, string replacement, int count, int startat)
@@ -460,13 +460,13 @@ namespace MivoRia.Common.Shared.SafeRegex
 
         public new string Replace(string input, MatchEvaluator evaluator)
         {
-            // A count of -1 means replace every match, starting from position 0.
-            return Replace(input, evaluator, -1, 0);
+            // A count of -1 means replace every match, starting from the input start, or its end for RightToLeft.
+            return Replace(input, evaluator, -1, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string Replace(string input, string replacement)
         {
-            return Replace(input, replacement, -1, 0);
+            return Replace(input, replacement, -1, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string[] Split(string input, int count, int startat)
@@ -485,12 +485,12 @@ namespace MivoRia.Common.Shared.SafeRegex
         public new string[] Split(string input)
         {
             // A count of 0 splits on every match.
-            return Split(input, 0, 0);
+            return Split(input, 0, RightToLeft && input != null ? input.Length : 0);
         }
 
         public new string[] Split(string input, int count)
         {
-            return Split(input, count, 0);
+            return Split(input, count, RightToLeft && input != null ? input.Length : 0);
         }
 
         private static System.Text.RegularExpressions.MatchCollection EmptyMatchCollection(System.Text.RegularExpressions.Regex re, string input)
