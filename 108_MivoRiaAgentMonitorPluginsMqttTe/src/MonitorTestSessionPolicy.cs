@@ -167,7 +167,7 @@ namespace MivoRia.Agent.Monitor.Plugins.MqttTestMonitor
                 DefaultEncryptionPolicy = (System.Net.Security.EncryptionPolicy)value;
             }
 
-            // A supplied value replaces the whole default flag set (Default | Tls11 | Tls12)
+            // A supplied value replaces the whole default flag set (Tls11 | Tls12)
             // rather than being combined with it.
             if (capabilities.TryGetValue("common.test.network-secure-protocols", out value) &&
                 value is System.Security.Authentication.SslProtocols)
