@@ -18,6 +18,7 @@ public class PolicyTests
             ActiveConfigurationEnvironment=dev
             Demo_Layered=system
             Demo_FromSystem=system
+            Demo_EnvPrefixed=plain-value
             DEV|Demo_EnvPrefixed=dev-value
             QA|Demo_OtherEnv=qa-value
             Demo_Quoted=" spaced "
@@ -53,30 +54,5 @@ public class PolicyTests
             Assert.Equal("default", policy.Bad);
             Assert.Equal("DEV", scope.Resolve<ISystemPolicy>().ActiveConfigurationEnvironment);
         });
-    }
-
-    [Fact]
-    public void PolicyValue_EnvironmentPrefixedKeyWinsOverPlainKeyInOneSource()
-    {
-        using var dir = new TempDir();
-        var app = ReflectionUtility.GetAssemblyDirectoryAndClassName().name;
-        dir.File($"etc/{app}.conf", """
-            ActiveConfigurationEnvironment=dev
-            Demo_EnvPrefixed=plain-value
-            DEV|Demo_EnvPrefixed=dev-value
-            """);
-        var config = dir.File("App.config.json", $$"""
-        {
-          "modules": [
-            {
-              "type": "AgentFoundation.Tests.ConfSourcesModule, AgentFoundation.Tests",
-              "parameters": { "systemDir": "{{dir.Path}}/etc", "managedDir": "{{dir.Path}}/managed" }
-            }
-          ]
-        }
-        """);
-
-        Container.Initialize(config).DoLifetime(scope =>
-            Assert.Equal("dev-value", scope.Resolve<IDemoPolicy>().EnvPrefixed));
     }
 }

@@ -88,10 +88,15 @@ public class ServiceTests
             using var connection = listener.Accept();
             var buffer = new byte[4096];
             request = Encoding.ASCII.GetString(buffer, 0, connection.Receive(buffer));
-            connection.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\nContent-Type: text/plain\n\n"));
+            const string head = "HTTP/1.1 200 OK\nContent-Type: text/plain\n\n", body = "PROXY proxy.local:3128; DIRECT";
             if (replyInTwoParts)
+            {
+                connection.Send(Encoding.ASCII.GetBytes(head));
                 Thread.Sleep(300);
-            connection.Send(Encoding.ASCII.GetBytes("PROXY proxy.local:3128; DIRECT"));
+                connection.Send(Encoding.ASCII.GetBytes(body));
+            }
+            else
+                connection.Send(Encoding.ASCII.GetBytes(head + body));
         });
         using var env = new EnvVars(("PacProcessorSocketTransport_ProcessorSocketPath", socketPath));
 

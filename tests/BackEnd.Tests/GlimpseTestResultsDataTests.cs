@@ -1,3 +1,4 @@
+using MivoRia.Common.Core.IO;
 using MivoRia.Hawk.Common.BackEndDataObjects.RealUser;
 using MivoRia.Hawk.Common.Interfaces.DataObjects;
 using Xunit;
@@ -6,19 +7,11 @@ namespace BackEnd.Tests;
 
 public class GlimpseTestResultsDataTests
 {
-    static MemoryStream Written(GlimpseTestResultsData data)
-    {
-        var ms = new MemoryStream();
-        data.Write(new BinaryWriter(ms));
-        ms.Position = 0;
-        return ms;
-    }
-
     [Fact]
     public void A_match_item_without_a_record_reads_back_from_binary()
     {
-        var read = new GlimpseTestResultsData();
-        read.Read(new BinaryReader(Written(new GlimpseTestResultsData(GlimpseRecordType.Match))));
+        var read = BinaryFileUtility.ConvertFromByteArray<GlimpseTestResultsData>(
+            BinaryFileUtility.ConvertToByteArray(new GlimpseTestResultsData(GlimpseRecordType.Match), 64));
 
         Assert.Equal(GlimpseRecordType.Match, read.RecordTypeValue);
     }
@@ -27,8 +20,8 @@ public class GlimpseTestResultsDataTests
     public void An_instance_reused_for_binary_reads_keeps_only_the_record_it_read_last()
     {
         var reused = new GlimpseTestResultsData();
-        reused.Read(new BinaryReader(Written(new GlimpseTestResultsData(7, new GlimpseDetailsRecord()))));
-        reused.Read(new BinaryReader(Written(new GlimpseTestResultsData(7, new GlimpseMatchRecord()))));
+        reused.Read(new BinaryReader(new MemoryStream(BinaryFileUtility.ConvertToByteArray(new GlimpseTestResultsData(7, new GlimpseDetailsRecord()), 64))));
+        reused.Read(new BinaryReader(new MemoryStream(BinaryFileUtility.ConvertToByteArray(new GlimpseTestResultsData(7, new GlimpseMatchRecord()), 64))));
 
         Assert.Null(reused.DetailsRecord);
         Assert.NotNull(reused.MatchRecord);

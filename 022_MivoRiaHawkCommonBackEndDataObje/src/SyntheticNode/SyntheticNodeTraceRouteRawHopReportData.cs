@@ -1204,8 +1204,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			this.IsDestinationHopReachable = isDestinationHopReachable;
 			this.IsLastHop = isLastHop;
 			// The hop update runs after raw data is stored because it reads _rawData for the
-			// network type, and error codes depend on PrioritizeDimensionsFromHopData and IsLastHop,
-			// which must already be set.
+			// network type, and error codes depend on PrioritizeDimensionsFromHopData, which must
+			// already be set.
 			Update(hopData);
 		}
 

@@ -130,8 +130,8 @@ public static class StepResultsToSyntheticNodeTestResultsDataHelper
                      test.DoCaptureSnapshotFinalOnError && outResultsData.HasError ||
                      test.DoCaptureSnapshotFinalOnErrorPage && outResultsData.HasErrorPage)
                  {
-                    // The screenshot is not disposed here, so the caller of ResolveBrowser keeps
-                    // ownership of the SKImage.
+                    // SaveImageCapture does not dispose the screenshot; it and the frames are
+                    // disposed below, once the capture entry is added.
                     SyntheticNodeImageUtility.SaveImageCapture(resolvedResults.Item2, outResultsData as IScreenShotResultsData, capturefile,
                         0, false, log, out _);
                  }

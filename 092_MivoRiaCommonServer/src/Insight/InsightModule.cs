@@ -38,6 +38,7 @@ namespace MivoRia.Common.Server.Insight
         /// </summary>
         public static void Init()
         {
+            // Parameters must be loaded before the Active flags below are read.
             InitParameters();
             bool initialized = false;
             lock (_lockObject)
@@ -49,8 +50,6 @@ namespace MivoRia.Common.Server.Insight
             }
             if (initialized)
             {
-                // Parameters must be loaded before the Active flags below are read.
-                InitParameters();
                 if (InsightUtility.Active)
                 {
                     if (InsightUtility.BackgroundJobActive && (null == InsightBackgroundJob.Instance))

@@ -88,28 +88,28 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
                 // positive.
                 test.ProcessIds[testInstance] = -1;
             
-                // Has this test finished?  If so, then record its end time.
-                if (test.JsonResults.Count(r => r != null) == test.TestUrls.Count)
-                {
-                    test.EndTime = DateTime.UtcNow;
-                }
+            // Has this test finished?  If so, then record its end time.
+            if (test.JsonResults.Count(r => r != null) == test.TestUrls.Count)
+            {
+                test.EndTime = DateTime.UtcNow;
+            }
             
-                // The file name is the executable name, the machine name, the start time to the
-                // millisecond and the run id. For a run started at 2020-01-02 03:04:05.006 this gives
-                // "snsvctest.exe_<machine>_20200102030405006_<id>.log".
-                var testPath = Path.Combine(
-                    "/var/meldalor/hawk/syntheticnode/apisvc/pending",
-                    $"{Path.GetFileName("/opt/mivoria/bin/snsvctest.exe")}_{Environment.MachineName}_{test.StartTime.ToString("yyyyMMddHHmmssfff")}_{test.TestExecutionId.Value.ToString()}.log");
+            // The file name is the executable name, the machine name, the start time to the
+            // millisecond and the run id. For a run started at 2020-01-02 03:04:05.006 this gives
+            // "snsvctest.exe_<machine>_20200102030405006_<id>.log".
+            var testPath = Path.Combine(
+                "/var/meldalor/hawk/syntheticnode/apisvc/pending",
+                $"{Path.GetFileName("/opt/mivoria/bin/snsvctest.exe")}_{Environment.MachineName}_{test.StartTime.ToString("yyyyMMddHHmmssfff")}_{test.TestExecutionId.Value.ToString()}.log");
             
-                test.TestPath = testPath;
-                // This runs under the lock, and the whole run, including results recorded so far, is
-                // written again on every call. The file is overwritten each time rather than appended
-                // to.
-                using (StreamWriter file = File.CreateText(test.TestPath))
-                {
-                    JsonSerializer serializer = new JsonSerializer();
-                    serializer.Serialize(file, test);
-                }
+            test.TestPath = testPath;
+            // This runs under the lock, and the whole run, including results recorded so far, is
+            // written again on every call. The file is overwritten each time rather than appended
+            // to.
+            using (StreamWriter file = File.CreateText(test.TestPath))
+            {
+                JsonSerializer serializer = new JsonSerializer();
+                serializer.Serialize(file, test);
+            }
             }
         }
         

@@ -104,7 +104,7 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             result.IsSackUsed = isTcpInsessionRequested;
 
             string valueString;
-            if (destintation?.OtherData != null)
+            if (destintation != null)
             {
                 if (destintation.OtherData.TryGetValue<string>("common.results.error-code", out valueString))
                 {
