@@ -2,7 +2,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 {
     /// <summary>
     /// Byte keys of the synthetic-test JSON byte dictionary: the same keys ReadForSyntheticNodeTest
-    /// (FeederAlertGroupItem.7.cs) reads, for WriteForSyntheticNodeTest to write.
+    /// (FeederAlertGroupItem.SyntheticNodeTestRead.cs) reads, for WriteForSyntheticNodeTest to write.
     /// </summary>
     public partial class FeederAlertGroupItem
     {

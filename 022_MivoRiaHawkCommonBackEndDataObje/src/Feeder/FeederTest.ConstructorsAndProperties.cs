@@ -1009,7 +1009,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         #region OVERRIDE - EQUALS
 
-        // Equals(FeederTest) is defined in FeederTest.7.cs
+        // Equals(FeederTest) is defined in FeederTest.EqualsAndRandomizeMiniHar.cs
 
 
         #endregion

@@ -1,7 +1,7 @@
 // The data half of the partial class JsonObject (fields, constructors, typed accessors, Convert*/Validate*,
 // text parsing entry points, byte-keyed "Bson" form). Joined from the MivoRia.Api.Insight copy
 // (038 src/Core/JsonObject.cs) and extended with the Binary, ByteDictionary and unsigned parts the
-// MessagePack halves (JsonObject.cs, .2, .3, JSONObject.4) use.
+// MessagePack halves (JsonObject.cs, .MessagePackWrite, .MessagePackRead, .MessagePackReadHelpersAndTypes) use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
