@@ -1497,8 +1497,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 				// Cleared before reading so that a record without secondary data never keeps one
 				// from a previous Read.
 				_resultsDataSecondary = null;
-				bool num2 = binaryReader.ReadBoolean();
-				if (num2)
+				bool hasSecondary = binaryReader.ReadBoolean();
+				if (hasSecondary)
 				{
 					CreateTestResultsData(ref _resultsDataSecondary);
 					_resultsDataSecondary.Read(binaryReader);
@@ -1638,7 +1638,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			{
 				_monitorType = AvailableMonitorType.SyntheticNodeHttpPageLoad;
 			}
-			bool flag2 = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
+			bool isSynthetic = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
 			if (version <= 2)
 			{
 				_resultsVersion = RandomizeUtility.RandomByte(parameters, RandomizeResultsVersion);
@@ -1653,7 +1653,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			_divisionId = RandomizeUtility.RandomInt(parameters, RandomizeDivisionId);
 			_machineId = RandomizeUtility.RandomInt(parameters, RandomizeMachineId);
 			_partitionId = RandomizeUtility.RandomInt(parameters, RandomizePartitionId);
-			if (flag2)
+			if (isSynthetic)
 			{
 				_productId = RandomizeUtility.RandomInt(parameters, RandomizeProductId);
 				_resultsId = RandomizeUtility.RandomLong(parameters, RandomizeResultsId);
@@ -1676,7 +1676,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			CountTransactionStepsFromKey = null;
 			WaterfallFlagsFromKey = null;
 			OriginalActualRuntime = null;
-			if (flag2)
+			if (isSynthetic)
 			{
 				if (RandomizeUtility.RandomBoolean(parameters, RandomizeResultsSecondary))
 				{
