@@ -479,12 +479,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 			CountTooMuchDataByPeer = jsonDeserializer.GetInt(ByteKeyCountTooMuchDataByPeer);
 			CountOutOfOrderEvent = jsonDeserializer.GetInt(ByteKeyCountOutOfOrderEvent);
 			CountOutOfOrderNoChange = jsonDeserializer.GetInt(ByteKeyCountOutOfOrderNoChange);
-			jsonDeserializer.GetListWithObjects(ByteKeyPeerResends, out List<BgpPeerResendData> list);
-			ListPeerResends = list;
-			jsonDeserializer.GetStringList(ByteKeyPeerRejections, out List<string> list2);
-			ListPeerRejectionStrings = list2;
-			jsonDeserializer.GetList(ByteKeyPeerStatusRejections, out List<int> list3);
-			ListPeerStatusRejectionIds = list3;
+			jsonDeserializer.GetListWithObjects(ByteKeyPeerResends, out List<BgpPeerResendData> peerResends);
+			ListPeerResends = peerResends;
+			jsonDeserializer.GetStringList(ByteKeyPeerRejections, out List<string> peerRejectionStrings);
+			ListPeerRejectionStrings = peerRejectionStrings;
+			jsonDeserializer.GetList(ByteKeyPeerStatusRejections, out List<int> peerStatusRejectionIds);
+			ListPeerStatusRejectionIds = peerStatusRejectionIds;
 		}
 
 		public override void Read(IDictionary<string, JsonObject> reader)
@@ -498,12 +498,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 			CountTooMuchDataByPeer = jsonDeserializer.GetInt(JsonKeyCountTooMuchDataByPeer);
 			CountOutOfOrderEvent = jsonDeserializer.GetInt(JsonKeyCountOutOfOrderEvent);
 			CountOutOfOrderNoChange = jsonDeserializer.GetInt(JsonKeyCountOutOfOrderNoChange);
-			jsonDeserializer.GetListWithObjects(JsonKeyPeerResends, out List<BgpPeerResendData> list);
-			ListPeerResends = list;
-			jsonDeserializer.GetStringList(JsonKeyPeerRejections, out List<string> list2);
-			ListPeerRejectionStrings = list2;
-			jsonDeserializer.GetList(JsonKeyPeerStatusRejections, out List<int> list3);
-			ListPeerStatusRejectionIds = list3;
+			jsonDeserializer.GetListWithObjects(JsonKeyPeerResends, out List<BgpPeerResendData> peerResends);
+			ListPeerResends = peerResends;
+			jsonDeserializer.GetStringList(JsonKeyPeerRejections, out List<string> peerRejectionStrings);
+			ListPeerRejectionStrings = peerRejectionStrings;
+			jsonDeserializer.GetList(JsonKeyPeerStatusRejections, out List<int> peerStatusRejectionIds);
+			ListPeerStatusRejectionIds = peerStatusRejectionIds;
 		}
 
 		public override void Read(BinaryReader reader)
