@@ -465,23 +465,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			int loop;
 			var timestamp = DateTime.MinValue;
 
-			Dictionary<string, DateTime> dictionary1 = null;
+			Dictionary<string, DateTime> dictionaryBase64HashMD5 = null;
 			
-			Dictionary<ulong, DateTime> dictionary2 = null;
-			Dictionary<uint, DateTime> dictionary4 = null;
-			ulong key2;
-			uint key4;
-			var key1 = default(string);
+			Dictionary<ulong, DateTime> dictionaryHashDJB2 = null;
+			Dictionary<uint, DateTime> dictionaryHashSDBM = null;
+			ulong hashDjb2;
+			uint hashSdbm;
+			var base64HashMD5 = default(string);
 			if (0 < count)
 			{
-				dictionary1 = new Dictionary<string, DateTime>(1 + (2 * count));
+				dictionaryBase64HashMD5 = new Dictionary<string, DateTime>(1 + (2 * count));
 				for (loop = 0; loop < count; loop++)
 				{
-					BinaryFileUtility.ReadVarString1(reader, ref key1);
+					BinaryFileUtility.ReadVarString1(reader, ref base64HashMD5);
 					BinaryFileUtility.ReadDateTime(reader, ref timestamp);
 					// Assignment by index lets a duplicate key overwrite the earlier one instead
 					// of throwing.
-					dictionary1[key1] = timestamp;
+					dictionaryBase64HashMD5[base64HashMD5] = timestamp;
 				}
 			}
 
@@ -489,9 +489,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			// threads never see a half-filled one.
 			lock (_lockHashDJB2)
 			{
-				if (dictionary1 != null)
+				if (dictionaryBase64HashMD5 != null)
 				{
-					_dictionaryBase64HashMD5 = dictionary1;
+					_dictionaryBase64HashMD5 = dictionaryBase64HashMD5;
 				}
 				else
 				{
@@ -505,33 +505,33 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 				count = reader.ReadInt32();
 				if (0 < count)
 				{
-					dictionary2 = new Dictionary<ulong, DateTime>(1 + (2 * count));
+					dictionaryHashDJB2 = new Dictionary<ulong, DateTime>(1 + (2 * count));
 					for (loop = 0; loop < count; loop++)
 					{
-						key2 = reader.ReadUInt64();
+						hashDjb2 = reader.ReadUInt64();
 						BinaryFileUtility.ReadDateTime(reader, ref timestamp);
-						dictionary2[key2] = timestamp;
+						dictionaryHashDJB2[hashDjb2] = timestamp;
 					}
 				}
 
 				count = reader.ReadInt32();
 				if (0 < count)
 				{
-					dictionary4 = new Dictionary<uint, DateTime>(1 + (2 * count));
+					dictionaryHashSDBM = new Dictionary<uint, DateTime>(1 + (2 * count));
 					for (loop = 0; loop < count; loop++)
 					{
-						key4 = reader.ReadUInt32();
+						hashSdbm = reader.ReadUInt32();
 						BinaryFileUtility.ReadDateTime(reader, ref timestamp);
-						dictionary4[key4] = timestamp;
+						dictionaryHashSDBM[hashSdbm] = timestamp;
 					}
 				}
 			}
 
 			lock (_lockHashDJB2)
 			{
-				if (dictionary2 != null)
+				if (dictionaryHashDJB2 != null)
 				{
-					_dictionaryHashDJB2 = dictionary2;
+					_dictionaryHashDJB2 = dictionaryHashDJB2;
 				}
 				else
 				{
@@ -541,9 +541,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
 			lock (_lockHashSDBM)
 			{
-				if (dictionary4 != null)
+				if (dictionaryHashSDBM != null)
 				{
-					_dictionaryHashSDBM = dictionary4;
+					_dictionaryHashSDBM = dictionaryHashSDBM;
 				}
 				else
 				{
@@ -735,9 +735,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			byte[] bytes;
 			ulong hashDjb2;
 			uint hashSdbm;
-			Dictionary<string, DateTime> dictionary1 = null;
-			Dictionary<ulong, DateTime> dictionary2 = null;
-			Dictionary<uint, DateTime> dictionary4 = null;
+			Dictionary<string, DateTime> dictionaryBase64HashMD5 = null;
+			Dictionary<ulong, DateTime> dictionaryHashDJB2 = null;
+			Dictionary<uint, DateTime> dictionaryHashSDBM = null;
 
 			_pageViewsCounter.Randomize(parameters);
 			// Fields the chosen version may not carry are cleared first.
@@ -747,21 +747,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 
 			if (writeVersion > 1)
 			{
-				dictionary2 = new Dictionary<ulong, DateTime>(1 + (2 * count));
+				dictionaryHashDJB2 = new Dictionary<ulong, DateTime>(1 + (2 * count));
 				for (loop = 0; loop < count; loop++)
 				{
 					value = RandomizeUtility.RandomString(parameters, RandomizeUrl);
 					GlimpseMatchDataFlyweight.PrepareUrlForHashDJB2(value, out hashDjb2);
-					dictionary2[hashDjb2] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
+					dictionaryHashDJB2[hashDjb2] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
 				}
 
 				count = RandomizeUtility.RandomInt(parameters, RandomizeCount);
-				dictionary4 = new Dictionary<uint, DateTime>(1 + (2 * count));
+				dictionaryHashSDBM = new Dictionary<uint, DateTime>(1 + (2 * count));
 				for (loop = 0; loop < count; loop++)
 				{
 					value = RandomizeUtility.RandomString(parameters, RandomizeUserAgent);
 					value = GlimpseMatchDataFlyweight.PrepareUserAgentForHashSDBM(value, out hashSdbm);
-					dictionary4[hashSdbm] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
+					dictionaryHashSDBM[hashSdbm] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
 				}
 
 				// Same waterfall rule as Read and Write for the chosen version.
@@ -790,7 +790,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			}
 			else
 			{
-				dictionary1 = new Dictionary<string, DateTime>(1 + (2 * count));
+				dictionaryBase64HashMD5 = new Dictionary<string, DateTime>(1 + (2 * count));
 				for (loop = 0; loop < count; loop++)
 				{
 					value = RandomizeUtility.RandomString(parameters, RandomizeUrl);
@@ -798,20 +798,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 					// URLs whose hash preparation yields no bytes are skipped.
 					if (bytes != null)
 					{
-						dictionary1[Encoding.UTF8.GetString(bytes)] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
+						dictionaryBase64HashMD5[Encoding.UTF8.GetString(bytes)] = RandomizeUtility.RandomDateTime(parameters, RandomizeTimestamp);
 					}
 				}
 			}
 
 			lock (_lockHashDJB2)
 			{
-				_dictionaryBase64HashMD5 = dictionary1;
-				_dictionaryHashDJB2 = dictionary2;
+				_dictionaryBase64HashMD5 = dictionaryBase64HashMD5;
+				_dictionaryHashDJB2 = dictionaryHashDJB2;
 			}
 
 			lock (_lockHashSDBM)
 			{
-				_dictionaryHashSDBM = dictionary4;
+				_dictionaryHashSDBM = dictionaryHashSDBM;
 			}
 
 			lock (_lockSessions)
