@@ -1174,30 +1174,30 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         // The JSON array always has 12 entries, in the same order as the binary record.
         reader.ValidateArray(12);
         IList<JsonObject> arrayObject = reader.ArrayObject;
-        int num = 0;
-        Version = (byte)arrayObject[num++].IntegerObject;
+        int position = 0;
+        Version = (byte)arrayObject[position++].IntegerObject;
         reader.ValidateArray(JsonSize);
-        _width = (byte)arrayObject[num++].IntegerObject;
-        BitFlags = (Flags)(int)arrayObject[num++].IntegerObject;
-        _dataMax = arrayObject[num++].FloatObject;
-        _dataMin = arrayObject[num++].FloatObject;
+        _width = (byte)arrayObject[position++].IntegerObject;
+        BitFlags = (Flags)(int)arrayObject[position++].IntegerObject;
+        _dataMax = arrayObject[position++].FloatObject;
+        _dataMin = arrayObject[position++].FloatObject;
         _counter = CreateWideData();
-        _counter.Read(arrayObject[num++]);
+        _counter.Read(arrayObject[position++]);
         _total = CreateWideDataDouble();
-        _total.Read(arrayObject[num++]);
+        _total.Read(arrayObject[position++]);
         _max = CreateWideDataDouble();
-        _max.Read(arrayObject[num++]);
+        _max.Read(arrayObject[position++]);
         _min = CreateWideDataDouble();
-        _min.Read(arrayObject[num++]);
-        _intervals = (ushort)arrayObject[num++].IntegerObject;
+        _min.Read(arrayObject[position++]);
+        _intervals = (ushort)arrayObject[position++].IntegerObject;
         // A logarithmic record carries 0 here.
-        _intervalSize = (int)arrayObject[num++].IntegerObject;
+        _intervalSize = (int)arrayObject[position++].IntegerObject;
         Initialize();
-        int num2 = _listIntervalCount.Length;
-        JsonObject jsonObject = arrayObject[num++];
-        jsonObject.ValidateArray(num2);
+        int countData = _listIntervalCount.Length;
+        JsonObject jsonObject = arrayObject[position++];
+        jsonObject.ValidateArray(countData);
         IList<JsonObject> arrayObject2 = jsonObject.ArrayObject;
-        for (int i = 0; i < num2; i++)
+        for (int i = 0; i < countData; i++)
         {
             _listIntervalCount[i].Read(arrayObject2[i]);
         }
@@ -1248,20 +1248,20 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public double? GetPercentileNullable(double percentile, byte wideIndex)
     {
         double? result = null;
-        long num = _counter[wideIndex];
-        if (num <= 0)
+        long totalCount = _counter[wideIndex];
+        if (totalCount <= 0)
         {
             return result;
         }
         int countData = CountData;
-        long num2 = 0L;
+        long cumulativeCount = 0L;
         // Finds the first interval whose cumulative count reaches the 1-based rank of the
         // percentile. The result is that interval's upper bound, not an interpolated value.
-        long num3 = 1 + MathUtility.GetPercentileIndexLong(percentile, num);
+        long targetRank = 1 + MathUtility.GetPercentileIndexLong(percentile, totalCount);
         for (int i = 0; i < countData; i++)
         {
-            num2 += _listIntervalCount[i][wideIndex];
-            if (num2 >= num3)
+            cumulativeCount += _listIntervalCount[i][wideIndex];
+            if (cumulativeCount >= targetRank)
             {
                 // An interval's upper bound stands in for every value inside it.
                 result = _listIntervalMax[i];
@@ -1324,40 +1324,40 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void UpdateMedian(byte wideIndex)
     {
-        int num = _listIntervalCount.Length;
-        long num2 = 0L;
-        long num3 = _counter[wideIndex];
+        int countData = _listIntervalCount.Length;
+        long cumulativeCount = 0L;
+        long totalCount = _counter[wideIndex];
         _median = null;
-        if (0 >= num3)
+        if (0 >= totalCount)
         {
             return;
         }
-        long num4;
-        long num5;
-        if (num3 % 2 == 0L)
+        long lowerRank;
+        long upperRank;
+        if (totalCount % 2 == 0L)
         {
-            num4 = num3 / 2;
-            num5 = num4 + 1;
+            lowerRank = totalCount / 2;
+            upperRank = lowerRank + 1;
         }
         else
         {
             // An odd count has one middle rank. Example: n = 5 gives rank 3 for both.
-            num5 = (num4 = (num3 - 1) / 2 + 1);
+            upperRank = (lowerRank = (totalCount - 1) / 2 + 1);
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < countData; i++)
         {
-            num2 += _listIntervalCount[i][wideIndex];
-            if (num2 >= num4 && !_median.HasValue)
+            cumulativeCount += _listIntervalCount[i][wideIndex];
+            if (cumulativeCount >= lowerRank && !_median.HasValue)
             {
                 _median = _listIntervalMax[i];
-                if (num4 == num5)
+                if (lowerRank == upperRank)
                 {
                     break;
                 }
             }
             // For an even count this also runs in the same iteration that set the median, so both
             // ranks in one interval average that bound with itself.
-            if (num2 >= num5 && _median.HasValue)
+            if (cumulativeCount >= upperRank && _median.HasValue)
             {
                 _median = (_median.Value + _listIntervalMax[i]) / 2.0;
                 break;
@@ -1376,29 +1376,29 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void UpdateStandardDeviation(byte wideIndex)
     {
-        long num = _counter[wideIndex];
+        long totalCount = _counter[wideIndex];
         _standardDeviation = null;
-        if (0 >= num)
+        if (0 >= totalCount)
         {
             return;
         }
-        int num2 = _listIntervalCount.Length;
+        int countData = _listIntervalCount.Length;
         // The average is taken from column wideIndex.
-        double average = _total[wideIndex] / num;
-        double num3 = 0.0;
+        double average = _total[wideIndex] / totalCount;
+        double sumSquaredDeviations = 0.0;
         // With a single interval every value shares one bound, so the deviation is set to 0.
-        if (1 < num2)
+        if (1 < countData)
         {
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < countData; i++)
             {
-                long num4 = _listIntervalCount[i][wideIndex];
-                if (0 < num4)
+                long intervalCount = _listIntervalCount[i][wideIndex];
+                if (0 < intervalCount)
                 {
-                    num3 += (double)num4 * Math.Pow((double)_listIntervalMax[i] - average, 2.0);
+                    sumSquaredDeviations += (double)intervalCount * Math.Pow((double)_listIntervalMax[i] - average, 2.0);
                 }
             }
-            num3 /= num;
-            _standardDeviation = Math.Sqrt(num3);
+            sumSquaredDeviations /= totalCount;
+            _standardDeviation = Math.Sqrt(sumSquaredDeviations);
         }
         else
         {
@@ -1418,63 +1418,63 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void UpdateStandardDeviationAndGeometricMean(bool updateGeometricStandardDeviation, byte wideIndex)
     {
-        long num = _counter[wideIndex];
+        long totalCount = _counter[wideIndex];
         _geometricStandardDeviation = null;
-        if (0 < num)
+        if (0 < totalCount)
         {
-            int num2 = _listIntervalCount.Length;
-            long num3 = 0L;
-            double num4 = _total[wideIndex] / num;
-            double num5 = 0.0;
-            double num11 = 0.0;
-            if (1 < num2)
+            int countData = _listIntervalCount.Length;
+            long positiveBoundCount = 0L;
+            double average = _total[wideIndex] / totalCount;
+            double sumSquaredDeviations = 0.0;
+            double logSum = 0.0;
+            if (1 < countData)
             {
-                for (int i = 0; i < num2; i++)
+                for (int i = 0; i < countData; i++)
                 {
-                    long num6 = _listIntervalCount[i][wideIndex];
-                    if (0 < num6)
+                    long intervalCount = _listIntervalCount[i][wideIndex];
+                    if (0 < intervalCount)
                     {
-                        double num7 = _listIntervalMax[i];
-                        num5 += (double)num6 * Math.Pow(num7 - num4, 2.0);
-                        if (0.0 < num7)
+                        double intervalMax = _listIntervalMax[i];
+                        sumSquaredDeviations += (double)intervalCount * Math.Pow(intervalMax - average, 2.0);
+                        if (0.0 < intervalMax)
                         {
                             // The log of each bound is weighted by its interval's count, matching
                             // the divisor, which counts every value.
-                            num11 += (double)num6 * Math.Log(num7);
-                            num3 += num6;
+                            logSum += (double)intervalCount * Math.Log(intervalMax);
+                            positiveBoundCount += intervalCount;
                         }
                     }
                 }
-                num5 /= num;
-                _standardDeviation = Math.Sqrt(num5);
-                if (0 < num3)
+                sumSquaredDeviations /= totalCount;
+                _standardDeviation = Math.Sqrt(sumSquaredDeviations);
+                if (0 < positiveBoundCount)
                 {
-                    double num8 = num11 / (double)num3;
-                    _geometricMean = Math.Exp(num8);
+                    double meanLog = logSum / (double)positiveBoundCount;
+                    _geometricMean = Math.Exp(meanLog);
                     if (updateGeometricStandardDeviation)
                     {
-                        num11 = 0.0;
-                        for (int i = 0; i < num2; i++)
+                        logSum = 0.0;
+                        for (int i = 0; i < countData; i++)
                         {
-                            long num9 = _listIntervalCount[i][wideIndex];
-                            if (0 < num9)
+                            long intervalCount = _listIntervalCount[i][wideIndex];
+                            if (0 < intervalCount)
                             {
-                                double num10 = _listIntervalMax[i];
-                                if (0.0 < num10)
+                                double intervalMax = _listIntervalMax[i];
+                                if (0.0 < intervalMax)
                                 {
-                                    num11 += (double)num9 * Math.Pow(Math.Log(num10) - num8, 2.0);
+                                    logSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
                                 }
                             }
                         }
                         // Example: log deviations with mean square 0.25 give Exp(0.5), about 1.65.
-                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(num11 / (double)num3));
+                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logSum / (double)positiveBoundCount));
                     }
                 }
             }
             else
             {
                 // With one interval the arithmetic mean is reported as the geometric mean.
-                _geometricMean = _total[wideIndex] / num;
+                _geometricMean = _total[wideIndex] / totalCount;
                 _standardDeviation = 0.0;
             }
             return;
@@ -1493,55 +1493,55 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void UpdateGeometricMean(bool updateGeometricStandardDeviation, byte wideIndex)
     {
-        long num = _counter[wideIndex];
+        long totalCount = _counter[wideIndex];
         _geometricStandardDeviation = null;
-        if (0 < num)
+        if (0 < totalCount)
         {
-            int num2 = _listIntervalCount.Length;
-            long num3 = 0L;
-            double num5 = 0.0;
-            double num6;
-            if (1 < num2)
+            int countData = _listIntervalCount.Length;
+            long positiveBoundCount = 0L;
+            double logSum = 0.0;
+            double intervalMax;
+            if (1 < countData)
             {
-                for (int i = 0; i < num2; i++)
+                for (int i = 0; i < countData; i++)
                 {
-                    long num4 = _listIntervalCount[i][wideIndex];
-                    if (0 < num4)
+                    long intervalCount = _listIntervalCount[i][wideIndex];
+                    if (0 < intervalCount)
                     {
-                        num6 = _listIntervalMax[i];
-                        if (0.0 < num6)
+                        intervalMax = _listIntervalMax[i];
+                        if (0.0 < intervalMax)
                         {
-                            num5 += (double)num4 * Math.Log(num6);
-                            num3 += num4;
+                            logSum += (double)intervalCount * Math.Log(intervalMax);
+                            positiveBoundCount += intervalCount;
                         }
                     }
                 }
-                if (0 < num3)
+                if (0 < positiveBoundCount)
                 {
-                    double num7 = num5 / (double)num3;
-                    _geometricMean = Math.Exp(num7);
+                    double meanLog = logSum / (double)positiveBoundCount;
+                    _geometricMean = Math.Exp(meanLog);
                     if (updateGeometricStandardDeviation)
                     {
-                        num5 = 0.0;
-                        for (int i = 0; i < num2; i++)
+                        logSum = 0.0;
+                        for (int i = 0; i < countData; i++)
                         {
-                            long num4 = _listIntervalCount[i][wideIndex];
-                            if (0 < num4)
+                            long intervalCount = _listIntervalCount[i][wideIndex];
+                            if (0 < intervalCount)
                             {
-                                num6 = _listIntervalMax[i];
-                                if (0.0 < num6)
+                                intervalMax = _listIntervalMax[i];
+                                if (0.0 < intervalMax)
                                 {
-                                    num5 += (double)num4 * Math.Pow(Math.Log(num6) - num7, 2.0);
+                                    logSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
                                 }
                             }
                         }
-                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(num5 / (double)num3));
+                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logSum / (double)positiveBoundCount));
                     }
                 }
             }
             else
             {
-                _geometricMean = _total[wideIndex] / num;
+                _geometricMean = _total[wideIndex] / totalCount;
             }
         }
         else
@@ -1567,29 +1567,29 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public HistogramData GenerateHistogram(int intervals, bool isLogarithmic, int intervalSize, double? dataMax, double? dataMin, bool useMinOfZero, bool allowExtraIntervalBeyondMax, bool useIntervalsForPercentiles, byte wideIndex, bool isStutteredLogarithmic = false, byte stutteredHistogramBase10Multiple = 1)
     {
-        long num = _counter[wideIndex];
-        if (num == 0L)
+        long count = _counter[wideIndex];
+        if (count == 0L)
         {
             return null;
         }
         int countData = CountData;
         // The last regular interval index; it skips the overflow slot when there is one.
-        int num2 = (_allowExtraIntervalBeyondMax ? (countData - 2) : (countData - 1));
-        double num3 = _listIntervalMax[num2];
-        if (dataMax.HasValue && (dataMax.Value <= 0.0 || (_allowExtraIntervalBeyondMax && dataMax.Value > num3)))
+        int lastRegularIndex = (_allowExtraIntervalBeyondMax ? (countData - 2) : (countData - 1));
+        double lastRegularMax = _listIntervalMax[lastRegularIndex];
+        if (dataMax.HasValue && (dataMax.Value <= 0.0 || (_allowExtraIntervalBeyondMax && dataMax.Value > lastRegularMax)))
         {
             dataMax = null;
         }
-        double num4 = (dataMax.HasValue ? dataMax.Value : num3);
-        double num5 = (dataMin.HasValue ? dataMin.Value : (useMinOfZero ? 0.0 : _min[wideIndex]));
-        if (_allowExtraIntervalBeyondMax && !allowExtraIntervalBeyondMax && _max[wideIndex] > num4)
+        double histogramMax = (dataMax.HasValue ? dataMax.Value : lastRegularMax);
+        double histogramMin = (dataMin.HasValue ? dataMin.Value : (useMinOfZero ? 0.0 : _min[wideIndex]));
+        if (_allowExtraIntervalBeyondMax && !allowExtraIntervalBeyondMax && _max[wideIndex] > histogramMax)
         {
             allowExtraIntervalBeyondMax = true;
         }
         // Without an explicit min, a derived min above max falls back to 0.
-        if (!dataMin.HasValue && num5 > num4)
+        if (!dataMin.HasValue && histogramMin > histogramMax)
         {
-            num5 = 0.0;
+            histogramMin = 0.0;
         }
         if (intervals <= 0 && 0 < _intervals)
         {
@@ -1604,15 +1604,15 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         {
             // Snaps max up and min down to whole multiples of the interval size. Example: size
             // 100, max 950 becomes 1000; min 130 becomes 100.
-            int num6 = (int)Math.Round(num4) % intervalSize;
-            if (0 < num6)
+            int remainder = (int)Math.Round(histogramMax) % intervalSize;
+            if (0 < remainder)
             {
-                num4 = num4 - (double)num6 + (double)intervalSize;
+                histogramMax = histogramMax - (double)remainder + (double)intervalSize;
             }
-            num6 = (int)Math.Round(num5) % intervalSize;
-            if (0 < num6)
+            remainder = (int)Math.Round(histogramMin) % intervalSize;
+            if (0 < remainder)
             {
-                num5 -= num6;
+                histogramMin -= remainder;
             }
         }
         // If the requested max cuts off recorded values, the target gets an overflow interval for
@@ -1630,29 +1630,29 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             isLogarithmic = false;
             useMinOfZero = false;
         }
-        HistogramData histogramData = new HistogramData(intervals, isLogarithmic, intervalSize, num4, num5, allowExtraIntervalBeyondMax, useMinOfZero);
-        int num7 = 0;
+        HistogramData histogramData = new HistogramData(intervals, isLogarithmic, intervalSize, histogramMax, histogramMin, allowExtraIntervalBeyondMax, useMinOfZero);
+        int intervalIndex = 0;
         if (useIntervalsForPercentiles)
         {
             intervals = histogramData.Intervals;
-            double[] array = new double[intervals];
-            double num8 = 100.0 / (double)intervals;
-            num7 = 0;
-            while (num7 < intervals)
+            double[] percentileBounds = new double[intervals];
+            double percentileStep = 100.0 / (double)intervals;
+            intervalIndex = 0;
+            while (intervalIndex < intervals)
             {
-                array[num7] = GetPercentileNullable(num8 * (double)(num7 + 1), wideIndex).GetValueOrDefault();
-                num7++;
+                percentileBounds[intervalIndex] = GetPercentileNullable(percentileStep * (double)(intervalIndex + 1), wideIndex).GetValueOrDefault();
+                intervalIndex++;
             }
-            histogramData.ListIntervalMax = array;
+            histogramData.ListIntervalMax = percentileBounds;
         }
-        for (num7 = 0; num7 <= num2; num7++)
+        for (intervalIndex = 0; intervalIndex <= lastRegularIndex; intervalIndex++)
         {
-            num = _listIntervalCount[num7][wideIndex];
-            if (0 < num)
+            count = _listIntervalCount[intervalIndex][wideIndex];
+            if (0 < count)
             {
                 // Source counts are placed at the source bin's upper bound; totals and min/max are
                 // then copied from the source.
-                histogramData.AddOptimizedCounterOnly(_listIntervalMax[num7], num);
+                histogramData.AddOptimizedCounterOnly(_listIntervalMax[intervalIndex], count);
             }
         }
         if (_allowExtraIntervalBeyondMax)
@@ -1681,24 +1681,24 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public WideHistogramData GenerateWideHistogram(int intervals, bool isLogarithmic, int intervalSize, double? dataMax, double? dataMin, bool useMinOfZero, bool allowExtraIntervalBeyondMax, byte wideIndex1, byte wideIndex2)
     {
-        long num = _counter[wideIndex1];
-        long num2 = _counter[wideIndex2];
-        if (num == 0L && num2 == 0L)
+        long totalCount1 = _counter[wideIndex1];
+        long totalCount2 = _counter[wideIndex2];
+        if (totalCount1 == 0L && totalCount2 == 0L)
         {
             return null;
         }
         int countData = CountData;
-        int num3 = (_allowExtraIntervalBeyondMax ? (countData - 2) : (countData - 1));
-        double num4 = _listIntervalMax[num3];
-        if (dataMax.HasValue && (dataMax.Value <= 0.0 || (_allowExtraIntervalBeyondMax && dataMax.Value > num4)))
+        int lastRegularIndex = (_allowExtraIntervalBeyondMax ? (countData - 2) : (countData - 1));
+        double lastRegularMax = _listIntervalMax[lastRegularIndex];
+        if (dataMax.HasValue && (dataMax.Value <= 0.0 || (_allowExtraIntervalBeyondMax && dataMax.Value > lastRegularMax)))
         {
             dataMax = null;
         }
-        double num5 = (dataMax.HasValue ? dataMax.Value : Math.Max(_max[wideIndex1], _max[wideIndex2]));
-        double num6 = (dataMin.HasValue ? dataMin.Value : (useMinOfZero ? 0.0 : Math.Min(_min[wideIndex1], _min[wideIndex2])));
-        if (!dataMin.HasValue && num6 > num5)
+        double histogramMax = (dataMax.HasValue ? dataMax.Value : Math.Max(_max[wideIndex1], _max[wideIndex2]));
+        double histogramMin = (dataMin.HasValue ? dataMin.Value : (useMinOfZero ? 0.0 : Math.Min(_min[wideIndex1], _min[wideIndex2])));
+        if (!dataMin.HasValue && histogramMin > histogramMax)
         {
-            num6 = 0.0;
+            histogramMin = 0.0;
         }
         if (intervals <= 0 && 0 < _intervals)
         {
@@ -1710,26 +1710,26 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         }
         if (0 < intervalSize)
         {
-            int num7 = (int)Math.Round(num5) % intervalSize;
-            if (0 < num7)
+            int remainder = (int)Math.Round(histogramMax) % intervalSize;
+            if (0 < remainder)
             {
-                num5 = num5 - (double)num7 + (double)intervalSize;
+                histogramMax = histogramMax - (double)remainder + (double)intervalSize;
             }
-            num7 = (int)Math.Round(num6) % intervalSize;
-            if (0 < num7)
+            remainder = (int)Math.Round(histogramMin) % intervalSize;
+            if (0 < remainder)
             {
-                num6 -= num7;
+                histogramMin -= remainder;
             }
         }
         if (!allowExtraIntervalBeyondMax && dataMax.HasValue && dataMax.Value < _max[wideIndex2])
         {
             allowExtraIntervalBeyondMax = true;
         }
-        WideHistogramData wideHistogramData = new WideHistogramData(2, intervals, isLogarithmic, intervalSize, num5, num6, allowExtraIntervalBeyondMax, useMinOfZero);
+        WideHistogramData wideHistogramData = new WideHistogramData(2, intervals, isLogarithmic, intervalSize, histogramMax, histogramMin, allowExtraIntervalBeyondMax, useMinOfZero);
         // The source zero slot has no bound, so it is skipped unless the target keeps zero values
         // in its own slot 0.
-        int num8 = ((useMinOfZero || !_allowZeroInterval) ? 0 : 1);
-        for (int i = num8; i <= num3; i++)
+        int startIndex = ((useMinOfZero || !_allowZeroInterval) ? 0 : 1);
+        for (int i = startIndex; i <= lastRegularIndex; i++)
         {
             WideData wideData = _listIntervalCount[i];
             long counter = wideData[wideIndex1];
@@ -1742,17 +1742,17 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         if (_allowExtraIntervalBeyondMax)
         {
             WideData wideData2 = _listIntervalCount[countData - 1];
-            long num9 = wideData2[wideIndex1];
-            long num10 = wideData2[wideIndex2];
+            long overflowCount1 = wideData2[wideIndex1];
+            long overflowCount2 = wideData2[wideIndex2];
             // Counts from the source overflow slot go straight into the target's last slot.
             wideHistogramData._index = wideHistogramData._listIntervalCount.Length - 1;
-            if (0 < num9)
+            if (0 < overflowCount1)
             {
-                wideHistogramData.IncrementCounterOnly(0, num9);
+                wideHistogramData.IncrementCounterOnly(0, overflowCount1);
             }
-            if (0 < num10)
+            if (0 < overflowCount2)
             {
-                wideHistogramData.IncrementCounterOnly(1, num10);
+                wideHistogramData.IncrementCounterOnly(1, overflowCount2);
             }
         }
         wideHistogramData.SetMinMaxTotal(0, _min[wideIndex1], _max[wideIndex1], _total[wideIndex1]);
@@ -1772,14 +1772,14 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public ApdexData GenerateApdex(float threshold, float frustrationRatio, byte wideIndex)
     {
         ApdexData apdexData = new ApdexData(threshold, frustrationRatio);
-        int num = _listIntervalCount.Length;
-        for (int i = 0; i < num; i++)
+        int countData = _listIntervalCount.Length;
+        for (int i = 0; i < countData; i++)
         {
-            int num2 = (int)Math.Min(2147483647L, _listIntervalCount[i][wideIndex]);
-            if (0 < num2)
+            int intervalCount = (int)Math.Min(2147483647L, _listIntervalCount[i][wideIndex]);
+            if (0 < intervalCount)
             {
-                double num3 = _listIntervalMax[i];
-                apdexData.CheckTolerance(num3, num2);
+                double intervalMax = _listIntervalMax[i];
+                apdexData.CheckTolerance(intervalMax, intervalCount);
             }
         }
         apdexData.GenerateScore();
@@ -1974,13 +1974,13 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public bool Add(double value, ref int index, int countRemaining, byte wideIndex, long counter = 1L)
     {
         bool result = true;
-        int num = CountData;
-        int num2 = num;
+        int countData = CountData;
+        int regularSlotCount = countData;
         if (_allowExtraIntervalBeyondMax)
         {
-            num2--;
+            regularSlotCount--;
         }
-        while (index < num2)
+        while (index < regularSlotCount)
         {
             if (value <= _listIntervalMax[index])
             {
@@ -1989,7 +1989,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                 _listIntervalCount[_index][wideIndex] += counter;
                 // At the last regular interval with no overflow slot, all remaining values are
                 // assumed to belong there.
-                if (!_allowExtraIntervalBeyondMax && index == num2 - 1)
+                if (!_allowExtraIntervalBeyondMax && index == regularSlotCount - 1)
                 {
                     if (0 < countRemaining)
                     {
@@ -2002,7 +2002,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             }
             index++;
         }
-        if (_allowExtraIntervalBeyondMax && index == num2)
+        if (_allowExtraIntervalBeyondMax && index == regularSlotCount)
         {
             // The current value's own counter and countRemaining both go to the overflow slot.
             counter += countRemaining;
@@ -2092,12 +2092,12 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void MergeFinalizedHistogram(WideHistogramData data)
     {
-        int num = _listIntervalCount?.Length ?? 0;
-        int num2 = data._listIntervalCount?.Length ?? 0;
-        if (num == 0)
+        int thisCount = _listIntervalCount?.Length ?? 0;
+        int dataCount = data._listIntervalCount?.Length ?? 0;
+        if (thisCount == 0)
         {
-            _listIntervalCount = new WideData[num2];
-            _listIntervalMax = new double[num2];
+            _listIntervalCount = new WideData[dataCount];
+            _listIntervalMax = new double[dataCount];
             _width = data._width;
             _counter = CreateWideData();
             _total = CreateWideDataDouble();
@@ -2105,63 +2105,63 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             _min = new WideDataDouble(data._min);
             // When this histogram is empty, the other's WideData objects are shared, not copied,
             // so later adds change both.
-            Array.Copy(data._listIntervalCount, _listIntervalCount, num2);
-            Array.Copy(data._listIntervalMax, _listIntervalMax, num2);
+            Array.Copy(data._listIntervalCount, _listIntervalCount, dataCount);
+            Array.Copy(data._listIntervalMax, _listIntervalMax, dataCount);
         }
-        else if (num2 > 0)
+        else if (dataCount > 0)
         {
-            int num3 = 0;
-            int num4 = 0;
-            double num5 = _listIntervalMax[num3];
-            double num6 = data._listIntervalMax[num4];
-            int capacity = Math.Max(num, num2);
-            List<WideData> list = new List<WideData>(capacity);
-            List<double> list2 = new List<double>(capacity);
-            while (num3 < num || num4 < num2)
+            int thisIndex = 0;
+            int dataIndex = 0;
+            double thisBound = _listIntervalMax[thisIndex];
+            double dataBound = data._listIntervalMax[dataIndex];
+            int capacity = Math.Max(thisCount, dataCount);
+            List<WideData> mergedCounts = new List<WideData>(capacity);
+            List<double> mergedBounds = new List<double>(capacity);
+            while (thisIndex < thisCount || dataIndex < dataCount)
             {
-                if (num5 == num6 && num3 < num && num4 < num2)
+                if (thisBound == dataBound && thisIndex < thisCount && dataIndex < dataCount)
                 {
-                    WideData item = _listIntervalCount[num3];
+                    WideData item = _listIntervalCount[thisIndex];
                     // Sums into this histogram's own WideData object.
-                    item.Add(data._listIntervalCount[num4]);
-                    list.Add(item);
-                    list2.Add(num5);
-                    num3++;
-                    if (num3 < num)
+                    item.Add(data._listIntervalCount[dataIndex]);
+                    mergedCounts.Add(item);
+                    mergedBounds.Add(thisBound);
+                    thisIndex++;
+                    if (thisIndex < thisCount)
                     {
-                        num5 = _listIntervalMax[num3];
+                        thisBound = _listIntervalMax[thisIndex];
                     }
-                    num4++;
-                    if (num4 < num2)
+                    dataIndex++;
+                    if (dataIndex < dataCount)
                     {
-                        num6 = data._listIntervalMax[num4];
+                        dataBound = data._listIntervalMax[dataIndex];
                     }
                 }
-                else if ((num5 < num6 || num4 >= num2) && num3 < num)
+                else if ((thisBound < dataBound || dataIndex >= dataCount) && thisIndex < thisCount)
                 {
-                    list.Add(_listIntervalCount[num3]);
-                    list2.Add(num5);
-                    num3++;
-                    if (num3 < num)
+                    mergedCounts.Add(_listIntervalCount[thisIndex]);
+                    mergedBounds.Add(thisBound);
+                    thisIndex++;
+                    if (thisIndex < thisCount)
                     {
-                        num5 = _listIntervalMax[num3];
+                        thisBound = _listIntervalMax[thisIndex];
                     }
                 }
                 else
                 {
-                    list.Add(data._listIntervalCount[num4]);
-                    list2.Add(num6);
-                    num4++;
-                    if (num4 < num2)
+                    mergedCounts.Add(data._listIntervalCount[dataIndex]);
+                    mergedBounds.Add(dataBound);
+                    dataIndex++;
+                    if (dataIndex < dataCount)
                     {
-                        num6 = data._listIntervalMax[num4];
+                        dataBound = data._listIntervalMax[dataIndex];
                     }
                 }
             }
-            _listIntervalCount = list.ToArray();
-            _listIntervalMax = list2.ToArray();
+            _listIntervalCount = mergedCounts.ToArray();
+            _listIntervalMax = mergedBounds.ToArray();
         }
-        if (num2 > 0)
+        if (dataCount > 0)
         {
             _counter.Add(data._counter);
             _total.Add(data._total);
@@ -2176,12 +2176,12 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public bool Merge(WideHistogramData data)
     {
-        int num = _listIntervalCount?.Length ?? 0;
-        int num2 = data._listIntervalCount?.Length ?? 0;
-        bool flag = num == num2;
-        if (flag)
+        int thisCount = _listIntervalCount?.Length ?? 0;
+        int dataCount = data._listIntervalCount?.Length ?? 0;
+        bool canMerge = thisCount == dataCount;
+        if (canMerge)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < thisCount; i++)
             {
                 _listIntervalCount[i].Add(data._listIntervalCount[i]);
             }
@@ -2198,7 +2198,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             _max.Max(data._max);
             _min.Min(data._min);
         }
-        return flag;
+        return canMerge;
     }
 
     private bool HasFlag(Flags flag)
@@ -2240,10 +2240,10 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     private void Initialize()
     {
-        double num = _dataMax;
+        double requestedMax = _dataMax;
         int intervals = _intervals;
-        double num7;
-        double num10;
+        double step;
+        double scaledBound;
         if (0 < _intervalSize)
         {
             // A positive interval size means fixed-size intervals, so the logarithmic flag is
@@ -2254,10 +2254,10 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             // = 4 intervals.
             if (!_allowExtraIntervalBeyondMax || intervals == 0)
             {
-                double num4 = _dataMax - _dataMin;
-                if (_intervalSize < num4)
+                double range = _dataMax - _dataMin;
+                if (_intervalSize < range)
                 {
-                    intervals = (ushort)Math.Ceiling(num4 / (double)_intervalSize);
+                    intervals = (ushort)Math.Ceiling(range / (double)_intervalSize);
                 }
                 else
                 {
@@ -2274,7 +2274,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                 // slot is still allocated below because capacity reads the cached bool, and that
                 // bool is refreshed only when BitFlags is set again, for example by the next
                 // Initialize.
-                if (num < _dataMax)
+                if (requestedMax < _dataMax)
                 {
                     BitFlags &= ~Flags.AllowExtraIntervalBeyondMax;
                 }
@@ -2283,26 +2283,26 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         // Clamps the count to 1..1000. The cast to ushort above wraps a quotient over 65535 before
         // this clamp runs.
         intervals = (ushort)Math.Max(1, Math.Min(1000, intervals));
-        int num2 = 0;
-        int num3 = (_allowZeroInterval ? 1 : 0);
+        int stepIndex = 0;
+        int slot = (_allowZeroInterval ? 1 : 0);
         // Example: 10 intervals with both the zero and the extra interval give 12 slots.
-        int capacity = intervals + num3 + (_allowExtraIntervalBeyondMax ? 1 : 0);
+        int capacity = intervals + slot + (_allowExtraIntervalBeyondMax ? 1 : 0);
         _listIntervalCount = new WideData[capacity];
         _listIntervalMax = new double[capacity];
         // The logarithmic scale starts at 1, because Log10 of zero or a negative value is not
         // finite.
-        double num5 = (_isLogarithmic ? Math.Max(1.0, _dataMax) : _dataMax);
-        double num6 = (_isLogarithmic ? Math.Log10(num5) : num5);
-        double num8 = ((_isLogarithmic ? Math.Log10(Math.Max(1.0, _dataMin)) : _dataMin));
+        double maxBound = (_isLogarithmic ? Math.Max(1.0, _dataMax) : _dataMax);
+        double scaledMax = (_isLogarithmic ? Math.Log10(maxBound) : maxBound);
+        double scaledMin = ((_isLogarithmic ? Math.Log10(Math.Max(1.0, _dataMin)) : _dataMin));
         // Step width is the fixed size, or (max - min) / intervals. In log mode this is in
         // decades: min 1, max 1000 and 3 intervals give 1 decade per step, so bounds 10, 100,
         // 1000.
-        num7 = ((_intervalSize == 0) ? ((num6 - num8) / (double)intervals) : _intervalSize);
+        step = ((_intervalSize == 0) ? ((scaledMax - scaledMin) / (double)intervals) : _intervalSize);
         if (!_isLogarithmic && _intervalSize == 0)
         {
             // Equal-width linear steps are rounded to whole numbers. Example: 0..100 in 3
             // intervals gives step 33, so bounds 33, 66 and a last bound of 100.
-            num7 = Math.Round(num7);
+            step = Math.Round(step);
         }
         // The zero slot has no upper bound and keeps 0.0 in _listIntervalMax.
         if (_allowZeroInterval)
@@ -2311,35 +2311,35 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         }
         // With a single interval, or a step or max that is not positive, only the last interval at
         // max is created.
-        if (1 < intervals && 0.0 < num7 && 0.0 < num5)
+        if (1 < intervals && 0.0 < step && 0.0 < maxBound)
         {
             if (!_isLogarithmic)
             {
-                for (; num2 < intervals - 1; num2++)
+                for (; stepIndex < intervals - 1; stepIndex++)
                 {
-                    num10 = num7 * (double)(num2 + 1) + num8;
-                    _listIntervalCount[num3] = CreateWideData();
-                    _listIntervalMax[num3++] = num10;
+                    scaledBound = step * (double)(stepIndex + 1) + scaledMin;
+                    _listIntervalCount[slot] = CreateWideData();
+                    _listIntervalMax[slot++] = scaledBound;
                 }
             }
             else
             {
-                for (; num2 < intervals - 1; num2++)
+                for (; stepIndex < intervals - 1; stepIndex++)
                 {
-                    num10 = num7 * (double)(num2 + 1) + num8;
-                    _listIntervalCount[num3] = CreateWideData();
-                    _listIntervalMax[num3++] = Math.Pow(10.0, num10);
+                    scaledBound = step * (double)(stepIndex + 1) + scaledMin;
+                    _listIntervalCount[slot] = CreateWideData();
+                    _listIntervalMax[slot++] = Math.Pow(10.0, scaledBound);
                 }
             }
         }
         // The last regular interval always ends exactly at max, whatever rounding the step had.
-        _listIntervalCount[num3] = CreateWideData();
-        _listIntervalMax[num3++] = num5;
+        _listIntervalCount[slot] = CreateWideData();
+        _listIntervalMax[slot++] = maxBound;
         if (_allowExtraIntervalBeyondMax)
         {
             // The beyond-max slot also keeps 0.0 as its bound. Code that reads bounds stops before
             // this slot or treats it separately.
-            _listIntervalCount[num3] = CreateWideData();
+            _listIntervalCount[slot] = CreateWideData();
         }
     }
 
