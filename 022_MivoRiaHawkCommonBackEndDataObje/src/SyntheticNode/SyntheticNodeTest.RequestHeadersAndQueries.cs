@@ -36,23 +36,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public string GetRequestHeadersString(bool useConnectionClose, string childUrl, AvailableRequestHeaderType? specificRequestHeaderType, bool isSpecificRequestHeaderTypeNegated, ref string matchingHostSegments)
 		{
 			RegexRequestHeaders regexRequestHeaders = null;
-			IList<FeederAssociatedRequestHeaderFlyweight> list = null;
-			bool flag = childUrl == null;
-			if (flag)
+			IList<FeederAssociatedRequestHeaderFlyweight> matchedHeaders = null;
+			bool isRootPage = childUrl == null;
+			if (isRootPage)
 			{
 				lock (this._lockRequestHeaders)
 				{
-					bool flag2 = this._dictionaryChildHostRequestHeaders == null;
-					if (flag2)
+					bool childHostHeadersMissing = this._dictionaryChildHostRequestHeaders == null;
+					if (childHostHeadersMissing)
 					{
 						this.PopulateChildHostPatternRequestHeaders();
 					}
 					// Headers without a child-host pattern are stored under string.Empty by
 					// PopulateChildHostPatternRequestHeaders, so this is the root lookup.
-					bool flag3 = this._dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null;
-					if (flag3)
+					bool hasRootHeaders = this._dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out regexRequestHeaders) && regexRequestHeaders != null;
+					if (hasRootHeaders)
 					{
-						list = regexRequestHeaders.ListRequestHeaders;
+						matchedHeaders = regexRequestHeaders.ListRequestHeaders;
 					}
 				}
 			}
@@ -60,8 +60,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			{
 				// A null pattern list means no header has a child-host pattern, so a child URL
 				// gets no headers at all, not even Connection: close.
-				bool flag4 = this._listChildHostPatternRequestHeaders == null;
-				if (flag4)
+				bool hasNoChildHostPatterns = this._listChildHostPatternRequestHeaders == null;
+				if (hasNoChildHostPatterns)
 				{
 					return null;
 				}
@@ -72,23 +72,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					// Results are cached per host only when every pattern is host-only; a pattern
 					// with a path can match one URL and not another on the same host, so the cache
 					// is skipped and each URL is tested.
-					bool flag6 = this._hasChildHostPatternsWithPaths || !this._dictionaryChildHostRequestHeaders.TryGetValue(hostFromUrl, out regexRequestHeaders);
-					if (flag6)
+					bool mustScanPatterns = this._hasChildHostPatternsWithPaths || !this._dictionaryChildHostRequestHeaders.TryGetValue(hostFromUrl, out regexRequestHeaders);
+					if (mustScanPatterns)
 					{
 						for (int i = 0; i < count; i++)
 						{
-							RegexRequestHeaders regexRequestHeaders2 = this._listChildHostPatternRequestHeaders[i];
+							RegexRequestHeaders candidateHeaders = this._listChildHostPatternRequestHeaders[i];
 							// Entries can be null for patterns that failed to build a regex; those
 							// are skipped so list order still follows the pattern order.
-							bool flag7 = regexRequestHeaders2 == null || !regexRequestHeaders2.IsMatch(childUrl, ref matchingHostSegments);
-							if (!flag7)
+							bool patternMissed = candidateHeaders == null || !candidateHeaders.IsMatch(childUrl, ref matchingHostSegments);
+							if (!patternMissed)
 							{
-								regexRequestHeaders = regexRequestHeaders2;
+								regexRequestHeaders = candidateHeaders;
 								break;
 							}
 						}
-						bool flag8 = this._hasChildHostPatternsWithPaths;
-						if (!flag8)
+						bool hasPatternsWithPaths = this._hasChildHostPatternsWithPaths;
+						if (!hasPatternsWithPaths)
 						{
 							// A null result is cached too, so later URLs on an unmatched host skip
 							// the pattern scan. Add would throw on a duplicate host, but the
@@ -103,21 +103,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						matchingHostSegments = hostFromUrl;
 					}
 				}
-				bool flag9 = regexRequestHeaders != null;
-				if (flag9)
+				bool hasMatchedHeaders = regexRequestHeaders != null;
+				if (hasMatchedHeaders)
 				{
-					list = regexRequestHeaders.ListRequestHeaders;
+					matchedHeaders = regexRequestHeaders.ListRequestHeaders;
 				}
 			}
 			// The count is held in a byte, so the loop below reads at most 255 headers; a longer
 			// list is cut to its count modulo 256.
-			byte b = (byte)((list != null) ? list.Count : 0);
-			bool flag10 = 0 == b && this._insightRequestHeader == null && specificRequestHeaderType == null;
+			byte headerCount = (byte)((matchedHeaders != null) ? matchedHeaders.Count : 0);
+			bool hasNothingToAdd = 0 == headerCount && this._insightRequestHeader == null && specificRequestHeaderType == null;
 			string result;
-			if (flag10)
+			if (hasNothingToAdd)
 			{
-				bool flag11 = !useConnectionClose;
-				if (flag11)
+				bool omitConnectionClose = !useConnectionClose;
+				if (omitConnectionClose)
 				{
 					result = null;
 				}
@@ -130,29 +130,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				string value = null;
-				bool flag12 = 0 < b;
-				if (flag12)
+				bool hasHeaders = 0 < headerCount;
+				if (hasHeaders)
 				{
 					lock (this._lockRequestHeaders)
 					{
-						for (byte b2 = 0; b2 < b; b2 += 1)
+						for (byte headerIndex = 0; headerIndex < headerCount; headerIndex += 1)
 						{
-							FeederAssociatedRequestHeaderFlyweight feederAssociatedRequestHeaderFlyweight = list[(int)b2];
-							bool flag13 = specificRequestHeaderType != null;
-							if (flag13)
+							FeederAssociatedRequestHeaderFlyweight feederAssociatedRequestHeaderFlyweight = matchedHeaders[(int)headerIndex];
+							bool isTypeFiltered = specificRequestHeaderType != null;
+							if (isTypeFiltered)
 							{
 								// Equals against the negation flag folds both modes into one test.
 								// Not negated: skip headers of other types. Negated: skip headers
 								// of the named type.
-								bool flag14 = isSpecificRequestHeaderTypeNegated.Equals((byte)specificRequestHeaderType.Value == feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId);
-								if (flag14)
+								bool isExcludedType = isSpecificRequestHeaderTypeNegated.Equals((byte)specificRequestHeaderType.Value == feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId);
+								if (isExcludedType)
 								{
 									continue;
 								}
 								// In negated user_agent mode, type 13 is skipped as well, so that
 								// header is dropped together with the user agent.
-								bool flag15 = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == 13 && specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && isSpecificRequestHeaderTypeNegated;
-								if (flag15)
+								bool isDroppedWithUserAgent = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == 13 && specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && isSpecificRequestHeaderTypeNegated;
+								if (isDroppedWithUserAgent)
 								{
 									continue;
 								}
@@ -160,37 +160,37 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 							// Macro composition runs only when a host segment was matched and the
 							// header has sequential values; otherwise the fixed header string is
 							// used.
-							bool flag16 = matchingHostSegments == null || matchingHostSegments.Length == 0 || 0 == feederAssociatedRequestHeaderFlyweight.CountSequentialListDictionary;
-							if (flag16)
+							bool useFixedHeaderString = matchingHostSegments == null || matchingHostSegments.Length == 0 || 0 == feederAssociatedRequestHeaderFlyweight.CountSequentialListDictionary;
+							if (useFixedHeaderString)
 							{
 								value = feederAssociatedRequestHeaderFlyweight.GetHeaderString();
 							}
 							else
 							{
 								value = SyntheticNodeMacroUtility.ComposeData(feederAssociatedRequestHeaderFlyweight.RequestValue, new DateTime?(DateTime.MinValue), this, 0, feederAssociatedRequestHeaderFlyweight.SequentialListDictionary, false, childUrl, null, true, false);
-								bool flag17 = value != null;
-								if (flag17)
+								bool isComposed = value != null;
+								if (isComposed)
 								{
 									value = feederAssociatedRequestHeaderFlyweight.GetHeaderString(value);
 								}
 							}
 							// Any configured Connection header is dropped here so that only the
 							// HawkConstant value appended below can set it.
-							bool flag18 = value != null && -1 == value.IndexOf("Connection:", StringComparison.OrdinalIgnoreCase);
-							if (flag18)
+							bool isNonConnectionHeader = value != null && -1 == value.IndexOf("Connection:", StringComparison.OrdinalIgnoreCase);
+							if (isNonConnectionHeader)
 							{
 								stringBuilder.Append(value);
 							}
 						}
 					}
 				}
-				bool flag19 = this._insightRequestHeader != null;
-				if (flag19)
+				bool hasInsightHeader = this._insightRequestHeader != null;
+				if (hasInsightHeader)
 				{
 					// The insight header is added for an unfiltered request, or when all but the
 					// user agent are wanted, so it is treated as part of the non-user-agent set.
-					bool flag20 = specificRequestHeaderType == null || (specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && isSpecificRequestHeaderTypeNegated);
-					if (flag20)
+					bool wantsInsightHeader = specificRequestHeaderType == null || (specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && isSpecificRequestHeaderTypeNegated);
+					if (wantsInsightHeader)
 					{
 						stringBuilder.Append(this._insightRequestHeader);
 					}
@@ -199,11 +199,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				{
 					// A request for the user agent alone, with no configured one, falls back to
 					// the emulated user agent string or to one derived from its type.
-					bool flag21 = 0 == stringBuilder.Length && specificRequestHeaderType != null && specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && !isSpecificRequestHeaderTypeNegated;
-					if (flag21)
+					bool needsFallbackUserAgent = 0 == stringBuilder.Length && specificRequestHeaderType != null && specificRequestHeaderType.Value == AvailableRequestHeaderType.user_agent && !isSpecificRequestHeaderTypeNegated;
+					if (needsFallbackUserAgent)
 					{
-						bool flag22 = !string.IsNullOrEmpty(this._emulatedPlusUserAgentString);
-						if (flag22)
+						bool hasEmulatedUserAgentString = !string.IsNullOrEmpty(this._emulatedPlusUserAgentString);
+						if (hasEmulatedUserAgentString)
 						{
 							stringBuilder.Append(this._emulatedPlusUserAgentString);
 						}
@@ -213,8 +213,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						}
 					}
 				}
-				bool flag23 = useConnectionClose;
-				if (flag23)
+				bool appendConnectionClose = useConnectionClose;
+				if (appendConnectionClose)
 				{
 					stringBuilder.Append(HawkConstant.RequestHeaderConnectionClose);
 				}
@@ -277,23 +277,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public string GetRequestHeadersStringAndUrlForRoot(ref string url, bool isFullBrowser, out bool didHostChange)
 		{
-			string text = null;
+			string matchingHostSegments = null;
 			string host = UrlUtility.GetHostFromUrl(url);
 			AvailableRequestHeaderType? availableRequestHeaderType = null;
-			bool flag = isFullBrowser;
-			if (flag)
+			bool wantsOtherTypeOnly = isFullBrowser;
+			if (wantsOtherTypeOnly)
 			{
 				availableRequestHeaderType = new AvailableRequestHeaderType?(AvailableRequestHeaderType.other);
 			}
 			string requestHeadersString = this.GetRequestHeadersString(false, null, availableRequestHeaderType, false);
-			bool flag2 = false;
-			didHostChange = (host != null && ValidateHostRequestHeader(ref requestHeadersString, ref host, url, out flag2));
-			bool flag3 = didHostChange;
-			if (flag3)
+			bool didMacroGetUsed = false;
+			didHostChange = (host != null && ValidateHostRequestHeader(ref requestHeadersString, ref host, url, out didMacroGetUsed));
+			bool hostChanged = didHostChange;
+			if (hostChanged)
 			{
-				// text is always null here, so FinalizeHostUrl gets no header string from this
-				// path.
-				FinalizeHostUrl(ref host, ref url, text, flag2);
+				// matchingHostSegments is always null here, so FinalizeHostUrl gets no matched
+				// segments from this path.
+				FinalizeHostUrl(ref host, ref url, matchingHostSegments, didMacroGetUsed);
 			}
 			return requestHeadersString;
 		}
@@ -305,26 +305,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public string GetRequestPostDataViaHeaders(string headers)
 		{
-			string text = null;
-			bool flag = !string.IsNullOrEmpty(this._requestPostData);
-			if (flag)
+			string postData = null;
+			bool hasPostData = !string.IsNullOrEmpty(this._requestPostData);
+			if (hasPostData)
 			{
-				text = RequestPostDataUrlEncoded;
+				postData = RequestPostDataUrlEncoded;
 				string header = HttpHeaderUtility.GetHeader("Content-Type:", headers);
-				bool flag2 = !string.IsNullOrEmpty(header);
-				if (flag2)
+				bool hasContentType = !string.IsNullOrEmpty(header);
+				if (hasContentType)
 				{
 					// 13 is the length of "Content-Type:", so this strips the header name and
 					// keeps the value.
 					header = header.Substring(13).Trim();
-					bool flag3 = header.IndexOf("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase) != 0;
-					if (flag3)
+					bool isNotUrlEncoded = header.IndexOf("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase) != 0;
+					if (isNotUrlEncoded)
 					{
-						text = this._requestPostData;
+						postData = this._requestPostData;
 					}
 				}
 			}
-			return text;
+			return postData;
 		}
 
 		public byte[] GetRequestPostDataBytes(string requestPostData = null, ILogger log = null, bool throwException = true)
@@ -345,15 +345,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		private SyntheticNodeTest.RegexRequestHeaders GetRegexRequestHeaders(string childUrl, ref string matchingHostSegments)
 		{
 			SyntheticNodeTest.RegexRequestHeaders result = null;
-			bool flag = childUrl == null;
-			if (flag)
+			bool isRootPage = childUrl == null;
+			if (isRootPage)
 			{
 				this._dictionaryChildHostRequestHeaders.TryGetValue(string.Empty, out result);
 			}
 			else
 			{
-				bool flag2 = this._listChildHostPatternRequestHeaders != null;
-				if (flag2)
+				bool hasChildHostPatterns = this._listChildHostPatternRequestHeaders != null;
+				if (hasChildHostPatterns)
 				{
 					string hostFromUrl = UrlUtility.GetHostFromUrl(childUrl);
 					int count = this._listChildHostPatternRequestHeaders.Count;
@@ -361,22 +361,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					{
 						// With block rules present the per-host cache is also skipped, so each URL
 						// is matched on its own.
-						bool flag3 = this._hasChildHostPatternsWithPaths || this._hasRequestsWithBlock;
-						bool flag4 = flag3 || !this._dictionaryChildHostRequestHeaders.TryGetValue(hostFromUrl, out result);
-						if (flag4)
+						bool skipHostCache = this._hasChildHostPatternsWithPaths || this._hasRequestsWithBlock;
+						bool mustScanPatterns = skipHostCache || !this._dictionaryChildHostRequestHeaders.TryGetValue(hostFromUrl, out result);
+						if (mustScanPatterns)
 						{
 							for (int i = 0; i < count; i++)
 							{
 								SyntheticNodeTest.RegexRequestHeaders regexRequestHeaders = this._listChildHostPatternRequestHeaders[i];
-								bool flag5 = regexRequestHeaders != null && regexRequestHeaders.IsMatch(childUrl, ref matchingHostSegments);
-								if (flag5)
+								bool isMatch = regexRequestHeaders != null && regexRequestHeaders.IsMatch(childUrl, ref matchingHostSegments);
+								if (isMatch)
 								{
 									result = regexRequestHeaders;
 									break;
 								}
 							}
-							bool flag6 = !flag3;
-							if (flag6)
+							bool useHostCache = !skipHostCache;
+							if (useHostCache)
 							{
 								this._dictionaryChildHostRequestHeaders.Add(hostFromUrl, result);
 							}
@@ -392,18 +392,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public bool IsRequestBlocked(string childUrl)
 		{
-			bool flag = !this._hasRequestsWithBlock;
+			bool hasNoBlockRules = !this._hasRequestsWithBlock;
 			bool result;
-			if (flag)
+			if (hasNoBlockRules)
 			{
 				result = false;
 			}
 			else
 			{
-				string text = null;
-				SyntheticNodeTest.RegexRequestHeaders regexRequestHeaders = this.GetRegexRequestHeaders(childUrl, ref text);
-				bool flag2 = regexRequestHeaders == null;
-				if (flag2)
+				string matchingHostSegments = null;
+				SyntheticNodeTest.RegexRequestHeaders regexRequestHeaders = this.GetRegexRequestHeaders(childUrl, ref matchingHostSegments);
+				bool hasNoEntry = regexRequestHeaders == null;
+				if (hasNoEntry)
 				{
 					result = false;
 				}
@@ -421,24 +421,24 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public bool IsRequestDelayed(string childUrl, ref int delayMSec)
 		{
-			bool flag = !this._hasRequestsWithDelay;
+			bool hasNoDelayRules = !this._hasRequestsWithDelay;
 			bool result;
-			if (flag)
+			if (hasNoDelayRules)
 			{
 				result = false;
 			}
 			else
 			{
-				bool flag2 = false;
-				string text = null;
-				SyntheticNodeTest.RegexRequestHeaders regexRequestHeaders = this.GetRegexRequestHeaders(childUrl, ref text);
-				bool flag3 = regexRequestHeaders != null;
-				if (flag3)
+				bool isDelayed = false;
+				string matchingHostSegments = null;
+				SyntheticNodeTest.RegexRequestHeaders regexRequestHeaders = this.GetRegexRequestHeaders(childUrl, ref matchingHostSegments);
+				bool hasEntry = regexRequestHeaders != null;
+				if (hasEntry)
 				{
 					delayMSec = regexRequestHeaders.RequestDelayMSec;
-					flag2 = (0 < delayMSec);
+					isDelayed = (0 < delayMSec);
 				}
-				result = flag2;
+				result = isDelayed;
 			}
 			return result;
 		}
@@ -470,21 +470,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			for (byte b = 0; b < countRequestHeaders; b += 1)
 			{
 				FeederAssociatedRequestHeaderFlyweight feederAssociatedRequestHeaderFlyweight = this._listRequestHeaders[(int)b];
-				bool flag = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == (byte)requestHeaderType;
-				if (flag)
+				bool isSameType = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == (byte)requestHeaderType;
+				if (isSameType)
 				{
-					bool flag2 = !matchAny;
-					if (flag2)
+					bool mustMatchHost = !matchAny;
+					if (mustMatchHost)
 					{
-						string text = feederAssociatedRequestHeaderFlyweight.ChildHostPattern ?? string.Empty;
-						bool flag3 = !string.Equals(text, childHost ?? string.Empty, StringComparison.OrdinalIgnoreCase);
-						if (flag3)
+						string childHostPattern = feederAssociatedRequestHeaderFlyweight.ChildHostPattern ?? string.Empty;
+						bool isOtherHost = !string.Equals(childHostPattern, childHost ?? string.Empty, StringComparison.OrdinalIgnoreCase);
+						if (isOtherHost)
 						{
 							continue;
 						}
 					}
-					bool flag4 = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId != 11 || string.Equals(feederAssociatedRequestHeaderFlyweight.HeaderName, customHeaderKey, StringComparison.OrdinalIgnoreCase);
-					if (flag4)
+					bool isMatchingHeader = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId != 11 || string.Equals(feederAssociatedRequestHeaderFlyweight.HeaderName, customHeaderKey, StringComparison.OrdinalIgnoreCase);
+					if (isMatchingHeader)
 					{
 						result = true;
 						break;
@@ -500,26 +500,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public IList<FeederAssociatedRequestHeaderFlyweight> GetRequestHeaders(AvailableRequestHeaderType requestHeaderType)
 		{
-			List<FeederAssociatedRequestHeaderFlyweight> list = new List<FeederAssociatedRequestHeaderFlyweight>();
+			List<FeederAssociatedRequestHeaderFlyweight> matchingHeaders = new List<FeederAssociatedRequestHeaderFlyweight>();
 			byte countRequestHeaders = this.CountRequestHeaders;
 			for (byte b = 0; b < countRequestHeaders; b += 1)
 			{
 				FeederAssociatedRequestHeaderFlyweight feederAssociatedRequestHeaderFlyweight = this._listRequestHeaders[(int)b];
-				bool flag = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == (byte)requestHeaderType && string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.ChildHostPattern);
-				if (flag)
+				bool isRootHeaderOfType = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == (byte)requestHeaderType && string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.ChildHostPattern);
+				if (isRootHeaderOfType)
 				{
-					list.Add(feederAssociatedRequestHeaderFlyweight);
+					matchingHeaders.Add(feederAssociatedRequestHeaderFlyweight);
 				}
 			}
-			bool flag2 = 0 >= list.Count;
+			bool isEmpty = 0 >= matchingHeaders.Count;
 			IList<FeederAssociatedRequestHeaderFlyweight> result;
-			if (flag2)
+			if (isEmpty)
 			{
 				result = null;
 			}
 			else
 			{
-				result = list;
+				result = matchingHeaders;
 			}
 			return result;
 		}
@@ -530,24 +530,24 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public bool IsRequestBlockDetected()
 		{
-			bool flag = false;
+			bool isBlockDetected = false;
 			byte countRequestHeaders = this.CountRequestHeaders;
 			for (int i = 0; i < (int)countRequestHeaders; i++)
 			{
-				flag = (this._listRequestHeaders[i].RequestHeaderTypeId == 15);
-				bool flag2 = flag;
-				if (flag2)
+				isBlockDetected = (this._listRequestHeaders[i].RequestHeaderTypeId == 15);
+				bool isBlockHeader = isBlockDetected;
+				if (isBlockHeader)
 				{
 					break;
 				}
 			}
-			bool flag3 = !flag && this.IsTransactionalTestWithRequestPostData;
-			if (flag3)
+			bool mustCheckPostData = !isBlockDetected && this.IsTransactionalTestWithRequestPostData;
+			if (mustCheckPostData)
 			{
 				Match match = RegexSetHeaderRequestBlock.Match(this._requestPostData);
-				flag = match.Success;
+				isBlockDetected = match.Success;
 			}
-			return flag;
+			return isBlockDetected;
 		}
 
 		/// <summary>
@@ -557,8 +557,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		/// </summary>
 		public void PopulateChildHostPatternRequestHeaders()
 		{
-			bool flag = this._dictionaryChildHostRequestHeaders != null;
-			if (!flag)
+			bool isPopulated = this._dictionaryChildHostRequestHeaders != null;
+			if (!isPopulated)
 			{
 				this._dictionaryChildHostRequestHeaders = new Dictionary<string, SyntheticNodeTest.RegexRequestHeaders>();
 				this._listDnsPreparedRegexOverrides = null;
@@ -569,38 +569,38 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				this._insightRequestHeader = this.GetInsightRequestHeader();
 				this._listChildHostPatternRequestHeaders = null;
 				byte countRequestHeaders = this.CountRequestHeaders;
-				bool flag2 = countRequestHeaders == 0;
-				if (!flag2)
+				bool hasNoHeaders = countRequestHeaders == 0;
+				if (!hasNoHeaders)
 				{
 					this._listRequestHeaders.Sort();
-					Dictionary<string, RegexRequestHeaders> dictionary = new Dictionary<string, RegexRequestHeaders>();
-					List<RegexRequestHeaders> list = new List<RegexRequestHeaders>();
+					Dictionary<string, RegexRequestHeaders> patternEntries = new Dictionary<string, RegexRequestHeaders>();
+					List<RegexRequestHeaders> entriesToPrepare = new List<RegexRequestHeaders>();
 					for (byte b = 0; b < countRequestHeaders; b += 1)
 					{
 						FeederAssociatedRequestHeaderFlyweight feederAssociatedRequestHeaderFlyweight = this._listRequestHeaders[(int)b];
-						string text = feederAssociatedRequestHeaderFlyweight.ChildHostPattern ?? string.Empty;
-						bool flag3 = string.IsNullOrEmpty(text);
+						string childHostPattern = feederAssociatedRequestHeaderFlyweight.ChildHostPattern ?? string.Empty;
+						bool hasNoPattern = string.IsNullOrEmpty(childHostPattern);
 						// Type 14 entries are DNS overrides keyed by pattern; they need both a
 						// pattern and a value and are never used as headers.
 						if (feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == 14)
 						{
-							bool flag4 = !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.RequestValue);
-							if (flag4)
+							bool hasPatternAndValue = !string.IsNullOrEmpty(childHostPattern) && !string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.RequestValue);
+							if (hasPatternAndValue)
 							{
-								bool flag5 = this._dictionaryDnsOverrides == null;
-								if (flag5)
+								bool hasNoDnsOverrides = this._dictionaryDnsOverrides == null;
+								if (hasNoDnsOverrides)
 								{
 									this._dictionaryDnsOverrides = new Dictionary<string, string>();
 								}
 								// The indexer lets a later duplicate pattern replace the
 								// dictionary value, yet both entries stay in the regex list.
-								this._dictionaryDnsOverrides[text] = feederAssociatedRequestHeaderFlyweight.RequestValue;
-								Regex regex = StringUtility.OptimizeRegularExpression(text, RegexOptions.None, false);
-								bool flag6 = regex != null;
-								if (flag6)
+								this._dictionaryDnsOverrides[childHostPattern] = feederAssociatedRequestHeaderFlyweight.RequestValue;
+								Regex regex = StringUtility.OptimizeRegularExpression(childHostPattern, RegexOptions.None, false);
+								bool isRegexBuilt = regex != null;
+								if (isRegexBuilt)
 								{
-									bool flag7 = this._listDnsPreparedRegexOverrides == null;
-									if (flag7)
+									bool hasNoDnsRegexOverrides = this._listDnsPreparedRegexOverrides == null;
+									if (hasNoDnsRegexOverrides)
 									{
 										this._listDnsPreparedRegexOverrides = new List<KeyValuePair<Regex, string>>();
 									}
@@ -610,38 +610,38 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 						}
 						else
 						{
-							bool flag8 = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == 17 && flag3 && !string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.RequestValue);
-							if (flag8)
+							bool isDnsResolverOverride = feederAssociatedRequestHeaderFlyweight.RequestHeaderTypeId == 17 && hasNoPattern && !string.IsNullOrEmpty(feederAssociatedRequestHeaderFlyweight.RequestValue);
+							if (isDnsResolverOverride)
 							{
 								// An IPv6 resolver (16 address bytes) is dropped when IPv6 is not
 								// enabled on this machine; a value that fails to parse also leaves
 								// it null.
-								bool flag16 = IPAddress.TryParse(feederAssociatedRequestHeaderFlyweight.RequestValue, out this._dnsResolverOverride) && this._dnsResolverOverride.GetAddressBytes().Length == 16 && !MonitorNetworkData.IsIPv6Enabled;
-								if (flag16)
+								bool isUnusableIPv6Resolver = IPAddress.TryParse(feederAssociatedRequestHeaderFlyweight.RequestValue, out this._dnsResolverOverride) && this._dnsResolverOverride.GetAddressBytes().Length == 16 && !MonitorNetworkData.IsIPv6Enabled;
+								if (isUnusableIPv6Resolver)
 								{
 									this._dnsResolverOverride = null;
 								}
 							}
 							else
 							{
-								bool flag9 = flag3;
-								if (flag9)
+								bool isRootHeader = hasNoPattern;
+								if (isRootHeader)
 								{
 									RegexRequestHeaders regexRequestHeaders;
-									bool flag10 = !this._dictionaryChildHostRequestHeaders.TryGetValue(text, out regexRequestHeaders);
-									IList<FeederAssociatedRequestHeaderFlyweight> list2;
-									if (flag10)
+									bool isNewRootEntry = !this._dictionaryChildHostRequestHeaders.TryGetValue(childHostPattern, out regexRequestHeaders);
+									IList<FeederAssociatedRequestHeaderFlyweight> entryHeaders;
+									if (isNewRootEntry)
 									{
-										list2 = new List<FeederAssociatedRequestHeaderFlyweight>();
-										regexRequestHeaders = new RegexRequestHeaders(null, list2);
-										this._dictionaryChildHostRequestHeaders.Add(text, regexRequestHeaders);
-										list.Add(regexRequestHeaders);
+										entryHeaders = new List<FeederAssociatedRequestHeaderFlyweight>();
+										regexRequestHeaders = new RegexRequestHeaders(null, entryHeaders);
+										this._dictionaryChildHostRequestHeaders.Add(childHostPattern, regexRequestHeaders);
+										entriesToPrepare.Add(regexRequestHeaders);
 									}
 									else
 									{
-										list2 = regexRequestHeaders.ListRequestHeaders;
+										entryHeaders = regexRequestHeaders.ListRequestHeaders;
 									}
-									list2.Add(feederAssociatedRequestHeaderFlyweight);
+									entryHeaders.Add(feederAssociatedRequestHeaderFlyweight);
 								}
 								else
 								{
@@ -649,19 +649,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 									// bad pattern does not stop the rest.
 									try
 									{
-										RegexRequestHeaders regexRequestHeaders2;
-										bool flag11 = !dictionary.TryGetValue(text, out regexRequestHeaders2);
-										IList<FeederAssociatedRequestHeaderFlyweight> list2;
-										if (flag11)
+										RegexRequestHeaders patternEntry;
+										bool isNewPattern = !patternEntries.TryGetValue(childHostPattern, out patternEntry);
+										IList<FeederAssociatedRequestHeaderFlyweight> entryHeaders;
+										if (isNewPattern)
 										{
-											list2 = new List<FeederAssociatedRequestHeaderFlyweight>();
-											regexRequestHeaders2 = new RegexRequestHeaders(text, list2);
-											bool hasRegex = regexRequestHeaders2.HasRegex;
+											entryHeaders = new List<FeederAssociatedRequestHeaderFlyweight>();
+											patternEntry = new RegexRequestHeaders(childHostPattern, entryHeaders);
+											bool hasRegex = patternEntry.HasRegex;
 											if (hasRegex)
 											{
-												list.Add(regexRequestHeaders2);
-												bool flag12 = !regexRequestHeaders2.IsHostPatternOnly;
-												if (flag12)
+												entriesToPrepare.Add(patternEntry);
+												bool hasPath = !patternEntry.IsHostPatternOnly;
+												if (hasPath)
 												{
 													this._hasChildHostPatternsWithPaths = true;
 												}
@@ -673,22 +673,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 												// list, so it is not retried. The next header with
 												// the same pattern will then fail on the null entry
 												// and be caught.
-												regexRequestHeaders2 = null;
+												patternEntry = null;
 											}
-											dictionary.Add(text, regexRequestHeaders2);
-											bool flag13 = this._listChildHostPatternRequestHeaders == null;
-											if (flag13)
+											patternEntries.Add(childHostPattern, patternEntry);
+											bool hasNoPatternList = this._listChildHostPatternRequestHeaders == null;
+											if (hasNoPatternList)
 											{
 												this._listChildHostPatternRequestHeaders = new List<RegexRequestHeaders>();
 											}
-											this._listChildHostPatternRequestHeaders.Add(regexRequestHeaders2);
+											this._listChildHostPatternRequestHeaders.Add(patternEntry);
 										}
 										else
 										{
-											list2 = regexRequestHeaders2.ListRequestHeaders;
+											entryHeaders = patternEntry.ListRequestHeaders;
 										}
 										feederAssociatedRequestHeaderFlyweight.InitializeSequentialListDictionary();
-										list2.Add(feederAssociatedRequestHeaderFlyweight);
+										entryHeaders.Add(feederAssociatedRequestHeaderFlyweight);
 									}
 									catch (Exception)
 									{
@@ -699,18 +699,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 					}
 					// Prepare runs after every header is grouped, and the block and delay flags
 					// come from the prepared entries.
-					int count = list.Count;
+					int count = entriesToPrepare.Count;
 					for (int i = 0; i < count; i++)
 					{
-						RegexRequestHeaders regexRequestHeaders3 = list[i];
-						regexRequestHeaders3.Prepare();
-						bool flag14 = !this._hasRequestsWithBlock && regexRequestHeaders3.HasRequestBlock;
-						if (flag14)
+						RegexRequestHeaders entryToPrepare = entriesToPrepare[i];
+						entryToPrepare.Prepare();
+						bool isFirstBlock = !this._hasRequestsWithBlock && entryToPrepare.HasRequestBlock;
+						if (isFirstBlock)
 						{
 							this._hasRequestsWithBlock = true;
 						}
-						bool flag15 = !this._hasRequestsWithDelay && 0 < regexRequestHeaders3.RequestDelayMSec;
-						if (flag15)
+						bool isFirstDelay = !this._hasRequestsWithDelay && 0 < entryToPrepare.RequestDelayMSec;
+						if (isFirstDelay)
 						{
 							this._hasRequestsWithDelay = true;
 						}
@@ -731,8 +731,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				SyntheticUtility.GetMonitorTypeAcronym((AvailableMonitorType)((byte?)monitorTypeIdOverride ?? this.MonitorTypeId))
 			});
 			DateTime reportWindowTime = this.ReportWindowTime;
-			bool flag = !reportWindowTime.Equals(DateTime.MinValue);
-			if (flag)
+			bool hasReportWindow = !reportWindowTime.Equals(DateTime.MinValue);
+			if (hasReportWindow)
 			{
 				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "rpt-window={0}, ", new object[]
 				{
@@ -761,8 +761,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			{
 				this._groupNumber
 			});
-			bool flag2 = this._emulatedPlusUserAgentType != AvailableUserAgentType.none;
-			if (flag2)
+			bool hasUserAgentType = this._emulatedPlusUserAgentType != AvailableUserAgentType.none;
+			if (hasUserAgentType)
 			{
 				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, ", ua={0}", new object[]
 				{
@@ -778,8 +778,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			byte countAlertGroupItems = this.CountAlertGroupItems;
 			for (byte b = 0; b < countAlertGroupItems; b += 1)
 			{
-				bool flag = 0 < b;
-				if (flag)
+				bool isNotFirst = 0 < b;
+				if (isNotFirst)
 				{
 					stringBuilder.Append("\r\n");
 				}
@@ -792,8 +792,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			countAlertGroupItems = this.CountApiRealTimeSummaryAlertGroupItems;
 			for (byte b = 0; b < countAlertGroupItems; b += 1)
 			{
-				bool flag2 = 0 < b;
-				if (flag2)
+				bool isNotFirst = 0 < b;
+				if (isNotFirst)
 				{
 					stringBuilder.Append("\r\n");
 				}
@@ -806,15 +806,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			countAlertGroupItems = this.CountRequestHeaders;
 			for (byte b = 0; b < countAlertGroupItems; b += 1)
 			{
-				bool flag3 = 0 < b;
-				if (flag3)
+				bool isNotFirst = 0 < b;
+				if (isNotFirst)
 				{
 					stringBuilder.Append("\r\n");
 				}
 				else
 				{
-					bool flag4 = 0 < stringBuilder.Length;
-					if (flag4)
+					bool hasPrecedingText = 0 < stringBuilder.Length;
+					if (hasPrecedingText)
 					{
 						stringBuilder.Append("\r\n");
 					}
@@ -825,15 +825,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			countAlertGroupItems = this.CountCustomTestDataElements;
 			for (byte b = 0; b < countAlertGroupItems; b += 1)
 			{
-				bool flag5 = 0 < b;
-				if (flag5)
+				bool isNotFirst = 0 < b;
+				if (isNotFirst)
 				{
 					stringBuilder.Append("\r\n");
 				}
 				else
 				{
-					bool flag6 = 0 < stringBuilder.Length;
-					if (flag6)
+					bool hasPrecedingText = 0 < stringBuilder.Length;
+					if (hasPrecedingText)
 					{
 						stringBuilder.Append("\r\n");
 					}
@@ -888,22 +888,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public bool HasTestExpired(DateTime utcNow)
 		{
 			bool result = false;
-			bool flag = !this.IsInstantaneousTest;
-			if (flag)
+			bool isScheduledTest = !this.IsInstantaneousTest;
+			if (isScheduledTest)
 			{
-				bool flag2 = 0 < this._runMinutesFrequency && !this._reportWindowTime.Equals(DateTime.MinValue);
-				if (flag2)
+				bool hasRunSchedule = 0 < this._runMinutesFrequency && !this._reportWindowTime.Equals(DateTime.MinValue);
+				if (hasRunSchedule)
 				{
 					DateTime adjustedTimestamp = GetAdjustedTimestamp(this._actualRuntimeSpanOffset, utcNow);
 					DateTime expectedRuntime = (!this._expectedRuntime.Equals(DateTime.MinValue)) ? this._expectedRuntime : this._reportWindowTime;
-					DateTime d2 = expectedRuntime.AddMinutes((double)this._runMinutesFrequency);
-					result = (d2 < adjustedTimestamp);
+					DateTime expiryTime = expectedRuntime.AddMinutes((double)this._runMinutesFrequency);
+					result = (expiryTime < adjustedTimestamp);
 				}
 			}
 			else
 			{
-				bool flag4 = !this._creationTime.Equals(DateTime.MinValue);
-				if (flag4)
+				bool hasCreationTime = !this._creationTime.Equals(DateTime.MinValue);
+				if (hasCreationTime)
 				{
 					result = (this._creationTime.AddMinutes(5.0) < utcNow);
 				}
@@ -920,41 +920,41 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public DateTime GetAdjustedActualRuntime(DateTime timestamp)
 		{
 			DateTime adjustedTimestamp = GetAdjustedTimestamp(this._actualRuntimeSpanOffset, timestamp);
-			bool flag = !this._expectedRuntime.Equals(DateTime.MinValue);
-			if (flag)
+			bool hasExpectedRuntime = !this._expectedRuntime.Equals(DateTime.MinValue);
+			if (hasExpectedRuntime)
 			{
-				DateTime dateTime2 = adjustedTimestamp;
+				DateTime correctedTimestamp = adjustedTimestamp;
 				TimeSpan timeSpan = adjustedTimestamp - this._expectedRuntime;
 				double totalMinutes = timeSpan.TotalMinutes;
 				// Floor makes 90 seconds early count as -2, not -1.
-				int num = (int)Math.Floor(totalMinutes);
-				bool flag3 = num <= -2;
-				if (flag3)
+				int minutesFromExpected = (int)Math.Floor(totalMinutes);
+				bool isEarlyByTwoOrMore = minutesFromExpected <= -2;
+				if (isEarlyByTwoOrMore)
 				{
-					dateTime2 = adjustedTimestamp.AddMinutes((double)(-(double)num - 1.0));
+					correctedTimestamp = adjustedTimestamp.AddMinutes((double)(-(double)minutesFromExpected - 1.0));
 				}
 				else
 				{
-					bool flag4 = this._runMinutesFrequency > 1;
-					if (flag4)
+					bool hasLongInterval = this._runMinutesFrequency > 1;
+					if (hasLongInterval)
 					{
-						bool flag5 = num >= 10;
-						if (flag5)
+						bool isLateByTenOrMore = minutesFromExpected >= 10;
+						if (isLateByTenOrMore)
 						{
-							dateTime2 = adjustedTimestamp.AddMinutes((double)(-(double)(num - 5)));
+							correctedTimestamp = adjustedTimestamp.AddMinutes((double)(-(double)(minutesFromExpected - 5)));
 						}
 					}
 					else
 					{
-						bool flag6 = num >= 2;
-						if (flag6)
+						bool isLateByTwoOrMore = minutesFromExpected >= 2;
+						if (isLateByTwoOrMore)
 						{
-							dateTime2 = adjustedTimestamp.AddMinutes((double)(-(double)(num - 1)));
+							correctedTimestamp = adjustedTimestamp.AddMinutes((double)(-(double)(minutesFromExpected - 1)));
 						}
 					}
 				}
-				bool flag7 = !dateTime2.Equals(adjustedTimestamp);
-				if (flag7)
+				bool wasCorrected = !correctedTimestamp.Equals(adjustedTimestamp);
+				if (wasCorrected)
 				{
 					LoggerSingleton.Log?.Warn("SyntheticNodeTest.GetAdjustedActualRuntime - {0}, changed from {1} to {2}", new object[]
 					{
@@ -963,9 +963,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 							this.TestKey
 						}),
 						DateTimeUtility.GetString(adjustedTimestamp, DateTimeUtility.Format.DateTimeSortable),
-						DateTimeUtility.GetString(dateTime2, DateTimeUtility.Format.DateTimeSortable)
+						DateTimeUtility.GetString(correctedTimestamp, DateTimeUtility.Format.DateTimeSortable)
 					});
-					adjustedTimestamp = dateTime2;
+					adjustedTimestamp = correctedTimestamp;
 				}
 			}
 			return adjustedTimestamp;
@@ -1018,56 +1018,56 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		public void PrepareSelfZoneRegexes(string finalUrl = null)
 		{
 			ILogger log = LoggerSingleton.Log;
-			string[] array = null;
-			string text = null;
-			int num = 0;
-			bool flag = string.IsNullOrEmpty(this._selfZonePattern);
-			bool flag2 = this._listSelfZoneRegexes == null;
-			if (flag2)
+			string[] patternParts = null;
+			string patternPart = null;
+			int partCount = 0;
+			bool hasNoSelfZonePattern = string.IsNullOrEmpty(this._selfZonePattern);
+			bool isFirstBuild = this._listSelfZoneRegexes == null;
+			if (isFirstBuild)
 			{
 				this._listSelfZoneRegexes = new List<RegexPair>();
 			}
 			else
 			{
-				bool flag3 = !flag;
-				if (flag3)
+				bool hasSelfZonePattern = !hasNoSelfZonePattern;
+				if (hasSelfZonePattern)
 				{
 					return;
 				}
 			}
 			try
 			{
-				bool flag4 = flag;
-				if (flag4)
+				bool useAutomaticMatch = hasNoSelfZonePattern;
+				if (useAutomaticMatch)
 				{
-					bool flag5 = !string.IsNullOrEmpty(finalUrl);
-					if (flag5)
+					bool hasFinalUrl = !string.IsNullOrEmpty(finalUrl);
+					if (hasFinalUrl)
 					{
 						this.PrepareSelfZoneRegexesForAutomaticMatch(this._listSelfZoneRegexes, finalUrl);
 					}
 				}
 				else
 				{
-					bool flag6 = this._isSelfZonePatternInRegexFormat;
-					if (flag6)
+					bool isRegexFormat = this._isSelfZonePatternInRegexFormat;
+					if (isRegexFormat)
 					{
 						this._listSelfZoneRegexes.Add(new RegexPair(this._selfZonePattern, this._selfZoneRegexFlags, true));
 					}
 					else
 					{
-						array = this._selfZonePattern.Split(new char[]
+						patternParts = this._selfZonePattern.Split(new char[]
 						{
 							',',
 							';'
 						});
-						num = ((array != null) ? array.Length : 0);
-						for (int i = 0; i < num; i++)
+						partCount = ((patternParts != null) ? patternParts.Length : 0);
+						for (int i = 0; i < partCount; i++)
 						{
-							text = array[i].Trim();
-							bool flag7 = !string.IsNullOrEmpty(text);
-							if (flag7)
+							patternPart = patternParts[i].Trim();
+							bool isNonBlankPart = !string.IsNullOrEmpty(patternPart);
+							if (isNonBlankPart)
 							{
-								this._listSelfZoneRegexes.Add(new RegexPair(text, this._selfZoneRegexFlags, false));
+								this._listSelfZoneRegexes.Add(new RegexPair(patternPart, this._selfZoneRegexFlags, false));
 							}
 						}
 					}
@@ -1075,13 +1075,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 			}
 			catch (Exception ex)
 			{
-				string text2 = this.IsInstantaneousTest ? "inst_" : string.Empty;
-				long text3 = this.IsInstantaneousTest ? this._instantaneousId : this._testId;
+				string idPrefix = this.IsInstantaneousTest ? "inst_" : string.Empty;
+				long loggedId = this.IsInstantaneousTest ? this._instantaneousId : this._testId;
 				log.Error("{0}.PrepareSelfZoneRegexes - {1}id={2}, unable to generate a list of self-zone regex(es),", new object[]
 				{
 					base.GetType().Name,
-					text2,
-					text3
+					idPrefix,
+					loggedId
 				});
 				log.Exception(ex, log.OptionsError | LoggerOptions.IncludeStackTrace, LoggerLevel.Normal, null, new object[0]);
 			}
