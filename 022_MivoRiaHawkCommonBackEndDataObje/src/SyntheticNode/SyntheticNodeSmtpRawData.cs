@@ -521,34 +521,34 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         {
             base.Write(dictionary);
 
-            var dictionary1 = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyTimings);
+            var timings = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyTimings);
             if (_connectTimeMSec.HasValue)
             {
-                dictionary1["Connect"] = new JsonObject(_connectTimeMSec.Value);
+                timings["Connect"] = new JsonObject(_connectTimeMSec.Value);
             }
 
             if (_dnsTimeMSec.HasValue)
             {
-                dictionary1["Dns"] = new JsonObject(_dnsTimeMSec.Value);
+                timings["Dns"] = new JsonObject(_dnsTimeMSec.Value);
             }
 
             if (_mailAuthenticationTimeMSec.HasValue)
             {
-                dictionary1[JsonSubKeyAuthenticationTimeMSec] = new JsonObject(_mailAuthenticationTimeMSec.Value);
+                timings[JsonSubKeyAuthenticationTimeMSec] = new JsonObject(_mailAuthenticationTimeMSec.Value);
             }
 
             // No need to output total times.
 
             if (_mailGreetingTimeMSec.HasValue)
             {
-                dictionary1[JsonSubKeyMailGreetingTimeMSec] = new JsonObject(_mailGreetingTimeMSec.Value);
+                timings[JsonSubKeyMailGreetingTimeMSec] = new JsonObject(_mailGreetingTimeMSec.Value);
             }
 
             // No HELO time (appears to be part of Wait).
 
             if (_mailSendTimeMSec.HasValue)
             {
-                dictionary1[JsonSubKeyMailSendTimeMSec] = new JsonObject(_mailSendTimeMSec.Value);
+                timings[JsonSubKeyMailSendTimeMSec] = new JsonObject(_mailSendTimeMSec.Value);
             }
 
             // No SSL time (appears to be part of Wait).
@@ -556,8 +556,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
             // ***** Byte counters
             if (_mailSize.HasValue)
             {
-                var dictionary2 = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyByteCounters);
-                dictionary2[JsonSubKeyMailSize] = new JsonObject(_mailSize.Value);
+                var byteCounters = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyByteCounters);
+                byteCounters[JsonSubKeyMailSize] = new JsonObject(_mailSize.Value);
             }
         }
 
@@ -567,44 +567,44 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 
             JsonObject value;
 
-            var dictionary1 = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyTimings);
-            if (dictionary1 != null)
+            var timings = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyTimings);
+            if (timings != null)
             {
-                if (dictionary1.TryGetValue("Connect", out value)
+                if (timings.TryGetValue("Connect", out value)
                     && value.IsInteger)
                 {
                     _connectTimeMSec = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
                 }
 
-                if (dictionary1.TryGetValue("Dns", out value)
+                if (timings.TryGetValue("Dns", out value)
                     && value.IsInteger)
                 {
                     _dnsTimeMSec = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
                 }
 
-                if (dictionary1.TryGetValue(JsonSubKeyAuthenticationTimeMSec, out value)
+                if (timings.TryGetValue(JsonSubKeyAuthenticationTimeMSec, out value)
                     && value.IsInteger)
                 {
                     _mailAuthenticationTimeMSec = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
                 }
 
-                if (dictionary1.TryGetValue(JsonSubKeyMailGreetingTimeMSec, out value)
+                if (timings.TryGetValue(JsonSubKeyMailGreetingTimeMSec, out value)
                     && value.IsInteger)
                 {
                     _mailGreetingTimeMSec = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
                 }
 
-                if (dictionary1.TryGetValue(JsonSubKeyMailSendTimeMSec, out value)
+                if (timings.TryGetValue(JsonSubKeyMailSendTimeMSec, out value)
                     && value.IsInteger)
                 {
                     _mailSendTimeMSec = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
                 }
             }
 
-            var dictionary2 = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyByteCounters);
-            if (dictionary2 != null)
+            var byteCounters = JsonObject.GetJsonDictionaryForReading(dictionary, JsonKeyByteCounters);
+            if (byteCounters != null)
             {
-                if (dictionary2.TryGetValue(JsonSubKeyMailSize, out value)
+                if (byteCounters.TryGetValue(JsonSubKeyMailSize, out value)
                     && value.IsInteger)
                 {
                     _mailSize = MathUtility.ValidateInt(value.IntegerObject, int.MaxValue);
