@@ -632,8 +632,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 			if (_pageSpeedScore != null)
 			{
-				IDictionary<string, JsonObject>? dictionary2 = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyScores);
-				dictionary2[JsonSubKeyPageSpeedScore] = new JsonObject(_pageSpeedScore.Value);
+				IDictionary<string, JsonObject>? dictionaryScore = JsonObject.GetJsonDictionaryForWriting(dictionary, JsonKeyScores);
+				dictionaryScore[JsonSubKeyPageSpeedScore] = new JsonObject(_pageSpeedScore.Value);
 			}
 
 			if (_requestStatsData != null) _requestStatsData.Write(dictionary);
