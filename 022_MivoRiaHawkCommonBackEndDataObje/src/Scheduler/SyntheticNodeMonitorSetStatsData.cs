@@ -334,26 +334,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		public bool Write(out JsonObject w, DateTime timestampMinuteStart, DateTime timestampMinuteEnd)
 		{
 			w = null;
-			Dictionary<string, JsonObject> dictionary = null;
+			Dictionary<string, JsonObject> bucketCounts = null;
 			for (DateTime dateTime = timestampMinuteStart; dateTime < timestampMinuteEnd; dateTime = dateTime.AddMinutes(15.0))
 			{
 				int uniqueTestsSinceTimestampMinute = GetUniqueTestsSinceTimestampMinute(dateTime, dateTime.AddMinutes(15.0));
 				if (0 < uniqueTestsSinceTimestampMinute)
 				{
-					if (dictionary == null)
+					if (bucketCounts == null)
 					{
-						dictionary = new Dictionary<string, JsonObject>();
+						bucketCounts = new Dictionary<string, JsonObject>();
 					}
-					dictionary[DateTimeUtility.GetString(dateTime, DateTimeUtility.Format.YearMonthDayTHourMinuteZ)] = new JsonObject(uniqueTestsSinceTimestampMinute);
+					bucketCounts[DateTimeUtility.GetString(dateTime, DateTimeUtility.Format.YearMonthDayTHourMinuteZ)] = new JsonObject(uniqueTestsSinceTimestampMinute);
 				}
 			}
-			if (0 < dictionary?.Count)
+			if (0 < bucketCounts?.Count)
 			{
-				Dictionary<string, JsonObject> dictionary2 = new Dictionary<string, JsonObject>();
-				dictionary2["n"] = new JsonObject(NodeId);
-				dictionary2["m"] = new JsonObject(MonitorSetId);
-				dictionary2["u"] = new JsonObject(dictionary);
-				w = new JsonObject(dictionary2);
+				Dictionary<string, JsonObject> statsObject = new Dictionary<string, JsonObject>();
+				statsObject["n"] = new JsonObject(NodeId);
+				statsObject["m"] = new JsonObject(MonitorSetId);
+				statsObject["u"] = new JsonObject(bucketCounts);
+				w = new JsonObject(statsObject);
 			}
 			return w != null;
 		}
@@ -467,27 +467,27 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 					UniqueTestsPerMinute uniqueTestsPerMinuteLast = _listUniqueTestsPerMinute[countListUniqueTestsPerMinute - 1];
 					// DateTime.CompareTo returns only -1, 0 or 1. -1 means the new minute is later
 					// than every entry, so indexInsert stays null and the entry is appended.
-					int num = uniqueTestsPerMinuteLast.TimestampMinute.CompareTo(dateTime);
-					if (num == 0)
+					int compareLast = uniqueTestsPerMinuteLast.TimestampMinute.CompareTo(dateTime);
+					if (compareLast == 0)
 					{
 						uniqueTestsPerMinute = uniqueTestsPerMinuteLast;
 					}
-					else if (num == 1)
+					else if (compareLast == 1)
 					{
 						// For an older minute, the index after the last earlier entry is the first
 						// entry at or after it. That entry is reused if its minute matches, and
 						// otherwise the new entry is inserted in front of it.
-						int num2 = GetMostRecentIntervalBeforeTimestampMinuteNew(dateTime);
-						if (++num2 < countListUniqueTestsPerMinute)
+						int indexNext = GetMostRecentIntervalBeforeTimestampMinuteNew(dateTime);
+						if (++indexNext < countListUniqueTestsPerMinute)
 						{
-							UniqueTestsPerMinute uniqueTestsPerMinute2 = _listUniqueTestsPerMinute[num2];
-							if (uniqueTestsPerMinute2.TimestampMinute == dateTime)
+							UniqueTestsPerMinute uniqueTestsPerMinuteNext = _listUniqueTestsPerMinute[indexNext];
+							if (uniqueTestsPerMinuteNext.TimestampMinute == dateTime)
 							{
-								uniqueTestsPerMinute = uniqueTestsPerMinute2;
+								uniqueTestsPerMinute = uniqueTestsPerMinuteNext;
 							}
 							else
 							{
-								indexInsert = num2;
+								indexInsert = indexNext;
 							}
 						}
 					}
