@@ -234,18 +234,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
     #region -- Dictionary(ies) --
 
-    private static bool AreNodeDictionariesTheSame( IDictionary<short, int> dictionary1, IDictionary<short, int> dictionary2 )
+    private static bool AreNodeDictionariesTheSame( IDictionary<short, int> nodes, IDictionary<short, int> otherNodes )
     {
-      int count1 = ( dictionary1?.Count ?? 0 );
-      int count2 = ( dictionary2?.Count ?? 0 );
+      int count = ( nodes?.Count ?? 0 );
+      int otherCount = ( otherNodes?.Count ?? 0 );
 
-      bool areSame = ( count1 == count2 );
-      if( areSame && ( 0 < count2 ) )
+      bool areSame = ( count == otherCount );
+      if( areSame && ( 0 < otherCount ) )
       {
-        int tmp1;
-        foreach( KeyValuePair<short, int> kvp in dictionary1 )
+        int unusedValue;
+        foreach( KeyValuePair<short, int> kvp in nodes )
         {
-          areSame = dictionary2.TryGetValue( kvp.Key, out tmp1 );
+          areSame = otherNodes.TryGetValue( kvp.Key, out unusedValue );
           if( !areSame )
             break;
         }
