@@ -4058,8 +4058,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             else
             {
                 w.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, title));
-                var list2 = dictionaryNodes.Keys.ToList();
-                list2.Sort();
+                var sortedIds = dictionaryNodes.Keys.ToList();
+                sortedIds.Sort();
                 w
                     .Table()
                     .Tr()
@@ -4067,7 +4067,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     .Th(JsonKeyName)
                     .TrEnd();
                 FeederSyntheticLocation sl;
-                foreach (var id in list2)
+                foreach (var id in sortedIds)
                 {
                     sl = dictionaryNodes[id];
                     w.TableKeyValueRecord(MonitorQuerySingleton.GetMonitorAnchor(this, id), sl?.Name);
@@ -4081,18 +4081,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         {
             string title = MonitorName;
             string v;
-            Dictionary<int, Dictionary<short, FeederSyntheticLocation>> d1 = null;
-            Dictionary<short, FeederSyntheticLocation> d2 = null;
+            Dictionary<int, Dictionary<short, FeederSyntheticLocation>> nodesByOwnerId = null;
+            Dictionary<short, FeederSyntheticLocation> ownerNodes = null;
             bool isClient = false;
             if (parameters != null && parameters.TryGetValue(MonitorParameterShowEnterpriseNodesByClient, out v) && v.Equals("1") && 0 < CountEnterpriseAnyOrPrivateNodesByClient)
             {
-                d1 = _dictionaryEnterpriseAnyOrPrivateNodesByClient;
+                nodesByOwnerId = _dictionaryEnterpriseAnyOrPrivateNodesByClient;
                 title += ":" + MonitorParameterShowEnterpriseNodesByClient;
                 isClient = true;
             }
             else if (parameters != null && parameters.TryGetValue(MonitorParameterShowEnterpriseNodesByDivision, out v) && v.Equals("1") && 0 < CountEnterpriseAnyOrPrivateNodesByDivision)
             {
-                d1 = _dictionaryEnterpriseAnyOrPrivateNodesByDivision;
+                nodesByOwnerId = _dictionaryEnterpriseAnyOrPrivateNodesByDivision;
                 title += ":" + MonitorParameterShowEnterpriseNodesByDivision;
             }
             else
@@ -4100,13 +4100,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 int id;
                 if (parameters != null && parameters.TryGetValue(MonitorParameterShowEnterpriseNodesByClientById, out v) &&
                     int.TryParse(v, out id) && 0 < CountEnterpriseAnyOrPrivateNodesByClient &&
-                    (_dictionaryEnterpriseAnyOrPrivateNodesByClient?.TryGetValue(id, out d2) ?? false))
+                    (_dictionaryEnterpriseAnyOrPrivateNodesByClient?.TryGetValue(id, out ownerNodes) ?? false))
                 {
                     title += string.Format(":{0}={1}", MonitorParameterShowEnterpriseNodesByClientById, id);
                 }
                 else if (parameters != null && parameters.TryGetValue(MonitorParameterShowEnterpriseNodesByDivisionById, out v) &&
                     int.TryParse(v, out id) && 0 < CountEnterpriseAnyOrPrivateNodesByDivision &&
-                    (_dictionaryEnterpriseAnyOrPrivateNodesByDivision?.TryGetValue(id, out d2) ?? false))
+                    (_dictionaryEnterpriseAnyOrPrivateNodesByDivision?.TryGetValue(id, out ownerNodes) ?? false))
                 {
                     title += string.Format(":{0}={1}", MonitorParameterShowEnterpriseNodesByDivisionById, id);
                 }
@@ -4116,15 +4116,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 }
             }
 
-            if (d2 != null)
+            if (ownerNodes != null)
             {
-                GetMonitorResultsNodes(parameters, responseContext, w, format, title, d2);
+                GetMonitorResultsNodes(parameters, responseContext, w, format, title, ownerNodes);
             }
             else
             {
                 w.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, title));
-                var list2 = d1.Keys.ToList();
-                list2.Sort();
+                var sortedIds = nodesByOwnerId.Keys.ToList();
+                sortedIds.Sort();
                 string idKey = isClient ? MonitorParameterShowEnterpriseNodesByClientById : MonitorParameterShowEnterpriseNodesByDivisionById;
                 w
                     .Table()
@@ -4133,13 +4133,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     .Th("Count<br/>Enterprise-Any-Or-Private<br/>Nodes")
                     .TrEnd()
                 ;
-                foreach (var id in list2)
+                foreach (var id in sortedIds)
                 {
-                    if (d1.TryGetValue(id, out d2))
+                    if (nodesByOwnerId.TryGetValue(id, out ownerNodes))
                     {
                         w.TableKeyValueRecord(
                             MonitorQuerySingleton.GetMonitorAnchor(this, string.Format("{0}={1}", idKey, id), string.Format("{0}", id)),
-                            d2.Count);
+                            ownerNodes.Count);
                     }
                 }
                 w.TableEnd();
