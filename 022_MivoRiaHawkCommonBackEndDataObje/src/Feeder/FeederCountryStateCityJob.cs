@@ -157,9 +157,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 			double dlong = long2rad - long1rad;
 			double dlat = lat2rad - lat1rad;
-			double num8 = Math.Pow(Math.Sin(dlat / 2d), 2d) + ((Math.Cos(lat1rad) * Math.Cos(lat2rad)) * Math.Pow(Math.Sin(dlong / 2d), 2d));
-			double num9 = 2 * Math.Atan2(Math.Sqrt(num8), Math.Sqrt(1d - num8));
-			double dist = r * num9;
+			double haversine = Math.Pow(Math.Sin(dlat / 2d), 2d) + ((Math.Cos(lat1rad) * Math.Cos(lat2rad)) * Math.Pow(Math.Sin(dlong / 2d), 2d));
+			double centralAngle = 2 * Math.Atan2(Math.Sqrt(haversine), Math.Sqrt(1d - haversine));
+			double dist = r * centralAngle;
 
 			return (float)dist;
 		}
