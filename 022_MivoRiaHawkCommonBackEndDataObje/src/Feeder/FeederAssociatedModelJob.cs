@@ -712,7 +712,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     // Sorts each object's model IDs in descending order, so callers of
                     // TryGetAssociatedModelIds get the highest model ID first. Anything that walks
                     // these lists in order depends on this ordering.
-                    keyValuePair.Value.Sort((int1, int2) => { return -int1.CompareTo(int2); });
+                    keyValuePair.Value.Sort((left, right) => { return -left.CompareTo(right); });
                 }
 
                 _dictionaryAssociations = dictionaryAssociations;
