@@ -415,29 +415,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         /// A null dictionary and an empty one compare equal, because both count as 0. Values are
         /// compared too, which matters for the division dictionary, whose values are client ids.
         /// </summary>
-        private static bool EqualsDictionary<TKey, TValue>(IDictionary<TKey, TValue> dictionary1,
-            IDictionary<TKey, TValue> dictionary2)
+        private static bool EqualsDictionary<TKey, TValue>(IDictionary<TKey, TValue> dictionary,
+            IDictionary<TKey, TValue> otherDictionary)
         {
-            if (ReferenceEquals(dictionary1, dictionary2))
+            if (ReferenceEquals(dictionary, otherDictionary))
             {
                 return true;
             }
 
-            var countDictionary1 = dictionary1?.Count ?? 0;
-            var countDictionary2 = dictionary2?.Count ?? 0;
+            var count = dictionary?.Count ?? 0;
+            var otherCount = otherDictionary?.Count ?? 0;
 
-            if (countDictionary1 != countDictionary2)
+            if (count != otherCount)
             {
                 return false;
             }
 
-            // dictionary2 is only used when the counts are equal and above zero, so it cannot be
+            // otherDictionary is only used when the counts are equal and above zero, so it cannot be
             // null at this point.
-            if (countDictionary1 > 0)
+            if (count > 0)
             {
-                foreach (var kvp in dictionary1)
+                foreach (var kvp in dictionary)
                 {
-                    if (!dictionary2.TryGetValue(kvp.Key, out TValue value))
+                    if (!otherDictionary.TryGetValue(kvp.Key, out TValue value))
                         return false;
 
                     if (!EqualityComparer<TValue>.Default.Equals(kvp.Value, value))
