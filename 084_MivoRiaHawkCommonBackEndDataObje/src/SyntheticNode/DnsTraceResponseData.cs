@@ -369,25 +369,25 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			if (value && 0 < cAuthorities) value = AreAnswersTheSame(_listAuthorities, data._listAuthorities);
 			return value;
 		}
-		private static bool AreAnswersTheSame(List<DnsTraceResponseRecordAnswer> list1, List<DnsTraceResponseRecordAnswer> list2) {
-			int c1 = null != list1 ? list1.Count : 0;
-			int c2 = null != list2 ? list2.Count : 0;
-			bool value = (c1 == c2);
+		private static bool AreAnswersTheSame(List<DnsTraceResponseRecordAnswer> answers, List<DnsTraceResponseRecordAnswer> otherAnswers) {
+			int count = null != answers ? answers.Count : 0;
+			int otherCount = null != otherAnswers ? otherAnswers.Count : 0;
+			bool value = (count == otherCount);
 			// Only the order of the records is ignored. The counts must still match, and a null
 			// list counts the same as an empty one.
-			if (value && 0 < c1) {	// must be the same number of entries and at least 1 entry
+			if (value && 0 < count) {	// must be the same number of entries and at least 1 entry
 				// The sort is done on copies, so the caller's lists and the order they are stored
 				// in stay as they were. With a single entry there is nothing to sort.
-				if (1 < c1) { // need to sort the entries
-					var l1 = new List<DnsTraceResponseRecordAnswer>(c1);
-					var l2 = new List<DnsTraceResponseRecordAnswer>(c1);
-					foreach (DnsTraceResponseRecordAnswer answer in list1) l1.Add(answer);
-					foreach (DnsTraceResponseRecordAnswer answer in list2) l2.Add(answer);
-					l1.Sort(); l2.Sort();
-					list1 = l1; list2 = l2;
+				if (1 < count) { // need to sort the entries
+					var sortedAnswers = new List<DnsTraceResponseRecordAnswer>(count);
+					var otherSortedAnswers = new List<DnsTraceResponseRecordAnswer>(count);
+					foreach (DnsTraceResponseRecordAnswer answer in answers) sortedAnswers.Add(answer);
+					foreach (DnsTraceResponseRecordAnswer answer in otherAnswers) otherSortedAnswers.Add(answer);
+					sortedAnswers.Sort(); otherSortedAnswers.Sort();
+					answers = sortedAnswers; otherAnswers = otherSortedAnswers;
 				}
-				for (int i = 0; i < c1; i++) {
-					value = list1[i].AreAnswersTheSame(list2[i]);
+				for (int i = 0; i < count; i++) {
+					value = answers[i].AreAnswersTheSame(otherAnswers[i]);
 					if (!value) break;
 				}
 			}
