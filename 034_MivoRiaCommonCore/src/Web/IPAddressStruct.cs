@@ -650,7 +650,7 @@ namespace MivoRia.Common.Core.Web
 				return false;
 			}
 
-			long bytes1 = 0;
+			long accumulator = 0;
 			int bytesCount = 0;
 			int currentValue = 0;
 
@@ -670,7 +670,7 @@ namespace MivoRia.Common.Core.Web
 						return false;
 					}
 
-					bytes1 += value;
+					accumulator += value;
 
 					int shift = 1;
 
@@ -693,20 +693,20 @@ namespace MivoRia.Common.Core.Web
 						// _ipBytes2 and the next groups build _ipBytes1.
 						if (bytesCount == 4)
 						{
-							ipAddressStruct._ipBytes2 = bytes1;
-							bytes1 = 0;
+							ipAddressStruct._ipBytes2 = accumulator;
+							accumulator = 0;
 						}
 
-						bytes1 <<= 16;
+						accumulator <<= 16;
 					}
 
 					//check if we are at the end
 					if (needsMapping && bytesCount == 6)
 					{
-						bytes1 <<= 16;
+						accumulator <<= 16;
 						if (TryParseIPv4(ipAddress, i + 1, length, charBuffer, false, out long mapped))
 						{
-							bytes1 |= mapped;
+							accumulator |= mapped;
 							break;
 						}
 						
@@ -736,10 +736,10 @@ namespace MivoRia.Common.Core.Web
 					return false;
 				}
 
-				bytes1 += value;
+				accumulator += value;
 			}
 
-			ipAddressStruct._ipBytes1 = bytes1;
+			ipAddressStruct._ipBytes1 = accumulator;
 			return true;
 		}
 
