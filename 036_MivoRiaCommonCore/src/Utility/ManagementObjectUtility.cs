@@ -71,12 +71,12 @@ namespace MivoRia.Common.Core.Utility
         {
             try
             {
-                string text1 = File.ReadAllText(MemInfoFile);
+                string memInfo = File.ReadAllText(MemInfoFile);
                 // /proc/meminfo already reports in kB, so a line "MemTotal:  16309412 kB" yields
                 // 16309412 with no conversion.
-                var match1 = memTotalRegex.Match(text1);
-                if (match1.Success)
-                    total = long.Parse(match1.Groups[1].Value);
+                var memTotalMatch = memTotalRegex.Match(memInfo);
+                if (memTotalMatch.Success)
+                    total = long.Parse(memTotalMatch.Groups[1].Value);
             }
             catch (Exception)
             {
