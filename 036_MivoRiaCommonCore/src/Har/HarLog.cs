@@ -377,14 +377,14 @@ namespace MivoRia.Common.Core.Har
 			{
 				for(int i = 0; i < count; i++)
 				{
-					List<int> list1 = _listHeaderPool[i], list2 = other._listHeaderPool[i];
-					result = list1.Count.Equals(list2.Count);
+					List<int> listHeader = _listHeaderPool[i], otherListHeader = other._listHeaderPool[i];
+					result = listHeader.Count.Equals(otherListHeader.Count);
 					if(result)
 					{
-						int c = list1.Count;
+						int c = listHeader.Count;
 						for(int j = 0; j < c; j++)
 						{
-							result = list1[j].Equals(list2[j]);
+							result = listHeader[j].Equals(otherListHeader[j]);
 							if(!result) break;
 						}
 					}
