@@ -423,7 +423,7 @@ namespace MivoRia.Common.Core.IO
       public static SerializationManager CreateFromCPContractType(Type type, bool generateSchema = true, Type declaringType = null)
       {
          var cpContractAttribute = GetCPContractAttribute(type);
-         SerializationManager list = null;
+         SerializationManager manager = null;
          if (cpContractAttribute != null)
          {
             // The lock is taken again by the recursive calls below, which works because Monitor
@@ -431,7 +431,7 @@ namespace MivoRia.Common.Core.IO
             lock (_lockObject)
             {
                // Subclass managers are built before this type is stored in the cache.
-               if (!_dictionaryManager.TryGetValue(type, out list))
+               if (!_dictionaryManager.TryGetValue(type, out manager))
                {
 
                   List<SerializationManager> inheritedClasses = null;
@@ -470,16 +470,16 @@ namespace MivoRia.Common.Core.IO
                   // This manager is named by its C# type name and uses the wide TypeAttribute. Its
                   // class key comes from the contract attribute, which overrides the key taken
                   // from TypeAttribute in the constructor.
-                  list = new SerializationManager(type.GetCSharpTypeName(true), type, TypeAttribute, null, null, null, listMemberManagers, inheritedClasses, null, declaringType) { AllowByteKeySerialization = cpContractAttribute.AllowByteKeySerialization, AllowSchemaGeneration = cpContractAttribute.AllowSchemaGeneration, _classKey = cpContractAttribute.Key };
+                  manager = new SerializationManager(type.GetCSharpTypeName(true), type, TypeAttribute, null, null, null, listMemberManagers, inheritedClasses, null, declaringType) { AllowByteKeySerialization = cpContractAttribute.AllowByteKeySerialization, AllowSchemaGeneration = cpContractAttribute.AllowSchemaGeneration, _classKey = cpContractAttribute.Key };
 
                   // Once the cache holds short.MaxValue entries, new managers are still returned
                   // but are no longer cached, and they are not reachable by class key.
                   if (_dictionaryManager.Count < short.MaxValue)
                   {
-                     _dictionaryManager[type] = list;
+                     _dictionaryManager[type] = manager;
                      // Two contracts with the same key overwrite each other here; the last one
                      // built wins the by-key lookup.
-                     _dictionaryManagerByKey[cpContractAttribute.Key] = list;
+                     _dictionaryManagerByKey[cpContractAttribute.Key] = manager;
                   }
 
                   // Members are filled after the manager is cached, into the same list instance
@@ -489,7 +489,7 @@ namespace MivoRia.Common.Core.IO
                }
             }
          }
-         return list;
+         return manager;
       }
 
       public static SerializationManager CreateFromEnum(Type type)
