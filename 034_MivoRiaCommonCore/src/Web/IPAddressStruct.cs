@@ -1387,9 +1387,9 @@ namespace MivoRia.Common.Core.Web
 
 			for (int j = 0; j < 8; j++)
 			{
-				ushort num = words[j];
+				ushort word = words[j];
 
-				if (num == 0)
+				if (word == 0)
 				{
 					if (j == mostZerosWordNumber)
 					{
@@ -1425,7 +1425,7 @@ namespace MivoRia.Common.Core.Web
 				}
 
 				needsSeparator = true;
-				var count = GetHex(num, hexBuffer);
+				var count = GetHex(word, hexBuffer);
 				returnBuffer.Append(hexBuffer, 0, count);
 			}
 
