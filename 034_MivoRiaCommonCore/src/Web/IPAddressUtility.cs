@@ -318,9 +318,9 @@ namespace MivoRia.Common.Core.Web
 			int length = addrBytes.Length;
 			if (length > IpAddressv4Length)
 				throw new ArgumentOutOfRangeException("The IP address must be a IPV4 address. ");
-			long num = (addrBytes[3] << 24) + (addrBytes[2] << IpAddressv6Length)
+			long addressValue = (addrBytes[3] << 24) + (addrBytes[2] << IpAddressv6Length)
 				+ (addrBytes[1] << 8) + addrBytes[0];
-			return (uint)num;
+			return (uint)addressValue;
 		}
 
 		/// <summary>
