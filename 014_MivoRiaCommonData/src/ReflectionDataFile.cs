@@ -85,13 +85,13 @@ namespace MivoRia.Common.Data
 			{
 				if( ( null != value ) && ( 0 < value.Trim().Length ) )
 				{
-					string local = value.Trim();
-					DirectoryInfo dir = new DirectoryInfo( local );
+					string directoryPath = value.Trim();
+					DirectoryInfo dir = new DirectoryInfo( directoryPath );
 					// A directory that does not exist is stored as null, so assemblies are not
 					// loaded from it later.
 					if( dir.Exists )
 					{
-						_libraryDirectory = local;
+						_libraryDirectory = directoryPath;
 					}
 					else
 					{
@@ -115,8 +115,8 @@ namespace MivoRia.Common.Data
 			{
 				if( ( null != value ) && ( 0 < value.Trim().Length ) )
 				{
-					string local = value.Trim();
-					FileInfo file = new FileInfo( local );
+					string filePath = value.Trim();
+					FileInfo file = new FileInfo( filePath );
 					if( file.Exists )
 					{
 						// The full path is stored, because Assembly.LoadFile needs an absolute
