@@ -140,8 +140,8 @@ namespace MivoRia.Common.Server.Insight
         public bool Equals(InsightResponseProcessData other)
         {
             // Nullable Equals treats two nulls as equal, so two cleared objects compare equal.
-            bool flag = _cpuUsagePercentage.Equals(other._cpuUsagePercentage) && _memoryUsagePercentage.Equals(other._memoryUsagePercentage);
-            return flag;
+            bool result = _cpuUsagePercentage.Equals(other._cpuUsagePercentage) && _memoryUsagePercentage.Equals(other._memoryUsagePercentage);
+            return result;
         }
 
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)
