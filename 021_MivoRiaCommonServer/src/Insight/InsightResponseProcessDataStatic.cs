@@ -231,12 +231,12 @@ namespace MivoRia.Common.Server.Insight
         {
             // Equals compares the raw fields and ignores the static overrides, while Write emits
             // the overridden values, so two objects can be equal yet serialize differently.
-            bool flag = string.Equals(_processName, other._processName, StringComparison.Ordinal)
+            bool result = string.Equals(_processName, other._processName, StringComparison.Ordinal)
                         && string.Equals(_processVersion, other._processVersion, StringComparison.Ordinal)
                         && _processUptimeSec.Equals(other._processUptimeSec)
                         && _isBuildTypeRelease.Equals(other._isBuildTypeRelease)
                         && string.Equals(_userName, other._userName, StringComparison.Ordinal);
-            return flag;
+            return result;
         }
 
 
