@@ -192,14 +192,14 @@ namespace MivoRia.Common.Server.Insight
 
 				internal void Write(IDictionary<string, JsonObject> dictionary)
 				{
-						var obj = new Dictionary<string, JsonObject>();
+						var driveValues = new Dictionary<string, JsonObject>();
 
 						if (_diskUsagePercentage.HasValue)
-								obj[JsonKeyDiskUsagePercentage] = new JsonObject((long)_diskUsagePercentage.Value);
+								driveValues[JsonKeyDiskUsagePercentage] = new JsonObject((long)_diskUsagePercentage.Value);
 
 						// The name is the dictionary key, so an instance with a null name cannot
 						// be written; a second drive with the same name overwrites the first.
-						dictionary[_name] = new JsonObject(obj);
+						dictionary[_name] = new JsonObject(driveValues);
 				}
 
 				internal void ReadKeyValues(string name, JsonObject reader)
