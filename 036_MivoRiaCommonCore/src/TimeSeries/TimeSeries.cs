@@ -290,13 +290,13 @@ public abstract class TimeSeries<T>: ITimeSeries, IEnumerable<(DateTime Timestam
                 var series = timeSeries[i];
 
                 // The timstamp matches the series has datapoints for now
-                bool flag = samples[i] == minimumMark && index < maxIndex;
-                flags[i] = flag;
+                bool matched = samples[i] == minimumMark && index < maxIndex;
+                flags[i] = matched;
 
-                values[i] = flag ? timeSeries[i][index].Value : default;
+                values[i] = matched ? timeSeries[i][index].Value : default;
 
                 // skip if there is missing data
-                if (flag && index < maxIndex)
+                if (matched && index < maxIndex)
                 {
                     // Move counter to next sample
                     counter[i] = ++index;
