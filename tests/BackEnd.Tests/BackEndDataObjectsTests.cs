@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BackEnd.Tests;
 
-// Issue 18 jobs: the test definition handed to agents, the results the node writes for the log server, a feeder job's feed file.
+// Back-end jobs: the test definition handed to agents, the results the node writes for the log server, a feeder job's feed file.
 public class BackEndDataObjectsTests
 {
     static T BinaryRoundTrip<T>(Action<BinaryWriter> write, Func<BinaryReader, T> read)
