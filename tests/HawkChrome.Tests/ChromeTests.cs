@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HawkChrome.Tests;
 
-// Issue 21: snsvctest -monitor=18 runs a Chrome test in Debian's chromium (apt: chromium) against pages the test serves on 127.0.0.1.
+// snsvctest -monitor=18 runs a Chrome test in Debian's chromium (apt: chromium) against pages the test serves on 127.0.0.1.
 // The tests run one after another: snsvctest's Chrome test distributor listens on the fixed port 50111.
 public class ChromeTests
 {
