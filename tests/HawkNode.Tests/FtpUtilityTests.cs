@@ -2,7 +2,7 @@ using Xunit;
 
 namespace HawkNode.Tests;
 
-// Issue 39: FtpUtility (009) run through snsvctest against a local vsftpd.
+// FtpUtility (009) run through snsvctest against a local vsftpd.
 public partial class SnsvctestTests
 {
     /// <summary>Starts vsftpd for anonymous users on the given address; pub/file.txt may be deleted.</summary>
