@@ -113,9 +113,9 @@ namespace MivoRia.Common.Server.Monitor
                 if (File.Exists(ProcStat))
                 {
                     // "cpu  user nice system idle iowait irq softirq steal ..." (USER_HZ ticks since boot)
-                    var fields = File.ReadLines(ProcStat).GetEnumerator();
-                    fields.MoveNext();
-                    var parts = fields.Current.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    var lines = File.ReadLines(ProcStat).GetEnumerator();
+                    lines.MoveNext();
+                    var parts = lines.Current.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     ulong total = 0, idle = 0;
                     for (var i = 1; i < parts.Length && i <= 8; i++)
                     {
