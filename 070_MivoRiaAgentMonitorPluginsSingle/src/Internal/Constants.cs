@@ -96,7 +96,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
         /// <summary>
         /// Fixed source path; StoreCaCertificates fails if it is absent.
         /// </summary>
-        public const string CaCertificateFilePathLinux = "/etc/ssl/certs/ca-certificates.crt"; // Debian (ca-certificates); was Red Hat's /etc/pki/tls/certs/ca-bundle.crt
+        public const string CaCertificateFilePathLinux = "/etc/ssl/certs/ca-certificates.crt"; // Debian (ca-certificates)
         public const string CaBundleFileName = "MivoRia-Ca-Bundle.crt";
         #endregion Cacert file
 
