@@ -365,28 +365,28 @@ namespace MivoRia.Hawk.Synthetic.Library
       SyntheticNodeTest test = winHttpJob.Test;
       string urlOrig = entry.Url;
       string hostFromUrl1 = UrlUtility.GetHostFromUrl(urlOrig);
-      string str1 = connectionDataParent != null && connectionDataParent.HostData != null ? connectionDataParent.HostData.Host : (string) null;
+      string hostParent = connectionDataParent != null && connectionDataParent.HostData != null ? connectionDataParent.HostData.Host : (string) null;
       string requestHeaders = entry.RequestHeaders;
       bool hasHostHeaders;
       string headersAll = test.GetRequestHeadersStringAndUrlForRoot(ref urlOrig, false, out hasHostHeaders);
       byte[] postData = entry.PostData;
       WinHttpHostData hostData = (WinHttpHostData) null;
-      int num1 = 0;
+      int blockedTimeMSec = 0;
       WinHttpConnectionData winHttpConnectionData = (WinHttpConnectionData) null;
       WinHttp winHttp1;
       if (null != hostFromUrl1 && winHttpJob.GetHostData(hostFromUrl1, out hostData))
       {
         // A new host means the parent's connection is given back and a connection for the new host
         // is taken; the wait for it counts as blocked time.
-        if (!hostFromUrl1.Equals(str1, StringComparison.OrdinalIgnoreCase))
+        if (!hostFromUrl1.Equals(hostParent, StringComparison.OrdinalIgnoreCase))
         {
           if (connectionDataParent != null)
             connectionDataParent.ReleaseConnection();
           winHttpConnectionData = hostData.GetConnection();
-          // num1 stays 0 for the first request, because there is no earlier request whose end this
+          // blockedTimeMSec stays 0 for the first request, because there is no earlier request whose end this
           // wait could follow.
           if (connectionDataParent != null)
-            num1 = winHttpJob.StopWatchSpanMSec - startTimeOffsetMSec;
+            blockedTimeMSec = winHttpJob.StopWatchSpanMSec - startTimeOffsetMSec;
         }
         else
           winHttpConnectionData = connectionDataParent;
@@ -400,8 +400,8 @@ namespace MivoRia.Hawk.Synthetic.Library
           requestHeaders = HttpHeaderUtility.CoalesceHeaders(requestHeaders, headersAll);
         bool headerFast = winHttp1.Run(urlOrig, requestHeaders, "GET", postData, GetAuthenticationScheme((AvailableAuthenticationMethodType) test.AuthenticationMethodTypeId), test.AuthenticationUserName, test.DecryptPassword(), test.IsAsync, test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(test, (ILogger) null));
         SyntheticNodeWaterfallMetric metricFromWinHttp = GetMetricFromWinHttp(winHttp1, startTimeOffsetMSec, test);
-        if (0 < num1)
-          metricFromWinHttp.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metricFromWinHttp.BlockedTimeMSec, num1 });
+        if (0 < blockedTimeMSec)
+          metricFromWinHttp.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metricFromWinHttp.BlockedTimeMSec, blockedTimeMSec });
         winHttpConnectionData.Update(winHttp1, metricFromWinHttp);
         if (SyntheticNodeWaterfallMetric.IsReturnCodeRedirect(metricFromWinHttp.ReturnCode) && !metricFromWinHttp.IsError)
         {
@@ -429,8 +429,8 @@ namespace MivoRia.Hawk.Synthetic.Library
       // Getting here means no host slot or no connection could be had; the failure metric still
       // carries any wait time.
       SyntheticNodeWaterfallMetric metric = winHttpJob.HandleHostConnectionFailure(urlOrig, hostFromUrl1, hostData, startTimeOffsetMSec);
-      if (0 < num1)
-        metric.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metric.BlockedTimeMSec, num1 });
+      if (0 < blockedTimeMSec)
+        metric.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metric.BlockedTimeMSec, blockedTimeMSec });
       return metric;
     }
 
@@ -829,52 +829,52 @@ namespace MivoRia.Hawk.Synthetic.Library
       if (result)
       {
         AvailableMonitorType monitorType = MonitorType;
-        bool flag1 = true;
-        int num1 = 0;
+        bool waitedForUrls = true;
+        int pageProcessingTimeMSec = 0;
         if (!_isEmulatedApi)
         {
-          num1 = this._syntheticNodeSingleObjectTestResultsData.PageMetric.LoadTimeMSecNormalizedFull;
+          pageProcessingTimeMSec = this._syntheticNodeSingleObjectTestResultsData.PageMetric.LoadTimeMSecNormalizedFull;
         }
         else
         {
           // In API mode time builds up across steps; the page load time is added only for
           // open-while, a plain page or the first total.
-          num1 = this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec + (_isInOpenWhile || null == _transaction || 0 == this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec ? PageMetric.LoadTimeMSecNormalizedFull : 0);
+          pageProcessingTimeMSec = this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec + (_isInOpenWhile || null == _transaction || 0 == this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec ? PageMetric.LoadTimeMSecNormalizedFull : 0);
           if (0 == this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec)
-            this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec = num1;
+            this._syntheticNodeSingleObjectTestResultsData.TotalTimeMSec = pageProcessingTimeMSec;
         }
         // What is left of the step limit after the page load; it is never negative, e.g. 30 s
         // minus 12000 ms leaves 18000 ms.
-        this._maxRemainingStepTimeMSec = Math.Max(0, this._maxStepTimeSec * 1000 - num1);
+        this._maxRemainingStepTimeMSec = Math.Max(0, this._maxStepTimeSec * 1000 - pageProcessingTimeMSec);
         Logger logger = Log as Logger;
-        bool flag2 = null == this._transaction || this._isEmulatedApi || this.CheckTransactionStepAssertVerify();
-        bool flag3 = flag2 && ParseResponseDataUrls();
+        bool doContinue = null == this._transaction || this._isEmulatedApi || this.CheckTransactionStepAssertVerify();
+        bool hasChildUrls = doContinue && ParseResponseDataUrls();
         // In API mode a further step depends only on the transaction not being complete; otherwise
         // the log or the transaction step chain decides.
-        bool flag4 = flag2 && (!this._isEmulatedApi ? this.DoNextTransactionStepCheck : null != _transaction && !_transaction.IsTransactionComplete);
+        bool hasNextStep = doContinue && (!this._isEmulatedApi ? this.DoNextTransactionStepCheck : null != _transaction && !_transaction.IsTransactionComplete);
         if (logger != null && logger.AllowDebug)
           logger.Debug("step={0}, url-count={1}, url={2}", logger.OptionsDebug | LoggerOptions.Level2, (object) (null != this._transaction ? this._transaction.CurrentStepIndex : 0), (object) CountUrls, null != this._transaction ? (object) this._transactionUrl : (object) this._test.Url);
-        if (flag3)
+        if (hasChildUrls)
         {
           // Workers are woken only when no host is busy; otherwise they are already running and
           // pick up new URLs by themselves.
           if (!HasHostsInUse)
             _emulatedUrlWinHttpJobPool.Resume();
-          flag1 = _eventTestDone.WaitOne(this._maxRemainingStepTimeMSec);
-          bool flag5 = false;
+          waitedForUrls = _eventTestDone.WaitOne(this._maxRemainingStepTimeMSec);
+          bool doCloseConnections = false;
           lock (this._lockUrls)
           {
             // A timed-out wait, or URLs still in flight after the signal, counts as a timeout; the
             // timeout error is set only when no earlier error is already on the page.
-            if (!flag1 || 0 < this._countUrlsInUse)
+            if (!waitedForUrls || 0 < this._countUrlsInUse)
             {
               this._hasTimeout = true;
               if (!this._syntheticNodeSingleObjectTestResultsDataFirst.PageMetric.IsErrorExcludingCanContinue && !this._syntheticNodeSingleObjectTestResultsData.PageMetric.IsErrorExcludingCanContinue)
                 this._syntheticNodeSingleObjectTestResultsData.PageMetric.ErrorCode = (ushort) 50022;
-              flag5 = true;
+              doCloseConnections = true;
             }
           }
-          if (flag5)
+          if (doCloseConnections)
             this.CloseConnections(true);
           // After the connections are cancelled, waits up to 100 times 100 ms, about 10 s, for
           // in-flight requests to finish.
@@ -889,7 +889,7 @@ namespace MivoRia.Hawk.Synthetic.Library
           }
           // A full clear happens only when no further step follows, so hosts, metrics and
           // connection indexes carry over between steps.
-          this.ClearUrls(!flag4);
+          this.ClearUrls(!hasNextStep);
           _emulatedUrlWinHttpJobPool.Pause();
           AssignTestResultsTotalTime();
         }
@@ -897,13 +897,13 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
           if (0 < this._maxRemainingStepTimeMSec)
           {
-            flag2 = this.HandleEmulatedApiPause();
+            doContinue = this.HandleEmulatedApiPause();
           }
           else
           {
             if (!this._syntheticNodeSingleObjectTestResultsDataFirst.PageMetric.IsErrorExcludingCanContinue && !this._syntheticNodeSingleObjectTestResultsData.PageMetric.IsErrorExcludingCanContinue)
               this._syntheticNodeSingleObjectTestResultsData.PageMetric.ErrorCode = (ushort) 50022;
-            flag4 = false;
+            hasNextStep = false;
           }
         }
         else if (0 == _primaryBaseSyntheticNodeTestResultsData.TotalTimeMSec)
@@ -911,17 +911,17 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         // The next step runs only when the page has no error, the children did not time out, the
         // checks passed and a step is left.
-        if (!HasError && flag1 & flag2 && flag4)
+        if (!HasError && waitedForUrls & doContinue && hasNextStep)
         {
           if (null == this._miniHarLog)
           {
             if (!this._isEmulatedApi)
               IncrementTransactionStep();
-            flag2 = NavigateTransactionStep();
+            doContinue = NavigateTransactionStep();
           }
           else
-            flag2 = this.PrepareMiniHarEntries(true);
-          if (flag2)
+            doContinue = this.PrepareMiniHarEntries(true);
+          if (doContinue)
             this.DoAdditionalProcessing(true);
         }
         else
@@ -1077,7 +1077,7 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// </summary>
     internal override void SignalCompletion(ParsedUrlData urlData, string url, string host, SyntheticNodeWaterfallMetric metric, WinHttpConnectionData connectionData)
     {
-      int num1 = 0;
+      int hostUseCount = 0;
       Logger logger = Log as Logger;
       SyntheticNodeEmulatedTestResultsData nodeTestResultsData = this._syntheticNodeSingleObjectTestResultsData as SyntheticNodeEmulatedTestResultsData;
       SyntheticNodeWaterfallMetric waterfallMetric1 = metric;
@@ -1085,22 +1085,22 @@ namespace MivoRia.Hawk.Synthetic.Library
       // The root page's blocked time is taken off the start so child times line up with the
       // waterfall.
       metric.DecrementBlockedTimeFromStartTime(this.PageBlockedTimeMSec);
-      bool flag1 = false;
-      bool flag2 = false;
+      bool signalEventDone = false;
+      bool hasMetricError = false;
       lock (this._lockUrls)
       {
         this._dictionaryMetrics[metric.GetFinalMetric().NameFull] = metric;
         --this._countUrlsInUse;
-        this._dictionaryHostsInUse.TryGetValue(host, out num1);
-        int num2 = num1 - 1;
+        this._dictionaryHostsInUse.TryGetValue(host, out hostUseCount);
+        int hostUseCountLeft = hostUseCount - 1;
         // The host entry is removed at zero so the host count in ValidateUrlHost reflects only
         // busy hosts.
-        if (0 >= num2)
+        if (0 >= hostUseCountLeft)
           this._dictionaryHostsInUse.Remove(host);
         else
-          this._dictionaryHostsInUse[host] = num2;
+          this._dictionaryHostsInUse[host] = hostUseCountLeft;
         if (logger != null && logger.AllowDebug)
-          logger.Debug("SignalCompletion - host={0} (in_use_by_host={1}), hosts_in_use={2}, is_running={3}, url_index={4}, urls={5}, urls_in_use={6}, url={7}, is_script_blocking={8}", logger.OptionsDebug | LoggerOptions.Level2, (object) host, (object) num2, (object) _dictionaryHostsInUse.Count, (object) (this._isRunning ? 'y' : 'n'), (object) _indexUrls, (object) _listUrls.Count, (object) _countUrlsInUse, (object) url, (object) (null != _urlScriptBlocking && !url.Equals(_urlScriptBlocking) ? 'y' : 'n'));
+          logger.Debug("SignalCompletion - host={0} (in_use_by_host={1}), hosts_in_use={2}, is_running={3}, url_index={4}, urls={5}, urls_in_use={6}, url={7}, is_script_blocking={8}", logger.OptionsDebug | LoggerOptions.Level2, (object) host, (object) hostUseCountLeft, (object) _dictionaryHostsInUse.Count, (object) (this._isRunning ? 'y' : 'n'), (object) _indexUrls, (object) _listUrls.Count, (object) _countUrlsInUse, (object) url, (object) (null != _urlScriptBlocking && !url.Equals(_urlScriptBlocking) ? 'y' : 'n'));
         if (this._isRunning)
         {
           if (!EmulatedWinHttpJobPool.ManagedDns)
@@ -1134,7 +1134,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             // was found; its metric becomes the page metric.
             if (null == this._miniHarLog || null != this._rootMiniHarEntry || urlData != _listUrls[0])
             {
-              flag2 = !this.AddToEmulatedWaterfall(nodeTestResultsData, true, metric);
+              hasMetricError = !this.AddToEmulatedWaterfall(nodeTestResultsData, true, metric);
             }
             else
             {
@@ -1146,9 +1146,9 @@ namespace MivoRia.Hawk.Synthetic.Library
           {
             if (!this._syntheticNodeSingleObjectTestResultsData.PageMetric.IsErrorExcludingCanContinue)
               this._syntheticNodeSingleObjectTestResultsData.PageMetric.ErrorCode = (ushort) 50004;
-            flag2 = true;
+            hasMetricError = true;
           }
-          if (!flag2 && HasMoreUrls)
+          if (!hasMetricError && HasMoreUrls)
           {
             _emulatedUrlWinHttpJobPool.Resume();
           }
@@ -1156,14 +1156,14 @@ namespace MivoRia.Hawk.Synthetic.Library
           {
             // Returns with the lock held when the run must go on; the event is set only once the
             // run is stopped.
-            if (!flag2 && !CanTestRunStop)
+            if (!hasMetricError && !CanTestRunStop)
               return;
             this._isRunning = false;
-            flag1 = true;
+            signalEventDone = true;
           }
         }
       }
-      if (!flag1)
+      if (!signalEventDone)
         return;
       this._eventTestDone.Set();
     }
@@ -1513,10 +1513,10 @@ namespace MivoRia.Hawk.Synthetic.Library
     {
       // URLs are checked for duplicates by their lowercase resolved form.
       string idSyntheticNodeParentUrl = UrlUtility.ResolveUrl((string) null, url.ToLowerInvariant(), true);
-      byte num1 = 0;
-      bool flag1 = 0 <= htmlElementType.IndexOf("frame", StringComparison.OrdinalIgnoreCase);
+      byte frameLevel = 0;
+      bool isFrame = 0 <= htmlElementType.IndexOf("frame", StringComparison.OrdinalIgnoreCase);
       Logger logger = Log as Logger;
-      bool flag2 = false;
+      bool added = false;
       lock (this._lockUrls)
       {
         // URLs are dropped once parsing and fetching are both over, when the page already has an
@@ -1528,14 +1528,14 @@ namespace MivoRia.Hawk.Synthetic.Library
         {
           // A frame's depth is its parent's depth plus one; going past MaxFrameRecursionLevel sets
           // the frame-depth error.
-          if (flag1 && urlParent != null && this._dictionaryUrls.TryGetValue(urlParent.ToLowerInvariant(), out parsedUrlData))
-            num1 = (byte) (parsedUrlData.FrameLevel + 1);
-          if ((int) num1 <= (int) EmulatedWinHttpJobPool.MaxFrameRecursionLevel)
+          if (isFrame && urlParent != null && this._dictionaryUrls.TryGetValue(urlParent.ToLowerInvariant(), out parsedUrlData))
+            frameLevel = (byte) (parsedUrlData.FrameLevel + 1);
+          if ((int) frameLevel <= (int) EmulatedWinHttpJobPool.MaxFrameRecursionLevel)
           {
-            ParsedUrlData parsedUrlData1 = new ParsedUrlData(url, uri, htmlElementType, dictionaryAttributes, urlParent, num1);
+            ParsedUrlData parsedUrlData1 = new ParsedUrlData(url, uri, htmlElementType, dictionaryAttributes, urlParent, frameLevel);
             this._dictionaryUrls.Add(idSyntheticNodeParentUrl, parsedUrlData1);
             this._listUrls.Add(parsedUrlData1);
-            flag2 = true;
+            added = true;
             // The first URL found during parsing starts the workers at once, so they fetch while
             // parsing goes on.
             if (this._isMainRunning && !this._isRunning)
@@ -1551,7 +1551,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
       if (logger == null || !logger.AllowDebug)
         return;
-      logger.Debug("HandleParsedUri - count_urls={0}, frame={1}, frame_level={2}, added={3}, url={4}, parent={5}", logger.OptionsDebug | LoggerOptions.Level2, (object) this._listUrls.Count, flag1 ? (object) "y" : (object) "n", (object) num1, flag2 ? (object) "y" : (object) "n", (object) url, (object) urlParent);
+      logger.Debug("HandleParsedUri - count_urls={0}, frame={1}, frame_level={2}, added={3}, url={4}, parent={5}", logger.OptionsDebug | LoggerOptions.Level2, (object) this._listUrls.Count, isFrame ? (object) "y" : (object) "n", (object) frameLevel, added ? (object) "y" : (object) "n", (object) url, (object) urlParent);
     }
 
     internal override WinHttpConnectionData GetNextConnection()
@@ -1685,7 +1685,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       this._isInOpenWhilePrev = this._isInOpenWhile;
       if (this._isInOpenWhilePrev)
         this._transaction.CurrentStep.CurrentItemIndex = (ushort) 0;
-      bool flag1 = true;
+      bool isSuccess = true;
       byte transactionStepIndexPrevPrev = (byte) this._transaction.CurrentStepIndex;
       if ((int) transactionStepIndexPrevPrev < (int) this._transaction.CountSteps)
       {
@@ -1698,18 +1698,18 @@ namespace MivoRia.Hawk.Synthetic.Library
         string headers;
         AvailableTextFormatType textFormatType = this._test.RequestPostDataFormatType;
         string host = (string) null;
-        bool flag2 = null == nodeTestResultsDataPrev;
+        bool isFirstStep = null == nodeTestResultsDataPrev;
         WinHttpHostData hostDataOut = (WinHttpHostData) null;
         WinHttpConnectionData winHttpConnectionData = (WinHttpConnectionData) null;
         ILogger log = this.Log;
-        bool flag3 = false;
+        bool isSnapshot = false;
         IList<SyntheticNodeWaterfallMetric> source = (IList<SyntheticNodeWaterfallMetric>) null;
         ResetCurrentStepPerformanceCounter();
         this._rootMetricParent = (SyntheticNodeWaterfallMetric) null;
         this._transactionUrl = (string) null;
         this._transactionException = (SyntheticTransactionException) null;
         this._currentTransactionStep = this._transaction.ListSteps[(int) transactionStepIndexPrevPrev];
-        if (!flag2)
+        if (!isFirstStep)
         {
           if (!ValidateTotalTransactionTime(0))
             return false;
@@ -1726,7 +1726,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         }
         try
         {
-          if (flag2)
+          if (isFirstStep)
           {
             EmulatedWinHttpJob.ApplyLevelRequestHeadersAcrossAllSteps(this._currentTransactionStep, this._test);
             if (this._currentTransactionStep.HasDynamicMacroUsage)
@@ -1735,7 +1735,7 @@ namespace MivoRia.Hawk.Synthetic.Library
           else
           {
             SyntheticTransactionStepItem currentStepNavigateItem = this._currentTransactionStep.FirstItem;
-            flag3 = currentStepNavigateItem.Verb == SyntheticTransactionVerb.Snapshot;
+            isSnapshot = currentStepNavigateItem.Verb == SyntheticTransactionVerb.Snapshot;
             if (null != nodeTestResultsDataPrev)
               source = (IList<SyntheticNodeWaterfallMetric>) nodeTestResultsDataPrev.GetListWaterfallMetrics(false, false, true);
             SyntheticTransactionStep stepPrevious = this._currentTransactionStep.StepPrevious;
@@ -1745,14 +1745,14 @@ namespace MivoRia.Hawk.Synthetic.Library
             SyntheticNodeCheckUtility.ComposeDynamicMacros(syntheticNodeWaterfallMetric, (WebSocketData) null, this._currentTransactionStep, source, false, true, false, (SyntheticNodeCheckUtility.JavascriptExecutor) null);
           }
           this._transactionUrl = this._currentTransactionStep.GetNavigateUrl(urlPageRootPrev, respContentPrev, out headers, out requestData, out method, out textFormatType);
-          if (!flag3 && this._currentTransactionStep.FirstItem.VerbSelenium != SeleniumVerb.ScreenShot)
+          if (!isSnapshot && this._currentTransactionStep.FirstItem.VerbSelenium != SeleniumVerb.ScreenShot)
             this._rootMetricParent = syntheticNodeWaterfallMetric;
           host = UrlUtility.GetHostFromUrl(this._transactionUrl);
           if (host != null && this.GetHostData(host, out hostDataOut))
             winHttpConnectionData = this.GetConnectionFromHost(hostDataOut);
           if (log != null && this._transactionUrl != null && !this._isInOpenWhilePrev)
             log.Info("STEP-#{0}:  {1}, url={2}", (object) ((int) transactionStepIndexPrevPrev + 1), this._test.GetCommonInfo(), (object) this._transactionUrl);
-          if (!flag2)
+          if (!isFirstStep)
           {
             IDictionary<string, HarCookie> dictionaryCookiesFromConnection = (IDictionary<string, HarCookie>) null;
             if (null != winHttpConnectionData)
@@ -1768,15 +1768,14 @@ namespace MivoRia.Hawk.Synthetic.Library
           WinHttp settings = null != winHttpConnectionData ? winHttpConnectionData.WinHttpObject : (WinHttp) null;
           if (null != settings)
           {
-            byte[] numArray1;
+            byte[] requestPostData;
             if (!string.IsNullOrEmpty(requestData))
-              numArray1 = SyntheticNodeTest.GetRequestPostDataBytes(textFormatType, requestData, this.Log, false);
+              requestPostData = SyntheticNodeTest.GetRequestPostDataBytes(textFormatType, requestData, this.Log, false);
             else
-              numArray1 = (byte[]) null;
-            byte[] numArray2 = numArray1;
-            flag1 = settings.Run(this._transactionUrl, headers, method, numArray2, BaseWinHttpJob.GetAuthenticationScheme((AvailableAuthenticationMethodType) this._test.AuthenticationMethodTypeId), this._test.AuthenticationUserName, this._test.DecryptPassword(), this._test.IsAsync, this._test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(this._test, this.Log));
-            AssignPageMetric(flag1, winHttpConnectionData, hostDataOut);
-            if (!flag2 && this._isEmulatedApi)
+              requestPostData = (byte[]) null;
+            isSuccess = settings.Run(this._transactionUrl, headers, method, requestPostData, BaseWinHttpJob.GetAuthenticationScheme((AvailableAuthenticationMethodType) this._test.AuthenticationMethodTypeId), this._test.AuthenticationUserName, this._test.DecryptPassword(), this._test.IsAsync, this._test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(this._test, this.Log));
+            AssignPageMetric(isSuccess, winHttpConnectionData, hostDataOut);
+            if (!isFirstStep && this._isEmulatedApi)
             {
               if (this._isInOpenWhilePrev)
                 this.PageMetric.StartTimeMSec = this._primaryBaseSyntheticNodeTestResultsData.TotalTimeMSec;
@@ -1785,23 +1784,23 @@ namespace MivoRia.Hawk.Synthetic.Library
           }
           else
           {
-            flag1 = false;
+            isSuccess = false;
             PageMetric = HandleHostConnectionFailure(this._transactionUrl, host, hostDataOut, 0);
             if (this._isInOpenWhilePrev)
               this.PageMetric.StartTimeMSec = this._primaryBaseSyntheticNodeTestResultsData.TotalTimeMSec;
           }
-          if (flag1)
+          if (isSuccess)
           {
-            this._isInOpenWhile = flag3;
+            this._isInOpenWhile = isSnapshot;
             // Moves past the navigate item so that the pause and check loops start at the next
             // item.
             ++this._transaction.CurrentStep.CurrentItemIndex;
-            SyntheticNodeCheckUtility.ComposeDynamicMacros(this.PageMetric, (WebSocketData) null, this._transaction.CurrentStep, source, true, false, flag3, (SyntheticNodeCheckUtility.JavascriptExecutor) null);
+            SyntheticNodeCheckUtility.ComposeDynamicMacros(this.PageMetric, (WebSocketData) null, this._transaction.CurrentStep, source, true, false, isSnapshot, (SyntheticNodeCheckUtility.JavascriptExecutor) null);
           }
         }
         catch (SyntheticTransactionException ex)
         {
-          flag1 = false;
+          isSuccess = false;
           this._transactionException = ex;
           // An error in the previous step is written to that step's results, this step is removed,
           // and the transaction goes back to the previous index.
@@ -1820,26 +1819,26 @@ namespace MivoRia.Hawk.Synthetic.Library
             this._transaction.ListSteps.RemoveAt(this._transaction.CurrentStepIndex);
             this._transaction.CurrentStepIndex = (int) transactionStepIndexPrevPrev;
             if (this._transaction.CurrentStepIndex == 0)
-              flag2 = true;
+              isFirstStep = true;
           }
         }
         catch (Exception ex)
         {
           if (log != null)
             log.From().Warn(ex, "(test_id=" + this._test.TestKey + ")", Array.Empty<object>());
-          flag1 = false;
+          isSuccess = false;
           this._transactionException = new SyntheticTransactionException(WinHttpErrorCode.UnknownError, "Unknown", ex);
         }
         finally
         {
           // Step 0 gets its name and data from the base run; only later steps fill them in here.
-          if (!flag2)
+          if (!isFirstStep)
           {
             AssignTransactionStepName();
             PrepareWinHttpData();
           }
         }
-        return flag1;
+        return isSuccess;
       }
       return false;
     }
@@ -1871,8 +1870,8 @@ namespace MivoRia.Hawk.Synthetic.Library
         SyntheticTransactionStepItem item = currentTransactionStep[index];
         string content = null;
         bool isAssert = false;
-        bool flag2 = false;
-        string str1 = item.VerbSelenium.ToString().ToLowerInvariant();
+        bool checkForMatch = false;
+        string verbName = item.VerbSelenium.ToString().ToLowerInvariant();
         switch (item.VerbSelenium)
         {
           case SeleniumVerb.Assert:
@@ -1882,16 +1881,16 @@ namespace MivoRia.Hawk.Synthetic.Library
             if (item.HasRegexSearchPattern)
             {
               // Verb names beginning with "a" are asserts and those with "not" expect no match, so
-              // the regex result must equal flag2.
-              isAssert = str1.StartsWith("a");
-              flag2 = !str1.Contains("not");
+              // the regex result must equal checkForMatch.
+              isAssert = verbName.StartsWith("a");
+              checkForMatch = !verbName.Contains("not");
               content = httpResponseContent;
             }
             break;
         }
         if (content != null)
         {
-          if (!item.RegexSearchPattern.Match(content).Success.Equals(flag2))
+          if (!item.RegexSearchPattern.Match(content).Success.Equals(checkForMatch))
             flag = SyntheticNodeCheckUtility.AddAssertOrVerifyFailure(nodeTestResultsData, item, isAssert);
         }
       }
@@ -1939,7 +1938,7 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// </summary>
     private bool PrepareMiniHarEntries(bool checkForRoot)
     {
-      bool flag1 = true;
+      bool isSuccess = true;
       this._rootMiniHarEntry = (MiniHarEntry) null;
       this._dictionaryUrls.Clear();
       this._listUrls.Clear();
@@ -1983,10 +1982,10 @@ namespace MivoRia.Hawk.Synthetic.Library
           this._rootMetricParent = this.GetParentMetric(parentUrl);
           this._metricFromMiniHarEntry = EmulatedWinHttpJob.RunMiniHarEntryRoot((BaseWinHttpJob) this, (int) this.StopWatchSpanMSec, this._rootMiniHarEntry, (WinHttpConnectionData) null, 0);
           this.PrepareWinHttpData();
-          flag1 = !this._metricFromMiniHarEntry.IsErrorAny;
+          isSuccess = !this._metricFromMiniHarEntry.IsErrorAny;
         }
       }
-      return flag1;
+      return isSuccess;
     }
   }
 }
