@@ -1247,7 +1247,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             bool                inQuote       = false;
             char                quote         = '\0';
             char                c;
-            StringBuilder       stringBuilder0 = new StringBuilder();
+            StringBuilder       tagBuilder = new StringBuilder();
             int                 index3;
             int                 count;
             Match               match;
@@ -1264,23 +1264,23 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 {
                     switch (c)
                     {
-                        case '/':   tags.Add(stringBuilder0.ToString());
-                                    stringBuilder0.Length = 0;
+                        case '/':   tags.Add(tagBuilder.ToString());
+                                    tagBuilder.Length = 0;
                                     break;
 
                         case '"':
-                        case '\'':  stringBuilder0.Append(c);
+                        case '\'':  tagBuilder.Append(c);
                                     quote   = c;
                                     inQuote = true;
                                     break;
 
-                        default:    stringBuilder0.Append(c);
+                        default:    tagBuilder.Append(c);
                                     break;
                     }
                 }
                 else
                 {
-                    stringBuilder0.Append(c);
+                    tagBuilder.Append(c);
 
                     if (c.Equals(quote))
                     {
@@ -1290,9 +1290,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
             }
 
             // A trailing '/' adds no empty final segment.
-            if (0 < stringBuilder0.Length)
+            if (0 < tagBuilder.Length)
             {
-                tags.Add(stringBuilder0.ToString());
+                tags.Add(tagBuilder.ToString());
             }
 
             // Adapt each tag to be XPath (lowercase the tag and attributes).
@@ -1404,7 +1404,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
         private static string AdaptLocationQueryCSS(string query)
         {
             StringBuilder       stringBuilder = new StringBuilder();
-            StringBuilder       stringBuilder0 = new StringBuilder();
+            StringBuilder       selectorBuilder = new StringBuilder();
             string              tag;
             string              attribute;
             string              value;
@@ -1434,14 +1434,14 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                         case '\"':
                         case '\'':
 
-                            stringBuilder0.Append(c);
+                            selectorBuilder.Append(c);
                             quote   = c;
                             inQuote = true;
                             break;
 
                         case '>':
 
-                            if (0 < stringBuilder0.Length)
+                            if (0 < selectorBuilder.Length)
                             {
                                 // rootStarts has one more entry than selectors. The first entry is
                                 // true, so the query starts with "//". Each following '>' adds
@@ -1452,8 +1452,8 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                                 }
 
                                 rootStarts.Add(false);
-                                selectors.Add(stringBuilder0.ToString().Trim());
-                                stringBuilder0.Length = 0;
+                                selectors.Add(selectorBuilder.ToString().Trim());
+                                selectorBuilder.Length = 0;
                             }
                             else if (rootStarts.Count == selectors.Count + 1)
                             {
@@ -1463,18 +1463,18 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
                         default:
 
-                            if (0 < stringBuilder0.Length
+                            if (0 < selectorBuilder.Length
                                 || !char.IsWhiteSpace(c)
                             )
                             {
-                                stringBuilder0.Append(c);
+                                selectorBuilder.Append(c);
                             }
                             break;
                     }
                 }
                 else
                 {
-                    stringBuilder0.Append(c);
+                    selectorBuilder.Append(c);
 
                     if (c.Equals(quote))
                     {
@@ -1483,7 +1483,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 }
             }
 
-            if (0 < stringBuilder0.Length)
+            if (0 < selectorBuilder.Length)
             {
                 if (0 == rootStarts.Count)
                 {
@@ -1491,7 +1491,7 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
                 }
 
                 rootStarts.Add(false);
-                selectors.Add(stringBuilder0.ToString());
+                selectors.Add(selectorBuilder.ToString());
             }
 
             // Adapt each token into an XPath.
