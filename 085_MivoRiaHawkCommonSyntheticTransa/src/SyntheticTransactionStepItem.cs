@@ -479,11 +479,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 				// True when extraction replaced the raw first parameter, which is found by
 				// comparing references. With no raw parameter both sides are null, so the result
 				// is false.
-				var str0 = _listParameters != null && 0 < _listParameters.Count
+				var parameterRaw = _listParameters != null && 0 < _listParameters.Count
 					? _listParameters[0]
 					: null;
-				var str1 = str0 != null ? this.FirstParameterExtracted : null;
-				var result = (str1 != null && str0 != str1);
+				var parameterExtracted = parameterRaw != null ? this.FirstParameterExtracted : null;
+				var result = (parameterExtracted != null && parameterRaw != parameterExtracted);
 
 				return result;
 			}
@@ -493,11 +493,11 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 		{
 			get
 			{
-				var str0 = _listParameters != null && 1 < _listParameters.Count
+				var parameterRaw = _listParameters != null && 1 < _listParameters.Count
 					? _listParameters[1]
 					: null;
-				var str1 = str0 != null ? this.SecondParameterExtracted : null;
-				var result = (str1 != null && str0 != str1);
+				var parameterExtracted = parameterRaw != null ? this.SecondParameterExtracted : null;
+				var result = (parameterExtracted != null && parameterRaw != parameterExtracted);
 
 				return result;
 			}
@@ -1327,10 +1327,10 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 
 			if (this.HasXPathLocator)
 			{
-				var str0 = 0 < _listParametersPrepared.Count ? _listParametersPrepared[0] : null;
-				if (string.IsNullOrEmpty(str0) == false)
+				var locatorFirst = 0 < _listParametersPrepared.Count ? _listParametersPrepared[0] : null;
+				if (string.IsNullOrEmpty(locatorFirst) == false)
 				{
-					XPathSegment.TryParse(str0, out _xpathSegmentFirst);
+					XPathSegment.TryParse(locatorFirst, out _xpathSegmentFirst);
 
 					// The second locator is read only when the first one produced tag-attribute
 					// data and the verb takes a second locator, which is only DragAndDropToObject.
@@ -1338,10 +1338,10 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 					                                                           out _tagAttributeDataFirst) &&
 					    this.HasXPathLocatorSecondary)
 					{
-						var str1 = 1 < _listParametersPrepared.Count ? _listParametersPrepared[1] : null;
-						if (string.IsNullOrEmpty(str1) == false)
+						var locatorSecond = 1 < _listParametersPrepared.Count ? _listParametersPrepared[1] : null;
+						if (string.IsNullOrEmpty(locatorSecond) == false)
 						{
-							XPathSegment.TryParse(str1, out _xpathSegmentSecond);
+							XPathSegment.TryParse(locatorSecond, out _xpathSegmentSecond);
 
 							SyntheticTransactionStepItemTagAttributeData.TryCreate(_listParametersPrepared[1],
 							                                                       out _tagAttributeDataSecond);
