@@ -387,21 +387,21 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
 		{
 			IEnumerable<string> dynamicAddresses = null;
 
-			IEnumerable<string> list = null;
+			IEnumerable<string> ipAddressUrls = null;
 
 			if (ipAddresses != null && ipAddresses.Count() > 0)
 			{
-				list = ipAddresses.Select(item => staticUri.ToString().Replace(staticUri.Host, item));
+				ipAddressUrls = ipAddresses.Select(item => staticUri.ToString().Replace(staticUri.Host, item));
 			}
-			UnionLists(ref dynamicAddresses, list);
+			UnionLists(ref dynamicAddresses, ipAddressUrls);
 
-			IEnumerable<string> list2 = null;
+			IEnumerable<string> hostNameUrls = null;
 
 			if (hostNames != null && hostNames.Count() > 0)
 			{
-				list2 = hostNames.Select(item => staticUri.ToString().Replace(staticUri.Host, item));
+				hostNameUrls = hostNames.Select(item => staticUri.ToString().Replace(staticUri.Host, item));
 			}
-			UnionLists(ref dynamicAddresses, list2);
+			UnionLists(ref dynamicAddresses, hostNameUrls);
 
 			_LoggerWrapper.Info(() => "dynamicAddresses=" + dynamicAddresses?.Aggregate((a, b) => a + ", " + b));
 
