@@ -21,7 +21,7 @@ public class DeployEngTests : IDisposable
     private const string ScriptName = "meldaLor_HawkSyntheticNodeService_" + Version + ".prod.Release.json";
     private const string PackageName = "meldaLor_HawkSyntheticNodeService_" + Version + ".prod.Release.rpm";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
-    private static readonly string DeployEngDll = Path.Combine(ServiceProcess.BinDir("072_MivoRiaAgentServicesDeployEng"), "DeployEng.dll");
+    private static readonly string DeployEngDll = Path.Combine(ServiceProcess.BinDir("DeployEng"), "DeployEng.dll");
 
     private readonly string _tmp = Directory.CreateTempSubdirectory("deployeng-").FullName;
     private readonly List<IDisposable> _peers = new();
@@ -179,7 +179,7 @@ public class DeployEngTests : IDisposable
         Assert.True(standIn.WaitForOutput("listening", Wait), standIn.Output);
 
         var commEngDir = Dir("commeng");
-        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter")))
+        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("CommEng")))
             File.Copy(f, Path.Combine(Directory.CreateDirectory(commEngDir).FullName, Path.GetFileName(f)));
         var server = $"http://127.0.0.1:{standInPort}";
         var env = new Dictionary<string, string>

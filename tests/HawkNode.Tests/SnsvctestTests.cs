@@ -12,7 +12,7 @@ public partial class SnsvctestTests
 {
     static readonly string Root = FindRoot();
     static string Config => AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
-    static string BinDir => Path.Combine(Root, "013_HawkSyntheticNodeServiceTester", "bin", Config, "net10.0");
+    static string BinDir => Path.Combine(Root, "snsvctest", "bin", Config, "net10.0");
 
     static string FindRoot()
     {

@@ -81,7 +81,7 @@ public sealed class NodeRun : IDisposable
         }
 
         var dir = Path.Combine(Tmp, "bin");
-        CopyDirectory(BinDir("099_MivoRiaHawkSyntheticService"), dir);
+        CopyDirectory(BinDir("HawkSyntheticNodeService"), dir);
         var configFile = Path.Combine(dir, "HawkSyntheticNodeService.dll.config");
         File.WriteAllText(configFile, File.ReadAllText(configFile).Replace("</appSettings>",
             string.Concat((config ?? new()).Select(kv => $"<add key=\"{kv.Key}\" value=\"{kv.Value}\" />")) + "</appSettings>"));
@@ -100,7 +100,7 @@ public sealed class NodeRun : IDisposable
     private void StartCommEng()
     {
         var dir = Path.Combine(Tmp, "commeng");
-        CopyDirectory(BinDir("095_MivoRiaAgentServicesCommEngInter"), dir);
+        CopyDirectory(BinDir("CommEng"), dir);
         var configFile = Path.Combine(dir, "CommEng.config.json");
         var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(configFile))!;
         config["modules"]!.AsArray().Add(new System.Text.Json.Nodes.JsonObject

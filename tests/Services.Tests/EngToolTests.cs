@@ -9,7 +9,7 @@ namespace Services.Tests;
 /// </summary>
 public class EngToolTests : IDisposable
 {
-    private static readonly string EngToolDll = Path.Combine(ServiceProcess.BinDir("010_MivoRiaAgentServicesToolsEngTool"), "EngTool.dll");
+    private static readonly string EngToolDll = Path.Combine(ServiceProcess.BinDir("EngTool"), "EngTool.dll");
     private readonly string _tmp = Directory.CreateTempSubdirectory("engtool-").FullName;
 
     private Dictionary<string, string> Env(int waitMs) => new()
@@ -73,7 +73,7 @@ public class EngToolTests : IDisposable
         using var pages = new System.Net.HttpListener { Prefixes = { url + "/" } };
         pages.Start();
         _ = Task.Run(() => { while (true) using (var r = pages.GetContext().Response) r.OutputStream.Write("<html>page</html>"u8); });
-        var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
+        var bin = ServiceProcess.BinDir("TxEng");
         var env = Env(0);
         env["TxTestContext_InterpreterPathLinux"] = Path.Combine(bin, "TxInterp");
         env["TestMonitorHosting_PluginsRootDirectoryLinux"] = Path.Combine(ServiceProcess.RepoRoot, "bin", "Plugins", "MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor");

@@ -68,7 +68,7 @@ public sealed class TestEngRun : IDisposable
     /// <summary>Starts TestEng and waits for its first test subscription.</summary>
     public void StartTestEng(params (string Key, string Value)[] extra)
     {
-        TestEng = Start("020_MivoRiaAgentServicesTestEng", "TestEng.dll", Settings(extra));
+        TestEng = Start("TestEng", "TestEng.dll", Settings(extra));
         if (_commEng != null)
             Assert.True(WaitFor(() => Received().Any(m => m.Contains("SubscribeToTestsMessage")), 60), "no subscription: " + TestEng.Output);
     }
@@ -76,8 +76,8 @@ public sealed class TestEngRun : IDisposable
     /// <summary>Starts TxEng with its interpreter (node TxInterp.js), which runs the tests TestEng dispatches.</summary>
     public void StartTxEng()
     {
-        var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
-        var txEng = Start("044_MivoRiaAgentServicesTxEng", "TxEng.dll", Settings(("TxTestContext_InterpreterPathLinux", Path.Combine(bin, "TxInterp"))));
+        var bin = ServiceProcess.BinDir("TxEng");
+        var txEng = Start("TxEng", "TxEng.dll", Settings(("TxTestContext_InterpreterPathLinux", Path.Combine(bin, "TxInterp"))));
         Assert.True(WaitFor(() => File.Exists(Path.Combine(Dir, "TxEng.Operations.sock")), 60), "TxEng did not start: " + txEng.Output);
     }
 
@@ -98,9 +98,9 @@ public sealed class TestEngRun : IDisposable
             port.ToString(), data, Path.Combine(Dir, "store")));
 
         var bin = Path.Combine(Dir, "commeng");
-        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter"), "*", SearchOption.AllDirectories))
+        foreach (var f in Directory.GetFiles(ServiceProcess.BinDir("CommEng"), "*", SearchOption.AllDirectories))
         {
-            var to = Path.Combine(bin, Path.GetRelativePath(ServiceProcess.BinDir("095_MivoRiaAgentServicesCommEngInter"), f));
+            var to = Path.Combine(bin, Path.GetRelativePath(ServiceProcess.BinDir("CommEng"), f));
             Directory.CreateDirectory(Path.GetDirectoryName(to)!);
             File.Copy(f, to);
         }

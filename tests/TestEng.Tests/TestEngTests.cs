@@ -11,7 +11,7 @@ public sealed class TestEngTests
 {
     private static string EngTool(string dir, params string[] args)
     {
-        using var p = new ServiceProcess(Path.Combine(ServiceProcess.BinDir("010_MivoRiaAgentServicesToolsEngTool"), "EngTool.dll"),
+        using var p = new ServiceProcess(Path.Combine(ServiceProcess.BinDir("EngTool"), "EngTool.dll"),
             new Dictionary<string, string> { ["SocketTransport_EndpointPathPrefix"] = dir + "/", ["EngTool_ResponseMessageWaitTimeout"] = "3000" }, args);
         Assert.True(p.WaitForExit(TimeSpan.FromSeconds(60)));
         return p.Output;

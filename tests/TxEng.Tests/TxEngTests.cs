@@ -41,7 +41,7 @@ public sealed class TxEngHost : IDisposable
             $"  uwsgi_temp_path {Dir}; scgi_temp_path {Dir}; server {{ listen 127.0.0.1:{Port}; root {www}; }} }}\n");
         _nginx = Process.Start(new ProcessStartInfo("/usr/sbin/nginx", $"-e {Dir}/error.log -p {Dir} -c {Dir}/nginx.conf") { RedirectStandardError = true })!;
 
-        var bin = ServiceProcess.BinDir("044_MivoRiaAgentServicesTxEng");
+        var bin = ServiceProcess.BinDir("TxEng");
         TxEng = new ServiceProcess(Path.Combine(bin, "TxEng.dll"), new Dictionary<string, string>
         {
             ["SocketTransport_EndpointPathPrefix"] = Dir + "/",
