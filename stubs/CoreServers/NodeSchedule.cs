@@ -1,5 +1,5 @@
 // Part of the core-servers stand-in (see Program.cs): the Hawk synthetic node's side of the schedule and
-// log servers, written and read with the project's own BackEndDataObjects (022).
+// log servers, written and read with the project's own MivoRia.Hawk.Common.BackEndDataObjects.
 //
 // <data-dir>/node.json describes the node and its tests in readable form:
 //   { "coresPerMachine": 2,

@@ -1,5 +1,6 @@
 // Replaces MivoRia.CurlSharp's CurlEasy (an in-house libcurl binding, not served): one libcurl easy handle of Debian's
-// libcurl4, with the options, transfer results and callbacks the SNO plug-in (070) uses through its CurlEasyWrapper.
+// libcurl4, with the options, transfer results and callbacks the SNO plug-in
+// (MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor) uses through its CurlEasyWrapper.
 using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;

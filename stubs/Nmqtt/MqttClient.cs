@@ -1,6 +1,6 @@
-// Replaces the in-house fork of Nmqtt (github.com/markallanson/nmqtt shape): the MqttClient that
-// plug-in 108 builds with the agent's sockets, logging and timing services. The MQTT work is handed
-// on to MQTTnet 5 over its own TCP/TLS channel (the socket provider is accepted but not used).
+// Replaces the in-house fork of Nmqtt (github.com/markallanson/nmqtt shape): the MqttClient that plug-in
+// MivoRia.Agent.Monitor.Plugins.MqttTestMonitor builds with the agent's sockets, logging and timing services. The MQTT
+// work is handed on to MQTTnet 5 over its own TCP/TLS channel (the socket provider is accepted but not used).
 using System;
 using System.Linq;
 using System.Net.Security;

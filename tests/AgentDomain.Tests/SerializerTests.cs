@@ -9,7 +9,9 @@ using Xunit;
 
 namespace AgentDomain.Tests;
 
-/// <summary>The core server's compact MessagePack form (int-keyed maps) against the 031 entities.</summary>
+/// <summary>
+/// The core server's compact MessagePack form (int-keyed maps) against the entities of MivoRia.Agent.Domain.Entities.
+/// </summary>
 public class SerializerTests
 {
     [Fact]

@@ -86,7 +86,8 @@ public class BackEndDataObjectsTests
     [Fact]
     public void Mqtt_results_with_the_broker_address_read_back_equal_from_binary()
     {
-        // as 009's TemporaryMqttImpl fills them and BaseJob.ValidateBinaryResults checks them
+        // as MivoRia.Hawk.Synthetic.Library's TemporaryMqttImpl fills them and
+        // BaseJob.ValidateBinaryResults checks them
         var data = new SyntheticNodeMqttTestResultsData(true) { Mqtt = new MqttData { Name = "cp-mqtt://127.0.0.1:1883/",
             Address = System.Net.IPAddress.Loopback, ConnectTimeMSec = 3, PublishTimeMSec = 2, PublishSize = 10, SubscribeTimeMSec = 4, SubscribeSize = 5 } };
         var results = new Results { MonitorTypeValue = AvailableMonitorType.TestTypeMqtt, ResultsData = data };
@@ -96,8 +97,9 @@ public class BackEndDataObjectsTests
         Assert.True(read.Equals(results));
     }
 
-    // As 009's NonBrowserMonitorJob/SingleObjectWinHttpJob fill results and LogServerResponseJob posts them:
-    // one result as Results.ConvertToByteArray, several as BinaryFileUtility.ConvertToByteArray (count + each); the log server reads them back.
+    // As MivoRia.Hawk.Synthetic.Library's NonBrowserMonitorJob/SingleObjectWinHttpJob fill results and
+    // LogServerResponseJob posts them: one result as Results.ConvertToByteArray, several as
+    // BinaryFileUtility.ConvertToByteArray (count + each); the log server reads them back.
     static SyntheticNodeTest NodeTest(string url) => new SyntheticNodeTest { TestId = 42, DivisionId = 7, Url = url };
     static readonly DateTime Start = new DateTime(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
 

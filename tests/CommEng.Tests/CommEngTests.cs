@@ -6,8 +6,9 @@ using System.Text.Json.Nodes;
 namespace CommEng.Tests;
 
 /// <summary>
-/// The CommEng program (095 + 098 on the 074 host, wired by CommEng.config.json) against the core
-/// servers stand-in on 127.0.0.1.
+/// The CommEng program (CommEng + MivoRia.Agent.Services.CommEng.Library on the
+/// MivoRia.Agent.Services.MicroserviceProcess host, wired by CommEng.config.json) against the core servers stand-in on
+/// 127.0.0.1.
 /// </summary>
 public class CommEngTests
 {

@@ -9,10 +9,11 @@ using Xunit;
 namespace DeployEng.Tests;
 
 /// <summary>
-/// The DeployEng program (072 + 030 on the 074 host) run as a user runs it, with its sockets,
-/// locator scripts, installer store (versions directory) and node directory in a temporary
-/// directory through its policies. <see cref="FakeCommEng"/> plays the CommEng. The node package is
-/// a small .rpm (rpmbuild) that installs snsvctest, which prints its version for "snsvctest -v".
+/// The DeployEng program (DeployEng + MivoRia.Agent.Services.DeployEng.Library on the
+/// MivoRia.Agent.Services.MicroserviceProcess host) run as a user runs it, with its sockets, locator scripts, installer
+/// store (versions directory) and node directory in a temporary directory through its policies.
+/// <see cref="FakeCommEng"/> plays the CommEng. The node package is a small .rpm (rpmbuild) that installs snsvctest,
+/// which prints its version for "snsvctest -v".
 /// Needs the Debian packages rpm, rpm2cpio and cpio.
 /// </summary>
 public class DeployEngTests : IDisposable
@@ -152,7 +153,7 @@ public class DeployEngTests : IDisposable
     }
 
     /// <summary>
-    /// The whole job: CommEng (095 with its config) polls the core servers
+    /// The whole job: CommEng (with its config) polls the core servers
     /// stand-in (stubs/CoreServers) for the locator script DeployEng subscribed to, hands it on, and
     /// downloads the package the script names (served here) for DeployEng, which installs it.
     /// </summary>

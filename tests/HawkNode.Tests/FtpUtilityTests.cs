@@ -2,7 +2,7 @@ using Xunit;
 
 namespace HawkNode.Tests;
 
-// FtpUtility (009) run through snsvctest against a local vsftpd.
+// FtpUtility (MivoRia.Hawk.Synthetic.Library) run through snsvctest against a local vsftpd.
 public partial class SnsvctestTests
 {
     /// <summary>Starts vsftpd for anonymous users on the given address; pub/file.txt may be deleted.</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HawkNode.Tests;
 
-// snsvctest (013) run as a process, as a user would, against peers the test starts on 127.0.0.1.
+// snsvctest run as a process, as a user would, against peers the test starts on 127.0.0.1.
 public partial class SnsvctestTests
 {
     static readonly string Root = FindRoot();

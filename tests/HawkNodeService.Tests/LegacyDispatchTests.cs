@@ -4,8 +4,9 @@ using TestEng.Tests;
 namespace HawkNodeService.Tests;
 
 /// <summary>
-/// TestEng's legacy dispatch (023 WfDispatchLegacyMonoTest in "SubmitTest") hands a test that 080's legacy
-/// filter selects to the running node service (free-standing Harmony mode), which runs it and posts its result.
+/// TestEng's legacy dispatch (MivoRia.Agent.Services.TestEng.Library's WfDispatchLegacyMonoTest in "SubmitTest") hands
+/// a test that MivoRia.Agent.Dto's legacy filter selects to the running node service (free-standing Harmony mode),
+/// which runs it and posts its result.
 /// </summary>
 [Collection("node service")]
 public class LegacyDispatchTests

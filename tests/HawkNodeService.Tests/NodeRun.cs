@@ -94,7 +94,7 @@ public sealed class NodeRun : IDisposable
     }
 
     /// <summary>
-    /// CommEng (095) as tests/CommEng.Tests starts it, its core servers the stand-in, its forwarder on plain
+    /// CommEng as tests/CommEng.Tests starts it, its core servers the stand-in, its forwarder on plain
     /// HTTP at 127.0.0.1:CommEngPort, its control socket in the run's folder.
     /// </summary>
     private void StartCommEng()

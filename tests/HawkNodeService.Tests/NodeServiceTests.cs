@@ -1,9 +1,9 @@
 namespace HawkNodeService.Tests;
 
 /// <summary>
-/// The Hawk synthetic node service (099 on the 009 library and the 021 service host) in console mode
-/// against the core-servers stand-in; one run per test, in sequence (the monitor-page test uses the shipped
-/// port 50120).
+/// The Hawk synthetic node service (HawkSyntheticNodeService on MivoRia.Hawk.Synthetic.Library and the
+/// MivoRia.Common.Server service host) in console mode against the core-servers stand-in; one run per test, in sequence
+/// (the monitor-page test uses the shipped port 50120).
 /// </summary>
 [Collection("node service")]
 public class NodeServiceTests

@@ -17,8 +17,8 @@ using Xunit;
 namespace Monitor.Tests;
 
 /// <summary>
-/// Hosting finds the Port plug-in in its build folder (bin/Plugins, see 076 Plugin.targets), loads it,
-/// injects the providers, initializes and indexes it, and runs sessions against a TCP listener on 127.0.0.1.
+/// Hosting finds the Port plug-in in its build folder (bin/Plugins, see MivoRia.Agent.Monitor.Hosting Plugin.targets),
+/// loads it, injects the providers, initializes and indexes it, and runs sessions against a TCP listener on 127.0.0.1.
 /// </summary>
 public class HostingPortPluginTests
 {

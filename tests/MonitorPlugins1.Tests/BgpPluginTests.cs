@@ -4,7 +4,8 @@ using Xunit;
 namespace MonitorPlugins1.Tests;
 
 /// <summary>
-/// The BGP plug-in (040) asks a route-query server (policy BgpQueryEndpointBaseUrl) about a prefix.
+/// The BGP plug-in (MivoRia.Agent.Monitor.Plugins.BgpTestMonitor) asks a route-query server (policy
+/// BgpQueryEndpointBaseUrl) about a prefix.
 /// Here two bird2 daemons hold a real BGP session on 127.0.0.1 (AS 65001 announces 10.20.0.0/24 to
 /// AS 65002), and a small route-query server answers from AS 65002's routing table through birdc.
 /// Needs the Debian packages bird2 and python3.

@@ -5,10 +5,10 @@ using Xunit;
 namespace MonitorPlugins1.Tests;
 
 /// <summary>
-/// The custom-script plug-in (048, with the ProcessHandler library 090): the test's JSON names a
-/// script in the monitor's sandbox (policy data directory + "sandbox"); the plug-in checks owner and
-/// mode (read+execute for the owner only), runs it with the JSON values as CP_UNSAFE_VAR_* variables
-/// and reports its output, exit code and run time.
+/// The custom-script plug-in (MivoRia.Agent.Monitor.Plugins.CustomTestMonitor, with the ProcessHandler library
+/// MivoRia.Agent.Monitor.Plugins.ProcessHandler): the test's JSON names a script in the monitor's sandbox (policy data
+/// directory + "sandbox"); the plug-in checks owner and mode (read+execute for the owner only), runs it with the JSON
+/// values as CP_UNSAFE_VAR_* variables and reports its output, exit code and run time.
 /// </summary>
 public class CustomScriptPluginTests
 {

@@ -9,8 +9,8 @@ using Xunit;
 namespace MonitorPlugins1.Tests;
 
 /// <summary>
-/// The IMAP plug-in (037 + 094, MailKit with the timed connect of stubs/MailKit.Fork) against
-/// dovecot-imapd on 127.0.0.1: login, personal namespace and its folders, search and fetch.
+/// The IMAP plug-in (MivoRia.Agent.Monitor.Plugins.ImapTestMonitor + 094, MailKit with the timed connect of
+/// stubs/MailKit.Fork) against dovecot-imapd on 127.0.0.1: login, personal namespace and its folders, search and fetch.
 /// Needs the Debian package dovecot-imapd and root (dovecot switches to the mail user).
 /// </summary>
 public class ImapPluginTests

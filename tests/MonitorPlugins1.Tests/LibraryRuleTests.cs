@@ -13,7 +13,11 @@ using Xunit;
 
 namespace MonitorPlugins1.Tests;
 
-/// <summary>Rules of the plug-in libraries 062 (log decorator, scrubber), 032, 042 and 090.</summary>
+/// <summary>
+/// Rules of the plug-in libraries MivoRia.Agent.Monitor.Plugins.LogDecorator (log decorator, scrubber),
+/// MivoRia.Agent.Monitor.Plugins.Libraries.ProxyProvider, MivoRia.Agent.Monitor.Plugins.Policy and
+/// MivoRia.Agent.Monitor.Plugins.ProcessHandler.
+/// </summary>
 public class LibraryRuleTests
 {
     [Fact]

@@ -18,7 +18,7 @@ namespace MonitorPlugins1.Tests;
 
 /// <summary>
 /// Hosting as the services use it: a director that finds one plug-in in its build folder
-/// (bin/Plugins/&lt;assembly&gt;, see 076 Plugin.targets), loads it in its own load context,
+/// (bin/Plugins/&lt;assembly&gt;, see MivoRia.Agent.Monitor.Hosting Plugin.targets), loads it in its own load context,
 /// injects the providers and runs a test URL through it.
 /// </summary>
 internal static class PluginHost

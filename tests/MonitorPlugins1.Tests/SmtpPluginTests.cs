@@ -6,8 +6,8 @@ using Xunit;
 namespace MonitorPlugins1.Tests;
 
 /// <summary>
-/// The SMTP plug-in (101) against python3-aiosmtpd on 127.0.0.1: EHLO, STARTTLS, AUTH PLAIN,
-/// MAIL/RCPT/DATA, QUIT. Needs the Debian packages python3-aiosmtpd and openssl.
+/// The SMTP plug-in (MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor) against python3-aiosmtpd on 127.0.0.1: EHLO,
+/// STARTTLS, AUTH PLAIN, MAIL/RCPT/DATA, QUIT. Needs the Debian packages python3-aiosmtpd and openssl.
 /// Also against a small scripted SMTP server (python3 only): one that sends its EHLO reply in two
 /// writes, and one that rejects the first of two recipients.
 /// </summary>

@@ -3,10 +3,10 @@ using Xunit;
 namespace MonitorPlugins1.Tests;
 
 /// <summary>
-/// The Wi-Fi plug-in (012) reads the link from the agent's iw/nmcli wrappers at
-/// /opt/MivoRia/Agent/Plugins/Native/Wifi (its RunExternalCommand). There is no radio here, so the
-/// test puts wrappers there that print recorded iw/nmcli output of a connected adapter; the metrics
-/// come from the plug-in's own parsing. Needs root (writes under /opt).
+/// The Wi-Fi plug-in (MivoRia.Agent.Monitor.Plugins.WifiTestMonitor) reads the link from the agent's iw/nmcli wrappers
+/// at /opt/MivoRia/Agent/Plugins/Native/Wifi (its RunExternalCommand). There is no radio here, so the test puts
+/// wrappers there that print recorded iw/nmcli output of a connected adapter; the metrics come from the plug-in's own
+/// parsing. Needs root (writes under /opt).
 /// </summary>
 public class WifiPluginTests : IDisposable
 {

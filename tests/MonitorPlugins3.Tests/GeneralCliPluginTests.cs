@@ -9,8 +9,9 @@ using Xunit;
 namespace MonitorPlugins3.Tests;
 
 /// <summary>
-/// The General CLI plug-in (066), run by Hosting, finds a CLI test tool (CTM) by its manifest, runs it with the test
-/// policy on standard input and turns the JSON results it prints into test results.
+/// The General CLI plug-in (MivoRia.Agent.Monitor.Plugins.GeneralCliTestMonitor), run by Hosting, finds a CLI test tool
+/// (CTM) by its manifest, runs it with the test policy on standard input and turns the JSON results it prints into test
+/// results.
 /// </summary>
 public class GeneralCliPluginTests : IDisposable
 {

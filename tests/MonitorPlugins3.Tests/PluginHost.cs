@@ -15,8 +15,9 @@ using MivoRia.Agent.Monitor.Sdk.Interfaces;
 namespace MonitorPlugins3.Tests;
 
 /// <summary>
-/// Hosting (076) as the agent runs it: the director finds one plug-in in its build folder (bin/Plugins, see
-/// 076 Plugin.targets), loads it, injects the providers and initializes it with a policy made of the given settings.
+/// Hosting (MivoRia.Agent.Monitor.Hosting) as the agent runs it: the director finds one plug-in in its build folder
+/// (bin/Plugins, see MivoRia.Agent.Monitor.Hosting Plugin.targets), loads it, injects the providers and initializes it
+/// with a policy made of the given settings.
 /// </summary>
 internal static class PluginHost
 {

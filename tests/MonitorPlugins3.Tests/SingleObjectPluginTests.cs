@@ -9,8 +9,9 @@ using Xunit;
 namespace MonitorPlugins3.Tests;
 
 /// <summary>
-/// The SNO plug-in (070), run by Hosting, fetches one object through libcurl (stubs/MivoRia.CurlSharp over Debian's
-/// libcurl4) from nginx on 127.0.0.1, over HTTP and over HTTPS with a certificate made by the test.
+/// The SNO plug-in (MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor), run by Hosting, fetches one object through
+/// libcurl (stubs/MivoRia.CurlSharp over Debian's libcurl4) from nginx on 127.0.0.1, over HTTP and over HTTPS with a
+/// certificate made by the test.
 /// Needs the Debian packages nginx-light (or nginx), libcurl4 and openssl.
 /// </summary>
 public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>, IDisposable

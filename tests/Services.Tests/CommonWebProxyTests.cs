@@ -7,7 +7,7 @@ using Xunit;
 namespace Services.Tests;
 
 /// <summary>
-/// CommonWebProxy (074) with a PAC-only proxy configuration.
+/// CommonWebProxy (MivoRia.Agent.Services.MicroserviceProcess) with a PAC-only proxy configuration.
 /// </summary>
 public class CommonWebProxyTests
 {

@@ -4,7 +4,8 @@ using Xunit;
 namespace Services.Tests;
 
 /// <summary>
-/// CoreServersUrlFormatter (074, internal: created through its public interface's assembly).
+/// CoreServersUrlFormatter (MivoRia.Agent.Services.MicroserviceProcess, internal: created through its public
+/// interface's assembly).
 /// </summary>
 public class CoreServersUrlFormatterTests
 {

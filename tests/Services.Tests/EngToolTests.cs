@@ -3,9 +3,10 @@ using Xunit;
 namespace Services.Tests;
 
 /// <summary>
-/// EngTool (010 + 065 on the 074 micro-service host), run as a user runs it. Sockets go to a
-/// temporary directory through the SocketTransport policy; a second EngTool, started from a copy
-/// named TestEng.dll (the address is the program file name), stands in for the TestEng service.
+/// EngTool (EngTool + MivoRia.Agent.Services.Tools.EngTool.Library on the MivoRia.Agent.Services.MicroserviceProcess
+/// micro-service host), run as a user runs it. Sockets go to a temporary directory through the SocketTransport policy;
+/// a second EngTool, started from a copy named TestEng.dll (the address is the program file name), stands in for the
+/// TestEng service.
 /// </summary>
 public class EngToolTests : IDisposable
 {

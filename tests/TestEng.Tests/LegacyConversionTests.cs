@@ -6,8 +6,8 @@ using Xunit;
 namespace TestEng.Tests;
 
 /// <summary>
-/// The legacy (086) conversions that turn a run's results and test settings into the Hawk data
-/// objects sent to the core servers.
+/// The legacy (MivoRia.Agent.Services.TestEng.Legacy) conversions that turn a run's results and test settings into the
+/// Hawk data objects sent to the core servers.
 /// </summary>
 public class LegacyConversionTests
 {

@@ -29,7 +29,8 @@ public class PipelineTests
         var uploads = new List<Results>();
         foreach (var message in run.ReceivedBytes().Where(m => Encoding.UTF8.GetString(m).Contains("/hawklogserver/sn.ashx?a=l")))
         {
-            // 075 wire form: Int32 length + JSON body, then Int32 length + each data buffer (here the gzipped body)
+            // MivoRia.Agent.Services.Messages wire form: Int32 length + JSON body, then Int32 length + each data buffer
+            // (here the gzipped body)
             var jsonLength = BinaryPrimitives.ReadInt32BigEndian(message);
             var bufferLength = BinaryPrimitives.ReadInt32BigEndian(message.AsSpan(4 + jsonLength));
             using var gzip = new GZipStream(new MemoryStream(message, 8 + jsonLength, bufferLength), CompressionMode.Decompress);
@@ -129,7 +130,8 @@ public class PipelineTests
     public void TestOfADeactivatedMonitor_IsDroppedByTheMonitorEnabledFilter()
     {
         using var run = new TestEngRun();
-        // port tests run as cp-transport-tcp:// (080 MonitorTypeSchemeIdTable); the list is comma-separated
+        // port tests run as cp-transport-tcp:// (MivoRia.Agent.Dto MonitorTypeSchemeIdTable); the list is
+        // comma-separated
         run.StartTestEng(("SubmitTestWorkflow_DeactivatedTestMonitorIdsList", "cp-ftp, cp-transport-tcp"));
 
         run.PostTestsAvailable(TestEngRun.HawkTest(9005, AvailableMonitorTypeFlags.SyntheticNodePortTcp, "tcp://127.0.0.1:9"));

@@ -138,7 +138,7 @@ public sealed class TestEngRun : IDisposable
 
     /// <summary>
     /// One Hawk test as the core servers list it: a SyntheticNodeTest entity by its MessagePack keys
-    /// (071 SyntheticNodeTestConverter), in monitor set 1.
+    /// (MivoRia.Agent.Serializer SyntheticNodeTestConverter), in monitor set 1.
     /// </summary>
     public static Dictionary<int, object> HawkTest(long testId, AvailableMonitorTypeFlags monitorType, string url, AvailableTestFlag flags = 0) => new()
     {
@@ -149,7 +149,7 @@ public sealed class TestEngRun : IDisposable
 
     /// <summary>
     /// Posts CommEng's ITestsAvailableMessage to TestEng.Operations; the test list is serialized by the
-    /// project's own Core entity serializer (071), as CommEng hands on the core server's list.
+    /// project's own Core entity serializer (MivoRia.Agent.Serializer), as CommEng hands on the core server's list.
     /// </summary>
     public void PostTestsAvailable(params Dictionary<int, object>[] tests)
     {

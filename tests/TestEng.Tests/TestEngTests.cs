@@ -4,8 +4,10 @@ using Xunit;
 namespace TestEng.Tests;
 
 /// <summary>
-/// TestEng (020 on the 074 host, wired by TestEng.config.json: 023 model and workflows, 026 results
-/// processing, 086 legacy components) run as a user runs it; the test plays CommEng (TestEngRun).
+/// TestEng (on the MivoRia.Agent.Services.MicroserviceProcess host, wired by TestEng.config.json:
+/// MivoRia.Agent.Services.TestEng.Library model and workflows, MivoRia.Agent.Services.ResultsProcessing.Library results
+/// processing, MivoRia.Agent.Services.TestEng.Legacy legacy components) run as a user runs it; the test plays CommEng
+/// (TestEngRun).
 /// </summary>
 public sealed class TestEngTests
 {

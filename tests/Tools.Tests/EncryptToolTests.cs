@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tools.Tests;
 
-// Runs the EncryptTool program (058) as a user would: one process per command, in a scratch directory.
+// Runs the EncryptTool program as a user would: one process per command, in a scratch directory.
 public class EncryptToolTests
 {
     private static (int Code, string Out) Run(string dir, params string[] args)

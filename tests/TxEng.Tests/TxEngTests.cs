@@ -9,9 +9,10 @@ using Xunit;
 namespace TxEng.Tests;
 
 /// <summary>
-/// TxEng (044 + 039 on the 074 host) run as a user runs it, with its interpreter TxInterp.js under node and every
-/// plug-in of bin/Plugins. The test stands in for TestEng: it posts an ITransactionExecuteScriptMessage
-/// to TxEng.Operations and reads the ITransactionResultAvailableMessage that TxEng sends to TestEng.Operations.
+/// TxEng (TxEng + MivoRia.Agent.Services.TxEng.Library on the MivoRia.Agent.Services.MicroserviceProcess host) run as a
+/// user runs it, with its interpreter TxInterp.js under node and every plug-in of bin/Plugins. The test stands in for
+/// TestEng: it posts an ITransactionExecuteScriptMessage to TxEng.Operations and reads the
+/// ITransactionResultAvailableMessage that TxEng sends to TestEng.Operations.
 /// Peers: nginx on 127.0.0.1 (pages one.html and two.html), mosquitto, node (Debian nodejs); the custom-script
 /// plug-in's sandbox (its own policy's data directory) holds probe.sh.
 /// </summary>
