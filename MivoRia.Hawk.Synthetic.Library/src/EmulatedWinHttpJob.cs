@@ -829,7 +829,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       if (result)
       {
         AvailableMonitorType monitorType = MonitorType;
-        bool waitedForUrls = true;
+        bool urlsDoneInTime = true;
         int pageProcessingTimeMSec = 0;
         if (!_isEmulatedApi)
         {
@@ -860,13 +860,13 @@ namespace MivoRia.Hawk.Synthetic.Library
           // pick up new URLs by themselves.
           if (!HasHostsInUse)
             _emulatedUrlWinHttpJobPool.Resume();
-          waitedForUrls = _eventTestDone.WaitOne(this._maxRemainingStepTimeMSec);
+          urlsDoneInTime = _eventTestDone.WaitOne(this._maxRemainingStepTimeMSec);
           bool doCloseConnections = false;
           lock (this._lockUrls)
           {
             // A timed-out wait, or URLs still in flight after the signal, counts as a timeout; the
             // timeout error is set only when no earlier error is already on the page.
-            if (!waitedForUrls || 0 < this._countUrlsInUse)
+            if (!urlsDoneInTime || 0 < this._countUrlsInUse)
             {
               this._hasTimeout = true;
               if (!this._syntheticNodeSingleObjectTestResultsDataFirst.PageMetric.IsErrorExcludingCanContinue && !this._syntheticNodeSingleObjectTestResultsData.PageMetric.IsErrorExcludingCanContinue)
@@ -911,7 +911,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
         // The next step runs only when the page has no error, the children did not time out, the
         // checks passed and a step is left.
-        if (!HasError && waitedForUrls & doContinue && hasNextStep)
+        if (!HasError && urlsDoneInTime & doContinue && hasNextStep)
         {
           if (null == this._miniHarLog)
           {
@@ -1086,7 +1086,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       // waterfall.
       metric.DecrementBlockedTimeFromStartTime(this.PageBlockedTimeMSec);
       bool signalEventDone = false;
-      bool hasMetricError = false;
+      bool mustStopRun = false;
       lock (this._lockUrls)
       {
         this._dictionaryMetrics[metric.GetFinalMetric().NameFull] = metric;
@@ -1134,7 +1134,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             // was found; its metric becomes the page metric.
             if (null == this._miniHarLog || null != this._rootMiniHarEntry || urlData != _listUrls[0])
             {
-              hasMetricError = !this.AddToEmulatedWaterfall(nodeTestResultsData, true, metric);
+              mustStopRun = !this.AddToEmulatedWaterfall(nodeTestResultsData, true, metric);
             }
             else
             {
@@ -1146,9 +1146,9 @@ namespace MivoRia.Hawk.Synthetic.Library
           {
             if (!this._syntheticNodeSingleObjectTestResultsData.PageMetric.IsErrorExcludingCanContinue)
               this._syntheticNodeSingleObjectTestResultsData.PageMetric.ErrorCode = (ushort) 50004;
-            hasMetricError = true;
+            mustStopRun = true;
           }
-          if (!hasMetricError && HasMoreUrls)
+          if (!mustStopRun && HasMoreUrls)
           {
             _emulatedUrlWinHttpJobPool.Resume();
           }
@@ -1156,7 +1156,7 @@ namespace MivoRia.Hawk.Synthetic.Library
           {
             // Returns with the lock held when the run must go on; the event is set only once the
             // run is stopped.
-            if (!hasMetricError && !CanTestRunStop)
+            if (!mustStopRun && !CanTestRunStop)
               return;
             this._isRunning = false;
             signalEventDone = true;

@@ -1426,7 +1426,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
             long positiveBoundCount = 0L;
             double average = _total[wideIndex] / totalCount;
             double sumSquaredDeviations = 0.0;
-            double logSum = 0.0;
+            double logWeightedSum = 0.0;
             if (1 < countData)
             {
                 for (int i = 0; i < countData; i++)
@@ -1440,7 +1440,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                         {
                             // The log of each bound is weighted by its interval's count, matching
                             // the divisor, which counts every value.
-                            logSum += (double)intervalCount * Math.Log(intervalMax);
+                            logWeightedSum += (double)intervalCount * Math.Log(intervalMax);
                             positiveBoundCount += intervalCount;
                         }
                     }
@@ -1449,11 +1449,11 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                 _standardDeviation = Math.Sqrt(sumSquaredDeviations);
                 if (0 < positiveBoundCount)
                 {
-                    double meanLog = logSum / (double)positiveBoundCount;
+                    double meanLog = logWeightedSum / (double)positiveBoundCount;
                     _geometricMean = Math.Exp(meanLog);
                     if (updateGeometricStandardDeviation)
                     {
-                        logSum = 0.0;
+                        logWeightedSum = 0.0;
                         for (int i = 0; i < countData; i++)
                         {
                             long intervalCount = _listIntervalCount[i][wideIndex];
@@ -1462,12 +1462,12 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                                 double intervalMax = _listIntervalMax[i];
                                 if (0.0 < intervalMax)
                                 {
-                                    logSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
+                                    logWeightedSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
                                 }
                             }
                         }
                         // Example: log deviations with mean square 0.25 give Exp(0.5), about 1.65.
-                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logSum / (double)positiveBoundCount));
+                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logWeightedSum / (double)positiveBoundCount));
                     }
                 }
             }
@@ -1499,7 +1499,7 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         {
             int countData = _listIntervalCount.Length;
             long positiveBoundCount = 0L;
-            double logSum = 0.0;
+            double logWeightedSum = 0.0;
             double intervalMax;
             if (1 < countData)
             {
@@ -1511,18 +1511,18 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                         intervalMax = _listIntervalMax[i];
                         if (0.0 < intervalMax)
                         {
-                            logSum += (double)intervalCount * Math.Log(intervalMax);
+                            logWeightedSum += (double)intervalCount * Math.Log(intervalMax);
                             positiveBoundCount += intervalCount;
                         }
                     }
                 }
                 if (0 < positiveBoundCount)
                 {
-                    double meanLog = logSum / (double)positiveBoundCount;
+                    double meanLog = logWeightedSum / (double)positiveBoundCount;
                     _geometricMean = Math.Exp(meanLog);
                     if (updateGeometricStandardDeviation)
                     {
-                        logSum = 0.0;
+                        logWeightedSum = 0.0;
                         for (int i = 0; i < countData; i++)
                         {
                             long intervalCount = _listIntervalCount[i][wideIndex];
@@ -1531,11 +1531,11 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                                 intervalMax = _listIntervalMax[i];
                                 if (0.0 < intervalMax)
                                 {
-                                    logSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
+                                    logWeightedSum += (double)intervalCount * Math.Pow(Math.Log(intervalMax) - meanLog, 2.0);
                                 }
                             }
                         }
-                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logSum / (double)positiveBoundCount));
+                        _geometricStandardDeviation = Math.Exp(Math.Sqrt(logWeightedSum / (double)positiveBoundCount));
                     }
                 }
             }
