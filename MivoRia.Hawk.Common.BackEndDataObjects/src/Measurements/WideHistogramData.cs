@@ -52,9 +52,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public WideData(WideData copyFrom)
         {
-            int num = copyFrom._data.Length;
-            _data = new long[num];
-            Array.Copy(copyFrom._data, _data, num);
+            int width = copyFrom._data.Length;
+            _data = new long[width];
+            Array.Copy(copyFrom._data, _data, width);
         }
 
         public long this[int index]
@@ -76,8 +76,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Write(BinaryWriter writer)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 BinaryFileUtility.WriteCounter(writer, _data[i]);
             }
@@ -85,9 +85,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Write(out JsonObject writer)
         {
-            int num = _data.Length;
-            List<JsonObject> list = new List<JsonObject>(num);
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            List<JsonObject> list = new List<JsonObject>(width);
+            for (int i = 0; i < width; i++)
             {
                 list.Add(new JsonObject(_data[i]));
             }
@@ -100,8 +100,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         /// </summary>
         public void Read(BinaryReader reader)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = BinaryFileUtility.ReadCounter(reader);
             }
@@ -109,10 +109,10 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Read(JsonObject reader)
         {
-            int num = _data.Length;
-            reader.ValidateArray(num);
+            int width = _data.Length;
+            reader.ValidateArray(width);
             IList<JsonObject> arrayObject = reader.ArrayObject;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = arrayObject[i].IntegerObject;
             }
@@ -120,28 +120,28 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public bool Equals(WideData other)
         {
-            int num = _data.Length;
-            bool flag = num.Equals(other._data.Length);
-            if (flag)
+            int width = _data.Length;
+            bool isEqual = width.Equals(other._data.Length);
+            if (isEqual)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < width; i++)
                 {
-                    flag = _data[i].Equals(other._data[i]);
-                    if (!flag)
+                    isEqual = _data[i].Equals(other._data[i]);
+                    if (!isEqual)
                     {
                         break;
                     }
                 }
             }
-            return flag;
+            return isEqual;
         }
 
         private static readonly RandomizeParameter RandomizeValue = new RandomizeParameter("WideData.Value", 0L, 100000L);
 
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = RandomizeUtility.RandomLong(parameters, WideData.RandomizeValue);
             }
@@ -178,9 +178,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         public string GetMonitorContent(MonitorFormat format, double? max)
         {
             HtmlWriter htmlWriter = new HtmlWriter();
-            int num = _data.Length;
+            int width = _data.Length;
             htmlWriter.Tr();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < width; i++)
             {
                 htmlWriter.Td(_data[i].ToString("n0", CultureInfo.InvariantCulture), "right");
             }
@@ -199,8 +199,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Clear()
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = 0L;
             }
@@ -211,8 +211,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         /// </summary>
         internal void Add(WideData other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] += other._data[i];
             }
@@ -220,8 +220,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Mult(long value)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] *= value;
             }
@@ -229,8 +229,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Max(WideData other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = Math.Max(_data[i], other._data[i]);
             }
@@ -238,8 +238,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Min(WideData other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = Math.Min(_data[i], other._data[i]);
             }
@@ -282,9 +282,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public WideDataDouble(WideDataDouble copyFrom)
         {
-            int num = copyFrom._data.Length;
-            _data = new double[num];
-            Array.Copy(copyFrom._data, _data, num);
+            int width = copyFrom._data.Length;
+            _data = new double[width];
+            Array.Copy(copyFrom._data, _data, width);
         }
 
         public double this[int index]
@@ -306,8 +306,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Write(BinaryWriter writer)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 writer.Write(_data[i]);
             }
@@ -315,9 +315,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Write(out JsonObject writer)
         {
-            int num = _data.Length;
-            List<JsonObject> list = new List<JsonObject>(num);
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            List<JsonObject> list = new List<JsonObject>(width);
+            for (int i = 0; i < width; i++)
             {
                 list.Add(new JsonObject(_data[i]));
             }
@@ -326,8 +326,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Read(BinaryReader reader)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = reader.ReadDouble();
             }
@@ -335,10 +335,10 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Read(JsonObject reader)
         {
-            int num = _data.Length;
-            reader.ValidateArray(num);
+            int width = _data.Length;
+            reader.ValidateArray(width);
             IList<JsonObject> arrayObject = reader.ArrayObject;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = arrayObject[i].FloatObject;
             }
@@ -346,28 +346,28 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public bool Equals(WideDataDouble other)
         {
-            int num = _data.Length;
-            bool flag = num.Equals(other._data.Length);
-            if (flag)
+            int width = _data.Length;
+            bool isEqual = width.Equals(other._data.Length);
+            if (isEqual)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < width; i++)
                 {
-                    flag = _data[i].Equals(other._data[i]);
-                    if (!flag)
+                    isEqual = _data[i].Equals(other._data[i]);
+                    if (!isEqual)
                     {
                         break;
                     }
                 }
             }
-            return flag;
+            return isEqual;
         }
 
         private static readonly RandomizeParameter RandomizeValue = new RandomizeParameter("WideDataDouble.Value", 0L, 100000L);
 
         public void Randomize(IDictionary<string, RandomizeParameter> parameters)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = RandomizeUtility.RandomDouble(parameters, WideDataDouble.RandomizeValue);
             }
@@ -376,9 +376,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         public string GetMonitorContent(MonitorFormat format)
         {
             HtmlWriter htmlWriter = new HtmlWriter();
-            int num = _data.Length;
+            int width = _data.Length;
             htmlWriter.Table().Tr();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < width; i++)
             {
                 htmlWriter.Td(_data[i].ToString("n1", CultureInfo.InvariantCulture));
             }
@@ -388,8 +388,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         public void Clear()
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = 0.0;
             }
@@ -400,9 +400,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         /// </summary>
         internal void Add(WideData other)
         {
-            int num = _data.Length;
+            int width = _data.Length;
             long[] data = other.Data;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < width; i++)
             {
                 _data[i] += data[i];
             }
@@ -410,8 +410,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Add(WideDataDouble other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] += other._data[i];
             }
@@ -419,8 +419,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Mult(double value)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] *= value;
             }
@@ -428,8 +428,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Max(WideDataDouble other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = Math.Max(_data[i], other._data[i]);
             }
@@ -437,8 +437,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
 
         internal void Min(WideDataDouble other)
         {
-            int num = _data.Length;
-            for (int i = 0; i < num; i++)
+            int width = _data.Length;
+            for (int i = 0; i < width; i++)
             {
                 _data[i] = Math.Min(_data[i], other._data[i]);
             }
@@ -972,12 +972,12 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public override string GetMonitorHeader(MonitorFormat format)
     {
         HtmlWriter htmlWriter = new HtmlWriter();
-        int num = CountData;
+        int countData = CountData;
         htmlWriter.Table();
-        if (0 < num)
+        if (0 < countData)
         {
             htmlWriter.Tr().Th("Details");
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < countData; i++)
             {
                 htmlWriter.Th(i);
             }
@@ -989,8 +989,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public override string GetMonitorContent(MonitorFormat format)
     {
         HtmlWriter htmlWriter = new HtmlWriter();
-        int num = CountData;
-        if (0 < num)
+        int countData = CountData;
+        if (0 < countData)
         {
             htmlWriter.Tr().Td()
                 .Table();
@@ -1019,9 +1019,9 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
                 .Td(_min.GetMonitorContent(format))
                 .TrEnd();
             htmlWriter.TableEnd().TdEnd();
-            if (0 < num)
+            if (0 < countData)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < countData; i++)
                 {
                     double max = _listIntervalMax[i];
                     htmlWriter.Td().Append(_listIntervalCount[i].GetMonitorHeader(format, max));
@@ -1063,20 +1063,20 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     public bool Equals(WideHistogramData other)
     {
         // Compares summary columns and interval counts; bounds, flags and range are not compared.
-        bool flag = _width.Equals(other._width) && CountData.Equals(other.CountData) && _counter.Equals(other._counter) && _max.Equals(other._max) && _min.Equals(other._min) && _total.Equals(other._total);
+        bool isEqual = _width.Equals(other._width) && CountData.Equals(other.CountData) && _counter.Equals(other._counter) && _max.Equals(other._max) && _min.Equals(other._min) && _total.Equals(other._total);
         int countData = CountData;
-        if (flag && 0 < countData)
+        if (isEqual && 0 < countData)
         {
             for (int i = 0; i < countData; i++)
             {
-                flag = _listIntervalCount[i].Equals(other._listIntervalCount[i]);
-                if (!flag)
+                isEqual = _listIntervalCount[i].Equals(other._listIntervalCount[i]);
+                if (!isEqual)
                 {
                     break;
                 }
             }
         }
-        return flag;
+        return isEqual;
     }
 
     public override int GetHashCode()
@@ -1105,8 +1105,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         {
             writer.Write(_intervalSize);
         }
-        int num = _listIntervalCount.Length;
-        for (int i = 0; i < num; i++)
+        int countData = _listIntervalCount.Length;
+        for (int i = 0; i < countData; i++)
         {
             _listIntervalCount[i].Write(writer);
         }
@@ -1161,8 +1161,8 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         }
         // Rebuilds the bounds from the settings just read before the counts are read into them.
         Initialize();
-        int num = _listIntervalCount.Length;
-        for (int i = 0; i < num; i++)
+        int countData = _listIntervalCount.Length;
+        for (int i = 0; i < countData; i++)
         {
             _listIntervalCount[i].Read(reader);
         }
@@ -1223,12 +1223,12 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
         }
         _dataMin = Math.Round(RandomizeUtility.RandomDouble(parameters, RandomizeDataMin));
         Initialize(_intervals, _intervalSize, _dataMax, _dataMin, _bitFlags);
-        int num = _listIntervalCount.Length;
-        for (int i = 0; i < num; i++)
+        int countData = _listIntervalCount.Length;
+        for (int i = 0; i < countData; i++)
         {
             _listIntervalCount[i].Randomize(parameters);
         }
-        for (int j = 0; j < num; j++)
+        for (int j = 0; j < countData; j++)
         {
             _counter.Add(_listIntervalCount[j]);
             WideData wideData = _listIntervalCount[j].Clone() as WideData;
@@ -1284,11 +1284,11 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     {
         double result = 0.0;
         int countData = CountData;
-        long num = 0L;
+        long cumulativeCount = 0L;
         for (int i = 0; i < countData; i++)
         {
-            num += _listIntervalCount[i][wideIndex];
-            if (num >= index)
+            cumulativeCount += _listIntervalCount[i][wideIndex];
+            if (cumulativeCount >= index)
             {
                 result = _listIntervalMax[i];
                 break;
@@ -1791,14 +1791,14 @@ public class WideHistogramData : BaseVersionedData, ICloneable, IEquatable<WideH
     /// </summary>
     public void Clear()
     {
-        int num = CountData;
+        int countData = CountData;
         _index = 0;
         _counter.Clear();
         _total.Clear();
         _min.Clear();
         _max.Clear();
         _jsonTmp = null;
-        while (_index < num)
+        while (_index < countData)
         {
             _listIntervalCount[_index].Clear();
             _index++;
