@@ -225,20 +225,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public string GetRequestHeadersString()
 		{
-			string text = null;
-			return this.GetRequestHeadersString(false, null, null, false, ref text);
+			string matchingHostSegments = null;
+			return this.GetRequestHeadersString(false, null, null, false, ref matchingHostSegments);
 		}
 
 		public string GetRequestHeadersString(bool useConnectionClose)
 		{
-			string text = null;
-			return this.GetRequestHeadersString(useConnectionClose, null, null, false, ref text);
+			string matchingHostSegments = null;
+			return this.GetRequestHeadersString(useConnectionClose, null, null, false, ref matchingHostSegments);
 		}
 
 		public string GetRequestHeadersString(bool useConnectionClose, string childUrl)
 		{
-			string text = null;
-			return this.GetRequestHeadersString(useConnectionClose, childUrl, null, false, ref text);
+			string matchingHostSegments = null;
+			return this.GetRequestHeadersString(useConnectionClose, childUrl, null, false, ref matchingHostSegments);
 		}
 
 		public string GetRequestHeadersString(string childUrl, ref string matchingHostSegments)
@@ -248,8 +248,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public string GetRequestHeadersString(bool useConnectionClose, string childUrl, AvailableRequestHeaderType? specificRequestHeaderType, bool isSpecificRequestNegated)
 		{
-			string text = null;
-			return this.GetRequestHeadersString(useConnectionClose, childUrl, specificRequestHeaderType, isSpecificRequestNegated, ref text);
+			string matchingHostSegments = null;
+			return this.GetRequestHeadersString(useConnectionClose, childUrl, specificRequestHeaderType, isSpecificRequestNegated, ref matchingHostSegments);
 		}
 
 		public string GetRequestHeadersStringAndUrl(ref string host, ref string url, out bool didHostChange)
@@ -267,8 +267,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public string GetRequestHeadersStringAndUrlForRoot(ref string url, bool isFullBrowser)
 		{
-			bool flag;
-			return this.GetRequestHeadersStringAndUrlForRoot(ref url, isFullBrowser, out flag);
+			bool didHostChange;
+			return this.GetRequestHeadersStringAndUrlForRoot(ref url, isFullBrowser, out didHostChange);
 		}
 
 		/// <summary>
@@ -329,8 +329,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
 		public byte[] GetRequestPostDataBytes(string requestPostData = null, ILogger log = null, bool throwException = true)
 		{
-			bool flag = string.IsNullOrEmpty(requestPostData);
-			if (flag)
+			bool isRequestPostDataEmpty = string.IsNullOrEmpty(requestPostData);
+			if (isRequestPostDataEmpty)
 			{
 				requestPostData = this._requestPostData;
 			}
@@ -975,8 +975,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			bool result = false;
 			id = 0;
-			bool flag = 0 < this.CountDivisionInsightIndicators;
-			if (flag)
+			bool hasIndicators = 0 < this.CountDivisionInsightIndicators;
+			if (hasIndicators)
 			{
 				// Keys are looked up trimmed and in lower case, and null becomes empty.
 				token = ((token != null) ? token.Trim().ToLowerInvariant() : string.Empty);
@@ -989,8 +989,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			bool result = false;
 			id = 0;
-			bool flag = 0 < this.CountDivisionInsightTracepoints;
-			if (flag)
+			bool hasTracepoints = 0 < this.CountDivisionInsightTracepoints;
+			if (hasTracepoints)
 			{
 				token = ((token != null) ? token.Trim().ToLowerInvariant() : string.Empty);
 				result = this._dictionaryDivisionInsightTracepoints.TryGetValue(token, out id);
@@ -1002,8 +1002,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 		{
 			fileReference = null;
 			bool result = false;
-			bool flag = this._dictionaryFileReferences != null;
-			if (flag)
+			bool hasFileReferences = this._dictionaryFileReferences != null;
+			if (hasFileReferences)
 			{
 				result = this._dictionaryFileReferences.TryGetValue(referenceName, out fileReference);
 			}
