@@ -97,8 +97,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 				{
 					SetTestIds.Clear();
 				}
-				int num = r.ReadInt32();
-				for (int i = 0; i < num; i++)
+				int countTestIds = r.ReadInt32();
+				for (int i = 0; i < countTestIds; i++)
 				{
 					SetTestIds.Add(r.ReadInt64());
 				}
@@ -257,12 +257,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		/// </summary>
 		public int CompareTo(SyntheticNodeMonitorSetStatsData other)
 		{
-			int num = NodeId.CompareTo(other.NodeId);
-			if (num == 0)
+			int comparison = NodeId.CompareTo(other.NodeId);
+			if (comparison == 0)
 			{
-				num = MonitorSetId.CompareTo(other.MonitorSetId);
+				comparison = MonitorSetId.CompareTo(other.MonitorSetId);
 			}
-			return num;
+			return comparison;
 		}
 
 		public override string GetMonitorContent(MonitorFormat format)
@@ -423,7 +423,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		/// </summary>
 		public int GetUniqueTestsSinceTimestampMinute(DateTime timestampMinuteStart, DateTime timestampMinuteEnd)
 		{
-			int num = 0;
+			int uniqueTestCount = 0;
 			lock (_lockObject)
 			{
 				int countListUniqueTestsPerMinute = CountListUniqueTestsPerMinute;
@@ -442,12 +442,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 							{
 								_listUniqueTestsPerMinute[i].Aggregate(hashSet);
 							}
-							num = hashSet.Count;
+							uniqueTestCount = hashSet.Count;
 						}
 					}
 				}
 			}
-			return num;
+			return uniqueTestCount;
 		}
 
 		/// <summary>
@@ -518,16 +518,16 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		/// </summary>
 		public int CleanOldest(DateTime timestampMinuteOldestToKeep)
 		{
-			int num = 0;
+			int removedCount = 0;
 			lock (_lockObject)
 			{
-				num = GetMostRecentIntervalBeforeTimestampMinuteNew(timestampMinuteOldestToKeep) + 1;
-				if (num > 0)
+				removedCount = GetMostRecentIntervalBeforeTimestampMinuteNew(timestampMinuteOldestToKeep) + 1;
+				if (removedCount > 0)
 				{
-					_listUniqueTestsPerMinute.RemoveRange(0, num);
+					_listUniqueTestsPerMinute.RemoveRange(0, removedCount);
 				}
 			}
-			return num;
+			return removedCount;
 		}
 
 		public void Clear()
@@ -560,7 +560,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 		/// </summary>
 		private int GetMostRecentIntervalAroundTimestampMinute(DateTime timestamp, int indexStartOverride = 0, bool isBeforeCheck = false)
 		{
-			int num = 0;
+			int searchIndex = 0;
 			int countListUniqueTestsPerMinute = 0;
 			// One probe object is reused for every search, so a search allocates nothing.
 			if (UniqueTestsPerMinuteForBinarySearch == null)
@@ -575,28 +575,28 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 					return -1;
 				}
 				UniqueTestsPerMinuteForBinarySearch.TimestampMinute = timestamp;
-				num = _listUniqueTestsPerMinute.BinarySearch(indexStartOverride, countListUniqueTestsPerMinute - indexStartOverride, UniqueTestsPerMinuteForBinarySearch, DateTimeComparerAtOrAfter);
+				searchIndex = _listUniqueTestsPerMinute.BinarySearch(indexStartOverride, countListUniqueTestsPerMinute - indexStartOverride, UniqueTestsPerMinuteForBinarySearch, DateTimeComparerAtOrAfter);
 			}
-			if (num == countListUniqueTestsPerMinute)
+			if (searchIndex == countListUniqueTestsPerMinute)
 			{
 				return -1;
 			}
-			if (0 <= num)
+			if (0 <= searchIndex)
 			{
 				if (isBeforeCheck)
 				{
-					num--;
+					searchIndex--;
 				}
-				return num;
+				return searchIndex;
 			}
 			// A miss gives the complement of the insertion point. For entries at 10:00 and 10:02
 			// searched for 10:01, this yields 1, and before mode yields 0.
-			num = ~num;
+			searchIndex = ~searchIndex;
 			if (isBeforeCheck)
 			{
-				num--;
+				searchIndex--;
 			}
-			return num;
+			return searchIndex;
 		}
 	}
 }
