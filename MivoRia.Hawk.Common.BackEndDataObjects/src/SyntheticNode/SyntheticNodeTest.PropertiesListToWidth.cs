@@ -413,7 +413,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             get
             {
-                bool flag = false;
+                bool needed = false;
 
                 // Only insight elements with AreChildrenChecked set require non-root content; the
                 // first such element ends the search.
@@ -432,14 +432,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                             // children?
                             if (data.AreChildrenChecked)
                             {
-                                flag = true;
+                                needed = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                return flag;
+                return needed;
             }
         }
 
@@ -470,7 +470,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             get
             {
-                bool flag = false;
+                bool needed = false;
 
                 // Any insight-sourced element at all requires root content, whether or not
                 // children are checked.
@@ -483,12 +483,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // insight?
                     if (AvailableCustomTestDataSourceType.InsightModuleData == data.SourceType)
                     {
-                        flag = true;
+                        needed = true;
                         break;
                     }
                 }
 
-                return flag;
+                return needed;
             }
         }
 
@@ -496,7 +496,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             get
             {
-                bool flag = false;
+                bool needed = false;
 
                 int count = CountAlertGroupItems;
                 if (0 < count)
@@ -506,13 +506,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                         // alert type content match?
                         if ((byte)AvailableAlertType.ContentMatch == _listAlertGroupItems[i].AlertTypeId)
                         {
-                            flag = true;
+                            needed = true;
                             break;
                         }
                     }
                 }
 
-                return flag;
+                return needed;
             }
         }
 
