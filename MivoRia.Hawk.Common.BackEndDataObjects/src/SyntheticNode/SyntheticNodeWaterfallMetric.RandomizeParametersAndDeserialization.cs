@@ -794,10 +794,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     {
       base.Write(out writer);
 
-      var array = writer.ArrayObject;
+      var writerArray = writer.ArrayObject;
       
       // SslTimeMSec
-      array.Add(new JsonObject((long)_sslTimeMSec));
+      writerArray.Add(new JsonObject((long)_sslTimeMSec));
     }
 
     /// <summary>
@@ -809,10 +809,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     {
       base.Read(reader, ref index);
 
-      var array = reader.ArrayObject;
+      var readerArray = reader.ArrayObject;
       
       // SslTimeMSec
-      _sslTimeMSec = (int)array[index++].IntegerObject;
+      _sslTimeMSec = (int)readerArray[index++].IntegerObject;
     }
 
     #endregion
