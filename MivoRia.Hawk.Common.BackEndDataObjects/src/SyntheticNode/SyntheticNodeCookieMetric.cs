@@ -203,12 +203,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 		public override void Write(out JsonObject writer) {
             base.Write(out writer);
 
-			var array = writer.ArrayObject;
+			var writerArray = writer.ArrayObject;
 
 			// Appended after the base entries so the array positions line up with the running
 			// index in Read.
-			array.Add(new JsonObject(_versionFull));
-			array.Add(new JsonObject(_expiresUtc));
+			writerArray.Add(new JsonObject(_versionFull));
+			writerArray.Add(new JsonObject(_expiresUtc));
 		}
 
 		/// <summary>Reads the content of this object from a <see cref="JsonObject" />.</summary>
@@ -217,15 +217,15 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 		public override void Read(JsonObject reader, ref int index) {
             base.Read(reader, ref index);
 
-			var array = reader.ArrayObject;
+			var readerArray = reader.ArrayObject;
 
 			// The index arrives advanced past the base fields and is advanced past this class's
 			// two entries for any subclass that reads after it.
-			_versionFull = (byte)array[index++].IntegerObject;
+			_versionFull = (byte)readerArray[index++].IntegerObject;
 			// The array length is checked only after the version has been read, and before the
 			// expiry slot is read.
 			reader.ValidateArray(JsonSize);
-			_expiresUtc = array[index++].DateTimeObject;
+			_expiresUtc = readerArray[index++].DateTimeObject;
 		}
 
 		/// <summary>
