@@ -169,20 +169,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 
         public override void Write(out JsonObject writer)
         {
-            var array = new List<JsonObject>(JsonSizeV1);
+            var entries = new List<JsonObject>(JsonSizeV1);
             var version = Version;
-            array.Add(new JsonObject(version));
+            entries.Add(new JsonObject(version));
 
             if (_value != null)
             {
-                array.Add(new JsonObject(_value.Value));
+                entries.Add(new JsonObject(_value.Value));
             }
             else
             {
-                array.Add(JsonObject.Null);
+                entries.Add(JsonObject.Null);
             }
 
-            writer = new JsonObject(array);
+            writer = new JsonObject(entries);
         }
 
         #endregion
@@ -203,12 +203,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // The JSON input must be the two-element array written by Write(out JsonObject).
             reader.ValidateArray(JsonSizeV1);
 
-            var array = reader.ArrayObject;
+            var readerArray = reader.ArrayObject;
             var index = 0;
 
-            Version = (byte)array[index++].IntegerObject;
+            Version = (byte)readerArray[index++].IntegerObject;
 
-            var val = array[index++];
+            var val = readerArray[index++];
             if (!val.IsNull)
             {
                 // A JSON null leaves _value unchanged rather than clearing it, so reading into a
