@@ -208,19 +208,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			_dictionarySyntheticLocationIds = default;
 			if(reader.TryGetValue(JsonKeyDictionarySyntheticLocationIds, out var jsonObjectDictionary) && jsonObjectDictionary.IsArray)
 			{
-				var array = jsonObjectDictionary.ArrayObject;
+				var locationIdSlots = jsonObjectDictionary.ArrayObject;
 #pragma warning disable 8631
-				if(array != null)
+				if(locationIdSlots != null)
 #pragma warning restore 8631
 				{
-					var count = array.Count;
+					var count = locationIdSlots.Count;
 					_dictionarySyntheticLocationIds = new SortedDictionary<short, bool>();
 					// Entries are stored flat as key/value pairs, so key 7 with true is written as
 					// [7, true] and the count is twice the number of entries. An odd count would
 					// read past the end.
 					for(int i = 0; i < count; i += 2)
 					{
-						_dictionarySyntheticLocationIds[(short)array[i].IntegerObject] = array[i + 1].BooleanObject;
+						_dictionarySyntheticLocationIds[(short)locationIdSlots[i].IntegerObject] = locationIdSlots[i + 1].BooleanObject;
 					}
 				}
 			}
@@ -228,18 +228,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 			_listGroupItems?.Clear();
 			if(reader.TryGetValue(JsonKeyListGroupItems, out jsonObjectDictionary) && jsonObjectDictionary.IsArray)
 			{
-				var array = jsonObjectDictionary.ArrayObject;
+				var groupItemSlots = jsonObjectDictionary.ArrayObject;
 #pragma warning disable 8631
-				if(array != null)
+				if(groupItemSlots != null)
 #pragma warning restore 8631
 				{
-					var count = array.Count;
+					var count = groupItemSlots.Count;
 					_listGroupItems = new List<(AvailableObjectType ObjectType, long ObjectId)>(count);
 					// Items are stored flat as type/id pairs, so two items take four array slots.
 					// The object id is read as an integer and widened to long.
 					for(int i = 0; i < count; i+=2)
 					{
-						_listGroupItems.Add(((AvailableObjectType)array[i].IntegerObject, array[i+1].IntegerObject));
+						_listGroupItems.Add(((AvailableObjectType)groupItemSlots[i].IntegerObject, groupItemSlots[i+1].IntegerObject));
 					}
 				}
 			}
