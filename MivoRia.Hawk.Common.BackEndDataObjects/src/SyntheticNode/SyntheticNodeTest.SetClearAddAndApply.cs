@@ -70,9 +70,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             // The flag bit is the enum's numeric value used as a shift on a 64-bit value. The long
             // cast keeps shifts of 32 to 63 from wrapping, as they would with an int shift. For
             // example, a value of 40 sets bit 40.
-            var flag = ((long)1) << (byte)monitorType;
-            if (value) _monitorTypeBitFlags |= flag;
-            else _monitorTypeBitFlags &= ~flag;
+            var monitorTypeBit = ((long)1) << (byte)monitorType;
+            if (value) _monitorTypeBitFlags |= monitorTypeBit;
+            else _monitorTypeBitFlags &= ~monitorTypeBit;
         }
 
         public void SetTestFlag(AvailableTestFlag flag, bool value)
