@@ -116,32 +116,32 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         /// <summary>
         /// Compares collections one at a time and stops at the first mismatch, since each later
-        /// step runs only while flag is still true. A collection with a count of zero on this
+        /// step runs only while isEqual is still true. A collection with a count of zero on this
         /// instance is skipped, so it matches whatever the other instance holds.
         /// </summary>
         private bool CompareCollections(SyntheticNodeTest other)
         {
             int count = CountAlertGroupItems;
-            bool flag = true;
+            bool isEqual = true;
 
             if (count > 0)
             {
                 // Careful order is important, as the list of alert groups is sorted. This means there might be a different order on another server
-                flag = _listAlertGroupItems.SequenceEqual(other._listAlertGroupItems);
+                isEqual = _listAlertGroupItems.SequenceEqual(other._listAlertGroupItems);
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountApiRealTimeSummaryAlertGroupItems;
 
                 if (count > 0)
                 {
                     // Careful order is important, as the list of alert groups is sorted. This means there might be a different order on another server
-                    flag = _listApiRealTimeSummaryAlertGroupItems.SequenceEqual(other._listApiRealTimeSummaryAlertGroupItems);
+                    isEqual = _listApiRealTimeSummaryAlertGroupItems.SequenceEqual(other._listApiRealTimeSummaryAlertGroupItems);
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountRequestHeaders;
 
@@ -149,21 +149,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 {
                     // SequenceEqual is order sensitive, so the same headers in a different order
                     // count as a difference.
-                    flag = _listRequestHeaders.SequenceEqual(other._listRequestHeaders);
+                    isEqual = _listRequestHeaders.SequenceEqual(other._listRequestHeaders);
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountCustomTestDataElements;
 
                 if (count > 0)
                 {
-                    flag = _listCustomTestDataElements.SequenceEqual(other._listCustomTestDataElements);
+                    isEqual = _listCustomTestDataElements.SequenceEqual(other._listCustomTestDataElements);
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountDivisionInsightIndicators;
 
@@ -175,10 +175,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // only by this instance is not found by this loop.
                     foreach (KeyValuePair<string, int> pair in other._dictionaryDivisionInsightIndicators)
                     {
-                        // A missing key or a different value ends the loop with flag false.
-                        flag = _dictionaryDivisionInsightIndicators.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
+                        // A missing key or a different value ends the loop with isEqual false.
+                        isEqual = _dictionaryDivisionInsightIndicators.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
 
-                        if (!flag)
+                        if (!isEqual)
                         {
                             break;
                         }
@@ -186,7 +186,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountDivisionInsightTracepoints;
 
@@ -196,9 +196,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
                     foreach (KeyValuePair<string, int> pair in other._dictionaryDivisionInsightTracepoints)
                     {
-                        flag = _dictionaryDivisionInsightTracepoints.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
+                        isEqual = _dictionaryDivisionInsightTracepoints.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
 
-                        if (!flag)
+                        if (!isEqual)
                         {
                             break;
                         }
@@ -206,7 +206,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountFileReferences;
 
@@ -218,9 +218,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // value found under the same key.
                     foreach (KeyValuePair<string, FeederFileReference> pair in other._dictionaryFileReferences)
                     {
-                        flag = _dictionaryFileReferences.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
+                        isEqual = _dictionaryFileReferences.TryGetValue(pair.Key, out value) && pair.Value.Equals(value);
 
-                        if (!flag)
+                        if (!isEqual)
                         {
                             break;
                         }
@@ -228,13 +228,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountAuthenticationUsernamePasswords;
 
                 // Here the loop walks this instance's entries and looks them up on other, the
                 // opposite direction from the insight and file reference checks.
-                if (flag && count > 0)
+                if (isEqual && count > 0)
                 {
                     FeederAuthentication value;
 
@@ -242,9 +242,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     {
                         // value.Equals is called on the other side's entry, which TryGetValue has
                         // just found.
-                        flag = other._dictionaryAuthenticationUsernamePasswords.TryGetValue(pair.Key, out value) && value.Equals(pair.Value);
+                        isEqual = other._dictionaryAuthenticationUsernamePasswords.TryGetValue(pair.Key, out value) && value.Equals(pair.Value);
 
-                        if (!flag)
+                        if (!isEqual)
                         {
                             break;
                         }
@@ -252,19 +252,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountAuthenticationTokens;
 
-                if (flag && count > 0)
+                if (isEqual && count > 0)
                 {
                     FeederAuthentication value;
 
                     foreach (KeyValuePair<string, FeederAuthentication> pair in _dictionaryAuthenticationTokens)
                     {
-                        flag = other._dictionaryAuthenticationTokens.TryGetValue(pair.Key, out value) && value.Equals(pair.Value);
+                        isEqual = other._dictionaryAuthenticationTokens.TryGetValue(pair.Key, out value) && value.Equals(pair.Value);
 
-                        if (!flag)
+                        if (!isEqual)
                         {
                             break;
                         }
@@ -272,34 +272,34 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 count = CountApiRealTimeSummaryRequestHeaders;
 
                 if (count > 0)
                 {
-                    flag = _listApiRealTimeSummaryRequestHeaders.SequenceEqual(other._listApiRealTimeSummaryRequestHeaders);
+                    isEqual = _listApiRealTimeSummaryRequestHeaders.SequenceEqual(other._listApiRealTimeSummaryRequestHeaders);
                 }
             }
 
-            if (flag)
+            if (isEqual)
             {
                 // Labels, node-to-node info and proxy config are compared through
                 // ObjectUtility.Equals on every call, with no count check first.
-                flag = ObjectUtility.Equals(_listLabels, other._listLabels, false);
+                isEqual = ObjectUtility.Equals(_listLabels, other._listLabels, false);
             }
 
-            if (flag)
+            if (isEqual)
             {
-                flag = ObjectUtility.Equals(_listNodeToNodeInfo, other._listNodeToNodeInfo, false);
+                isEqual = ObjectUtility.Equals(_listNodeToNodeInfo, other._listNodeToNodeInfo, false);
             }
 
-            if (flag)
+            if (isEqual)
             {
-                flag = ObjectUtility.Equals(_listProxyConfig, other._listProxyConfig, false);
+                isEqual = ObjectUtility.Equals(_listProxyConfig, other._listProxyConfig, false);
             }
 
-            return flag;
+            return isEqual;
         }
 
         /// <summary>
