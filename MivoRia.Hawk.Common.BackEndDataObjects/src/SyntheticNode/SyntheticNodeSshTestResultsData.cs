@@ -397,8 +397,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         {
             // Compares the base state, the SSH version and the SSH data. The insight flag is not
             // part of equality.
-            bool num = base.Equals(other) && _versionSsh.Equals(other._versionSsh) && _sshData.Equals(other._sshData);
-            return num;
+            bool isEqual = base.Equals(other) && _versionSsh.Equals(other._versionSsh) && _sshData.Equals(other._sshData);
+            return isEqual;
         }
 
         /// <summary>
