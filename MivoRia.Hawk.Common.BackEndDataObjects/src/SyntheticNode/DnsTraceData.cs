@@ -421,9 +421,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         public override void Read(BinaryReader reader)
         {
             base.Read(reader);
-            string text = null;
-            BinaryFileUtility.ReadVarString1(reader, ref text);
-            Host = text;
+            string stringRead = null;
+            BinaryFileUtility.ReadVarString1(reader, ref stringRead);
+            Host = stringRead;
             ErrorCode = (AvailableDnsTraceErrorCode)reader.ReadByte();
             SpanMSec = reader.ReadInt32();
             TimestampUtc = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
@@ -432,14 +432,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
             bool hasInnerTime = reader.ReadBoolean();
             ushort innerTime = reader.ReadUInt16();
             DirectInnerResolveTimeMSec = hasInnerTime ? innerTime : (ushort?)null;
-            text = null;
-            BinaryFileUtility.ReadVarString1(reader, ref text);
-            ClientSubnetAddress = string.IsNullOrEmpty(text) ? null : IPAddress.Parse(text);
+            stringRead = null;
+            BinaryFileUtility.ReadVarString1(reader, ref stringRead);
+            ClientSubnetAddress = string.IsNullOrEmpty(stringRead) ? null : IPAddress.Parse(stringRead);
             ClientSubnetMask = reader.ReadByte();
             IsDnssecDataAvailable = reader.ReadBoolean();
-            text = null;
-            BinaryFileUtility.ReadVarString2(reader, ref text);
-            DnssecData = text;
+            stringRead = null;
+            BinaryFileUtility.ReadVarString2(reader, ref stringRead);
+            DnssecData = stringRead;
             _listLevels.Clear();
             int count = reader.ReadByte();
             for (int i = 0; i < count; i++)
