@@ -149,9 +149,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             writer.Write(dictionaryCount);
             if (0 < dictionaryCount)
             {
-                foreach (string str in _dictionary.Keys)
+                foreach (string key in _dictionary.Keys)
                 {
-                    BinaryFileUtility.WriteVarString1(writer, str);
+                    BinaryFileUtility.WriteVarString1(writer, key);
                 }
             }
         }
@@ -167,13 +167,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             // A zero or negative count reads no strings and leaves the set empty.
             if (0 < dictionaryCount)
             {
-                string str = null;
+                string key = null;
                 for (int i = 0; i < dictionaryCount; ++i)
                 {
-                    BinaryFileUtility.ReadVarString1(reader, ref str);
+                    BinaryFileUtility.ReadVarString1(reader, ref key);
                     // Every loaded key is stored as true, whatever value it had before it was
                     // written.
-                    _dictionary[str] = true;
+                    _dictionary[key] = true;
                 }
             }
         }
@@ -254,9 +254,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
         /// </summary>
         public void AggregateInto(HyperLogLogMeasurement hyperLogLogMeasurement)
         {
-            foreach (string str in _dictionary.Keys)
+            foreach (string key in _dictionary.Keys)
             {
-                hyperLogLogMeasurement.Aggregate(str);
+                hyperLogLogMeasurement.Aggregate(key);
             }
         }
     }
