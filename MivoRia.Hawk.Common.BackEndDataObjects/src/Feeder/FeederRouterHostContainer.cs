@@ -395,7 +395,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         internal FeederRouterHost LookupViaIPAddress( IPAddress addr )
         {
             FeederRouterHost result = null;
-            var num = FeederGeographyIpRangeJob.ConvertIPAddressToNumber( addr );
+            var addressNumber = FeederGeographyIpRangeJob.ConvertIPAddressToNumber( addr );
             FeederRouterHost.IpRangeRouterHostIndex range;
 
             // Do a quick sort search in the list
@@ -414,7 +414,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                     break;
 
                 range = _listRouterHostIpRanges[ currentIndex ];
-                if( range.IsMatch( num ) )
+                if( range.IsMatch( addressNumber ) )
                 {
                     _dictionaryRouterHosts.TryGetValue( range.RouterHostId, out result );
                     break;
@@ -423,7 +423,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // If the probed range starts above the address, only earlier ranges can hold it.
                 // Otherwise the search moves to later ranges, which is only correct while the list
                 // stays sorted by start.
-                if( range.Start > num )
+                if( range.Start > addressNumber )
                     highIndex = currentIndex - 1;
                 else
                     lowIndex = currentIndex + 1;
