@@ -854,9 +854,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             BinaryFileUtility.ReadVarString1(reader, ref _detailName);
             _regexFlags = reader.ReadInt32();
 
-            string str = null;
-            BinaryFileUtility.ReadVarString2(reader, ref str);
-            RegexPattern = str;
+            string regexPattern = null;
+            BinaryFileUtility.ReadVarString2(reader, ref regexPattern);
+            RegexPattern = regexPattern;
 
             BinaryFileUtility.ReadDateTime(reader, ref _changeDate);
 
