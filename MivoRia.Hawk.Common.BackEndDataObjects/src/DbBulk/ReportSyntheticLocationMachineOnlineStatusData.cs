@@ -54,9 +54,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DbBulk
             BinaryFileUtility.ReadDateTime(r, ref dt);
             ReportInterval = dt;
             SyntheticLocationId = r.ReadInt32();
-            string str = null;
-            BinaryFileUtility.ReadVarString1(r, ref str);
-            SyntheticMachineName = str;
+            string syntheticMachineName = null;
+            BinaryFileUtility.ReadVarString1(r, ref syntheticMachineName);
+            SyntheticMachineName = syntheticMachineName;
             IsIndeterminant = r.ReadBoolean();
             IsOffline = r.ReadBoolean();
             // The same local is reused for the second date, so it is overwritten after
