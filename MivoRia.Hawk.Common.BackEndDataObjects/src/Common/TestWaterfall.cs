@@ -68,12 +68,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             var items = testWaterfall.ListWaterfallItems.Select(item => item.WaterfallMetric?.ToString() ?? item.WaterfallTypeValue.ToString());
             if (showWaterfall && log != null)
             {
-                var text = new StringBuilder($"<< {monitorType.GetMonitorTypeAcronym()}{(isStep ? $" STEP {transactionStepIndex + 1}" : null)} WATERFALL >>");
-                foreach (var item in items) text.Append("\r\n").Append(item);
+                var logText = new StringBuilder($"<< {monitorType.GetMonitorTypeAcronym()}{(isStep ? $" STEP {transactionStepIndex + 1}" : null)} WATERFALL >>");
+                foreach (var item in items) logText.Append("\r\n").Append(item);
                 if (addAlertPerformance && resultsData != null && 0 < resultsData.CountTriggeredAlertGroupItems)
-                    text.Append("\r\n<< ALERTS >>\r\n").Append(resultsData.GetTriggeredAlertGroupItemsString());
-                if (resultsPostWaterfalls != null) text.Append("\r\n<< RESULTS >>\r\n").Append(resultsPostWaterfalls);
-                log.Info(text.ToString());
+                    logText.Append("\r\n<< ALERTS >>\r\n").Append(resultsData.GetTriggeredAlertGroupItemsString());
+                if (resultsPostWaterfalls != null) logText.Append("\r\n<< RESULTS >>\r\n").Append(resultsPostWaterfalls);
+                log.Info(logText.ToString());
             }
             if (!string.IsNullOrEmpty(outputCsvFile))
                 File.AppendAllLines(outputCsvFile, items.Select(item => $"{monitorType},{transactionStepIndex},\"{item.Replace("\"", "\"\"")}\""));
