@@ -2127,22 +2127,22 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
          // known. The check is repeated with the size for this record's version once Version is
          // assigned.
          reader.ValidateArray(8);
-         var obj = reader.ArrayObject;
+         var readerArray = reader.ArrayObject;
          int i = 0;
-         Version = (byte)obj[i++].IntegerObject;
+         Version = (byte)readerArray[i++].IntegerObject;
          // JsonSize depends on Version, so Version must be assigned from the first entry before
          // this call.
          reader.ValidateArray(JsonSize);
          byte version = Version;
-         string addressStr = obj[i++].StringObject;
+         string addressStr = readerArray[i++].StringObject;
          // The writer stores the address bytes as a hex string; null or empty means no address.
          _address = (string.IsNullOrEmpty(addressStr) ? (IPAddressStruct?)null : new IPAddressStruct(StringUtility.ConvertHexStringToByteArray(addressStr)));
          // Goes through the HostName setter and its SetMember options, unlike the binary reader,
          // which assigns the field directly.
-         HostName = obj[i++].StringObject;
+         HostName = readerArray[i++].StringObject;
          if (version > 3)
          {
-            var rtts = obj[i++].ArrayObject;
+            var rtts = readerArray[i++].ArrayObject;
             if (rtts != null)
             {
                // At most 255 entries are read. Non-integer entries become null round trip times.
@@ -2159,42 +2159,42 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
          }
          else
          {
-            _packetsSentSuccess = (byte)obj[i++].IntegerObject;
-            _packetsSent = (byte)obj[i++].IntegerObject;
-            _roundTripTimeMSecAvg = (int)obj[i++].IntegerObject;
+            _packetsSentSuccess = (byte)readerArray[i++].IntegerObject;
+            _packetsSent = (byte)readerArray[i++].IntegerObject;
+            _roundTripTimeMSecAvg = (int)readerArray[i++].IntegerObject;
          }
          // Goes through the setter, so codes outside the enum become -1.
-         FailureStatus = (AvailablePingErrorCode)(int)obj[i++].IntegerObject;
-         _bufferSize = (short)obj[i++].IntegerObject;
+         FailureStatus = (AvailablePingErrorCode)(int)readerArray[i++].IntegerObject;
+         _bufferSize = (short)readerArray[i++].IntegerObject;
          if (version <= 3)
          {
-            _roundTripTimeMSecMax = (int)obj[i++].IntegerObject;
-            _roundTripTimeMSecMin = (int)obj[i++].IntegerObject;
+            _roundTripTimeMSecMax = (int)readerArray[i++].IntegerObject;
+            _roundTripTimeMSecMin = (int)readerArray[i++].IntegerObject;
          }
          // The Span setter also derives the millisecond span. For version 3 and later that value
          // is replaced by the stored one below.
-         Span = obj[i++].TimeSpanObject;
+         Span = readerArray[i++].TimeSpanObject;
          if (version > 1)
          {
-            _isFromDebugOnFailure = (bool)obj[i++].BooleanObject;
+            _isFromDebugOnFailure = (bool)readerArray[i++].BooleanObject;
             if (version > 2)
             {
-               _spanMSec = (int)obj[i++].IntegerObject;
+               _spanMSec = (int)readerArray[i++].IntegerObject;
                if (version > 4)
                {
-                  AsnValues = obj[i++].StringObject;
+                  AsnValues = readerArray[i++].StringObject;
                   if (version > 5)
                   {
-                     _countryId = (byte)obj[i++].IntegerObject;
-                     _stateId = (short)obj[i++].IntegerObject;
+                     _countryId = (byte)readerArray[i++].IntegerObject;
+                     _stateId = (short)readerArray[i++].IntegerObject;
                      // The writer stores a missing state or city as 0, so zero or less reads back
                      // as null.
                      if (_stateId <= 0) _stateId = null;
-                     _cityId = (int)obj[i++].IntegerObject;
+                     _cityId = (int)readerArray[i++].IntegerObject;
                      if (_cityId <= 0) _cityId = null;
                      if (version > 6)
                      {
-                        byte pingType = (byte)obj[i++].IntegerObject;
+                        byte pingType = (byte)readerArray[i++].IntegerObject;
                         // Goes through the setter, which keeps only synthetic ping monitor types.
                         if (pingType != 0)
                            PingType = (AvailableMonitorType)pingType;
@@ -2203,17 +2203,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                            JsonObject o;
                            if (version > JsonSizeV1)
                            {
-                              MplsData = obj[i++].StringObject;
+                              MplsData = readerArray[i++].StringObject;
                            }
                            else
                            {
-                              o = obj[i++];
+                              o = readerArray[i++];
                               if (o.IsInteger)
                               {
                                  MplsLabel = (int)o.IntegerObject;
-                                 MplsBottomOfStack = (byte)obj[i++].IntegerObject;
-                                 MplsQualityOfService = (byte)obj[i++].IntegerObject;
-                                 MplsTtl = (byte)obj[i++].IntegerObject;
+                                 MplsBottomOfStack = (byte)readerArray[i++].IntegerObject;
+                                 MplsQualityOfService = (byte)readerArray[i++].IntegerObject;
+                                 MplsTtl = (byte)readerArray[i++].IntegerObject;
                               }
                               else
                               {
@@ -2224,21 +2224,21 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                            }
                            if (version > 8)
                            {
-                              MatchedPrefix = obj[i++].StringObject;
+                              MatchedPrefix = readerArray[i++].StringObject;
                               if (version > 9)
                               {
-                                 NetworkDeviceId = (int)obj[i++].IntegerObject;
-                                 NetworkDeviceType = (AvailableGlimpseSonarNetworkDeviceType)(byte)obj[i++].IntegerObject;
+                                 NetworkDeviceId = (int)readerArray[i++].IntegerObject;
+                                 NetworkDeviceType = (AvailableGlimpseSonarNetworkDeviceType)(byte)readerArray[i++].IntegerObject;
                                  if (version > 10)
                                  {
-                                    NetworkDeviceName = obj[i++].StringObject;
+                                    NetworkDeviceName = readerArray[i++].StringObject;
                                     if (version > JsonSizeV1)
                                     {
-                                       if (!obj[i].IsNull)
-                                          BottleneckMtu = (ushort)obj[i++].IntegerObject;
+                                       if (!readerArray[i].IsNull)
+                                          BottleneckMtu = (ushort)readerArray[i++].IntegerObject;
                                        if (version > 12)
                                        {
-                                          o = obj[i++];
+                                          o = readerArray[i++];
                                           // The writer emits an empty object when there is no
                                           // probe data; only an array is read as a container.
                                           if (o.IsArray)
@@ -2249,8 +2249,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                                           }
                                           if (version > 14)
                                           {
-                                             ContinuousFrequencyMSec = (ushort)obj[i++].IntegerObject;
-                                             TimeoutMSec = (ushort)obj[i++].IntegerObject;
+                                             ContinuousFrequencyMSec = (ushort)readerArray[i++].IntegerObject;
+                                             TimeoutMSec = (ushort)readerArray[i++].IntegerObject;
                                           }
                                        }
                                     }
