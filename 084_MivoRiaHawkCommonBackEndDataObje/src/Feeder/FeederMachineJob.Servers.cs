@@ -286,8 +286,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             string host = string.IsNullOrEmpty(feederMachine.Name) ? feederMachine.IPAddress : feederMachine.Name;
             if (string.IsNullOrEmpty(host))
                 return null;
-            string local = MachineJobUtility.GetRemoteFilePathName(drive, fileName, appType, RemoteFeederSubdirectory);
-            return @"\\" + host + @"\" + local.Replace(':', '$');
+            string localPathName = MachineJobUtility.GetRemoteFilePathName(drive, fileName, appType, RemoteFeederSubdirectory);
+            return @"\\" + host + @"\" + localPathName.Replace(':', '$');
         }
 
         protected override IBinaryReaderWriter CreateHeader()
