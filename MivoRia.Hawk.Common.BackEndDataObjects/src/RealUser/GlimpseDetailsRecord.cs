@@ -1828,13 +1828,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
         internal static byte ValidateByte(JsonObject json, string label, IInvalidInput data) {
             // Floats are truncated toward zero. Anything neither integer nor float reads as 0,
             // which passes every check below.
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < byte.MinValue || num > byte.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < byte.MinValue || value > byte.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return (byte) num;
+            return (byte) value;
         }
 
         internal static float? ValidateFloatNullable(JsonObject json, string label, IInvalidInput data) {
@@ -1871,34 +1871,34 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
         /// record, so a bad site id rejects the whole input.
         /// </summary>
         internal static int ValidateIntId(JsonObject json, string label) {
-            var num = json?.IntegerObject ?? 0;
+            var id = json?.IntegerObject ?? 0;
 
-            if (num <= 0 || num > int.MaxValue) {
+            if (id <= 0 || id > int.MaxValue) {
                 throw new ArgumentException("Invalid '" + label + "-id'");
             }
 
-            return (int) num;
+            return (int) id;
         }
 
         internal static int ValidateInt(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < 0 || num > int.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < 0 || value > int.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return (int) num;
+            return (int) value;
         }
 
         internal static int? ValidateIntNullable(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < 0 || num > int.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < 0 || value > int.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
             // Zero is returned as null, so a reported 0 and an absent value look the same.
-            return 0 < num ? (int) num : (int?) null;
+            return 0 < value ? (int) value : (int?) null;
         }
 
         internal static ushort ValidateScreenDimension(JsonObject json, string label, IInvalidInput data) {
@@ -1906,134 +1906,134 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
         }
 
         internal static ushort ValidateScreenDimension(long value, string label, IInvalidInput data) {
-            var num = value;
+            var dimension = value;
 
             // Upper limit is MaxScreenDimension (10000). The failure label is prefixed with
             // "screen-".
-            if (num < ushort.MinValue || num > 10000) {
-                HandleInvalidInput(data, "screen-" + label, ref num);
+            if (dimension < ushort.MinValue || dimension > 10000) {
+                HandleInvalidInput(data, "screen-" + label, ref dimension);
             }
 
-            return (ushort) num;
+            return (ushort) dimension;
         }
 
         internal static int ValidateTimingInt(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var timing = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
             // Upper limit is MaxTimingMSecDefault, 300000 ms or five minutes.
-            if (num < 0 || num > 300000) {
-                HandleInvalidInput(data, "time-" + label, ref num);
+            if (timing < 0 || timing > 300000) {
+                HandleInvalidInput(data, "time-" + label, ref timing);
             }
 
-            return (int) num;
+            return (int) timing;
         }
 
         internal static ushort ValidateTimingUShort(JsonObject json, string label, IInvalidInput data) {
             // The float branch casts to ushort before the range check, so the check only guards
             // the integer path.
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (ushort) json.FloatObject : 0L;
+            var timing = json.IsInteger ? json.IntegerObject : json.IsFloat ? (ushort) json.FloatObject : 0L;
 
-            if (num < 0 || num > ushort.MaxValue) {
-                HandleInvalidInput(data, "time-" + label, ref num);
+            if (timing < 0 || timing > ushort.MaxValue) {
+                HandleInvalidInput(data, "time-" + label, ref timing);
             }
 
-            return (ushort) num;
+            return (ushort) timing;
         }
 
         internal static int? ValidateTimingIntNullable(JsonObject json, string label, IInvalidInput data,
             int maxTimingMSec = MaxTimingMSecDefault) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var timing = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < 0 || num > maxTimingMSec) {
-                HandleInvalidInput(data, "time-" + label, ref num);
+            if (timing < 0 || timing > maxTimingMSec) {
+                HandleInvalidInput(data, "time-" + label, ref timing);
             }
 
-            return 0 < num ? (int) num : (int?) null;
+            return 0 < timing ? (int) timing : (int?) null;
         }
 
         internal static int? ValidateTimingIntNullableByAverage(JsonObject json, string label, IInvalidInput data,
             int requestCounter) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var total = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
             // 1) if there are two start renders (time-sr), we average out by counter, because
             // there may be many zero values that increases statistical imbalance
             // 2) ajax-requests, also calculated by average
             // 3) favicon-requests, with same logis
 
-            var v = num / Math.Max(1, requestCounter);
+            var v = total / Math.Max(1, requestCounter);
             // Checks the per-request average against the 300000 ms limit, but returns the total.
             // Example: 900000 over 4 requests averages 225000 and passes.
             if (v < 0 || v > 300000) {
-                HandleInvalidInput(data, "time-avg-" + label, ref num);
+                HandleInvalidInput(data, "time-avg-" + label, ref total);
             }
 
-            return 0 < num ? (int) num : (int?) null;
+            return 0 < total ? (int) total : (int?) null;
         }
 
         internal static ushort? ValidateTimingUShortNullable(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (ushort) json.FloatObject : 0L;
+            var timing = json.IsInteger ? json.IntegerObject : json.IsFloat ? (ushort) json.FloatObject : 0L;
 
-            if (num < 0 || num > ushort.MaxValue) {
-                HandleInvalidInput(data, "time-" + label, ref num);
+            if (timing < 0 || timing > ushort.MaxValue) {
+                HandleInvalidInput(data, "time-" + label, ref timing);
             }
 
-            return 0 < num ? (ushort) num : (ushort?) null;
+            return 0 < timing ? (ushort) timing : (ushort?) null;
         }
 
         internal static uint? ValidateUIntNullable(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < uint.MinValue || num > uint.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < uint.MinValue || value > uint.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return 0 < num ? (uint) num : (uint?) null;
+            return 0 < value ? (uint) value : (uint?) null;
         }
 
         internal static uint ValidateUInt(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < uint.MinValue || num > uint.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < uint.MinValue || value > uint.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return (uint) num;
+            return (uint) value;
         }
 
         internal static long ValidateUserId(JsonObject json) {
             // A missing value counts as 0 and is rejected like a negative one. There is no upper
             // limit beyond long.
-            var num = json?.IntegerObject ?? 0;
+            var userId = json?.IntegerObject ?? 0;
 
-            if (num <= 0) {
+            if (userId <= 0) {
                 throw new ArgumentException("Invalid 'user-id'");
             }
 
-            return num;
+            return userId;
         }
 
         internal static ushort ValidateUShort(JsonObject json, string label, IInvalidInput data) {
             // A missing value becomes -1 so that it fails the range check and is reported, instead
             // of passing as 0.
-            var num = json != null
+            var value = json != null
                 ? json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L
                 : -1L;
 
-            if (num < ushort.MinValue || num > ushort.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < ushort.MinValue || value > ushort.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return (ushort) num;
+            return (ushort) value;
         }
 
         internal static ushort? ValidateUShortNullable(JsonObject json, string label, IInvalidInput data) {
-            var num = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
+            var value = json.IsInteger ? json.IntegerObject : json.IsFloat ? (long) json.FloatObject : 0L;
 
-            if (num < ushort.MinValue || num > ushort.MaxValue) {
-                HandleInvalidInput(data, label, ref num);
+            if (value < ushort.MinValue || value > ushort.MaxValue) {
+                HandleInvalidInput(data, label, ref value);
             }
 
-            return 0 < num ? (ushort) num : (ushort?) null;
+            return 0 < value ? (ushort) value : (ushort?) null;
         }
 
         #endregion
@@ -2201,9 +2201,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
 
         internal static bool IncrementCounterMeasurement(IMeasurement measurement, long? incr,
             ReportAggregationHelperData helperData) {
-            var flag = incr.HasValue;
+            var hasIncrement = incr.HasValue;
 
-            if (flag) {
+            if (hasIncrement) {
                 var measurementSampled = measurement as IMeasurementSampled;
 
                 if (measurementSampled == null) {
@@ -2213,7 +2213,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser {
                 }
             }
 
-            return flag;
+            return hasIncrement;
         }
 
         internal static bool DecrementCounterMeasurement(IMeasurement measurement, bool flag,
