@@ -343,20 +343,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		{
 			get
 			{
-				int num = 0;
+				int errorCode = 0;
 				if (!_errorCodeOverride.HasValue)
 				{
 					PrimaryBaseSyntheticNodeTestResultsData primaryBaseSyntheticNodeTestResults = PrimaryBaseSyntheticNodeTestResults;
 					if (primaryBaseSyntheticNodeTestResults != null)
 					{
-						num = primaryBaseSyntheticNodeTestResults.ErrorCodeTransaction;
+						errorCode = primaryBaseSyntheticNodeTestResults.ErrorCodeTransaction;
 					}
 				}
 				else
 				{
-					num = _errorCodeOverride.Value;
+					errorCode = _errorCodeOverride.Value;
 				}
-				return num;
+				return errorCode;
 			}
 			set
 			{
@@ -1185,8 +1185,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 		/// </summary>
 		public int CompareTo(Results other)
 		{
-			int num = _divisionId.CompareTo(other._divisionId);
-			if (num == 0)
+			int comparison = _divisionId.CompareTo(other._divisionId);
+			if (comparison == 0)
 			{
 				if (SyntheticUtility.IsRealUserMonitorType(_monitorType))
 				{
@@ -1194,23 +1194,23 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					GlimpseTestResultsData other2 = other.GlimpseTestResults;
 					if (glimpseTestResults != null && other2 != null)
 					{
-						num = glimpseTestResults.CompareTo(other2);
-						if (num == 0)
+						comparison = glimpseTestResults.CompareTo(other2);
+						if (comparison == 0)
 						{
-							num = CompareToRealTimeCached(other);
-							if (num == 0)
+							comparison = CompareToRealTimeCached(other);
+							if (comparison == 0)
 							{
-								num = CompareToTimestampRealUser(glimpseTestResults, other2, other);
-								if (num == 0)
+								comparison = CompareToTimestampRealUser(glimpseTestResults, other2, other);
+								if (comparison == 0)
 								{
-									num = glimpseTestResults.CompareToBeyondSiteId(other2);
+									comparison = glimpseTestResults.CompareToBeyondSiteId(other2);
 								}
 							}
 						}
 					}
 					else
 					{
-						num = CompareToRealTimeCachedTimestamp(other);
+						comparison = CompareToRealTimeCachedTimestamp(other);
 					}
 				}
 				else if (SyntheticUtility.IsBgpPeerStatusMonitorType(_monitorType))
@@ -1219,50 +1219,50 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 					BgpPeerStatusResultsData bgpPeerStatusResults2 = other.BgpPeerStatusResults;
 					if (bgpPeerStatusResults != null && bgpPeerStatusResults2 != null)
 					{
-						num = bgpPeerStatusResults.CompareTo(bgpPeerStatusResults2);
+						comparison = bgpPeerStatusResults.CompareTo(bgpPeerStatusResults2);
 					}
 					else
 					{
-						num = CompareToRealTimeCachedTimestamp(other);
+						comparison = CompareToRealTimeCachedTimestamp(other);
 					}
 				}
 				else
 				{
 					// For synthetic records, non-instantaneous records sort before instantaneous
 					// ones, then by id, and only then by the result payload.
-					num = _isInstantaneous.CompareTo(other._isInstantaneous);
-					if (num == 0)
+					comparison = _isInstantaneous.CompareTo(other._isInstantaneous);
+					if (comparison == 0)
 					{
-						num = _resultsId.CompareTo(other._resultsId);
+						comparison = _resultsId.CompareTo(other._resultsId);
 					}
-					if (num == 0)
+					if (comparison == 0)
 					{
 						PrimaryBaseSyntheticNodeTestResultsData primaryBaseSyntheticNodeTestResults = PrimaryBaseSyntheticNodeTestResults;
 						PrimaryBaseSyntheticNodeTestResultsData primaryBaseSyntheticNodeTestResults2 = other.PrimaryBaseSyntheticNodeTestResults;
 						if (primaryBaseSyntheticNodeTestResults != null && primaryBaseSyntheticNodeTestResults2 != null)
 						{
-							num = primaryBaseSyntheticNodeTestResults.CompareTo(primaryBaseSyntheticNodeTestResults2);
-							if (num == 0)
+							comparison = primaryBaseSyntheticNodeTestResults.CompareTo(primaryBaseSyntheticNodeTestResults2);
+							if (comparison == 0)
 							{
-								num = CompareToRealTimeCached(other);
-								if (num == 0)
+								comparison = CompareToRealTimeCached(other);
+								if (comparison == 0)
 								{
-									num = primaryBaseSyntheticNodeTestResults.CompareToBeyondReportWindowTime(primaryBaseSyntheticNodeTestResults2);
-									if (num == 0)
+									comparison = primaryBaseSyntheticNodeTestResults.CompareToBeyondReportWindowTime(primaryBaseSyntheticNodeTestResults2);
+									if (comparison == 0)
 									{
-										num = CompareToTimestamp(other);
+										comparison = CompareToTimestamp(other);
 									}
 								}
 							}
 						}
 						else
 						{
-							num = CompareToRealTimeCachedTimestamp(other);
+							comparison = CompareToRealTimeCachedTimestamp(other);
 						}
 					}
 				}
 			}
-			return num;
+			return comparison;
 		}
 
 		public int CompareToTimestamp(Results other)
@@ -1285,12 +1285,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 
 		public int CompareToRealTimeCachedTimestamp(Results other)
 		{
-			int num = CompareToRealTimeCached(other);
-			if (num == 0)
+			int comparison = CompareToRealTimeCached(other);
+			if (comparison == 0)
 			{
-				num = CompareToTimestamp(other);
+				comparison = CompareToTimestamp(other);
 			}
-			return num;
+			return comparison;
 		}
 
 		/// <summary>
@@ -1337,8 +1337,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			binaryWriterAdapter.Write(_divisionId);
 			// The synthetic test uses the monitor type just written, so Read can decide the same
 			// branch after reading that byte.
-			bool flag = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
-			if (flag)
+			bool isSynthetic = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
+			if (isSynthetic)
 			{
 				binaryWriterAdapter.Write(_productId);
 				if (version > 2)
@@ -1355,7 +1355,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			}
 			else
 			{
-				if (!flag)
+				if (!isSynthetic)
 				{
 					binaryWriterAdapter.Write(_productId);
 				}
@@ -1366,7 +1366,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			_resultsData.Write(binaryWriterAdapter);
 			// The secondary data and step index are written for synthetic types and for every
 			// record at version 2 or below, matching the test in Read.
-			if (flag || version <= 2)
+			if (isSynthetic || version <= 2)
 			{
 				bool value = _resultsDataSecondary != null;
 				binaryWriterAdapter.Write(value);
@@ -1416,7 +1416,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			Stream baseStream = diskReader.BaseStream;
 			// The start position is taken before the base header so that ContentLength covers the
 			// whole record. For a stream that cannot seek it is 0 and ContentLength ends up 0.
-			long num = (baseStream.CanSeek ? baseStream.Position : 0);
+			long startPosition = (baseStream.CanSeek ? baseStream.Position : 0);
 			_isReadFromBinary = true;
 			base.Read(binaryReader);
 			byte version = base.Version;
@@ -1458,8 +1458,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			}
 			_partitionId = binaryReader.ReadInt32();
 			_divisionId = binaryReader.ReadInt32();
-			bool flag = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
-			if (flag)
+			bool isSynthetic = SyntheticUtility.IsSyntheticMonitorType(_monitorType, false);
+			if (isSynthetic)
 			{
 				_productId = binaryReader.ReadInt32();
 				if (version > 2)
@@ -1481,7 +1481,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			}
 			else
 			{
-				if (!flag)
+				if (!isSynthetic)
 				{
 					_productId = binaryReader.ReadInt32();
 				}
@@ -1492,7 +1492,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			// come before the payload.
 			CreateTestResultsData(ref _resultsData);
 			_resultsData.Read(binaryReader);
-			if (flag || version <= 2)
+			if (isSynthetic || version <= 2)
 			{
 				// Cleared before reading so that a record without secondary data never keeps one
 				// from a previous Read.
@@ -1525,7 +1525,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			{
 				if (baseStream.CanSeek)
 				{
-					ContentLength = (int)(baseStream.Position - num);
+					ContentLength = (int)(baseStream.Position - startPosition);
 				}
 				else
 				{
@@ -1584,13 +1584,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			{
 				return false;
 			}
-			bool num = base.Equals((BaseVersionedData)other) && _resultsId.Equals(other._resultsId) && _isInstantaneous.Equals(other._isInstantaneous) && _resultsVersion.Equals(other._resultsVersion) && _monitorType.Equals(other._monitorType) && _debugOnErrorTransactionStepIndex.Equals(other._debugOnErrorTransactionStepIndex);
-			bool flag = _isReadFromBinary || other._isReadFromBinary;
-			if (num & flag)
+			bool isEqual = base.Equals((BaseVersionedData)other) && _resultsId.Equals(other._resultsId) && _isInstantaneous.Equals(other._isInstantaneous) && _resultsVersion.Equals(other._resultsVersion) && _monitorType.Equals(other._monitorType) && _debugOnErrorTransactionStepIndex.Equals(other._debugOnErrorTransactionStepIndex);
+			bool eitherReadFromBinary = _isReadFromBinary || other._isReadFromBinary;
+			if (isEqual & eitherReadFromBinary)
 			{
-				num = _timeZoneId.Equals(other._timeZoneId) && _timestamp.Equals(other._timestamp) && _divisionId.Equals(other._divisionId) && _machineId.Equals(other._machineId) && _partitionId.Equals(other._partitionId) && _productId.Equals(other._productId) && string.Equals(_userHostAddress, other._userHostAddress) && ((_userHostAddressObject != null && other._userHostAddressObject != null && string.Equals(_userHostAddressObject.ToString(), other._userHostAddressObject.ToString())) || (_userHostAddressObject == null && other._userHostAddressObject == null)) && _isCompressed.Equals(other._isCompressed) && OriginalActualRuntime.Equals(other.OriginalActualRuntime);
+				isEqual = _timeZoneId.Equals(other._timeZoneId) && _timestamp.Equals(other._timestamp) && _divisionId.Equals(other._divisionId) && _machineId.Equals(other._machineId) && _partitionId.Equals(other._partitionId) && _productId.Equals(other._productId) && string.Equals(_userHostAddress, other._userHostAddress) && ((_userHostAddressObject != null && other._userHostAddressObject != null && string.Equals(_userHostAddressObject.ToString(), other._userHostAddressObject.ToString())) || (_userHostAddressObject == null && other._userHostAddressObject == null)) && _isCompressed.Equals(other._isCompressed) && OriginalActualRuntime.Equals(other.OriginalActualRuntime);
 			}
-			if (num)
+			if (isEqual)
 			{
 				// Payload comparison depends on the type. Real-user data is compared only above
 				// version 2, and BGP peer status only above version 4. Any other type casts both
@@ -1600,26 +1600,26 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 				{
 					if (base.Version > 2)
 					{
-						num = ObjectUtility.Equals<GlimpseTestResultsData>((GlimpseTestResultsData)_resultsData, (GlimpseTestResultsData)other._resultsData);
+						isEqual = ObjectUtility.Equals<GlimpseTestResultsData>((GlimpseTestResultsData)_resultsData, (GlimpseTestResultsData)other._resultsData);
 					}
 				}
 				else if (SyntheticUtility.IsBgpPeerStatusMonitorType(_monitorType))
 				{
 					if (base.Version > 4)
 					{
-						num = ObjectUtility.Equals<BgpPeerStatusResultsData>(BgpPeerStatusResults, other.BgpPeerStatusResults);
+						isEqual = ObjectUtility.Equals<BgpPeerStatusResultsData>(BgpPeerStatusResults, other.BgpPeerStatusResults);
 					}
 				}
 				else
 				{
-					num = ObjectUtility.Equals<PrimaryBaseSyntheticNodeTestResultsData>((PrimaryBaseSyntheticNodeTestResultsData)_resultsData, (PrimaryBaseSyntheticNodeTestResultsData)other._resultsData);
-					if (num)
+					isEqual = ObjectUtility.Equals<PrimaryBaseSyntheticNodeTestResultsData>((PrimaryBaseSyntheticNodeTestResultsData)_resultsData, (PrimaryBaseSyntheticNodeTestResultsData)other._resultsData);
+					if (isEqual)
 					{
-						num = ObjectUtility.Equals<PrimaryBaseSyntheticNodeTestResultsData>((PrimaryBaseSyntheticNodeTestResultsData)_resultsDataSecondary, (PrimaryBaseSyntheticNodeTestResultsData)other._resultsDataSecondary);
+						isEqual = ObjectUtility.Equals<PrimaryBaseSyntheticNodeTestResultsData>((PrimaryBaseSyntheticNodeTestResultsData)_resultsDataSecondary, (PrimaryBaseSyntheticNodeTestResultsData)other._resultsDataSecondary);
 					}
 				}
 			}
-			return num;
+			return isEqual;
 		}
 
 		/// <summary>
@@ -1631,10 +1631,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			base.Version = RandomizeUtility.RandomByte(parameters, RandomizeVersion);
 			byte version = base.Version;
 			_monitorType = (AvailableMonitorType)RandomizeUtility.RandomInt(parameters, RandomizeMonitorType);
-			bool flag = SyntheticUtility.IsBgpPeerStatusMonitorType(_monitorType);
+			bool isBgpPeerStatus = SyntheticUtility.IsBgpPeerStatusMonitorType(_monitorType);
 			// BGP peer status payloads need version 6, which is MinVersionValueForBgpPushStatus,
 			// so older versions fall back to a page-load type.
-			if (flag && version < 6)
+			if (isBgpPeerStatus && version < 6)
 			{
 				_monitorType = AvailableMonitorType.SyntheticNodeHttpPageLoad;
 			}
@@ -1663,7 +1663,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 				_productId = 0;
 				// Non-synthetic types do not store ResultsId. BGP peer status gets it from
 				// DivisionId, as Read rebuilds it; other types use 0.
-				_resultsId = (flag ? _divisionId : 0);
+				_resultsId = (isBgpPeerStatus ? _divisionId : 0);
 			}
 			// This is set after Version, because the UserHostAddress setter parses the address
 			// only above version 2.
