@@ -127,13 +127,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
         {
             var logTimer = new LoggerTimer(log);
             var dataContext = FeederUtilityEF.GetHawkDataContextEF(connection);
-            var array = dataContext.Test;
+            var testTable = dataContext.Test;
 
             countInserts = 0;
             countUpdates = 0;
             countDeletes = 0;
 
-            foreach (Test test in array.Where(c => c.ChangeDate >= utcMinChangeDate && c.ChangeDate <= utcMaxChangeDate))
+            foreach (Test test in testTable.Where(c => c.ChangeDate >= utcMinChangeDate && c.ChangeDate <= utcMaxChangeDate))
             {
                 // Any row created inside the window counts as an insert, even if it was also
                 // edited later in that window. Rows created earlier count as updates.
@@ -272,7 +272,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             AlertFeederTestFlyweight metric = null;
             var connection = Connection;
             var dataContext = FeederUtilityEF.GetHawkDataContextEF(connection);
-            var array = dataContext.Test;
+            var testTable = dataContext.Test;
             IQueryable<Test> test = null;
             var currentFeedTimeUtcBackup = logTimer.UtcStartTime;
             // The upper bound reaches DeltaFeedFutureBufferSec past the start time, so rows whose
@@ -291,13 +291,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             var maxChangeDatePrevUtcPlusBuffer = maxChangeDatePrev.AddSeconds(-DeltaFeedBackwardsBufferSec);
             if (currentIsDelta)
             {
-                test = array.Where(c => c.ChangeDate >= maxChangeDatePrevUtcPlusBuffer && c.ChangeDate < utcQueryEnd);
+                test = testTable.Where(c => c.ChangeDate >= maxChangeDatePrevUtcPlusBuffer && c.ChangeDate < utcQueryEnd);
             }
             else
             {
                 // A full feed loads only active tests and ignores change dates. It never reads
                 // deletions, so removed tests are simply absent from the result.
-                test = array.Where(c => c.StatusTypeId == (short)AvailableStatusType.Active);
+                test = testTable.Where(c => c.StatusTypeId == (short)AvailableStatusType.Active);
             }
 
             foreach (Test data in test)
@@ -391,7 +391,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             var logTimer = new LoggerTimer(Log);
             var connection = Connection;
             var dataContext = FeederUtilityEF.GetHawkDataContextEF(connection);
-            var array = dataContext.AssociatedSyntheticLocation;
+            var locationAssociations = dataContext.AssociatedSyntheticLocation;
             var testId = 0L;
             var maxCountList = _list.Count;
             var count = 0;
@@ -405,7 +405,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
                     // One query runs per active test, so cost grows with the number of tests in
                     // the batch. Inactive entries, which include the id-only deletion flyweights,
                     // get no locations.
-                    foreach (var test in array.Where(c => c.ObjectTypeId == (short)AvailableObjectType.Test && c.ObjectId == testId))
+                    foreach (var test in locationAssociations.Where(c => c.ObjectTypeId == (short)AvailableObjectType.Test && c.ObjectId == testId))
                     {
                         // A false return ends the scan for this test only. Any remaining
                         // associations for that test are not added, and the counter counts only
@@ -426,7 +426,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
             var logTimer = new LoggerTimer(Log);
             var connection = Connection;
             var dataContext = FeederUtilityEF.GetHawkDataContextEF(connection);
-            var array = dataContext.AssociatedSyntheticLocationGroup;
+            var locationGroupAssociations = dataContext.AssociatedSyntheticLocationGroup;
             var testId = 0L;
             var maxCountList = _list.Count;
             var count = 0;
@@ -437,7 +437,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Alerts
                 if (data.IsActive)
                 {
                     testId = data.Id;
-                    foreach (var test in array.Where(c => c.ObjectTypeId == (short)AvailableObjectType.Test && c.ObjectId == testId))
+                    foreach (var test in locationGroupAssociations.Where(c => c.ObjectTypeId == (short)AvailableObjectType.Test && c.ObjectId == testId))
                     {
                         // Same rule as for locations: a false return stops collecting group ids
                         // for this test and moves on to the next one.
