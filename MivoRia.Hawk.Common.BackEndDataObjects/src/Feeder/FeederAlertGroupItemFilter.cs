@@ -1112,14 +1112,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
 			switch (_filterType) {
 				case AvailableLightCustomReportNonDateKey.AttributeValue: {
-					var text = data as string;
-					includeData = IsFilteredByTracepoint (ref text);
+					var attributeValue = data as string;
+					includeData = IsFilteredByTracepoint (ref attributeValue);
 					break;
 				}
 
 				case AvailableLightCustomReportNonDateKey.EventSyntheticTags: {
-					var text = data as string;
-					includeData = IsFilteredByGlimpseEventSyntheticTags (ref text);
+					var syntheticTags = data as string;
+					includeData = IsFilteredByGlimpseEventSyntheticTags (ref syntheticTags);
 					break;
 				}
 
@@ -1149,9 +1149,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 								} else if (data is System.Net.IPAddress addr) {
 									includeData = IsMatchIPAddress (addr);
 								} else {
-									var text = data as string;
-									if (text != null) {
-										if (IPAddressStruct.TryParse (text, out addrStruct)) {
+									var addressText = data as string;
+									if (addressText != null) {
+										if (IPAddressStruct.TryParse (addressText, out addrStruct)) {
 											includeData = IsMatchIPAddress (addrStruct);
 										} else {
 											// Text that does not parse as an address counts like a
