@@ -121,12 +121,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 		/// <summary>Writes the content of this object to a <see cref="JsonObject" />.</summary>
 		/// <param name="writer">The output object.</param>
 		public void Write(out JsonObject writer) {
-			var array = new List<JsonObject>(JsonSizeV1) {
+			var items = new List<JsonObject>(JsonSizeV1) {
 				new JsonObject(Version),
 				new JsonObject(_stepId),
 				new JsonObject(_syntheticScript)
 			};
-			writer = new JsonObject(array);
+			writer = new JsonObject(items);
 		}
 
 		/// <summary>Reads the content of this object from a <see cref="JsonObject" />.</summary>
@@ -135,14 +135,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 			// Checked before any index is read, so a short array fails here rather than with an
 			// index error.
 			reader.ValidateArray(JsonSizeV1);
-			var array = reader.ArrayObject;
+			var items = reader.ArrayObject;
 
 			var index = 0;
-			Version = (byte)array[index++].IntegerObject;
-			_stepId = (byte)array[index++].IntegerObject;
+			Version = (byte)items[index++].IntegerObject;
+			_stepId = (byte)items[index++].IntegerObject;
 			// Assigned to the field directly, so a script longer than 8000 characters from JSON is
 			// not truncated.
-			_syntheticScript = array[index++].StringObject;
+			_syntheticScript = items[index++].StringObject;
 		}
 
 		/// <summary>Writes the content of this object to a <see cref="BinaryWriter" />.</summary>
