@@ -186,14 +186,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
     /// <summary>
     /// Adds run data from another machine. Items from this machine, and items whose response is not
     /// newer than the held copy, are counted as duplicates and removed from listData in place. The
-    /// i--/--num pair keeps the index right after RemoveAt.
+    /// i--/--countData pair keeps the index right after RemoveAt.
     /// </summary>
     public int Synchronize(List<T> listData, ref int countDuplicates, int machineId)
     {
       int countAdded = 0;
 
-      int num = listData.Count;
-      for (int i = 0; i < num; i++)
+      int countData = listData.Count;
+      for (int i = 0; i < countData; i++)
       {
         var item = listData[i];
 
@@ -208,14 +208,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
           {
             ++countDuplicates;
             listData.RemoveAt(i--);
-            --num;
+            --countData;
           }
         }
         else
         {
           ++countDuplicates;
           listData.RemoveAt(i--);
-          --num;
+          --countData;
         }
       }
 
@@ -395,8 +395,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
 
         if (0 < removeList.Count)
         {
-          int num = removeList.Count;
-          for (int i = 0; i < num; i++)
+          int countToRemove = removeList.Count;
+          for (int i = 0; i < countToRemove; i++)
           {
             Remove(removeList[i]);
             deltaStats.NumRemoved++;
