@@ -421,20 +421,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.InternetWeather
             DateTime? ExtractDateTime(IDictionary<string, JsonObject> dict, string key)
             {
 
-                var str = ExtractString(dict,key);
-                if (str == null) return null;
+                var dateText = ExtractString(dict,key);
+                if (dateText == null) return null;
                 return DateTime.SpecifyKind(
-                   DateTime.ParseExact(str, IsDownDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal), DateTimeKind.Utc);
+                   DateTime.ParseExact(dateText, IsDownDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal), DateTimeKind.Utc);
             }
 
             string ExtractString(IDictionary<string, JsonObject> dict, string key)
             {
-                var str = ExtractJson(dict,key).StringObject;
-                if (!string.IsNullOrEmpty(str))
+                var value = ExtractJson(dict,key).StringObject;
+                if (!string.IsNullOrEmpty(value))
 
-                str = HttpUtility.HtmlEncode(str).Replace("\r\n", HtmlLineBreak);
+                value = HttpUtility.HtmlEncode(value).Replace("\r\n", HtmlLineBreak);
                     
-                return str;
+                return value;
                 
             }
 
