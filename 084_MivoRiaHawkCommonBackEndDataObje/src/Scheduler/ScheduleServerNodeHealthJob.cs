@@ -268,7 +268,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
         /// </summary>
         public static bool Equals(FeederMachine machine, SyntheticNodeMachineConfigurationData other, bool doUpdateIfNotEqual = false, SyntheticNodeMachineInfo? machineInfo = null)
         {
-            bool flag = true;
+            bool isEqual = true;
 
             bool EqualsString(string newData, string oldData, Action<string> actionChangeOldData, bool allowNewDataEmpty = false)
             {
@@ -300,19 +300,19 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 return isDifferent;
             }
 
-            if (EqualsString(other.VersionBrowserChrome, machine.NodeBrowserVersionChrome, x => machine.NodeBrowserVersionChrome = x)) flag = false;
-            if (EqualsString(other.VersionBrowserIE, machine.NodeBrowserVersionIE, x => machine.NodeBrowserVersionIE = x)) flag = false;
-            if (EqualsString(other.IPAddressDns, machine.NodeIPAddressDns, x => machine.NodeIPAddressDns = x)) flag = false;
-            if (EqualsString(other.IPAddressExternal, machine.NodeIPAddressExternal, x => machine.NodeIPAddressExternal = x)) flag = false;
-            if (EqualsString(other.IPAddressInternal, machine.NodeIPAddressInternal, x => machine.NodeIPAddressInternal = x)) flag = false;
-            if (EqualsString(other.IPAddressProxy, machine.NodeIPAddressProxy, x => machine.NodeIPAddressProxy = x, true)) flag = false;
-            if (EqualsString(other.VersionSyntheticNode, machine.NodeVersion, x => machine.NodeVersion = x)) flag = false;
-            if (EqualsInt16(other.CapacityCPU, machine.NumberOfCores, x => machine.NumberOfCores = x)) flag = false;
-            if (EqualsSyntheticLocationEdition(other.SyntheticLocationEdition, machine.SyntheticLocationEdition, x => machine.SyntheticLocationEdition = x)) flag = false;
+            if (EqualsString(other.VersionBrowserChrome, machine.NodeBrowserVersionChrome, x => machine.NodeBrowserVersionChrome = x)) isEqual = false;
+            if (EqualsString(other.VersionBrowserIE, machine.NodeBrowserVersionIE, x => machine.NodeBrowserVersionIE = x)) isEqual = false;
+            if (EqualsString(other.IPAddressDns, machine.NodeIPAddressDns, x => machine.NodeIPAddressDns = x)) isEqual = false;
+            if (EqualsString(other.IPAddressExternal, machine.NodeIPAddressExternal, x => machine.NodeIPAddressExternal = x)) isEqual = false;
+            if (EqualsString(other.IPAddressInternal, machine.NodeIPAddressInternal, x => machine.NodeIPAddressInternal = x)) isEqual = false;
+            if (EqualsString(other.IPAddressProxy, machine.NodeIPAddressProxy, x => machine.NodeIPAddressProxy = x, true)) isEqual = false;
+            if (EqualsString(other.VersionSyntheticNode, machine.NodeVersion, x => machine.NodeVersion = x)) isEqual = false;
+            if (EqualsInt16(other.CapacityCPU, machine.NumberOfCores, x => machine.NumberOfCores = x)) isEqual = false;
+            if (EqualsSyntheticLocationEdition(other.SyntheticLocationEdition, machine.SyntheticLocationEdition, x => machine.SyntheticLocationEdition = x)) isEqual = false;
             // Memory capacity arrives in bytes and is truncated to whole decimal GB. For example,
             // 16,000,000,000 becomes 16 and 17,900,000,000 becomes 17. A result of 0 is ignored
             // like the other zero values.
-            if (EqualsInt32((int)(other.CapacityMemory / 1000000000), machine.MemoryCapacityGB, x => machine.MemoryCapacityGB = x)) flag = false;
+            if (EqualsInt32((int)(other.CapacityMemory / 1000000000), machine.MemoryCapacityGB, x => machine.MemoryCapacityGB = x)) isEqual = false;
 
             if (machineInfo is not null)
             {
@@ -321,12 +321,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                 // date differs from it.
                 if (!changeDate.Equals(machine.NodeLastFeedbackChangeTime.GetValueOrDefault()))
                 {
-                    flag = false;
+                    isEqual = false;
                     if (doUpdateIfNotEqual) machine.NodeLastFeedbackChangeTime = changeDate;
                 }
             }
 
-            return flag;
+            return isEqual;
         }
 
         public override bool DoWork()
@@ -388,8 +388,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     var peerPopulation = _syntheticPopulationJob[populationId];
                     if (peerPopulation is null) continue;
 
-                    var array = peerPopulation.ArrayScheduleServerUrls;
-                    var countServerUrl = array?.Length ?? 0;
+                    var scheduleServerUrls = peerPopulation.ArrayScheduleServerUrls;
+                    var countServerUrl = scheduleServerUrls?.Length ?? 0;
                     var success1 = false;
                     var success2 = false;
                     var success3 = false;
@@ -398,7 +398,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler
                     // the next one.
                     for (int j = 0; j < countServerUrl && !(success1 && success2 && success3); j++)
                     {
-                        string scheduleServerUrl = array![j];
+                        string scheduleServerUrl = scheduleServerUrls![j];
                         _watch.Start();
                         // On a URL where the hourly query fails, the per-minute query is not
                         // tried. It waits for the next URL, or for a URL where the hourly query
