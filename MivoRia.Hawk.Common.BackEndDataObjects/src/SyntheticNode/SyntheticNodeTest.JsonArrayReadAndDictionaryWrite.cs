@@ -40,41 +40,41 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
 
         IList<JsonObject>? v = reader.ArrayObject;
 
-        int num = 0;
+        int index = 0;
         // Version is taken from the data itself, and every later "version <= n" test uses this
         // value, so each block runs only for data written at or above that version.
-        Version = (byte)v[num++].IntegerObject;
+        Version = (byte)v[index++].IntegerObject;
         byte version = Version;
         reader.ValidateArray(JsonSize);
-        _testId = v[num++].IntegerObject;
-        _testVersion = (byte)v[num++].IntegerObject;
-        _groupNumber = (byte)v[num++].IntegerObject;
+        _testId = v[index++].IntegerObject;
+        _testVersion = (byte)v[index++].IntegerObject;
+        _groupNumber = (byte)v[index++].IntegerObject;
         // This slot is skipped without being read; it must still be counted so later indexes line
         // up.
-        num++;
-        _testBitFlags = v[num++].IntegerObject;
-        _monitorTypeBitFlags = v[num++].IntegerObject;
-        _syntheticLocationId = (short)v[num++].IntegerObject;
-        _divisionId = (int)v[num++].IntegerObject;
-        _instantaneousId = v[num++].IntegerObject;
-        Url = v[num++].StringObject;
-        RequestPostData = v[num++].StringObject;
-        _reportWindowTime = v[num++].DateTimeObject;
-        _httpMethodTypeId = (byte)v[num++].IntegerObject;
-        _authenticationMethodTypeId = (byte)v[num++].IntegerObject;
+        index++;
+        _testBitFlags = v[index++].IntegerObject;
+        _monitorTypeBitFlags = v[index++].IntegerObject;
+        _syntheticLocationId = (short)v[index++].IntegerObject;
+        _divisionId = (int)v[index++].IntegerObject;
+        _instantaneousId = v[index++].IntegerObject;
+        Url = v[index++].StringObject;
+        RequestPostData = v[index++].StringObject;
+        _reportWindowTime = v[index++].DateTimeObject;
+        _httpMethodTypeId = (byte)v[index++].IntegerObject;
+        _authenticationMethodTypeId = (byte)v[index++].IntegerObject;
         // The encrypted-user-name flag is a slot only after the version given by JsonSizeV5; for
         // older data every later index shifts down by one, so this read must stay ahead of the
         // user name.
         if ( version > JsonSizeV5 )
         {
-            _hasEncryptedUserName = v[num++].BooleanObject;
+            _hasEncryptedUserName = v[index++].BooleanObject;
         }
         // The user name is read before the flag is acted on because the password and key slots
         // follow it; it is decoded only after all three are consumed.
-        string? shortAuthUserName = v[num++].StringObject;
-        string? tempString = v[num++].StringObject;
+        string? shortAuthUserName = v[index++].StringObject;
+        string? tempString = v[index++].StringObject;
         _authenticationPassword = !String.IsNullOrEmpty(tempString) ? StringUtility.ConvertHexStringToByteArray(tempString) : null;
-        tempString = v[num++].StringObject;
+        tempString = v[index++].StringObject;
         _authenticationPasswordKey = !String.IsNullOrEmpty(tempString) ? StringUtility.ConvertHexStringToByteArray(tempString) : null;
 
         // The version test is repeated so that a flag left set from earlier state never makes an
@@ -90,10 +90,10 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
             _authenticationUserName = shortAuthUserName;
         }
 
-        JsonObject.ConvertJsonObjectToList(v[num++], ref _listTransactionSteps);
-        JsonObject.ConvertJsonObjectToList(v[num++], ref _listAlertGroupItems);
-        JsonObject.ConvertJsonObjectToList(v[num++], ref _listRequestHeaders);
-        JsonObject.ConvertJsonObjectToList(v[num++], ref _listCustomTestDataElements);
+        JsonObject.ConvertJsonObjectToList(v[index++], ref _listTransactionSteps);
+        JsonObject.ConvertJsonObjectToList(v[index++], ref _listAlertGroupItems);
+        JsonObject.ConvertJsonObjectToList(v[index++], ref _listRequestHeaders);
+        JsonObject.ConvertJsonObjectToList(v[index++], ref _listCustomTestDataElements);
 
         // new fields going forward
         _actualRuntime = DateTime.MinValue;
@@ -153,52 +153,52 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
         {
             return;
         }
-        TestTypeId = (byte)v[num++].IntegerObject;
+        TestTypeId = (byte)v[index++].IntegerObject;
 
         if ( version <= 2 )
         {
             return;
         }
-        _ftpTestBitFlags = (int)v[num++].IntegerObject;
-        FtpTestUploadFileSize = (int)v[num++].IntegerObject;
+        _ftpTestBitFlags = (int)v[index++].IntegerObject;
+        FtpTestUploadFileSize = (int)v[index++].IntegerObject;
 
         if ( version <= 3 )
         {
             return;
         }
-        CaptureSnapshotFilmStripFreq = (short)v[num++].IntegerObject;
+        CaptureSnapshotFilmStripFreq = (short)v[index++].IntegerObject;
 
         if ( version <= 4 )
         {
             return;
         }
-        PingOverride = v[num++].StringObject;
+        PingOverride = v[index++].StringObject;
 
         if ( version <= 5 )
         {
             return;
         }
-        _dnsQueryTypeId = (ushort)v[num++].IntegerObject;
+        _dnsQueryTypeId = (ushort)v[index++].IntegerObject;
 
         if ( version <= 6 )
         {
             return;
         }
-        _apiPostUrlRealTimeFormatType = (AvailableApiPostFormatType)(int)v[num++].IntegerObject;
-        ApiPostUrlRealTime = v[num++].StringObject;
-        _divisionParentType = (AvailableObjectType)(int)v[num++].IntegerObject;
-        _divisionParentId = v[num++].IntegerObject;
-        TestName = v[num++].StringObject;
-        JsonObject.ConvertJsonObjectToList(v[num++], ref _listApiRealTimeSummaryAlertGroupItems);
+        _apiPostUrlRealTimeFormatType = (AvailableApiPostFormatType)(int)v[index++].IntegerObject;
+        ApiPostUrlRealTime = v[index++].StringObject;
+        _divisionParentType = (AvailableObjectType)(int)v[index++].IntegerObject;
+        _divisionParentId = v[index++].IntegerObject;
+        TestName = v[index++].StringObject;
+        JsonObject.ConvertJsonObjectToList(v[index++], ref _listApiRealTimeSummaryAlertGroupItems);
 
         if ( version <= 7 )
         {
             return;
         }
-        _emulatedPlusUserAgentType = (AvailableUserAgentType)(int)v[num++].IntegerObject;
+        _emulatedPlusUserAgentType = (AvailableUserAgentType)(int)v[index++].IntegerObject;
         // A corrupt or unreadable compressed log is dropped rather than failing the whole read;
         // the slot is consumed either way so later indexes stay aligned.
-        JsonObject fileReference = v[num++];
+        JsonObject fileReference = v[index++];
         if ( !fileReference.IsNull )
         {
             try
@@ -221,29 +221,29 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
         {
             return;
         }
-        _requestPostDataFormatType = (AvailableTextFormatType)(int)v[num++].IntegerObject;
+        _requestPostDataFormatType = (AvailableTextFormatType)(int)v[index++].IntegerObject;
 
-        AdditionalConfigurationData = v[num++].StringObject;
+        AdditionalConfigurationData = v[index++].StringObject;
 
         if ( version <= 10 )
         {
             return;
         }
-        _width = (short)v[num++].IntegerObject;
-        _height = (short)v[num++].IntegerObject;
+        _width = (short)v[index++].IntegerObject;
+        _height = (short)v[index++].IntegerObject;
 
         if ( version <= 12 )
         {
             return;
         }
-        _actualRuntime = v[num++].DateTimeObject;
-        _actualRuntimeSpanOffset = v[num++].TimeSpanObject;
-        _runMinutesFrequency = (int)v[num++].IntegerObject;
+        _actualRuntime = v[index++].DateTimeObject;
+        _actualRuntimeSpanOffset = v[index++].TimeSpanObject;
+        _runMinutesFrequency = (int)v[index++].IntegerObject;
         if ( version <= 13 )
         {
             return;
         }
-        fileReference = v[num++];
+        fileReference = v[index++];
         IDictionary<string, JsonObject>? dictionaryDivisionInsightIndicators = fileReference.DictionaryObject;
         byte length;
         // The count is cast to a byte, so a map with 256 entries reads as zero and is skipped, and
@@ -262,7 +262,7 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
             }
         }
 
-        fileReference = v[num++];
+        fileReference = v[index++];
         IDictionary<string, JsonObject>? dictionaryDivisionInsightTracepoints = fileReference.DictionaryObject;
         // Same byte-sized limit as the indicator map above.
         if ( 0 < (length = (byte)(dictionaryDivisionInsightTracepoints?.Count ?? 0)) )
@@ -277,27 +277,27 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
                 }
             }
         }
-        _pingAttempts = (short)v[num++].IntegerObject;
-        _pingBufferSize = (short)v[num++].IntegerObject;
+        _pingAttempts = (short)v[index++].IntegerObject;
+        _pingBufferSize = (short)v[index++].IntegerObject;
 
         if ( version <= 14 )
         {
             return;
         }
-        _expectedRuntime = v[num++].DateTimeObject;
+        _expectedRuntime = v[index++].DateTimeObject;
         // Versions 15 and 16 add nothing beyond the expected runtime.
         if ( version <= 16 )
         {
             return;
         }
-        _waitForNoRequestOverride = (short)v[num++].IntegerObject;
+        _waitForNoRequestOverride = (short)v[index++].IntegerObject;
         if ( version <= 17 )
         {
             return;
         }
         // Only a string slot is decoded; invalid Base64 is ignored and leaves CertificateData
         // null, but the slot is still consumed.
-        fileReference = v[num++];
+        fileReference = v[index++];
         if ( fileReference.IsString )
         {
             try
@@ -313,14 +313,14 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
         {
             return;
         }
-        MaxStepRuntimeSecOverride = (short)v[num++].IntegerObject;
+        MaxStepRuntimeSecOverride = (short)v[index++].IntegerObject;
 
         if ( version <= 21 )
         {
             return;
         }
         List<FeederFileReference>? list = null;
-        JsonObject.ConvertJsonObjectToList(v[num++], ref list);
+        JsonObject.ConvertJsonObjectToList(v[index++], ref list);
         if ( list is not null )
         {
             // The count is truncated to a byte, so only the first count mod 256 references are
@@ -341,28 +341,28 @@ public partial class SyntheticNodeTest : BaseVersionedData, IInstantTestDefiniti
         {
             return;
         }
-        ApiPostUrlRealTimeNumOfAttemptsBeforeAlert = (byte)v[num++].IntegerObject;
+        ApiPostUrlRealTimeNumOfAttemptsBeforeAlert = (byte)v[index++].IntegerObject;
 
         if ( version <= JsonSizeV4 )
         {
             return;
         }
-        _customizedFormatData = v[num++].StringObject;
+        _customizedFormatData = v[index++].StringObject;
 
         if ( version <= JsonSizeV6 )
         {
             return;
         }
-        _isUsingCloudStorageOverride = v[num++].BooleanObject;
+        _isUsingCloudStorageOverride = v[index++].BooleanObject;
 
         // Self-zone fields exist only from version 30 onward.
         if ( version <= 29 )
         {
             return;
         }
-        SelfZonePattern = v[num++].StringObject;
-        _isSelfZonePatternInRegexFormat = v[num++].BooleanObject;
-        _selfZoneRegexFlags = (int)v[num++].IntegerObject;
+        SelfZonePattern = v[index++].StringObject;
+        _isSelfZonePatternInRegexFormat = v[index++].BooleanObject;
+        _selfZoneRegexFlags = (int)v[index++].IntegerObject;
     }
 
     /// <summary>
