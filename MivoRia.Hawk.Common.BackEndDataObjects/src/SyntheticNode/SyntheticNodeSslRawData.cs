@@ -333,8 +333,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         /// <returns></returns>
         public override bool Equals(BaseSyntheticNodeRawData other)
         {
-            var obj = other as SyntheticNodeSslRawData;
-            return (obj != null) && Equals(obj);
+            var sslOther = other as SyntheticNodeSslRawData;
+            return (sslOther != null) && Equals(sslOther);
         }
 
         /// <summary>
