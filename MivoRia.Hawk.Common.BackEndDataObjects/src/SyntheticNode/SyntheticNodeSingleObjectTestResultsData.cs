@@ -287,11 +287,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         }
 
         public override bool Equals(PrimaryBaseSyntheticNodeTestResultsData other) {
-            var obj = other as SyntheticNodeSingleObjectTestResultsData;
-            if (obj == null) {
+            var singleObjectOther = other as SyntheticNodeSingleObjectTestResultsData;
+            if (singleObjectOther == null) {
                 return false;
             }
-            return Equals(obj);
+            return Equals(singleObjectOther);
         }
 
         public bool Equals(SyntheticNodeSingleObjectTestResultsData other) {
