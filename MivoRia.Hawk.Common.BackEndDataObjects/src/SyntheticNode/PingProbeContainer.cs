@@ -749,13 +749,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         public void Read(JsonObject reader) {
             _isReadFromBinary = false;
             reader.ValidateArray(JsonSizeV1);
-            var array = reader.ArrayObject;
+            var objects = reader.ArrayObject;
             var ixObject = 0;
             // Version is read first. Only after that is the array size checked against JsonSize.
-            Version = (byte)(array[ixObject++].IntegerObject);
+            Version = (byte)(objects[ixObject++].IntegerObject);
             reader.ValidateArray(JsonSize);
-            array[ixObject++].ConvertJsonObjectToList(ref _listProbeGroups);
-            array[ixObject++].ConvertJsonObjectToList(ref _listProbeFailures);
+            objects[ixObject++].ConvertJsonObjectToList(ref _listProbeGroups);
+            objects[ixObject++].ConvertJsonObjectToList(ref _listProbeFailures);
         }
 
         public void WriteDictionary(IDictionary<string, JsonObject> writer) {
