@@ -334,60 +334,60 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
             reader.ValidateArray(JsonSize);
 
             // Version 1
-            var obj = objs[curObj++];
-            if (!obj.IsNull)
+            var entry = objs[curObj++];
+            if (!entry.IsNull)
             {
                 // Casts do not range-check their input; a number outside the ushort range wraps
                 // instead of failing.
-                _criticalPathLengthSaved = (ushort)obj.IntegerObject;
+                _criticalPathLengthSaved = (ushort)entry.IntegerObject;
             }
 
-            obj = objs[curObj++];
-            if (!obj.IsNull)
+            entry = objs[curObj++];
+            if (!entry.IsNull)
             {
-                _dnsRequestsSaved = (ushort)obj.IntegerObject;
+                _dnsRequestsSaved = (ushort)entry.IntegerObject;
             }
 
-            obj = objs[curObj++];
-            if (!obj.IsNull)
+            entry = objs[curObj++];
+            if (!entry.IsNull)
             {
-                _pageReflowsSaved = (ushort)obj.IntegerObject;
+                _pageReflowsSaved = (ushort)entry.IntegerObject;
             }
 
-            obj = objs[curObj++];
-            if (!obj.IsNull)
+            entry = objs[curObj++];
+            if (!entry.IsNull)
             {
-                _requestBytesSaved = (int)obj.IntegerObject;
+                _requestBytesSaved = (int)entry.IntegerObject;
             }
 
-            obj = objs[curObj++];
-            if (!obj.IsNull)
+            entry = objs[curObj++];
+            if (!entry.IsNull)
             {
-                _requestsSaved = (ushort)obj.IntegerObject;
+                _requestsSaved = (ushort)entry.IntegerObject;
             }
 
-            obj = objs[curObj++];
-            if (!obj.IsNull)
+            entry = objs[curObj++];
+            if (!entry.IsNull)
             {
-                _responseBytesSaved = (int)obj.IntegerObject;
+                _responseBytesSaved = (int)entry.IntegerObject;
             }
 
             if (Version > 1)
             {
                 // Version 2
-                obj = objs[curObj++];
-                if (!obj.IsNull)
+                entry = objs[curObj++];
+                if (!entry.IsNull)
                 {
-                    _connectionsSaved = (ushort)obj.IntegerObject;
+                    _connectionsSaved = (ushort)entry.IntegerObject;
                 }
 
                 if (Version > 2)
                 {
                     // Version 3
-                    obj = objs[curObj++];
-                    if (!obj.IsNull)
+                    entry = objs[curObj++];
+                    if (!entry.IsNull)
                     {
-                        _renderBlockingRoundTripsSaved = (int)obj.IntegerObject;
+                        _renderBlockingRoundTripsSaved = (int)entry.IntegerObject;
                     }
                 }
             }
