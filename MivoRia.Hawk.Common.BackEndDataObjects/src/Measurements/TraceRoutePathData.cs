@@ -706,25 +706,25 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                         {
                         // validate first the array size using the "default" allowed for Version 1
                         reader.ValidateArray(JsonSizeV1);
-                        var array = reader.ArrayObject;
+                        var items = reader.ArrayObject;
                         var index = 0;
                         // add array of objects that matches the structure for this class and the Version
-                        Version = (byte)array[index++].IntegerObject;
+                        Version = (byte)items[index++].IntegerObject;
                         // next validate the array size using the expected size
                         reader.ValidateArray(JsonSize);
                         var version = Version;
                         // Set through the property so the version-specific length limit is applied
                         // to the loaded value.
-                        UniquePath = array[index++].StringObject;
-                        _indexPath = (int)array[index++].IntegerObject;
-                        _flags = (AvailableTraceRoutePathFlags)(int)array[index++].IntegerObject;
-                        _countCities = (byte)array[index++].IntegerObject;
-                        _countCountries = (byte)array[index++].IntegerObject;
-                        _countHops = (byte)array[index++].IntegerObject;
-                        _countPacketsFailure = (int)array[index++].IntegerObject;
-                        _countPacketsSuccess = (int)array[index++].IntegerObject;
-                        _countTestRuns = (int)array[index++].IntegerObject;
-                        _roundTripTimeMSecTotal = (int)array[index++].IntegerObject;
+                        UniquePath = items[index++].StringObject;
+                        _indexPath = (int)items[index++].IntegerObject;
+                        _flags = (AvailableTraceRoutePathFlags)(int)items[index++].IntegerObject;
+                        _countCities = (byte)items[index++].IntegerObject;
+                        _countCountries = (byte)items[index++].IntegerObject;
+                        _countHops = (byte)items[index++].IntegerObject;
+                        _countPacketsFailure = (int)items[index++].IntegerObject;
+                        _countPacketsSuccess = (int)items[index++].IntegerObject;
+                        _countTestRuns = (int)items[index++].IntegerObject;
+                        _roundTripTimeMSecTotal = (int)items[index++].IntegerObject;
                         // clear dictionaries for the read
                         _dictionaryErrorCodes = null;
                         _dictionaryDscpValues = null;
@@ -733,18 +733,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                         if (1 < version)
                             {
                             JsonObject.ConvertJsonObjectToDictionary<int, TraceRoutePathErrorData>(
-                                array[index++], 
+                                items[index++], 
                                 ref _dictionaryErrorCodes);
                             // in versions above 3
                             if (3 < version)
                                 {
-                                _minMss = (ushort)array[index++].IntegerObject;
-                                _minPathMtu = (int)array[index++].IntegerObject;
+                                _minMss = (ushort)items[index++].IntegerObject;
+                                _minPathMtu = (int)items[index++].IntegerObject;
                                 // in versions above 4
                                 if (4 < version)
                                     {
                                     // populate dictionary of DSCP values
-                                    var jsonDscp = array[index++];
+                                    var jsonDscp = items[index++];
                                     // A JSON null stands for an absent or empty dictionary,
                                     // matching the JsonObject.Null written by Write.
                                     if (!jsonDscp.IsNull)
@@ -761,7 +761,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
                                             _dictionaryDscpValues[key] = datum;
                                             }
                                         }
-                                    var jsonEcn = array[index++];
+                                    var jsonEcn = items[index++];
                                     if (!jsonEcn.IsNull)
                                         {
                                         var dictionaryEcn = jsonEcn.DictionaryObject;
