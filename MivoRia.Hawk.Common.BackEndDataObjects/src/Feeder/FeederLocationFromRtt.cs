@@ -165,12 +165,12 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				long longValue = Convert.ToInt64(value.Value);
 				// A missing feeder job or an unknown key falls back to the raw number, so the
 				// monitor link always has text.
-				string text = feederJob?[value.Value]?.Name;
-				if (text == null)
+				string anchorText = feederJob?[value.Value]?.Name;
+				if (anchorText == null)
 				{
-					text = value.Value.ToString();
+					anchorText = value.Value.ToString();
 				}
-				return MonitorQuerySingleton.GetMonitorAnchor(dictionaryFeederJob, longValue, text);
+				return MonitorQuerySingleton.GetMonitorAnchor(dictionaryFeederJob, longValue, anchorText);
 			}
 			// A null value gives no link at all instead of empty text.
 			return null;
