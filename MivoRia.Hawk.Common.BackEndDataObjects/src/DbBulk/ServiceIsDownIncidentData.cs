@@ -79,29 +79,29 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DbBulk
       this.IncidentTypeId = reader.ReadByte();
       // The same variable is reused for every string; each ReadVarString2 call overwrites it
       // before it is assigned.
-      string str = null;
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.ComponentsAffected = str;
+      string stringValue = null;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.ComponentsAffected = stringValue;
       this.CreatedAt = BinaryFileUtility.ReadDateTime(reader);
       DateTime resolvedAt = BinaryFileUtility.ReadDateTime(reader);
       // A real ResolvedAt equal to DateTime.MinValue would also come back as null.
       this.ResolvedAt = resolvedAt == DateTime.MinValue ? (DateTime?)null : resolvedAt;
       this.UpdatedAt = BinaryFileUtility.ReadDateTime(reader);
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.ServiceName = str;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.ServiceName = stringValue;
       this.IncidentStatusId = reader.ReadByte();
       this.IsUserGenerated = reader.ReadBoolean();
       this.IsResolved = reader.ReadBoolean();
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.Description = str;
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.Title = str;
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.Url = str;
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.IsDownUrl = str;
-      BinaryFileUtility.ReadVarString2(reader, ref str);
-      this.ServiceStatusUrl = str;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.Description = stringValue;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.Title = stringValue;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.Url = stringValue;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.IsDownUrl = stringValue;
+      BinaryFileUtility.ReadVarString2(reader, ref stringValue);
+      this.ServiceStatusUrl = stringValue;
       BinaryFileUtility.ReadEndOfRecord(reader);
     }
 
