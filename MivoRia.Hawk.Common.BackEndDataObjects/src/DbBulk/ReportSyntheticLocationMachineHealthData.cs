@@ -120,9 +120,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.DbBulk
                 SyntheticMachineId = null;
             }
             
-            string str = null;
-            BinaryFileUtility.ReadVarString1(reader, ref str);
-            SyntheticMachineName = str;
+            string machineName = null;
+            BinaryFileUtility.ReadVarString1(reader, ref machineName);
+            SyntheticMachineName = machineName;
             
             UsageCpu = reader.ReadSingle();
             UsageMemory = reader.ReadSingle();
