@@ -260,20 +260,20 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
         {
 			string checkName = null;
             string breakdown = null;
-			string str = MonitorName;
+			string title = MonitorName;
 			MonitorFormat format = MonitorFormat.Default;
 			// The breakdown parameter is only read when a check name is given.
 			if ((parameters != null) && (parameters.TryGetValue(MonitorCheckName, out checkName)))
 			{
-				str += $":{MonitorCheckName}={checkName}";
+				title += $":{MonitorCheckName}={checkName}";
                 if (parameters.TryGetValue(MonitorBreakdownName, out breakdown))
                 {
-                    str += $",{MonitorBreakdownName}={breakdown}";
+                    title += $",{MonitorBreakdownName}={breakdown}";
                 }
 			}
             HtmlWriter w = new HtmlWriter();
 
-            w.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, str));
+            w.Append(MonitorQuerySingleton.GetMonitorResultsTitle(format, title));
             lock (_lockDictionary)
             {
                 ApplicationCheckContainer check;
