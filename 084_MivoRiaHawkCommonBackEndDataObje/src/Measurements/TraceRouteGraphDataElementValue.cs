@@ -127,14 +127,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
 			// Check if we have the correct number of entries
 			reader.ValidateArray(JsonSizeV1);
 
-			var array = reader.ArrayObject;
+			var items = reader.ArrayObject;
 			var index = 0;
 
 			// Read Version
-			Version = (byte)array[index++].IntegerObject;
+			Version = (byte)items[index++].IntegerObject;
 
 			// Read Value
-			JsonObject.ConvertJsonObjectToObject(array[index++], ref _value, true);
+			JsonObject.ConvertJsonObjectToObject(items[index++], ref _value, true);
 		}
 
 		/// <summary>
