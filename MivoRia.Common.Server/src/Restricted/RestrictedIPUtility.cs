@@ -137,8 +137,8 @@ namespace MivoRia.Common.Server.Restricted
       bool result = false;
       if(null != address)
       {
-        string str = address.ToString();
-        result = str.Equals(LocalHostIpAddress) || str.Equals(LocalHostIpAddressV6) || IsIPv6LinkLocal(str);
+        string addressText = address.ToString();
+        result = addressText.Equals(LocalHostIpAddress) || addressText.Equals(LocalHostIpAddressV6) || IsIPv6LinkLocal(addressText);
       }
       return result;
     } // IsLocalhostMatch
@@ -151,13 +151,13 @@ namespace MivoRia.Common.Server.Restricted
       // Needs more than four characters so a bare four-digit group is not taken as an address.
       if((address?.Length ?? 0) > IPv6LinkLocalPrefixLength && ':' == address[IPv6LinkLocalPrefixLength])
       {
-        string str = address.Substring(0, IPv6LinkLocalPrefixLength);
+        string leadingGroup = address.Substring(0, IPv6LinkLocalPrefixLength);
         int    val = 0;
         NumberFormatInfo info = CultureInfo.CurrentCulture.NumberFormat;
         // Reads the first four hex digits as the leading group, e.g. "fe80::1" gives 0xFE80, which
         // is within FE80 to FEBF. A shorter first group such as "fe8::1" fails to parse and is
         // rejected.
-        if(int.TryParse(str, NumberStyles.AllowHexSpecifier, info, out val))
+        if(int.TryParse(leadingGroup, NumberStyles.AllowHexSpecifier, info, out val))
           result = val >= IPv6LinkLocalMin && !(val > IPv6LinkLocalMax);
       }
       return result;
