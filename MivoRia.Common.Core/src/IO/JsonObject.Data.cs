@@ -96,25 +96,25 @@ namespace MivoRia.Common.Core.IO
 
         private static FindType[] CreateFindTypeArray()
         {
-            var array = new FindType[FindTypeArraySize + 1];
-            for (int index = 0; index < array.Length; index++)
+            var findTypes = new FindType[FindTypeArraySize + 1];
+            for (int index = 0; index < findTypes.Length; index++)
             {
-                array[index] = FindType.Unknown;
+                findTypes[index] = FindType.Unknown;
             }
-            array[' '] = array['\t'] = array['\r'] = array['\n'] = FindType.WhiteSpace;
-            array['"'] = FindType.DoubleQuote;
-            array['{'] = FindType.CurlyBracketStart;
-            array['}'] = FindType.CurlyBracketEnd;
-            array['['] = FindType.SquareBracketStart;
-            array[']'] = FindType.SquareBracketEnd;
-            array['n'] = FindType.Null;
-            array['t'] = FindType.True;
-            array['f'] = FindType.False;
+            findTypes[' '] = findTypes['\t'] = findTypes['\r'] = findTypes['\n'] = FindType.WhiteSpace;
+            findTypes['"'] = FindType.DoubleQuote;
+            findTypes['{'] = FindType.CurlyBracketStart;
+            findTypes['}'] = FindType.CurlyBracketEnd;
+            findTypes['['] = FindType.SquareBracketStart;
+            findTypes[']'] = FindType.SquareBracketEnd;
+            findTypes['n'] = FindType.Null;
+            findTypes['t'] = FindType.True;
+            findTypes['f'] = FindType.False;
             foreach (char c in IntegerChars)
             {
-                array[c] = FindType.Integer;
+                findTypes[c] = FindType.Integer;
             }
-            return array;
+            return findTypes;
         }
 
         #region Properties
@@ -992,8 +992,8 @@ namespace MivoRia.Common.Core.IO
         public static string ToJson<T>(T item, Func<T, JsonObject> converter, bool formatted)
         {
             JsonObject json = null != converter ? converter(item) : ToJsonObject(item);
-            string text = null != json ? json.ToString() : ConvertObjectToJson(item);
-            return formatted ? Newtonsoft.Json.Linq.JToken.Parse(text).ToString(Newtonsoft.Json.Formatting.Indented) : text;
+            string jsonText = null != json ? json.ToString() : ConvertObjectToJson(item);
+            return formatted ? Newtonsoft.Json.Linq.JToken.Parse(jsonText).ToString(Newtonsoft.Json.Formatting.Indented) : jsonText;
         }
 
         private static JsonObject ToJsonObject(object item)
