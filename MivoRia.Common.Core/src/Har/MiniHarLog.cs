@@ -1052,7 +1052,7 @@ namespace MivoRia.Common.Core.Har
 
         private void OptimizeRequestHeaderLines(IDictionary<string, short> dictionaryRequestHeaders, IDictionary<short, string> dictionaryIndexedRequestHeaders, IDictionary<string, short> dictionaryRequestHeaderLines, IDictionary<short, string> dictionaryIndexedRequestHeaderLines)
         {
-            string text;
+            string headerText;
             short key, keyIndex;
 
             var lines = new List<string>();
@@ -1064,11 +1064,11 @@ namespace MivoRia.Common.Core.Har
 
             foreach (var pair in dictionaryRequestHeaders)
             {
-                text = pair.Key;
+                headerText = pair.Key;
                 key = pair.Value;
 
                 lines.Clear();
-                lines.AddRange(text.Split('\n'));
+                lines.AddRange(headerText.Split('\n'));
 
                 countLines = lines.Count;
                 for (i = 0; i < countLines; i++)
@@ -1093,12 +1093,12 @@ namespace MivoRia.Common.Core.Har
                     lines[i] = keyIndex.ToString(CultureInfo.InvariantCulture);
                 }
 
-                text = string.Join("\n", lines.ToArray());
+                headerText = string.Join("\n", lines.ToArray());
 
                 // Assigning a value to a key that already exists, while the outer loop enumerates
                 // the dictionaryRequestHeaders reverse map, does not change that map. Only the
                 // indexed table is rewritten.
-                dictionaryIndexedRequestHeaders[key] = text;
+                dictionaryIndexedRequestHeaders[key] = headerText;
             }
 
             // The next step receives the same dictionaries it already got during Optimize. Any
@@ -1118,7 +1118,7 @@ namespace MivoRia.Common.Core.Har
             var dictionaryIndexedRequestHeaders = new Dictionary<short, string>(1 + 2 * count);
 
             short key;
-            string text;
+            string headerText;
             string[] lines;
             string line, lineNew;
             string linesNew;
@@ -1130,11 +1130,11 @@ namespace MivoRia.Common.Core.Har
             foreach (var pair in _dictionaryIndexedRequestHeaders)
             {
                 key = pair.Key;
-                text = pair.Value;
+                headerText = pair.Value;
 
                 listNewLines.Clear();
 
-                lines = text.Split('\n');
+                lines = headerText.Split('\n');
                 for (i = 0, countLines = lines.Length; i < countLines; i++)
                 {
                     line = lines[i];
@@ -1147,9 +1147,9 @@ namespace MivoRia.Common.Core.Har
                     listNewLines.Add(lineNew);
                 }
 
-                text = string.Join("\n", listNewLines.ToArray());
+                headerText = string.Join("\n", listNewLines.ToArray());
 
-                dictionaryIndexedRequestHeaders[key] = text;
+                dictionaryIndexedRequestHeaders[key] = headerText;
             }
 
             // A new dictionary is filled and then swapped in, because the loop enumerates
