@@ -193,19 +193,19 @@ namespace MivoRia.Common.Core.Threading
         {
             const int size = JsonSizeV1;
 
-            var array = new List<JsonObject>(size);
-            array.Add(new JsonObject(Version));
+            var elements = new List<JsonObject>(size);
+            elements.Add(new JsonObject(Version));
             if (Version > 1)
-                array.Add(new JsonObject((long) _intervalType));
+                elements.Add(new JsonObject((long) _intervalType));
             else
-                array.Add(new JsonObject(_intervalType == IntervalType.Hour));
-            array.Add(new JsonObject(_timeInterval));
-            array.Add(JsonObject.ConvertObjectToJsonObject(_aggregateMetrics));
+                elements.Add(new JsonObject(_intervalType == IntervalType.Hour));
+            elements.Add(new JsonObject(_timeInterval));
+            elements.Add(JsonObject.ConvertObjectToJsonObject(_aggregateMetrics));
             lock (_lockObject)
             {
-                array.Add(JsonObject.ConvertDictionaryToJsonObject(_dictionaryMetrics));
+                elements.Add(JsonObject.ConvertDictionaryToJsonObject(_dictionaryMetrics));
             }
-            writer = new JsonObject(array);
+            writer = new JsonObject(elements);
         }
 
         /// <summary>
@@ -217,21 +217,21 @@ namespace MivoRia.Common.Core.Threading
             const int size = JsonSizeV1;
             reader.ValidateArray(size);
 
-            var array = reader.ArrayObject;
+            var elements = reader.ArrayObject;
             var idx = 0;
-            Version = (byte) array[idx++].IntegerObject;
+            Version = (byte) elements[idx++].IntegerObject;
 
-            var intervalTypeObject = array[idx++];
+            var intervalTypeObject = elements[idx++];
             if (Version > 1)
                 _intervalType = (IntervalType) intervalTypeObject.IntegerObject;
             else
                 _intervalType = intervalTypeObject.BooleanObject ? IntervalType.Hour : IntervalType.Day;
-            _timeInterval = array[idx++].DateTimeObject;
+            _timeInterval = elements[idx++].DateTimeObject;
             
-            _aggregateMetrics.Read(array[idx++]);
+            _aggregateMetrics.Read(elements[idx++]);
 
             Dictionary<long, TimeIntervalMetric> dic = null;
-            JsonObject.ConvertJsonObjectToDictionary(array[idx++], ref dic);
+            JsonObject.ConvertJsonObjectToDictionary(elements[idx++], ref dic);
             
             AssignDictionaryMetrics(dic);            
         }
