@@ -244,17 +244,17 @@ namespace MivoRia.Common.Core.Randomize
 
 			RandomizeParameter rndParm;
 
-			object obj;
+			object randomValue;
 
 			// FYI - One of the ways that we detect version change is if the user has overridden the way a type is randomized
 			// In such a case we want to randomize that item but do nothing else with the current item or its sub-items...
 			if (mainAttribute.Version > 0 && mainAttribute.Version > GetVersion(parentObject))
-				obj = GetDefaultValue(type);
+				randomValue = GetDefaultValue(type);
 
 			// Could be a random atom, or it could be a random IRandomize object
 			else if (canBeReferenceType && !RandomizeUtility.RandomBoolean(parameters, new BooleanRandomizeParameter(name + HasValueSuffix, mainAttribute.RndHasValuePercentage)))
 			{
-				obj = null;
+				randomValue = null;
 			}
 			else if (typeof(IRandomize).IsAssignableFrom(type))
 			{
@@ -262,7 +262,7 @@ namespace MivoRia.Common.Core.Randomize
 				// Calls the public Randomize overload that takes the parameters dictionary. If no
 				// such overload exists, Find returns null and the Invoke call throws.
 				Array.Find(type.GetMethods(), mi => mi.Name == "Randomize" && mi.GetParameters() is ParameterInfo[] piArray && piArray.Length == 1 && piArray[0].ParameterType == typeof(IDictionary<string, RandomizeParameter>)).Invoke(t, new object[] { parameters });
-				obj = t;
+				randomValue = t;
 			}
 			else
 			{
@@ -284,11 +284,11 @@ namespace MivoRia.Common.Core.Randomize
 						else
 							rndParm = new EnglishStringRandomizeParameter(name, mainAttribute.RndString, mainAttribute.RndMinCount, mainAttribute.RndMaxCount);
 
-						obj = RandomizeUtility.RandomString(parameters, rndParm);
+						randomValue = RandomizeUtility.RandomString(parameters, rndParm);
 					}
 					else if (type == typeof(IPAddress))
 					{
-						obj = RandomizeUtility.RandomIPAddress(false);
+						randomValue = RandomizeUtility.RandomIPAddress(false);
 					}
 					else if (type.IsArray || typeof(IList).IsAssignableFrom(type)
 						|| (type.GenericTypeArguments.Length == 1 && typeof(ICollection<object>).IsAssignableFrom(type.GetGenericTypeDefinition().MakeGenericType(typeof(object))))) // Works for all array, list, collection types
@@ -325,7 +325,7 @@ namespace MivoRia.Common.Core.Randomize
 							var array = (Array)Activator.CreateInstance(type, new object[] { count });
 							for (int i = 0; i < count; i++)
 								array.SetValue(RandomizeMember(elemType, rndPrfx_Value, attrValue, childAttributes, parameters, parentObject), i);
-							obj = array;
+							randomValue = array;
 						}
 						else if (typeof(IList).IsAssignableFrom(type))
 						{
@@ -335,7 +335,7 @@ namespace MivoRia.Common.Core.Randomize
 							var list = Activator.CreateInstance(type) as IList;
 							for (int i = 0; i < count; i++)
 								list.Add(RandomizeMember(elemType, rndPrfx_Value, attrValue, childAttributes, parameters, parentObject));
-							obj = list;
+							randomValue = list;
 						}
 						else
 						{
@@ -346,7 +346,7 @@ namespace MivoRia.Common.Core.Randomize
 							var method = type.GetMethod("Add");
 							for (int i = 0; i < count; i++)
 								method.Invoke(coll, new object[] { RandomizeMember(elemType, rndPrfx_Value, attrValue, childAttributes, parameters, parentObject) });
-							obj = coll;
+							randomValue = coll;
 						}
 					}
 					else if (typeof(IDictionary).IsAssignableFrom(type))
@@ -418,7 +418,7 @@ namespace MivoRia.Common.Core.Randomize
 								dict[dictKey] = dictValue;
 							}
 						}
-						obj = dict;
+						randomValue = dict;
 					}
 					else
 					{
@@ -427,7 +427,7 @@ namespace MivoRia.Common.Core.Randomize
 				}
 				else if (TryHandleValueTuple(actualType, mainAttribute, childAttributes, parameters, parentObject, out var tupleValue))
 				{
-					obj = tupleValue;
+					randomValue = tupleValue;
 				}
 				else
 				{
@@ -439,7 +439,7 @@ namespace MivoRia.Common.Core.Randomize
 					if (actualType == typeof(bool))
 					{
 						rndParm = new BooleanRandomizeParameter(name, mainAttribute.RndBoolPercentage);
-						obj = RandomizeUtility.RandomBoolean(parameters, rndParm);
+						randomValue = RandomizeUtility.RandomBoolean(parameters, rndParm);
 					}
 					else
 					{
@@ -453,53 +453,53 @@ namespace MivoRia.Common.Core.Randomize
 						switch (typeCode)
 						{
 							case TypeCode.Byte:
-								obj = RandomizeUtility.RandomByte(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomByte(parameters, rndParm);
 								break;
 
 							case TypeCode.Char:
-								obj = (char)RandomizeUtility.RandomShort(parameters, rndParm);
+								randomValue = (char)RandomizeUtility.RandomShort(parameters, rndParm);
 								break;
 
 							case TypeCode.DateTime:
 								// The random integer counts minutes back from now in UTC. For
 								// example, 90 gives a time 1.5 hours ago.
-								obj = DateTime.UtcNow.AddMinutes(-RandomizeUtility.RandomInt(parameters, rndParm));
+								randomValue = DateTime.UtcNow.AddMinutes(-RandomizeUtility.RandomInt(parameters, rndParm));
 								break;
 
 							case TypeCode.Double:
-								obj = RandomizeUtility.RandomDouble(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomDouble(parameters, rndParm);
 								break;
 
 							case TypeCode.Int16:
-								obj = RandomizeUtility.RandomShort(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomShort(parameters, rndParm);
 								break;
 
 							case TypeCode.Int32:
-								obj = RandomizeUtility.RandomInt(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomInt(parameters, rndParm);
 								break;
 
 							case TypeCode.Int64:
-								obj = RandomizeUtility.RandomLong(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomLong(parameters, rndParm);
 								break;
 
 							case TypeCode.SByte:
-								obj = RandomizeUtility.RandomSByte(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomSByte(parameters, rndParm);
 								break;
 
 							case TypeCode.Single:
-								obj = RandomizeUtility.RandomFloat(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomFloat(parameters, rndParm);
 								break;
 
 							case TypeCode.UInt16:
-								obj = RandomizeUtility.RandomUShort(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomUShort(parameters, rndParm);
 								break;
 
 							case TypeCode.UInt32:
-								obj = RandomizeUtility.RandomUInt(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomUInt(parameters, rndParm);
 								break;
 
 							case TypeCode.UInt64:
-								obj = RandomizeUtility.RandomULong(parameters, rndParm);
+								randomValue = RandomizeUtility.RandomULong(parameters, rndParm);
 								break;
 
 							default:
@@ -507,11 +507,11 @@ namespace MivoRia.Common.Core.Randomize
 								{
 									// The random integer counts minutes. For example, 90 gives
 									// 01:30:00.
-									obj = new TimeSpan(0, RandomizeUtility.RandomInt(parameters, rndParm), 0);
+									randomValue = new TimeSpan(0, RandomizeUtility.RandomInt(parameters, rndParm), 0);
 								}
 								else if (actualType == typeof(IPAddressStruct))
 								{
-									obj = RandomizeUtility.RandomIPAddressStruct(false);
+									randomValue = RandomizeUtility.RandomIPAddressStruct(false);
 								}
 								else
 								{
@@ -520,26 +520,26 @@ namespace MivoRia.Common.Core.Randomize
 								break;
 						}
 
-						if (obj == null)
+						if (randomValue == null)
 						{
 							// Can happen for nullable types
-							obj = null;
+							randomValue = null;
 						}
 						else if (actualType.IsEnum)
 						{
 							// Enums are drawn as their underlying integer and then converted back
 							// to the enum type.
-							obj = Enum.ToObject(actualType, obj);
+							randomValue = Enum.ToObject(actualType, randomValue);
 						}
 						else
 						{
-							// This keeps the randomized value without underlying type (obj is already of underlying type)
+							// This keeps the randomized value without underlying type (randomValue is already of underlying type)
 						}
 					}
 				}
 			}
 
-			return obj;
+			return randomValue;
 		}
 
 		/// <summary>
