@@ -93,9 +93,9 @@ namespace MivoRia.Common.Server.Service
 
             try
             {
-                var text = File.ReadAllText(configPath);
+                var configText = File.ReadAllText(configPath);
 
-                var xmlDocument = XmlUtility.ParseXmlRaw(text, true, true);
+                var xmlDocument = XmlUtility.ParseXmlRaw(configText, true, true);
 
                 var proxyNode = xmlDocument.SelectSingleNode("//system.webServer/proxy");
 
