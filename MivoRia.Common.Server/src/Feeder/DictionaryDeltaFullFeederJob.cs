@@ -220,8 +220,8 @@ namespace MivoRia.Common.Server.Feeder
       {
         // With no match the page is rebuilt through GetMonitorResults, so a binary request returns
         // UTF-8 text.
-        var text = hasData ? GetMonitorResultsText(parameters, format, item, listItems, id, extraTitleInfo) : GetMonitorResults(parameters, responseContext);
-        ret = Encoding.UTF8.GetBytes(text);
+        var resultsText = hasData ? GetMonitorResultsText(parameters, format, item, listItems, id, extraTitleInfo) : GetMonitorResults(parameters, responseContext);
+        ret = Encoding.UTF8.GetBytes(resultsText);
       }
 
       return ret;
