@@ -256,23 +256,23 @@ namespace MivoRia.Common.Data
 
 			if( null != _value )
 			{
-				string str = _value.ToString();
+				string valueText = _value.ToString();
 				// Doubles, longs, regexes and bools are shown unquoted. Any other value is escaped
 				// for double quotes, in the same form as a rule literal.
 				if( _value is System.Double || _value is System.Int64 )
 				{
-					display = str;
+					display = valueText;
 				}
 				else if( _value is bool )
 				{
-					display = str.ToLowerInvariant();
+					display = valueText.ToLowerInvariant();
 				}
 				else
 				{
 					MivoRia.Common.Shared.SafeRegex.Regex regex = _value as MivoRia.Common.Shared.SafeRegex.Regex;
 					if( null != regex )
 					{
-						display = "/" + str + "/";
+						display = "/" + valueText + "/";
 
 						// A case-insensitive regex gets a trailing i. For example, the pattern abc
 						// shows as /abc/i.
@@ -283,7 +283,7 @@ namespace MivoRia.Common.Data
 					}
 					else
 					{
-						display = StringUtility.EscapeViaBackslash( str, '"' );
+						display = StringUtility.EscapeViaBackslash( valueText, '"' );
 					}
 				}
 			}
