@@ -300,9 +300,9 @@ namespace MivoRia.Common.Core.Utility
 		public byte[] GetBytes()
 		{
 			var length = Length;
-			var array = new byte[length];
-			Array.Copy(_array, array, length);
-			return array;
+			var bytes = new byte[length];
+			Array.Copy(_array, bytes, length);
+			return bytes;
 		}
 
 		public int GetCountSet(int startBit = 0) // [0; BitLength)
