@@ -1126,7 +1126,7 @@ namespace MivoRia.Common.Core.Randomize
          if (!parameter.IsStringParameter)
             throw new InvalidOperationException("The 'RandomizeParameter' is not setup for randomizing strings.");
 
-         string str = null;
+         string randomString = null;
 
          // A length range takes priority over a string array. Within it, a character range is
          // preferred over a character array.
@@ -1134,21 +1134,21 @@ namespace MivoRia.Common.Core.Randomize
          {
             if (parameter.HasCharRange)
             {
-               str = RandomStringByCharRange(parameter);
+               randomString = RandomStringByCharRange(parameter);
             }
                // Use the character array instead.
             else
             {
-               str = RandomStringByCharArray(parameter);
+               randomString = RandomStringByCharArray(parameter);
             }
          }
          else if (parameter.HasStringArray)
          {
-            str = RandomStringByStringArray(parameter);
+            randomString = RandomStringByStringArray(parameter);
          }
 
          // Returns null when the parameter has neither a length range nor a string array.
-         return str;
+         return randomString;
       }
 
       /// <summary>
