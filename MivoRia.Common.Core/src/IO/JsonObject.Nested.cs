@@ -142,10 +142,10 @@ namespace MivoRia.Common.Core.IO
         /// <summary>The records of a JSON array text, each read by its dictionary (or JsonObject) reader.</summary>
         public static List<T> FromJsonArray<T>(string json) where T : class, new()
         {
-            var array = new JsonObject();
-            array.Parse(json);
+            var jsonArray = new JsonObject();
+            jsonArray.Parse(json);
             var list = new List<T>();
-            foreach (JsonObject item in array.ArrayObject ?? new List<JsonObject>())
+            foreach (JsonObject item in jsonArray.ArrayObject ?? new List<JsonObject>())
             {
                 var t = new T();
                 if (t is IJsonReaderDictionary reader) reader.Read(item.DictionaryObject ?? new Dictionary<string, JsonObject>());
