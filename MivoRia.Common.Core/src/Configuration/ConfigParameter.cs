@@ -2148,16 +2148,16 @@ namespace MivoRia.Common.Core.Configuration
         public void Read(JsonObject reader)
         {
             reader.ValidateArray(JsonSizeV1);
-            var array = reader.ArrayObject;
+            var elements = reader.ArrayObject;
 
             int i = 0;
-            Version = ((byte)array[i++].IntegerObject);
-            Name = array[i++].StringObject;
-            _paramType = ((ParameterType)array[i++].IntegerObject);
-            _inputTypeFlags = ((InputTypes)array[i++].IntegerObject);
-            _extraConditionFlags = ((ExtraConditions)array[i++].IntegerObject);
-            JsonObject.ConvertJsonObjectToObject<ConfigParameterIntegerLimits>(array[i++], ref _integerLimits, true);
-            string valueString = array[i++].StringObject;
+            Version = ((byte)elements[i++].IntegerObject);
+            Name = elements[i++].StringObject;
+            _paramType = ((ParameterType)elements[i++].IntegerObject);
+            _inputTypeFlags = ((InputTypes)elements[i++].IntegerObject);
+            _extraConditionFlags = ((ExtraConditions)elements[i++].IntegerObject);
+            JsonObject.ConvertJsonObjectToObject<ConfigParameterIntegerLimits>(elements[i++], ref _integerLimits, true);
+            string valueString = elements[i++].StringObject;
             if (_paramType == ParameterType.MultipleString && valueString != null)
                 Value = valueString.Split(',');
             else
