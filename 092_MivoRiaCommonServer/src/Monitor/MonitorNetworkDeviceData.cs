@@ -321,16 +321,16 @@ namespace MivoRia.Common.Server.Monitor
     /// </returns>
     public static string GetDeviceName(string name)
     {
-      string str = name;
+      string deviceName = name;
 
       // Names of 128 characters or fewer are returned unchanged. A null name throws when Length is
       // read.
       if (name.Length > MaxNameLength)
       {
-        str = name.Substring(0, MaxNameLength);
+        deviceName = name.Substring(0, MaxNameLength);
       }
 
-      return str;
+      return deviceName;
     }
 
     #endregion
