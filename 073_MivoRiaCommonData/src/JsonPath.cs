@@ -979,10 +979,10 @@ namespace MivoRia.Common.Data
                     var indices = new List<int>(len);
                     for (var i = 0; i < len; i++)
                     {
-                        var str = list[i].Trim();
+                        var indexText = list[i].Trim();
 						// Negative entries in a comma list are dropped here, so [-1,2] keeps only
 						// index 2.
-						if (int.TryParse(str, out var value) && 0 <= value) indices.Add(value);
+						if (int.TryParse(indexText, out var value) && 0 <= value) indices.Add(value);
 					}
                     if (0 < indices.Count) _arrayIndices = indices.ToArray();
                 }
