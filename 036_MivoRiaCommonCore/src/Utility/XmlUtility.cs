@@ -122,12 +122,12 @@ namespace MivoRia.Common.Core.Utility
         /// <summary>The document's XML text, indented two spaces per level.</summary>
         public static string FormatOutput(this XmlDocument document)
         {
-            var text = new System.Text.StringBuilder();
-            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, IndentChars = "  " }))
+            var xmlText = new System.Text.StringBuilder();
+            using (var writer = XmlWriter.Create(xmlText, new XmlWriterSettings { Indent = true, IndentChars = "  " }))
             {
                 document.Save(writer);
             }
-            return text.ToString();
+            return xmlText.ToString();
         }
 
         /// <summary>Parses XML text as is (no DTD processing); preserveWhitespace keeps the layout for writing back.</summary>
