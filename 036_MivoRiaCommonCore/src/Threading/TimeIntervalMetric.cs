@@ -275,40 +275,40 @@ namespace MivoRia.Common.Core.Threading
 
         public void Write(out JsonObject writer)
         {
-            IList<JsonObject> array = new List<JsonObject>(JsonSize);
+            IList<JsonObject> elements = new List<JsonObject>(JsonSize);
 
             byte version = Version;
-            array.Add(new JsonObject(version));
-            array.Add(new JsonObject(_id));
-            array.Add(new JsonObject(_counterSuccess));
-            array.Add(new JsonObject(_counterFailure));
-            array.Add(new JsonObject(_counterForAveraging));
-            array.Add(new JsonObject(_counterMax));
+            elements.Add(new JsonObject(version));
+            elements.Add(new JsonObject(_id));
+            elements.Add(new JsonObject(_counterSuccess));
+            elements.Add(new JsonObject(_counterFailure));
+            elements.Add(new JsonObject(_counterForAveraging));
+            elements.Add(new JsonObject(_counterMax));
 
             if (version > 2)
-                array.Add(WriteAdditionalMetrics(false));
+                elements.Add(WriteAdditionalMetrics(false));
 
-            writer = new JsonObject(array);
+            writer = new JsonObject(elements);
         }
 
         public void Read(JsonObject reader)
         {
             reader.ValidateArray(JsonSizeV1);
-            var array = reader.ArrayObject;
+            var elements = reader.ArrayObject;
 
             var index = 0;
-            Version = (byte) (array[index++].IntegerObject);
+            Version = (byte) (elements[index++].IntegerObject);
             var version = Version;
 
             reader.ValidateArray(JsonSize);
-            _id = array[index++].IntegerObject;
-            _counterSuccess = array[index++].IntegerObject;
-            _counterFailure = array[index++].IntegerObject;
-            _counterForAveraging = array[index++].IntegerObject;
-            _counterMax = array[index++].IntegerObject;
+            _id = elements[index++].IntegerObject;
+            _counterSuccess = elements[index++].IntegerObject;
+            _counterFailure = elements[index++].IntegerObject;
+            _counterForAveraging = elements[index++].IntegerObject;
+            _counterMax = elements[index++].IntegerObject;
 
             if (version > 2)
-                ReadAdditionalMetric(array[index++]);
+                ReadAdditionalMetric(elements[index++]);
         }
 
         public void Write(IDictionary<byte, JsonObject> writer)
