@@ -29,26 +29,26 @@ namespace MivoRia.Common.Core.Randomize
 			}
 			else
 			{
-				long[] array;
+				long[] pool;
 				if (pctTrue % 10 == 0)
 				{
-					array = new long[10];
+					pool = new long[10];
 					pctTrue = pctTrue / 10;
 				}
 				else if (pctTrue % 25 == 0)
 				{
 					pctTrue = pctTrue / 25;
-					array = new long[4];
+					pool = new long[4];
 				}
 				else
 				{
-					array = new long[100];
+					pool = new long[100];
 				}
 
 				for (int i = 0; i < pctTrue; i++)
-					array[i] = 1;
+					pool[i] = 1;
 
-				NumericArray = array;
+				NumericArray = pool;
 			}
 		}
 
