@@ -247,8 +247,8 @@ namespace MivoRia.Common.Core.Configuration
                                         int count = start - i;
                                         if (0 < count)
                                         {
-                                            string str = ConversionUtility.ToString(arrMultiString, i, count);
-                                            multiStringData.Add(str);
+                                            string multiStringItem = ConversionUtility.ToString(arrMultiString, i, count);
+                                            multiStringData.Add(multiStringItem);
                                         }
                                     }
                                     res = multiStringData.ToArray();
@@ -534,14 +534,14 @@ namespace MivoRia.Common.Core.Configuration
                             // Each string takes 2 bytes per char plus a two-byte terminator, then
                             // 2 more bytes close the list. {"ab","c"} gives 6 + 4 + 2 = 12. An
                             // empty array gives 2.
-                            foreach (string str in multiStringDatas) len += str.Length * 2 + 2;
+                            foreach (string multiStringItem in multiStringDatas) len += multiStringItem.Length * 2 + 2;
                             len += 2;
                             bytes = new Byte[len];
                             Array.Clear(bytes, 0, bytes.Length);
                             int idx = 0;
-                            foreach (string str in multiStringDatas)
+                            foreach (string multiStringItem in multiStringDatas)
                             {
-                                Byte[] arr = ConversionUtility.GetBytes(str);
+                                Byte[] arr = ConversionUtility.GetBytes(multiStringItem);
                                 Array.Copy(arr, 0, bytes, idx, arr.Length);
                                 // Skipping 2 bytes leaves the zeroed terminator after each string.
                                 idx += arr.Length + 2;
