@@ -255,12 +255,12 @@ namespace MivoRia.Hawk.Synthetic.Library
       if (null == _test || !_hasRequestsWithDelay)
         return;
       WinHttp winHttp = (WinHttp)sender;
-      int num = 0;
+      int delayMSec = 0;
       // While child resources are being fetched the URL is passed so a delay can apply per URL;
       // for the root request null is passed.
-      _test.IsRequestDelayed(_isHandlingChildren ? winHttp.Url : null, ref num);
-      if (0 < num)
-        Thread.Sleep(num);
+      _test.IsRequestDelayed(_isHandlingChildren ? winHttp.Url : null, ref delayMSec);
+      if (0 < delayMSec)
+        Thread.Sleep(delayMSec);
     }
 
     public static void ApplyLevelRequestHeadersAcrossAllSteps(SyntheticTransactionStep step, SyntheticNodeTest test)
@@ -270,10 +270,10 @@ namespace MivoRia.Hawk.Synthetic.Library
       if (null != step.StepPrevious)
         return;
       List<FeederAssociatedRequestHeaderFlyweight> listRequestHeaders = test.ListRequestHeaders;
-      int num = null != listRequestHeaders ? listRequestHeaders.Count : 0;
-      if (0 >= num)
+      int countHeaders = null != listRequestHeaders ? listRequestHeaders.Count : 0;
+      if (0 >= countHeaders)
         return;
-      for (int index = 0; index < num; ++index)
+      for (int index = 0; index < countHeaders; ++index)
       {
         FeederAssociatedRequestHeaderFlyweight headerFlyweight = listRequestHeaders[index];
         step.AddHeader(headerFlyweight.GetHeaderKeyWithChildHostPatternString(), headerFlyweight.RequestValue, true);
@@ -283,21 +283,21 @@ namespace MivoRia.Hawk.Synthetic.Library
     internal static string GetRequestHeaders(string headers, string url, string urlReferrer, WinHttpHostData hostData, string userAgentHeader, IDictionary<string, HarCookie> dictionaryCookiesFromConnection = null)
     {
       StringBuilder errorMessage = new StringBuilder();
-      bool flag = false;
+      bool hasHeaders = false;
       if (!string.IsNullOrEmpty(headers))
       {
         errorMessage.Append(headers);
-        flag = true;
+        hasHeaders = true;
       }
       // Referer is added only when the caller's headers do not already carry one, so an explicit
       // header wins.
-      if (null != urlReferrer && (!flag || HttpHeaderUtility.GetHeader("Referer:", headers) == null))
+      if (null != urlReferrer && (!hasHeaders || HttpHeaderUtility.GetHeader("Referer:", headers) == null))
       {
         if (0 < errorMessage.Length)
           errorMessage.Append("\r\n");
         errorMessage.AppendFormat((IFormatProvider) CultureInfo.InvariantCulture, "Referer: {0}", (object) urlReferrer);
       }
-      if (null != userAgentHeader && (!flag || HttpHeaderUtility.GetHeader("User-Agent:", headers) == null))
+      if (null != userAgentHeader && (!hasHeaders || HttpHeaderUtility.GetHeader("User-Agent:", headers) == null))
       {
         if (0 < errorMessage.Length)
           errorMessage.Append("\r\n");
@@ -309,12 +309,12 @@ namespace MivoRia.Hawk.Synthetic.Library
         dictionaryCookiesFromConnection = (IDictionary<string, HarCookie>) null;
       // Cookies are added only when a host is known and the caller gave no Cookie header of its
       // own.
-      string str = null != hostData && (!flag || HttpHeaderUtility.GetHeader("Cookie:", headers) == null) ? hostData.GetCookiesHeaderString(url, dictionaryCookiesFromConnection) : (string) null;
-      if (!string.IsNullOrEmpty(str))
+      string cookiesHeader = null != hostData && (!hasHeaders || HttpHeaderUtility.GetHeader("Cookie:", headers) == null) ? hostData.GetCookiesHeaderString(url, dictionaryCookiesFromConnection) : (string) null;
+      if (!string.IsNullOrEmpty(cookiesHeader))
       {
         if (0 < errorMessage.Length)
           errorMessage.Append("\r\n");
-        errorMessage.Append(str);
+        errorMessage.Append(cookiesHeader);
       }
       return errorMessage.ToString();
     }
@@ -364,7 +364,7 @@ namespace MivoRia.Hawk.Synthetic.Library
     {
       SyntheticNodeTest test = winHttpJob.Test;
       string urlOrig = entry.Url;
-      string hostFromUrl1 = UrlUtility.GetHostFromUrl(urlOrig);
+      string host = UrlUtility.GetHostFromUrl(urlOrig);
       string hostParent = connectionDataParent != null && connectionDataParent.HostData != null ? connectionDataParent.HostData.Host : (string) null;
       string requestHeaders = entry.RequestHeaders;
       bool hasHostHeaders;
@@ -373,12 +373,12 @@ namespace MivoRia.Hawk.Synthetic.Library
       WinHttpHostData hostData = (WinHttpHostData) null;
       int blockedTimeMSec = 0;
       WinHttpConnectionData winHttpConnectionData = (WinHttpConnectionData) null;
-      WinHttp winHttp1;
-      if (null != hostFromUrl1 && winHttpJob.GetHostData(hostFromUrl1, out hostData))
+      WinHttp winHttp;
+      if (null != host && winHttpJob.GetHostData(host, out hostData))
       {
         // A new host means the parent's connection is given back and a connection for the new host
         // is taken; the wait for it counts as blocked time.
-        if (!hostFromUrl1.Equals(hostParent, StringComparison.OrdinalIgnoreCase))
+        if (!host.Equals(hostParent, StringComparison.OrdinalIgnoreCase))
         {
           if (connectionDataParent != null)
             connectionDataParent.ReleaseConnection();
@@ -393,33 +393,33 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
       if (winHttpConnectionData != null)
       {
-        winHttp1 = winHttpConnectionData.WinHttpObject;
+        winHttp = winHttpConnectionData.WinHttpObject;
         if (hasHostHeaders)
           requestHeaders = HttpHeaderUtility.RemoveHeader("Host:", requestHeaders);
         if (!string.IsNullOrEmpty(headersAll))
           requestHeaders = HttpHeaderUtility.CoalesceHeaders(requestHeaders, headersAll);
-        bool headerFast = winHttp1.Run(urlOrig, requestHeaders, "GET", postData, GetAuthenticationScheme((AvailableAuthenticationMethodType) test.AuthenticationMethodTypeId), test.AuthenticationUserName, test.DecryptPassword(), test.IsAsync, test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(test, (ILogger) null));
-        SyntheticNodeWaterfallMetric metricFromWinHttp = GetMetricFromWinHttp(winHttp1, startTimeOffsetMSec, test);
+        bool headerFast = winHttp.Run(urlOrig, requestHeaders, "GET", postData, GetAuthenticationScheme((AvailableAuthenticationMethodType) test.AuthenticationMethodTypeId), test.AuthenticationUserName, test.DecryptPassword(), test.IsAsync, test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(test, (ILogger) null));
+        SyntheticNodeWaterfallMetric metricFromWinHttp = GetMetricFromWinHttp(winHttp, startTimeOffsetMSec, test);
         if (0 < blockedTimeMSec)
           metricFromWinHttp.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metricFromWinHttp.BlockedTimeMSec, blockedTimeMSec });
-        winHttpConnectionData.Update(winHttp1, metricFromWinHttp);
+        winHttpConnectionData.Update(winHttp, metricFromWinHttp);
         if (SyntheticNodeWaterfallMetric.IsReturnCodeRedirect(metricFromWinHttp.ReturnCode) && !metricFromWinHttp.IsError)
         {
           MiniHarEntry redirectionEntry = EmulatedWinHttpJob.GetRedirectionEntry(entry, metricFromWinHttp);
           // The next hop starts no earlier than the end of this one, even if the stopwatch lags
           // behind the metric.
-          int startTimeOffsetMSec1 = Math.Max(winHttpJob.StopWatchSpanMSec, metricFromWinHttp.TotalTimeMSec);
+          int redirectStartTimeOffsetMSec = Math.Max(winHttpJob.StopWatchSpanMSec, metricFromWinHttp.TotalTimeMSec);
           if (null != redirectionEntry)
           {
             // redirectionCounter counts hops already taken; reaching the limit records a
             // too-many-hops metric in place of another request.
             if (redirectionCounter < WinHttp.MaxRedirects)
-              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.RunMiniHarEntryRoot(winHttpJob, startTimeOffsetMSec1, redirectionEntry, winHttpConnectionData, redirectionCounter + 1);
+              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.RunMiniHarEntryRoot(winHttpJob, redirectStartTimeOffsetMSec, redirectionEntry, winHttpConnectionData, redirectionCounter + 1);
             else
-              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(startTimeOffsetMSec1, WinHttpErrorCode.CustomDirectionTooManyHops);
+              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(redirectStartTimeOffsetMSec, WinHttpErrorCode.CustomDirectionTooManyHops);
           }
           else
-            metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(startTimeOffsetMSec1, WinHttpErrorCode.CustomDirectionErrorNullUrl);
+            metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(redirectStartTimeOffsetMSec, WinHttpErrorCode.CustomDirectionErrorNullUrl);
         }
         // Released only here at the end, because a redirect to the same host reuses this
         // connection inside the recursive call.
@@ -428,7 +428,7 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
       // Getting here means no host slot or no connection could be had; the failure metric still
       // carries any wait time.
-      SyntheticNodeWaterfallMetric metric = winHttpJob.HandleHostConnectionFailure(urlOrig, hostFromUrl1, hostData, startTimeOffsetMSec);
+      SyntheticNodeWaterfallMetric metric = winHttpJob.HandleHostConnectionFailure(urlOrig, host, hostData, startTimeOffsetMSec);
       if (0 < blockedTimeMSec)
         metric.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metric.BlockedTimeMSec, blockedTimeMSec });
       return metric;
@@ -441,26 +441,26 @@ namespace MivoRia.Hawk.Synthetic.Library
     internal static SyntheticNodeWaterfallMetric RunMiniHarEntryChild(SingleObjectWinHttpJob winHttpJob, int startTimeOffsetMSec, MiniHarEntry entry, WinHttpHostData hostData, WinHttpConnectionData connectionDataParent, int redirectionCounter)
     {
       SyntheticNodeTest test = winHttpJob.Test;
-      bool flag = null != connectionDataParent;
-      string str = entry.Url;
-      string host = null == hostData ? UrlUtility.GetHostFromUrl(str) : hostData.Host;
-      string strB = flag && null != connectionDataParent.HostData ? connectionDataParent.HostData.Host : (string) null;
+      bool hasConnectionParent = null != connectionDataParent;
+      string url = entry.Url;
+      string host = null == hostData ? UrlUtility.GetHostFromUrl(url) : hostData.Host;
+      string hostParent = hasConnectionParent && null != connectionDataParent.HostData ? connectionDataParent.HostData.Host : (string) null;
       WinHttpConnectionData connectionData = (WinHttpConnectionData) null;
       string requestHeaders = entry.RequestHeaders;
       byte[] postData = entry.PostData;
-      int num = 0;
+      int blockedTimeMSec = 0;
       if (host != null)
       {
-        if (!flag || !host.Equals(strB, StringComparison.OrdinalIgnoreCase))
+        if (!hasConnectionParent || !host.Equals(hostParent, StringComparison.OrdinalIgnoreCase))
         {
           if (null != hostData || winHttpJob.GetHostData(host, out hostData))
           {
-            if (flag)
+            if (hasConnectionParent)
               connectionDataParent.ReleaseConnection();
             else
               startTimeOffsetMSec = winHttpJob.StopWatchSpanMSec;
             connectionData = hostData.GetConnection();
-            num = winHttpJob.StopWatchSpanMSec - startTimeOffsetMSec;
+            blockedTimeMSec = winHttpJob.StopWatchSpanMSec - startTimeOffsetMSec;
           }
         }
         else
@@ -470,35 +470,35 @@ namespace MivoRia.Hawk.Synthetic.Library
           connectionData = connectionDataParent;
         }
       }
-      WinHttp winHttp1;
+      WinHttp winHttp;
       if (connectionData != null)
       {
-        winHttp1 = connectionData.WinHttpObject;
-        bool headerFast = winHttp1.Run(str, requestHeaders, "GET", postData, GetAuthenticationScheme((AvailableAuthenticationMethodType) test.AuthenticationMethodTypeId), test.AuthenticationUserName, test.DecryptPassword(), test.IsAsync, test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(test, (ILogger) null));
-        SyntheticNodeWaterfallMetric metricFromWinHttp = GetMetricFromWinHttp(winHttp1, startTimeOffsetMSec, test);
-        if (0 < num)
-          metricFromWinHttp.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metricFromWinHttp.BlockedTimeMSec, num });
-        connectionData.Update(winHttp1, metricFromWinHttp);
+        winHttp = connectionData.WinHttpObject;
+        bool headerFast = winHttp.Run(url, requestHeaders, "GET", postData, GetAuthenticationScheme((AvailableAuthenticationMethodType) test.AuthenticationMethodTypeId), test.AuthenticationUserName, test.DecryptPassword(), test.IsAsync, test.DoIgnoreSslErrors, GetAuthenticationCertificatesFromTest(test, (ILogger) null));
+        SyntheticNodeWaterfallMetric metricFromWinHttp = GetMetricFromWinHttp(winHttp, startTimeOffsetMSec, test);
+        if (0 < blockedTimeMSec)
+          metricFromWinHttp.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metricFromWinHttp.BlockedTimeMSec, blockedTimeMSec });
+        connectionData.Update(winHttp, metricFromWinHttp);
         if (SyntheticNodeWaterfallMetric.IsReturnCodeRedirect(metricFromWinHttp.ReturnCode) && !metricFromWinHttp.IsError)
         {
           MiniHarEntry redirectionEntry = EmulatedWinHttpJob.GetRedirectionEntry(entry, metricFromWinHttp);
-          int startTimeOffsetMSec1 = Math.Max(winHttpJob.StopWatchSpanMSec, metricFromWinHttp.TotalTimeMSec);
+          int redirectStartTimeOffsetMSec = Math.Max(winHttpJob.StopWatchSpanMSec, metricFromWinHttp.TotalTimeMSec);
           if (null != redirectionEntry)
           {
             if (redirectionCounter < WinHttp.MaxRedirects)
-              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.RunMiniHarEntryChild(winHttpJob, startTimeOffsetMSec1, redirectionEntry, (WinHttpHostData) null, connectionData, redirectionCounter + 1);
+              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.RunMiniHarEntryChild(winHttpJob, redirectStartTimeOffsetMSec, redirectionEntry, (WinHttpHostData) null, connectionData, redirectionCounter + 1);
             else
-              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(startTimeOffsetMSec1, WinHttpErrorCode.CustomDirectionTooManyHops);
+              metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(redirectStartTimeOffsetMSec, WinHttpErrorCode.CustomDirectionTooManyHops);
           }
           else
-            metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(startTimeOffsetMSec1, WinHttpErrorCode.CustomDirectionErrorNullUrl);
+            metricFromWinHttp.MetricRedirect = EmulatedWinHttpJob.CreateInvalidRedirectionMetric(redirectStartTimeOffsetMSec, WinHttpErrorCode.CustomDirectionErrorNullUrl);
         }
         connectionData.ReleaseConnection();
         return metricFromWinHttp;
       }
-      SyntheticNodeWaterfallMetric metric = winHttpJob.HandleHostConnectionFailure(str, host, hostData, startTimeOffsetMSec);
-      if (0 < num)
-        metric.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metric.BlockedTimeMSec, num });
+      SyntheticNodeWaterfallMetric metric = winHttpJob.HandleHostConnectionFailure(url, host, hostData, startTimeOffsetMSec);
+      if (0 < blockedTimeMSec)
+        metric.BlockedTimeMSec = BaseWaterfallMetric.GetDenormalizedSumMSec(new int[2]{ metric.BlockedTimeMSec, blockedTimeMSec });
       return metric;
     }
 
@@ -627,10 +627,10 @@ namespace MivoRia.Hawk.Synthetic.Library
         if (test != null)
           test.RestoreHeaders();
       }
-      bool flag = null != _test;
-      if (flag)
+      bool hasTest = null != _test;
+      if (hasTest)
         this._test.LogTestStart(this.Log);
-      return flag;
+      return hasTest;
     }
 
     protected override bool Run()
@@ -649,7 +649,7 @@ namespace MivoRia.Hawk.Synthetic.Library
 
     protected bool RunWebSocket()
     {
-      bool flag = true;
+      bool isOk = true;
       ClearTransaction();
       if (!IsInTestMode)
         _test.ApplyMacros(_startTimeUtc, 0, true);
@@ -657,14 +657,14 @@ namespace MivoRia.Hawk.Synthetic.Library
       {
         _transaction = SyntheticTransactionUtility.Parse(_test.RequestPostData, MonitorType);
         _wsUtility = new WebSocketUtility(_transaction, _test, Log as Logger);
-        flag = _wsUtility.RunWebSocketTransaction();
+        isOk = _wsUtility.RunWebSocketTransaction();
       }
       catch (SyntheticTransactionException ex)
       {
-        flag = false;
+        isOk = false;
         _transactionException = ex;
       }
-      return flag;
+      return isOk;
     }
 
     protected override bool RunWinHttp()
@@ -676,10 +676,10 @@ namespace MivoRia.Hawk.Synthetic.Library
       PrepareMiniHarLog();
       if (HasMiniHarLog)
         PrepareMiniHarEntries(false);
-      bool flag = base.RunWinHttp();
+      bool isOk = base.RunWinHttp();
       // The transaction is parsed only after the first page ran and only if no recorded log
       // already made one.
-      if (flag && _test.IsTransactionalTest && null == _transaction)
+      if (isOk && _test.IsTransactionalTest && null == _transaction)
       {
         if (!IsInTestMode)
           _test.ApplyMacros(_startTimeUtc, 0, true);
@@ -691,15 +691,15 @@ namespace MivoRia.Hawk.Synthetic.Library
           // The transaction limit is one test limit per step, but never less than the step limit;
           // e.g. 3 steps of 60 s each give 180000 ms.
           _maxTransactionTimeMSec = Math.Max(_maxStepTimeSec, _transaction.CountSteps * SyntheticNodeUtility.GetMaxTestTimeSec(_test)) * 1000;
-          flag = NavigateTransactionStep();
+          isOk = NavigateTransactionStep();
         }
         catch (SyntheticTransactionException ex)
         {
-          flag = false;
+          isOk = false;
           _transactionException = ex;
         }
       }
-      return flag;
+      return isOk;
     }
 
     protected override WinHttpConnectionData GetConnectionFromHost(WinHttpHostData hostData)
@@ -713,19 +713,19 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// </summary>
     internal override bool GetHostData(string host, out WinHttpHostData hostData)
     {
-      bool flag = false;
+      bool hasHostData = false;
       lock (_lockUrls)
       {
-        flag = _dictionaryHosts.TryGetValue(host, out hostData);
-        if (!flag && _indexHostData < _arrayWinHttpHostData.Length)
+        hasHostData = _dictionaryHosts.TryGetValue(host, out hostData);
+        if (!hasHostData && _indexHostData < _arrayWinHttpHostData.Length)
         {
           hostData = _arrayWinHttpHostData[_indexHostData++];
           hostData.Host = host;
           _dictionaryHosts.Add(host, hostData);
-          flag = true;
+          hasHostData = true;
         }
       }
-      return flag;
+      return hasHostData;
     }
 
     protected override SyntheticNodeWaterfallMetric PrepareWinHttpData()
@@ -968,13 +968,13 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// </summary>
     internal override ParsedUrlData GetNextAvailableUrl(EmulatedUrlWinHttpJob emulatedUrlWinHttpJob)
     {
-      ParsedUrlData parsedUrlData1 = null;
+      ParsedUrlData availableUrlData = null;
       string strHost = null;
       int countInUse = 0;
       int countUrls = 0;
       int indexUrl = 0;
       Logger logger = Log as Logger;
-      bool flag = false;
+      bool signalEventDone = false;
       lock (_lockUrls)
       {
         if (!_isRunning || _hasTimeout)
@@ -983,7 +983,7 @@ namespace MivoRia.Hawk.Synthetic.Library
         if (null != _transaction && !ValidateTotalTransactionTime((int) _stopWatchTransaction.SpanMSec))
         {
           _isRunning = false;
-          flag = true;
+          signalEventDone = true;
         }
         if (_isRunning)
         {
@@ -993,8 +993,8 @@ namespace MivoRia.Hawk.Synthetic.Library
           {
             for (indexUrl = _indexUrls; indexUrl < countUrls; ++indexUrl)
             {
-              ParsedUrlData parsedUrlData2 = _listUrls[indexUrl];
-              if (parsedUrlData2.IsInUse)
+              ParsedUrlData candidateUrlData = _listUrls[indexUrl];
+              if (candidateUrlData.IsInUse)
               {
                 // URLs at the front that are already taken move the start index forward, so later
                 // scans skip them.
@@ -1003,13 +1003,13 @@ namespace MivoRia.Hawk.Synthetic.Library
               }
               else
               {
-                strHost = parsedUrlData2.Host;
+                strHost = candidateUrlData.Host;
                 WinHttpHostData hostDataOut1;
                 if (ValidateUrlHost(strHost, indexUrl, out hostDataOut1, out countInUse))
                 {
-                  parsedUrlData1 = parsedUrlData2;
+                  availableUrlData = candidateUrlData;
                   bool forceUrlOverride;
-                  emulatedUrlWinHttpJob.PrepareRequestHeaders(parsedUrlData1, out forceUrlOverride);
+                  emulatedUrlWinHttpJob.PrepareRequestHeaders(availableUrlData, out forceUrlOverride);
                   // Header rules may send the request to another host, which then needs its own
                   // free slot.
                   if (forceUrlOverride)
@@ -1017,10 +1017,10 @@ namespace MivoRia.Hawk.Synthetic.Library
                     strHost = emulatedUrlWinHttpJob.Host;
                     if (!ValidateUrlHost(strHost, indexUrl, out hostDataOut1, out countInUse))
                     {
-                      parsedUrlData1 = (ParsedUrlData) null;
+                      availableUrlData = (ParsedUrlData) null;
                       continue;
                     }
-                    parsedUrlData1.UrlOverride = emulatedUrlWinHttpJob.Url;
+                    availableUrlData.UrlOverride = emulatedUrlWinHttpJob.Url;
                   }
                   if (indexUrl == _indexUrls)
                   {
@@ -1030,9 +1030,9 @@ namespace MivoRia.Hawk.Synthetic.Library
                     while (_indexUrls < _listUrls.Count && _listUrls[_indexUrls].IsInUse)
                       ++_indexUrls;
                   }
-                  if (IsBlocking(parsedUrlData1))
-                    _urlScriptBlocking = parsedUrlData1.Url;
-                  parsedUrlData1.IsInUse = true;
+                  if (IsBlocking(availableUrlData))
+                    _urlScriptBlocking = availableUrlData.Url;
+                  availableUrlData.IsInUse = true;
                   GetHostData(strHost, out hostDataOut1);
                   emulatedUrlWinHttpJob.HostData = hostDataOut1;
                   // One more request is counted against this host; SignalCompletion takes it off
@@ -1040,29 +1040,29 @@ namespace MivoRia.Hawk.Synthetic.Library
                   _dictionaryHostsInUse[strHost] = countInUse = countInUse + 1;
                   ++_countUrlsInUse;
                   emulatedUrlWinHttpJob.WaterfallIndex = _waterfallIndex++;
-                  SyntheticNodeWaterfallMetric parentMetric = GetParentMetric(parsedUrlData1.UrlParent);
+                  SyntheticNodeWaterfallMetric parentMetric = GetParentMetric(availableUrlData.UrlParent);
                   emulatedUrlWinHttpJob.MetricParent = parentMetric;
                   if (logger != null && logger.AllowDebug)
-                    logger.Debug("GetNextAvailableUrl - host={0} (in_use_by_host={1}), hosts_in_use={2}, is_running={3}, url_index={4}, urls={5}, urls_in_use={6}, url={7}", logger.OptionsDebug | LoggerOptions.Level2, (object) strHost, (object) countInUse, (object) _dictionaryHostsInUse.Count, _isRunning ? (object) 'y' : (object) 'n', (object) _indexUrls, (object) _listUrls.Count, (object) _countUrlsInUse, (object) parsedUrlData1.Url);
+                    logger.Debug("GetNextAvailableUrl - host={0} (in_use_by_host={1}), hosts_in_use={2}, is_running={3}, url_index={4}, urls={5}, urls_in_use={6}, url={7}", logger.OptionsDebug | LoggerOptions.Level2, (object) strHost, (object) countInUse, (object) _dictionaryHostsInUse.Count, _isRunning ? (object) 'y' : (object) 'n', (object) _indexUrls, (object) _listUrls.Count, (object) _countUrlsInUse, (object) availableUrlData.Url);
                   break;
                 }
               }
             }
           }
-          if (null == parsedUrlData1 && logger != null && logger.AllowDebug)
+          if (null == availableUrlData && logger != null && logger.AllowDebug)
             logger.Debug("GetNextAvailableUrl (NA) - hosts_in_use={0}, is_running={1}, url_index={2}, urls={3}, urls_in_use={4}, is_script_blocking={5}", logger.OptionsDebug | LoggerOptions.Level2, (object) _dictionaryHostsInUse.Count, _isRunning ? (object) 'y' : (object) 'n', (object) _indexUrls, (object) _listUrls.Count, (object) _countUrlsInUse, null != _urlScriptBlocking ? (object) 'y' : (object) 'n');
           if (CanTestRunStop)
           {
             _isRunning = false;
-            flag = true;
+            signalEventDone = true;
           }
         }
       }
       // The event is set outside the lock so the waiting thread does not wake up only to block on
       // _lockUrls.
-      if (flag)
+      if (signalEventDone)
         _eventTestDone.Set();
-      return parsedUrlData1;
+      return availableUrlData;
     }
 
     internal override void AddMetric(SyntheticNodeWaterfallMetric metric)
@@ -1080,8 +1080,8 @@ namespace MivoRia.Hawk.Synthetic.Library
       int hostUseCount = 0;
       Logger logger = Log as Logger;
       SyntheticNodeEmulatedTestResultsData nodeTestResultsData = this._syntheticNodeSingleObjectTestResultsData as SyntheticNodeEmulatedTestResultsData;
-      SyntheticNodeWaterfallMetric waterfallMetric1 = metric;
-      WinHttp winHttp1 = null != connectionData ? connectionData.WinHttpObject : null;
+      SyntheticNodeWaterfallMetric hopMetric = metric;
+      WinHttp hopWinHttp = null != connectionData ? connectionData.WinHttpObject : null;
       // The root page's blocked time is taken off the start so child times line up with the
       // waterfall.
       metric.DecrementBlockedTimeFromStartTime(this.PageBlockedTimeMSec);
@@ -1110,16 +1110,16 @@ namespace MivoRia.Hawk.Synthetic.Library
             // each hop.
             while (true)
             {
-              if (waterfallMetric1.Address == null && this._dictionaryHosts.TryGetValue(host, out hostDataOut))
-                waterfallMetric1.Address = hostDataOut.Address;
+              if (hopMetric.Address == null && this._dictionaryHosts.TryGetValue(host, out hostDataOut))
+                hopMetric.Address = hostDataOut.Address;
               if (connectionData != null)
-                connectionData.Update(winHttp1, waterfallMetric1);
-              waterfallMetric1 = waterfallMetric1.MetricRedirect;
-              host = waterfallMetric1 != null ? UrlUtility.GetHostFromUrl(waterfallMetric1.Name) : (string) null;
+                connectionData.Update(hopWinHttp, hopMetric);
+              hopMetric = hopMetric.MetricRedirect;
+              host = hopMetric != null ? UrlUtility.GetHostFromUrl(hopMetric.Name) : (string) null;
               if (host != null)
               {
-                if (winHttp1 != null)
-                  winHttp1 = winHttp1.RedirectWinHttp;
+                if (hopWinHttp != null)
+                  hopWinHttp = hopWinHttp.RedirectWinHttp;
               }
               else
                 break;
@@ -1176,8 +1176,8 @@ namespace MivoRia.Hawk.Synthetic.Library
     {
       ushort errorCodeOut = 0;
       SyntheticNodeWaterfallMetric pageMetric = emulatedData.PageMetric;
-      bool flag = emulatedData.Add(new TestWaterfallItem(TestWaterfallItem.WaterfallType.HttpMetric, (ITestWaterfallMetric) metric), isEmulatedMonitorType, ref errorCodeOut);
-      if (flag)
+      bool canContinue = emulatedData.Add(new TestWaterfallItem(TestWaterfallItem.WaterfallType.HttpMetric, (ITestWaterfallMetric) metric), isEmulatedMonitorType, ref errorCodeOut);
+      if (canContinue)
       {
         switch ((WinHttpErrorCode) metric.ErrorCodeAny)
         {
@@ -1186,14 +1186,14 @@ namespace MivoRia.Hawk.Synthetic.Library
               break;
             if (!pageMetric.IsErrorExcludingCanContinue)
               pageMetric.ErrorCode = (ushort) 50021;
-            flag = false;
+            canContinue = false;
             break;
           case WinHttpErrorCode.ResponseTooLarge:
             if (this._ignoreFileSizeLimits || !SyntheticNodeUtility.AllowChildTooManyBytesErrorToStopTest)
               break;
             if (!pageMetric.IsErrorExcludingCanContinue)
               pageMetric.ErrorCode = (ushort) 50020;
-            flag = false;
+            canContinue = false;
             break;
           default:
             // Bytes are added up across children; going over the test's download limit stops the
@@ -1202,18 +1202,18 @@ namespace MivoRia.Hawk.Synthetic.Library
             if (!this._ignoreFileSizeLimits && this._countTotalBytes > this._test.MaxDownloadBytes)
             {
               pageMetric.ErrorCode = (ushort) 50013;
-              flag = false;
+              canContinue = false;
               break;
             }
             if (!pageMetric.IsErrorExcludingCanContinue)
               break;
-            flag = false;
+            canContinue = false;
             break;
         }
       }
       else if (!pageMetric.IsErrorExcludingCanContinue)
         pageMetric.ErrorCode = errorCodeOut;
-      return flag;
+      return canContinue;
     }
 
     internal override UrlUtility.HandleParsedUriDelegate GetParsedUriDelegate()
@@ -1259,7 +1259,7 @@ namespace MivoRia.Hawk.Synthetic.Library
           return false;
         }
         ILogger log = this.Log;
-        int num = 0;
+        int pauseMSec = 0;
         // Runs items up to the first valid pause; only one pause is slept per call, and the pause
         // is kept within the parameter limits.
         while (!currentStep.IsCurrentStepComplete)
@@ -1268,35 +1268,35 @@ namespace MivoRia.Hawk.Synthetic.Library
           if (currentItem.VerbSelenium == SeleniumVerb.Pause)
           {
             string firstParameterExtracted = currentItem.FirstParameterExtracted;
-            if (firstParameterExtracted != null && int.TryParse(firstParameterExtracted, out num))
+            if (firstParameterExtracted != null && int.TryParse(firstParameterExtracted, out pauseMSec))
             {
-              num = SyntheticTransactionUtility.ParameterPauseMSecLimits.Validate(num);
+              pauseMSec = SyntheticTransactionUtility.ParameterPauseMSecLimits.Validate(pauseMSec);
               if (log != null)
-                log.From().Info("{0}, pause={1}", this._test.IsManualTest ? (object) "manual" : (object) ("test_id=" + this._test.TestKey), (object) num);
-              Thread.Sleep(num);
-              this.AddToEmulatedApiTotalTime(num);
+                log.From().Info("{0}, pause={1}", this._test.IsManualTest ? (object) "manual" : (object) ("test_id=" + this._test.TestKey), (object) pauseMSec);
+              Thread.Sleep(pauseMSec);
+              this.AddToEmulatedApiTotalTime(pauseMSec);
               break;
             }
           }
           ++currentStep.CurrentItemIndex;
         }
         // An open-while loop with no pause of its own waits 5000 ms so it does not repeat at once.
-        if (this._isInOpenWhile && 0 == num)
+        if (this._isInOpenWhile && 0 == pauseMSec)
         {
-          num = EmulatedWinHttpJob.PauseMSecMinOpenWhile;
+          pauseMSec = EmulatedWinHttpJob.PauseMSecMinOpenWhile;
           if (log != null)
-            log.Info("EmulatedWinHttpJob.HandleEmulatedApiPause (default, openWhile) - {0}, pause={1}", this._test.IsManualTest ? (object) "manual" : (object) ("test_id=" + this._test.TestKey), (object) num);
-          Thread.Sleep(num);
-          this.AddToEmulatedApiTotalTime(num);
+            log.Info("EmulatedWinHttpJob.HandleEmulatedApiPause (default, openWhile) - {0}, pause={1}", this._test.IsManualTest ? (object) "manual" : (object) ("test_id=" + this._test.TestKey), (object) pauseMSec);
+          Thread.Sleep(pauseMSec);
+          this.AddToEmulatedApiTotalTime(pauseMSec);
         }
       }
-      bool flag = this._isInOpenWhile;
-      if (!flag)
+      bool hasNextStep = this._isInOpenWhile;
+      if (!hasNextStep)
       {
         IncrementTransactionStep();
-        flag = !this._transaction.IsTransactionComplete;
+        hasNextStep = !this._transaction.IsTransactionComplete;
       }
-      return flag;
+      return hasNextStep;
     }
 
     private void CheckInsightDataForTransactionStep()
@@ -1319,22 +1319,22 @@ namespace MivoRia.Hawk.Synthetic.Library
     /// </summary>
     private bool ValidateUrlHost(string host, int indexUrl, out WinHttpHostData hostData, out int countInUse)
     {
-      bool flag = false;
+      bool canUseHost = false;
       hostData = (WinHttpHostData) null;
       this._dictionaryHostsInUse.TryGetValue(host, out countInUse);
       if (0 == countInUse)
-        flag = this._dictionaryHostsInUse.Count < EmulatedWinHttpJobPool.MaxHostsPerJob;
+        canUseHost = this._dictionaryHostsInUse.Count < EmulatedWinHttpJobPool.MaxHostsPerJob;
       else if (countInUse < EmulatedWinHttpJobPool.MaxThreadsPerHost)
-        flag = true;
-      if (flag)
+        canUseHost = true;
+      if (canUseHost)
       {
-        flag = false;
+        canUseHost = false;
         if (!this._dictionaryHosts.TryGetValue(host, out hostData) || null != hostData.Address || !hostData.HasWinHttpCompletion)
-          flag = true;
+          canUseHost = true;
         else if (indexUrl == this._indexUrls)
           ++this._indexUrls;
       }
-      return flag;
+      return canUseHost;
     }
 
     /// <summary>
@@ -1395,17 +1395,17 @@ namespace MivoRia.Hawk.Synthetic.Library
       ILogger log = this.Log;
       int spanMsec = (int) this.StopWatchSpanMSec;
       SyntheticNodeWaterfallMetric pageMetric1 = this.PageMetric;
-      int val2 = null != pageMetric1 ? pageMetric1.GetFinalMetric().TotalTimeMSec : 0;
+      int pageTotalTimeMSec = null != pageMetric1 ? pageMetric1.GetFinalMetric().TotalTimeMSec : 0;
       // The earlier gap is taken off first so that only the time past it is added once the first
       // child URL is found.
       this.PageBlockedTimeMSec -= this._gapTimeMSecBetweenRootAndChildProcessing;
-      int num = spanMsec - (val2 + this.PageBlockedTimeMSec);
-      if (0 >= num)
+      int additionalBlockedTimeMSec = spanMsec - (pageTotalTimeMSec + this.PageBlockedTimeMSec);
+      if (0 >= additionalBlockedTimeMSec)
         return;
-      this.PageBlockedTimeMSec += num;
+      this.PageBlockedTimeMSec += additionalBlockedTimeMSec;
       if (this.Log == null || !WinHttp.LogDetails || !log.AllowDebug)
         return;
-      log.Debug("FactorAdditionalPreChildRequestProcessingBlockTime - {0} msec", (object) num);
+      log.Debug("FactorAdditionalPreChildRequestProcessingBlockTime - {0} msec", (object) additionalBlockedTimeMSec);
     }
 
     /// <summary>
@@ -1532,9 +1532,9 @@ namespace MivoRia.Hawk.Synthetic.Library
             frameLevel = (byte) (parsedUrlData.FrameLevel + 1);
           if ((int) frameLevel <= (int) EmulatedWinHttpJobPool.MaxFrameRecursionLevel)
           {
-            ParsedUrlData parsedUrlData1 = new ParsedUrlData(url, uri, htmlElementType, dictionaryAttributes, urlParent, frameLevel);
-            this._dictionaryUrls.Add(idSyntheticNodeParentUrl, parsedUrlData1);
-            this._listUrls.Add(parsedUrlData1);
+            ParsedUrlData newUrlData = new ParsedUrlData(url, uri, htmlElementType, dictionaryAttributes, urlParent, frameLevel);
+            this._dictionaryUrls.Add(idSyntheticNodeParentUrl, newUrlData);
+            this._listUrls.Add(newUrlData);
             added = true;
             // The first URL found during parsing starts the workers at once, so they fetch while
             // parsing goes on.
@@ -1860,12 +1860,12 @@ namespace MivoRia.Hawk.Synthetic.Library
       if (null == syntheticNodeWaterfallMetric)
         return true;
       syntheticNodeWaterfallMetric = syntheticNodeWaterfallMetric.GetFinalMetric();
-      bool flag = true;
+      bool doContinue = true;
       string httpResponseContent = syntheticNodeWaterfallMetric.HttpResponseContent ?? string.Empty;
       SyntheticNodeEmulatedTestResultsData nodeTestResultsData = this._syntheticNodeSingleObjectTestResultsData as SyntheticNodeEmulatedTestResultsData;
       int countItems = currentTransactionStep.CountItems;
       this.AssignTransactionStepName();
-      for (int index = 0; index < countItems && flag; ++index)
+      for (int index = 0; index < countItems && doContinue; ++index)
       {
         SyntheticTransactionStepItem item = currentTransactionStep[index];
         string content = null;
@@ -1891,12 +1891,12 @@ namespace MivoRia.Hawk.Synthetic.Library
         if (content != null)
         {
           if (!item.RegexSearchPattern.Match(content).Success.Equals(checkForMatch))
-            flag = SyntheticNodeCheckUtility.AddAssertOrVerifyFailure(nodeTestResultsData, item, isAssert);
+            doContinue = SyntheticNodeCheckUtility.AddAssertOrVerifyFailure(nodeTestResultsData, item, isAssert);
         }
       }
-      if (flag)
-        flag = SyntheticNodeCheckUtility.CheckTransactionStepAssertVerifyHttpResponse(currentTransactionStep, nodeTestResultsData, syntheticNodeWaterfallMetric);
-      return flag;
+      if (doContinue)
+        doContinue = SyntheticNodeCheckUtility.CheckTransactionStepAssertVerifyHttpResponse(currentTransactionStep, nodeTestResultsData, syntheticNodeWaterfallMetric);
+      return doContinue;
     }
 
     private void PrepareMiniHarLog()
@@ -1918,11 +1918,10 @@ namespace MivoRia.Hawk.Synthetic.Library
       }
       if (EmulatedWinHttpJobPool.ManagedDns)
         return;
-      bool? nullable1 = this._arrayWinHttpConnectionData[0].WinHttpObject.AllowRedirectsOverride;
-      bool? nullable2 = allowRedirectsOverride;
+      bool? currentAllowRedirectsOverride = this._arrayWinHttpConnectionData[0].WinHttpObject.AllowRedirectsOverride;
       // Redirects and cookies are switched on every connection only when the setting differs from
       // the current one.
-      if (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() & nullable1.HasValue == nullable2.HasValue)
+      if (currentAllowRedirectsOverride.GetValueOrDefault() == allowRedirectsOverride.GetValueOrDefault() & currentAllowRedirectsOverride.HasValue == allowRedirectsOverride.HasValue)
         return;
       for (int index = 0; index < this._countConnections; ++index)
       {
