@@ -313,35 +313,35 @@ namespace MivoRia.Hawk.Common.DataObjectsEF
 		{
 			// The '-' characters are used as the split separator. If the encoded numbers could
 			// contain '-', the parts would shift out of place.
-			string[] array = token.Replace(".B", "~").Split('-');
+			string[] parts = token.Replace(".B", "~").Split('-');
 			try
 			{
-				divisionId = (int)StringUtility.ConvertModifiedBase64StringToInteger(array[0].Substring(1));
-				testId = StringUtility.ConvertModifiedBase64StringToInteger(array[1]);
-				isReal = array[2].Substring(0, 1) == "R";
-				long num = StringUtility.ConvertModifiedBase64StringToInteger(array[2].Substring(1));
+				divisionId = (int)StringUtility.ConvertModifiedBase64StringToInteger(parts[0].Substring(1));
+				testId = StringUtility.ConvertModifiedBase64StringToInteger(parts[1]);
+				isReal = parts[2].Substring(0, 1) == "R";
+				long alertBitFlags = StringUtility.ConvertModifiedBase64StringToInteger(parts[2].Substring(1));
 				// Shifting left then right keeps the low 32 bits with their sign, which gives back
 				// the subtype as the int that was packed.
-				alertSubTypeId = (int)(num << 32 >> 32);
-				alertTypeId = (int)(num >> 32);
-				dateTime = new DateTime(StringUtility.ConvertModifiedBase64StringToInteger(array[3]));
+				alertSubTypeId = (int)(alertBitFlags << 32 >> 32);
+				alertTypeId = (int)(alertBitFlags >> 32);
+				dateTime = new DateTime(StringUtility.ConvertModifiedBase64StringToInteger(parts[3]));
 				// Without a fifth part, associatedId is left as the caller passed it, not reset to
 				// null.
-				if (array.Length > 4)
+				if (parts.Length > 4)
 				{
-					string text = array[4];
-					bool flag = alertTypeId == 14;
-					if (string.Equals("\\S", text) && flag)
+					string value = parts[4];
+					bool lookForLiteral = alertTypeId == 14;
+					if (string.Equals("\\S", value) && lookForLiteral)
 					{
 						associatedId = -2L;
 					}
-					else if (string.Equals("\\T", text) && flag)
+					else if (string.Equals("\\T", value) && lookForLiteral)
 					{
 						associatedId = -3L;
 					}
 					else
 					{
-						associatedId = StringUtility.ConvertModifiedBase64StringToInteger(text);
+						associatedId = StringUtility.ConvertModifiedBase64StringToInteger(value);
 					}
 				}
 				return true;
