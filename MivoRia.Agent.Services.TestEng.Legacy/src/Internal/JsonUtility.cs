@@ -48,7 +48,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             {
                 try
                 {
-                    var obj = JToken.Parse(strInput);
+                    var parsedToken = JToken.Parse(strInput);
                     return true;
                 }
                 catch (Exception jex)
@@ -111,7 +111,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
             {
                 try
                 {
-                    var obj = JsonConvert.DeserializeObject<T>(strInput);
+                    var deserializedValue = JsonConvert.DeserializeObject<T>(strInput);
                     return true;
                 }
                 catch (Exception jex)
