@@ -38,7 +38,7 @@ namespace Mivoria.ExternalTRU
         {
             IntPtr pByteArray = IntPtr.Zero;
             string progName = Environment.GetCommandLineArgs()[0];
-            string str = String.Empty;
+            string output = String.Empty;
             // Starts as a failure code so the finally block skips the free when argument building
             // or the native call throws.
             int rc = (int)TRU_ERROR.TRUERR_DEFAULT;
@@ -68,7 +68,7 @@ namespace Mivoria.ExternalTRU
                 rc = TraceRouteUDP.main_function(l, _argv, timeout, ref length, ref pByteArray, ref exited);
                 if (rc == (int)TRU_ERROR.TRUERR_NONE)
                 {
-                    str = Marshal.PtrToStringAnsi(pByteArray);
+                    output = Marshal.PtrToStringAnsi(pByteArray);
                 }
             }
             finally
@@ -81,7 +81,7 @@ namespace Mivoria.ExternalTRU
                     Marshal.FreeHGlobal(pByteArray);
                 }
             }
-            return Tuple.Create<string, bool>(str, exited != 0);
+            return Tuple.Create<string, bool>(output, exited != 0);
         }
     };
 }
