@@ -430,23 +430,23 @@ namespace MivoRia.Hawk.Synthetic.Library {
         /// <param name="objectType">The type of object to create</param>
         /// <returns>object</returns>
         private static object CreateAutoMapperObject(Type objectType) {
-            object obj;
+            object instance;
 
             // Both converter types resolve to WaterfallMetricConverter2, which is built with
             // container services. The container's time conversion provider must already exist
             // before mapping starts.
             if(objectType == typeof(WaterfallMetricConverter) || objectType == typeof(WaterfallMetricConverter2)) {
-                obj = new WaterfallMetricConverter2(ResultsObjectFactory.Value, TemporaryManualContainerSingleton.Instance.LoggerServices,
+                instance = new WaterfallMetricConverter2(ResultsObjectFactory.Value, TemporaryManualContainerSingleton.Instance.LoggerServices,
                                                     TemporaryManualContainerSingleton.Instance.Agent20TimeConversionProvider, 
                                                     DataCacheUtilityFactory.Create(TemporaryManualContainerSingleton.Instance.DataCacheProvider, TemporaryManualContainerSingleton.Instance.FileSystem),
                                                     new EncodedDataBufferResolver(), new HeaderValueResolver(), new SslCaptureDataResolver(), new TimeFrameResolver());
             }
             else {
                 // Every other AutoMapper service needs a public parameterless constructor.
-                obj = Activator.CreateInstance(objectType);
+                instance = Activator.CreateInstance(objectType);
             }
 
-            return obj;
+            return instance;
         }
 
         /// <summary>
