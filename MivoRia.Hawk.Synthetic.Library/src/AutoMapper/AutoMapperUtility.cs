@@ -35,26 +35,26 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper
         public static bool TryGetIntFromMetricData(IReadOnlyDictionary<string, object> metricData, string key, out int value)
         {
             value = 0;
-            object obj;
-            if (metricData == null || !metricData.TryGetValue(key, out obj) || obj == null)
+            object storedValue;
+            if (metricData == null || !metricData.TryGetValue(key, out storedValue) || storedValue == null)
             {
                 return false;
             }
 
-            if (obj is int)
+            if (storedValue is int)
             {
-                value = (int)obj;
+                value = (int)storedValue;
                 return true;
             }
 
-            if (obj is string)
+            if (storedValue is string)
             {
-                return int.TryParse((string)obj, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+                return int.TryParse((string)storedValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
             }
 
             try
             {
-                value = Convert.ToInt32(obj, CultureInfo.InvariantCulture);
+                value = Convert.ToInt32(storedValue, CultureInfo.InvariantCulture);
                 return true;
             }
             catch (Exception)
