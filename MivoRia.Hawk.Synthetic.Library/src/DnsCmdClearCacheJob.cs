@@ -567,19 +567,19 @@ namespace MivoRia.Hawk.Synthetic.Library
                     {
                         string name = null;
 
-                        string str;
+                        string line;
                         StreamReader sr = null;
 
                         hostNames = new List<string> ();
                         sr = p.StandardOutput;
 
                         // ReSharper disable AssignNullToNotNullAttribute
-                        while ((str = sr.ReadLine ()) != null)
+                        while ((line = sr.ReadLine ()) != null)
                         {
                             // A host line holds an owner name, a numeric TTL, a record type and
                             // data, e.g. "myhost 3600 AAAA ::1" gives name "myhost" and type
                             // "AAAA".
-                            Match m = RegexHostLine.Match (str);
+                            Match m = RegexHostLine.Match (line);
                             string theName;
                             if (m.Success)
                             {
@@ -590,7 +590,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                             {
                                 // A line without an owner belongs to the last named host, so it is
                                 // only considered while a name is pending.
-                                m = RegexNoHostLine.Match (str);
+                                m = RegexNoHostLine.Match (line);
                                 if (false == m.Success)
                                 {
                                     continue;
