@@ -186,9 +186,9 @@ namespace MivoRia.Hawk.Synthetic.Library.BusinessObjects
                 var pepperPath = FileUtility.ConcatenatePaths(chromePath, "PepperFlash");
                 var manifestPath = FileUtility.ConcatenateDirectoryAndFile(pepperPath, "manifest.json");
 
-                var text = File.ReadAllText(manifestPath);
+                var manifestText = File.ReadAllText(manifestPath);
 
-                var match = ChromeFlashVersionRegex.Match(text);
+                var match = ChromeFlashVersionRegex.Match(manifestText);
                 // With no match, Groups[1] is empty, so the result is an empty string rather than
                 // an exception.
                 version = match.Groups[1].ToString();
