@@ -409,8 +409,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.TypeConverter
                 return;
 
             Match match;
-            string[] array = header.Split(new char[] { '\n' });
-            foreach (string line in array)
+            string[] headerLines = header.Split(new char[] { '\n' });
+            foreach (string line in headerLines)
             {
                 try
                 {
