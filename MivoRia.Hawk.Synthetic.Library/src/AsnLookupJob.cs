@@ -628,11 +628,11 @@ namespace MivoRia.Hawk.Synthetic.Library
 					List<string>										listOfLinesToRecord				= arrayResponseLines.Where(line => !line.StartsWith(AsnResponseLinePrefix)).ToList();
 					listOfLinesToRecord.ForEach(x =>
 					{
-						string[]											array							= x.Split(TabSeparator, StringSplitOptions.RemoveEmptyEntries);
-						if (1 < array.Length)
+						string[]											fields							= x.Split(TabSeparator, StringSplitOptions.RemoveEmptyEntries);
+						if (1 < fields.Length)
 						{
-							string												strAdrress						= array[0];
-							string												strCidr							= array[1];
+							string												strAdrress						= fields[0];
+							string												strCidr							= fields[1];
 
 							// A multi-origin value such as "64500/64501" splits into several
 							// numbers. Parts that do not parse as uint are dropped, and the line
