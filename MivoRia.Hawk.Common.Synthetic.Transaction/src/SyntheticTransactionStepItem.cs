@@ -308,9 +308,9 @@ namespace MivoRia.Hawk.Common.Synthetic.Transaction
 				var result = this.IsStoreVariable;
 				if (result == false)
 				{
-					var text = this.ToString();
+					var itemText = this.ToString();
 					// This check renders the full line, so it is costlier than the other flags.
-					result = (text.Contains("${") && text.Contains('}'));
+					result = (itemText.Contains("${") && itemText.Contains('}'));
 				}
 
 				return result;
