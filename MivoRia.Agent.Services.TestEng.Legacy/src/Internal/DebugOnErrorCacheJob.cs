@@ -279,7 +279,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
         public bool Add(long testId, DateTime timestamp)
         {
             // A test seen for the first time is always allowed, whatever _maxCount is.
-            var flag = true;
+            var canAdd = true;
 
             lock (_lockDictionary)
             {
@@ -297,16 +297,16 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                 else
                 {
                     //Determine if this Test has too many Debug-on-error occurrences added already..
-                    flag = (data.CountTimestamps < _maxCount);
+                    canAdd = (data.CountTimestamps < _maxCount);
                     
                     // Example: with _maxCount 3, the fourth error inside the window returns false
                     // until DoWork expires older timestamps.
-                    if (flag)
-                        flag = data.AddTimestamp(timestamp);
+                    if (canAdd)
+                        canAdd = data.AddTimestamp(timestamp);
                 }
             }//end lock..
             
-            return flag;
+            return canAdd;
         }
 
         #endregion
