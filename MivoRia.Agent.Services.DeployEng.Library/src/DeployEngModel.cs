@@ -120,8 +120,8 @@ internal class DeployEngModel : IDeployEngModel, IDisposable
 
         // Bytes are decoded as UTF-8 and a leading marker is dropped before parsing, or the parser
         // would see it as the first character of the text.
-        string text = RemoveLeadingByte(Encoding.UTF8.GetString(content));
-        ILocatorTask? locator = LocatorParser.CreateLocatorTask(text, fileName);
+        string scriptText = RemoveLeadingByte(Encoding.UTF8.GetString(content));
+        ILocatorTask? locator = LocatorParser.CreateLocatorTask(scriptText, fileName);
         if(locator != null)
         {
             // The executor runs in the background; this method returns once the timeout timer is
