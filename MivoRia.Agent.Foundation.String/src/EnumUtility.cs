@@ -10,8 +10,8 @@ namespace MivoRia.Agent.Foundation.String
     {
         public static bool HasTestFlag<TEnum>(this TEnum testBitFlags, TEnum testFlag) where TEnum : struct, Enum
         {
-            var flag = Convert.ToUInt64(testFlag);
-            return 0 < flag && flag <= 64 && 0 != (Convert.ToUInt64(testBitFlags) & (1UL << (int)(flag - 1)));
+            var flagOrdinal = Convert.ToUInt64(testFlag);
+            return 0 < flagOrdinal && flagOrdinal <= 64 && 0 != (Convert.ToUInt64(testBitFlags) & (1UL << (int)(flagOrdinal - 1)));
         }
     }
 }
