@@ -282,26 +282,26 @@ namespace MivoRia.Hawk.Synthetic.Library
 
     internal static string GetRequestHeaders(string headers, string url, string urlReferrer, WinHttpHostData hostData, string userAgentHeader, IDictionary<string, HarCookie> dictionaryCookiesFromConnection = null)
     {
-      StringBuilder errorMessage = new StringBuilder();
+      StringBuilder requestHeaders = new StringBuilder();
       bool hasHeaders = false;
       if (!string.IsNullOrEmpty(headers))
       {
-        errorMessage.Append(headers);
+        requestHeaders.Append(headers);
         hasHeaders = true;
       }
       // Referer is added only when the caller's headers do not already carry one, so an explicit
       // header wins.
       if (null != urlReferrer && (!hasHeaders || HttpHeaderUtility.GetHeader("Referer:", headers) == null))
       {
-        if (0 < errorMessage.Length)
-          errorMessage.Append("\r\n");
-        errorMessage.AppendFormat((IFormatProvider) CultureInfo.InvariantCulture, "Referer: {0}", (object) urlReferrer);
+        if (0 < requestHeaders.Length)
+          requestHeaders.Append("\r\n");
+        requestHeaders.AppendFormat((IFormatProvider) CultureInfo.InvariantCulture, "Referer: {0}", (object) urlReferrer);
       }
       if (null != userAgentHeader && (!hasHeaders || HttpHeaderUtility.GetHeader("User-Agent:", headers) == null))
       {
-        if (0 < errorMessage.Length)
-          errorMessage.Append("\r\n");
-        errorMessage.Append(userAgentHeader);
+        if (0 < requestHeaders.Length)
+          requestHeaders.Append("\r\n");
+        requestHeaders.Append(userAgentHeader);
       }
       // With managed DNS the connection's own cookies are ignored and only host-level cookies are
       // used.
@@ -312,11 +312,11 @@ namespace MivoRia.Hawk.Synthetic.Library
       string cookiesHeader = null != hostData && (!hasHeaders || HttpHeaderUtility.GetHeader("Cookie:", headers) == null) ? hostData.GetCookiesHeaderString(url, dictionaryCookiesFromConnection) : (string) null;
       if (!string.IsNullOrEmpty(cookiesHeader))
       {
-        if (0 < errorMessage.Length)
-          errorMessage.Append("\r\n");
-        errorMessage.Append(cookiesHeader);
+        if (0 < requestHeaders.Length)
+          requestHeaders.Append("\r\n");
+        requestHeaders.Append(cookiesHeader);
       }
-      return errorMessage.ToString();
+      return requestHeaders.ToString();
     }
 
     internal static MiniHarEntry GetRedirectionEntry(MiniHarEntry entry, SyntheticNodeWaterfallMetric metric)
@@ -1004,8 +1004,8 @@ namespace MivoRia.Hawk.Synthetic.Library
               else
               {
                 strHost = candidateUrlData.Host;
-                WinHttpHostData hostDataOut1;
-                if (ValidateUrlHost(strHost, indexUrl, out hostDataOut1, out countInUse))
+                WinHttpHostData hostData;
+                if (ValidateUrlHost(strHost, indexUrl, out hostData, out countInUse))
                 {
                   availableUrlData = candidateUrlData;
                   bool forceUrlOverride;
@@ -1015,7 +1015,7 @@ namespace MivoRia.Hawk.Synthetic.Library
                   if (forceUrlOverride)
                   {
                     strHost = emulatedUrlWinHttpJob.Host;
-                    if (!ValidateUrlHost(strHost, indexUrl, out hostDataOut1, out countInUse))
+                    if (!ValidateUrlHost(strHost, indexUrl, out hostData, out countInUse))
                     {
                       availableUrlData = (ParsedUrlData) null;
                       continue;
@@ -1033,8 +1033,8 @@ namespace MivoRia.Hawk.Synthetic.Library
                   if (IsBlocking(availableUrlData))
                     _urlScriptBlocking = availableUrlData.Url;
                   availableUrlData.IsInUse = true;
-                  GetHostData(strHost, out hostDataOut1);
-                  emulatedUrlWinHttpJob.HostData = hostDataOut1;
+                  GetHostData(strHost, out hostData);
+                  emulatedUrlWinHttpJob.HostData = hostData;
                   // One more request is counted against this host; SignalCompletion takes it off
                   // again.
                   _dictionaryHostsInUse[strHost] = countInUse = countInUse + 1;
@@ -1394,8 +1394,8 @@ namespace MivoRia.Hawk.Synthetic.Library
     {
       ILogger log = this.Log;
       int spanMsec = (int) this.StopWatchSpanMSec;
-      SyntheticNodeWaterfallMetric pageMetric1 = this.PageMetric;
-      int pageTotalTimeMSec = null != pageMetric1 ? pageMetric1.GetFinalMetric().TotalTimeMSec : 0;
+      SyntheticNodeWaterfallMetric pageMetric = this.PageMetric;
+      int pageTotalTimeMSec = null != pageMetric ? pageMetric.GetFinalMetric().TotalTimeMSec : 0;
       // The earlier gap is taken off first so that only the time past it is added once the first
       // child URL is found.
       this.PageBlockedTimeMSec -= this._gapTimeMSecBetweenRootAndChildProcessing;
