@@ -334,60 +334,60 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
             reader.ValidateArray(JsonSize);
 
             // Version 1
-            var entry = objs[curObj++];
-            if (!entry.IsNull)
+            var obj = objs[curObj++];
+            if (!obj.IsNull)
             {
                 // Casts do not range-check their input; a number outside the ushort range wraps
                 // instead of failing.
-                _criticalPathLengthSaved = (ushort)entry.IntegerObject;
+                _criticalPathLengthSaved = (ushort)obj.IntegerObject;
             }
 
-            entry = objs[curObj++];
-            if (!entry.IsNull)
+            obj = objs[curObj++];
+            if (!obj.IsNull)
             {
-                _dnsRequestsSaved = (ushort)entry.IntegerObject;
+                _dnsRequestsSaved = (ushort)obj.IntegerObject;
             }
 
-            entry = objs[curObj++];
-            if (!entry.IsNull)
+            obj = objs[curObj++];
+            if (!obj.IsNull)
             {
-                _pageReflowsSaved = (ushort)entry.IntegerObject;
+                _pageReflowsSaved = (ushort)obj.IntegerObject;
             }
 
-            entry = objs[curObj++];
-            if (!entry.IsNull)
+            obj = objs[curObj++];
+            if (!obj.IsNull)
             {
-                _requestBytesSaved = (int)entry.IntegerObject;
+                _requestBytesSaved = (int)obj.IntegerObject;
             }
 
-            entry = objs[curObj++];
-            if (!entry.IsNull)
+            obj = objs[curObj++];
+            if (!obj.IsNull)
             {
-                _requestsSaved = (ushort)entry.IntegerObject;
+                _requestsSaved = (ushort)obj.IntegerObject;
             }
 
-            entry = objs[curObj++];
-            if (!entry.IsNull)
+            obj = objs[curObj++];
+            if (!obj.IsNull)
             {
-                _responseBytesSaved = (int)entry.IntegerObject;
+                _responseBytesSaved = (int)obj.IntegerObject;
             }
 
             if (Version > 1)
             {
                 // Version 2
-                entry = objs[curObj++];
-                if (!entry.IsNull)
+                obj = objs[curObj++];
+                if (!obj.IsNull)
                 {
-                    _connectionsSaved = (ushort)entry.IntegerObject;
+                    _connectionsSaved = (ushort)obj.IntegerObject;
                 }
 
                 if (Version > 2)
                 {
                     // Version 3
-                    entry = objs[curObj++];
-                    if (!entry.IsNull)
+                    obj = objs[curObj++];
+                    if (!obj.IsNull)
                     {
-                        _renderBlockingRoundTripsSaved = (int)entry.IntegerObject;
+                        _renderBlockingRoundTripsSaved = (int)obj.IntegerObject;
                     }
                 }
             }
