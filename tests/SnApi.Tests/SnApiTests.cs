@@ -35,6 +35,18 @@ public class SnApiTests : IClassFixture<SnApiHost>
     }
 
     [Fact]
+    public async Task Token_ForAnAlteredClientId_IsRefusedLikeAnUnreadableOne()
+    {
+        byte[] clientId = Convert.FromBase64String(TokenUtility<AgentInfo, AesManaged>.GenerateSNAPISvcToken(new AgentInfo { MachineName = Environment.MachineName },
+            TokenUtility<AgentInfo, AesManaged>.DefaultSharedSecret, DateTime.UtcNow, 256, (aes, encoded) => encoded, 60));
+        clientId[3] ^= 0xFF; // garbles the first block only, so the padding still reads
+        var reply = await _api.Http.PostAsync(_api.BaseUrl + "token", new FormUrlEncodedContent(new Dictionary<string, string> { ["client_id"] = Convert.ToBase64String(clientId) }));
+
+        Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+        Assert.DoesNotContain("access_token", await reply.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task AsyncSnoTest_RunsSnsvctest_AndGetTestReturnsTheSummaryItPosted()
     {
         string token = await _api.TokenAsync();

@@ -171,7 +171,7 @@ namespace MivoRia.Common.Shared.Core.Utility
                     }
                 }
             }
-            catch (CryptographicException ex)
+            catch (Exception ex)
             {
                 errorText = ex.Message;
             }
