@@ -97,6 +97,18 @@ public class BackEndDataObjectsTests
         Assert.True(read.Equals(results));
     }
 
+    [Fact]
+    public void A_results_instance_reused_for_a_bgp_peer_status_record_drops_the_secondary_data_it_read_before()
+    {
+        var ping = new Results { MonitorTypeValue = AvailableMonitorType.SyntheticNodePing, ResultsData = new SyntheticNodePingTestResultsData(), ResultsDataSecondary = new SyntheticNodePingTestResultsData() };
+        var bgp = new Results { MonitorTypeValue = AvailableMonitorType.BgpPeerStatus, ResultsData = new MivoRia.Hawk.Common.BackEndDataObjects.Bgp.BgpPeerStatusResultsData() };
+
+        var reused = new Results();
+        BinaryRoundTrip(ping.Write, r => { reused.Read(r); return reused; });
+        BinaryRoundTrip(bgp.Write, r => { reused.Read(r); return reused; });
+        Assert.IsType<MivoRia.Hawk.Common.BackEndDataObjects.Bgp.BgpPeerStatusResultsData>(reused.ResultsDataFinal);
+    }
+
     // As MivoRia.Hawk.Synthetic.Library's NonBrowserMonitorJob/SingleObjectWinHttpJob fill results and
     // LogServerResponseJob posts them: one result as Results.ConvertToByteArray, several as
     // BinaryFileUtility.ConvertToByteArray (count + each); the log server reads them back.

@@ -1376,11 +1376,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
             CreateTestResultsData(ref _resultsData);
             _resultsData.Read(diskReaderOutput);
             bool hasResultsDataSecondary;
+            // Cleared before the flag is read, so a reused instance never keeps an old
+            // secondary.
+            _resultsDataSecondary = null;
             if (isSynthetic || version <= 2)
             {
-                // Cleared before the flag is read, so a reused instance never keeps an old
-                // secondary.
-                _resultsDataSecondary = null;
                 hasResultsDataSecondary = diskReaderOutput.ReadBoolean();
                 if (hasResultsDataSecondary)
                 {

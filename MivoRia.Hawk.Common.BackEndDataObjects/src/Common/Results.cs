@@ -1492,11 +1492,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
 			// come before the payload.
 			CreateTestResultsData(ref _resultsData);
 			_resultsData.Read(binaryReader);
+			// Cleared before reading so that a record without secondary data never keeps one
+			// from a previous Read.
+			_resultsDataSecondary = null;
 			if (isSynthetic || version <= 2)
 			{
-				// Cleared before reading so that a record without secondary data never keeps one
-				// from a previous Read.
-				_resultsDataSecondary = null;
 				bool hasSecondary = binaryReader.ReadBoolean();
 				if (hasSecondary)
 				{
