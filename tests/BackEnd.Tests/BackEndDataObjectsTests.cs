@@ -207,6 +207,28 @@ public class FeederJobTests
     }
 
     [Fact]
+    public void A_delta_write_keeps_the_version_lookups_of_the_rows_it_did_not_feed()
+    {
+        var context = EmptyFeederContext();
+        var before = DateTime.UtcNow.AddMinutes(-10);
+        AssociatedApplicationVersion Row(int id, long machineId, string version, DateTime changeDate) => new AssociatedApplicationVersion { Id = id,
+            ObjectTypeId = (byte)AvailableObjectType.Machine, ObjectId = machineId, ApplicationTypeId = (short)AvailableApplicationType.ScheduleServer, ApplicationVersion = version, ChangeDate = changeDate };
+        context.AssociatedApplicationVersion = new ListDbSet<AssociatedApplicationVersion>(Row(1, 5, "1.0", before), Row(2, 6, "1.0", before));
+
+        FeederAssociatedApplicationVersionJob.AddParameters(new MivoRia.Common.Core.Configuration.ConfigParameterContainer(), false);
+        var job = FeederAssociatedApplicationVersionJob.Instance ?? FeederAssociatedApplicationVersionJob.Init(true, true);
+        job.DirectoryName = Directory.CreateTempSubdirectory("backend-feeder").FullName;
+        job.RunOnlyOnce = true;
+        job.RunAsync().Wait(); // full write
+        context.AssociatedApplicationVersion = new ListDbSet<AssociatedApplicationVersion>(Row(1, 5, "1.0", before), Row(2, 6, "2.0", DateTime.UtcNow));
+        Assert.True(job.DoWork()); // the loop's next pass, a delta write: only machine 6's row changed
+
+        Assert.True(job.CurrentIsDelta);
+        Assert.Equal("2.0", job.GetVersion(AvailableApplicationType.ScheduleServer, 6, 0).ApplicationVersion);
+        Assert.Equal("1.0", job.GetVersion(AvailableApplicationType.ScheduleServer, 5, 0)?.ApplicationVersion);
+    }
+
+    [Fact]
     public void A_full_feed_of_a_generic_job_with_the_default_query_feeds_the_active_rows_of_the_table()
     {
         var context = EmptyFeederContext();

@@ -302,7 +302,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
       bool doWorkWriting = base.DoWorkWriting();
 
       if (doWorkWriting && this.UseConnectionWithDictionary)
-        MergeDictionaries();
+        MergeDictionaries(false);
 
       if (doWorkWriting && _feederMachineJob != null)
         _feederMachineJob.SendFileToServers(this.DirectoryOutputFileName, FeederMachineJob.SendToMachineFlags.ScheduleServersSyntheticOnly | FeederMachineJob.SendToMachineFlags.AutoInstallPublishingServers | FeederMachineJob.SendToMachineFlags.ScheduleServersWpt);
