@@ -229,6 +229,27 @@ public class FeederJobTests
     }
 
     [Fact]
+    public void A_throttle_setting_edited_after_the_full_feed_is_fed_on_the_next_pass()
+    {
+        var context = EmptyFeederContext();
+        var created = DateTime.UtcNow.AddHours(-1);
+        context.BandwidthThrottleSettings = new ListDbSet<BandwidthThrottleSettings>(
+            new BandwidthThrottleSettings { Id = 3, Name = "dsl", LatencyMSec = 50, CreateDate = created, ChangeDate = created });
+
+        var job = FeederBandwidthThrottleSettingsJob.Instance ?? FeederBandwidthThrottleSettingsJob.Init(true);
+        job.DirectoryName = Directory.CreateTempSubdirectory("backend-feeder").FullName;
+        job.RunOnlyOnce = true;
+        job.RunAsync().Wait(); // first feed: full
+        context.BandwidthThrottleSettings = new ListDbSet<BandwidthThrottleSettings>(
+            new BandwidthThrottleSettings { Id = 3, Name = "dsl", LatencyMSec = 80, CreateDate = created, ChangeDate = DateTime.UtcNow });
+        Assert.True(job.DoWork()); // the loop's next pass, the same day
+
+        var feed = new List<FeederBandwidthThrottleSettings>();
+        BinaryFile.Deserialize(job.DirectoryOutputFileName, new BaseFileHeader(FeederBandwidthThrottleSettings.CurrentVersionValue), feed, true, null);
+        Assert.Equal(80, Assert.Single(feed).LatencyMSec);
+    }
+
+    [Fact]
     public void A_full_feed_of_a_generic_job_with_the_default_query_feeds_the_active_rows_of_the_table()
     {
         var context = EmptyFeederContext();

@@ -133,9 +133,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 // partial until the scheduled full feed.
                 if (!MaxChangeDateUtc.Equals(DateTime.MinValue))
                 {
-                    // New rows are found by CreateDate, not by the change date, so rows that were
-                    // only updated do not trigger a refresh.
-                    IQueryable<BandwidthThrottleSettings> changeDateList = queryBandwidthThrottleSettings.Where(c => c.CreateDate > MaxChangeDateUtc);
+                    // Rows are found by the change date, so rows that were only updated also
+                    // trigger a refresh.
+                    IQueryable<BandwidthThrottleSettings> changeDateList = queryBandwidthThrottleSettings.Where(c => c.ChangeDate > MaxChangeDateUtc);
                     full = 0 < changeDateList.Count();
                 }
             }
@@ -144,8 +144,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
                 IQueryable<BandwidthThrottleSettings> listBandwidthThrottleSettings = queryBandwidthThrottleSettings.Select(c => c);
                 foreach (BandwidthThrottleSettings bandwidthThrottleSettingsDB in listBandwidthThrottleSettings)
                 {
-                    if (bandwidthThrottleSettingsDB.CreateDate > newMaxDateTime)
-                        newMaxDateTime = bandwidthThrottleSettingsDB.CreateDate;
+                    if (bandwidthThrottleSettingsDB.ChangeDate > newMaxDateTime)
+                        newMaxDateTime = bandwidthThrottleSettingsDB.ChangeDate;
                     bandwidthThrottleSettings = new FeederBandwidthThrottleSettings(bandwidthThrottleSettingsDB);
                     Add(bandwidthThrottleSettings);
                 }
