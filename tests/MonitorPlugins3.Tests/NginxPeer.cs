@@ -6,7 +6,8 @@ namespace MonitorPlugins3.Tests;
 
 /// <summary>
 /// Debian's nginx on 127.0.0.1 at two free high ports (plain HTTP and HTTPS), with its configuration, a page and a
-/// self-signed certificate (made with openssl) in a temporary folder.
+/// self-signed certificate (made with openssl) in a temporary folder; a third port serves a certificate of a test CA
+/// (ca.pem) that the CA's CRL (crl.pem, on the HTTP port) revokes, with a stapled OCSP "good" for another serial.
 /// </summary>
 public sealed class NginxPeer : IDisposable
 {
@@ -21,6 +22,15 @@ public sealed class NginxPeer : IDisposable
                        $"-keyout {Dir}/key.pem -out {Dir}/cert.pem");
         HttpPort = FreePort();
         HttpsPort = FreePort();
+        StapledPort = FreePort();
+        Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=Test-CA -keyout {Dir}/ca.key -out {Dir}/ca.pem");
+        Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=localhost -CA {Dir}/ca.pem -CAkey {Dir}/ca.key -set_serial 16 " +
+                       $"-addext subjectAltName=IP:127.0.0.1 -addext crlDistributionPoints=URI:http://127.0.0.1:{HttpPort}/crl.pem -keyout {Dir}/ca-key.pem -out {Dir}/ca-cert.pem");
+        File.WriteAllText(Path.Combine(Dir, "index.txt"), "V\t300101000000Z\t\t2A\tunknown\t/CN=other\nR\t300101000000Z\t250101000000Z\t10\tunknown\t/CN=localhost\n");
+        File.WriteAllText(Path.Combine(Dir, "ca.cnf"), $"[ca]\ndefault_ca=d\n[d]\ndatabase={Dir}/index.txt\ndefault_md=sha256\ndefault_crl_days=1\n");
+        Run("openssl", $"ca -config {Dir}/ca.cnf -gencrl -keyfile {Dir}/ca.key -cert {Dir}/ca.pem -out {Dir}/www/crl.pem");
+        Run("openssl", $"ocsp -issuer {Dir}/ca.pem -serial 42 -no_nonce -reqout {Dir}/ocsp-req.der");
+        Run("openssl", $"ocsp -index {Dir}/index.txt -rsigner {Dir}/ca.pem -rkey {Dir}/ca.key -CA {Dir}/ca.pem -reqin {Dir}/ocsp-req.der -respout {Dir}/ocsp.der -ndays 1");
         File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $$"""
             daemon off;
             worker_processes 1;
@@ -36,11 +46,14 @@ public sealed class NginxPeer : IDisposable
               default_type text/html;
               server { listen 127.0.0.1:{{HttpPort}}; root {{Dir}}/www; }
               server { listen 127.0.0.1:{{HttpsPort}} ssl; ssl_certificate {{Dir}}/cert.pem; ssl_certificate_key {{Dir}}/key.pem; root {{Dir}}/www; }
+              server { listen 127.0.0.1:{{StapledPort}} ssl; ssl_certificate {{Dir}}/ca-cert.pem; ssl_certificate_key {{Dir}}/ca-key.pem;
+                       ssl_stapling on; ssl_stapling_file {{Dir}}/ocsp.der; root {{Dir}}/www; }
             }
             """);
         _nginx = Process.Start(new ProcessStartInfo("nginx", $"-c {Dir}/nginx.conf -p {Dir} -e {Dir}/error.log") { UseShellExecute = false })!;
         WaitForPort(HttpPort);
         WaitForPort(HttpsPort);
+        WaitForPort(StapledPort);
     }
 
     public const string Page = "<html><body>MivoRia single object</body></html>\n";
@@ -50,6 +63,8 @@ public sealed class NginxPeer : IDisposable
     public int HttpPort { get; }
 
     public int HttpsPort { get; }
+
+    public int StapledPort { get; }
 
     public void Dispose()
     {

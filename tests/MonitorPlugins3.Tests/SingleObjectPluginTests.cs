@@ -62,6 +62,14 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
     }
 
     [Fact]
+    public void HttpsGet_StapledOcspForAnotherCertificate_FallsBackToTheCrl()
+    {
+        var data = Fetch($"cp-sno-https://127.0.0.1:{nginx.StapledPort}/index.html", out _, trustedCa: Path.Combine(nginx.Dir, "ca.pem"));
+
+        Assert.Equal("common.results.error.ssl-cert-revoked", data[Waterfall + "error-code"]);
+    }
+
+    [Fact]
     public void MissingPage_TakesTheResponseCodeErrorPath()
     {
         var data = Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/missing.html", out var error);
@@ -80,13 +88,16 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
 
     /// <summary>
     /// One test session through the WebDriver-style path; a failed test ends with the plug-in's TestErrorException,
-    /// whose error code is returned, and the session's results are read after it.
+    /// whose error code is returned, and the session's results are read after it. A trusted CA is added to the bundle
+    /// that the plug-in copied from the system's.
     /// </summary>
-    private IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false)
+    private IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false, string trustedCa = null)
     {
         using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", _work,
             new Dictionary<string, string> { ["IsKerberosEnabled"] = "false" });
         Assert.Empty(director.Failures);
+        if (trustedCa != null)
+            File.AppendAllText(Path.Combine(_work, "SingleObjectTestMonitor", "MivoRia-Ca-Bundle.crt"), File.ReadAllText(trustedCa));
         using var session = director.CreateMonitorTestSession(new Uri(url).Scheme, CancellationToken.None);
         var test = ((ICommandExecutorSessionTemporary)session).BeginSession(PluginHost.Caps(
             ("common.test.max-step-time", new Seconds(10)), ("common.test.flag.ignore-ssl-errors", ignoreSslErrors)));

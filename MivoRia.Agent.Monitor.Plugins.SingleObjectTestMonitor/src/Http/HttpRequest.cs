@@ -1055,7 +1055,8 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Http
             {
                 byte[] ocspBytes;
                 _sslWrapper.SslGetTlsextStatusOcspResp(ssl, out ocspBytes);
-                _certificateOcspStatus = OcspStapledResponseValidator.ValidateOcspStapledResponse(ocspBytes, _log);
+                _certificateOcspStatus = OcspStapledResponseValidator.ValidateOcspStapledResponse(ocspBytes,
+                    _sslCertificateChain.GetValueOrDefault(0), _sslCertificateChain.GetValueOrDefault(1), _log);
 
                 _log.Debug($"[{_uniqueLogId}]{nameof(HttpRequest)}.{nameof(OnOcspStatusCallback)} - Stapled OCSP validation status: {_certificateOcspStatus}");
             }
