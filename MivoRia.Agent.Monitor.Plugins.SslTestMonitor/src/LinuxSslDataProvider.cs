@@ -212,7 +212,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
         // OID for CA issuers is 1.3.6.1.5.5.7.48.2
         else if (authorityInformationAccess.Any(x => x.AccessMethod.Id == "1.3.6.1.5.5.7.48.2"))
         {
-          revoked = this.CheckCertificateRevocationUsingCrlList(certificate);
+          revoked = this.CheckCertificateRevocationUsingCrlList(certificate, issuerCertificate);
         }
 
         return revoked;
@@ -223,7 +223,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
       }
     }
 
-    private bool CheckCertificateRevocationUsingCrlList(X509Certificate certificate)
+    private bool CheckCertificateRevocationUsingCrlList(X509Certificate certificate, X509Certificate issuerCertificate)
     {
       var crlDPextension = certificate.CertificateStructure.TbsCertificate.Extensions.GetExtension(new DerObjectIdentifier("2.5.29.31"));
       var crlDp = CrlDistPoint.GetInstance(crlDPextension.GetParsedValue().ToAsn1Object()).GetDistributionPoints();
@@ -251,6 +251,8 @@ namespace MivoRia.Agent.Monitor.Plugins.SslTestMonitor
               var content = wbc.DownloadData(new Uri(uri));
               var crl = new X509CrlParser().ReadCrl(content);
 
+              // Only a CRL signed by the certificate's issuer counts; Verify throws otherwise.
+              crl.Verify(issuerCertificate.GetPublicKey());
               if (crl.IsRevoked(certificate))
               {
                 return true;

@@ -9,7 +9,7 @@ namespace MonitorPlugins2.Tests;
 /// <summary>SSL certificate plug-in (cp-ssl) against `openssl s_server` with certificates made by the test.</summary>
 public class SslTests
 {
-    private static X509Certificate2 MakeCertificate(string cn, X509Certificate2 issuer, DateTimeOffset notAfter, bool ca = false)
+    private static X509Certificate2 MakeCertificate(string cn, X509Certificate2 issuer, DateTimeOffset notAfter, bool ca = false, string crlUrl = null)
     {
         var key = RSA.Create(2048);
         var request = new CertificateRequest($"CN={cn}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -19,6 +19,11 @@ public class SslTests
             var san = new SubjectAlternativeNameBuilder();
             san.AddIpAddress(IPAddress.Loopback);
             request.CertificateExtensions.Add(san.Build());
+        }
+        if (crlUrl != null) // the plug-in reads the CRL when the AIA names a CA-issuers URL and no OCSP one
+        {
+            request.CertificateExtensions.Add(CertificateRevocationListBuilder.BuildCrlDistributionPointExtension(new[] { crlUrl }));
+            request.CertificateExtensions.Add(new X509AuthorityInformationAccessExtension(null, new[] { crlUrl.Replace(".crl", ".cer") }));
         }
         var notBefore = notAfter < DateTimeOffset.UtcNow ? notAfter.AddDays(-30) : DateTimeOffset.UtcNow.AddDays(ca ? -60 : -1);
         var cert = issuer == null
@@ -80,5 +85,24 @@ public class SslTests
         Assert.False((bool)metric["cp-ssl.results.is-certificate-valid"]);
         var codes = ((Dictionary<string, List<string>>)metric["cp-ssl.results.certificate-status-codes"]).Values.SelectMany(c => c);
         Assert.Contains("cp-ssl.results.error.certificate-time-is-not-valid", codes);
+    });
+
+    [Fact]
+    public void CrlOfAnotherCa_DoesNotRevokeTheCertificate() => WithTrustedCa(ca =>
+    {
+        var crlDir = Peer.NewDir();
+        var crlPort = Peer.FreePort();
+        var crlUrl = $"http://127.0.0.1:{crlPort}/ca.crl";
+        using var leaf = MakeCertificate("mivoria-crl-leaf", ca, DateTimeOffset.UtcNow.AddDays(90), crlUrl: crlUrl);
+        using var otherCa = MakeCertificate("mivoria-other-ca", null, DateTimeOffset.UtcNow.AddYears(1), ca: true);
+        var crl = new CertificateRevocationListBuilder();
+        crl.AddEntry(leaf);
+        File.WriteAllBytes(Path.Combine(crlDir, "ca.crl"), crl.Build(otherCa, 1, DateTimeOffset.UtcNow.AddDays(1), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        using var crlServer = Peer.Start(crlDir, crlPort, "/usr/bin/python3", $"-m http.server {crlPort} --bind 127.0.0.1 --directory {crlDir}");
+        using var server = StartServer(leaf, ca);
+        var metric = Run(server.Port);
+
+        var codes = metric.GetValueOrDefault("cp-ssl.results.certificate-status-codes") as Dictionary<string, List<string>>;
+        Assert.DoesNotContain("cp-ssl.results.error.certificate-is-revoked", codes?.Values.SelectMany(c => c) ?? []);
     });
 }
