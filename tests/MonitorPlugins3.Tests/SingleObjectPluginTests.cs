@@ -70,6 +70,15 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
     }
 
     [Fact]
+    public void HttpsGet_CrlOfAnotherCa_DoesNotRevokeTheCertificate()
+    {
+        var data = Fetch($"cp-sno-https://127.0.0.1:{nginx.ForeignCrlPort}/index.html", out var error, trustedCa: Path.Combine(nginx.Dir, "ca.pem"));
+
+        Assert.Null(error);
+        Assert.False(data.ContainsKey(Waterfall + "error-code"), data.GetValueOrDefault(Waterfall + "error-code") as string);
+    }
+
+    [Fact]
     public void MissingPage_TakesTheResponseCodeErrorPath()
     {
         var data = Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/missing.html", out var error);

@@ -695,7 +695,7 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Http
                         _log.Debug($"[{_uniqueLogId}]{nameof(HttpRequest)}.{nameof(CheckCertificateRevocation)} - " +
                             $"Starting fallback revocation check via CRL.");
 
-                        isCrlRevoked = _crlRevocationChecker.IsCertRevokedByCrl(pemCert, _uniqueLogId, _cancellationToken);
+                        isCrlRevoked = _crlRevocationChecker.IsCertRevokedByCrl(pemCert, _sslCertificateChain.GetValueOrDefault(1), _uniqueLogId, _cancellationToken);
                     }
                     catch (CrlRevocationCheckException ex)
                     {

@@ -58,9 +58,10 @@ internal class CrlCertRevocationChecker : ICrlCertRevocationChecker
 
     /// <summary>
     /// Checks whether the given certificate string is revoked using CRLs.
-    /// It supports both "client" and "server" certs by checking the CDP field of the given cert.
+    /// It supports both "client" and "server" certs by checking the CDP field of the given cert. Only a CRL signed
+    /// by the given issuer counts; any other makes the check fail.
     /// </summary>
-    public bool IsCertRevokedByCrl(string certificateString, string uniqueLogId, CancellationToken cancellationToken)
+    public bool IsCertRevokedByCrl(string certificateString, string issuerCertificateString, string uniqueLogId, CancellationToken cancellationToken)
     {
         if (string.IsNullOrWhiteSpace(certificateString)) throw new ArgumentNullException(nameof(certificateString));
 
@@ -97,6 +98,7 @@ internal class CrlCertRevocationChecker : ICrlCertRevocationChecker
             var crl = GetCrl(cdpUri, logPrefix, cancellationToken, out Time.Seconds cacheEntryTtl);
 
             _log.Debug($"{logPrefix}Performing revocation check using CRL.");
+            crl.Verify(CrlUtility.GetX509CertificateFromPemString(issuerCertificateString).GetPublicKey());
             isEndEntityCertRevoked = CrlUtility.IsRevokedByCrl(crl, endEntityCertificate);
 
             // Add new Revocation-Status-Key entry to the cache
