@@ -123,11 +123,11 @@ namespace MivoRia.Hawk.Synthetic.Library
                     uploader.Timeout = ApiRealTimeSummaryQueueJobPool.MaxTransferDurationSec;
 
                     var wereDataUploaded = uploader.Upload(url, headers, PostData);
+                    // _uploadResults must be set before ValidateResponseData or HandleException,
+                    // since GetWaterfallMetrics reads it.
+                    _uploadResults = uploader.Results;
                     if (wereDataUploaded)
                     {
-                        // _uploadResults must be set before ValidateResponseData, since
-                        // GetWaterfallMetrics reads it.
-                        _uploadResults = uploader.Results;
                         return ValidateResponseData(uploader.ResponseDataDecompressed);
                     }
                     // A failed upload becomes a WebException so the handler below records the
@@ -201,8 +201,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             // result without a status update.
             if (ex is WebException)
             {
-                // After an upload failure _uploadResults is the one set by the last successful
-                // upload, or null if there was none.
+                // After an upload failure _uploadResults holds that failed upload's results.
                 _nextResult.ApiMetric = GetWaterfallMetrics();
                 _apiRealTimeSummaryQueueJobPool.UpdateStatus(_nextResult, false);
             }

@@ -337,6 +337,21 @@ public partial class SnsvctestTests
     }
 
     [Fact]
+    public void Api_url_that_refuses_the_connection_reports_the_failed_upload()
+    {
+        int port = FreePort();   // nothing listens there
+        InstallTraceRouteUdp();
+
+        var run = Task.Run(() => Run("-url=127.0.0.1", "-monitor=8", $"-api_url=http://127.0.0.1:{port}/api/v1/tests/result/t1/0"));
+
+        Assert.True(run.Wait(60000), "snsvctest did not finish");   // it waits for the summary's status
+        var (code, output) = run.Result;
+        Assert.True(code == 0, output);
+        Assert.Contains("HttpUploader - error=", output);
+        Assert.DoesNotContain("NullReferenceException", output);
+    }
+
+    [Fact]
     public void Api_url_run_ends_once_the_summary_is_posted()
     {
         int port = FreePort();

@@ -79,9 +79,9 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.Internal
                     uploader.Timeout = MivoRia.Hawk.Synthetic.Library.ApiRealTimeSummaryQueueJobPool.MaxTransferDurationSec;
 
                     var wereDataUploaded = uploader.Upload(url, headers, PostData);
+                    _uploadResults = uploader.Results;
                     if (wereDataUploaded)
                     {
-                        _uploadResults = uploader.Results;
                         return ValidateResponseData(uploader.ResponseDataDecompressed);
                     }
                     throw new WebException(
