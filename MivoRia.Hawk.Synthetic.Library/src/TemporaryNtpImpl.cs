@@ -107,7 +107,7 @@ namespace MivoRia.Hawk.Synthetic.Library
             if (TemporaryGetResultData<Agent.Domain.ValueTypes.Time.TimeMetric>(metrics, "cp-ntp.results.metrics.time.round-trip-delay", out timeMetric)
                 && timeMetric != Agent.Domain.ValueTypes.Time.TimeMetric.Invalid)
             {
-                iMapData.RootDelaySec = timeMetric.ToSeconds();
+                iMapData.RoundTripDelaySec = timeMetric.ToSeconds();
             }
 
             // This timeframe is given from monitor start -> monitor end

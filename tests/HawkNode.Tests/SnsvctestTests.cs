@@ -292,6 +292,31 @@ public partial class SnsvctestTests
     }
 
     [Fact]
+    public void Ntp_api_summary_reports_the_round_trip_delay()
+    {
+        int port = FreePort(SocketType.Dgram), api = FreePort();
+        var dir = TempDir("chrony");
+        File.WriteAllText(Path.Combine(dir, "chrony.conf"), $"port {port}\nbindaddress 127.0.0.1\nallow 127.0.0.1\nlocal stratum 8\ncmdport 0\npidfile {dir}/chronyd.pid\n");
+        using var chrony = new Peer(port, "/usr/sbin/chronyd", $"-d -x -u root -f {dir}/chrony.conf", udp: true);
+        using var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{api}/");
+        http.Start();
+        var received = Task.Run(() =>
+        {
+            var context = http.GetContext();
+            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            context.Response.Close();
+            return body;
+        });
+
+        var (code, output) = Run($"-url=127.0.0.1:{port}", "-monitor=7", $"-api_url=http://127.0.0.1:{api}/api/v1/tests/result/t1/0");
+
+        Assert.True(code == 0, output);
+        Assert.True(received.Wait(10000), output);
+        Assert.Matches("\"RoundTripDelay\":\\d+", received.Result);
+    }
+
+    [Fact]
     public void Mqtt_test_subscribes_and_publishes_its_post_data_through_the_plug_in_to_mosquitto()
     {
         int port = FreePort();
