@@ -192,7 +192,10 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
             if (monitorTestResults.OtherData.TryGetValue<string>("cp-traceroute.results.transport-layer.ecn-summary-code", out string ecnCode)
                 && !string.IsNullOrWhiteSpace(ecnCode))
             {
-                TraceRouteTransportLayerEcnSummaryCodeTable.TryGetValue(ecnCode, out AvailableTransportEcn availableTransportEcn);
+                if (TraceRouteTransportLayerEcnSummaryCodeTable.TryGetValue(ecnCode, out AvailableTransportEcn availableTransportEcn))
+                {
+                    result.TransportLayerEcnId = (byte)availableTransportEcn;
+                }
             }
 
             // Hop conversion runs last and may also set DestinationPing on the result.
