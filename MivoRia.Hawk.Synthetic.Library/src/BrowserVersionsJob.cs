@@ -313,13 +313,15 @@ namespace MivoRia.Hawk.Synthetic.Library
                 MonitorMachineData.NetFramworkVersion // {23}
             );
 
-            // When any value contains '+', all '+' are stripped and the whole query string,
-            // separators included, is then URL-encoded as one piece. Values with no '+' stay as
-            // they are, and only ai, ap and ad were encoded individually.
+            // When any value contains '+', all '+' are stripped and the values are then
+            // URL-encoded (separators and keys stay); the encoded "{0}" and "{1}" placeholders are
+            // put back so the later Format still fills ms and osn. Values with no '+' stay as they
+            // are, and only ai, ap and ad were encoded individually.
             if (formattedCgiParameters.Contains("+"))
             {
                 formattedCgiParameters = formattedCgiParameters.Replace("+", string.Empty);
-                formattedCgiParameters = UrlUtility.UrlEncodeData(formattedCgiParameters);
+                formattedCgiParameters = UrlUtility.UrlEncodeData(formattedCgiParameters)
+                    .Replace("%7b0%7d", "{0}").Replace("%7b1%7d", "{1}");
             }
              
 
