@@ -102,6 +102,7 @@ public class SslTests
         using var server = StartServer(leaf, ca);
         var metric = Run(server.Port);
 
+        Assert.Equal("CN=mivoria-crl-leaf", metric["cp-ssl.results.subject"]);
         var codes = metric.GetValueOrDefault("cp-ssl.results.certificate-status-codes") as Dictionary<string, List<string>>;
         Assert.DoesNotContain("cp-ssl.results.error.certificate-is-revoked", codes?.Values.SelectMany(c => c) ?? []);
     });
