@@ -11,6 +11,11 @@ using MivoRia.Agent.Monitor.Hosting.Net;
 using MivoRia.Agent.Monitor.Hosting.Support;
 using MivoRia.Agent.Monitor.Hosting.Timing;
 using MivoRia.Agent.Monitor.Sdk.Interfaces;
+using Xunit;
+
+// A script written here is run at once; a process forked meanwhile by a test running alongside
+// would still hold it open for writing ("Text file busy").
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MonitorPlugins3.Tests;
 
