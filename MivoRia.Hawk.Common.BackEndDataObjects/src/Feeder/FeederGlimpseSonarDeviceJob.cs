@@ -630,24 +630,21 @@ public class EndpointAppParamData : BaseAppParamData
 				}
 			case AvailableObjectType.GlimpseSonarGroup:
 				{
-					// The group case stores into the device-named map and the device case into the
-					// group-named map, and Apply looks them up crosswise again; any change must
-					// keep both places consistent.
-					if (_dictionarySonarDeviceToAppParam == null)
-					{
-						_dictionarySonarDeviceToAppParam = new Dictionary<int, AssociatedApplicationParameter>();
-					}
-					dictionaryKeyToApplicationParam = _dictionarySonarDeviceToAppParam;
-					break;
-				}
-
-			case AvailableObjectType.GlimpseSonarDevice:
-				{
 					if (_dictionarySonarGroupToAppParam == null)
 					{
 						_dictionarySonarGroupToAppParam = new Dictionary<int, AssociatedApplicationParameter>();
 					}
 					dictionaryKeyToApplicationParam = _dictionarySonarGroupToAppParam;
+					break;
+				}
+
+			case AvailableObjectType.GlimpseSonarDevice:
+				{
+					if (_dictionarySonarDeviceToAppParam == null)
+					{
+						_dictionarySonarDeviceToAppParam = new Dictionary<int, AssociatedApplicationParameter>();
+					}
+					dictionaryKeyToApplicationParam = _dictionarySonarDeviceToAppParam;
 					break;
 				}
 		}
