@@ -264,4 +264,21 @@ public class FeederJobTests
 
         Assert.Equal(1, job.Count); // the default full query keeps StatusTypeId 0 only
     }
+
+    [Fact]
+    public void A_full_feed_of_internet_service_overrides_completes_on_the_feeder_that_keeps_no_dictionary()
+    {
+        var context = EmptyFeederContext();
+        context.InternetServiceOverride = new ListDbSet<InternetServiceOverride>(
+            new InternetServiceOverride { Id = 3, ObjectTypeId = (byte)AvailableObjectType.Test, ObjectId = 42, OverrideType = 1, StatusTypeId = 0, ChangeDate = DateTime.UtcNow });
+
+        var job = FeederInternetServiceOverrideJob.Instance ?? FeederGenericJob<int, FeederInternetServiceOverride, InternetServiceOverride>.Instantiate<FeederInternetServiceOverrideJob>();
+        job.DirectoryName = Directory.CreateTempSubdirectory("backend-generic-feeder").FullName;
+        job.RunOnlyOnce = true;
+        job.RunAsync().Wait(); // initialize, full write, terminate
+        job.ForceFullFeed(false);
+
+        Assert.True(job.DoWork()); // the next full write succeeds, so its file goes on to the log servers
+        Assert.Equal(1, job.Count);
+    }
 }

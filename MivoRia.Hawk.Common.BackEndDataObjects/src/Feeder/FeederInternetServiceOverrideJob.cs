@@ -47,6 +47,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         private void PopulateOverridesDictionary()
         {
+            // The feeder's writer keeps no dictionary (UseConnectionWithDictionary is false), so it has nothing to index.
+            if (this._dictionary == null) { return; }
             // The capacity is CountDictionary, which is an upper bound on the number of keys.
             // Several overrides that share the same kind and object id end up in one list.
             Dictionary<(AvailableObjectType, long), List<FeederInternetServiceOverride>> dictionary = new Dictionary<(AvailableObjectType, long), List<FeederInternetServiceOverride>>(this.CountDictionary);
