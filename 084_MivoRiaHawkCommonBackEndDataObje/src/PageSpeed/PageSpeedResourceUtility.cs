@@ -548,7 +548,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                 {
                     StringBuilder sb = new StringBuilder(); 
 
-                    for (int i = labelsCount > 2 ? 1 : 0; i < labelsCount; ++i)
+                    for (int i = labelsCount - (labels[labelsCount- 1].Length == 2 ? 3 : 2); i < labelsCount; ++i)
                     {
                         if(0 < sb.Length)
                             sb.Append('.');

@@ -505,7 +505,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                     }
                 }
 
-                // Get the last two components.
+                // Get the last two components, or the last three after a two-character final part.
                 int hostComponentsCount = hostComponents.Count;
                 if (hostComponentsCount > 1)
                 {
@@ -513,9 +513,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.PageSpeed
                        || (hostComponents[hostComponentsCount - 1].Length == 2 && hostComponentsCount > 2))
                     {
                         StringBuilder sb = new StringBuilder();
-                        // With more than two parts the first one is dropped, so "a.b.example.com"
-                        // gives "b.example.com" rather than only the last two.
-                        for (int i = (hostComponentsCount > 2 ? 1 : 0); i < hostComponentsCount; i++)
+                        // "a.b.example.com" gives "example.com" and "www.example.co.uk" gives
+                        // "example.co.uk".
+                        for (int i = hostComponentsCount - (hostComponents[hostComponentsCount - 1].Length == 2 ? 3 : 2); i < hostComponentsCount; i++)
                         {
                             if (0 < sb.Length)
                             {
