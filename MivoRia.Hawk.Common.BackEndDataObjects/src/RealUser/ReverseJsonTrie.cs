@@ -228,8 +228,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                         var child = topNode.Children[i];
                         // Children are told apart by their last character only, so at most one
                         // non-leaf child may end with any given character. A leaf child has a null
-                        // UrlPart, and reaching one here throws from Last().
-                        if (child.UrlPart.Last() == uncommonsTopNodePart.Last())
+                        // UrlPart and is passed over.
+                        if (!child.IsLeaf && child.UrlPart.Last() == uncommonsTopNodePart.Last())
                         {
                             return FindOrCreateLeaf(uncommonsTopNodePart, child);
                         }
@@ -282,8 +282,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     // Add the nodeToHoist to the Top node
                     topNode.Children.Add(nodeToHoist);
 
-                    // Add the newNode to the Top node
-                    topNode.Children.Add(newNode);
+                    // Add the newNode to the Top node. A key that ends where the shared ending
+                    // starts has nothing left for newNode, so its leaf goes first under the top
+                    // node, where the exact match above looks for it.
+                    if (uncommonsKeyPart.Length == 0)
+                        topNode.Children.Insert(0, leafNodeToCreate);
+                    else
+                        topNode.Children.Add(newNode);
 
                     // Add LeafNode node to the newNode
                     newNode.Children = new List<TrieNode> { leafNodeToCreate };
