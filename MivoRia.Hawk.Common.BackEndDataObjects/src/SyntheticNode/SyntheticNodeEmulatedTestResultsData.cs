@@ -2940,12 +2940,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                   }
                }
             }
-
-            // Later steps are brought up to date only when this step has a domain dictionary. A
-            // step with a null dictionary leaves the rest of the chain as it is.
-            if (this._nextStep != null)
-               this._nextStep.SetToLatestVersion();
          }
+
+         // Later steps are brought up to date whether or not this step has a domain dictionary.
+         if (this._nextStep != null)
+            this._nextStep.SetToLatestVersion();
       }
 
       #endregion
