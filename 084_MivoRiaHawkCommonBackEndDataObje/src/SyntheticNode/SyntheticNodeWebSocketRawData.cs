@@ -27,7 +27,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
     {
         #region Constants
 
-        public const byte CurrentVersionValueWebSocket = 6;
+        public const byte CurrentVersionValueWebSocket = 7;
 
         private const string ThisClass = "SyntheticNodeWebSocketRawData";
 

@@ -36,7 +36,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
         /// Binary format version this class writes. Reading and writing branch on this value to add
         /// or skip fields.
         /// </summary>
-        public const Byte CurrentVersionValueWebSocket = 6;
+        public const Byte CurrentVersionValueWebSocket = 7;
 
         public const String RandomizeVersionWebSocketKey = ThisClass + ".Version";
         public const String RandomizeBytesReceivedKey = ThisClass + ".BytesReceived";
