@@ -22,7 +22,7 @@ namespace MivoRia.Hawk.Common.DataObjects {
 		/// </summary>
 		private EntityRef<StringKey> _nameStringKeyRef;
 		private EntityRef<StringKey> _descriptionStringKeyRef;
-		private EntityRef<AlertSubtype> _alertTypeRef;
+		private EntityRef<AlertType> _alertTypeRef;
 		private EntitySet<LanguageString> _nameLanguageStrings;
 
 		#region IDataObject Members
@@ -50,7 +50,7 @@ namespace MivoRia.Hawk.Common.DataObjects {
 		/// associated type.
 		/// </summary>
 		[Association(ThisKey="AlertTypeId", Storage="_alertTypeRef")]
-		public AlertSubtype AlertType {
+		public AlertType AlertType {
 			get { return this._alertTypeRef.Entity; }
 			set { this._alertTypeRef.Entity = value; }
 		}
@@ -153,7 +153,7 @@ namespace MivoRia.Hawk.Common.DataObjects {
 		/// </summary>
 		public AlertSubtype()
 		{
-			this._alertTypeRef = default(EntityRef<AlertSubtype>);
+			this._alertTypeRef = default(EntityRef<AlertType>);
 			this._nameStringKeyRef = default(EntityRef<StringKey>);
 			this._descriptionStringKeyRef = default(EntityRef<StringKey>);
 			this._nameLanguageStrings = new EntitySet<LanguageString>();

@@ -43,9 +43,9 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// A lazily loaded reference through AlertTypeId. Assigning Entity goes through LINQ to
         /// SQL's EntityRef, which records the change.
         /// </summary>
-        private EntityRef<AlertSubtype> _alertTypeRef = default( EntityRef<AlertSubtype> );
+        private EntityRef<AlertType> _alertTypeRef = default( EntityRef<AlertType> );
         [Association( Storage = "_alertTypeRef", ThisKey = "AlertTypeId" )]
-        public AlertSubtype AlertType
+        public AlertType AlertType
         {
             get
             {

@@ -38,4 +38,16 @@ public class DataObjectsTests
         Assert.Contains("FROM [agent_monitor_error]", sql);
         Assert.Contains("[monitor_type_id] = @p0", sql);
     }
+
+    [Fact]
+    public void AlertSubtypeAlertTypeJoinsTheAlertTypeTable()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        using var db = new HawkDataContext(connection);
+        var query = db.AlertSubtype.Select(s => s.AlertType.Name);
+
+        var sql = db.GetCommand(query).CommandText;
+
+        Assert.Contains("JOIN [alert_type] AS [t1] ON [t1].[id] = [t0].[alert_type_id]", sql);
+    }
 }
