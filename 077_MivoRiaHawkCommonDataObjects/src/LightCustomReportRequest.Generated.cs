@@ -29,11 +29,10 @@ namespace MivoRia.Hawk.Common.DataObjects
 		
 		
 		/// <summary>
-		/// The mapping allows null but the property is a plain long, so a null in the database
-		/// cannot be loaded into it.
+		/// The mapping allows null, so a request without a template loads with a null TemplateId.
 		/// </summary>
 		[ColumnAttribute(Name = "template_id", DbType = "BIGINT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
-        public long TemplateId { get; set; }
+        public long? TemplateId { get; set; }
 
 		/// <summary>
 		/// Backing storage for Template; the mapping uses this field.

@@ -55,7 +55,7 @@ namespace MivoRia.Hawk.Common.DataObjects
         /// <column name="template_id" dbType="BIGINT"/>
         /// </summary>
         [Column(Name = "template_id", DbType = "BIGINT", CanBeNull = true, UpdateCheck = UpdateCheck.WhenChanged)]
-        public long TemplateId { get; set; }
+        public long? TemplateId { get; set; }
 
         /// <summary>
         /// <association thisKey="TemplateId" storage="_templateRef"/>

@@ -50,4 +50,22 @@ public class DataObjectsTests
 
         Assert.Contains("JOIN [alert_type] AS [t1] ON [t1].[id] = [t0].[alert_type_id]", sql);
     }
+
+    [Fact]
+    public void ALightCustomReportRequestWithoutATemplateLoads()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        using (var create = connection.CreateCommand())
+        {
+            create.CommandText = "CREATE TABLE light_custom_report_request (id,division_id,template_id,json_macros,name,status_type_id,denormalized_test_ids,object_type_id,interval_type_id,date_aggregation_type_id,schedule_id,request_bit_flags,test_report_query_filter_flags,timezone_id,run_once_date_start,run_once_date_end,lookback_interval_max_amount,trim_timing_min,trim_timing_max,trim_timing_field_index,filter_day_of_week_bit_flags,filter_hour_of_day_bit_flags,apdex_threshold_override,notification_group_id,checkpoint_date,checkpoint_processing_timestamp,email_content,last_email_date,top_errors,parent_report_request_id,change_date,change_contact_id,create_date,create_contact_id,data_view_display_type_id,retention_days_override,cache_hours,delay_minutes);"
+                + "INSERT INTO light_custom_report_request (id, template_id, name, status_type_id, object_type_id, date_aggregation_type_id, change_date, create_date) VALUES (1, NULL, 'daily', 0, 1, 1, '2024-01-01 00:00:00', '2024-01-01 00:00:00')";
+            create.ExecuteNonQuery();
+        }
+        using var db = new HawkDataContext(connection);
+
+        var request = db.LightCustomReportRequest.Single();
+
+        Assert.Null(request.TemplateId);
+    }
 }
