@@ -23,4 +23,15 @@ public class BinaryFileTests
 
         Assert.Equal(new long[] { 7, 8 }, read.Select(r => r.BatchId));
     }
+
+    [Fact]
+    public void A_byte_collection_written_with_a_one_byte_count_reads_back_as_the_same_bytes()
+    {
+        using var stream = new MemoryStream();
+        new BinaryWriter(stream).WriteByteCollection1(new List<byte> { 1, 2, 3 });
+        stream.Position = 0;
+
+        Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(stream).ReadByteList1());
+        Assert.Equal(stream.Length, stream.Position);
+    }
 }

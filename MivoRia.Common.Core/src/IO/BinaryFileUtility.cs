@@ -1175,9 +1175,8 @@ namespace MivoRia.Common.Core.IO
 				{
 					break;
 				}
-				// Each byte is widened to a 4-byte int on the wire. A reader must use ReadInt32
-				// per element; ReadByteList reads single bytes and does not match this layout.
-				writer.Write((int)item);
+				// One byte per element on the wire, as ReadByteList reads it.
+				writer.Write(item);
 			}
 		}
 
