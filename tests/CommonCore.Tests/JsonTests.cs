@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Globalization;
+using System.Net;
 using MivoRia.Common.Core.IO;
+using MivoRia.Common.Core.Web;
 using Xunit;
 
 namespace CommonCore.Tests;
@@ -40,5 +42,15 @@ public class JsonTests
         var reader = new BinaryReader(stream);
         JsonObject.ReadMessagePackSkip(reader);
         Assert.Equal(0x05, reader.ReadByte());
+    }
+
+    [Fact]
+    public void SerializationManager_reads_back_the_IP_addresses_it_writes_and_still_reads_address_bytes()
+    {
+        var address = IPAddress.Parse("192.168.1.20");
+        Assert.Equal(address, SerializationManager.Deserialize<IPAddress>(SerializationManager.Serialize(address, false)));
+        var addressStruct = IPAddressStruct.Parse("2001:db8::7");
+        Assert.Equal(addressStruct, SerializationManager.Deserialize<IPAddressStruct>(SerializationManager.Serialize(addressStruct, false)));
+        Assert.Equal(address, SerializationManager.Deserialize<IPAddress>(new JsonObject(address.GetAddressBytes())));
     }
 }

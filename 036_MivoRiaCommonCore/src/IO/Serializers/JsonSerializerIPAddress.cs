@@ -6,8 +6,8 @@ using MivoRia.Common.Core.Web;
 namespace MivoRia.Common.Core.IO.Serializers
 {
     /// <summary>
-    /// Serves IPAddress, IPAddressStruct and nullable IPAddressStruct; the text form is written and
-    /// the binary form is read back.
+    /// Serves IPAddress, IPAddressStruct and nullable IPAddressStruct; the text form is written, and
+    /// the text form or the binary form is read back.
     /// </summary>
     public class JsonSerializerIPAddress : JsonSerializerBase<IPAddress>
     {
@@ -38,7 +38,11 @@ namespace MivoRia.Common.Core.IO.Serializers
 
         protected override object GetValueFromJsonObject(JsonObject json, int depth, SerializationManager manager)
         {
-            // Reading expects the raw address bytes; a missing byte array gives null.
+            // Reading takes the text form written by CreateJsonObject, or the raw address bytes;
+            // anything else gives null.
+            if (json.IsString)
+                return manager.Type == typeof(IPAddress) ? IPAddress.Parse(json.StringObject) : IPAddressStruct.Parse(json.StringObject);
+
             var bytes = json.BinaryObject;
             if (bytes == null)
                 return null;
