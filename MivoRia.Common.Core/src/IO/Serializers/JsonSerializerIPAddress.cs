@@ -60,11 +60,16 @@ namespace MivoRia.Common.Core.IO.Serializers
         }
 
         /// <summary>
-        /// The address is rebuilt from the raw bytes in BinaryObject, and a JSON null returns null
-        /// whatever the target type.
+        /// The address is parsed from the text form written by CreateJsonObject, or rebuilt from the
+        /// raw bytes in BinaryObject, and a JSON null returns null whatever the target type.
         /// </summary>
         protected override object GetValueFromJsonObject(JsonObject json, int depth, SerializationManager manager)
         {
+            if (json.IsString)
+            {
+                return manager.Type == typeof(IPAddress) ? IPAddress.Parse(json.StringObject) : IPAddressStruct.Parse(json.StringObject);
+            }
+
             var value = json.BinaryObject;
 
             if (value == null)
