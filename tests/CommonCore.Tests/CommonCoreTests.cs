@@ -40,6 +40,14 @@ public class CommonCoreTests
     }
 
     [Fact]
+    public void IntegerLimits_with_a_negative_minimum_accept_a_ulong_in_range()
+    {
+        var limits = new ConfigParameterIntegerLimits(50L, -10L, 100L);
+        Assert.True(limits.Validate(5UL, out ulong validated));
+        Assert.Equal(5UL, validated);
+    }
+
+    [Fact]
     public void Logger_writes_to_its_log_file()
     {
         string dir = Path.Combine(Path.GetTempPath(), "commoncore-log-" + Guid.NewGuid().ToString("N"));

@@ -156,10 +156,10 @@ public class ConfigParameterIntegerLimits : BaseVersionedData, IRandomize, IEqua
     {
         bool result = true;
 
-        // Casting a negative bound to ulong wraps to a huge value: min -1 becomes
-        // 18446744073709551615, so nearly every ulong fails the lower check.
+        // A negative min is below every ulong, so it is not cast (the cast would wrap it to a
+        // huge value and fail nearly every ulong).
         bool overMax = (ulong)_max < value;
-        if ((ulong)_min <= value && ((overMax == false) || useMaxValueIfGreaterThanMaxValue))
+        if ((_min < 0 || (ulong)_min <= value) && ((overMax == false) || useMaxValueIfGreaterThanMaxValue))
         {
             valueValidated = overMax ? (ulong)_max : value;
         }

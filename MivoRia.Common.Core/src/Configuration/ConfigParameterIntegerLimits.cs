@@ -145,10 +145,10 @@ namespace MivoRia.Common.Core.Configuration
                          bool useMaxValueIfGreaterThanMaxValue = false)
     {
       bool validated = true;
-      // The long bounds are cast to ulong. A negative min becomes a very large number, so for
-      // example min -1 fails every value; likewise a negative default turns into a large ulong.
+      // The long bounds are cast to ulong; a negative min is below every ulong, so it is not
+      // cast. A negative default still turns into a large ulong.
       bool maxValueLessThanValue = ((ulong)_max < value);
-      if (((ulong)_min <= value) &&
+      if ((_min < 0 || (ulong)_min <= value) &&
           (!maxValueLessThanValue || useMaxValueIfGreaterThanMaxValue))
         valueValidated = maxValueLessThanValue ? ((ulong)_max) : value;
       else
