@@ -146,6 +146,21 @@ public class CommonCoreTests
     }
 
     [Fact]
+    public void LruCache_stays_within_capacity_after_a_failed_conversion()
+    {
+        var cache = new LruCache<string, int>(2, minCacheHitRatioPct: 0);
+        cache.GetOrAdd("a", key => 1);
+        cache.GetOrAdd("b", key => 2);
+        Assert.Throws<InvalidOperationException>(() => cache.GetOrAdd("c", key => throw new InvalidOperationException()));
+        cache.GetOrAdd("d", key => 4);
+        cache.GetOrAdd("e", key => 5);
+
+        // a and then b, the least recently used, make room for d and e
+        Assert.False(cache.ContainsKey("b"));
+        Assert.True(cache.ContainsKey("d") && cache.ContainsKey("e"));
+    }
+
+    [Fact]
     public void WinHttp_gets_a_page_from_a_local_listener()
     {
         int port = FreePort();

@@ -74,6 +74,10 @@ namespace MivoRia.Common.Core.Threading
 				//not found, increment count
 				Interlocked.Increment(ref _cacheMisses);
 
+				// convert runs before any eviction or slot claim, so a throwing convert leaves the
+				// cache as it was.
+				var i = convert(item);
+
 				//buid a new value
 				var valueIndex = _cache.Count;
 				// While the cache is not full, the next free slot is the current count, because
@@ -91,17 +95,14 @@ namespace MivoRia.Common.Core.Threading
 						if (_cacheHits < _minCacheHitRatio * (_cacheHits + _cacheMisses))
 						{
 							_bypassMode = 1;
-							return convert(item);
+							return i;
 						}
 					}
 
 					valueIndex = Evict();
 				}
 
-				// The slot is claimed before convert runs; if convert throws, the evicted key is
-				// already gone and the slot keeps the new key, which is not in the dictionary.
 				_lruArray[valueIndex] = (item, ++_currentLru);
-				var i = convert(item);
 				_cache[item] = (valueIndex, i);
 				return i;
 			}

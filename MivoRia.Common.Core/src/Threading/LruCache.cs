@@ -109,6 +109,10 @@ namespace MivoRia.Common.Core.Threading
 
                 Interlocked.Increment(ref _cacheMisses);
 
+                // convert runs inside the lock, so slow conversions block every other caller. It runs
+                // before any eviction or slot claim, so a throwing convert leaves the cache as it was.
+                var value = convert(item);
+
                 // check availability
                 var cacheCount = _cache.Count;
                 int index;
@@ -129,7 +133,7 @@ namespace MivoRia.Common.Core.Threading
                         if(_cacheHits < _minCacheHitRatio * (_cacheHits + _cacheMisses))
                         {
                             _bypassMode = 1;
-                            return convert(item);
+                            return value;
                         }
                     }
 
@@ -137,11 +141,7 @@ namespace MivoRia.Common.Core.Threading
                     index = Evict();
                 }
 
-                // The slot is claimed before convert runs; if convert throws, the slot holds the
-                // new key with no dictionary entry.
                 _lruArray[index] = (item, ++_currentLru);
-                // convert runs inside the lock, so slow conversions block every other caller.
-                var value = convert(item);
                 _cache[item] = (index, value);
                 return value;
             }
