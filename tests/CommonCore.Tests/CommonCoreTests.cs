@@ -161,6 +161,14 @@ public class CommonCoreTests
     }
 
     [Fact]
+    public void SimpleCodeBuilder_indents_only_at_the_start_of_a_line()
+    {
+        var builder = new SimpleCodeBuilder().IncrementIndent();
+        builder.Write("int x").Write(" = 1").WriteLine(";");
+        Assert.Equal("    int x = 1;" + Environment.NewLine, builder.ToString());
+    }
+
+    [Fact]
     public void WinHttp_gets_a_page_from_a_local_listener()
     {
         int port = FreePort();

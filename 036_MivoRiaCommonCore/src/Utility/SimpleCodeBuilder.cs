@@ -42,16 +42,16 @@ namespace MivoRia.Common.Core.Utility
 
         public SimpleCodeBuilder WriteIndent()
             {
-            for (int i = 0; i < Indents; i++)
-                _builder.Append(Indent);
+            // Indents only at the start of a line, so text written after Write goes on the same line.
+            if (_builder.Length == 0 || _builder[_builder.Length - 1] == '\n')
+                for (int i = 0; i < Indents; i++)
+                    _builder.Append(Indent);
 
             return this;
             }
 
         public SimpleCodeBuilder Write(string s)
             {
-            // Indents on every call, so two Write calls in a row put indentation in the middle of
-            // a line.
             WriteIndent();
             _builder.Append(s);
             return this;
