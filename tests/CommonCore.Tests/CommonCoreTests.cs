@@ -40,6 +40,14 @@ public class CommonCoreTests
     }
 
     [Fact]
+    public void IntegerLimits_with_a_negative_minimum_accept_a_ulong_in_range()
+    {
+        var limits = new ConfigParameterIntegerLimits(50L, -10L, 100L);
+        Assert.True(limits.Validate(5UL, out ulong validated));
+        Assert.Equal(5UL, validated);
+    }
+
+    [Fact]
     public void Logger_writes_to_its_log_file()
     {
         string dir = Path.Combine(Path.GetTempPath(), "commoncore-log-" + Guid.NewGuid().ToString("N"));
@@ -135,6 +143,29 @@ public class CommonCoreTests
         }
         pool.Stop(2000);
         Assert.Equal(2, CountingJob.Count);
+    }
+
+    [Fact]
+    public void LruCache_stays_within_capacity_after_a_failed_conversion()
+    {
+        var cache = new LruCache<string, int>(2, minCacheHitRatioPct: 0);
+        cache.GetOrAdd("a", key => 1);
+        cache.GetOrAdd("b", key => 2);
+        Assert.Throws<InvalidOperationException>(() => cache.GetOrAdd("c", key => throw new InvalidOperationException()));
+        cache.GetOrAdd("d", key => 4);
+        cache.GetOrAdd("e", key => 5);
+
+        // a and then b, the least recently used, make room for d and e
+        Assert.False(cache.ContainsKey("b"));
+        Assert.True(cache.ContainsKey("d") && cache.ContainsKey("e"));
+    }
+
+    [Fact]
+    public void SimpleCodeBuilder_indents_only_at_the_start_of_a_line()
+    {
+        var builder = new SimpleCodeBuilder().IncrementIndent();
+        builder.Write("int x").Write(" = 1").WriteLine(";");
+        Assert.Equal("    int x = 1;" + Environment.NewLine, builder.ToString());
     }
 
     [Fact]
