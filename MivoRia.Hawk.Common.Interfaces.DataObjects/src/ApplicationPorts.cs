@@ -57,6 +57,7 @@ namespace MivoRia.Hawk.Common.Interfaces.DataObjects
             { AvailableApplicationType.FileSystemService, FileSystemService },
             { AvailableApplicationType.LogServer, LogServer },
             { AvailableApplicationType.LogAccumulatorService, LogAccumulatorService },
+            { AvailableApplicationType.PartitionReportService, PartitionReportService },
             { AvailableApplicationType.PartitionUpdaterService, PartitionUpdaterService },
             { AvailableApplicationType.ScheduleServer, ScheduleServer }
         };

@@ -21,4 +21,11 @@ public class InterfacesDataObjectsTests
         Assert.Equal("Screen Resolution", manager.GetString("ScreenResolution"));
         Assert.Equal("ASN", manager.GetString("Asn"));
     }
+
+    [Fact]
+    public void AppTuplesFindThePartitionReportServicePort()
+    {
+        Assert.True(ApplicationPorts.AppTuples.TryGetValue(AvailableApplicationType.PartitionReportService, out var tuple));
+        Assert.Equal(50106, tuple.Item2);
+    }
 }
