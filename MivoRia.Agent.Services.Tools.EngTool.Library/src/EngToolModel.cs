@@ -53,13 +53,13 @@ namespace MivoRia.Agent.Services.Tools.EngTool.Library
             var cmd = CommandFactory.CreateCommand(CommandPolicy.CommandName);
             if (cmd != null)
             {
+                // The handler cancels this linked source; an outside cancellation also ends the
+                // wait.
+                _cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(CancellationToken.Token);
                 // Subscribes before the command is sent, so a reply that arrives quickly is still
                 // caught.
                 NotifyMessageReceipt.MessageReceived += NotifyMessageReceipt_MessageReceived; //Subscribe listen for the events coming form the microservice
                 cmd.Execute(); //send the message to microservice
-                // The handler cancels this linked source; an outside cancellation also ends the
-                // wait.
-                _cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(CancellationToken.Token);
                 try
                 {
                     // The delay only ends normally when no reply came; a reply cancels the token

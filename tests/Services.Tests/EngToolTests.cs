@@ -86,6 +86,31 @@ public class EngToolTests : IDisposable
     }
 
     [Fact]
+    public void Send_ReplyArrivingWhileStillSending_EndsTheWait()
+    {
+        // stands in for TestEng: answers the first message at once by sending it back to its source
+        using var listener = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.Unix, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.IP);
+        listener.Bind(new System.Net.Sockets.UnixDomainSocketEndPoint(Path.Combine(_tmp, "TestEng.Operations.sock")));
+        listener.Listen(100);
+        _ = Task.Run(() =>
+        {
+            for (var first = true; ; first = false)
+            {
+                using var s = new System.Net.Sockets.NetworkStream(listener.Accept(), true);
+                var bytes = new MemoryStream();
+                s.CopyTo(bytes);
+                if (!first) continue;
+                using var reply = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.Unix, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.IP);
+                reply.Connect(new System.Net.Sockets.UnixDomainSocketEndPoint(Path.Combine(_tmp, "EngTool.Operations.sock")));
+                reply.Send(System.Text.Encoding.Latin1.GetBytes(System.Text.Encoding.Latin1.GetString(bytes.ToArray()).Replace("\"Destination\":{\"Value\":\"TestEng\"}", "\"Destination\":{\"Value\":\"EngTool\"}")));
+            }
+        });
+        // the reply comes back while EngTool still sends the other 299 messages
+        var output = RunEngTool(20000, "TestEng", "send", "ExecuteTest", "{}", "--count=300");
+        Assert.DoesNotContain("without any response", output);
+    }
+
+    [Fact]
     public void Stop_StopsRunningServiceThroughItsControlChannel()
     {
         using var receiver = StartFakeTestEng(60000);
