@@ -3,8 +3,8 @@ namespace MivoRia.Agent.Services.Messages.Interfaces.TxEng
     public interface ITxiScriptCompleteMessageFactory
     {
         /// <summary>
-        /// No status code argument is taken. Only the message text is set here.
+        /// A null status code means the script completed successfully.
         /// </summary>
-        ITxiScriptCompleteMessage Create(UniqueMessageId senderId, ITxEnvelope txEnvelope, string statusMessage);
+        ITxiScriptCompleteMessage Create(UniqueMessageId senderId, ITxEnvelope txEnvelope, string statusCode, string statusMessage);
     }
 }

@@ -74,13 +74,13 @@ internal class TxEngMessagesFactory: ITransactionExecuteScriptMessageFactory, IT
     }
 
     /// <summary>
-    /// Sender ID is checked before the envelope; statusMessage may be null and goes by name.
+    /// Sender ID is checked before the envelope; statusCode and statusMessage may be null and go by name.
     /// </summary>
-    ITxiScriptCompleteMessage ITxiScriptCompleteMessageFactory.Create(UniqueMessageId senderId,  ITxEnvelope txEnvelope, string? statusMessage)
+    ITxiScriptCompleteMessage ITxiScriptCompleteMessageFactory.Create(UniqueMessageId senderId,  ITxEnvelope txEnvelope, string? statusCode, string? statusMessage)
     {
         if (senderId == UniqueMessageId.Invalid) throw new ArgumentOutOfRangeException(nameof(senderId), "Sender ID was Invalid!");
         if (txEnvelope == null) throw new ArgumentNullException(nameof(txEnvelope), "Transaction envelope was null!");
-        return _Scope.Resolve<ITxiScriptCompleteMessage>(_MicroserviceDirectoryParameter, new TypedParameter(senderId.GetType(), senderId), new TypedParameter(typeof(ITxEnvelope), txEnvelope), new NamedParameter("statusMessage", statusMessage));
+        return _Scope.Resolve<ITxiScriptCompleteMessage>(_MicroserviceDirectoryParameter, new TypedParameter(senderId.GetType(), senderId), new TypedParameter(typeof(ITxEnvelope), txEnvelope), new NamedParameter("statusCode", statusCode), new NamedParameter("statusMessage", statusMessage));
     }
 
     /// <summary>

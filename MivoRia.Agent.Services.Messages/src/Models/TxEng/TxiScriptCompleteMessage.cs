@@ -3,7 +3,7 @@ using MivoRia.Agent.Services.Messages.Interfaces.TxEng;
 namespace MivoRia.Agent.Services.Messages.Models.TxEng;
 
 /// <summary>
-/// Completion reply keyed to a sender ID; StatusCode has no constructor argument and stays null.
+/// Completion reply keyed to a sender ID; a null StatusCode means success.
 /// </summary>
 internal class TxiScriptCompleteMessage: Message, ITxiScriptCompleteMessage
 {
@@ -17,10 +17,11 @@ internal class TxiScriptCompleteMessage: Message, ITxiScriptCompleteMessage
     /// <summary>
     /// The type ID is built from this class.
     /// </summary>
-    public TxiScriptCompleteMessage(IMicroserviceDirectory microserviceDirectory, UniqueMessageId senderId, MicroserviceAddress destination, ITxEnvelope txEnvelope, string? statusMessage) : base(typeof(TxiScriptCompleteMessage), microserviceDirectory.TxEng, destination)
+    public TxiScriptCompleteMessage(IMicroserviceDirectory microserviceDirectory, UniqueMessageId senderId, MicroserviceAddress destination, ITxEnvelope txEnvelope, string? statusCode, string? statusMessage) : base(typeof(TxiScriptCompleteMessage), microserviceDirectory.TxEng, destination)
     {
         SenderId = senderId;
         TxEnvelope = txEnvelope;
+        StatusCode = statusCode;
         StatusMessage = statusMessage;
     }
 }
