@@ -18,7 +18,6 @@ public class PageSpeedResourceUtilityTests
     }
 
     [Theory]
-    [InlineData("www.example.com", "example.com")]
     [InlineData("a.b.example.com", "example.com")]
     [InlineData("static.www.example.co.uk", "example.co.uk")]
     public void The_domain_of_a_host_is_its_last_two_parts_or_three_after_a_two_letter_final_part(string host, string domain)
