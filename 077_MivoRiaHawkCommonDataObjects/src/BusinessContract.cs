@@ -56,14 +56,14 @@ namespace MivoRia.Hawk.Common.DataObjects
         public string SalesforceId { get; set; }
 
         /// <summary>
-        /// The CLR types are not nullable although the columns do not set CanBeNull = false, so a
-        /// NULL read from the database cannot fit these properties.
+        /// The columns do not set CanBeNull = false, so the CLR types are nullable and a NULL read
+        /// from the database loads as null.
         /// </summary>
         [Column(Name = "pricing_model_id", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged)]
-        public byte PricingModelId { get; set; }
+        public byte? PricingModelId { get; set; }
 
         [Column(Name = "storage_model_id", DbType = "SMALLINT", UpdateCheck = UpdateCheck.WhenChanged)]
-        public short StorageModelId { get; set; }
+        public short? StorageModelId { get; set; }
         
         [Column(Name = "change_date", DbType = "DATETIME", CanBeNull = false, UpdateCheck = UpdateCheck.Never)]
         public DateTime ChangeDate { get; set; }

@@ -117,7 +117,7 @@ namespace MivoRia.Hawk.Common.DataObjects
 		/// DisplayIndex is a byte, so ordering values are limited to 0–255.
 		/// </summary>
 		[Column(Name = "display_index", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged)]
-		public byte DisplayIndex { get; set; }
+		public byte? DisplayIndex { get; set; }
 
 		// IChangeAndCreateDate implementation
 

@@ -160,11 +160,10 @@ namespace MivoRia.Hawk.Common.DataObjects
         [Column(Name = "onprem_multiplier", DbType = "NUMERIC(5,3)", UpdateCheck = UpdateCheck.Never, CanBeNull = true)]
         public double? OnPremMultiplier { get; set; }
         /// <summary>
-        /// The column allows null but the property is a non-nullable bool, so reading a row where
-        /// it is null will fail during materialisation.
+        /// The column allows null, so a row where it is null loads with a null HasRequestMultiplier.
         /// </summary>
         [Column(Name = "has_request_multiplier", DbType = "BIT", UpdateCheck = UpdateCheck.Never, CanBeNull = true)]
-        public bool HasRequestMultiplier { get; set; }
+        public bool? HasRequestMultiplier { get; set; }
         /// <summary>
         /// Set by the database on insert and read back; not placed with the other audit columns,
         /// but the mapping goes by column name, not property order.

@@ -95,22 +95,22 @@ namespace MivoRia.Hawk.Common.DataObjects
         { get; set; }
 
         /// <summary>
-        /// Marked nullable in the database but mapped to a non-nullable Byte, so reading a NULL row
-        /// fails to materialize.
+        /// Marked nullable in the database, so a row with a NULL here loads with a null
+        /// PricingModelId.
         /// </summary>
         [Column(Name = "pricing_model_id",
                 DbType = "TINYINT",
                 UpdateCheck = UpdateCheck.WhenChanged)]
-        public Byte PricingModelId
+        public Byte? PricingModelId
         { get; set; }
 
         /// <summary>
-        /// Same nullability gap as PricingModelId, here with a SMALLINT mapped to Int16.
+        /// Nullable like PricingModelId, here with a SMALLINT mapped to Int16.
         /// </summary>
         [Column(Name = "storage_model_id",
                 DbType = "SMALLINT",
                 UpdateCheck = UpdateCheck.WhenChanged)]
-        public Int16 StorageModelId
+        public Int16? StorageModelId
         { get; set; }
 
         [Column(Name = "change_date",

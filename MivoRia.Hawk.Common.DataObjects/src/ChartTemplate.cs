@@ -106,11 +106,10 @@ namespace MivoRia.Hawk.Common.DataObjects
 		[Column(Name = "chart_real_metric_type_bit_flags", DbType = "BIGINT", CanBeNull=false, UpdateCheck = UpdateCheck.WhenChanged )]
 		public long RealMetricTypeBitFlags { get; set; }					//--	[chart_real_metric_type_bit_flags] [BIGINT] NOT NULL,
 		/// <summary>
-		/// Column allows NULL but the property is a plain byte, so a stored NULL cannot be
-		/// materialized into it.
+		/// Column allows NULL, so a stored NULL loads as a null DisplayIndex.
 		/// </summary>
 		[Column(Name = "display_index", DbType = "TINYINT", UpdateCheck = UpdateCheck.WhenChanged )]
-		public byte DisplayIndex { get; set; }								//--	[display_index] [TINYINT] NULL,
+		public byte? DisplayIndex { get; set; }								//--	[display_index] [TINYINT] NULL,
 
 		/// <summary>
 		/// Audit columns use UpdateCheck.Never, so a concurrent audit-only change never raises a

@@ -459,14 +459,13 @@ namespace MivoRia.Hawk.Common.DataObjects
         }
 
         /// <summary>
-        /// The column is nullable, but the property is a non-nullable Boolean, so reading a NULL
-        /// into it fails during materialization.
+        /// The column is nullable, so a row with a NULL here loads with a null HasRequestMultiplier.
         /// </summary>
         [Column(Name = "has_request_multiplier",
                 DbType = "BIT",
                 CanBeNull = true,
                 UpdateCheck = UpdateCheck.WhenChanged)]
-        public Boolean HasRequestMultiplier
+        public Boolean? HasRequestMultiplier
         {
             get; set;
         }
