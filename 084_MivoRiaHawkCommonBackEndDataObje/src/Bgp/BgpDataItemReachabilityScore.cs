@@ -156,9 +156,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             var d = new JsonDeserializer( r );
 
             Numerator   = d.GetByte( JsonKeyNumerator,   0 );
-            // Same clamp as randomizing: a stored 5/3 reads back as 5/5, and a missing denominator
-            // reads back equal to the numerator rather than zero.
-            Denominator = Math.Max( Numerator, d.GetByte( JsonKeyDenominator, 0 ) );
+            Denominator = d.GetByte( JsonKeyDenominator, 0 );
         }
 
         /// <inheritdoc cref="IJsonReaderWriterByteDictionary.Read(IDictionary{byte, JsonObject})"/>
@@ -167,9 +165,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
             var d = new JsonByteDeserializer( r );
 
             Numerator    = d.GetByte( ByteKeyNumerator,   0 );
-            // Byte-keyed JSON applies the same clamp, so both JSON forms can return a denominator
-            // that differs from the one written.
-            Denominator  = Math.Max( Numerator, d.GetByte( ByteKeyDenominator, 0 ) );
+            Denominator  = d.GetByte( ByteKeyDenominator, 0 );
         }
 
         /// <summary>
@@ -192,8 +188,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
         /// <inheritdoc cref="BaseVersionedData.Read(XmlNode)"/>
         public override void Read( XmlNode parent )
         {
-            // XML reading does not clamp the denominator, so 5/3 comes back as 5/3 here but as 5/5
-            // from JSON.
+            // XML reading does not clamp the denominator, so 5/3 comes back as 5/3.
             var node    = XmlUtility.GetXmlNodeForReading( parent, JsonKeyNumerator );
             // A missing node means zero, which matches Write skipping zero values, so 0/0
             // round-trips as two absent nodes.

@@ -45,8 +45,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 
         #region Properties
         /// <summary>
-        /// Not limited by the setter. The randomize and JSON read paths keep it at least as large
-        /// as Numerator.
+        /// Not limited by the setter. Only Randomize keeps it at least as large as Numerator.
         /// </summary>
         public byte Denominator { get; set; }
 
@@ -136,15 +135,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
         {
             JsonDeserializer unserializer = new JsonDeserializer(r);
             Numerator = unserializer.GetByte(JsonKeyNumerator, 0);
-            // Same clamp as Randomize: N=5 with D missing reads as 5/5, not 5/0.
-            Denominator = Math.Max(Numerator, unserializer.GetByte(JsonKeyDenominator, 0));
+            Denominator = unserializer.GetByte(JsonKeyDenominator, 0);
         }
 
         public void Read(IDictionary<byte, JsonObject> r)
         {
             JsonByteDeserializer unserializer = new JsonByteDeserializer(r);
             Numerator = unserializer.GetByte(ByteKeyNumerator, 0);
-            Denominator = Math.Max(Numerator, unserializer.GetByte(ByteKeyDenominator, 0));
+            Denominator = unserializer.GetByte(ByteKeyDenominator, 0);
         }
 
         public void Read(JsonObject r)
