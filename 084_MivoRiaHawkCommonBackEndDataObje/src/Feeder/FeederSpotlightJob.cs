@@ -77,7 +77,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 		/// Lookup by spotlight-type, object-type and object-id, rebuilt by UpdateCaches. Each list
 		/// may hold several spotlights that differ in metric type.
 		/// </summary>
-		private Dictionary<(AvailableSpotlightType type, AvailableObjectType objType, long objId), List<FeederSpotlight>> _dictionarySpotlights;
+		private Dictionary<(AvailableSpotlightType type, AvailableObjectType objType, long objId), List<FeederSpotlight>> _dictionarySpotlights = new();
 
 		#endregion Member-Variables (instance)
 
@@ -407,7 +407,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 				// Only the reference swap is done under the lock, because UpdateCaches always
 				// builds a new dictionary and replaces it whole and never mutates the published
 				// one. The lookups below can therefore run unlocked on a consistent snapshot. This
-				// is null until UpdateCaches has run at least once.
+				// is empty until UpdateCaches has run at least once.
 				dictionarySpotlights = _dictionarySpotlights;
 			}
 			dictionarySpotlights.TryGetValue((spotlightType, objectType, id), out var listSpecific);
