@@ -124,7 +124,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
         public FeederWebPageTestDeviceResolutionTypeJob()
             : base(false)
         {
-            ObjectType = AvailableObjectType.OTFederatedConfigDeployment;
+            ObjectType = AvailableObjectType.WptDeviceResolutionType;
         }
 
         public override IQueryable<WptDeviceResolutionType> GetFullFeederQuery(IHawkDataContext dataContext)
