@@ -133,6 +133,21 @@ public class SnApiTests : IClassFixture<SnApiHost>
     }
 
     [Fact]
+    public async Task DynamicCaptureUrl_BeforeTheStaticSettingsAreLoaded_GetsTheApisErrorResponse()
+    {
+        // the node's monitor service on its shipped port: its node-configuration page answers with no overrides
+        using var monitor = new HttpListener();
+        monitor.Prefixes.Add("http://localhost:50120/monitorservice/web/");
+        monitor.Start();
+        _ = Task.Run(async () => { while (true) { var c = await monitor.GetContextAsync(); c.Response.Close(); } });
+
+        var (status, body) = await _api.SendAsync(HttpMethod.Post, "tests/async", await _api.TokenAsync(), "{\"testType\":\"sno\",\"testUrl\":\"cp_cc_capture_dynamic\"}");
+
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Contains(body!["errors"]!.AsArray(), e => ((string?)e!["message"])!.Contains("CaptureServerUploadUrl"));
+    }
+
+    [Fact]
     public async Task UnhandledException_GetsTheInternalErrorHandlersReply()
     {
         var (status, body) = await _api.SendAsync(HttpMethod.Get, "error", await _api.TokenAsync());

@@ -238,7 +238,8 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
 		/// Builds a comma-separated endpoint list for one server kind. The CommEng list wins when
 		/// it has entries. Otherwise the dynamic override entries are split into IP addresses,
 		/// absolute URIs and host names, and the IPs and host names are placed into the static URL.
-		/// The static URL is always included. The result is never empty.
+		/// The static URL is always included. The result is never empty; it is null, with an error
+		/// recorded, while the static URL is not yet known.
 		/// </summary>
 		private async Task<string> GetDynamic(string staticName, string dynamicName, string commEngDynamicName, IErrorAccumulator errorAccumulator)
 		{
@@ -268,9 +269,20 @@ namespace MivoRia.Hawk.Agent.Service.Api.Servers
 			IEnumerable<string> ipAddresses = null;
 			IEnumerable<string> uris = null;
 			IEnumerable<string> hostNames = null;
-			// Throws UriFormatException if the static URL is still empty, for example when the
-			// monitor service could not be reached.
-			Uri staticUri = new Uri(_StaticConfiguration[staticName]);
+			// The static URL is still empty until the static settings are loaded, for example when
+			// the monitor service could not be reached; then no endpoints are built.
+			Uri staticUri;
+			if (!Uri.TryCreate(_StaticConfiguration[staticName], UriKind.Absolute, out staticUri))
+			{
+				var message = new ErrorEntry()
+				{
+					code = (int)HttpStatusCode.InternalServerError,
+					message = $"The {staticName} is not yet known from the monitor service."
+				};
+				_LoggerWrapper.Error(message);
+				errorAccumulator.Errors.Add(message);
+				return null;
+			}
 
 			_LoggerWrapper.Info(() => $"_StaticConfiguration[{staticName}] = {staticUri}");
 
