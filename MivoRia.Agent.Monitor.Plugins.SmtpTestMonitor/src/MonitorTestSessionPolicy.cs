@@ -376,9 +376,10 @@ namespace MivoRia.Agent.Monitor.Plugins.SmtpTestMonitor
         private static readonly IReadOnlyDictionary<int, AuthenticationMethodType> AuthSchemesMappingTable = new Dictionary<int, AuthenticationMethodType>()
         {
             {   0, AuthenticationMethodType.NoAuthentication },
-            {   1, AuthenticationMethodType.Basic            },
-            {   2, AuthenticationMethodType.Digest           },
-            {   3, AuthenticationMethodType.Ntlm             },
+            {   8, AuthenticationMethodType.Basic            },
+            {   1, AuthenticationMethodType.Digest           },
+            {   4, AuthenticationMethodType.Ntlm             },
+            {   2, AuthenticationMethodType.Negotiate        },
             { 104, AuthenticationMethodType.Kerberos         },
             { 106, AuthenticationMethodType.IWA              },
             { 108, AuthenticationMethodType.WindowsAnonymous },

@@ -152,6 +152,23 @@ public class SmtpPluginTests
         }
     }
 
+    [Fact]
+    public void BasicAuthenticationScheme_IsTakenFromTheTest_AndTheMailIsDelivered()
+    {
+        const string message = "From: monitor@example.test\r\nTo: probe@example.test\r\nSubject: basic-scheme\r\n\r\nhello\r\n";
+        var (dir, port) = StartPeer(out var peer, ScriptedPeerScript, "whole");
+        using (peer)
+        using (var director = PluginHost.Director("SmtpTestMonitor"))
+        {
+            var caps = PluginHost.Caps(Caps("secret", message).Capabilities.Select(c => (c.Key, c.Value))
+                .Append(("test.common.authentication-method", System.Net.AuthenticationSchemes.Basic)).ToArray());
+            var results = director.TemporaryDirectDispatchTest(new Uri($"cp-smtp://127.0.0.1:{port}"), caps);
+
+            Assert.False(PluginHost.Step(results).OtherData.ContainsKey("common.results.error-code"), PluginHost.Step(results).OtherData.GetValueOrDefault("common.results.error-code")?.ToString());
+            Assert.Contains("Subject: basic-scheme", File.ReadAllText(Path.Combine(dir, "received.eml")));
+        }
+    }
+
     /// <param name="mode">the scripted peer's mode ("split" or "whole")</param>
     private static (string Dir, int Port) StartPeer(out Peer peer, string script = PeerScript, string mode = "")
     {
