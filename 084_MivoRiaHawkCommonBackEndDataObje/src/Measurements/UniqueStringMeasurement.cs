@@ -137,7 +137,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements {
             /// </summary>
             /// <param name="copyFrom">the object to clone.</param>
             public UniqueStringMeasurement(
-                UniqueStringMeasurement copyFrom) {
+                UniqueStringMeasurement copyFrom)
+                : base(copyFrom) {
                 _versionUniqueString = copyFrom._versionUniqueString;
                 // Same sizing rule as the dictionary constructor, based on the source's
                 // distinct-key count.

@@ -123,7 +123,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Measurements
             }
         }
 
-        public UniqueStringMeasurement(UniqueStringMeasurement copyFrom)
+        public UniqueStringMeasurement(UniqueStringMeasurement copyFrom) : base(copyFrom)
         {
             _versionUniqueString = copyFrom._versionUniqueString;
             _dictionary = new Dictionary<string, bool>(Math.Max(DefaultDictionarySize, 1 + 2 * (int)copyFrom.Counter));
