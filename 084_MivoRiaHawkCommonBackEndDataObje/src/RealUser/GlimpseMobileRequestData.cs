@@ -1196,8 +1196,8 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
         }
 
         /// <summary>
-        /// Resets measured data and the flag byte. Version, the mobile record, the URL as first
-        /// given and the JSON-source marker are left unchanged.
+        /// Resets measured data, the flag byte and the URL as first given. Version, the mobile
+        /// record and the JSON-source marker are left unchanged.
         /// </summary>
         public void Clear()
         {
@@ -1225,6 +1225,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _sslTimeMSec = null;
             _url = null;
             _urlHashDJB2 = 0;
+            _urlOriginal = null;
         }
 
         public override string GetMonitorContent(MonitorFormat format)

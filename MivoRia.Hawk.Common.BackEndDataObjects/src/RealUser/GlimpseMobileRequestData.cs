@@ -1054,6 +1054,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             _sslTimeMSec = null;
             _url = null;
             _urlHashDJB2 = 0UL;
+            _urlOriginal = null;
         }
 
         #endregion Methods - Instance - Virtuals
