@@ -89,7 +89,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode {
 		public string SyntheticMachineName { get; set; }
 		public string TracingId { get; set; }
 		public object Key => SyntheticLocationIdSecondary;
-		public virtual int TotalTimeMSec { get; set; }
+		public virtual int TotalTimeMSec { get => _totalTimeMSec; set => _totalTimeMSec = value; }
 		#endregion
 		#region New Binary Protocol
 		public SyntheticNodeMonitorRawData MonitorRawData { get; set; }
