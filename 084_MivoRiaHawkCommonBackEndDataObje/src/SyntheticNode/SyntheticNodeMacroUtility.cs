@@ -520,7 +520,7 @@ public static class SyntheticNodeMacroUtility
                     case MacroKeyword.AuthenticationUserName:
                         // A null AllowUserNamePasswordOnly allows credentials here. False blocks
                         // them in this branch, and true uses the branch below.
-                        if (!AllowUserNamePasswordOnly.HasValue) TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential, true, out ret);
+                        if (!AllowUserNamePasswordOnly.HasValue) TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential, false, out ret);
                         else status = false;
                         break;
                     case MacroKeyword.SequentialList:
@@ -619,7 +619,7 @@ public static class SyntheticNodeMacroUtility
                         }
                         break;
                     case MacroKeyword.AuthenticationPassword:
-                        if (!AllowUserNamePasswordOnly.HasValue) TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential, false, out ret);
+                        if (!AllowUserNamePasswordOnly.HasValue) TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential, true, out ret);
                         else status = false;
                         break;
                     default:
@@ -633,7 +633,7 @@ public static class SyntheticNodeMacroUtility
                 {
                     case MacroKeyword.AuthenticationUserName:
                         TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential,
-                            true, out ret);
+                            false, out ret);
                         break;
                     case MacroKeyword.SequentialList:
                         if (parameters != null)
@@ -648,7 +648,7 @@ public static class SyntheticNodeMacroUtility
                         break;
                     case MacroKeyword.AuthenticationPassword:
                         TryGetAuthentication(Test, parameters, AvailableAuthenticationType.HttpClientCredential,
-                            false, out ret);
+                            true, out ret);
                         break;
                     default:
                         status = false;
