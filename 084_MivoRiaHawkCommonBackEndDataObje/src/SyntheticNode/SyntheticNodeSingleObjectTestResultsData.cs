@@ -653,7 +653,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     {
                         // Self and third-party lookups are paired with these metric types exactly
                         // as shown. Keep the mapping when renaming the cases.
-                        contentzonedata = contentzonedictionary.GetZoneSelf();
+                        contentzonedata = contentzonedictionary.GetZoneThirdParty();
                         if (contentzonedata != null)
                             output = contentzonedata.ImpactTimeMSec;
                     }
@@ -668,7 +668,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     // ReSharper disable once UseNullPropagation
                     if (contentzonedictionary != null)
                     {
-                        contentzonedata = contentzonedictionary.GetZoneThirdParty();
+                        contentzonedata = contentzonedictionary.GetZoneSelf();
                         if (contentzonedata != null)
                             output = contentzonedata.ImpactTimeMSec;
                     }
