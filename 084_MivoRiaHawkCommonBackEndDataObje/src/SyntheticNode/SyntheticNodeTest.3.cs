@@ -338,6 +338,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
         private static readonly RandomizeParameter RandomizePingOverride =
             new RandomizeParameterString(1, 50);
 
+		private static readonly ConfigParameterIntegerLimits ParameterDefaultPlaybackTimeSecLimits
+			= ParameterDefaultPlaybackTimeSec.GetConfigParameterIntegerLimits();
+
         private static readonly RandomizeParameter RandomizePlaybackTime =
             new RandomizeParameterFloat(ParameterDefaultPlaybackTimeSecLimits.Minimum,
                 ParameterDefaultPlaybackTimeSecLimits.Maximum);
@@ -428,9 +431,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 
         private static readonly ConfigParameterIntegerLimits ParameterAlertTriggerRecentChangeThresholdSecondsLimits
             = ParameterAlertTriggerRecentChangeThresholdSeconds.GetConfigParameterIntegerLimits();
-
-		private static readonly ConfigParameterIntegerLimits ParameterDefaultPlaybackTimeSecLimits
-			= ParameterDefaultPlaybackTimeSec.GetConfigParameterIntegerLimits();
 
 
         /// <summary>
