@@ -62,6 +62,29 @@ public class DtoTests
     }
 
     [Fact]
+    public void RequestPostData_GoesToHtmlContentOrTransactionScriptByTestType()
+    {
+        Agent.InScope(scope =>
+        {
+            var dto = scope.Resolve<IDto>();
+            var page = HawkTest(scope, 105, AvailableMonitorTypeFlags.SyntheticNodeSingleObject, "http://127.0.0.1/");
+            ((ISyntheticNodeTestMutable)page).TestTypeId = AvailableTestType.HtmlContent;
+            ((ISyntheticNodeTestMutable)page).RequestPostData = "<html></html>";
+            var script = HawkTest(scope, 106, AvailableMonitorTypeFlags.SyntheticNodeSingleObject, "http://127.0.0.1/");
+            ((ISyntheticNodeTestMutable)script).TestTypeId = AvailableTestType.Transactional;
+            ((ISyntheticNodeTestMutable)script).RequestPostData = "open(\"http://127.0.0.1/\");";
+
+            var (html, _) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(page);
+            var (tx, _) = dto.MapEntity<ISyntheticNodeTest, Tuple<IBaseTest, Exception>>(script);
+
+            Assert.Equal("<html></html>", html.Test.HtmlContent);
+            Assert.Null(html.Test.TransactionScript);
+            Assert.Equal("open(\"http://127.0.0.1/\");", tx.Test.TransactionScript);
+            Assert.Null(tx.Test.HtmlContent);
+        });
+    }
+
+    [Fact]
     public void UnknownMonitorType_IsRejected()
     {
         Agent.InScope(scope =>

@@ -143,7 +143,7 @@ namespace MivoRia.Agent.Dto.Internal.AutoMapper.Converters
             if (hawkTest.RequestPostData == null)
                 return;
 
-            // if the data is web transaction script
+            // if the data is the page HTML of an HTML content test, or a transaction script
             if (hawkTest.TestTypeId == AvailableTestType.HtmlContent)
             {
                 agentTest.HtmlContent = hawkTest.RequestPostData;
