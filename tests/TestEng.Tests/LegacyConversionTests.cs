@@ -1,4 +1,5 @@
 using MivoRia.Agent.Monitor.Domain.Entities;
+using MivoRia.Agent.Monitor.Sdk.Entities;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper;
 using MivoRia.Agent.Services.TestEng.Legacy.AutoMapper.Configuration.TypeConverter;
 using Xunit;
@@ -29,5 +30,15 @@ public class LegacyConversionTests
         var block = new HeaderValueResolver().Resolve(headers, new Dictionary<string, object>());
 
         Assert.Equal("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\n\r\n", block);
+    }
+
+    [Fact]
+    public void WifiStepWithErrorCodeButNoMetrics_KeepsTheError()
+    {
+        var results = new MonitorTestResults().AppendStep(new StepResults { ErrorCode = "cp-wifi.results.error.wifi-not-connected" });
+
+        var wifi = HarmonyTestResultsDataHelper.ResolveWifi(results);
+
+        Assert.Equal((int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableWifiErrorCode.NoNetwork, wifi.ErrorCode);
     }
 }

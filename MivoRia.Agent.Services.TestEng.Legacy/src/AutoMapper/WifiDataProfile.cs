@@ -19,7 +19,7 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
 
         /// <summary>
         /// Returns null when the step results or their OtherData are null. When Metrics is null or
-        /// empty it returns an empty WifiData, and the error code is not read then either.
+        /// empty it returns a WifiData holding only the error code, if any.
         /// </summary>
         public static WifiData Convert(IStepResults stepResults)
         {
@@ -136,17 +136,17 @@ namespace MivoRia.Agent.Services.TestEng.Legacy.AutoMapper
                     // https://docs.microsoft.com/en-us/dotnet/api/system.int32.maxvalue?view=net-6.0#remarks
                     wifiData.TransmittedBytes = (ulong)transmittedBytes > int.MaxValue ? -1 : (int)(ulong)transmittedBytes;
                 }
+            }
 
-                // Any error code that is present sets ErrorCode to 255 first. Only keys listed in
-                // TemporaryWifiErrorsTable replace it with a specific code.
-                if (stepResults.OtherData.TryGetValue("common.results.error-code", out string stepErrorCode))
+            // Any error code that is present sets ErrorCode to 255 first. Only keys listed in
+            // TemporaryWifiErrorsTable replace it with a specific code.
+            if (stepResults.OtherData.TryGetValue("common.results.error-code", out string stepErrorCode))
+            {
+                wifiData.ErrorCode = 255;
+
+                if (TemporaryWifiErrorsTable.TryGetValue(stepErrorCode, out Hawk.Common.Interfaces.DataObjects.AvailableWifiErrorCode internalErrorCode))
                 {
-                    wifiData.ErrorCode = 255;
-
-                    if (TemporaryWifiErrorsTable.TryGetValue(stepErrorCode, out Hawk.Common.Interfaces.DataObjects.AvailableWifiErrorCode internalErrorCode))
-                    {
-                        wifiData.ErrorCode = (int)internalErrorCode;
-                    }
+                    wifiData.ErrorCode = (int)internalErrorCode;
                 }
             }
 

@@ -67,8 +67,8 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
                 return null;
             }
             
-            // If Metrics is null the record is returned with every field left at its default,
-            // error code included.
+            // If Metrics is null the record is returned with every field but the error code left
+            // at its default.
             var testResultsData = new WifiData();
             
             if (stepResults.Metrics != null && stepResults.Metrics.Any())
@@ -177,16 +177,16 @@ namespace MivoRia.Hawk.Synthetic.Library.AutoMapper.Configuration.Profiles
                 {
                     testResultsData.TransmittedBytes = (ulong)transmittedBytes > int.MaxValue ? -1 : (int)(ulong)transmittedBytes;
                 }
-                
-                if (stepResults.OtherData.TryGetValue("common.results.error-code", out string errorCode))
+            }
+            
+            if (stepResults.OtherData.TryGetValue("common.results.error-code", out string errorCode))
+            {
+                // 255 is the fallback for any error code not listed in the table, so unknown
+                // codes still mark the result as failed.
+                testResultsData.ErrorCode = 255;
+                if(TemporaryWifiErrorsTable.TryGetValue(errorCode, out AvailableWifiErrorCode error))
                 {
-                    // 255 is the fallback for any error code not listed in the table, so unknown
-                    // codes still mark the result as failed.
-                    testResultsData.ErrorCode = 255;
-                    if(TemporaryWifiErrorsTable.TryGetValue(errorCode, out AvailableWifiErrorCode error))
-                    {
-                        testResultsData.ErrorCode = (int)error;
-                    }
+                    testResultsData.ErrorCode = (int)error;
                 }
             }
             
