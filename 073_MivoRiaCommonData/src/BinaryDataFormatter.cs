@@ -49,6 +49,7 @@ namespace MivoRia.Common.Data
                     if (null != property)
                     {
                         value = property.GetValue(data, null);
+                        this._propertyType = property.PropertyType;
                         this.WriteValue(value, level, null);
                     }
                     else
@@ -64,6 +65,8 @@ namespace MivoRia.Common.Data
 
         private BinaryWriter _binaryWriter = null;
         private byte _recordSeparator = (byte)'\n';
+        // The declared type of the property being written, so a null value can still be told apart.
+        private Type _propertyType = null;
 
         protected override void WriteValue(object value, int level, string postPadding)
         {
@@ -143,11 +146,11 @@ namespace MivoRia.Common.Data
             }
             else
             {
-                if (value is string)
+                if (typeof(string) == this._propertyType)
                 {
                     BinaryFileUtility.WriteVarString4(this._binaryWriter, (string)value);
                 }
-                else if (value is ICollection)
+                else if (typeof(ICollection).IsAssignableFrom(this._propertyType))
                 {
                     BinaryFileUtility.WriteCollection4<IBinaryReaderWriter>(this._binaryWriter, (ICollection<IBinaryReaderWriter>)null);
                 }

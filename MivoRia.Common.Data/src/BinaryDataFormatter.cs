@@ -15,6 +15,8 @@ namespace MivoRia.Common.Data
 	{
 		BinaryWriter _binaryWriter;
 		byte _recordSeparator = 0x0A;
+		// The declared type of the property being written, so a null value can still be told apart.
+		Type _propertyType;
 
 		public BinaryDataFormatter(BaseDataReader dataReader)
 			: base(dataReader)
@@ -51,6 +53,7 @@ namespace MivoRia.Common.Data
 					if (null != propInfo)
 					{
 						value = propInfo.GetValue(data, null);
+						_propertyType = propInfo.PropertyType;
 						WriteValue(value, level, null);
 					}
 					else
@@ -175,11 +178,11 @@ namespace MivoRia.Common.Data
 					BinaryFileUtility.WriteVarString4(_binaryWriter, value.ToString());
 				}
 			}
-			else if (value is String)
+			else if (typeof(String) == _propertyType)
 			{
 				BinaryFileUtility.WriteVarString4(_binaryWriter, (String) value);
 			}
-			else if (value is ICollection)
+			else if (typeof(ICollection).IsAssignableFrom(_propertyType))
 			{
 				BinaryFileUtility.WriteCollection4<IBinaryReaderWriter>(_binaryWriter, null);
 			}

@@ -1,6 +1,7 @@
 using MivoRia.Common.Core.IO;
 using MivoRia.Common.Data;
 using MivoRia.Common.FileSystem;
+using MivoRia.Common.Interfaces.Core;
 using Xunit;
 
 namespace CommonServer.Tests;
@@ -39,6 +40,20 @@ public class DataTests
     }
 
     [Fact]
+    public void Binary_output_writes_a_null_string_property_as_an_empty_string()
+    {
+        string input = Path.Combine(Path.GetTempPath(), "nullname-" + Guid.NewGuid().ToString("N"));
+        File.WriteAllBytes(input, new byte[] { 1 });
+        var reader = new ReflectionDataReader(typeof(NamedRecord).FullName, null, typeof(NamedRecord).Assembly, null, 1)
+            { IsBinary = true, OutputFormat = BaseDataFormatter.OutputFormat.Binary };
+        reader.AddSelectedProperty("Name");
+
+        reader.ReadFile(input);
+
+        Assert.Equal(new byte[] { 0, 0, 0, 0, 10 }, File.ReadAllBytes(input + ".out"));
+    }
+
+    [Fact]
     public void LogicNode_evaluates_expressions()
     {
         Assert.True(LogicNode.Parse("3 > 2").IsTrue());
@@ -72,6 +87,14 @@ public class FileSystemTests
         Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
         Assert.Equal("beta", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
     }
+}
+
+/// <summary>A one-byte record whose Name is never set.</summary>
+public class NamedRecord : IBinaryReaderWriter
+{
+    public string Name { get; set; }
+    public void Write(BinaryWriter writer) => writer.Write((byte)1);
+    public void Read(BinaryReader reader) => reader.ReadByte();
 }
 
 /// <summary>A bulk record: id and value.</summary>
