@@ -14,4 +14,13 @@ public class SyntheticNodeBgpRawDataTests
         Assert.NotNull(raw.GetTransactionStepRawData(1));
         Assert.Null(raw.GetTransactionStepRawData(2));
     }
+
+    [Fact]
+    public void Step_views_of_different_peers_are_not_equal()
+    {
+        var first = new SyntheticNodeBgpRawItemData { ItemData = new BgpDataItem { PeerId = 1 } };
+        var second = new SyntheticNodeBgpRawItemData { ItemData = new BgpDataItem { PeerId = 2 } };
+
+        Assert.False(first.Equals(second));
+    }
 }

@@ -215,13 +215,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 		
 		public bool Equals(SyntheticNodeBgpRawItemData other)
 		{
-			// Unlike the parent class, both sides must come from binary. Otherwise the version and
-			// item data are not compared at all and only base fields decide equality.
+			// The item data is always compared. Unlike the parent class, the version is compared
+			// only when both sides come from binary.
 			bool versionComparison                                              = IsReadFromBinary && other.IsReadFromBinary;
-			bool result                                                         = base.Equals(other);
+			bool result                                                         = base.Equals(other) && ObjectUtility.Equals(_itemData, other._itemData);
 
 			if (result && versionComparison)
-				result                                                          = _versionBgp.Equals(other._versionBgp) && ObjectUtility.Equals(_itemData, other._itemData);
+				result                                                          = _versionBgp.Equals(other._versionBgp);
 
 			return (result);
 		}

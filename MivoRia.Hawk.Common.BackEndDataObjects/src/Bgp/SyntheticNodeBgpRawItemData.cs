@@ -208,14 +208,13 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Bgp
 
         public bool Equals(SyntheticNodeBgpRawItemData other)
         {
-            // Unlike the run-level class, the version and item are compared only when both sides
-            // were read from binary; otherwise only the base fields are compared.
+            // The item is always compared. Unlike the run-level class, the version is compared
+            // only when both sides were read from binary.
             bool bothFromBinary = IsReadFromBinary && other.IsReadFromBinary;
-            var result = base.Equals(other);
+            var result = base.Equals(other) && ObjectUtility.Equals(_itemData, other._itemData);
             if (result && bothFromBinary)
             {
-                result = _versionBgp.Equals(other._versionBgp) &&
-                        ObjectUtility.Equals(_itemData, other._itemData);
+                result = _versionBgp.Equals(other._versionBgp);
             }
             return result;
         }
