@@ -364,7 +364,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects
         /// Returns the authority portion of the URL (everything between
         /// the double-slash after the scheme's colon and the first
         /// occurance of a colon or character from the StartOfUrlPathCharacters char array).
-        /// Returns null if IsValidUrl is false or the authority is empty.
+        /// Returns null if IsValidUrl is false or the authority is empty. For the Other scheme,
+        /// whose stored URL keeps its scheme, the parsed address gives the authority, which is
+        /// empty rather than null when the address has none.
         /// </summary>
         public string? Authority
         {
@@ -373,16 +375,17 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects
                 string? authority = null;
                 if (_isValidUrl)
                 {
+                    string? url = _scheme == (byte)SchemeType.Other && Uri.TryCreate(_url, UriKind.Absolute, out var uri) ? uri.Authority : _url;
                     // Finds the first path-start character. A value above 0 gives the prefix, -1
                     // gives the whole string, and 0 (nothing before it) leaves the result null.
-                    int colon = _url?.IndexOfAny(UrlUtility.StartOfUrlPathCharacters) ?? -1;
+                    int colon = url?.IndexOfAny(UrlUtility.StartOfUrlPathCharacters) ?? -1;
                     if (colon > 0)
                     {  // URL is authority:rest...
-                        authority = _url!.Substring(0, colon);
+                        authority = url!.Substring(0, colon);
                     }
                     else if (-1 == colon)
                     {
-                        authority = this._url;
+                        authority = url;
                     }
                 }
                 return authority;

@@ -191,15 +191,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Common
                 string? authority = null;
                 if (_isValidUrl)
                 {
-                    // _url holds no scheme, so the first path-start character marks where the
-                    // authority ends; none found means the whole stored value is the authority.
-                    var indexOfEnd = _url?.IndexOfAny(UrlUtility.StartOfUrlPathCharacters) ?? -1;
+                    // _url holds no scheme, except for Other, where it is the whole address and the
+                    // parsed address gives the authority (empty when it has none). The first
+                    // path-start character marks where the authority ends; none found means the
+                    // whole value is the authority.
+                    var url = (byte)SchemeType.Other == _scheme && Uri.TryCreate(_url, UriKind.Absolute, out var uri) ? uri.Authority : _url;
+                    var indexOfEnd = url?.IndexOfAny(UrlUtility.StartOfUrlPathCharacters) ?? -1;
                     // An index of 0 (stored value starting with a path character) gives a null
                     // authority rather than an empty one.
                     if (0 < indexOfEnd)
-                        authority = _url?.Substring(0, indexOfEnd);
+                        authority = url?.Substring(0, indexOfEnd);
                     else if (-1 == indexOfEnd)
-                        authority = _url;
+                        authority = url;
                 }
                 return authority;
             }
