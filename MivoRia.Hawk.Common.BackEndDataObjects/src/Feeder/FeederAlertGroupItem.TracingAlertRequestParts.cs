@@ -121,9 +121,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
         switch (feederAlertGroupItemFilter.FilterType)
         {
-          // The status-code filter type is sent under the service filter name, and that name is
+          // The service-name filter type is sent under the service filter name, and that name is
           // one of the two accepted by the required-filter check below.
-          case AvailableLightCustomReportNonDateKey.NewRelicTracingStatusCode:
+          case AvailableLightCustomReportNonDateKey.TracingServiceName:
             name = "SERVICE";
             break;
 
