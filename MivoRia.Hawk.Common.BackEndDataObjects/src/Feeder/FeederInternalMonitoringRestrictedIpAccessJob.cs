@@ -142,9 +142,6 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
             bool doAllData = !IsFirstFeedComplete || IsTimeToDoFullFeed();
             DateTime maxChangeDate = DateTime.MinValue;
 
-            // Cleared before the query, so a run that finds no changes leaves the list empty and
-            // nothing is sent.
-            Clear();
             context.CommandTimeout = 300;
 
             if (!doAllData)
@@ -160,6 +157,9 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Feeder
 
             if (doAllData)
             {
+                // Cleared only before a reload, so a run that finds no changes keeps the stored
+                // list and nothing is sent.
+                Clear();
                 queryResult = queryRestrictedIPAccess.Where(c => c.ObjectTypeId.GetValueOrDefault() == (int)RestrictedCollectionAccessType.Collector && c.ObjectId.GetValueOrDefault() == (long)RestrictedCollectionAccessObject.Mivoria && c.StatusTypeId == (int)RestrictedCollectionStatus.Accepted);
 
                 foreach (RestrictedIPAccess result in queryResult)
