@@ -66,7 +66,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
 			}
 		}
 
-		[DataMember( Name = @"Data" )]
+		/// <summary>
+		/// A data-contract read skips the constructors, so the version is set here as the
+		/// parameterless constructor does, before Data recomputes the hash.
+		/// </summary>
+		[OnDeserializing]
+		private void OnDeserializingGlimpseMatchDataFlyweight( StreamingContext context )
+		{
+			Version = CurrentVersionValue;
+		}
+
+		// Order 3 puts Data after MatchTypeValue (Order 2) in a data-contract read.
+		[DataMember( Name = @"Data", Order = 3 )]
 		public string Data
 		{
 			get { return _data; }

@@ -673,7 +673,18 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             return (int)_hashDJB2;
         }
 
-        [DataMember]
+        /// <summary>
+        /// A data-contract read skips the constructors, so the version is set here as the
+        /// parameterless constructor does, before Data recomputes the hash.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializingGlimpseMatchDataFlyweight(StreamingContext context)
+        {
+            Version = CurrentVersionValue;
+        }
+
+        // Order puts Data after MatchTypeValue in a data-contract read.
+        [DataMember(Order = 1)]
         public String Data
         {
             get
