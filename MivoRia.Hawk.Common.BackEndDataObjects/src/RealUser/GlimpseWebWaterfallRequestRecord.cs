@@ -1095,7 +1095,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     : result = _responseSize;
                     break;
                 case AvailablePartitionTestReportMetricType.RealUserWaterfallDownloadSizeMin
-                    :    result = _sendSize;
+                    :    result = _responseSize;
                     break;
                 case AvailablePartitionTestReportMetricType.RealUserWaterfallTimeConnectAvg
                     : result = _connectTimeMSec;
@@ -1150,7 +1150,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
                     : result = GlimpseDetailsRecord.AggregateMeasurement(measurement, _responseSize, helperData);
                     break;
                 case AvailablePartitionTestReportMetricType.RealUserWaterfallDownloadSizeMin
-                    : result = GlimpseDetailsRecord.AggregateMeasurement(measurement, _sendSize, helperData);
+                    : result = GlimpseDetailsRecord.AggregateMeasurement(measurement, _responseSize, helperData);
                     break;
                 case AvailablePartitionTestReportMetricType.RealUserWaterfallTimeConnectAvg
                     : result = GlimpseDetailsRecord.AggregateMeasurement(measurement, _connectTimeMSec, helperData);
