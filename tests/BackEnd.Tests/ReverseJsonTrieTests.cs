@@ -22,4 +22,17 @@ public class ReverseJsonTrieTests
         Assert.Same(style, Assert.Single(trie.QueryHost("static.example.com")));
         Assert.Same(page, Assert.Single(trie.QueryHost("example.com")));
     }
+
+    [Fact]
+    public void A_host_equal_to_the_shared_ending_of_two_hosts_gets_its_own_leaf()
+    {
+        var shop = new Dictionary<string, JsonObject> { ["p"] = new JsonObject("index.html") };
+        var trie = new ReverseJsonTrie();
+        trie.Add("eshop.com", new Dictionary<string, JsonObject>());
+        trie.Add("myshop.com", new Dictionary<string, JsonObject>());
+        trie.Add("shop.com", shop); // the split left a node "shop.com" with only "e" and "my" below it
+
+        Assert.Equal(new[] { "eshop.com", "myshop.com", "shop.com" }, trie.Hosts.OrderBy(h => h));
+        Assert.Same(shop, Assert.Single(trie.QueryHost("shop.com")));
+    }
 }

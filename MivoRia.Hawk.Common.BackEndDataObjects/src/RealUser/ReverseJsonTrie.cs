@@ -206,9 +206,14 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.RealUser
             {
                 if (urlPart == key)
                 {
-                    // An exact match stops the descent, and the host's leaf is taken as the first
-                    // child. This relies on a node whose part ends a host holding its leaf first.
-                    leafNodeToCreate = topNode.Children.First();
+                    // An exact match stops the descent at the node's leaf child. A node made by a
+                    // split has none until its own part is added as a host, so it gets one first.
+                    leafNodeToCreate = topNode.Children.FirstOrDefault(child => child.IsLeaf);
+                    if (leafNodeToCreate == null)
+                    {
+                        leafNodeToCreate = new TrieNode(new List<Dictionary<string, JsonObject>>());
+                        topNode.Children.Insert(0, leafNodeToCreate);
+                    }
                     break;
                 }
 
