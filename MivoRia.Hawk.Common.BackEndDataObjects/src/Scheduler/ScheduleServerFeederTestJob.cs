@@ -664,7 +664,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				test,
 				System.DateTime.MinValue,
 				System.DateTime.MinValue,
-				monitorTypeId ?? (byte)test.MonitorTypePrimary,
+				0,
 				nodeId,
 				syntheticLocationIpAddress,
 				feederSyntheticLocation?.GeographyCityId ?? 0,
@@ -673,6 +673,11 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.Scheduler {
 				false,
 				feederSyntheticLocation?.SyntheticNetworkTypeId != null ? (AvailableSyntheticNetworkType)feederSyntheticLocation.SyntheticNetworkTypeId : (AvailableSyntheticNetworkType?)null,
 				true);
+
+			// Without a requested monitor type the test's flags stay, so the primary one is selected.
+			if (null != monitorTypeId) {
+				synthTest.MonitorTypeBitFlags = SyntheticUtility.ConvertMonitorTypeToMonitorTypeBitFlags(monitorTypeId.Value);
+			}
 
 			return synthTest;
 		}
