@@ -720,12 +720,10 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
                     _getFileSizeTimeMSec = ftpData.GetFileSizeTimeMSecNormalized;
                 }
 
-                // The download time is stored raw, not normalised like the other timings.
-                // DownloadFileThroughput uses this raw value.
                 if (ftpData.DownloadFileTimeMSec != 0)
                 {
                     _downloadFileSize = ftpData.DownloadFileSize;
-                    _downloadFileTimeMSec = ftpData.DownloadFileTimeMSec;
+                    _downloadFileTimeMSec = ftpData.DownloadFileTimeMSecNormalized;
                 }
 
                 if (ftpData.DeleteFileTimeMSec != 0)

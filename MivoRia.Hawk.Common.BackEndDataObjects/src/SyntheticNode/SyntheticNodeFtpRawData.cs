@@ -651,9 +651,7 @@ namespace MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode
 				if (ftpData.DownloadFileTimeMSec != 0)
 				{
 					_downloadFileSize = ftpData.DownloadFileSize;
-					// The download time is taken raw, not from a normalized value as the other
-					// times are.
-					_downloadFileTimeMSec = ftpData.DownloadFileTimeMSec;
+					_downloadFileTimeMSec = ftpData.DownloadFileTimeMSecNormalized;
 				}
 				if (ftpData.DeleteFileTimeMSec != 0)
 				{
