@@ -53,4 +53,25 @@ public class JsonTests
         Assert.Equal(addressStruct, SerializationManager.Deserialize<IPAddressStruct>(SerializationManager.Serialize(addressStruct, false)));
         Assert.Equal(address, SerializationManager.Deserialize<IPAddress>(new JsonObject(address.GetAddressBytes())));
     }
+
+    [CPDataContract(901)]
+    public class ContractThatCannotBeBuilt
+    {
+        [CPMember(1)]
+        public int ReadOnly { get { return 0; } }
+    }
+
+    [CPDataContract(902)]
+    public class ContractAfterTheBrokenOne
+    {
+        [CPMember(1)]
+        public int Value { get; set; }
+    }
+
+    [Fact]
+    public void CreateSerializationCode_skips_a_contract_that_fails_and_still_writes_the_ones_after_it()
+    {
+        string code = SerializationManager.CreateSerializationCode("CommonCore.Tests", typeof(JsonTests).Assembly.FullName);
+        Assert.Contains(nameof(ContractAfterTheBrokenOne), code);
+    }
 }

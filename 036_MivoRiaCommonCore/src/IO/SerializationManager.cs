@@ -329,27 +329,34 @@ namespace MivoRia.Common.Core.IO
          codeBuilder.AddImport("MivoRia.Common.Core.IO");
          codeBuilder.AddImport("MivoRia.Common.Core.Utility");
          codeBuilder.AddImport("MivoRia.Hawk.Common.CodeGen");
-         // Any exception stops the whole scan, including for types after the failing one. Code
-         // emitted into the builder before the failure is still written out below.
+         // A type whose manager or code fails is skipped and the scan goes on with the next one.
+         // Code emitted into the builder before a failure is still written out below.
          try
          {
-            // Schema generation is off here, so managers use the declared member types and ignore
-            // TypeOverride.
-            foreach (var manager in assembly.GetTypes()
+            foreach (var tuple in assembly.GetTypes()
                 .Select(x => x)
                 .Where(t => (t.Namespace?.StartsWith(namespaceToUse) ?? false) && (t.Namespace.Contains(".Test") == isUnitTest))
                 .Select(t => new { t, attribute = Attribute.GetCustomAttribute(t, typeof(CPDataContractAttribute), false) as CPDataContractAttribute })
                 .Where(tuple => tuple.attribute != null)
-                .Select(tuple => SerializationManager.CreateFromType(memberAttrTemplate, tuple.t, generateSchema: false))
             )
             {
-               manager._serializer.CreateDeserializationCode(manager, codeBuilder);
-               manager._serializer.CreateSerializationCode(manager, codeBuilder);
+               try
+               {
+                  // Schema generation is off here, so managers use the declared member types and
+                  // ignore TypeOverride.
+                  var manager = SerializationManager.CreateFromType(memberAttrTemplate, tuple.t, generateSchema: false);
+                  manager._serializer.CreateDeserializationCode(manager, codeBuilder);
+                  manager._serializer.CreateSerializationCode(manager, codeBuilder);
+               }
+               catch
+               {
+                  //We try to create serialization code from all classes.. Some might be abstract classes and that's okay.
+               }
             }
          }
          catch
          {
-            //We try to create serialization code from all classes.. Some might be abstract classes and that's okay.
+            //The types of the assembly could not be listed or read, which ends the scan.
          }
          StringBuilder code = new StringBuilder(string.Join("\n", codeBuilder.GetUsings().OrderBy(ns => ns).Select(ns => $"using {ns};")));
          // Keys are treated as dotted names; the part before the last dot must start with the

@@ -802,10 +802,17 @@ namespace MivoRia.Common.Core.IO
                     .Select(t => (t, Attribute.GetCustomAttribute(t, typeof(CPDataContractAttribute), false) as CPDataContractAttribute))
                     .Where(tuple => tuple.Item2 != null);
 
-                foreach (var manager in typePairs.Select(tuple => (SerializationManager.CreateFromType(attribute, tuple.Item1))))
+                // A type whose manager or code fails is skipped and the scan goes on with the next one.
+                foreach (var tuple in typePairs)
                 {
-                    manager._serializer.CreateDeserializationCode(manager, generator);
-                    manager._serializer.CreateSerializationCode(manager, generator);
+                    try
+                    {
+                        var manager = SerializationManager.CreateFromType(attribute, tuple.Item1);
+                        manager._serializer.CreateDeserializationCode(manager, generator);
+                        manager._serializer.CreateSerializationCode(manager, generator);
+                    }
+                    catch
+                    { }
                 }
             }
             catch
