@@ -6,13 +6,13 @@ namespace MivoRia.Hawk.Agent.Foundation.Security
     public interface IRegistryProvider
     {
         /// <summary>
-        /// SetValue
+        /// SetValue under the given registry sub-key
         /// </summary>
-        void SetValue(string defaultRegistryStoreKeyValueName, byte[] keyData);
+        void SetValue(string subKey, string defaultRegistryStoreKeyValueName, byte[] keyData);
 
         /// <summary>
-        /// GetValueSafe
+        /// GetValueSafe under the given registry sub-key
         /// </summary>
-        object GetValueSafe(string defaultRegistryStoreDataValueName);
+        object GetValueSafe(string subKey, string defaultRegistryStoreDataValueName);
     }
 }

@@ -175,9 +175,9 @@ namespace MivoRia.Hawk.Agent.Foundation.Security
 
             byte[] vectorKey = encryptedDataPair.Item2;
 
-            _registryProvider.SetValue(DefaultRegistryStoreKeyValueName, vectorKey);
+            _registryProvider.SetValue(subKey, DefaultRegistryStoreKeyValueName, vectorKey);
 
-            _registryProvider.SetValue(DefaultRegistryStoreDataValueName, encryptedData);
+            _registryProvider.SetValue(subKey, DefaultRegistryStoreDataValueName, encryptedData);
         }
 
         /// <summary>
@@ -276,8 +276,8 @@ namespace MivoRia.Hawk.Agent.Foundation.Security
 
             StringBuilder errors = new StringBuilder();
 
-            var vectorKey = _registryProvider.GetValueSafe(DefaultRegistryStoreKeyValueName);
-            var encryptedData = _registryProvider.GetValueSafe(DefaultRegistryStoreDataValueName);
+            var vectorKey = _registryProvider.GetValueSafe(subKey, DefaultRegistryStoreKeyValueName);
+            var encryptedData = _registryProvider.GetValueSafe(subKey, DefaultRegistryStoreDataValueName);
             // Both values are checked before failing, so the exception lists every missing one.
             if (vectorKey == null)
             {
