@@ -289,6 +289,9 @@ namespace MivoRia.Hawk.Synthetic.Library {
                         else if(isDesktopEdge) {
                             availableMonitorType = AvailableMonitorType.SyntheticNodeDesktop_Edge;
                         }
+                        else if(isLagoon) {
+                            availableMonitorType = AvailableMonitorType.SyntheticNodeBrowserFeoDesktop;
+                        }
                         else {
                             throw new InvalidOperationException("Need to add new monitor type handling!");
                         }

@@ -41,4 +41,19 @@ public class LegacyConversionTests
 
         Assert.Equal((int)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableWifiErrorCode.NoNetwork, wifi.ErrorCode);
     }
+
+    [Fact]
+    public void LagoonStep_IsConvertedLikeTheOtherBrowserSteps()
+    {
+        var results = new MonitorTestResults().AppendStep(new StepResults());
+        var testInfo = new TestInfo(1, 0, 0, default, default, default, default, false,
+            (long)MivoRia.Hawk.Common.Interfaces.DataObjects.AvailableMonitorTypeFlags.SyntheticNodeLagoon,
+            0, 0, null, null, null, new TestInfoAlert(), null, null, default, 0, null, null, null, 0, 0, null, null, null);
+        var step = new MivoRia.Hawk.Common.BackEndDataObjects.SyntheticNode.SyntheticNodeTestResultsData();
+
+        var converted = MivoRia.Hawk.Synthetic.Library.StepResultsToSyntheticNodeTestResultsDataHelper.GetLegacyResultsDataForTestEng(results, testInfo, null,
+            null, null, _ => new(step, null, null), skipConversionProviderCreation: true);
+
+        Assert.Same(step, converted.Item1);
+    }
 }
