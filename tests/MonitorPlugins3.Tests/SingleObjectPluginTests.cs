@@ -79,6 +79,17 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
     }
 
     [Fact]
+    public void HttpsGet_CrlCachedLongerThanTheTimerTakes_StillRevokesTheCertificate()
+    {
+        using (var openssl = System.Diagnostics.Process.Start("openssl", $"ca -config {nginx.Dir}/ca.cnf -gencrl -crldays 100 -keyfile {nginx.Dir}/ca.key -cert {nginx.Dir}/ca.pem -out {nginx.Dir}/www/crl.pem"))
+            openssl.WaitForExit();
+
+        var data = Fetch($"cp-sno-https://127.0.0.1:{nginx.StapledPort}/index.html", out _, trustedCa: Path.Combine(nginx.Dir, "ca.pem"), crlCacheEntryTtlSec: "8640000");
+
+        Assert.Equal("common.results.error.ssl-cert-revoked", data.GetValueOrDefault(Waterfall + "error-code"));
+    }
+
+    [Fact]
     public void MissingPage_TakesTheResponseCodeErrorPath()
     {
         var data = Fetch($"cp-sno-http://127.0.0.1:{nginx.HttpPort}/missing.html", out var error);
@@ -100,10 +111,10 @@ public class SingleObjectPluginTests(NginxPeer nginx) : IClassFixture<NginxPeer>
     /// whose error code is returned, and the session's results are read after it. A trusted CA is added to the bundle
     /// that the plug-in copied from the system's.
     /// </summary>
-    private IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false, string trustedCa = null)
+    private IReadOnlyDictionary<string, object> Fetch(string url, out string errorCode, bool ignoreSslErrors = false, string trustedCa = null, string crlCacheEntryTtlSec = null)
     {
         using var director = PluginHost.CreateDirector("SingleObjectTestMonitor", _work,
-            new Dictionary<string, string> { ["IsKerberosEnabled"] = "false" });
+            new Dictionary<string, string> { ["IsKerberosEnabled"] = "false", ["CrlCacheEntryTtlSec"] = crlCacheEntryTtlSec });
         Assert.Empty(director.Failures);
         if (trustedCa != null)
             File.AppendAllText(Path.Combine(_work, "SingleObjectTestMonitor", "MivoRia-Ca-Bundle.crt"), File.ReadAllText(trustedCa));

@@ -16,6 +16,9 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
         private ConcurrentDictionary<string, RevocationStatusCacheEntry> _revocationStatusCache;
         private ConcurrentDictionary<string, CrlCacheEntry> _crlCache;
 
+        // The longest delay the token's timer takes: uint.MaxValue - 1 milliseconds, about 49.7 days.
+        private const long MaxEvictionDelaySec = (uint.MaxValue - 1L) / 1000;
+
         public CrlCacheManager()
         {
             _revocationStatusCache = new ConcurrentDictionary<string, RevocationStatusCacheEntry>();
@@ -176,12 +179,13 @@ namespace MivoRia.Agent.Monitor.Plugins.SingleObjectTestMonitor.Internal
         private CancellationTokenSource BuildEvictionTokenSource(Seconds entryTtl)
         {
             // An out-of-range TTL is rejected here before it is given to the
-            // CancellationTokenSource constructor.
+            // CancellationTokenSource constructor. A TTL longer than its timer can hold evicts the
+            // entry at that limit instead, so the next check downloads the CRL again.
             if (entryTtl < Seconds.MinValue || entryTtl > Seconds.MaxValue)
             {
                 throw new ArgumentOutOfRangeException(nameof(entryTtl), "Timeout must be within a valid range.");
             }
-            return new CancellationTokenSource(TimeSpan.FromSeconds((long)entryTtl));
+            return new CancellationTokenSource(TimeSpan.FromSeconds(Math.Min((long)entryTtl, MaxEvictionDelaySec)));
         }
 
         private void ValidateKey(string key)
