@@ -12,6 +12,8 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Specialized
     public abstract class BinaryStreamsJsonSerializer<T> : BaseJsonSerializer<T>
     {
         protected const int LengthFieldByteLength = 4;
+        // Written in a length field after a record's buffers; no buffer has a negative length.
+        protected const int RecordEndLength = -1;
 
         protected IBinaryStreamsJsonConverterFactory BinaryStreamsJsonConverterFactory { get; }
         protected IReadOnlyList<JsonConverter> Converters { get; }
@@ -167,12 +169,22 @@ namespace MivoRia.Agent.Services.Messages.Serializers.Json.Specialized
             else
             {
                 dataStream.Seek(-1, SeekOrigin.Current);
+                var lengthBuffer = new byte[LengthFieldByteLength];
+                var bytesRead = dataStream.Read(lengthBuffer, 0, lengthBuffer.Length);
+                if (bytesRead == lengthBuffer.Length && ConvertToInt32(lengthBuffer) == RecordEndLength)
+                {
+                    return true;
+                }
+                dataStream.Seek(-bytesRead, SeekOrigin.Current);
                 return false;
             }
         }
 
         protected virtual void WriteTerminator(List<byte> outputBuffer)
         {
+            var lengthBuffer = new byte[LengthFieldByteLength];
+            ConvertFromInt32(RecordEndLength, lengthBuffer);
+            outputBuffer.AddRange(lengthBuffer);
         }
     }
 }
